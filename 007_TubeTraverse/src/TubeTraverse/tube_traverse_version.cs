@@ -1,0 +1,27 @@
+/// <summary>
+/// Build metadata kept as constants; BuildDate uses the same fourteen-digit form that
+/// BuildDateAttribute parses.
+/// </summary>
+internal struct TubeScanVersionStruct
+{
+    internal const string TubeScanVersion = "7.4.45.112";
+    internal const string TubeScanVersionExtension = "011f11aa4b19fc69c1095028d701c86e790cecd6";
+    internal const string GitBranch = "refs/tags/7.4.45";
+    internal const string BuildDate = "20230405135732";
+    internal const string BuildUrl = "http://build.example:8080/job/Release_7.4/112/";
+    internal const string BuildNumber = "112";
+    internal const string BuildJob = "Release_7.4";
+    internal const string Copyright = "Copyright ©  2012-2023";
+}
+
+namespace TubeTraverse
+{
+    /// <summary>
+    /// AbsLine is an absolute line position; TopLine is reported back by IsLedCodeWithinLines.
+    /// </summary>
+    public struct AbsLine_TopLine
+    {
+        public long AbsLine;
+        public int TopLine;
+    }
+}

@@ -1,0 +1,25 @@
+using System;
+using JalbeNix.ServiceRegistry;
+
+namespace HotFolderExtension
+{
+    internal class RepeatChangeRequestState : IRequestState
+    {
+        private IQLinkConnectService m_Workflow;
+
+        public RepeatChangeRequestState(IQLinkConnectService workflow)
+        {
+            m_Workflow = workflow;
+        }
+
+        public object Execute(object obj)
+        {
+            return m_Workflow.ChangeRepeat(obj as RepeatChangeRequest);
+        }
+
+        public Type GetRequestType()
+        {
+            return typeof(RepeatChangeRequest);
+        }
+    }
+}

@@ -1,0 +1,62 @@
+using TubeContracts.Enums;
+using TubeContracts.Inspection;
+using TubeContracts.Inspection.VariableData;
+using TubeContracts.QLink;
+
+namespace JalbeNix.NumberRecognition.Data
+{
+    public class ViewableInspectionResult : NumberRecognitionResult, IViewableVariableDataInspectionResult
+    {
+        // IResult
+        public int ID { get; set; }
+        public string TypeName => @"NumberRecognition";
+        public ZoneTypes ZoneType => ZoneTypes.NumberRecognition;
+        public int Repeat { get; set; }
+        public IRollTicketInfo RollTicket { get; set; }
+        public ILaneImageDefectMatrix DefectMatrix { get; set; }
+        /// <summary>
+        /// A result is a defect when either OCR or detection logic set a code, or when adding it to
+        /// the database failed.
+        /// </summary>
+        public bool IsDefect => DefectCode > NumberRecognitionErrorId.NoError || DatabaseResult != VDPAddResult.NoError;
+        public VDPAddResult DatabaseResult { get; set; }
+
+        // IVDPResult
+        public InspectionDefectType InspectionDefectType => InspectionDefectType.NumberRecognition;
+        public string GradingResult => string.Empty;
+
+        public string DefectDescription
+        {
+            get
+            {
+                // Splits the code into the OCR part and the detection logic part in bits 0x300,
+                // joined by "|" when both are set.
+                var code1 = DefectCode & ~(NumberRecognitionErrorId)0x300;
+                var code2 = (DetectionLogicError)((int)DefectCode & 0x300);
+                if (code2 != 0 && code1 != 0)
+                    return $"{code1}|{code2}";
+                if (code2 == 0)
+                    return $"{code1}";
+                return $"{code2}";
+            }
+        }   // DefectDescription
+
+        public uint DefectType { get => (uint)DefectCode; set => DefectCode = (NumberRecognitionErrorId)value; }
+
+        public void Assign(IViewableVariableDataInspectionResult source)
+        {
+            // Sources that are not NumberRecognitionResult are ignored entirely, leaving every
+            // field unchanged.
+            if (!(source is NumberRecognitionResult result)) return;
+
+            ID = source.ID;
+            Repeat = source.Repeat;
+            RollTicket = source.RollTicket;
+            DefectMatrix = source.DefectMatrix;
+            DatabaseResult = source.DatabaseResult;
+
+            Data = result.Data;
+            DefectCode = result.DefectCode;
+        }   // Assign
+    }
+}

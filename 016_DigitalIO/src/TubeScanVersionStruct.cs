@@ -1,0 +1,17 @@
+/// <summary>
+/// File is maintained by build process
+/// </summary>
+internal struct TubeScanVersionStruct
+{
+    /// <summary>
+    /// The values below are written by the build; edits here do not persist.
+    /// </summary>
+    internal const string TubeScanVersion = "7.4.45.112";
+    internal const string TubeScanVersionExtension = "011f11aa4b19fc69c1095028d701c86e790cecd6";
+    internal const string GitBranch = "refs/tags/7.4.45";
+    internal const string BuildDate = "20230405135732";
+    internal const string BuildUrl = "http://buildserver.example:8080/job/Release_7.4/112/";
+    internal const string BuildNumber = "112";
+    internal const string BuildJob = "Release_7.4";
+    internal const string Copyright = "Copyright ©  2012-2023";
+}

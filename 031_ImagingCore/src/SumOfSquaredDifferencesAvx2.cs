@@ -1,0 +1,14 @@
+using ImagingCore.Contracts;
+namespace ImagingCore
+{
+    /// <summary>
+    /// Adds no members of its own; all state and cleanup come from RegistrationBase.
+    /// </summary>
+    public class SumOfSquaredDifferencesAvx2 : RegistrationBase, IRegistration
+    {
+        public SumOfSquaredDifferencesAvx2()
+        {
+        }
+
+    }
+}

@@ -1,0 +1,13 @@
+using ImagingCore.Contracts;
+namespace ImagingCore
+{
+    /// <summary>
+    /// Adds no members of its own; all state and cleanup come from RegistrationBase.
+    /// </summary>
+    public class SumOfSquaredDifferencesCpu : RegistrationBase, IRegistration
+    {
+        public SumOfSquaredDifferencesCpu()
+        {
+        }
+    }
+}

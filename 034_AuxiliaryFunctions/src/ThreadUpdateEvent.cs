@@ -1,0 +1,7 @@
+namespace AuxiliaryFunctions
+{
+    /// <summary>
+    /// Raised when the data of an already known thread changes.
+    /// </summary>
+    public delegate void ThreadUpdateEvent(ThreadInfo TempProcess);
+}

@@ -1,0 +1,534 @@
+using NLog;
+using Brilato.Core.InspectionConfig;
+using JalbeNix.ServiceRegistry;
+using JalbeNix.Controller;
+using JalbeNix.Controller.Contracts;
+using JalbeNix.Controller.V4;
+using JalbeNix.Controller.V4.SocketHandling;
+using System;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using TubeContracts.Configuration;
+using TubeContracts.Configuration.EagleView;
+using TubeContracts.Enums;
+using TubeContracts.Hardware;
+using TubeContracts.Infrastructure;
+using TubeHardware;
+using TubeLog.Globals;
+using Brilato.Core.SystemSettings;
+using JalbeNix.CameraLogic.Illumination;
+using JalbeNix.CameraLogic.I2c;
+using JalbeNix.CameraLogic.CameraControl;
+
+namespace JalbeNix.CameraLogic
+{
+	// Token: 0x020001F3 RID: 499
+	public class ControllerConfigurator: nqIHardwareInfo
+	{
+		// Token: 0x17000BA7 RID: 2983
+		// (get) Token: 0x06002DB9 RID: 11705 RVA: 0x00059B69 File Offset: 0x00057D69
+		public ITraversingCameraCommunication TraversingComms
+		{
+			get
+			{
+				return m_TraversingComms;
+			}
+		}
+
+		// Token: 0x17000BAE RID: 2990
+		// (get) Token: 0x06002DC0 RID: 11712 RVA: 0x00059BA5 File Offset: 0x00057DA5
+		ushort nqIHardwareInfo.CurrentSpecialModes
+		{
+			get
+			{
+				return m_TraversingComms.SpecialModes;
+			}
+		}
+
+		// Token: 0x17000BB2 RID: 2994
+		// (get) Token: 0x06002DC4 RID: 11716 RVA: 0x00059BB2 File Offset: 0x00057DB2
+		double nqIHardwareInfo.CurrentDistanceBetweenImages_mm
+		{
+			get
+			{
+				return this.CurrentDistanceBetweenImages_mm(m_HardwareSettings.TraversingCamera_EncoderResolution_mm);
+			}
+		}
+
+		// Token: 0x17000BB3 RID: 2995
+		// (get) Token: 0x06002DC5 RID: 11717 RVA: 0x00059BC5 File Offset: 0x00057DC5
+		double nqIHardwareInfo.CurrentCurrentTriggerOffset_mm
+		{
+			get
+			{
+				return this.GetCurrentTriggerOffset_mm(m_HardwareSettings.TraversingCamera_EncoderResolution_mm);
+			}
+		}
+
+		// Token: 0x140000B3 RID: 179
+		// (add) Token: 0x06002DC6 RID: 11718 RVA: 0x00059BD8 File Offset: 0x00057DD8
+		// (remove) Token: 0x06002DC7 RID: 11719 RVA: 0x00059C10 File Offset: 0x00057E10
+		public event NotifyUpdateSpecialModesHandler NotifyUpdateSpecialModes = delegate(bool c, ushort e)
+		{
+		};
+
+		// Token: 0x140000B4 RID: 180
+		// (add) Token: 0x06002DC8 RID: 11720 RVA: 0x00059C48 File Offset: 0x00057E48
+		// (remove) Token: 0x06002DC9 RID: 11721 RVA: 0x00059C80 File Offset: 0x00057E80
+		public event NotifyUpdateDistanceBetweenImagesHandler NotifyUpdateDistanceBetweenImages = delegate(bool c, int e, ResetTriggerOffsetControl p)
+		{
+		};
+
+		// Token: 0x140000B5 RID: 181
+		// (add) Token: 0x06002DCA RID: 11722 RVA: 0x00059CB8 File Offset: 0x00057EB8
+		// (remove) Token: 0x06002DCB RID: 11723 RVA: 0x00059CF0 File Offset: 0x00057EF0
+		public event NotifyUpdateTriggerOffsetHandler NotifyUpdateTriggerOffset = delegate(bool c, int e)
+		{
+		};
+
+		// Token: 0x06002DCC RID: 11724 RVA: 0x00059D28 File Offset: 0x00057F28
+		public ControllerConfigurator(InqEye traversingCamera, InqEye masterCamera, bool vision, int stripeHeight)
+		{
+
+			// Starts at V2 and is raised to V3 when the firmware revision is 3 or higher; in
+			// non-vision simulation it becomes FPGA_Sim instead. m_HardwareSettings is already set
+			// here because field initializers run before the constructor body.
+			FPGAVersion fpgaversion = FPGAVersion.FPGA_V2;
+			if (this.m_HardwareSettings.FirmwareRevision >=3) //If firmware revision is 3 or higher use FPGAVersion 3
+			{
+				fpgaversion = FPGAVersion.FPGA_V3;
+			}
+			this.m_Vision = vision;
+            if (vision)
+            {
+				// In vision mode the master and socket writers come from the shared stripe camera
+				// control, and masterCamera is not stored.
+				this.m_Master = CameraControl.StripeCameraControl.Instance.MasterComms;
+				this.m_Sockets = CameraControl.StripeCameraControl.Instance.SocketComms;
+			}
+            else
+            {
+				this.m_MasterCamera = masterCamera;
+				// When simulating, m_Master stays null and only the FPGA variant changes, so the
+				// controller factory receives a null writer.
+				if (!nqEyeSimulation.UseSimulation)
+				{
+					this.m_Master = new I2CWriter(masterCamera);
+				}
+                else
+                {
+					fpgaversion = FPGAVersion.FPGA_Sim;
+				}
+			}
+            // A null traversingCamera leaves m_TraversingComms null, and eagle-view illumination
+            // updates then return early.
+            if (traversingCamera != null)
+            {
+				this.m_TraversingCamera = traversingCamera;
+				this.m_Traversing = new TraversingI2CWriter(traversingCamera);
+				// The traversing controller is always created as V2, whatever variant was picked
+				// for the master.
+				this.m_TraversingComms = ControllerFactory.CreateTraversing(this.m_Traversing, FPGAVersion.FPGA_V2);
+			}
+			ICachedFPGACommunication controller = ControllerFactory.CreateInstance(this.m_Master, fpgaversion);
+            // ControllerInfos is static, so the version is read only once per process, by the
+            // first instance whose controller supports reads.
+            if (ControllerInfos == null && controller.ReadSupported)
+            {
+				// This blocks the constructor until the version read ends, at most about 3 seconds
+				// plus the 1 second drain.
+				this.RequestControllerVersion();
+			}
+			// The controller must be set before the settings below, since each of them is applied
+			// through it; Refresh(true) comes last to push them all.
+			this.m_IOControlService.SetController(controller);
+            this.m_IOControlService.SetCPMode(this.m_HardwareSettings.IsCPCamera);
+            this.m_IOControlService.SetIsoGnd(this.m_HardwareSettings.IsoGnd);
+            this.m_IOControlService.SetIsoV24(this.m_HardwareSettings.IsoV24);
+            this.m_IOControlService.SetEncoderMultiplier(this.m_HardwareSettings.ControllerMultiplier);
+            // EV mode is switched on exactly when a traversing camera was given.
+            this.m_IOControlService.SetEVMode(traversingCamera != null);
+            this.m_IOControlService.SetSoftwareTrigger(0d);
+            this.m_IOControlService.SetStripeHeight(stripeHeight);
+            this.m_IOControlService.SetIO(IOPins.IO1, false);
+			this.m_IOControlService.Refresh(true);
+		}
+
+
+		// Token: 0x06002DCD RID: 11725 RVA: 0x00059F18 File Offset: 0x00058118
+		private void RequestControllerVersion()
+		{
+            // Reads go over m_Sockets, which is assigned only in vision mode; otherwise it is
+            // still null here.
+            I2CConnector connector = new I2CConnector(this.m_Sockets);
+
+            Slip link = new Slip (new ReadChar(connector.HasByte), new WriteChar(connector.AppendByte));
+            LinkLayerSocketManager socketManager = new LinkLayerSocketManager(link, 0);
+            VersionHandler versionHandler = new VersionHandler(socketManager, (byte)4);
+            // The loop runs on a pool thread but is awaited at once, so the caller sees a
+            // synchronous call.
+            Task.Run(()=>
+            {
+                DateTime start = DateTime.Now;
+                bool canRequestVersion = false;
+                bool ready = false;
+                // MaxValue marks "not yet closed"; subtracting it from now gives a negative span,
+                // so the 1 second drain check cannot fire early.
+                DateTime closedSince = DateTime.MaxValue;
+                byte[] data = null;
+
+                for (; ; )
+                {
+                    var lls = socketManager.Receive(ref data);
+                    // Only packets whose source matches the version socket are handed to the
+                    // version handler; other packets are dropped.
+                    if (lls != null && versionHandler.Socket.Src == lls.Src)
+                    {
+                        versionHandler.Received(data);
+                    }
+
+                    if (!canRequestVersion)
+                    {
+                        // Retried on every pass until the request is accepted.
+                        canRequestVersion = versionHandler.RequestControllerVersions();
+                    }
+
+                    if (canRequestVersion)
+                    {
+                        if (!ready)
+                        {
+                            ready = versionHandler.ControllerInfos.Ready;
+
+                            if (ready)
+                            {
+                                log.Info("Controller: {0}", versionHandler.ControllerInfos.Overview);
+                                ControllerInfos = versionHandler.ControllerInfos;
+                                // Closes the sockets gracefully; the loop keeps draining until
+                                // they all report closed and 1 more second has passed.
+                                socketManager.CloseAll(false);
+                            }
+                        }
+
+                        // The close time is recorded only once, so the 1 second drain is measured
+                        // from the first moment all sockets are closed.
+                        if (socketManager.AllClosed && closedSince == DateTime.MaxValue)
+                        {
+                            closedSince = DateTime.Now;
+                        }
+                    }
+
+                    // Success exits here, and the timeout code below is skipped.
+                    if ((DateTime.Now.Subtract(closedSince)).TotalSeconds > 1) // wait 1 sec. if there are any extra bytes from controller
+                    {
+                        connector.Dispose();
+                        return;
+                    }
+
+                    // This 3 second limit counts from the start, and it also applies while a
+                    // successful read is still draining.
+                    if ((DateTime.Now.Subtract(start)).TotalSeconds > 3) // Max time to read controller version is 3 sec.
+                    {
+                        break;
+                    }
+                }
+                // Timeout path: a forced close, then an error ControllerInfos, so later instances
+                // do not retry the read.
+                socketManager.CloseAll(true);
+                connector.Dispose();
+
+                ControllerInfos = new ControllerInfos { Error = "Timeout reading controller version." };
+                log.Warn("Controller: Timeout reading version");
+            }).Wait();
+        }
+
+
+
+		// Token: 0x06002DCF RID: 11727 RVA: 0x0005A068 File Offset: 0x00058268
+		public void InitializeIlluminationOnFpga()
+		{
+			// All four durations are written for the strobe set first, then for the eagle-view
+			// set, which is skipped when there is no traversing controller.
+			UpdateIllumination(IlluminationDevice.FrontLight, false);
+			UpdateIllumination(IlluminationDevice.UVLight, false);
+			UpdateIllumination(IlluminationDevice.BackLight1, false);
+			UpdateIllumination(IlluminationDevice.BackLight2, false);
+			UpdateIllumination(IlluminationDevice.FrontLight, true);
+			UpdateIllumination(IlluminationDevice.UVLight, true);
+			UpdateIllumination(IlluminationDevice.BackLight1, true);
+			UpdateIllumination(IlluminationDevice.BackLight2, true);
+		}
+
+		// Token: 0x06002DD0 RID: 11728 RVA: 0x0005A127 File Offset: 0x00058327
+		public void UpdateFrontLightIlluminationForStripeCameras()
+		{
+			UpdateIllumination(IlluminationDevice.FrontLight, false);
+			this.UpdateIllumination(IlluminationDevice.FrontLight, true);
+		}
+
+		// Token: 0x06002DD1 RID: 11729 RVA: 0x0005A140 File Offset: 0x00058340
+		public void UpdateIllumination(IlluminationDevice device, bool isEagleView)
+		{
+			// Without a traversing controller, eagle-view registers cannot be written, so the call
+			// does nothing.
+			if(isEagleView && m_TraversingComms == null)
+			{
+				return;
+			}
+			IlluminationDeviceInfo illuminationInfo = IlluminationSettings.GetIlluminationInfo(m_StrobeIlluminationSettings, device);
+			if (isEagleView)
+			{
+				// Eagle view replaces the strobe lookup with its own settings and first re-sends
+				// the special modes.
+				illuminationInfo = IlluminationSettings.GetIlluminationInfo(m_EagleViewIlluminationSettings, device);
+				this.SendSpecialModes();
+			}
+			// A disabled device gets a zero duration, so its light does not flash.
+			TimeSpan timeSpan = (!illuminationInfo.DeviceEnabled) ? default : illuminationInfo.FlashDuration;
+
+			this.m_IOControlService.SetDuration(ToTimeRegister(device), isEagleView, timeSpan);
+		}
+
+
+		// Token: 0x06002DD2 RID: 11730 RVA: 0x0005A1FB File Offset: 0x000583FB
+		public void UpdateIllumination(IlluminationDevice device, bool isEagleView, TimeSpan duration)
+		{
+			m_IOControlService.SetDuration(ToTimeRegister(device), isEagleView, duration);
+		}
+
+		private static TimeRegister ToTimeRegister(IlluminationDevice device)
+		{
+			switch (device)
+			{
+				case IlluminationDevice.UVLight:
+					return TimeRegister.UvLightDuration;
+				case IlluminationDevice.BackLight1:
+					return TimeRegister.BackLightDuration;
+				case IlluminationDevice.BackLight2:
+					return TimeRegister.BackLight2Duration;
+				// Any device not listed, FrontLight included, maps to the front light register.
+				default:
+					return TimeRegister.FrontLightDuration;
+			}
+		}
+
+		// Token: 0x06002DD3 RID: 11731 RVA: 0x0005A220 File Offset: 0x00058420
+		public void SendSpecialModes()
+		{
+			// Needs a traversing controller, or this throws a NullReferenceException.
+			this.m_TraversingComms.ConfigureSpecialModes(LocateLedsLive, LocateLedsInCalibrationMode, this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode, UseHardwareTriggerForStabilization, EagleViewLights);
+
+			this.NotifyUpdateSpecialModes(this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode, this.CurrentDistanceBetweenImages_EncoderPulses);
+		}
+
+		// Token: 0x17000BB6 RID: 2998
+		// (get) Token: 0x06002DD4 RID: 11732 RVA: 0x0005A278 File Offset: 0x00058478
+		private TimeRegister EagleViewLights
+		{
+			// Flags are taken from the strobe settings, not the eagle-view ones. BackLight2 is
+			// never included.
+			get
+			{
+				TimeRegister timeRegister = TimeRegister.None;
+				if (this.m_StrobeIlluminationSettings.UVLightEnabled)
+				{
+					timeRegister |= TimeRegister.UvLightDuration;
+				}
+				if (this.m_StrobeIlluminationSettings.FrontLightEnabled)
+				{
+					timeRegister |= TimeRegister.FrontLightDuration;
+				}
+				if (this.m_StrobeIlluminationSettings.BackLight1Enabled)
+				{
+					timeRegister |= TimeRegister.BackLightDuration;
+				}
+				return timeRegister;
+			}
+		}
+
+		// Token: 0x06002DD8 RID: 11736 RVA: 0x0005A31C File Offset: 0x0005851C
+		public void SendDistanceBetweenImages_FullEncoderPulses(int aDistanceBetweenImages_FullEncoderImpulses, ResetTriggerOffsetControl aResetTriggerOffset)
+		{
+			bool isHardwareFullResolutionMode = this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode;
+			// Forces live LED locating on before the new spacing is sent.
+			this.LocateLedsLive = true;
+			this.SendSpecialModes();
+			this.CalcDistanceBetweenImages(aDistanceBetweenImages_FullEncoderImpulses, isHardwareFullResolutionMode);
+			this.m_TraversingComms.SetDistanceBetweenImages((int)this.CurrentDistanceBetweenImages_EncoderPulses);
+			this.NotifyUpdateDistanceBetweenImages(isHardwareFullResolutionMode, (int)this.CurrentDistanceBetweenImages_EncoderPulses, aResetTriggerOffset);
+			// ForSafety always resets the offset to the minimum: 0 becomes -2 and is clamped to 1.
+			if (aResetTriggerOffset == ResetTriggerOffsetControl.ForSafety)
+			{
+				this.SendTriggerOffset_FullEncoderPulses(0);
+				return;
+			}
+			
+			// IfNecessary resends only when the offset is not below the new spacing; passing the
+			// spacing itself then lets the clamp pull the offset to spacing minus 2.
+			if(aResetTriggerOffset == ResetTriggerOffsetControl.IfNecessary && CurrentDistanceBetweenImages_EncoderPulses < CurrentTriggerOffset_EncoderPulses)
+			{
+				SendTriggerOffset_FullEncoderPulses(aDistanceBetweenImages_FullEncoderImpulses);
+			}
+			
+		}
+
+		// Token: 0x06002DD9 RID: 11737 RVA: 0x0005A394 File Offset: 0x00058594
+		public void SendTriggerOffset_FullEncoderPulses(int aTriggerOffset_FullEncoderPulses)
+		{
+			DateTime now = DateTime.Now;
+			double totalMilliseconds = (now - this.lastSendTriggerOffset).TotalMilliseconds;
+			// Half resolution halves the full-rate pulses, then 2 is subtracted. Example: 100 full
+			// pulses give 50 - 2 = 48 in half resolution and 98 in full resolution.
+			int num = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? aTriggerOffset_FullEncoderPulses : (aTriggerOffset_FullEncoderPulses >> 1));
+			num -= 2;
+			// Values of zero or below become 1, and the ushort cast keeps only the low 16 bits of
+			// larger values.
+			if (num <= 0)
+			{
+				num = 1;
+			}
+			this.CurrentTriggerOffset_EncoderPulses = (ushort)num;
+			// The offset must stay below the spacing. It is clamped to spacing minus 2, but never
+			// below 2, so with a spacing of 3 or less it can still be at or above the spacing.
+			if (this.CurrentTriggerOffset_EncoderPulses >= this.CurrentDistanceBetweenImages_EncoderPulses)
+			{
+				int num2 = Math.Max(2, (int)(this.CurrentDistanceBetweenImages_EncoderPulses - 2));
+				this.CurrentTriggerOffset_EncoderPulses = (ushort)num2;
+			}
+			this.m_TraversingComms.SetTriggerOffset((int)this.CurrentTriggerOffset_EncoderPulses);
+			this.lastSendTriggerOffset = now;
+			this.NotifyUpdateTriggerOffset(this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode, (int)this.CurrentTriggerOffset_EncoderPulses);
+		}
+
+		// Token: 0x06002DDA RID: 11738 RVA: 0x0005A448 File Offset: 0x00058648
+		public void SetLedsParams(bool aLocateLedsLive, bool aLocateLedsInCalibrationMode)
+		{
+			this.LocateLedsLive = aLocateLedsLive;
+			this.LocateLedsInCalibrationMode = aLocateLedsInCalibrationMode;
+			this.SendSpecialModes();
+		}
+
+		// Token: 0x06002DDC RID: 11740 RVA: 0x0005A464 File Offset: 0x00058664
+		private double CurrentDistanceBetweenImages_mm(double aEncoderResolution_mm)
+		{
+			// Reverses CalcDistanceBetweenImages by adding 2 and, in half resolution, doubling (+
+			// binds tighter than <<). Example: 48 becomes (48+2)<<1 = 100 pulses times the encoder
+			// resolution. Odd inputs lose their halved bit.
+			int num = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? ((int)this.CurrentDistanceBetweenImages_EncoderPulses + 2) : ((int)this.CurrentDistanceBetweenImages_EncoderPulses + 2 << 1));
+			return aEncoderResolution_mm * (double)num;
+		}
+
+		// Token: 0x06002DDD RID: 11741 RVA: 0x0005A498 File Offset: 0x00058698
+		private void CalcDistanceBetweenImages(int aDistanceBetweenImages_FullEncoderImpulses, bool hrMode)
+		{
+			// Same conversion as for the trigger offset: halve unless hrMode, subtract 2, and
+			// clamp to at least 1.
+			int num = (hrMode ? aDistanceBetweenImages_FullEncoderImpulses : (aDistanceBetweenImages_FullEncoderImpulses >> 1));
+			num -= 2;
+			if (num <= 0)
+			{
+				num = 1;
+			}
+			this.CurrentDistanceBetweenImages_EncoderPulses = (ushort)num;
+		}
+
+		// Token: 0x06002DDE RID: 11742 RVA: 0x0005A4C0 File Offset: 0x000586C0
+		private double GetCurrentTriggerOffset_mm(double aEncoderResolution_mm)
+		{
+			// Inverse of the trigger offset conversion: add 2, then double in half resolution.
+			int num = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? ((int)this.CurrentTriggerOffset_EncoderPulses + 2) : ((int)this.CurrentTriggerOffset_EncoderPulses + 2 << 1));
+			return aEncoderResolution_mm * (double)num;
+		}
+
+		// Token: 0x17000BB7 RID: 2999
+		// (get) Token: 0x06002DDF RID: 11743 RVA: 0x0005A4F4 File Offset: 0x000586F4
+		public bool UseHardwareTriggerForStabilization
+		{
+			get
+			{
+				// The hardware trigger is used only when both the hardware signal and the sensor
+				// are enabled.
+				return this.m_EagleViewSettings.Stabilization.UseHardwareSignal && this.m_EagleViewSettings.Stabilization.UseSensor;
+			}
+		}
+
+		// Token: 0x17000BAC RID: 2988
+		public bool LocateLedsInCalibrationMode;
+
+		// Token: 0x17000BAB RID: 2987
+		// (get) Token: 0x06002DBC RID: 11708 RVA: 0x00059B8F File Offset: 0x00057D8F
+		// (set) Token: 0x06002DBD RID: 11709 RVA: 0x00059B97 File Offset: 0x00057D97
+		public bool LocateLedsLive { get; private set; } = true;
+
+		// Token: 0x17000BB0 RID: 2992
+		// (get) Token: 0x06002DC2 RID: 11714 RVA: 0x00059BC3 File Offset: 0x00057DC3
+		// (set) Token: 0x06002DE0 RID: 11744 RVA: 0x0005A512 File Offset: 0x00058712
+		public ushort CurrentDistanceBetweenImages_EncoderPulses { get; private set; }
+
+		// Token: 0x17000BB5 RID: 2997
+		// (get) Token: 0x06002DD6 RID: 11734 RVA: 0x0005A2DC File Offset: 0x000584DC
+		// (set) Token: 0x06002DDF RID: 11743 RVA: 0x0005A51A File Offset: 0x0005871A
+		public ushort CurrentTriggerOffset_EncoderPulses { get; private set; }
+
+		// Token: 0x17000BAD RID: 2989
+		// (get) Token: 0x06002DBF RID: 11711 RVA: 0x00059BA3 File Offset: 0x00057DA3
+		public static ControllerInfos ControllerInfos { get; private set; }
+
+		// Token: 0x17000BAF RID: 2991
+		// (get) Token: 0x06002DC1 RID: 11713 RVA: 0x00059BBB File Offset: 0x00057DBB
+		public string ControllerInfoText
+		{
+			get
+			{
+				// Empty while no read has finished, and also after a timeout, because the error
+				// object is not Ready.
+				if (ControllerInfos == null || !ControllerInfos.Ready)
+				{
+					return string.Empty;
+				}
+				return ControllerInfos.ShortOverview;
+			}
+		}
+
+		private DateTime lastSendTriggerOffset = DateTime.Now;
+
+		private IIOControlService m_IOControlService = ServiceExtensions.Services[ServiceType.ControllerConfigurator] as IIOControlService;
+
+		private IEagleViewCameraImage m_EagleViewSettings = ServiceExtensions.Settings[SettingsType.EagleViewCameraImage] as IEagleViewCameraImage;
+
+		private Brilato.Core.InspectionConfig.StrobeIlluminationSettings m_StrobeIlluminationSettings = ServiceExtensions.Settings[SettingsType.StrobeIlluminationSettings] as Brilato.Core.InspectionConfig.StrobeIlluminationSettings;
+
+		private Brilato.Core.SystemSettings.HardwareSettings m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as HardwareSettings;
+
+		private Brilato.Core.InspectionConfig.EagleViewIlluminationSettings m_EagleViewIlluminationSettings = ServiceExtensions.Settings[SettingsType.IlluminationSettings] as Brilato.Core.InspectionConfig.EagleViewIlluminationSettings;
+
+		private TubeContracts.Configuration.IImageAcquisitionSettings m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as TubeContracts.Configuration.IImageAcquisitionSettings;
+
+		// Token: 0x040013D9 RID: 5081
+		private static NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
+
+		// Token: 0x040013DB RID: 5083
+		private const int TriggerOffsetMinPulsesFromMax = 2;
+
+		// Token: 0x040013DD RID: 5085
+		private II2CWriter m_Master;
+
+		// Token: 0x040013DE RID: 5086
+		private II2CWriter m_Sockets;
+
+		// Token: 0x040013DF RID: 5087
+		private II2CWriter m_Traversing;
+
+		// Token: 0x040013E0 RID: 5088
+		private ITraversingCameraCommunication m_TraversingComms;
+
+		// Token: 0x040013E1 RID: 5089
+		private InqEye m_TraversingCamera;
+
+		// Token: 0x040013E2 RID: 5090
+		private InqEye m_MasterCamera;
+
+		// Token: 0x040013E3 RID: 5091
+		private bool m_Vision;
+	}
+}

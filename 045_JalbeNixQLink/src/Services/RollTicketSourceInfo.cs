@@ -1,0 +1,58 @@
+using JalbeNix.ServiceRegistry;
+using System.Threading;
+using System.Threading.Tasks;
+using TubeContracts.Configuration;
+using TubeContracts.Enums;
+using TubeContracts.Infrastructure;
+using TubeSystem.Objects;
+
+namespace JalbeNix.QLink.Services
+{
+    /// <summary>
+    /// Describes one roll ticket source by display name, UNC path and kind; the network node behind
+    /// the path is built in the background whenever the path changes.
+    /// </summary>
+    public class RollTicketSourceInfo : IRollTicketSourceInfo
+    {
+        private NetworkNode m_NetworkNode;
+
+        public string Name { get; private set; }
+        /// <summary>
+        /// Starts a NetworkNode build. MUST WAIT UNTIL m_NetworkNode is != null!
+        /// </summary>
+        public string UNCPath
+        {
+            get { return m_Path; }
+            set { if (m_Path != value) { m_Path = value;
+                    // The node is built off the calling thread, so UNCIPPath blocks until this
+                    // task has assigned m_NetworkNode.
+                    Task.Run(() => m_NetworkNode = new NetworkNode(value)); } }
+        }
+        /// <summary>
+        /// Not initialized NetworkNode will block until it is ready returning UNCIPPath.
+        /// </summary>
+        public string UNCIPPath { get { while (m_NetworkNode == null) Thread.Sleep(20); return m_NetworkNode.UNCIPPath; } }
+
+        string m_Path = string.Empty;
+
+        public SourceKind SourceKind { get; private set; }
+        public bool IsPress { get { return SourceKind == SourceKind.PressQueue; } }
+        public bool IsLocalPress { get; private set; }
+
+        public RollTicketSourceInfo() { }
+        public RollTicketSourceInfo(string name, string path, SourceKind kind, bool localPress)
+        {
+            // Setting the path starts the node build early so it can proceed while the other
+            // properties are assigned.
+            UNCPath = path;
+            Name = name;
+            SourceKind = kind;
+            IsLocalPress = localPress;
+        }
+
+        public override string ToString()
+        {
+            return Name;
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using Settings;
+using TubeUtilities.Helpers;
+
+namespace JalbeNix.QLink.UI
+{
+	/// <summary>
+	/// Selects which output folder to open.
+	/// </summary>
+	public enum DirectoryToOpen
+	{
+		Ticket,
+		Database
+	}
+}

@@ -1,0 +1,13 @@
+namespace JalbeNix.QLink.UI.Settings
+{
+	/// <summary>
+	/// Kinds of information that a settings page can show.
+	/// </summary>
+	public enum InfoType
+	{
+		Archive,
+		DestinationFolder,
+		NameOfConnection,
+		LocalPress
+	}
+}

@@ -1,0 +1,9 @@
+namespace TS_Factory_Settings
+{
+    /// <summary>
+    /// Holds no members; it keeps no state.
+    /// </summary>
+    class CreateNewProject
+    { 
+    }
+}

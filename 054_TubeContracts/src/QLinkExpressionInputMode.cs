@@ -1,0 +1,6 @@
+public enum QLinkExpressionInputMode
+{
+    None,
+    Text,
+    Barcode
+}

@@ -1,0 +1,12 @@
+namespace TubeContracts.Configuration
+{
+    /// <summary>
+    /// Which defects trigger automatic zoom.
+    /// </summary>
+    public enum AutoZoomMode
+    {
+        Off,
+        SmallDefects,
+        AllDefects
+    }
+}

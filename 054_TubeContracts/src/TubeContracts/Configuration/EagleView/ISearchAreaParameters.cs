@@ -1,0 +1,8 @@
+namespace TubeContracts.Configuration.EagleView
+{
+    public interface ISearchAreaParameters
+    {
+        int LeftFromMidpointPx { get; set; }
+        int RightFromMidpointPx { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace TubeContracts.Configuration
+{
+  /// <summary>
+  /// Hot folder sync settings. Master mode is read-only here.
+  /// </summary>
+  public interface IHotFolderExtensionSettings
+  {
+    bool RunAsMaster { get; }
+    bool SynchronizeClients { get; set; }
+  }
+}

@@ -1,0 +1,10 @@
+namespace TubeContracts.Configuration
+{
+    public interface IStepperMotorConfiguration
+    {
+        int SafetyDistanceFromLimitsInSteps
+        {
+            get;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace TubeContracts.Configuration.Inspection
+{
+    public interface ITextInspectionSettings : IZoneInspectionSettingsGeneration0
+    {
+        bool ShowCorners { get; set; }
+
+        bool BlurFirst { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace TubeContracts.Configuration
+{
+    public enum ScreenSplitting
+    {
+        Off,
+        Auto,
+        Horizontal,
+        Vertical
+    }
+}

@@ -1,0 +1,12 @@
+namespace TubeContracts.Configuration
+{
+    public enum StrobeOverlay
+    {
+        None,
+        FeatureMap,
+        Average,
+        AverageMin,
+        AverageMax,
+        Reference,
+    }
+}

@@ -1,0 +1,9 @@
+namespace TubeContracts.Configuration
+{
+    public enum WorkflowEditorMode
+    {
+        Unlicensed,
+        Viewer,
+        Editor
+    }
+}

@@ -1,0 +1,11 @@
+namespace TubeContracts.Enums
+{
+    public enum BarcodeDetectionSpeed
+    {
+        VeryLow,
+        Low,
+        Medium,
+        High,
+        VeryHigh
+    }
+}

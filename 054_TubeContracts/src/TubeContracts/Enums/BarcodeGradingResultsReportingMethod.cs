@@ -1,0 +1,9 @@
+namespace TubeContracts.Enums
+{
+    public enum BarcodeGradingResultsReportingMethod
+    {
+        LOWEST,
+        MEDIAN,
+        HIGHEST
+    }
+}

@@ -1,0 +1,10 @@
+namespace TubeContracts.Enums
+{
+    public enum CameraIO
+    {
+        InspectionActive,
+        DefectFound,
+        SlowDown,
+        FinalStop
+    }
+}

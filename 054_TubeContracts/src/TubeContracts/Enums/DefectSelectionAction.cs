@@ -1,0 +1,13 @@
+namespace TubeContracts.Enums
+{
+    public enum DefectSelectionAction
+    {
+        None,
+        NoForceNoVizualize,
+        ForceAndVisualize,
+        TargetReached,
+        ShowNextDefect,
+        TeachDefect,
+        UpdateUIOnly,
+    }
+}

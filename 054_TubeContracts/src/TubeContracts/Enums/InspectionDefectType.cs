@@ -1,0 +1,61 @@
+using System;
+
+namespace TubeContracts.Enums
+{
+    /// <summary>
+    /// Represents the main categories of defects or special states of markings that can occur during inspection.
+    /// This enum is a bitfield to allow combinations of different defect categories.
+    /// </summary>
+    [Flags]
+    public enum InspectionDefectType : Int16
+    {
+        /// <summary>
+        /// No defect found during inspection.
+        /// </summary>
+        NoDefect = 0,
+
+        /// <summary>
+        /// The defect results from general surface inspection.
+        /// </summary>
+        InspectionDefect = 1 << 0,
+
+        /// <summary>
+        /// The defect results from the measurement inspector (e.g. out of tolerances).
+        /// </summary>
+        MeasurementDefect = 1 << 1,
+
+        /// <summary>
+        /// The defect results from the delta E inspector (e.g. out of tolerances).
+        /// </summary>
+        DeltaEDefect = 1 << 2,
+
+        /// <summary>
+        /// The defect results from the barcode inspector.
+        /// </summary>
+        BarcodeDefect = 1 << 3,
+
+        /// <summary>
+        /// The defect results from the number recognition.
+        /// </summary>
+        OCRDefect = 1 << 4,
+
+        /// <summary>
+        /// Q-Link defect from a previous version (PDF conform two dimensional barcode detection).
+        /// Please consider <see cref="SignalTypes.QLinkDefect"/> for integer based defect storage.
+        /// </summary>
+        QLink = 1 << 5,
+
+        /// <summary>
+        /// The marking was marked for skipping during the viewing process.
+        /// </summary>
+        SkipViewing = 1 << 6,
+
+        /// <summary>
+        /// Mask for detecting any type of feature-related defect (measurement, barcode, delta E, OCR).
+        /// </summary>
+        FeatureDefectMask = MeasurementDefect
+                            | BarcodeDefect
+                            | DeltaEDefect
+                            | OCRDefect,
+    }
+}

@@ -1,0 +1,15 @@
+namespace TubeContracts.Enums
+{
+    /// <summary>
+    /// Defines the status levels of the interaction window.
+    /// </summary>
+    public enum InteractionWindowStatus
+    {
+        /// <summary>
+        /// Values rise with severity: Info = 0, Warning = 1, Error = 2.
+        /// </summary>
+        Info,
+        Warning,
+        Error
+    }
+}

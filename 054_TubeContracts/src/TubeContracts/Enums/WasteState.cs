@@ -1,0 +1,19 @@
+using System;
+
+namespace TubeContracts.Enums
+{
+    /// <summary>
+    /// Members are single bits, so a state can hold several, for example Waste | Start.
+    /// </summary>
+    [Flags]
+    public enum WasteState
+    {
+        None = 0,
+        Error = 1,
+        Waste = 2,
+        Start = 4,
+        Sample = 8,
+        Stop = 0x10,
+        SampleComing = 0x20,
+    }
+}

@@ -1,0 +1,34 @@
+namespace TubeContracts.IO
+{
+    /// <summary>
+    /// Encapsulates the different available storage types.
+    /// </summary>
+    [System.Flags]
+    public enum StoreIn
+    {
+        /// <summary>
+        /// Not specified.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// The roll directory.
+        /// </summary>
+        Roll = 1,
+
+        /// <summary>
+        /// The order directory.
+        /// </summary>
+        Order = 2,
+
+        /// <summary>
+        /// The job directory.
+        /// </summary>
+        Job = 4,
+
+        /// <summary>
+        /// The application directory.
+        /// </summary>
+        System = 8
+    }
+}

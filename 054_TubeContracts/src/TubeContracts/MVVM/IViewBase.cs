@@ -1,0 +1,10 @@
+namespace TubeContracts.MVVM
+{
+    /// <summary>
+    /// View with a title.
+    /// </summary>
+    public interface IViewBase
+    {
+        string Title { get; }
+    }
+}

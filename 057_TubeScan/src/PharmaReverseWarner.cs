@@ -1,0 +1,45 @@
+using JalbeNix.ServiceRegistry;
+using TubeContracts.Configuration;
+using TubeContracts.Enums.Extensions;
+using TubeContracts.Pharma;
+using static JalbeNix.ServiceRegistry.ServiceExtensions;
+using Infrastructure = TubeContracts.Infrastructure;
+using Pattern = TubeContracts.Pattern;
+
+namespace TubeScan
+{
+    public class PharmaReverseWarner
+    {
+        /// <summary>
+        /// Resolved once at construction; the services below are looked up on each access.
+        /// </summary>
+        private IInspectionService m_InspectionService = Services[Infrastructure.ServiceType.InspectionService] as IInspectionService;
+
+        public PharmaReverseWarner()
+        {
+            PharmaService.StateChanged += OnPharmaStateChanged;
+        }
+
+        private void OnPharmaStateChanged(object sender, Pattern.TypedEventArgs<PharmaState> state)
+        {
+            // Read on every event, so a settings change takes effect without resubscribing.
+            if (IOControlSettings.RewindHandling != RewindHandling.Disabled)
+            {
+                // A labelers-stopped state is dropped while inspection is off; every other state
+                // still reaches the status bar.
+                if (state.Data == PharmaState.Labelers_Stopped && !m_InspectionService.InspectionEnabled)
+                {
+                    return;
+                }
+
+                StatusMessageService.SetText(state.Data.GetDescription(), 3);
+            }
+        }
+
+        private IPharmaService PharmaService => Services[Infrastructure.ServiceType.PharmaService] as IPharmaService;
+
+        private IStatusMessageService StatusMessageService => Services[Infrastructure.ServiceType.StatusMessageService] as IStatusMessageService;
+
+        private IIOControlSettings IOControlSettings => Settings[SettingsType.IOControl] as IIOControlSettings;
+    }
+}

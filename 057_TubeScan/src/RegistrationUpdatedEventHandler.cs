@@ -1,0 +1,4 @@
+namespace TubeScan {
+    public delegate void RegistrationUpdatedEventHandler(object sender,
+        RegistrationUpdatedEventArgs e);
+}

@@ -1,0 +1,5 @@
+namespace TubeScan.Settings.Logging {
+    internal interface ISubscriberChanged {
+        event SubscriberChangedEventHandler SubscriberChanged;
+    }
+}

@@ -1,0 +1,4 @@
+namespace TubeScan.Settings.Logging {
+    internal delegate void SubscriberChangedEventHandler(object sender,
+        SubscriberChangedEventArgs e);
+}

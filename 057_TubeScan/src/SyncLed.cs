@@ -1,0 +1,7 @@
+namespace TubeScan {
+    internal enum SyncLed {
+        Red,
+        Gray,
+        Green
+    }
+}

@@ -1,0 +1,221 @@
+using AuxiliaryInspection.NumberRecognition;
+using CameraLogic.Settings.GD;
+using Controller.Control.Labeling;
+using CoarseInspection;
+using Brilato.Core;
+using Brilato.Workflow.Signaling;
+using JalbeNix.ImageCoreServiceResult;
+using JalbeNix.PdfReport.Settings;
+using JalbeNix.QLink;
+using JalbeNix.RollMap;
+using JalbeNix.RollMap.Defect;
+using JalbeNix.ServiceRegistry;
+using RollMap.Reports;
+using RollMap.Reports.Defect;
+using RollMap.Reports.Image;
+using RollMap.Reports.Workflow;
+using RollMap.Reports.XMLExport;
+using System;
+using System.IO;
+using System.Linq;
+using System.ServiceModel;
+using System.Text;
+using TubeContracts;
+using TubeContracts.Configuration;
+using TubeContracts.Enums.QLink;
+using TubeContracts.Hardware;
+using TubeContracts.Infrastructure;
+using TubeContracts.Inspection.MapRelated;
+using TubeContracts.Inspection.Storage;
+using TubeContracts.Inspection.Storage.Flags.Enums;
+using TubeContracts.Inspection.Storage.Images;
+using TubeContracts.QLink;
+using TubeContracts.QLink.PLC.PLCAddresses;
+using TubeContracts.Workflow;
+using TubeRecorder.DefectFile;
+using TubeShared.Interop;
+using TubeShared.Interop.Callback;
+using TubeShared.Interop.ServerServiceContracts;
+using TubeStorage.Binary;
+using TubeSystem.Inspection.Storage;
+using TubeSystem.Inspection.Storage.Images;
+using TubeSystem.Objects;
+using TubeSystem.Objects.RollMap;
+using TubeSystem.Storage;
+using TubeSystem.Traversing;
+using TubeSystem.Workflow.NetCounters;
+using static JalbeNix.ServiceRegistry.ServiceExtensions;
+
+namespace TubeScan;
+
+public class TubeScanServer
+{
+    #region Fields
+
+    private static readonly BinaryTypeIO s_typeIO = new(RegisterKnownBinaryTubeScanTypes.Instance);
+
+    private static nqDefectFile s_defectFileOnService;
+    private static ServiceHost s_dataServiceHost;
+    private static ServiceHost s_fileServiceHost;
+    private static ServiceHost s_workflowServiceHost;
+    private static ServiceHost s_jobServiceHost;
+    private static ServiceHost s_configServiceHost;
+
+    private static DefectPresentersRegistrar s_DefectPresentersRegistrarInstance;
+
+    #endregion
+
+    #region properties
+
+    public static DefectPresentersRegistrar DefectPresentersRegistrarInstance
+    {
+        get
+        {
+            if (s_DefectPresentersRegistrarInstance == null)
+                return s_DefectPresentersRegistrarInstance = new();
+            return s_DefectPresentersRegistrarInstance;
+        }
+    }
+    #endregion
+
+    #region Connect/Disconnect
+
+    private static Stream ConfigServer_GetStaticSizesEvt()
+    {
+        var result_stream    = new MemoryStream();
+        var result_bw        = new BinaryWriter(result_stream);
+        var maxDefectEntries = RollSettings.MaxDefectStorageEntriesPerRoll;
+        var imagesPerLane    = RollSettings.ImagesPerLane;
+        // The first two ints are fixed values, followed by the roll's maximum defect entries and
+        // the images per lane. The reader must expect exactly this order of four Int32 values.
+        result_bw.Write(1000);
+        result_bw.Write(4);
+        result_bw.Write(maxDefectEntries);
+        result_bw.Write(imagesPerLane);
+        // The stream is returned positioned at its end, and the BinaryWriter is left unflushed and
+        // not disposed.
+        return result_stream;
+    }
+
+    private static Stream JobServer_GetAllJobDataEvt()
+    {
+        var result_stream = new MemoryStream();
+        // leaveOpen is true so that disposing the writer flushes it without closing the stream
+        // that is returned.
+        using (var result_bw = new BinaryWriter(result_stream, Encoding.Default, true))
+        {
+            var operators =  PdfReportSettings.RecentOperators;
+            // With no recent operators the name is written as an empty string.
+            // BinaryWriter.Write(string) throws on null, so every string written here must be
+            // non-null.
+            var lastOperator = operators == null || operators.Count <= 0 ? string.Empty : operators.ElementAtOrDefault(0);
+            var serialNumber = LicenseService.LicenseSystemSN;
+            var ticket = OrderService.CurrentRollTicket;
+
+            // Field order is part of the wire format: state id, serial, lane count, operator, roll
+            // id, directory, unique id, article, job directory, roll number, then the two
+            // counters.
+            result_bw.Write((int)m_QLinkProductionService.CurrentState.Id);
+            result_bw.Write(serialNumber);
+            result_bw.Write(ticket.RepeatConfig.LaneCount);
+            result_bw.Write(lastOperator);
+            result_bw.Write(ticket.RollID);
+            result_bw.Write(ticket.AbsoluteDirectory);
+            result_bw.Write(ticket.RollUniqueID);
+            result_bw.Write(ticket.ArticleID);
+            result_bw.Write(StorageService.CurrentJobDirectory);
+            result_bw.Write(ticket.RollNumber);
+
+            var repeatCounterTotal         = 0;
+            var defectiveRepeatCounterTotal = 0;
+
+            // The net counters of the current position take precedence. The roll counter service
+            // is used only when no net counter exists.
+            var netCounter = OrderService.Current.CurrentPosition.CurrentRollCounter;
+            if (netCounter != null)
+            {
+                repeatCounterTotal = (int)netCounter.TotalRepeatCounter;
+                // Defective repeats are the total minus the net (good) repeats. For example, a
+                // total of 500 with 480 net gives 20 defective. Both values are truncated to int.
+                defectiveRepeatCounterTotal = (int)(repeatCounterTotal - netCounter.NettoRepeatCounter);
+            }
+            else
+            {
+                var rollCounter               = Services[ServiceType.InspectionRollCounter] as IRollCounterReadService;
+                var rollCounterSettingsReader = Settings[SettingsType.RollCounter] as IRollCounterSettings;
+                repeatCounterTotal          = rollCounter.RepeatCount;
+
+                defectiveRepeatCounterTotal = rollCounter.GetDefectiveRepeatCount(
+                    ticket.CountNotInsepctedAsBad,
+                    rollCounterSettingsReader.TubeScanCounterFilter,
+                    repeatCounterTotal
+                );
+            }
+
+            result_bw.Write(repeatCounterTotal);
+            result_bw.Write(defectiveRepeatCounterTotal);
+        }
+
+        // Like the size stream, this one is returned positioned after the last byte written.
+        return result_stream;
+    }
+
+    private static void WorkflowServer_UpdateNetCountersEvt(Stream data)
+    {
+        // Disposing the reader also closes the incoming data stream.
+        using (var br = new BinaryReader(data))
+        {
+            // ReadStart must come before ReadObject so the binary type header is consumed first.
+            // The object is then read into the shared communication instance.
+            s_typeIO.ReadStart(br);
+            s_typeIO.ReadObject(br, WebNetCountersSupport.CommunicationInstance);
+        }
+    }
+
+    private static void DefectsData_ReadAllMachineCounters(out bool                       machineStopped, out ProductionStateID aCurrentProductionState, 
+                                                           out int                        aRepeatCounterTotal, out int          aLabelCounterTotal, 
+                                                           out int                        aGoodLabelCounterTotal, out int       aDefectiveLabelCounterTotal, 
+                                                           out int                        aGoodRepeatCounterTotal, out int      aDefectiveRepeatCounterTotal, 
+                                                           out LaneProcessingState[]      laneStates)
+    {
+        aCurrentProductionState = m_QLinkProductionService.CurrentState.Id;
+        var rollCounter = Services[ServiceType.InspectionRollCounter] as IRollCounterReadService;
+        aRepeatCounterTotal = rollCounter.RepeatCount;
+        aLabelCounterTotal  = rollCounter.ImageCount;
+        var rollCounterSettingsReader = Settings[SettingsType.RollCounter] as IRollCounterSettings;
+        // This path uses CountNotInspectedAsDefect from the settings, while the job data path uses
+        // CountNotInsepctedAsBad from the ticket.
+        var countNotInspectedAsBad    = rollCounterSettingsReader.CountNotInspectedAsDefect;
+        var tubeScanCounterFilter     = rollCounterSettingsReader.TubeScanCounterFilter;
+        aGoodLabelCounterTotal = rollCounter.GetGoodImageCount(countNotInspectedAsBad, tubeScanCounterFilter, aRepeatCounterTotal);
+        aDefectiveLabelCounterTotal = rollCounter.GetDefectiveImageCount(countNotInspectedAsBad, tubeScanCounterFilter, aRepeatCounterTotal);
+        aGoodRepeatCounterTotal = rollCounter.GetGoodRepeatCount(countNotInspectedAsBad, tubeScanCounterFilter, aRepeatCounterTotal);
+        aDefectiveRepeatCounterTotal = rollCounter.GetDefectiveRepeatCount(countNotInspectedAsBad, tubeScanCounterFilter, aRepeatCounterTotal);
+        machineStopped               = tsProductionData.Instance.MachineStopped;
+        laneStates                   = OrderService.CurrentRollTicket.GetLaneStates();
+    }
+
+    #endregion
+
+    #region Helper
+
+    /// <summary>
+    /// These accessors look the entry up in the registry on every access. A missing or differently
+    /// typed entry yields null.
+    /// </summary>
+    private static TubeContracts.Configuration.IRollSettings RollSettings => Settings[SettingsType.RollSettings] as TubeContracts.Configuration.IRollSettings;
+
+    private static Brilato.Licensing.ILicenseService LicenseService => Services[ServiceType.LicenseServiceIdentifier] as Brilato.Licensing.ILicenseService;
+
+    private static JalbeNix.PdfReport.Settings.PdfReportSettings PdfReportSettings => Settings[SettingsType.PdfReport] as JalbeNix.PdfReport.Settings.PdfReportSettings;
+
+    private static TubeRecorder.DefectFileService DefectFileService => Services[ServiceType.TF_DefectFileService] as TubeRecorder.DefectFileService;
+
+    private static IQLinkProductionService m_QLinkProductionService => Services[ServiceType.TF_QLinkProductionService] as IQLinkProductionService;
+
+    private static TubeContracts.IO.IStorageService StorageService => Services[ServiceType.StorageService] as TubeContracts.IO.IStorageService;
+
+    private static OrderService OrderService => Services[ServiceType.OrderService] as OrderService;
+
+    #endregion
+}

@@ -1,0 +1,41 @@
+using TubeInterop;
+
+namespace TubeSystem
+{
+    /////////////////////////////////////////////////////////////////////////////////////////////////////////////////
+    // Indirect custom delegates for thread driven classes
+    //
+    // Parameters:
+    //  aThreadID   
+    //    
+    /////////////////////////////////////////////////////////////////////////////////////////////////////////////////
+    public delegate void nqThreadBody(int aThreadID);
+    /////////////////////////////////////////////////////////////////////////////////////////////////////////////////
+    // Indirect custom delegates for thread driven classes with stop requirements
+    //
+    // Parameters:
+    //  aThreadID   
+    //    
+    /////////////////////////////////////////////////////////////////////////////////////////////////////////////////
+
+    public delegate void nqThreadStop(int aThreadID);
+
+    /////////////////////////////////////////////////////////////////////////////////////////////////////////////////
+    // Indirect custom delegates with result for thread driven classes with stop requirements
+    //
+    // Parameters:
+    //  aThreadID   
+    //  aThreadParams   
+    //    
+    /////////////////////////////////////////////////////////////////////////////////////////////////////////////////
+    public delegate void nqThreadStopWithResult<T>(int aThreadID, T aThreadParams);
+
+    /// <summary>
+    /// Thread body that takes an untyped parameter object.
+    /// </summary>
+    public delegate void nqParametrizedThreadBody(int aThreadID, object aThreadParams);
+    /// <summary>
+    /// Same as above, but it returns a result of type T.
+    /// </summary>
+    public delegate T nqParametrizedThreadBodyWithResult<T>(int aThreadID, object aThreadParams);
+}
