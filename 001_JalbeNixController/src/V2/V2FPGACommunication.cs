@@ -5,14 +5,6 @@ using NLog;
 
 namespace JalbeNix.Controller.V2
 {
-	enum IlluminationDevice
-	{
-		FrontLight = 0,
-		UVLight = 1,
-		BackLight1 = 2,
-		BackLight2 = 3
-	};
-
 	/// <summary>
 	/// Sends two-byte frames. Normally the first byte is the stripe height and the second the IO
 	/// flag byte. Duration frames put the device in the first byte.
