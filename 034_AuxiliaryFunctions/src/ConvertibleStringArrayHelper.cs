@@ -87,7 +87,7 @@ namespace AuxiliaryFunctions
         }
         catch
         {
-          long val = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+          long val = System.Convert.ToInt64(value, CultureInfo.InvariantCulture);
           return (T)Enum.ToObject(type, val);
         }
       }
@@ -95,37 +95,37 @@ namespace AuxiliaryFunctions
       switch (Type.GetTypeCode(type))
       {
       case TypeCode.Boolean:
-        return (T)(object)Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToBoolean(value, CultureInfo.InvariantCulture);
       case TypeCode.Byte:
-        return (T)(object)Convert.ToByte(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToByte(value, CultureInfo.InvariantCulture);
       case TypeCode.Char:
-        return (T)(object)Convert.ToChar(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToChar(value, CultureInfo.InvariantCulture);
       case TypeCode.DateTime:
         // Must match the format ToString writes; a date written any other way throws
         // FormatException.
         return (T)(object)DateTime.ParseExact(value, DATE_FORMAT, CultureInfo.InvariantCulture);
       case TypeCode.Decimal:
-        return (T)(object)Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
       case TypeCode.Double:
-        return (T)(object)Convert.ToDouble(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
       case TypeCode.Int16:
-        return (T)(object)Convert.ToInt16(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToInt16(value, CultureInfo.InvariantCulture);
       case TypeCode.Int32:
-        return (T)(object)Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
       case TypeCode.Int64:
-        return (T)(object)Convert.ToInt64(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToInt64(value, CultureInfo.InvariantCulture);
       case TypeCode.SByte:
-        return (T)(object)Convert.ToSByte(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToSByte(value, CultureInfo.InvariantCulture);
       case TypeCode.Single:
-        return (T)(object)Convert.ToSingle(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToSingle(value, CultureInfo.InvariantCulture);
       case TypeCode.String:
         return (T)(object)value;
       case TypeCode.UInt16:
-        return (T)(object)Convert.ToUInt16(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToUInt16(value, CultureInfo.InvariantCulture);
       case TypeCode.UInt32:
-        return (T)(object)Convert.ToUInt32(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToUInt32(value, CultureInfo.InvariantCulture);
       case TypeCode.UInt64:
-        return (T)(object)Convert.ToUInt64(value, CultureInfo.InvariantCulture);
+        return (T)(object)System.Convert.ToUInt64(value, CultureInfo.InvariantCulture);
       default:
         return default;
       }

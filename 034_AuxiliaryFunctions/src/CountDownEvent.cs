@@ -39,7 +39,7 @@ namespace AuxiliaryFunctions
         {
           break;
         }
-        Thread.Sleep(0);
+        System.Threading.Thread.Sleep(0);
       }
       // Only the caller that takes the count from 1 to 0 sets the event, so it is set exactly
       // once.

@@ -19,7 +19,7 @@ namespace AuxiliaryFunctions
     private static Logger log = LogManager.GetCurrentClassLogger();
 
     private T m_Window;
-    private Thread m_Thread;
+    private System.Threading.Thread m_Thread;
     /// <summary>
     /// One auto-reset event serves three handshakes in turn: dispatcher ready, window shown, window
     /// visible. Each Set is matched by exactly one WaitOne, so their order must stay.
@@ -54,7 +54,7 @@ namespace AuxiliaryFunctions
     {
       /* Erstellung eines Threads im Single Threaded Apartment mit einer WPF Application. */
 
-      m_Thread = new Thread(() =>
+      m_Thread = new System.Threading.Thread(() =>
       {
         m_WindowDispatcher = Dispatcher.CurrentDispatcher;
         if (CommandLineParser.Arguments.Instance["LogUIInvokes"].IsSet)
@@ -121,7 +121,7 @@ namespace AuxiliaryFunctions
       }
       else
       {
-        Thread.Sleep(10);
+        System.Threading.Thread.Sleep(10);
         m_WindowDispatcher.InvokeAsync(() => CheckVisibility());
       }
     }

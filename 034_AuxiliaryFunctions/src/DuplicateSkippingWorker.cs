@@ -19,7 +19,7 @@ namespace AuxiliaryFunctions
     /// <value>Poll intervall in ms.</value>
     public int PollIntervallMS { get; set; }
 
-    private Thread m_Thread;
+    private System.Threading.Thread m_Thread;
     private string m_Name;
     private BlockingCollection<IDuplicateSkippableQueueItem> m_Queue = new BlockingCollection<IDuplicateSkippableQueueItem>();
     private CancellationTokenSource m_CancelToken = new CancellationTokenSource();
@@ -49,7 +49,7 @@ namespace AuxiliaryFunctions
       {
         // Creates a new token source so a worker can be started again after Stop.
         m_CancelToken = new CancellationTokenSource();
-        m_Thread = new Thread(() => { Work(m_CancelToken.Token); });
+        m_Thread = new System.Threading.Thread(() => { Work(m_CancelToken.Token); });
         m_Thread.Priority = ThreadPriority.Normal;
         m_Thread.Name = m_Name;
         m_Thread.IsBackground = true;

@@ -123,18 +123,18 @@ namespace AuxiliaryFunctions
         }
         catch
         {
-          var val = Convert.ToInt64(value, CultureInfo.InvariantCulture);
+          var val = System.Convert.ToInt64(value, CultureInfo.InvariantCulture);
           return Enum.ToObject(objType, val);
         }
       }
       switch (Type.GetTypeCode(objType))
       {
       case TypeCode.Boolean:
-        return Convert.ToBoolean(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToBoolean(value, CultureInfo.InvariantCulture);
       case TypeCode.Byte:
-        return Convert.ToByte(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToByte(value, CultureInfo.InvariantCulture);
       case TypeCode.Char:
-        return Convert.ToChar(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToChar(value, CultureInfo.InvariantCulture);
       case TypeCode.DBNull:
         return DBNull.Value;
       case TypeCode.DateTime:
@@ -149,25 +149,25 @@ namespace AuxiliaryFunctions
           return DateTime.ParseExact(value.ToString(), "yyyy-MM-dd HH:mm:ss", null);
         }
       case TypeCode.Decimal:
-        return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
       case TypeCode.Double:
-        return Convert.ToDouble(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToDouble(value, CultureInfo.InvariantCulture);
       case TypeCode.Int16:
-        return Convert.ToInt16(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToInt16(value, CultureInfo.InvariantCulture);
       case TypeCode.Int32:
-        return Convert.ToInt32(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToInt32(value, CultureInfo.InvariantCulture);
       case TypeCode.Int64:
-        return Convert.ToInt64(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToInt64(value, CultureInfo.InvariantCulture);
       case TypeCode.SByte:
-        return Convert.ToSByte(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToSByte(value, CultureInfo.InvariantCulture);
       case TypeCode.Single:
-        return Convert.ToSingle(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToSingle(value, CultureInfo.InvariantCulture);
       case TypeCode.UInt16:
-        return Convert.ToUInt16(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToUInt16(value, CultureInfo.InvariantCulture);
       case TypeCode.UInt32:
-        return Convert.ToUInt32(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToUInt32(value, CultureInfo.InvariantCulture);
       case TypeCode.UInt64:
-        return Convert.ToUInt64(value, CultureInfo.InvariantCulture);
+        return System.Convert.ToUInt64(value, CultureInfo.InvariantCulture);
       default:
         // Other types pass through unchanged, so SetValue throws if the runtime type does not fit.
         return value;

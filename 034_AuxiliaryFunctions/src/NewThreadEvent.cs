@@ -1,3 +1,5 @@
+using AuxiliaryFunctions.Thread;
+
 namespace AuxiliaryFunctions
 {
     /// <summary>

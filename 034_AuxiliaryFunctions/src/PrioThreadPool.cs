@@ -18,7 +18,7 @@ namespace AuxiliaryFunctions
         private readonly int m_MaxThreadCount = 0;
         private string m_Name;
         private BlockingCollection<Action> m_Queue = new BlockingCollection<Action>();
-        private List<Thread> m_Threads = new List<Thread>();
+        private List<System.Threading.Thread> m_Threads = new List<System.Threading.Thread>();
         private CancellationTokenSource m_Cancellation = new CancellationTokenSource();
         private readonly bool m_ForceOwnThreads;
         /// <summary>
@@ -45,7 +45,7 @@ namespace AuxiliaryFunctions
         private void CreateThread()
         {
             bool success = false;
-            Thread thread;
+            System.Threading.Thread thread;
             try
             {
                 // Non-blocking attempt: if another thread holds the lock, no thread is created
@@ -53,7 +53,7 @@ namespace AuxiliaryFunctions
                 Monitor.TryEnter(m_Threads, 0, ref success);
                 if (!success || m_Threads.Count >= m_MaxThreadCount)
                     return;
-                thread = new Thread(Dequeue)
+                thread = new System.Threading.Thread(Dequeue)
                 {
                     Priority = m_Prio,
                     IsBackground = true,
@@ -143,20 +143,20 @@ namespace AuxiliaryFunctions
             finally
             {
                 lock (m_Threads)
-                    m_Threads.Remove(Thread.CurrentThread);
+                    m_Threads.Remove(System.Threading.Thread.CurrentThread);
             }
         }
 
         public void Dispose()
         {
-            List<Thread> threads;
+            List<System.Threading.Thread> threads;
             lock (m_Threads)
             {
                 // Cancelling under the lock keeps CreateThread from adding threads after the
                 // snapshot; Join then waits for running actions to finish, while queued ones are
                 // dropped.
                 m_Cancellation.Cancel();
-                threads = new List<Thread>(m_Threads);
+                threads = new List<System.Threading.Thread>(m_Threads);
             }
 
             foreach (var thread in threads)

@@ -424,15 +424,15 @@ namespace AuxiliaryFunctions.CommandLineParser
             {
                 // Options without a description are left out of the help.
                 var help = TubeScanArguments.GetDescription(argument.Name);
-                if (!string.IsNullOrWhiteSpace(help.description))
+                if (!string.IsNullOrWhiteSpace(help.Description))
                 {
                     if (argument.Values.Length == 0)
                     {
-                        Console.WriteLine($"/{help.name}: {help.description}");
+                        Console.WriteLine($"/{help.Name}: {help.Description}");
                     }
                     else
                     {
-                        Console.WriteLine($"/{help.name} (subarguments: {argument.Values.Length}): {help.description}");
+                        Console.WriteLine($"/{help.Name} (subarguments: {argument.Values.Length}): {help.Description}");
                     }
                 }
             }

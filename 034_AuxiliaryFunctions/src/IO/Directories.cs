@@ -52,8 +52,8 @@ namespace AuxiliaryFunctions.IO
         {
             // we need to pre-evaluate the directory path to set it
             // before any log messages are created.
-            var preParseArgs = new Arguments(caseSensitive: false);
-            preParseArgs.AddArgument("path", count: 1);
+            var preParseArgs = new Arguments(log: false);
+            preParseArgs.AddArgument("path", subArgumentCount: 1);
             preParseArgs.EvaluateArguments(args);
 
             if (preParseArgs["path"].IsSet)

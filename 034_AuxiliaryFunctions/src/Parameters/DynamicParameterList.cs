@@ -47,15 +47,15 @@ namespace AuxiliaryFunctions.Parameters
 
         public static List<int> AsListOfIntegers(string stringValue)
         {
-            // Convert.ChangeType rounds to nearest with halves to even (2.5 becomes 2, 3.5 becomes
+            // System.Convert.ChangeType rounds to nearest with halves to even (2.5 becomes 2, 3.5 becomes
             // 4), unlike the truncating cast in DynamicIntegers.
-            return AsListOfDoubles(stringValue).Select(x => (int) Convert.ChangeType(x, typeof(int))).ToList();
+            return AsListOfDoubles(stringValue).Select(x => (int) System.Convert.ChangeType(x, typeof(int))).ToList();
         }
 
         public static string FromListOfIntegers(List<int> list)
         {
             return FromListOfDoubles(
-                list.Select(x => (double) Convert.ChangeType(x, typeof(double))).ToList());
+                list.Select(x => (double) System.Convert.ChangeType(x, typeof(double))).ToList());
         }
     }
 }
