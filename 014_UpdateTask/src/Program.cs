@@ -120,8 +120,9 @@ namespace UpdateTask {
       if(File.Exists(info.FileName)) {
         Console.WriteLine($@"Starting {info.FileName}...");
         Process process = Process.Start(info);
-        // Waits until the started process's main window answers messages.
-        while(!process.Responding) {
+        // Waits until the started process's main window answers messages (Mono has no window
+        // messages to ask: its Responding stays false, so the wait is Windows only).
+        while(Environment.OSVersion.Platform == PlatformID.Win32NT && !process.Responding) {
           Thread.Sleep(300);
         }
         Console.WriteLine($@"{info.FileName} running.");

@@ -501,7 +501,7 @@ namespace TubeStorage.Binary
         /// marker. The type id is resolved by a linear search over the type definition's id values.
         /// An unregistered id yields a null type.
         /// </summary>
-        public object BinaryRead(BinaryReader reader)
+        public dynamic BinaryRead(BinaryReader reader)
         {
             short typeID = reader.ReadInt16();
             if (typeID == NullInstance)

@@ -11,8 +11,20 @@ namespace PerformanceMonitoring
     {
         protected PerformanceCounter m_counter;
 
-        [DllImport("Kernel32.dll")]
-        protected static extern void QueryPerformanceCounter(ref long ticks);
+        [DllImport("Kernel32.dll", EntryPoint = "QueryPerformanceCounter")]
+        private static extern void QueryPerformanceCounterNative(ref long ticks);
+
+        /// <summary>
+        /// Kernel32 is only there on Windows; elsewhere Stopwatch gives the same high-resolution ticks.
+        /// </summary>
+        protected static void QueryPerformanceCounter(ref long ticks)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                ticks = Stopwatch.GetTimestamp();
+            else
+                QueryPerformanceCounterNative(ref ticks);
+        }
+
         public Measure(string name)
         {
             // Throws unless the counter is already installed in MeasureCreation.Category.

@@ -17,7 +17,7 @@ namespace PerformanceMonitoring
         /// </summary>
         public static string Category { get; internal set; } = Assembly.GetEntryAssembly().GetName().Name;
 
-        private PerformanceMonitoringSettings m_settings => ServiceExtensions.Settings[SettingsType.Performance] as PerformanceMonitoringSettings;
+        private PerformanceMonitoringSettings m_settings => ServiceExtensions.Settings[SettingsType.PerformanceMonitoring] as PerformanceMonitoringSettings;
         private CounterCreationDataCollection m_counters = new CounterCreationDataCollection();
         /// <summary>
         /// Create fails if the category already exists, so call Uninstall first, as Recreate does.

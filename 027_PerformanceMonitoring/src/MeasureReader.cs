@@ -299,7 +299,7 @@ namespace PerformanceMonitoring
             this.PropertyChanged(this, new System.ComponentModel.PropertyChangedEventArgs(propertyName));
         }
 
-        private PerformanceMonitoringSettings Settings => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Performance] as PerformanceMonitoringSettings;
+        private PerformanceMonitoringSettings Settings => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.PerformanceMonitoring] as PerformanceMonitoringSettings;
     }
 
 

@@ -6,7 +6,7 @@ using AuxiliaryFunctions;
 
 namespace PerformanceMonitoring
 {
-    public class NullPerformanceMonitoringService : IPerformanceMonitoringService
+    public class NullPerformanceMonitoringService : IPerformanceMonitoringService, IService
     {
         public event EventHandler<EventArgs> ReadersUpdated = delegate { };
 

@@ -167,10 +167,13 @@ namespace PerformanceMonitoring
         {
             if (Initialized)
                 return;
-            m_settings = ServiceExtensions.Settings?[SettingsType.Performance] as PerformanceMonitoringSettings;
+            m_settings = ServiceExtensions.Settings?[SettingsType.PerformanceMonitoring] as PerformanceMonitoringSettings;
             if (Initialized)
             {
-                MeasureReader.ReadersUpdated += UpdateReaders;
+                // The readers (MeasureReader) are WPF, which only Windows has; measuring goes on
+                // without them.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                    SubscribeReaders();
                 if (m_settings.Recreate && m_settings.MeasureInfos.Length > 0 && !AuxiliaryFunctions.CommandLineParser.Arguments.Instance["SuppressPerformanceCounters"].IsSet)
                 {
                     if (new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator))
@@ -202,6 +205,14 @@ namespace PerformanceMonitoring
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Kept apart so Initialize can be JIT-compiled where MeasureReader's WPF types can't be loaded.
+        /// </summary>
+        private void SubscribeReaders()
+        {
+            MeasureReader.ReadersUpdated += UpdateReaders;
         }
 
         private void UpdateReaders()

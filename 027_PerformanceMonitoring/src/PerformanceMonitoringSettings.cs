@@ -11,9 +11,9 @@ using ServiceExtensions = JalbeNix.ServiceRegistry.ServiceExtensions;
 namespace PerformanceMonitoring
 {
   /// <summary>
-  /// Stored per user, so each user keeps their own counter list and visible order.
+  /// Stored with the system settings (SystemStorage, where GetCounter and the service save it).
   /// </summary>
-  [StoreIn(StoreIn.User)]
+  [StoreIn(StoreIn.System)]
   public class PerformanceMonitoringSettings : NotifyPropertyChanged, ISettings
   {
     public MeasureInfo[] MeasureInfos

@@ -12,7 +12,7 @@ namespace ImagingCore
         /// The frame pointer goes to the base constructor as void*. noFrameHistory is passed on
         /// unchanged.
         /// </summary>
-        public DeltaEAvx2(IntPtr liveImagePointer, Size imageSize, Rectangle roi, long topLine, long rowMask, int noFrameHistory)
+        public DeltaEAvx2(IntPtr liveImagePointer, Size imageSize, Rectangle roi, long topLine = 0, long rowMask = -1, int noFrameHistory = 1)
             : base ((void*)liveImagePointer, imageSize, roi, topLine, rowMask, noFrameHistory)
         {
         }

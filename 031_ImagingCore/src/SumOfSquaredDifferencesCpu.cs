@@ -2,12 +2,18 @@ using ImagingCore.Contracts;
 namespace ImagingCore
 {
     /// <summary>
-    /// Adds no members of its own; all state and cleanup come from RegistrationBase.
+    /// Only switches the measure to squared differences; all state and cleanup come from
+    /// RegistrationBase.
     /// </summary>
     public class SumOfSquaredDifferencesCpu : RegistrationBase, IRegistration
     {
         public SumOfSquaredDifferencesCpu()
         {
+        }
+
+        protected override bool SquaredDifferences
+        {
+            get { return true; }
         }
     }
 }

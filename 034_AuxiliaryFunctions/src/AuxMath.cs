@@ -10,7 +10,7 @@ namespace AuxiliaryFunctions
         /// LimitValue(15, 1, 10) gives 10 and LimitValue(5, 1, 10) gives 5. The minValue check
         /// comes first, so it wins when minValue is greater than maxValue.
         /// </summary>
-        public static T LimitValue<T>(T comparableValue, T minValue, T maxValue) where T : IComparable
+        public static T LimitValue<T>(this T comparableValue, T minValue, T maxValue) where T : IComparable
         {
             T ret;
             if (comparableValue.CompareTo(minValue) < 0)

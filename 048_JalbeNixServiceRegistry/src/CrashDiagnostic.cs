@@ -56,13 +56,13 @@ namespace JalbeNix.ServiceRegistry
         private static bool s_UserInteraction = true;
         private static bool s_Initialized = false;
 
-        private static ISerialNumberService SerialNumberService => ServiceExtensions.Services[ServiceType.SerialNumberService] as ISerialNumberService;
-        private static ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService;
-        private static IHardwareSettings HardwareSettings => ServiceExtensions.Settings[SettingsType.HardwareSettings] as IHardwareSettings;
-        private static IDeviceLoader DeviceLoaderService => ServiceExtensions.Services[ServiceType.DeviceLoaderService] as IDeviceLoader;
-        private static IStatusMessageService MessageService => ServiceExtensions.Services[ServiceType.MessageService] as IStatusMessageService;
-        private static IUISettings UISettings => ServiceExtensions.Settings[SettingsType.UISettings] as IUISettings;
-        private static IStorageService StorageService => ServiceExtensions.Services[ServiceType.StorageService] as IStorageService;
+        private static ISerialNumberService SerialNumberService => ServiceExtensions.Services[ServiceType.SerialNumber] as ISerialNumberService;
+        private static ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.License] as ILicenseService;
+        private static IHardwareSettings HardwareSettings => ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
+        private static IDeviceLoader DeviceLoaderService => ServiceExtensions.Services[ServiceType.DeviceLoader] as IDeviceLoader;
+        private static IStatusMessageService MessageService => ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
+        private static IUISettings UISettings => ServiceExtensions.Settings[SettingsType.UI] as IUISettings;
+        private static IStorageService StorageService => ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
 
         private static NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
 
@@ -279,7 +279,7 @@ namespace JalbeNix.ServiceRegistry
                     isCaught = true;
 
                     //User Notification
-                    if (ServiceExtensions.Services[ServiceType.MessageService] is IStatusMessageService messageService)
+                    if (ServiceExtensions.Services[ServiceType.StatusMessage] is IStatusMessageService messageService)
                         messageService.PopupMessage("Unknown Exception. Please report to service: " + e.Exception?.ToString(), null, null, null, MessageButtons.Ok, InteractionWindowStatus.Warning);
                     break;
                 }
@@ -459,7 +459,7 @@ namespace JalbeNix.ServiceRegistry
             {
                 bytes[i] += 1;
             }
-            return new System.Net.NetworkCredential(email, System.Text.Encoding.UTF8.GetString(bytes.Reverse().ToArray()));
+            return new System.Net.NetworkCredential(email, System.Text.Encoding.UTF8.GetString(Enumerable.Reverse(bytes).ToArray()));
         }
 
         /// <summary>

@@ -2,7 +2,7 @@ namespace JalbeNix.ServiceRegistry
 {
   using System.Drawing;
   using TubeContracts.Infrastructure;
-  using TubeContracts.ServiceRegistry;
+  using JalbeNix.ServiceRegistry.ServiceContracts;
 
   /// <summary>
   /// UI side of calibration, which checks a captured calibration image.

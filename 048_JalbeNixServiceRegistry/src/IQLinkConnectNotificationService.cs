@@ -1,6 +1,7 @@
 namespace JalbeNix.ServiceRegistry
 {
   using System;
+  using JalbeNix.ServiceRegistry.ServiceContracts;
 
   /// <summary>
   /// Raises outgoing notifications and forwards requests coming from the connect interface.

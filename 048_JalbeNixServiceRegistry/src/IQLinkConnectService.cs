@@ -4,7 +4,7 @@ namespace JalbeNix.ServiceRegistry
 {
   using TubeContracts.Configuration;
   using TubeContracts.Infrastructure;
-  using TubeContracts.ServiceRegistry;
+  using JalbeNix.ServiceRegistry.ServiceContracts;
 
   /// <summary>
   /// Request and response API that drives orders, rolls, lanes and system state from outside.

@@ -1,14 +1,12 @@
 using System;
 using System.ComponentModel;
 using TubeContracts.Infrastructure;
-using TubeContracts.IO.QLinkRewinder;
-using TubeContracts.Ringbuffer;
 
 namespace JalbeNix.ServiceRegistry
 {
   using TubeContracts.Inspection;
   using TubeContracts.Pharma;
-  using TubeContracts.ServiceRegistry;
+  using JalbeNix.ServiceRegistry.ServiceContracts;
 
   /// <summary>
   /// Rewinder link that signals whether it is synchronized with inspection.

@@ -2,15 +2,14 @@ using System.Collections.Generic;
 using System.Drawing;
 using TubeContracts.Enums;
 using TubeContracts.Imaging;
-using TubeContracts.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using TubeContracts.Infrastructure;
-using TubeContracts.ReferenceImage;
 
 namespace JalbeNix.ServiceRegistry
 {
   using System;
   using TubeContracts.Infrastructure;
-  using TubeContracts.ServiceRegistry;
+  using JalbeNix.ServiceRegistry.ServiceContracts;
   using TubeContracts.Imaging;
   using TubeContracts.Enums;
 

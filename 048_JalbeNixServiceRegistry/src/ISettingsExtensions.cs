@@ -142,12 +142,12 @@ namespace JalbeNix.ServiceRegistry
             if (att == null || property.GetCustomAttribute<System.Xml.Serialization.XmlIgnoreAttribute>() != null && property.GetCustomAttribute<TubeContracts.Infrastructure.ForceLoggingAttribute>() == null)
                 return StoreIn.None;
 
-            if (att.StoreIn == StoreIn.UserShared)
+            if (att.StoreIn == StoreIn.System)
             {
-                // Within a UserShared class, StoreAsUser moves a single property into the per-user
+                // Within a System class, StoreAsUser moves a single property into the job
                 // store.
-                if (property.GetCustomAttribute<JalbeNix.Serialization.Xml.StoreAsUserAttribute>() != null) return StoreIn.User;
-                else return StoreIn.UserShared;
+                if (property.GetCustomAttribute<JalbeNix.Serialization.Xml.StoreAsUserAttribute>() != null) return StoreIn.Job;
+                else return StoreIn.System;
             }
             return att.StoreIn;
         }
@@ -189,17 +189,17 @@ namespace JalbeNix.ServiceRegistry
             switch (type)
             {
                 case StoreIn.Program:
-                case StoreIn.Undef:
-                case StoreIn.User:
+                case StoreIn.None:
+                case StoreIn.Job:
                     if (type == store)
                         return o.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty).Where(prop => prop.Name != "Item");
                     break;
-                case StoreIn.UserShared:
-                    // A UserShared class is split: StoreAsUser properties go to User, all the rest
-                    // to UserShared.
-                    if (store == StoreIn.User)
+                case StoreIn.System:
+                    // A System class is split: StoreAsUser properties go to Job, all the rest
+                    // to System.
+                    if (store == StoreIn.Job)
                         return o.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty).Where(prop => prop.GetCustomAttribute<JalbeNix.Serialization.Xml.StoreAsUserAttribute>() != null && prop.Name != "Item");
-                    if (store == StoreIn.UserShared)
+                    if (store == StoreIn.System)
                         return o.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.SetProperty).Where(prop => prop.GetCustomAttribute<JalbeNix.Serialization.Xml.StoreAsUserAttribute>() == null && prop.Name != "Item");
                     break;
             }
@@ -310,9 +310,9 @@ namespace JalbeNix.ServiceRegistry
     public class StoreInAttribute : Attribute
     {
         /// <summary>
-        /// Without an argument the class defaults to UserShared.
+        /// Without an argument the class defaults to System.
         /// </summary>
-        public StoreInAttribute(StoreIn storeIn = StoreIn.UserShared)
+        public StoreInAttribute(StoreIn storeIn = StoreIn.System)
         {
             this.StoreIn = storeIn;
         }

@@ -45,7 +45,7 @@ namespace JalbeNix.ServiceRegistry
 
         public CameraStripeInfo LastMachineStop => new CameraStripeInfo();
 
-        public ServiceType ServiceType => ServiceType.CameraInfoService;
+        public ServiceType ServiceType => ServiceType.CameraInfo;
 
         public bool MachineRunning => true;
 

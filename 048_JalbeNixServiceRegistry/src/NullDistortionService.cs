@@ -16,7 +16,7 @@ namespace JalbeNix.ServiceRegistry
         }
         public bool Initialized => true;
 
-        public ServiceType ServiceType => ServiceType.DistortionService;
+        public ServiceType ServiceType => ServiceType.Distortion;
 
         public void Initialize()
         {

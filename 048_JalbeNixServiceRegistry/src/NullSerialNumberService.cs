@@ -32,7 +32,7 @@ namespace JalbeNix.ServiceRegistry {
 		string[] ISerialNumberService.CameraSerialNumbers => new string[0];
 
 		public bool Initialized => true;
-		public ServiceType ServiceType => ServiceType.SerialNumbersService;
+		public ServiceType ServiceType => ServiceType.SerialNumber;
 		public string TeamViewerID => String.Empty;
 	}
 }

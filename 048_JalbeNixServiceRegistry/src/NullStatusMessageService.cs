@@ -4,7 +4,7 @@ using TubeContracts.Infrastructure;
 
 namespace JalbeNix.ServiceRegistry {
 	public class NullStatusMessageService : IStatusMessageService {
-		public ServiceType ServiceType => ServiceType.StatusMessageService;
+		public ServiceType ServiceType => ServiceType.StatusMessage;
 
 		public string Text => String.Empty;
 
@@ -18,7 +18,7 @@ namespace JalbeNix.ServiceRegistry {
 		/// Returns MessageHandle.None, so none of the callbacks is ever invoked; callers that wait
 		/// for onConfirm or onCancel will not be resumed.
 		/// </summary>
-		public MessageHandle PopupMessage(string text, Action onConfirm = null, Action onCancel = null, Func<bool> CanConfirm = null, MessageButtons buttons = MessageButtons.Auto, InteractionWindowStatus status = InteractionWindowStatus.Normal, MessageDisabled messageDisabled = null, bool ownDispatcher = false) => MessageHandle.None;
+		public MessageHandle PopupMessage(string text, Action onConfirm = null, Action onCancel = null, Func<bool> CanConfirm = null, MessageButtons buttons = MessageButtons.Auto, InteractionWindowStatus status = InteractionWindowStatus.Info, MessageDisabled messageDisabled = null, bool ownDispatcher = false) => MessageHandle.None;
 
 		/// <summary>
 		/// Reports success although nothing is changed, so callers do not take an error path.

@@ -12,14 +12,14 @@ namespace JalbeNix.ServiceRegistry {
 
 		public bool Initialized => true;
 
-		public ServiceType ServiceType => ServiceType.StorageService;
+		public ServiceType ServiceType => ServiceType.Storage;
 
 		/// <summary>
-		/// Always Clean, so code that waits for serialization to finish never blocks.
+		/// Always No, so code that waits for serialization to finish never blocks.
 		/// </summary>
-		public SerializationState IsDeserializing => SerializationState.Clean;
+		public SerializationState IsDeserializing => SerializationState.No;
 
-		public SerializationState IsSerializing => SerializationState.Clean;
+		public SerializationState IsSerializing => SerializationState.No;
 
 		public IStorage JobStorage => new NullStorage();
 

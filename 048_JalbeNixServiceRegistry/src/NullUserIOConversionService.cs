@@ -13,7 +13,7 @@ namespace JalbeNix.ServiceRegistry {
 
 		public bool Initialized => true;
 
-		public ServiceType ServiceType => ServiceType.UserIOConversionService;
+		public ServiceType ServiceType => ServiceType.UserIOConversion;
 
 		public void Initialize() { /* nop */ }
 

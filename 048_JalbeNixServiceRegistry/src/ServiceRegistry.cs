@@ -7,7 +7,6 @@ using System.Drawing;
 using System.Linq;
 using TubeContracts;
 using TubeContracts.Configuration;
-using TubeContracts.Customization;
 using TubeContracts.Enums;
 using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
@@ -19,14 +18,14 @@ namespace JalbeNix.ServiceRegistry {
 	/// type.
 	/// </summary>
 	public static class ServiceAccess {
-		public static IStorageService StorageService => ServiceRegistry.Instance[ServiceType.StorageService] as IStorageService;
-		public static ILicenseService LicenseService => ServiceRegistry.Instance[ServiceType.LicenseService] as ILicenseService;
-		public static InspectionTaskService DeltaEService => ServiceRegistry.Instance[ServiceType.DeltaEService] as InspectionTaskService;
-		public static InspectionTaskService BarcodeService => ServiceRegistry.Instance[ServiceType.BarcodeService] as InspectionTaskService;
-		public static InspectionTaskService NumberRecognitionService => ServiceRegistry.Instance[ServiceType.NumberRecognitionService] as InspectionTaskService;
-		public static ISettingsService SettingsService => ServiceRegistry.Instance[ServiceType.SettingsService] as ISettingsService;
-		public static ILibraryService LibraryService => ServiceRegistry.Instance[ServiceType.LibraryService] as ILibraryService;
-		public static IReferenceValidationService ReferenceValidationService => ServiceRegistry.Instance[ServiceType.ReferenceValidationService] as IReferenceValidationService;
+		public static IStorageService StorageService => ServiceRegistry.Instance[ServiceType.Storage] as IStorageService;
+		public static ILicenseService LicenseService => ServiceRegistry.Instance[ServiceType.License] as ILicenseService;
+		public static InspectionTaskService DeltaEService => ServiceRegistry.Instance[ServiceType.DeltaE] as InspectionTaskService;
+		public static InspectionTaskService BarcodeService => ServiceRegistry.Instance[ServiceType.Barcode] as InspectionTaskService;
+		public static InspectionTaskService NumberRecognitionService => ServiceRegistry.Instance[ServiceType.NumberRecognition] as InspectionTaskService;
+		public static ISettingsService SettingsService => ServiceRegistry.Instance[ServiceType.Settings] as ISettingsService;
+		public static ILibraryService LibraryService => ServiceRegistry.Instance[ServiceType.Library] as ILibraryService;
+		public static IReferenceValidationService ReferenceValidationService => ServiceRegistry.Instance[ServiceType.ReferenceValidation] as IReferenceValidationService;
 	}
 
 	/// <summary>
@@ -91,7 +90,7 @@ namespace JalbeNix.ServiceRegistry {
 		/// Looked up at construction and again in Initialize, since the roll counter may be
 		/// registered only after this service.
 		/// </summary>
-		protected IRollCounterWriteService m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounterService] as IRollCounterWriteService;
+		protected IRollCounterWriteService m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterWriteService;
 
 		public abstract ServiceType ServiceType { get; }
 
@@ -148,14 +147,14 @@ namespace JalbeNix.ServiceRegistry {
 			IReferenceValidationService refValService = ServiceAccess.ReferenceValidationService;
 
 			// get LicenseService
-			m_licenseService = ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService;
-			m_inspectionService = ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService;
-			m_laneService = ServiceExtensions.Services[ServiceType.LaneService] as ILaneService;
-			m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounterService] as IRollCounterWriteService;
-			m_distortionService = ServiceExtensions.Services[ServiceType.DistortionService] as IDistortionService;
-			m_globalSettings = ServiceExtensions.Settings[SettingsType.GlobalInspectionFeatureSettings] as IGlobalInspectionFeatureSettings;
-			m_LaneService = ServiceExtensions.Services[ServiceType.SnapshotLaneService] as JalbeNix.ServiceRegistry.ServiceContracts.ISnapshotLaneService;
-			m_WebViewingSettings = ServiceExtensions.Settings[SettingsType.WebViewingSettings] as IWebViewingSettings;
+			m_licenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
+			m_inspectionService = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
+			m_laneService = ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
+			m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterWriteService;
+			m_distortionService = ServiceExtensions.Services[ServiceType.Distortion] as IDistortionService;
+			m_globalSettings = ServiceExtensions.Settings[SettingsType.GlobalInspectionFeature] as IGlobalInspectionFeatureSettings;
+			m_LaneService = ServiceExtensions.Services[ServiceType.SnapshotLane] as JalbeNix.ServiceRegistry.ServiceContracts.ISnapshotLaneService;
+			m_WebViewingSettings = ServiceExtensions.Settings[SettingsType.WebViewing] as IWebViewingSettings;
 
 			// If any dependency is missing, it returns without subscribing and Initialized stays
 			// false, so a later call retries the whole lookup.
@@ -176,7 +175,7 @@ namespace JalbeNix.ServiceRegistry {
 			window.Top = location.Y;
 			window.Width = windowSize.Width;
 			window.Height = windowSize.Height;
-			var ui_settings = ServiceExtensions.Settings[SettingsType.UserInterfaceSettings] as IUISettings;
+			var ui_settings = ServiceExtensions.Settings[SettingsType.UI] as IUISettings;
 			// When the main window can move, the editor gets a normal bordered window so it can be
 			// moved as well.
 			if(ui_settings.MovableMainWindow) {

@@ -90,7 +90,7 @@ namespace JalbeNix.ServiceRegistry
 			{
 				// CSV output is produced only when started with WriteSettingsCSV; otherwise the
 				// writer stays null and all record methods do nothing.
-				if (!CommandLineParser.Arguments.Instance["WriteSettingsCSV"].IsSet)
+				if (!Arguments.Instance["WriteSettingsCSV"].IsSet)
 				{
 					return;
 				}
@@ -282,8 +282,8 @@ namespace JalbeNix.ServiceRegistry
 				{
 					switch (storeInAttribute.StoreIn)
 					{
-					case StoreIn.JobStorage:
-					case StoreIn.SystemStorage:
+					case StoreIn.Job:
+					case StoreIn.System:
 						m_loaded = false;
 						break;
 					}
@@ -311,20 +311,20 @@ namespace JalbeNix.ServiceRegistry
 				List<Record> defaultRecords = Record.GetDefaultRecords(Setting);
 				// Loading runs only once per adapter, and only when a storage service is
 				// registered.
-				if (!m_loaded && ServiceExtensions.Services[ServiceType.StorageService] is IStorageService storageService)
+				if (!m_loaded && ServiceExtensions.Services[ServiceType.Storage] is IStorageService storageService)
 				{
 					switch (Setting.GetStoreType())
 					{
-					case StoreIn.RollStorage:
+					case StoreIn.Roll:
 						LoadSetting(storageService.RollStorage, Setting);
 						break;
-					case StoreIn.OrderStorage:
+					case StoreIn.Order:
 						LoadSetting(storageService.OrderStorage, Setting);
 						break;
-					case StoreIn.JobStorage:
+					case StoreIn.Job:
 						LoadSetting(storageService.JobStorage, Setting);
 						break;
-					case StoreIn.SystemStorage:
+					case StoreIn.System:
 					{
 						bool flag = Setting.IsSplitable();
 						// A splittable system setting also takes its job part from job storage.
@@ -436,7 +436,7 @@ namespace JalbeNix.ServiceRegistry
 			}
 		}
 
-		public ServiceType ServiceType => ServiceType.SettingsService;
+		public ServiceType ServiceType => ServiceType.Settings;
 
 		public IEnumerable<ISettings> InitializedSettings => from adapter in RegisteredSettings
 			where adapter.Initialized
@@ -535,11 +535,11 @@ namespace JalbeNix.ServiceRegistry
 				{
 					switch (storeInAttribute.StoreIn)
 					{
-					case StoreIn.JobStorage:
+					case StoreIn.Job:
 						IsModifiedJob = true;
 						PersistentSettingChanged(sender, e);
 						break;
-					case StoreIn.SystemStorage:
+					case StoreIn.System:
 					{
 						// User-scoped properties of system settings are saved with the job, so
 						// changing them marks the job as modified.
@@ -563,7 +563,7 @@ namespace JalbeNix.ServiceRegistry
 		{
 			// RuntimeDebugSettings never reports changes, so debug toggles never mark data as
 			// unsaved. Types must not be empty, since First throws on an empty array.
-			if (set.Types.First() != SettingsType.RuntimeDebugSettings)
+			if (set.Types.First() != SettingsType.RuntimeDebug)
 			{
 				object[] customAttributes = set.GetType().GetCustomAttributes(typeof(StoreInAttribute), inherit: false);
 				StoreInAttribute storeInAttribute;
@@ -571,8 +571,8 @@ namespace JalbeNix.ServiceRegistry
 				{
 					switch (storeInAttribute.StoreIn)
 					{
-					case StoreIn.JobStorage:
-					case StoreIn.SystemStorage:
+					case StoreIn.Job:
+					case StoreIn.System:
 						set.GetType().GetEvent("PropertyChanged")?.AddEventHandler(set, m_PropertyChangedDelegate);
 						break;
 					}
@@ -582,7 +582,7 @@ namespace JalbeNix.ServiceRegistry
 
 		public void Unsubscribe(ISettings set)
 		{
-			if (set.Types.First() != SettingsType.RuntimeDebugSettings)
+			if (set.Types.First() != SettingsType.RuntimeDebug)
 			{
 				object[] customAttributes = set.GetType().GetCustomAttributes(typeof(StoreInAttribute), inherit: false);
 				StoreInAttribute storeInAttribute;
@@ -590,8 +590,8 @@ namespace JalbeNix.ServiceRegistry
 				{
 					switch (storeInAttribute.StoreIn)
 					{
-					case StoreIn.JobStorage:
-					case StoreIn.SystemStorage:
+					case StoreIn.Job:
+					case StoreIn.System:
 						set.GetType().GetEvent("PropertyChanged")?.RemoveEventHandler(set, m_PropertyChangedDelegate);
 						break;
 					}
@@ -619,7 +619,7 @@ namespace JalbeNix.ServiceRegistry
 					}
 					// Splittable settings also belong to job storage whatever their own StoreIn,
 					// so job load and save include them.
-					if (storeIn == StoreIn.JobStorage && item.Setting.IsSplitable())
+					if (storeIn == StoreIn.Job && item.Setting.IsSplitable())
 					{
 						yield return item.Setting;
 						break;
@@ -644,7 +644,7 @@ namespace JalbeNix.ServiceRegistry
 				}
 				LogInitialization(settingsAdapter);
 			}
-			SettingsType[] types = setting.Types;
+			IEnumerable<SettingsType> types = setting.Types;
 			foreach (SettingsType settingsType in types)
 			{
 				// Types already registered keep their first adapter. The setting is still
@@ -669,7 +669,7 @@ namespace JalbeNix.ServiceRegistry
 		public void Remove(ISettings setting)
 		{
 			bool flag = false;
-			SettingsType[] types = setting.Types;
+			IEnumerable<SettingsType> types = setting.Types;
 			foreach (SettingsType key in types)
 			{
 				if (m_registeredSettings.TryGetValue(key, out var value))
@@ -697,16 +697,16 @@ namespace JalbeNix.ServiceRegistry
 			}
 			switch (settings.GetStoreType())
 			{
-			case StoreIn.RollStorage:
+			case StoreIn.Roll:
 				LoadSetting(m_storageService.RollStorage, settings);
 				break;
-			case StoreIn.OrderStorage:
+			case StoreIn.Order:
 				LoadSetting(m_storageService.OrderStorage, settings);
 				break;
-			case StoreIn.JobStorage:
+			case StoreIn.Job:
 				LoadSetting(m_storageService.JobStorage, settings);
 				break;
-			case StoreIn.SystemStorage:
+			case StoreIn.System:
 			{
 				bool flag = settings.IsSplitable();
 				LoadSetting(m_storageService.SystemStorage, settings, !flag);
@@ -723,7 +723,7 @@ namespace JalbeNix.ServiceRegistry
 		{
 			// Runs at most once. It does nothing until a storage service is available in the
 			// registry.
-			if (m_storageService != null || !(ServiceExtensions.GetRegistry(this)[ServiceType.StorageService] is IStorageService storageService))
+			if (m_storageService != null || !(ServiceExtensions.GetRegistry(this)[ServiceType.Storage] is IStorageService storageService))
 			{
 				return;
 			}
@@ -811,22 +811,22 @@ namespace JalbeNix.ServiceRegistry
 
 		private void OnOrderLoad(IStorage obj)
 		{
-			Load(obj, StoreIn.OrderStorage);
+			Load(obj, StoreIn.Order);
 		}
 
 		private void OnOrderSave(IStorage obj)
 		{
-			Save(obj, StoreIn.OrderStorage);
+			Save(obj, StoreIn.Order);
 		}
 
 		private void OnRollSave(IStorage obj)
 		{
-			Save(obj, StoreIn.RollStorage);
+			Save(obj, StoreIn.Roll);
 		}
 
 		private void OnRollLoad(IStorage obj)
 		{
-			Load(obj, StoreIn.RollStorage);
+			Load(obj, StoreIn.Roll);
 		}
 
 		private void OnSystemSave(IStorage obj)
@@ -835,7 +835,7 @@ namespace JalbeNix.ServiceRegistry
 			// the final reset discards changes raised during the save.
 			IsModifiedSystem = false;
 			m_IsSystemLoadingSaving = true;
-			Save(obj, StoreIn.SystemStorage);
+			Save(obj, StoreIn.System);
 			m_IsSystemLoadingSaving = false;
 			IsModifiedSystem = false;
 		}
@@ -844,7 +844,7 @@ namespace JalbeNix.ServiceRegistry
 		{
 			IsModifiedSystem = false;
 			m_IsSystemLoadingSaving = true;
-			Load(obj, StoreIn.SystemStorage);
+			Load(obj, StoreIn.System);
 			m_IsSystemLoadingSaving = false;
 			IsModifiedSystem = false;
 		}
@@ -853,7 +853,7 @@ namespace JalbeNix.ServiceRegistry
 		{
 			IsModifiedJob = false;
 			m_IsJobLoadingSaving = true;
-			Save(obj, StoreIn.JobStorage);
+			Save(obj, StoreIn.Job);
 			m_IsJobLoadingSaving = false;
 			IsModifiedJob = false;
 		}
@@ -862,7 +862,7 @@ namespace JalbeNix.ServiceRegistry
 		{
 			IsModifiedJob = false;
 			m_IsJobLoadingSaving = true;
-			Load(obj, StoreIn.JobStorage);
+			Load(obj, StoreIn.Job);
 			m_IsJobLoadingSaving = false;
 			IsModifiedJob = false;
 		}
@@ -916,11 +916,11 @@ namespace JalbeNix.ServiceRegistry
 		public void Invalidate(StoreIn store)
 		{
 			// HasFlag lets one call mark both job and system when the value combines both flags.
-			if (store.HasFlag(StoreIn.JobStorage))
+			if (store.HasFlag(StoreIn.Job))
 			{
 				IsModifiedJob = true;
 			}
-			if (store.HasFlag(StoreIn.SystemStorage))
+			if (store.HasFlag(StoreIn.System))
 			{
 				IsModifiedSystem = true;
 			}
@@ -928,11 +928,11 @@ namespace JalbeNix.ServiceRegistry
 
 		public void Validate(StoreIn store)
 		{
-			if (store.HasFlag(StoreIn.JobStorage))
+			if (store.HasFlag(StoreIn.Job))
 			{
 				IsModifiedJob = false;
 			}
-			if (store.HasFlag(StoreIn.SystemStorage))
+			if (store.HasFlag(StoreIn.System))
 			{
 				IsModifiedSystem = false;
 			}

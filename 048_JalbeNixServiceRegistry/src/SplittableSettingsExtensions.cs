@@ -15,7 +15,7 @@ namespace JalbeNix.ServiceRegistry
   public static class SplittableSettingsExtensions
   {
       /// <summary>
-      /// True only when the type itself is marked StoreIn.User and has at least one StoreAsUser
+      /// True only when the type itself is marked StoreIn.System and has at least one StoreAsUser
       /// property; an unmarked type is never splitable.
       /// </summary>
       public static bool IsSplitable(this ISettings settings)
@@ -25,7 +25,7 @@ namespace JalbeNix.ServiceRegistry
 
           // Only the first StoreInAttribute is checked, and inherited attributes are ignored
           // because inherit is false.
-          if (tagObj.Length != 0 && tagObj[0] is StoreInAttribute tag && tag.StoreIn == StoreIn.User)
+          if (tagObj.Length != 0 && tagObj[0] is StoreInAttribute tag && tag.StoreIn == StoreIn.System)
               return GetStoreAsUserProps(type).Any();
 
           return false;

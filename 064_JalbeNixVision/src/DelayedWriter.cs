@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Windows;
 using TubeContracts.Configuration;
@@ -21,13 +22,37 @@ namespace JalbeNix.Vision
         [DllImport("Kernel32.dll", CharSet = CharSet.Unicode)]
         private static extern bool QueryPerformanceCounter(ref long ticks);
 
+        // Off Windows there is no kernel32; Stopwatch reads the same high-resolution counter.
+        private static bool ReadCounter(ref long ticks)
+        {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                ticks = Stopwatch.GetTimestamp();
+                return true;
+            }
+            return QueryPerformanceCounter(ref ticks);
+        }
+
         public DelayedWriter(Action<byte[]> writer)
         {
-            WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.AddHandler(m_PlacementSettings, nameof(m_PlacementSettings.PropertyChanged), OnPlacementSettingsChanged);
+            // Mono's WindowsBase has no WeakEventManager<,>, so off Windows the handler is attached directly.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+            {
+                AddWeakHandler();
+            }
+            else
+            {
+                m_PlacementSettings.PropertyChanged += OnPlacementSettingsChanged;
+            }
             // The configured microseconds are scaled by ten, e.g. 50 micros gives a minimum gap of
             // 500 counter ticks.
             m_MinDelay = m_PlacementSettings.MinSignalLengthMicros * 10;
             m_DoWrite = writer;
+        }
+
+        private void AddWeakHandler()
+        {
+            WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.AddHandler(m_PlacementSettings, nameof(m_PlacementSettings.PropertyChanged), OnPlacementSettingsChanged);
         }
 
         private void OnPlacementSettingsChanged(object sender, PropertyChangedEventArgs e)
@@ -48,7 +73,7 @@ namespace JalbeNix.Vision
                 // cost of a spinning thread.
                 do
                 {
-                    counterRead = QueryPerformanceCounter(ref currentTicks);
+                    counterRead = ReadCounter(ref currentTicks);
                 } while (counterRead && (currentTicks - m_PreviousCallTicks < m_MinDelay));
 
                 // If the counter could not be read the loop exits at once and the timestamp is

@@ -47,6 +47,9 @@ namespace AuxiliaryFunctions.Hardware
             count = 0;
 
             List<KeyValuePair<string, Version>> keyValuePairs = new List<KeyValuePair<string, Version>>();
+            // SetupAPI exists only on Windows; elsewhere no device is listed.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return keyValuePairs.ToLookup(kvp => kvp.Key, kvp => kvp.Value);
             try
             {
                 Guid pguidClass = Guid.Empty;

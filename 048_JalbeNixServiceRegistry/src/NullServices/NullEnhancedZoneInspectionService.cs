@@ -22,7 +22,7 @@ namespace JalbeNix.ServiceRegistry.NullServices
 
     public bool Initialized => true;
 
-    public ServiceType ServiceType => ServiceType.EnhancedZoneInspectionService;
+    public ServiceType ServiceType => ServiceType.EnhancedZoneInspection;
 
     public void FireSettingsChanged()
     {

@@ -19,7 +19,7 @@ namespace JalbeNix.ServiceRegistry.NullServices
       this.Register();
     }
 
-    public ServiceType ServiceType => ServiceType.ISnapshotLaneService;
+    public ServiceType ServiceType => ServiceType.SnapshotLane;
 
     ILane[] ISnapshotLaneService.SnapshotInspectionLanes => Array.Empty<ILane>();
     IWebLane[] ISnapshotLaneService.SnapshotWebLanes => Array.Empty<IWebLane>();

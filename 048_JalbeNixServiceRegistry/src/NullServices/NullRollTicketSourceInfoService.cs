@@ -17,7 +17,7 @@ namespace JalbeNix.ServiceRegistry.NullServices
 
     public bool HasLocalPress => false;
 
-    public ServiceType ServiceType => ServiceType.RollTicketSourceInfoService;
+    public ServiceType ServiceType => ServiceType.QLinkRollTicketSource;
 
     public event Action<IRollTicketSourceInfo> Added;
     public event Action<IRollTicketSourceInfo> Removed;

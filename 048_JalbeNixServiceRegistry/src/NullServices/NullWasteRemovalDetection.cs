@@ -31,7 +31,7 @@ namespace JalbeNix.ServiceRegistry.NullServices
 
     public bool Initialized => true;
 
-    public ServiceType ServiceType => ServiceType.WasteRemoval;
+    public ServiceType ServiceType => ServiceType.WasteRemovalDetection;
 
     /// <summary>
     /// Always returns false, so no repeat is ever classified as waste.

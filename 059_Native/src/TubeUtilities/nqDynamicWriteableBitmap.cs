@@ -9,7 +9,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using TubeContracts.Imaging;
-using TubeInterop;
 using ImagingCore;
 using Native;
 using NLog;

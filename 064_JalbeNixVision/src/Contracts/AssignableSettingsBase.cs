@@ -1,4 +1,4 @@
-using JalbeNix.AuxiliaryFunctions;
+using AuxiliaryFunctions;
 
 namespace JalbeNix.Vision.Contracts
 {

@@ -6,11 +6,11 @@ namespace JalbeNix.Vision.Extensions
     public static class CameraExtensions
     {
         /// <summary>
-        /// True only for Vob devices; a null camera gives false.
+        /// True only for simulated devices; a null camera gives false.
         /// </summary>
         public static bool CanSaveSettingsWhenCameraIsRunning(this IAcquisitionDevice camera)
         {
-            return camera?.DeviceType == DeviceType.Vob;
+            return camera?.DeviceType == DeviceType.Simulation;
         }
     }
 }

@@ -65,7 +65,7 @@ namespace JalbeNix.Vision.Services
         }
         public List<IAcquisitionDevice> Devices { get; private set; } = new List<IAcquisitionDevice>();
 
-        public ServiceType ServiceType => ServiceType.Vision;
+        public ServiceType ServiceType => ServiceType.DeviceLoader;
 
         public CameraStatusErrorLevel ErrorLevel { get; set; }
 
@@ -240,19 +240,20 @@ namespace JalbeNix.Vision.Services
         }
 
         /// <summary>
-        /// The code prefix picks the type, e.g. a code starting with "DEV" is Optronic.
+        /// The code prefix picks the type, e.g. a mvIMPACT request result ("rr...") is a capture error;
+        /// other codes are driver errors.
         /// </summary>
         private CameraErrorType ResolveErrorType(string error)
         {
             if (error.StartsWith("rr"))
             {
-                return CameraErrorType.Vision;
+                return CameraErrorType.CaptureError;
             }
             if (error.StartsWith("DEV"))
             {
-                return CameraErrorType.Optronic;
+                return CameraErrorType.DriverError;
             }
-            return CameraErrorType.Other;
+            return CameraErrorType.DriverError;
         }
 
 

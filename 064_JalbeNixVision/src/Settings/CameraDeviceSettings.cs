@@ -9,7 +9,7 @@ using TubeContracts.Pattern;
 
 namespace JalbeNix.Vision.Settings
 {
-    [StoreIn(StoreIn.HardwareDevice)]
+    [StoreIn(StoreIn.System)]
     public class CameraDeviceSettings : NotifyPropertyChanged, ISettings, IAssignableSetting
     {
         #region Settings (Serialized)
@@ -17,10 +17,10 @@ namespace JalbeNix.Vision.Settings
         public List<ICameraSettingsProxy> CameraSettings { get; set; } = new List<ICameraSettingsProxy>();
         #endregion
 
-        public IEnumerable<SettingsType> Types => new[] { SettingsType.HardwareDevice };
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.CameraDevice };
 
         /// <summary>
-        /// Only the hardware-device store is copied; a null source or any other store leaves this
+        /// Only the system store is copied; a null source or any other store leaves this
         /// object unchanged.
         /// </summary>
         public void AssignAs(object other, StoreIn storeIn)
@@ -30,7 +30,7 @@ namespace JalbeNix.Vision.Settings
                 return;
             }
 
-            if (storeIn == StoreIn.HardwareDevice)
+            if (storeIn == StoreIn.System)
             {
                 var otherSettings = other as CameraDeviceSettings;
                 var cams = new List<ICameraSettingsProxy>();

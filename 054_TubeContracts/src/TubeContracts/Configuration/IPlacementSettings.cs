@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using TubeContracts.Enums;
 using TubeContracts.QLink;
-using TubeContracts.Squidhook;
 
 namespace TubeContracts.Configuration
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using TubeContracts.Enums;
 using TubeContracts.QLink;
-using TubeContracts.Squidhook;
 
 namespace TubeContracts.Configuration
 {

@@ -2,7 +2,6 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using TubeContracts.QLink;
-using TubeContracts.Squidhook;
 
 namespace TubeContracts.Configuration
 {

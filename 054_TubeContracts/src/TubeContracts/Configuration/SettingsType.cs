@@ -1,12 +1,17 @@
 namespace TubeContracts.Configuration
 {
     /// <summary>
-    /// Members have implicit sequential values starting at 1, so default(SettingsType) (0) matches
-    /// no member; inserting or reordering entries shifts the numbers of all later members, so new
+    /// Members have implicit sequential values starting at 1, so default(SettingsType) (0) is
+    /// None; inserting or reordering entries shifts the numbers of all later members, so new
     /// kinds go at the end.
     /// </summary>
     public enum SettingsType
     {
+        /// <summary>
+        /// No settings kind.
+        /// </summary>
+        None = 0,
+
         /// <summary>
         /// Explicit start at 1 keeps 0 free, so an unset SettingsType cannot be mistaken for
         /// AutoMatrixDetection.
@@ -109,6 +114,11 @@ namespace TubeContracts.Configuration
         Zone,
         BrakingCurve,
         DigitalIO,
-        QLinkNetCounter
+        QLinkNetCounter,
+        RuntimeDebug,
+        CoatingQualityInspection,
+        SizeInspection,
+        GarroVan,
+        RegistrationZoomTool
     }
 }

@@ -35,6 +35,11 @@ namespace TubeContracts.Hardware
         /// Occurs whenever a camera missed a trigger.
         /// </summary>
         [Description("Missed camera trigger")]
-        MissedTrigger
+        MissedTrigger,
+
+        /// <summary>
+        /// No stripe event; placed last so the stored values of the others stay as they are.
+        /// </summary>
+        None
     }
 }

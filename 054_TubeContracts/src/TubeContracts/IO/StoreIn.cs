@@ -29,6 +29,16 @@ namespace TubeContracts.IO
         /// <summary>
         /// The application directory.
         /// </summary>
-        System = 8
+        System = 8,
+
+        /// <summary>
+        /// Comes with the program and is not kept in a storage directory.
+        /// </summary>
+        Program = 16,
+
+        /// <summary>
+        /// A storage that writes nothing (NullStorage).
+        /// </summary>
+        SuppressSerialization = 32
     }
 }

@@ -64,6 +64,7 @@ namespace TubeContracts.Infrastructure
         HotFolderMaster,
         ZoneMap,
         Replacement,
-        RollTicket
+        RollTicket,
+        QLinkCommon
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
-using TubeContracts.Common.Extensions;
 
 namespace TubeContracts.Inspection
 {

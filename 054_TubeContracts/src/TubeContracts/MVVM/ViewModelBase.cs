@@ -28,8 +28,8 @@ namespace TubeContracts.MVVM
         /// Both commands default to no-op actions so bindings always have a target; subclasses may
         /// replace them.
         /// </summary>
-        public virtual ICommand Ok { get; protected set; } = new ActionCommand(() => { });
-        public virtual ICommand Cancel { get; protected set; } = new ActionCommand(() => { });
+        public virtual System.Windows.Input.ICommand Ok { get; protected set; } = new ActionCommand(() => { });
+        public virtual System.Windows.Input.ICommand Cancel { get; protected set; } = new ActionCommand(() => { });
 
         #endregion
 

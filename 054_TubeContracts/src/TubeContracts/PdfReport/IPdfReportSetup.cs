@@ -1,6 +1,5 @@
 using System.Drawing;
 using TubeContracts.Hardware;
-using TubeContracts.Parameter;
 
 namespace TubeContracts.PdfReport
 {

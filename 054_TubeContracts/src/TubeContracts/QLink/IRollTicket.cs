@@ -1,7 +1,6 @@
 using System;
 using TubeContracts.Enums.QLink;
 using TubeContracts.IO;
-using TubeContracts.Parameter;
 
 namespace TubeContracts.QLink
 {

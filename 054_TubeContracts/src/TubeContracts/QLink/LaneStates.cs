@@ -1,8 +1,11 @@
+using System;
+
 namespace TubeContracts.QLink
 {
     /// <summary>
     /// Processing state of a lane, a fragment or a surface
     /// </summary>
+    [Flags]
     public enum LaneProcessingState
     {
 

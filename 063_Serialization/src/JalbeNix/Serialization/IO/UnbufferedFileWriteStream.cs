@@ -37,6 +37,13 @@ namespace JalbeNix.Serialization.IO // 2013 05 30
 
 			// writes are synchronous, and go straight to disk without the system cache
 			options &= ~FileOptions.Asynchronous;
+
+			// Off Windows there is no kernel32: a plain FileStream with a buffer of the queue's size.
+			if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+			{
+				return new FileStream(path, mode, access, share, numberOfHardwareBuffers * 4096, options);
+			}
+
 			// An unbuffered handle accepts only sector-aligned sizes and buffers, which is why
 			// every write goes through the aligned queue.
 			options |= FileFlagNoBuffering;

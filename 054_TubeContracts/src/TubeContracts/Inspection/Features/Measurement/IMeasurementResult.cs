@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using TubeContracts.Enums;
 using TubeContracts.IO;
-using static TubeContracts.Inspection.ReferenceImage.ReferenceImageInfo;
 
 
 namespace TubeContracts.Inspection.Features.Measurement

@@ -1,4 +1,3 @@
-using static TubeContracts.Inspection.ReferenceImage.ReferenceImageInfo;
 
 namespace TubeContracts.Inspection.Features.Measurement
 {

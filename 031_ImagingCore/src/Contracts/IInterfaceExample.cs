@@ -1,0 +1,9 @@
+namespace ImagingCore.Contracts
+{
+    /// <summary>
+    /// Marker contract of ExampleAlgorithmWrapper; it declares no members.
+    /// </summary>
+    public interface IInterfaceExample
+    {
+    }
+}

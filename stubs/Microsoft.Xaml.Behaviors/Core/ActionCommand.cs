@@ -1,0 +1,29 @@
+// Stand-in for Microsoft.Xaml.Behaviors.Core.ActionCommand (Microsoft.Xaml.Behaviors.Wpf is not served):
+// an ICommand that runs the given action and can always execute.
+using System;
+using System.Windows.Input;
+
+namespace Microsoft.Xaml.Behaviors.Core
+{
+    public sealed class ActionCommand : ICommand
+    {
+        private readonly Action action;
+
+        public ActionCommand(Action action)
+        {
+            this.action = action;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter)
+        {
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            action?.Invoke();
+        }
+    }
+}
