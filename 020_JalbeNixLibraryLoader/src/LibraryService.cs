@@ -8,7 +8,7 @@ namespace JalbeNix.LibraryLoader
     {
         static NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
         AssemblyLoader m_AssemblyLoader;
-        ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.Licensing] as ILicenseService;
+        ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.License] as ILicenseService;
 
         /// <summary>
         /// Registering in the constructor makes the service reachable through the registry before
