@@ -36,6 +36,24 @@ namespace GalveRen
 		}
 
 		/// <summary>
+		/// Starts the Modbus TCP slave on Settings.IPAddress:Port; does nothing while it is running.
+		/// </summary>
+		public static void Initialize()
+		{
+			if (s_slaveTcpListener == null)
+			{
+                log.Info("Starting GarroVanControl Modbus TCP at {0}:{1} as slave {2}", Settings.IPAddress, Settings.Port, Settings.SlaveID);
+				s_slaveTcpListener = new TcpListener(IPAddress.Parse(Settings.IPAddress), Settings.Port);
+				s_slaveTcpListener.Start();
+				s_modbusSlave = ModbusTcpSlave.CreateTcp(Settings.SlaveID, s_slaveTcpListener);
+				s_modbusSlave.DataStore = s_tubeStore;
+				s_modbusSlave.ModbusSlaveRequestReceived += OnRequestReceived;
+				s_modbusThread = new Thread(s_modbusSlave.Listen) { IsBackground = true, Name = "GarroVanControl" };
+				s_modbusThread.Start();
+			}
+		}
+
+		/// <summary>
 		/// Can be called repeatedly: it does nothing once the listener has been cleared.
 		/// </summary>
 		public static void Uninitialize()
@@ -133,7 +151,7 @@ namespace GalveRen
                 var current_state = GetState(LaneService.State);
 
                 // Fill up Map from LeftKnifePosition..RightKnifePosition data from tubing machine
-                if ((LaneService.State == LaneServiceState.Activated) && (fault == 0) && (register_address <= end_address))
+                if ((LaneService.State == LaneServiceState.Confirmed) && (fault == 0) && (register_address <= end_address))
                 {
                     double[] lanes = LaneService?.GetLanes().OrderBy(x => x).ToArray();
                     int knifeIndex = 0;
@@ -165,7 +183,7 @@ namespace GalveRen
                     s_modbusSlave.DataStore.HoldingRegisters[register_address++] = 0;
 
                 // No lanes found while we are measuring?
-                if ((LaneService.State == LaneServiceState.Activated) && !hasAnyLanes)
+                if ((LaneService.State == LaneServiceState.Confirmed) && !hasAnyLanes)
                     fault |= 8; // No Tubes fault
 
                 // While any fault is set, the state is reported as WaitingForReference whatever
@@ -187,14 +205,14 @@ namespace GalveRen
         {
             switch (state)
             {
-                case LaneServiceState.Waiting:
-                case LaneServiceState.Activating:
-                case LaneServiceState.Deactivating:
+                case LaneServiceState.WaitingForStart:
+                case LaneServiceState.WaitingForReference:
+                case LaneServiceState.Canceled:
                 default:
                     return GarroVanState.WaitingForReference;
-                case LaneServiceState.OnSync:
+                case LaneServiceState.WaitingForConfirmation:
                     return GarroVanState.WaitingForConfirmation;
-                case LaneServiceState.Activated:
+                case LaneServiceState.Confirmed:
                     return GarroVanState.Done;
             }
         }
@@ -229,6 +247,6 @@ namespace GalveRen
 			}
 		}
 
-        private static IMeasuredLanesService LaneService => ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.MeasuredLanes] as IMeasuredLanesService;
+        private static IMeasuredLanesService LaneService => ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.MeasureLane] as IMeasuredLanesService;
     }
 }

@@ -7,7 +7,7 @@ using TubeContracts.Pattern;
 
 namespace GalveRen
 {
-    [StoreIn(StoreIn.User)]
+    [StoreIn(StoreIn.Program)]
     public class GarroVanSettings : NotifyPropertyChanged, ISettings
     {
         private string m_IPAddress = "10.0.0.77";
