@@ -19,7 +19,7 @@ namespace JalbeNix.EagleView.Settings
     /// Settings for the phase correlation sync led element: determines the location of 
     /// phase correlation stripe signals relative to the illumination (LED) signals.
     /// </summary>
-    [StoreIn(StoreIn.Machine)]
+    [StoreIn(StoreIn.System)]
     public class EagleViewSyncLedsSettings : NotifyPropertyChanged, IInitializableSettings, ISyncLeds
     {
         public event Action SearchStart_mm_Changed = delegate { };
@@ -218,9 +218,9 @@ namespace JalbeNix.EagleView.Settings
             // Calling this repeatedly is harmless, and the event handlers are attached only once
             // because of this early return.
             if (Initialized) return;
-            m_HardwareSettings = ServiceExtensions.Settings[SettingsType.HardwareSettings] as IHardwareSettings;
-            m_StripeCameraSettings = ServiceExtensions.Settings[SettingsType.StripeCameraSettings] as IStripeCameraSettings;
-            m_ScanModeInspectionSetting = ServiceExtensions.Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
+            m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
+            m_StripeCameraSettings = ServiceExtensions.Settings[SettingsType.StripeCamera] as IStripeCameraSettings;
+            m_ScanModeInspectionSetting = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
             // If any of the three settings is not available yet, the handlers stay unattached and
             // a later call retries the whole lookup.
             if (!Initialized) return;
@@ -400,7 +400,7 @@ namespace JalbeNix.EagleView.Settings
 
         public IEnumerable<SettingsType> Types
         {
-            get { yield return SettingsType.EagleViewLedsSettings; }
+            get { yield return SettingsType.EagleViewSyncLeds; }
         }
 
         #endregion // ISettings Members

@@ -13,8 +13,8 @@ namespace JalbeNix.EagleView.Settings
     /// <summary>
     /// User interface settings
     /// </summary>
-    [StoreIn(StoreIn.Machine)]
-    public class EagleViewUserInterfaceSettings : NotifyPropertyChanged, IUserInterface
+    [StoreIn(StoreIn.System)]
+    public class EagleViewUserInterfaceSettings : NotifyPropertyChanged, ISettings, IUserInterface
     {
         #region fields
 
@@ -114,7 +114,7 @@ namespace JalbeNix.EagleView.Settings
 
         public IEnumerable<SettingsType> Types
         {
-            get { yield return SettingsType.EagleViewUISettings; }
+            get { yield return SettingsType.EagleViewUserInterface; }
         }
 
         #endregion

@@ -12,8 +12,8 @@ namespace JalbeNix.EagleView.Settings
     /// <summary>
     /// EagleView view window settings
     /// </summary>
-    [StoreIn(StoreIn.Machine)]
-    public class EagleViewViewWindowSettings : NotifyPropertyChanged, IViewWindow
+    [StoreIn(StoreIn.System)]
+    public class EagleViewViewWindowSettings : NotifyPropertyChanged, ISettings, IViewWindow
     {
         #region Site
 
@@ -219,7 +219,7 @@ namespace JalbeNix.EagleView.Settings
 
         public IEnumerable<SettingsType> Types
         {
-            get { yield return SettingsType.EagleViewViewSettings; }
+            get { yield return SettingsType.EagleViewViewWindow; }
         }
 
         #endregion // ISettings Members

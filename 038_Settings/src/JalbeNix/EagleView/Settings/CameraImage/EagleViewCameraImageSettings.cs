@@ -17,7 +17,7 @@ namespace JalbeNix.EagleView.Settings.CameraImage
     /// set by Initialize, so it stays 0 by 0 until Initialize runs with a traversing camera
     /// expected.
     /// </summary>
-    [StoreIn(StoreIn.Install)]
+    [StoreIn(StoreIn.System)]
     public class EagleViewCameraImageSettings : NotifyPropertyChanged, IInitializableSettings, TubeContracts.Configuration.EagleView.IEagleViewCameraImage
     {
         #region Properties
@@ -287,7 +287,7 @@ namespace JalbeNix.EagleView.Settings.CameraImage
         {
             get { return new TubeContracts.Configuration.SettingsType[] 
             {
-                TubeContracts.Configuration.SettingsType.EagleView,
+                TubeContracts.Configuration.SettingsType.EagleViewCameraImage,
             };
             }
         }
@@ -316,7 +316,7 @@ namespace JalbeNix.EagleView.Settings.CameraImage
 
         public void Initialize()
         {
-            m_SerialNumberService = ServiceExtensions.Services[ServiceType.SerialNumberService] 
+            m_SerialNumberService = ServiceExtensions.Services[ServiceType.SerialNumber] 
                 as ISerialNumberService;
             m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
 

@@ -59,6 +59,14 @@ namespace JalbeNix.EagleView.Settings.CameraImage
             parent = aCameraImageParent;
         }
 
+        /// <summary>
+        /// For the XML deserializer: a stored copy, without parent, whose values the parent's
+        /// Stabilization setter copies into its own instance.
+        /// </summary>
+        private nqImageStabilization()
+        {
+        }
+
         public int CenterXOffset { get; set; }
 
 

@@ -15,15 +15,16 @@ namespace JalbeNix.EagleView.Settings.StepperMotor
     /// <summary>
     /// EagleView stepper motor settings
     /// </summary>
-    [StoreIn(StoreIn.Machine)]
-    public class EagleViewStepperMotorSettings : NotifyPropertyChanged, IStepperMotor
+    [StoreIn(StoreIn.System)]
+    public class EagleViewStepperMotorSettings : NotifyPropertyChanged, ISettings, IStepperMotor
     {
         /// <summary>
-        /// These are public fields so that the XML serializer stores them. The interface-typed
-        /// properties below are excluded from serialization and only expose these same objects.
+        /// These are public properties so that the XML serializer stores them and the settings
+        /// service adopts them on load. The interface-typed properties below are excluded from
+        /// serialization and only expose these same objects.
         /// </summary>
-        public nqStallParameters Stall = new nqStallParameters();
-        public nqMotorParameters Motor = new nqMotorParameters();
+        public nqStallParameters Stall { get; set; } = new nqStallParameters();
+        public nqMotorParameters Motor { get; set; } = new nqMotorParameters();
 
         /// <summary>
         /// This is a single shared instance, so any change made to it affects every user of
@@ -113,7 +114,7 @@ namespace JalbeNix.EagleView.Settings.StepperMotor
 
         public IEnumerable<SettingsType> Types
         {
-            get { yield return SettingsType.EagleViewStepperMotorSettings; }
+            get { yield return SettingsType.EagleViewStepperMotor; }
         }
 
         #endregion
