@@ -23,7 +23,7 @@ namespace JalbeNix.Signaling.IO
         /// IOControlService may present on the other machine from the removed IOControl
         /// </summary>
         private IIOControlService m_IOControlService = ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
-        ISnapshotLaneService m_LaneSnapshotService = ServiceExtensions.Services[ServiceType.LaneSnapshotService] as ISnapshotLaneService;
+        ISnapshotLaneService m_LaneSnapshotService = ServiceExtensions.Services[ServiceType.SnapshotLane] as ISnapshotLaneService;
         IIOControlSettings m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace JalbeNix.Signaling.IO
         public void Reset()
         {
             // The pin flags are ORed together, so all four are reset in one call.
-            m_IOControlService.ResetIO(IOPins.N1_DefectDetect | IOPins.N2_DefectDetect | IOPins.N3_DefectDetect | IOPins.N4_DefectDetect, false);
+            m_IOControlService.ResetIO(IOPins.Out1 | IOPins.Out2 | IOPins.Out3 | IOPins.Out4, false);
         }
 
         /// <summary>
@@ -36,10 +36,10 @@ namespace JalbeNix.Signaling.IO
         /// </summary>
         public void Set(double percentDone, ISignal signal)
         {
-            m_IOControlService.SetIO(IOPins.N1_DefectDetect, signal.LaneMask.IsSet(0), false);
-            m_IOControlService.SetIO(IOPins.N2_DefectDetect, signal.LaneMask.IsSet(1), false);
-            m_IOControlService.SetIO(IOPins.N3_DefectDetect, signal.LaneMask.IsSet(2), false);
-            m_IOControlService.SetIO(IOPins.N4_DefectDetect, signal.LaneMask.IsSet(3), false);
+            m_IOControlService.SetIO(IOPins.Out1, signal.LaneMask.IsSet(0), false);
+            m_IOControlService.SetIO(IOPins.Out2, signal.LaneMask.IsSet(1), false);
+            m_IOControlService.SetIO(IOPins.Out3, signal.LaneMask.IsSet(2), false);
+            m_IOControlService.SetIO(IOPins.Out4, signal.LaneMask.IsSet(3), false);
         }
 
         public IOStrategies StrategyType { get { return IOStrategies.FourLanes; } }

@@ -25,7 +25,7 @@ namespace JalbeNix.Signaling.IO
 
         public void Reset()
         {
-            m_IOControlService.ResetIO(IOPins.N1_DefectDetect | IOPins.N2_DefectDetect | IOPins.N3_DefectDetect | IOPins.N4_DefectDetect, false);
+            m_IOControlService.ResetIO(IOPins.Out1 | IOPins.Out2 | IOPins.Out3 | IOPins.Out4, false);
         }
 
         // Always load on the first 50%
@@ -36,25 +36,25 @@ namespace JalbeNix.Signaling.IO
             if (percentDone < 0.5)
             {
                 // Uses the SetIO overload without the trailing flag, unlike every other call here.
-                m_IOControlService.SetIO(IOPins.N4_DefectDetect, false);
+                m_IOControlService.SetIO(IOPins.Out4, false);
                 SetIO(signal.LaneMask, 0);
             }
             else
             {
                 // N4 is reset before the second half is loaded, so the phase signal changes before
                 // the lane bits.
-                m_IOControlService.ResetIO(IOPins.N4_DefectDetect, false);
+                m_IOControlService.ResetIO(IOPins.Out4, false);
                 SetIO(signal.LaneMask, 3);
             }
         }
 
         private void SetIO(LaneType laneMask, int startLaneID)
         {
-            m_IOControlService.SetIO(IOPins.N1_DefectDetect, laneMask.IsSet(startLaneID), false);
+            m_IOControlService.SetIO(IOPins.Out1, laneMask.IsSet(startLaneID), false);
             ++startLaneID;
-            m_IOControlService.SetIO(IOPins.N2_DefectDetect, laneMask.IsSet(startLaneID), false);
+            m_IOControlService.SetIO(IOPins.Out2, laneMask.IsSet(startLaneID), false);
             ++startLaneID;
-            m_IOControlService.SetIO(IOPins.N3_DefectDetect, laneMask.IsSet(startLaneID), false);
+            m_IOControlService.SetIO(IOPins.Out3, laneMask.IsSet(startLaneID), false);
         }
 
         public IOStrategies StrategyType { get { return IOStrategies.SixLanes; } }

@@ -17,12 +17,12 @@ namespace JalbeNix.Signaling.IO
         {
             // The false argument is passed the same way on every pin strategy, for both reset and
             // set.
-            m_IOControlService.ResetIO(IOPins.Pin1, false);
+            m_IOControlService.ResetIO(IOPins.Out1_DefectFound, false);
         }
 
         public void Set(double percentDone, ISignal signal)
         {
-            m_IOControlService.SetIO(IOPins.Pin1, false);
+            m_IOControlService.SetIO(IOPins.Out1_DefectFound, false);
         }
 
         public IOStrategies StrategyType { get { return IOStrategies.DefectPin; } }
@@ -31,6 +31,6 @@ namespace JalbeNix.Signaling.IO
         /// Resolved once, when the object is built. Because of the "as" cast, a service of another
         /// type leaves this null, and Set or Reset then throws.
         /// </summary>
-        private readonly IIOControlService m_IOControlService = ServiceExtensions.Services[ServiceType.IOControlService] as IIOControlService;
+        private readonly IIOControlService m_IOControlService = ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
     }
 }

@@ -15,12 +15,12 @@ namespace JalbeNix.Signaling.IO
     {
         public void Reset()
         {
-            m_IOControlService.ResetIO(IOPins.Pin2, false);
+            m_IOControlService.ResetIO(IOPins.Out3_SlowDown, false);
         }
 
         public void Set(double percentDone, ISignal signal)
         {
-            m_IOControlService.SetIO(IOPins.Pin2, false);
+            m_IOControlService.SetIO(IOPins.Out3_SlowDown, false);
         }
 
         public IOStrategies StrategyType { get { return IOStrategies.SlowDownPin; } }
@@ -29,6 +29,6 @@ namespace JalbeNix.Signaling.IO
         /// Read from the registry at construction, so the IO service must be registered before this
         /// strategy is created. A wrong type gives null.
         /// </summary>
-        private readonly IIOControlService m_IOControlService = ServiceExtensions.Services[ServiceType.IOControlService] as IIOControlService;
+        private readonly IIOControlService m_IOControlService = ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
     }
 }

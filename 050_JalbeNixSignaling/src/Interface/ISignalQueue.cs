@@ -1,7 +1,6 @@
 using System.Linq;
 using TubeContracts;
 using TubeContracts.Enums;
-using TubeContracts.Settings;
 using JalbeNix.Signaling.Signals;
 using JalbeNix.Signaling.Queue;
 

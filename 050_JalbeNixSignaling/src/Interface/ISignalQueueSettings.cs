@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using TubeContracts;
 using TubeContracts.Enums;
-using TubeContracts.Settings;
 using JalbeNix.Signaling.Signals;
 using JalbeNix.Signaling.Queue;
 using TubeContracts.Configuration;

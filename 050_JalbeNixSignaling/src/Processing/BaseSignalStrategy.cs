@@ -23,7 +23,7 @@ namespace JalbeNix.Signaling.Processing
         {
             get;
             private set;
-        } = (Services[ServiceType.SettingSrv] as ISettingsService)[SettingsType.ISignalQueueSettings] as ISignalQueueSettings;
+        } = (Services[ServiceType.Settings] as ISettingsService)[SettingsType.SignalQueue] as ISignalQueueSettings;
 
         public SignalTypes ConsumingSignalTypes { get; protected set; }
         protected IIOStrategy Pin { get; private set; }

@@ -32,7 +32,7 @@ namespace JalbeNix.Signaling.Processing
         public InspectionSignal StopSignal { get; set; }
         internal IIOStrategy SlowDownPin { get; private set; } = IOStrategyFactory.Create(IOStrategies.SlowDownPin);
         internal IIOStrategy FinalStopPin { get; private set; } = IOStrategyFactory.Create(IOStrategies.FinalStopPin);
-        private ICameraInfoService m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraInfoService] as ICameraInfoService;
+        private ICameraInfoService m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
 
         private double m_SlowDownSpeed, m_MaxSpeed;
         private int m_SpeedCounter;

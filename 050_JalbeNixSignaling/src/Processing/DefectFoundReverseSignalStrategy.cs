@@ -30,7 +30,7 @@ namespace JalbeNix.Signaling.Processing
         private StrategyState m_CurrentState = StrategyState.WaitingForSignal;
         private ISignalQueueInternal m_Queue;
 
-        private ICameraInfoService m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraInfoService] as ICameraInfoService;
+        private ICameraInfoService m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
 
         private enum SignalState
         {

@@ -78,7 +78,7 @@ namespace JalbeNix.Signaling.Processing
                 // 4 gives 1 - (10 - 12 + 4) / 4 = 0.5.
                 Pin.Set(1 - ((s.StopPosition - currentPosition + targetDistance) / targetDistance), s);
             }
-            return result ?? new InspectionSignal[0];
+            return (IEnumerable<InspectionSignal>)result ?? new InspectionSignal[0];
         }
 
         internal override string AttributesValues => $"DurationDistance: {DurationDistance:0.0}, TargetDistance: {TargetDistance:0.0}, {base.AttributesValues}";

@@ -77,7 +77,7 @@ namespace JalbeNix.Signaling.Processing
                 var s = signals[0];
                 Pin.Set(1 - ((s.StopPosition - currentPosition + targetDistance) / targetDistance), s);
             }
-            return result ?? new InspectionSignal[0];
+            return (IEnumerable<InspectionSignal>)result ?? new InspectionSignal[0];
         }
 
         /// <inheritdoc />

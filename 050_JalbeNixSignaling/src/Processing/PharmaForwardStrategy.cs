@@ -111,7 +111,7 @@ namespace JalbeNix.Signaling.Processing
 		/// The service is looked up once when the instance is created, so it must be registered
 		/// before any strategy is built.
 		/// </summary>
-		private IInspectionService m_InspectionService = ServiceRegistry.ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService;
+		private IInspectionService m_InspectionService = ServiceRegistry.ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
 		#endregion
 
 		#region construction

@@ -141,7 +141,7 @@ namespace JalbeNix.Signaling.Processing
 			m_currentState = m_waitForFirstDefectState;
 		}
 
-		private IInspectionService m_inspectionService = ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService;
+		private IInspectionService m_inspectionService = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
 
 		private void OnInspectionChanged(object sender, InspectionChangedEventArgs args)
 		{

@@ -34,7 +34,7 @@ namespace JalbeNix.Signaling.Processing
 		private bool m_ManualOutputsEnabled = false;
 
 		/// <inheritdoc />
-		public ServiceType ServiceType => ServiceType.SignaOutputService;
+		public ServiceType ServiceType => ServiceType.SignalOutput;
 
 		/// <inheritdoc />
 		public bool Initialized => m_queue != null && m_settings != null && m_cameraInfoService != null && m_inspectionService != null && m_IOControlSettings != null && m_IOControlService != null;
@@ -49,12 +49,12 @@ namespace JalbeNix.Signaling.Processing
 				return;
 			}
 
-			m_queue = ServiceRegistry.ServiceExtensions.Services[ServiceType.SignalQueueService] as ISignalQueueInternal;
-			m_settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.SignalQueueSettings] as ISignalQueueSettings;
-			m_cameraInfoService = ServiceRegistry.ServiceExtensions.Services[ServiceType.CameraInfoService] as ICameraInfoService;
-			m_inspectionService = ServiceRegistry.ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService;
-			m_IOControlSettings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.Input] as IIOControlSettings;
-			m_IOControlService = ServiceRegistry.ServiceExtensions.Services[ServiceType.FilmDetectionService] as IIOControlService;
+			m_queue = ServiceRegistry.ServiceExtensions.Services[ServiceType.SignalQueue] as ISignalQueueInternal;
+			m_settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.SignalQueue] as ISignalQueueSettings;
+			m_cameraInfoService = ServiceRegistry.ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
+			m_inspectionService = ServiceRegistry.ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
+			m_IOControlSettings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
+			m_IOControlService = ServiceRegistry.ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
 
 
 			// Handlers are attached only when every lookup succeeded; otherwise a later call tries

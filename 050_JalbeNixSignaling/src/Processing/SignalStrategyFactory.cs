@@ -28,7 +28,7 @@ namespace JalbeNix.Signaling.Processing
 				case SignalOutputStrategies.FinalStop:
 					// Final stop always also consumes PharmaBackwards signals, whatever types the
 					// caller requested.
-					return new FinalStopSignalStrategy(signalsToProcess | SignalTypes.PharmaBackwards, queue, pin);
+					return new FinalStopSignalStrategy(signalsToProcess | SignalTypes.RewindedPharma, queue, pin);
 				case SignalOutputStrategies.SlowDown:
 					return new SlowDownSignalStrategy(signalsToProcess, queue, pin);
 				// Reverse rewinding gives its final-stop and slow-down partners DefectBackwards

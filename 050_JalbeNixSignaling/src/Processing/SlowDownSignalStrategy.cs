@@ -41,7 +41,7 @@ namespace JalbeNix.Signaling.Processing
 			}
 		}
 
-		private ICameraInfoService m_CamInfo = ServiceRegistry.ServiceExtensions.Services[ServiceType.CameraInfoService] as ICameraInfoService;
+		private ICameraInfoService m_CamInfo = ServiceRegistry.ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
 
 		#region construction
 		/// <summary>

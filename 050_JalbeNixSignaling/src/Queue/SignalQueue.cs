@@ -18,7 +18,7 @@ using static JalbeNix.ServiceRegistry.ServiceExtensions;
 namespace JalbeNix.Signaling.Queue
 {
     [SuppressMessage("StyleCop.CSharp.DocumentationRules", "SA1651:Do not use placeholder elements", Justification = "Reviewed.")]
-    internal class SignalQueue : ISignalQueueInternal
+    internal class SignalQueue : ISignalQueueInternal, IInitializableService
     {
         private static Logger log = LogManager.GetCurrentClassLogger();
 
@@ -66,7 +66,7 @@ namespace JalbeNix.Signaling.Queue
         {
             get
             {
-                return ServiceType.SignalQueueSrv;
+                return ServiceType.SignalQueue;
             }
         }
 
@@ -79,12 +79,12 @@ namespace JalbeNix.Signaling.Queue
                 return;
             }
 
-            this.m_Settings = Settings[SettingsType.ISignalQueueSettings] as ISignalQueueSettings;
-            this.m_WasteDetection = Services[ServiceType.IWasteRemovalDetection] as IWasteRemovalDetection;
-            this.m_IOControlSettings = Settings[SettingsType.IOControlSettings] as IIOControlSettings;
-            this.m_LicenseService = Services[ServiceType.LicenseSrv] as ILicenseService;
-            this.m_CameraInfoService = Services[ServiceType.CameraInfoSrv] as ICameraInfoService;
-            this.m_StatusMessageService = Services[ServiceType.StatusMessageSrv] as IStatusMessageService;
+            this.m_Settings = ServiceExtensions.Settings[SettingsType.SignalQueue] as ISignalQueueSettings;
+            this.m_WasteDetection = Services[ServiceType.WasteRemovalDetection] as IWasteRemovalDetection;
+            this.m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
+            this.m_LicenseService = Services[ServiceType.License] as ILicenseService;
+            this.m_CameraInfoService = Services[ServiceType.CameraInfo] as ICameraInfoService;
+            this.m_StatusMessageService = Services[ServiceType.StatusMessage] as IStatusMessageService;
 
             // Initialized stays false unless every dependency resolved, so a later Initialize call
             // retries the lookups.
@@ -198,7 +198,7 @@ namespace JalbeNix.Signaling.Queue
                  && this.m_IOControlSettings.RewinderControlForCurrentModeEnabled
                  && (!m_TooFastForTargetPositionWarningShown))
             {
-                this.m_StatusMessageService.SetText(string.Format(Strings.TOO_FAST_FOR_TARGET_WARNING, m_Settings.MaxSpeedForTargetDistance * 60), Alert.ALERT);
+                this.m_StatusMessageService.SetText(string.Format(Strings.TOO_FAST_FOR_TARGET_WARNING, m_Settings.MaxSpeedForTargetDistance * 60, this.m_CameraInfoService.CurrentSpeed * 60), Alert.ALERT);
                 log.Warn("Going too fast to stop at target position. Current Speed {0:0.0}m/min, Max Speed {1:0.0}m/min, Target Distance {2:0.0}mm",
                     this.m_CameraInfoService.CurrentSpeed * 60,
                     this.m_Settings.MaxSpeedForTargetDistance * 60,

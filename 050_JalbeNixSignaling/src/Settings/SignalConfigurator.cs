@@ -40,12 +40,12 @@ namespace JalbeNix.Signaling.Settings
                 return;
             }
 
-            m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControlSettingsType] as IIOControlSettings;
-            m_SignalOutput = ServiceExtensions.Services[ServiceType.SignalOutputService] as ISignalOutput;
-            m_IOControlService = ServiceExtensions.Services[ServiceType.IOControlService] as IIOControlService;
-            m_SnapshotLaneService = ServiceExtensions.Services[ServiceType.SnapshotLaneService] as ISnapshotLaneService;
-            m_PlacementSettings = ServiceExtensions.Settings[SettingsType.PlacementSettingsType] as IPlacementSettings;
-            m_LicenseService = ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService;
+            m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
+            m_SignalOutput = ServiceExtensions.Services[ServiceType.SignalOutput] as ISignalOutput;
+            m_IOControlService = ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
+            m_SnapshotLaneService = ServiceExtensions.Services[ServiceType.SnapshotLane] as ISnapshotLaneService;
+            m_PlacementSettings = ServiceExtensions.Settings[SettingsType.Placement] as IPlacementSettings;
+            m_LicenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
 
             // Handlers are attached only once every dependency has resolved. An earlier call that
             // left them unresolved subscribes nothing, so a later call that completes
@@ -61,7 +61,7 @@ namespace JalbeNix.Signaling.Settings
         public bool Initialized => null != m_IOControlSettings && null != m_SignalOutput && null != m_IOControlService &&
                                    null != m_SnapshotLaneService && null != m_PlacementSettings && null != m_LicenseService;
 
-        public ServiceType ServiceType => ServiceType.SignalConfiguratorService;
+        public ServiceType ServiceType => ServiceType.SignalConfigurator;
 
         #endregion
 
@@ -75,7 +75,7 @@ namespace JalbeNix.Signaling.Settings
                 case nameof(IPlacementSettings.CameraToTarget):
                     // These placement values only matter to the forward/reverse strategy, which is
                     // used in TwoWay handling.
-                    if (m_IOControlSettings.RewindHandling == RewindHandling.TwoWay)
+                    if (m_IOControlSettings.RewindHandling == RewindHandling.Pharma)
                     {
                         ReconfigureOutputs();
                     }
@@ -116,8 +116,8 @@ namespace JalbeNix.Signaling.Settings
         {
             // Runs before the early returns, so bidirectional mode and the ignore mask follow the
             // settings even when outputs are disabled or unlicensed.
-            m_IOControlService.SetBidirectionalMode(m_IOControlSettings.RewindHandling == RewindHandling.TwoWay || m_IOControlSettings.RewindHandling == RewindHandling.ReverseTwoWay);
-            IOPins clearIOmask = IOPins.InspectionActive;
+            m_IOControlService.SetBidirectionalMode(m_IOControlSettings.RewindHandling == RewindHandling.Pharma || m_IOControlSettings.RewindHandling == RewindHandling.RewindReverse);
+            IOPins clearIOmask = IOPins.Out2_InspectionActive;
             if (m_IOControlSettings.InspectionReadyOutput != IOPins.None)
             {
                 clearIOmask |= m_IOControlSettings.InspectionReadyOutput;
@@ -148,13 +148,13 @@ namespace JalbeNix.Signaling.Settings
 
             // Pharma rewinder control takes over completely; the defect and slow-down strategies
             // below are not registered.
-            if (m_IOControlSettings.RewindHandling == RewindHandling.TwoWay && m_IOControlSettings.RewinderControlForCurrentModeEnabled)
+            if (m_IOControlSettings.RewindHandling == RewindHandling.Pharma && m_IOControlSettings.RewinderControlForCurrentModeEnabled)
             {
                 ConfigurePharmaRewinderControl();
                 return;
             }
 
-            if (m_IOControlSettings.RewindHandling == RewindHandling.TwoWay || (m_IOControlSettings.RewindHandling == RewindHandling.ReverseTwoWay && m_IOControlSettings.DefectControlForCurrentModeEnabled))
+            if (m_IOControlSettings.RewindHandling == RewindHandling.Pharma || (m_IOControlSettings.RewindHandling == RewindHandling.RewindReverse && m_IOControlSettings.DefectControlForCurrentModeEnabled))
             {
                 m_SignalOutput.RegisterStrategy(m_IOControlSettings.EnabledSignals, SignalOutputStrategies.DefectFoundReverse, IOStrategies.DefectPin);
                 return;
@@ -164,7 +164,7 @@ namespace JalbeNix.Signaling.Settings
             // strategies are skipped.
             if (m_IOControlSettings.DefectControlToggleCounter > 0)
             {
-                m_SignalOutput.RegisterStrategy(SignalTypes.NoSignal, SignalOutputStrategies.TogglePin, IOStrategies.DefectPin);
+                m_SignalOutput.RegisterStrategy(SignalTypes.None, SignalOutputStrategies.TogglePin, IOStrategies.DefectPin);
             }
             else
             {
@@ -178,7 +178,7 @@ namespace JalbeNix.Signaling.Settings
 
                 if (m_IOControlSettings.QueueClearedSignal)
                 {
-                    m_SignalOutput.RegisterStrategy(SignalTypes.InspectionEnabled, SignalOutputStrategies.Immediate, IOStrategies.SlowDownPin);
+                    m_SignalOutput.RegisterStrategy(SignalTypes.ClearQueue, SignalOutputStrategies.Immediate, IOStrategies.SlowDownPin);
                 }
 
                 if (m_IOControlSettings.DefectControlForCurrentModeEnabled)
@@ -186,17 +186,17 @@ namespace JalbeNix.Signaling.Settings
                     IOStrategies pin;
                     switch (m_IOControlSettings.DefectControlMethod)
                     {
-                        case DefectSignalOutputMethod.FourLanes:
+                        case DefectSignalOutputMethod.LaneOutput4:
                             pin = IOStrategies.FourLanes;
                             // Lane-pin methods clear the ignore mask set above, so clearing IO
                             // also resets InspectionActive and the ready output.
                             m_IOControlService.SetClearIOIgnoreMask(IOPins.None);
                             break;
-                        case DefectSignalOutputMethod.SixLanes:
+                        case DefectSignalOutputMethod.LaneOutput6:
                             pin = IOStrategies.SixLanes;
                             m_IOControlService.SetClearIOIgnoreMask(IOPins.None);
                             break;
-                        case DefectSignalOutputMethod.TenLanes:
+                        case DefectSignalOutputMethod.LaneOutput10:
                             pin = IOStrategies.TenLanes;
                             // Ten lanes also use the InspectionActive pin as a lane pin unless it
                             // is marked occupied; see SetClearIOMaskTenLanes.
@@ -209,13 +209,13 @@ namespace JalbeNix.Signaling.Settings
 
                     // ForceSignalLength selects a fixed-length pulse (OverwatchPin) instead of
                     // holding the pin while the defect lasts (Alarm).
-                    m_SignalOutput.RegisterStrategy(signalsWithWaste, m_IOControlSettings.ForceSignalLength ? SignalOutputStrategies.OverwatchPin : SignalOutputStrategies.Alarm, pin);
+                    m_SignalOutput.RegisterStrategy(signalsWithWaste, m_IOControlSettings.ForceSignalLength ? SignalOutputStrategies.ForcedLengthDefectFound : SignalOutputStrategies.Alarm, pin);
                 }
             }
 
             if (m_IOControlSettings.SlowDownToggleCounter > 0)
             {
-                m_SignalOutput.RegisterStrategy(SignalTypes.NoSignal, SignalOutputStrategies.TogglePin, IOStrategies.SlowDownPin);
+                m_SignalOutput.RegisterStrategy(SignalTypes.None, SignalOutputStrategies.TogglePin, IOStrategies.SlowDownPin);
             }
             else if (m_IOControlSettings.RewinderControlForCurrentModeEnabled)
             {
@@ -231,10 +231,10 @@ namespace JalbeNix.Signaling.Settings
         public void ConfigurePharmaRewinderControl()
         {
             //forward is only for signals which are not reserved for one direction. SlowDown is for both directions
-            const SignalTypes forward = SignalTypes.SlowDownForward | SignalTypes.SlowDown | SignalTypes.DefectFound | SignalTypes.ExternalSignal;
+            const SignalTypes forward = SignalTypes.SlowDownForward | SignalTypes.SlowDown | SignalTypes.QLink | SignalTypes.ExternalSignal;
             // With no positive camera-to-target distance there is no room to move forward and
             // back, so only slow-down is used.
-            SignalOutputStrategies forwardStrategy = m_PlacementSettings.CameraToTarget <= 0 ? SignalOutputStrategies.SlowDown : SignalOutputStrategies.ForwardReverse;
+            SignalOutputStrategies forwardStrategy = m_PlacementSettings.CameraToTarget <= 0 ? SignalOutputStrategies.SlowDown : SignalOutputStrategies.PharmaRewinderForwardControl;
             m_SignalOutput.RegisterStrategy(forward, forwardStrategy, IOStrategies.None);
         }
 
@@ -247,11 +247,11 @@ namespace JalbeNix.Signaling.Settings
         private void SetClearIOMaskTenLanes()
         {
             IOPins mask = m_IOControlSettings.InspectionReadyOutput;
-            if (m_IOControlSettings.DefectControlMethod == DefectSignalOutputMethod.TenLanes)
+            if (m_IOControlSettings.DefectControlMethod == DefectSignalOutputMethod.LaneOutput10)
             {
                 if (!m_IOControlSettings.InspectionActiveOccupied)
                 {
-                    mask |= IOPins.InspectionActive;
+                    mask |= IOPins.Out2_InspectionActive;
                 }
 
                 m_IOControlService.SetClearIOIgnoreMask(mask);

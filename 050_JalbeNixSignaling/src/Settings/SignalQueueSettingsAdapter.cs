@@ -31,12 +31,12 @@ namespace JalbeNix.Signaling.Settings {
                                          TubeContracts.Configuration.IScanModeInspectionSetting   scanMode,
                                          TubeContracts.Configuration.IRollSettings                roll) {
       m_settings     = settings;
-      m_cameraInfo   = ServiceExtensions.Services[ServiceType.Camera] as ICameraInfoService;
+      m_cameraInfo   = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
       m_rollSettings = roll;
       m_inspectionInfo      = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
-      m_BrakingCurveSettings = ServiceExtensions.Settings[SettingsType.BrakingCurveSettings] as IBrakingCurveSettings;
-      m_InspectionSettings   = ServiceExtensions.Settings[SettingsType.InspectionSettings]   as IInspectionSettings;
-      m_RepeatCounterReadService = ServiceExtensions.Services[ServiceType.RepeatCounterRead] as IRollCounterReadService;
+      m_BrakingCurveSettings = ServiceExtensions.Settings[SettingsType.BrakingCurve] as IBrakingCurveSettings;
+      m_InspectionSettings   = ServiceExtensions.Settings[SettingsType.Inspection]   as IInspectionSettings;
+      m_RepeatCounterReadService = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
       m_ScanModeSettings  = scanMode;
       m_QLinkRewinderSettings     = rewinderSettings;
       Initialized         = true;
@@ -159,15 +159,15 @@ namespace JalbeNix.Signaling.Settings {
       }
 
       m_settings                 = ServiceExtensions.Settings[SettingsType.Placement]        as IPlacementSettings;
-      m_rollSettings             = ServiceExtensions.Settings[SettingsType.RollSettings]     as IRollSettings;
-      m_cameraInfo               = ServiceExtensions.Services[ServiceType.Camera]            as ICameraInfoService;
+      m_rollSettings             = ServiceExtensions.Settings[SettingsType.Roll]     as IRollSettings;
+      m_cameraInfo               = ServiceExtensions.Services[ServiceType.CameraInfo]            as ICameraInfoService;
       m_inspectionInfo           = ServiceExtensions.Services[ServiceType.Inspection]        as IInspectionService;
       m_QLinkRewinderSettings    = ServiceExtensions.Settings[SettingsType.QLinkRewinder]    as IQLinkRewinderSettings;
-      m_LaneService              = ServiceExtensions.Services[ServiceType.LaneService]      as ILaneService;
-      m_ScanModeSettings         = ServiceExtensions.Settings[SettingsType.ScanMode]         as IScanModeInspectionSetting;
-      m_BrakingCurveSettings     = ServiceExtensions.Settings[SettingsType.BrakingCurveSettings]  as IBrakingCurveSettings;
-      m_RepeatCounterReadService = ServiceExtensions.Services[ServiceType.RepeatCounterRead] as IRollCounterReadService;
-      m_InspectionSettings       = ServiceExtensions.Settings[SettingsType.InspectionSettings]  as IInspectionSettings;
+      m_LaneService              = ServiceExtensions.Services[ServiceType.Lane]      as ILaneService;
+      m_ScanModeSettings         = ServiceExtensions.Settings[SettingsType.ScanModeInspection]         as IScanModeInspectionSetting;
+      m_BrakingCurveSettings     = ServiceExtensions.Settings[SettingsType.BrakingCurve]  as IBrakingCurveSettings;
+      m_RepeatCounterReadService = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
+      m_InspectionSettings       = ServiceExtensions.Settings[SettingsType.Inspection]  as IInspectionSettings;
 
       Initialized = m_settings != null
                     && m_cameraInfo != null

@@ -24,7 +24,7 @@ namespace JalbeNix.Signaling.Signals
             // Base bookkeeping runs first so the consumer is marked started even if the braking
             // curve settings are absent; the null-conditional skips Start() in that case.
             base.SetStarted(mask);
-            (ServiceExtensions.Settings[SettingsType.BrakingCurveSettingsSettingsType] as IBrakingCurveSettings)?.Start();
+            (ServiceExtensions.Settings[SettingsType.BrakingCurve] as IBrakingCurveSettings)?.Start();
         }
     }
 }

@@ -25,7 +25,7 @@ namespace JalbeNix.Signaling.Signals
         /// <summary>
         /// The settings are unfortunately needed quite often...static gets resolved only once
         /// </summary>
-        internal static ISignalQueueSettings s_Settings = ServiceExtensions.Settings[SettingsType.SignaleQueueSettingsType] as ISignalQueueSettings;
+        internal static ISignalQueueSettings s_Settings = ServiceExtensions.Settings[SettingsType.SignalQueue] as ISignalQueueSettings;
 
         /// <summary>
         /// The logger.
@@ -105,7 +105,7 @@ namespace JalbeNix.Signaling.Signals
         /// settings are registered can still pick them up later.
         /// </summary>
         protected static ISignalQueueSettings Settings =>
-            s_Settings ?? (s_Settings = ServiceExtensions.Settings[SettingsType.SignaleQueueSettingsType] as ISignalQueueSettings);
+            s_Settings ?? (s_Settings = ServiceExtensions.Settings[SettingsType.SignalQueue] as ISignalQueueSettings);
 
         public bool HasStarted(uint mask)
         {

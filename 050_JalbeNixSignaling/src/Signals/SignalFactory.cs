@@ -19,16 +19,15 @@ namespace JalbeNix.Signaling.Signals
         /// <returns>Created ISignal type depending on the signal type.</returns>
         public static JalbeNix.Signaling.Interface.ISignal CreateSignal(int repeat, int image, SignalTypes types)
         {
-            // Any type without DefectFound becomes a plain signal placed at the image position,
+            // Any type without the QLink bit becomes a plain signal placed at the image position,
             // with no extra offsets.
-            if (!types.HasFlag(SignalTypes.DefectFound))
+            if (!types.HasFlag(SignalTypes.QLink))
             {
                 return new InspectionSignal(repeat, image) {Types = types};
             }
 
-            // HasFlag needs both bits, so WasteSignal alone never reaches this branch; it takes
-            // the first branch instead.
-            if (types.HasFlag(SignalTypes.WasteSignal | SignalTypes.DefectFound))
+            // Every QLink waste value keeps the QLink bit, so all of them reach this branch.
+            if (types.HasFlag(SignalTypes.QLinkWaste | SignalTypes.QLink))
             {
                 return new QLinkWasteSignal(repeat, image) {Types = types};
             }
@@ -44,7 +43,7 @@ namespace JalbeNix.Signaling.Signals
         {
             // Immediate signals are placed at the last camera stripe's signal line, not at a
             // repeat/image position.
-            ICameraInfoService cameraService = ServiceExtensions.Services[ServiceType.CameraInfoService] as ICameraInfoService;
+            ICameraInfoService cameraService = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
             // Exact equality: Calibration combined with any other flag yields a plain
             // InspectionSignal, and the brake is not started.
             if (types == SignalTypes.Calibration)

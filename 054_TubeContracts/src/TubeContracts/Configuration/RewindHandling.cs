@@ -1,12 +1,13 @@
 namespace TubeContracts.Configuration
 {
     /// <summary>
-    /// Member order sets the underlying values 0, 1 and 2.
+    /// Member order sets the underlying values 0 to 3.
     /// </summary>
     public enum RewindHandling
     {
         Rewind,
         RewindReverse,
-        Pharma
+        Pharma,
+        ClearStripeQueue
     }
 }

@@ -57,5 +57,10 @@ namespace TubeContracts.Enums
                             | BarcodeDefect
                             | DeltaEDefect
                             | OCRDefect,
+
+        /// <summary>
+        /// The repeat gave no results to evaluate.
+        /// </summary>
+        NoResults = 1 << 7,
     }
 }

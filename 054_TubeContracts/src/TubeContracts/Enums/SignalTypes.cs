@@ -55,5 +55,17 @@ namespace TubeContracts.Enums
         /// This is bit 31, the sign bit, so the enum value is negative.
         /// </summary>
         Calibration = Int32.MinValue, // 0x80000000
+
+        /// <summary>
+        /// Signal kinds of the signal output strategies (050), on the free bits 7 to 14.
+        /// </summary>
+        SlowDown = 0x80,
+        SlowDownForward = 0x100,
+        ExternalSignal = 0x200,
+        DefectBackwards = 0x400,
+        SelectorControl = 0x800,
+        ImmediatelyRewind = 0x1000,
+        DualMarkerDoNotMonitor = 0x2000,
+        UserAndInspectionRequestToggle = 0x4000,
     }
 }

@@ -15,5 +15,9 @@ namespace TubeContracts.Enums
         Sample = 8,
         Stop = 0x10,
         SampleComing = 0x20,
+        /// <summary>
+        /// Defective repeats are being counted, the activation count is not reached yet.
+        /// </summary>
+        WasteCounting = 0x40,
     }
 }

@@ -41,6 +41,17 @@ namespace TubeContracts.QLink
         /// <summary>
         /// BackedUp has no localized description, unlike the other states.
         /// </summary>
-        BackedUp = 8
+        BackedUp = 8,
+
+        /// <summary>
+        /// States of the ticket archiver and the rewinder (TubeSystem); they have no queue folder.
+        /// </summary>
+        Error,
+        Archiving,
+        ErrorArchiving,
+        ReadyForArchiving,
+        MarkedForArchiving,
+        Overwritten,
+        SimulatedMachined
     }
 }

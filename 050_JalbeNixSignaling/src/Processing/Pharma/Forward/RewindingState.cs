@@ -28,7 +28,7 @@ namespace JalbeNix.Signaling.Processing.Pharma.Forward
         private IPharmaStrategyState m_WaitForFirstDefect;
         private IPharmaStrategyState m_ErrorState;
         private NullSignal m_NullSignal = new NullSignal();
-        private IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.PlacementSettings] as IPlacementSettings;
+        private IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Placement] as IPlacementSettings;
 
         public void ProcessSignals(double currentPosition, InspectionSignal[] signals)
         {

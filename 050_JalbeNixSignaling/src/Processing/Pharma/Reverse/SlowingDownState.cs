@@ -20,8 +20,8 @@ namespace JalbeNix.Signaling.Processing.Pharma.Reverse
         private double m_startPosition;
         private IPharmaStrategy m_context;
         private NullSignal m_nullSignal = new NullSignal();
-        private ISignalQueueSettings m_settings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.PharmaReverse] as ISignalQueueSettings;
-        private IPlacementSettings m_placementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.PlacementSettings] as IPlacementSettings;
+        private ISignalQueueSettings m_settings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.SignalQueue] as ISignalQueueSettings;
+        private IPlacementSettings m_placementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Placement] as IPlacementSettings;
 
         public void EnterState()
         {

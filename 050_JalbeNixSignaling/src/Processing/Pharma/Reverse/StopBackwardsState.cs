@@ -42,9 +42,9 @@ namespace JalbeNix.Signaling.Processing.Pharma.Reverse
         private IPharmaStrategyState m_WaitForFirstDefectState;
         private IPharmaStrategyState m_ErrorState;
         private bool m_SlowDownDone;
-        private ISignalQueueSettings m_Settings = (ServiceExtensions.Services[ServiceType.SettingsService] as ISettingsService)[SettingsType.PharmaReverse] as ISignalQueueSettings;
-        private IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.PlacementSettings] as IPlacementSettings;
-        private SignalOutputContext m_SignalOutput = ServiceExtensions.Services[ServiceType.PharmaService] as SignalOutputContext;
+        private ISignalQueueSettings m_Settings = (ServiceExtensions.Services[ServiceType.Settings] as ISettingsService)[SettingsType.SignalQueue] as ISignalQueueSettings;
+        private IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Placement] as IPlacementSettings;
+        private SignalOutputContext m_SignalOutput = ServiceExtensions.Services[ServiceType.SignalOutput] as SignalOutputContext;
         private NullSignal m_NullSignal = new NullSignal();
         
         public void EnterState()

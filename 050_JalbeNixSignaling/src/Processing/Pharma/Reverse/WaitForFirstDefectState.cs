@@ -58,7 +58,7 @@ namespace JalbeNix.Signaling.Processing.Pharma.Reverse
 
         private IPharmaStrategyState m_SlowingDownState;
         private IPharmaStrategyState m_WaitForGoodRepeatState;
-        private IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.PlacementSettings] as IPlacementSettings;
+        private IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Placement] as IPlacementSettings;
 
         public void EnterState()
         {
@@ -86,7 +86,7 @@ namespace JalbeNix.Signaling.Processing.Pharma.Reverse
 
         private IPharmaStrategy m_Context;
         private IPharmaStrategyState m_SlowDownState;
-        private IInspectionService m_InspectionService = ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService;
+        private IInspectionService m_InspectionService = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
         private bool m_FoundGood;
 
         public void ProcessSignals(double currentPosition, InspectionSignal[] signals)

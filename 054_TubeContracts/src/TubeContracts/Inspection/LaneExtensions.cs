@@ -1,0 +1,84 @@
+using System;
+using System.Linq;
+
+namespace TubeContracts.Inspection
+{
+    /// <summary>
+    /// Bounds, masks and ranges of a set of lanes. A lane covers LeftCam up to, not including,
+    /// RightCam; a rotated lane may give its edges the other way round. Lanes with a negative
+    /// index (disabled by the camera) cover nothing.
+    /// </summary>
+    public static class LaneExtensions
+    {
+        public static int GetLeftInspectionLaneBoundary(this ILane[] lanes)
+        {
+            return lanes.Min(l => Math.Min(l.LeftCam, l.RightCam));
+        }
+
+        public static int GetRightInspectionLaneBoundary(this ILane[] lanes)
+        {
+            return lanes.Max(l => Math.Max(l.LeftCam, l.RightCam));
+        }
+
+        public static int GetLeftScreenLaneBoundary(this ILane[] lanes)
+        {
+            return lanes.Min(l => Math.Min(l.LeftScreen, l.RightScreen));
+        }
+
+        public static int GetRightScreenLaneBoundary(this ILane[] lanes)
+        {
+            return lanes.Max(l => Math.Max(l.LeftScreen, l.RightScreen));
+        }
+
+        /// <summary>
+        /// Bit n is set for lane index n when the lane overlaps the camera columns left to right.
+        /// </summary>
+        public static uint GetLaneMask(this ILane[] lanes, int left, int right)
+        {
+            uint mask = 0;
+            foreach (var lane in lanes)
+            {
+                if (lane.Index >= 0 && Math.Min(lane.LeftCam, lane.RightCam) <= right && Math.Max(lane.LeftCam, lane.RightCam) > left)
+                {
+                    mask |= 1u << lane.Index;
+                }
+            }
+            return mask;
+        }
+
+        /// <summary>
+        /// Indices of the lanes under the columns left and right. A column beside all lanes counts
+        /// for the nearest outer lane; the range is swapped if it comes out reversed.
+        /// </summary>
+        public static void GetLaneRange(this ILane[] lanes, int left, int right, out int firstLane, out int lastLane)
+        {
+            firstLane = GetLaneAt(lanes, left);
+            lastLane = GetLaneAt(lanes, right);
+
+            if (lastLane < firstLane)
+            {
+                var tmp = firstLane;
+                firstLane = lastLane;
+                lastLane = tmp;
+            }
+        }
+
+        public static string GetText(this ILane[] lanes)
+        {
+            return string.Join(", ", lanes.Select(l => $"{l.Index}:{l.LeftCam}-{l.RightCam}{(l.Enabled ? "" : " off")}"));
+        }
+
+        private static int GetLaneAt(ILane[] lanes, int column)
+        {
+            var sorted = lanes.Where(l => l.Index >= 0).OrderBy(l => Math.Min(l.LeftCam, l.RightCam)).ToArray();
+            foreach (var lane in sorted)
+            {
+                if (column < Math.Max(lane.LeftCam, lane.RightCam))
+                {
+                    return lane.Index;
+                }
+            }
+            return sorted.Length > 0 ? sorted[sorted.Length - 1].Index : 0;
+        }
+    }
+}
