@@ -69,13 +69,13 @@ namespace JalbeNix.AuxiliaryInspection
 
             this.InspectionZones = inspectionZonesBuffer;
 
-            var defectInspection = (IDefectInspectionSetting)repeatSettings[SettingsType.DEFECT_INSPECTION];
-            _ = repeatSettings[SettingsType.COATING_QUALITY_INSPECTION];
-            _ = repeatSettings[SettingsType.SIZE_INSPECTION];
-            var rollSettings = (IRollSettings)repeatSettings[SettingsType.ROLL_SETTINGS];
-            var inspectionSettings = (IInspectionSettings)repeatSettings[SettingsType.INSPECTION];
-            var textureInspectionSettings = (ITextureInspectionSettings)repeatSettings[SettingsType.TEXTURE_INSPECTION];
-            var scanmodeInspectionSetting = (IScanModeInspectionSetting)repeatSettings[SettingsType.SCAN_MODE_INSPECTION];
+            var defectInspection = (IDefectInspectionSetting)repeatSettings[SettingsType.HRDefectInspection];
+            _ = repeatSettings[SettingsType.CoatingQualityInspection];
+            _ = repeatSettings[SettingsType.SizeInspection];
+            var rollSettings = (IRollSettings)repeatSettings[SettingsType.Roll];
+            var inspectionSettings = (IInspectionSettings)repeatSettings[SettingsType.Inspection];
+            var textureInspectionSettings = (ITextureInspectionSettings)repeatSettings[SettingsType.TextureInspection];
+            var scanmodeInspectionSetting = (IScanModeInspectionSetting)repeatSettings[SettingsType.ScanModeInspection];
 
             //create images to show at logviewer and save as DefectImagePerLane	
             var laneImages = rollSettings.ImagesPerLane;

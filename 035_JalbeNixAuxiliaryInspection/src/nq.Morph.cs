@@ -1,5 +1,5 @@
 using System;
-using JalbeNix.Native;
+using Native;
 namespace JalbeNix.AuxiliaryInspection
 {
 	public static class nqMorph

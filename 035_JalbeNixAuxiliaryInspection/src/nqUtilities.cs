@@ -1340,6 +1340,9 @@ namespace JalbeNix.AuxiliaryInspection
         /// <returns></returns>
         public static ExclusiveNativeBuffer FromFile(string aFileName, int aRowWidth)
         {
+            // kernel32 is only there on Windows; elsewhere the same rows are read through a FileStream.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                return FromFileStream(aFileName, aRowWidth);
             TubeInterop.Kernel32.OFSTRUCT lpReOpenBuff = new TubeInterop.Kernel32.OFSTRUCT();
             int fileHandle = TubeInterop.Kernel32.OpenFile(aFileName, out lpReOpenBuff, TubeInterop.Kernel32.OF_READ);
             long fileLength;
@@ -1360,6 +1363,22 @@ namespace JalbeNix.AuxiliaryInspection
             retval.RowsInUse = retval.Height;
             retval.ColumnsInUse = retval.Width;
             return retval;
+        }
+
+        private static ExclusiveNativeBuffer FromFileStream(string aFileName, int aRowWidth)
+        {
+            using (FileStream stream = new FileStream(aFileName, FileMode.Open, FileAccess.Read))
+            {
+                int rowWidthBytes = aRowWidth * 4;
+                int rowsPerFile = (int)stream.Length / rowWidthBytes;
+                ExclusiveNativeBuffer retval = new ExclusiveNativeBuffer("FromFile_" + aFileName, aRowWidth, rowsPerFile);
+                byte[] data = new byte[rowWidthBytes * rowsPerFile];
+                stream.Read(data, 0, data.Length);
+                Marshal.Copy(data, 0, retval.MemoryPtr, data.Length);
+                retval.RowsInUse = retval.Height;
+                retval.ColumnsInUse = retval.Width;
+                return retval;
+            }
         }
 
         /// <summary>
