@@ -27,7 +27,7 @@ public class Lane : IWebLane, ILane
 	internal bool m_Enabled = true;
 	private bool m_NotificationEnabled = true;
 
-	private readonly IDistortionService m_DistortionService = Services[ServiceType.DistortionService] as IDistortionService;
+	private readonly IDistortionService m_DistortionService = Services[ServiceType.Distortion] as IDistortionService;
 
 	#endregion
 

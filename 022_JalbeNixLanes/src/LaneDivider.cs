@@ -63,7 +63,7 @@ internal class LaneDivider : ILaneDivider
 	{
 		get
 		{
-			return Services[ServiceType.LaneService] as ILaneService;
+			return Services[ServiceType.Lane] as ILaneService;
 		}
 	}
 
@@ -71,7 +71,7 @@ internal class LaneDivider : ILaneDivider
 	{
 		get
 		{
-			return Services[ServiceType.DistortionService] as IDistortionService;
+			return Services[ServiceType.Distortion] as IDistortionService;
 		}
 	}
 
@@ -79,7 +79,7 @@ internal class LaneDivider : ILaneDivider
 	{
 		get
 		{
-			return Settings[SettingsType.DistortionOffsetSettings] as IDistortionOffsetSettings;
+			return Settings[SettingsType.DistortionOffset] as IDistortionOffsetSettings;
 		}
 	}
 
@@ -87,7 +87,7 @@ internal class LaneDivider : ILaneDivider
 	{
 		get
 		{
-			return Services[ServiceType.UserIOConversionService] as IUserIOConversionService;
+			return Services[ServiceType.UserIOConversion] as IUserIOConversionService;
 		}
 	}
 
@@ -95,7 +95,7 @@ internal class LaneDivider : ILaneDivider
 	{
 		get
 		{
-			return Services[ServiceType.StatusMessageService] as IStatusMessageService;
+			return Services[ServiceType.StatusMessage] as IStatusMessageService;
 		}
 	}
 
@@ -237,7 +237,7 @@ internal class LaneDivider : ILaneDivider
 		string position = this.UserIOConversionService.MMToUser(pos);
 		string unit = UserIOConversionService.UserUnitMM;
 
-		this.StatusMessageService.SetText($"{Resources.LANE_POSITION}: {position} {unit}", StatusMessageStyleEnum.Text);
+		this.StatusMessageService.SetText($"{Resources.LANE_POSITION}: {position} {unit}", 3);
 	}
 }
 }

@@ -16,8 +16,8 @@ using AuxiliaryFunctions.Extensions;
 
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
-[StoreIn(StoreIn.Settings)]
-public class LaneDividerSettings : ILaneDividerSettings
+[StoreIn(StoreIn.Job)]
+public class LaneDividerSettings : ILaneDividerSettings, IInitializableSettings, IAssignableSetting
 {
 	private IScanModeInspectionSetting m_ScanModeInspectionSettings;
 	private IDistortionService m_DistortionService;
@@ -36,7 +36,7 @@ public class LaneDividerSettings : ILaneDividerSettings
 		{
 			return new[]
 					{
-						SettingsType.LaneDividerSettings
+						SettingsType.LaneDivider
 					};
 		}
 	}
@@ -82,7 +82,7 @@ public class LaneDividerSettings : ILaneDividerSettings
 		{
 			value = this.ValidatePositions(value);
 
-			if (!value.IsEqual(this.m_PositionsMM))
+			if (!value.SequenceEqual(this.m_PositionsMM))
 			{
 				this.m_PositionsMM = value;
 				this.NotifyPropertyChange();
@@ -100,7 +100,7 @@ public class LaneDividerSettings : ILaneDividerSettings
 
 		set
 		{
-			if (!value.IsEqual(this.m_DisabledLanes))
+			if (!value.SequenceEqual(this.m_DisabledLanes))
 			{
 				this.m_DisabledLanes = value;
 				this.NotifyPropertyChange();
@@ -199,7 +199,7 @@ public class LaneDividerSettings : ILaneDividerSettings
 
 	public void AssignAs(object source, StoreIn storeIn)
 	{
-		if (storeIn == StoreIn.Settings)
+		if (storeIn == StoreIn.Job)
 		{
 			if (source is LaneDividerSettings ldiSource)
 			{
@@ -282,9 +282,9 @@ public class LaneDividerSettings : ILaneDividerSettings
 			return;
 		}
 
-		this.m_ScanModeInspectionSettings = Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
-		this.m_DistortionService = Services[ServiceType.DistortionService] as IDistortionService;
-		this.m_UserControlScaleService = Services[ServiceType.UserControlScaleService] as IUserControlScaleService;
+		this.m_ScanModeInspectionSettings = Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
+		this.m_DistortionService = Services[ServiceType.Distortion] as IDistortionService;
+		this.m_UserControlScaleService = Services[ServiceType.UserControlScale] as IUserControlScaleService;
 	}
 
 	#endregion IInitializable

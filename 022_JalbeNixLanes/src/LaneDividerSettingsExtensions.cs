@@ -198,7 +198,7 @@ public static class LaneDividerSettingsExtensions
 
 	private static IDistortionService DistortionService
 	{
-		get { return Services[ServiceType.DistortionService] as IDistortionService; }
+		get { return Services[ServiceType.Distortion] as IDistortionService; }
 	}
 }
 }

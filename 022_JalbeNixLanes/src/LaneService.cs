@@ -156,7 +156,7 @@ namespace JalbeNix.Lanes
 			{
 				var lanes = GetWebLanes();
 
-				return lanes.GetRightInspectionLaneBoundary();
+				return lanes.GetRightScreenLaneBoundary();
 			}
 		}
 
@@ -218,7 +218,7 @@ namespace JalbeNix.Lanes
 
 		public ServiceType ServiceType
 		{
-			get { return ServiceType.LaneService; }
+			get { return ServiceType.Lane; }
 		}
 
 		public uint EnabledLanesMask
@@ -398,14 +398,14 @@ namespace JalbeNix.Lanes
 			if (Initialized)
 				return;
 
-			m_DistortionService = ServiceExtensions.Services[ServiceType.DistortionService] as IDistortionService;
-			m_SelectedWebViewingSettings = ServiceExtensions.Settings[SettingsType.SelectedWebViewingSettings] as IWebViewingSettings;
-			m_AutoMatrixDetectionSettings = ServiceExtensions.Settings[SettingsType.AutoMatrixDetectionSettings] as IZoneProcessingAutoMatrixDetectionSystemSettings;
-			m_LaneDividerSettings = ServiceExtensions.Settings[SettingsType.LaneDividerSettings] as ILaneDividerSettings;
-			m_DistortionOffsetSettings = ServiceExtensions.Settings[SettingsType.SelectedDistortionOffsetSettings] as IDistortionOffsetSettings;
-			m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService;
-			m_UserIOConversionService = ServiceExtensions.Services[ServiceType.UserIOConversionService] as IUserIOConversionService;
-			m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
+			m_DistortionService = ServiceExtensions.Services[ServiceType.Distortion] as IDistortionService;
+			m_SelectedWebViewingSettings = ServiceExtensions.Settings[SettingsType.WebViewing] as IWebViewingSettings;
+			m_AutoMatrixDetectionSettings = ServiceExtensions.Settings[SettingsType.AutoMatrixDetection] as IZoneProcessingAutoMatrixDetectionSystemSettings;
+			m_LaneDividerSettings = ServiceExtensions.Settings[SettingsType.LaneDivider] as ILaneDividerSettings;
+			m_DistortionOffsetSettings = ServiceExtensions.Settings[SettingsType.DistortionOffset] as IDistortionOffsetSettings;
+			m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
+			m_UserIOConversionService = ServiceExtensions.Services[ServiceType.UserIOConversion] as IUserIOConversionService;
+			m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
 			if (Initialized)
 			{
@@ -729,13 +729,13 @@ namespace JalbeNix.Lanes
 			//
 			var newSettingsPositions = m_LaneDividerSettings.PositionsMM;
 
-			if (!settingsPositions.IsEqual(newSettingsPositions))
+			if (!settingsPositions.SequenceEqual(newSettingsPositions))
 			{
 				UpdateLanes(false);
 				allChanged = true;
 			}
 
-			(LanesChanged)(this, allChanged);
+			LanesChanged(this, allChanged);
 		}
 
 		private void OnLaneChanged()

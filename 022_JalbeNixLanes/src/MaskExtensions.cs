@@ -92,8 +92,8 @@ namespace JalbeNix.Lanes
 		/// </summary>
 		static MaskExtensions()
 		{
-			s_SnapshotLaneService = ServiceExtensions.Services[ServiceType.SnapshotLaneService] as ISnapshotLaneService;
-			s_RollSettings = ServiceExtensions.Settings[SettingsType.RollSettings] as IRollSettings;
+			s_SnapshotLaneService = ServiceExtensions.Services[ServiceType.SnapshotLane] as ISnapshotLaneService;
+			s_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
 
 			s_SnapshotLaneService.LanesUpdated += OnLanesChanged;
 			s_RollSettings.PropertyChanged += OnRollSettingsChanged;

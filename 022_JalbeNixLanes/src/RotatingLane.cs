@@ -223,6 +223,6 @@ namespace JalbeNix.Lanes
         /// <summary>
         ///     Access to the distortion service
         /// </summary>
-        static IDistortionService DistortionService => ServiceExtensions.Services[ServiceType.DistortionService] as IDistortionService;
+        static IDistortionService DistortionService => ServiceExtensions.Services[ServiceType.Distortion] as IDistortionService;
     }
 }

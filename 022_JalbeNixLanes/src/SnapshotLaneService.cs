@@ -10,7 +10,7 @@ namespace JalbeNix.Lanes
     /// <summary>
     ///     Registered service to give access to lane information
     /// </summary>
-    public class SnapshotLaneService : ISnapshotLaneService
+    public class SnapshotLaneService : ISnapshotLaneService, IInitializableService
     {
         /// <summary>
         ///     Lanes from the snapshot.
@@ -111,7 +111,7 @@ namespace JalbeNix.Lanes
         }
 
         /// <inheritdoc />
-        public ServiceType ServiceType => ServiceType.SnapshotLaneService;
+        public ServiceType ServiceType => ServiceType.SnapshotLane;
 
         /// <inheritdoc />
         public bool Initialized => m_LaneService != null;
@@ -124,7 +124,7 @@ namespace JalbeNix.Lanes
         {
             if (Initialized) return;
 
-            m_LaneService = ServiceExtensions.Services[ServiceType.LaneService] as ILaneService;
+            m_LaneService = ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
 
             // A snapshot is taken only if the lane service was found; otherwise Initialize can be
             // retried later.

@@ -14,7 +14,7 @@ using TubeContracts.IO;
 using ResultsEnum = TubeContracts.Enums.InspectionDefectType;
 namespace JalbeNix.RollCounter
 {
-    public class RollCounterService : IRollCounterWriteService
+    public class RollCounterService : IRollCounterWriteService, IInitializableService
     {
         public event Action BeforeReset = () => { };
         public event Action<int> AfterReset = (e) => { };
@@ -51,7 +51,7 @@ namespace JalbeNix.RollCounter
             this.Register();
         }
 
-        public ServiceType ServiceType => ServiceType.RollCounterService;
+        public ServiceType ServiceType => ServiceType.RollCounter;
 
         public bool Initialized { get; private set; }
 
@@ -83,19 +83,19 @@ namespace JalbeNix.RollCounter
             // Initialize returns quietly, leaving Initialized false, if any required service or
             // settings object is missing, so a later call can try again. Once initialization
             // succeeds, further calls do nothing.
-            if (!(this.GetRegistry()[ServiceType.SettingsService] is ISettingsService settings))
+            if (!(this.GetRegistry()[ServiceType.Settings] is ISettingsService settings))
                 return;
-            if (!(settings[SettingsType.RollSettings] is IRollSettings rollSettings))
+            if (!(settings[SettingsType.Roll] is IRollSettings rollSettings))
                 return;
-            if (!(settings[SettingsType.LaneDividerSettings] is ILaneDividerSettings laneSettings))
+            if (!(settings[SettingsType.LaneDivider] is ILaneDividerSettings laneSettings))
                 return;
-            if (!(settings[SettingsType.RollCounterSettings] is IRollCounterSettings counterSettings))
+            if (!(settings[SettingsType.RollCounter] is IRollCounterSettings counterSettings))
                 return;
-            if (!(this.GetRegistry()[ServiceType.LaneService] is ILaneService laneService))
+            if (!(this.GetRegistry()[ServiceType.Lane] is ILaneService laneService))
                 return;
-            if (!(this.GetRegistry()[ServiceType.InspectionService] is IInspectionService inspectionService))
+            if (!(this.GetRegistry()[ServiceType.Inspection] is IInspectionService inspectionService))
                 return;
-            if (!(this.GetRegistry()[ServiceType.StorageService] is IStorageService storageService))
+            if (!(this.GetRegistry()[ServiceType.Storage] is IStorageService storageService))
                 return;
 
             m_RollSettings = rollSettings;
@@ -166,10 +166,10 @@ namespace JalbeNix.RollCounter
 
             // A repeat is counted once if any enabled feature kind flags it. This is on top of any
             // count made in AddRepeat.
-            if ((m_MeasurementAsDefect && defects.HasFlag(ResultsEnum.Measurement)) ||
-                (m_BarcodeAsDefect && defects.HasFlag(ResultsEnum.Barcode)) ||
-                (m_DeltaEAsDefect && defects.HasFlag(ResultsEnum.DeltaE)) ||
-                (m_NumberingAsDefect && defects.HasFlag(ResultsEnum.Numbering)))
+            if ((m_MeasurementAsDefect && defects.HasFlag(ResultsEnum.MeasurementDefect)) ||
+                (m_BarcodeAsDefect && defects.HasFlag(ResultsEnum.BarcodeDefect)) ||
+                (m_DeltaEAsDefect && defects.HasFlag(ResultsEnum.DeltaEDefect)) ||
+                (m_NumberingAsDefect && defects.HasFlag(ResultsEnum.OCRDefect)))
             {
                 DefectiveRepeatCount += 1;
             }
@@ -631,27 +631,27 @@ namespace JalbeNix.RollCounter
             return m_RepeatsProxy.GetNotInspectedIntervals(repeatCount);
         }
 
-        public (int laneIndex, int imageIndex, LaneDefectSize defectSize)[] GetDefects(LaneDefectSize? filter, int repeatCount)
+        public (int, int, LaneDefectSize)[] GetDefects(LaneDefectSize? filter, int repeatCount)
         {
             return m_RepeatsProxy.GetDefects(filter, repeatCount);
         }
 
-        public (double measurement, int roll)[] GetMeasurementDefects(int repeat)
+        public (double, int)[] GetMeasurementDefects(int repeat)
         {
             return m_RepeatsProxy.GetMeasurementDefects(repeat);
         }
 
-        public (double avgDeltaE, int roll)[] GetDeltaEDefects(int repeat)
+        public (double, int)[] GetDeltaEDefects(int repeat)
         {
             return m_RepeatsProxy.GetDeltaEDefects(repeat);
         }
 
-        public (string data, string symbology, int roll)[] GetBarcodeDefects(int repeat)
+        public (string, string, int)[] GetBarcodeDefects(int repeat)
         {
             return m_RepeatsProxy.GetBarcodeDefects(repeat);
         }
 
-        public (string data, int roll)[] GetNumberRecognitionDefects(int repeat)
+        public (string, int)[] GetNumberRecognitionDefects(int repeat)
         {
             return m_RepeatsProxy.GetNumberRecognitionDefects(repeat);
         }
@@ -696,7 +696,7 @@ namespace JalbeNix.RollCounter
         }
 
         private static int s_RollCount;
-        private IQLinkProductionService m_QLinkProductionService => this.GetRegistry()[ServiceType.QLinkProductionService] as IQLinkProductionService;
+        private IQLinkProductionService m_QLinkProductionService => this.GetRegistry()[ServiceType.QLinkProduction] as IQLinkProductionService;
 
         private void Reset(int oldCount)
         {

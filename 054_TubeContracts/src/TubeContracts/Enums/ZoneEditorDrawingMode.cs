@@ -16,5 +16,8 @@ namespace TubeContracts.Enums
         BarcodeZone,
         NumberRecognitionZone,
         Generic,
+        SecondaryZoneMatrixMaskGeneralizedHoughTransformBasedDrawing,
+        SecondaryZoneMaskTextureImageBasedDrawing,
+        SecondaryZoneMatrixTextureImageBasedDrawing,
     }
 }

@@ -21,7 +21,7 @@ namespace JalbeNix.RollCounter.Objects
 		{
 			// NotDetected as filter means any reported image counts, so the answer comes from the
 			// raw mask rather than the stored sizes.
-			if (filter == LaneDefectSize.NotDetected)
+			if (filter == LaneDefectSize.None)
 			{
 				return ImageDefectMask != 0;
 			}
@@ -116,7 +116,7 @@ namespace JalbeNix.RollCounter.Objects
 			ImageDefectMask = 0U;
 			for (int i = 0; i < m_Images.Length; i++)
 			{
-				m_Images[i] = LaneDefectSize.NotDetected;
+				m_Images[i] = LaneDefectSize.None;
 			}
 		}
 	}

@@ -33,7 +33,7 @@ namespace JalbeNix.RollCounter.Objects
 		/// </summary>
 		public Repeat(ILicenseService licenseService)
 		{
-			var distanceMonitoringSettings = ServiceExtensions.Settings[SettingsType.MeasurementSystemSettings] as IDistanceMonitoringSettings;
+			var distanceMonitoringSettings = ServiceExtensions.Settings[SettingsType.DistanceMonitoring] as IDistanceMonitoringSettings;
 			m_MeasurementDefects = new (double, int)[distanceMonitoringSettings.MaximumNumberOfZonesAllowed];
 
 			bool deltaEFeatureEnabled = licenseService.IsLicenseFeatureEnabled(Licenses.DeltaEFeatureCode) && licenseService.IsLicenseFeatureEnabled(Licenses.LabelInspectionLicenseFeatureCode);
@@ -42,19 +42,19 @@ namespace JalbeNix.RollCounter.Objects
 
 			if (deltaEFeatureEnabled)
 			{
-				var deltaESettings = ServiceExtensions.Settings[SettingsType.DeltaESystemSettings] as IDeltaESystemSettings;
+				var deltaESettings = ServiceExtensions.Settings[SettingsType.DeltaE] as IDeltaESystemSettings;
 				m_DeltaEDefects = new (double, int)[deltaESettings.MaximumNumberOfZones];
 			}
 
 			if (barcodeFeatureEnabled)
 			{
-				var barcodeSettings = ServiceExtensions.Settings[SettingsType.BarcodeFeatureSystemSettings] as IBarcodeSystemSettings;
+				var barcodeSettings = ServiceExtensions.Settings[SettingsType.Barcode] as IBarcodeSystemSettings;
 				m_BarcodeDefects = new (string, string, int)[barcodeSettings.MaximumNumberOfZones];
 			}
 
 			if (numberingFeatureEnabled)
 			{
-				var numberRecognitionSettings = ServiceExtensions.Settings[SettingsType.NumberRecognitionFeatureSystemSettings] as INumberRecognitionSystemSettings;
+				var numberRecognitionSettings = ServiceExtensions.Settings[SettingsType.NumberRecognition] as INumberRecognitionSystemSettings;
 				m_NumberRecognitionDefects = new (string, int)[numberRecognitionSettings.MaximumNumberOfZones];
 			}
 		}
@@ -78,10 +78,10 @@ namespace JalbeNix.RollCounter.Objects
 		/// Each getter returns a copy, so callers cannot change the stored results. The three
 		/// feature getters throw on a null array when their feature is unlicensed.
 		/// </summary>
-		public (double Diff, int Error)[] MeasurementDefects => m_MeasurementDefects.ToArray();
-		public (double Delta, int DefectCode)[] DeltaEDefects => m_DeltaEDefects.ToArray();
-		public (string Data, string GradingResult, int DefectCode)[] BarcodeDefects => m_BarcodeDefects.ToArray();
-		public (string Data, int DefectCode)[] NumberRecognitionDefects => m_NumberRecognitionDefects.ToArray();
+		public (double, int)[] MeasurementDefects => m_MeasurementDefects.ToArray();
+		public (double, int)[] DeltaEDefects => m_DeltaEDefects.ToArray();
+		public (string, string, int)[] BarcodeDefects => m_BarcodeDefects.ToArray();
+		public (string, int)[] NumberRecognitionDefects => m_NumberRecognitionDefects.ToArray();
 
 		public bool LaneInspected(int lane)
 		{
@@ -178,7 +178,7 @@ namespace JalbeNix.RollCounter.Objects
 
 				m_DeltaEDefects[i] = (result.DeltaE, (int)defect);
 
-				if (defect != DeltaEDefectType.FailureNo)
+				if (defect != DeltaEDefectType.Success)
 					DeltaEDefectCount++;
 			}
 		}
@@ -222,7 +222,7 @@ namespace JalbeNix.RollCounter.Objects
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public int GetDefectiveLabelCount(LaneDefectSize size = LaneDefectSize.SmallestSize, bool defectForNotInspected = false)
+		public int GetDefectiveLabelCount(LaneDefectSize size = LaneDefectSize.Small, bool defectForNotInspected = false)
 		{
 			// no inspection or not inspected labels count as defective label -> all labels are defective
 			if (defectForNotInspected && !Inspected)
@@ -234,7 +234,7 @@ namespace JalbeNix.RollCounter.Objects
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public int GetDefectiveImageCount(LaneDefectSize size = LaneDefectSize.SmallestSize, bool defectForNotInspected = false)
+		public int GetDefectiveImageCount(LaneDefectSize size = LaneDefectSize.Small, bool defectForNotInspected = false)
 		{
 			// no inspection or not inspected labels count as defective label -> all labels are defective
 			if (defectForNotInspected && !Inspected)
@@ -282,7 +282,7 @@ namespace JalbeNix.RollCounter.Objects
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public (int Lane, int ImageIndex, LaneDefectSize Size)[] GetDefects(LaneDefectSize? sizeFilter)
+		public (int, int, LaneDefectSize)[] GetDefects(LaneDefectSize? sizeFilter)
 		{
 			return m_Lanes.GetDefects(sizeFilter);
 		}

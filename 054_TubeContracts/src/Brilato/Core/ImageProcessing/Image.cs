@@ -1,0 +1,142 @@
+using System;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Linq;
+
+namespace Brilato.Core.ImageProcessing
+{
+    /// <summary>
+    /// An image held in a GDI+ bitmap: 8 bit gray (indexed, gray palette) or 32 bit BGRA.
+    /// </summary>
+    public class Image : IDisposable
+    {
+        /// <summary>
+        /// Loads an image file. Gray files stay 8 bit; every other format is turned into 32 bit BGRA.
+        /// Width and height 0 keep the file's own size, the only size the callers ask for.
+        /// </summary>
+        public Image(string fileName, int width, int height)
+        {
+            if (width != 0 || height != 0)
+            {
+                throw new NotSupportedException("Only the file's own size (0, 0) is supported.");
+            }
+
+            using (var file = new Bitmap(fileName))
+            {
+                var rectangle = new Rectangle(0, 0, file.Width, file.Height);
+                if (file.PixelFormat == PixelFormat.Format8bppIndexed && file.Palette.Entries.All(c => c.R == c.G && c.G == c.B))
+                {
+                    m_bitmap = file.Clone(rectangle, PixelFormat.Format8bppIndexed);
+                }
+                else
+                {
+                    m_bitmap = new Bitmap(file.Width, file.Height, PixelFormat.Format32bppArgb);
+                    using (var g = Graphics.FromImage(m_bitmap))
+                    {
+                        g.DrawImage(file, rectangle);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Creates a black image; a color one is fully transparent until <see cref="SetAlpha"/>.
+        /// The conversion flags concern images assigned later, which no caller does yet.
+        /// </summary>
+        public Image(int width, int height, bool isGray, string name, bool convertToGrayAutomatically, bool convertToColorAutomatically)
+        {
+            m_bitmap = new Bitmap(width, height, isGray ? PixelFormat.Format8bppIndexed : PixelFormat.Format32bppArgb);
+            if (isGray)
+            {
+                var palette = m_bitmap.Palette;
+                for (var i = 0; i < 256; i++)
+                {
+                    palette.Entries[i] = Color.FromArgb(i, i, i);
+                }
+                m_bitmap.Palette = palette;
+            }
+        }
+
+        public bool IsGray => m_bitmap.PixelFormat == PixelFormat.Format8bppIndexed;
+
+        public int Width => m_bitmap.Width;
+
+        public int Height => m_bitmap.Height;
+
+        /// <summary>
+        /// Locks all pixels for reading and writing; every Lock needs its Unlock.
+        /// </summary>
+        public BitmapData Lock()
+        {
+            return m_bitmap.LockBits(new Rectangle(0, 0, Width, Height), ImageLockMode.ReadWrite, m_bitmap.PixelFormat);
+        }
+
+        public void Unlock(BitmapData bitmapData)
+        {
+            m_bitmap.UnlockBits(bitmapData);
+        }
+
+        /// <summary>
+        /// Sets the alpha byte of every pixel of a color image; gray images have none.
+        /// </summary>
+        public unsafe void SetAlpha(byte alpha = 255)
+        {
+            if (IsGray)
+            {
+                return;
+            }
+
+            var data = Lock();
+            try
+            {
+                for (var y = 0; y < Height; y++)
+                {
+                    var line = (byte*)data.Scan0 + (long)y * data.Stride;
+                    for (var x = 0; x < Width; x++)
+                    {
+                        line[x * 4 + 3] = alpha;
+                    }
+                }
+            }
+            finally
+            {
+                Unlock(data);
+            }
+        }
+
+        /// <summary>
+        /// Copies <paramref name="lines"/> lines from <paramref name="startLine"/> on to <paramref name="destination"/>,
+        /// continuing at the top when the bottom is reached. Each line copies as many bytes as the shorter of
+        /// both strides holds.
+        /// </summary>
+        public unsafe void CopyLines(IntPtr destination, int startLine, int lines, int destinationStride)
+        {
+            var data = Lock();
+            try
+            {
+                var count = Math.Min(Math.Abs(data.Stride), destinationStride);
+                for (var i = 0; i < lines; i++)
+                {
+                    var source = (byte*)data.Scan0 + (long)((startLine + i) % Height) * data.Stride;
+                    Buffer.MemoryCopy(source, (byte*)destination + (long)i * destinationStride, count, count);
+                }
+            }
+            finally
+            {
+                Unlock(data);
+            }
+        }
+
+        public void Save(string fileName)
+        {
+            m_bitmap.Save(fileName);
+        }
+
+        public void Dispose()
+        {
+            m_bitmap.Dispose();
+        }
+
+        private readonly Bitmap m_bitmap;
+    }
+}
