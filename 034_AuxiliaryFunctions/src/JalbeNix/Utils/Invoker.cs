@@ -28,6 +28,12 @@ namespace JalbeNix.Utils
 			m_Dispatcher = Dispatcher.CurrentDispatcher;
 		}
 
+		/// <summary>
+		/// Dispatcher.Invoke(Action) is in its own method: Mono's WindowsBase lacks it, and a caller
+		/// that names it directly cannot even run its same-thread branch there.
+		/// </summary>
+		internal static void OnDispatcher(Dispatcher dispatcher, Action action) => dispatcher.Invoke(action);
+
 		public void Invoke()
 		{
 			// On the owning thread the action runs inline. Otherwise Dispatcher.Invoke waits for
@@ -35,7 +41,7 @@ namespace JalbeNix.Utils
 			if (m_Dispatcher.CheckAccess())
 				m_Action.Invoke();
 			else
-				m_Dispatcher.Invoke(() => m_Action.Invoke());
+				Invoker.OnDispatcher(m_Dispatcher, () => m_Action.Invoke());
 		}
 	}
 
@@ -70,7 +76,7 @@ namespace JalbeNix.Utils
 			if (m_Dispatcher.CheckAccess())
 				m_Action.Invoke(obj);
 			else
-				m_Dispatcher.Invoke(() => m_Action.Invoke(obj));
+				Invoker.OnDispatcher(m_Dispatcher, () => m_Action.Invoke(obj));
 		}
 	}
 
@@ -102,7 +108,7 @@ namespace JalbeNix.Utils
 			if (m_Dispatcher.CheckAccess())
                 m_Action.Invoke(obj1, obj2);
             else
-                m_Dispatcher.Invoke(() => m_Action.Invoke(obj1, obj2));
+                Invoker.OnDispatcher(m_Dispatcher, () => m_Action.Invoke(obj1, obj2));
 		}
 	}
 
@@ -128,7 +134,7 @@ namespace JalbeNix.Utils
 			if (m_Dispatcher.CheckAccess())
                 m_Action.Invoke(obj1, obj2, obj3);
             else
-                m_Dispatcher.Invoke(() => m_Action.Invoke(obj1, obj2, obj3));
+                Invoker.OnDispatcher(m_Dispatcher, () => m_Action.Invoke(obj1, obj2, obj3));
 		}
 	}
 	/// <summary>
@@ -154,7 +160,7 @@ namespace JalbeNix.Utils
 			if (m_Dispatcher.CheckAccess())
                 m_Action.Invoke(obj1, obj2, obj3, obj4);
             else
-                m_Dispatcher.Invoke(() => m_Action.Invoke(obj1, obj2, obj3, obj4));
+                Invoker.OnDispatcher(m_Dispatcher, () => m_Action.Invoke(obj1, obj2, obj3, obj4));
 		}
 	}
 	public class Invoker<T1, T2, T3, T4, T5>
@@ -176,7 +182,7 @@ namespace JalbeNix.Utils
 			if (m_Dispatcher.CheckAccess())
                 m_Action.Invoke(obj1, obj2, obj3, obj4, obj5);
             else
-                m_Dispatcher.Invoke(() => m_Action.Invoke(obj1, obj2, obj3, obj4, obj5));
+                Invoker.OnDispatcher(m_Dispatcher, () => m_Action.Invoke(obj1, obj2, obj3, obj4, obj5));
 		}
 	}
 }
