@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Threading;
 
 namespace JalbeNix.TelnetCommandServer
 {
@@ -55,9 +57,19 @@ namespace JalbeNix.TelnetCommandServer
                     {
                         commandResult = cmd.Execute(cli, splitted.Command, splitted.Arguments);
                     }
+                    else if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                    {
+                        // Mono's Dispatcher has no Invoke from another thread: queue the command and wait for it.
+                        using (var done = new ManualResetEventSlim())
+                        {
+                            cmd.commandDispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => { try { commandResult = cmd.Execute(cli, splitted.Command, splitted.Arguments); } finally { done.Set(); } }));
+                            done.Wait();
+                        }
+                    }
                     else
                     {
-                        cmd.commandDispatcher.Invoke(() => { commandResult = cmd.Execute(cli, splitted.Command, splitted.Arguments); });
+                        // Not Invoke(Action): Mono's WindowsBase lacks it and this method would not compile there.
+                        cmd.commandDispatcher.Invoke(DispatcherPriority.Send, new Action(() => { commandResult = cmd.Execute(cli, splitted.Command, splitted.Arguments); }));
                     }
                     if (commandResult == null)
                     {

@@ -12,7 +12,7 @@ namespace JalbeNix.TelnetCommandServer
         private string password;
         private string serverName;
 
-        public static CommandServer Start(IPAddress address, int port, bool interactive, string login = null, string password = null)
+        public static CommandServer Start(IPAddress address, int port, bool interactive = false, string login = null, string password = null)
         {
             var ret = new CommandServer(address, port, login, password, interactive ? "TubeScan Telnet" : "TubeScan CommandPort", interactive);
             ret.telnetServer.start();

@@ -230,6 +230,10 @@ namespace JalbeNix.TelnetCommandServer
                         client.appendReceivedData(line);
                         sendMessageToSocket(client.Socket, "*");
                     }
+                    else if (cmd == VT100Command.NewLine)
+                    {
+                        this.CommandReceived(client, client.getReceivedData());
+                    }
                     return;
                 }
                 switch (cmd)

@@ -18,7 +18,7 @@ namespace JalbeNix.TelnetCommandServer.Commands
 
         public override string Execute(ICommandClient client, string command, string args)
         {
-            ILicenseService lic = ServiceRegistry.ServiceExtensions.Services[ServiceType.ILicenseService] as ILicenseService;
+            ILicenseService lic = ServiceRegistry.ServiceExtensions.Services[ServiceType.License] as ILicenseService;
             switch (args.Trim().ToLower())
             {
                 case "customer":
@@ -39,10 +39,10 @@ namespace JalbeNix.TelnetCommandServer.Commands
                             {
                                 switch (lic.GetLicenseType(lics))
                                 {
-                                    case LicenseType.Permanent:
+                                    case LicenseType.NeverExpires:
                                         perm.Add(lics.ToString());
                                         break;
-                                    case LicenseType.Test:
+                                    case LicenseType.WithExpirationDate:
                                         test.Add(String.Format("{0}: ", lics) + now.AddDays(lic.LicenseFeatureDaysAvailable(lics)).ToString("d"));
                                         break;
                                 }
