@@ -1,7 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using ImageUI.Helper;
-using TubeContracts.Extensions;
 using Orientation = System.Windows.Controls.Orientation;
 
 

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using TubeContracts.Configuration;
 using System.Windows.Forms.Integration;
 using System.Windows.Media;
-using TubeContracts.Extensions;
 using Point = System.Windows.Point;
 using System.Windows;
 using Rect = System.Windows.Rect;
@@ -119,7 +118,7 @@ namespace ImageUI.WpfControls
         /// Null means zoom to full view, true one step in, false one step out; the null argument
         /// passed to ZoomIn and ZoomOut carries no zoom centre.
         /// </summary>
-        public void Zoom(bool? zoomIn)
+        public void Zoom(bool? zoomIn = null)
         {
             if( zoomIn == null )
             {

@@ -5,16 +5,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using ImageUI.Utils;
 using ImageUI.WpfControls.Shapes;
-using Prototype.Utilities;
 using TubeContracts.Configuration;
 using TubeContracts.Configuration.Inspection;
 using TubeContracts.Enums;
 using TubeContracts.Enums.Inspection;
 using WindowsPoint = System.Windows.Point;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.AuxiliaryFunctions;
+using AuxiliaryFunctions;
 using WindowsRect = System.Windows.Rect;
 
 namespace ImageUI.WpfControls
@@ -179,7 +177,7 @@ namespace ImageUI.WpfControls
     {
       get
       {
-        return (DrawingMode == ZoneEditorDrawingMode.PixelDrawing || DrawingMode == ZoneEditorDrawingMode.PixelErasing);
+        return (DrawingMode == ZoneEditorDrawingMode.Pen || DrawingMode == ZoneEditorDrawingMode.Eraser);
       }
     }
 
@@ -187,7 +185,7 @@ namespace ImageUI.WpfControls
     {
       get
       {
-        return (DrawingMode == ZoneEditorDrawingMode.Rectangle || DrawingMode == ZoneEditorDrawingMode.Ellipse || DrawingMode == ZoneEditorDrawingMode.Polygon || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMatrixMaskGeneralizedHoughTransformBasedDrawing || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMaskTextureImageBasedDrawing || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMatrixTextureImageBasedDrawing);
+        return (DrawingMode == ZoneEditorDrawingMode.Rectangle || DrawingMode == ZoneEditorDrawingMode.Ellipse || DrawingMode == ZoneEditorDrawingMode.Polygon || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMatrixMaskGeneralizedHoughTransformBasedDrawing || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMaskTextureImageBasedDrawing || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMatrixTextureImageBasedDrawing || DrawingMode == ZoneEditorDrawingMode.BarcodeZone || DrawingMode == ZoneEditorDrawingMode.NumberRecognitionZone);
       }
     }
 
@@ -203,7 +201,7 @@ namespace ImageUI.WpfControls
     {
       get
       {
-        return DrawingMode == ZoneEditorDrawingMode.Move && !moveAllShapes;
+        return DrawingMode == ZoneEditorDrawingMode.Drag && !moveAllShapes;
       }
     }
 
@@ -540,7 +538,7 @@ namespace ImageUI.WpfControls
         var p = this.startPoint.Value.ToGdiPoint();
         // Sends a zero-length line at the touch point so a single tap still paints or erases a dot
         // of the indicator size.
-        this.NewPixelBasedStrokeDrawnAction?.Invoke(new DrawingLineInfo(p.X, p.Y, p.X, p.Y, (int)this.DrawingIndicatorSize), DrawingMode == ZoneEditorDrawingMode.PixelDrawing, currentZoneType);
+        this.NewPixelBasedStrokeDrawnAction?.Invoke(new DrawingLineInfo(p.X, p.Y, p.X, p.Y, (int)this.DrawingIndicatorSize), DrawingMode == ZoneEditorDrawingMode.Pen, currentZoneType);
         this.PrepareDrawingIndicator(this.startPoint.Value);
         drawingIndicator.Visibility = Visibility.Visible;
         this.UnselectAllShapes();
@@ -604,7 +602,7 @@ namespace ImageUI.WpfControls
       // other modes keep a fixed start point and add the cumulative translation since touch down.
       WindowsPoint translation =
         IsPixelBasedDrawingActive
-        && DrawingMode != ZoneEditorDrawingMode.Move
+        && DrawingMode != ZoneEditorDrawingMode.Drag
         && !MoveAllShapes
         ? new WindowsPoint(e.DeltaManipulation.Translation.X, e.DeltaManipulation.Translation.Y)
         : new WindowsPoint(e.CumulativeManipulation.Translation.X, e.CumulativeManipulation.Translation.Y);
@@ -713,16 +711,16 @@ namespace ImageUI.WpfControls
 
       switch (DrawingMode)
       {
-        case ZoneEditorDrawingMode.RegionGrowingMask:
+        case ZoneEditorDrawingMode.ContourLines:
           contourLine.Visibility = Visibility.Visible;
           contourLine.X1 = startPoint.Value.X;
           contourLine.Y1 = startPoint.Value.Y;
           contourLine.X2 = currentPoint.X;
           contourLine.Y2 = currentPoint.Y;
           break;
-        case ZoneEditorDrawingMode.PixelErasing:
-        case ZoneEditorDrawingMode.PixelDrawing:
-          this.NewPixelBasedStrokeDrawnAction?.Invoke(new DrawingLineInfo((int)startPoint.Value.X, (int)startPoint.Value.Y, (int)currentPoint.X, (int)currentPoint.Y, (int)this.DrawingIndicatorSize), DrawingMode == ZoneEditorDrawingMode.PixelDrawing, currentZoneType);
+        case ZoneEditorDrawingMode.Eraser:
+        case ZoneEditorDrawingMode.Pen:
+          this.NewPixelBasedStrokeDrawnAction?.Invoke(new DrawingLineInfo((int)startPoint.Value.X, (int)startPoint.Value.Y, (int)currentPoint.X, (int)currentPoint.Y, (int)this.DrawingIndicatorSize), DrawingMode == ZoneEditorDrawingMode.Pen, currentZoneType);
           // Each segment starts where the last one ended, so a stroke is sent as a chain of short
           // lines.
           startPoint = currentPoint;
@@ -733,6 +731,8 @@ namespace ImageUI.WpfControls
         case ZoneEditorDrawingMode.SecondaryZoneMatrixMaskGeneralizedHoughTransformBasedDrawing:
         case ZoneEditorDrawingMode.SecondaryZoneMaskTextureImageBasedDrawing:
         case ZoneEditorDrawingMode.SecondaryZoneMatrixTextureImageBasedDrawing:
+        case ZoneEditorDrawingMode.BarcodeZone:
+        case ZoneEditorDrawingMode.NumberRecognitionZone:
           if (this.CreationShape is RectangleBasedShape rbs)
           {
             rbs.Shape.Visibility = Visibility.Visible;
@@ -811,7 +811,8 @@ namespace ImageUI.WpfControls
       else if (this.DrawingMode == ZoneEditorDrawingMode.Rectangle || this.DrawingMode == ZoneEditorDrawingMode.Ellipse
         || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMatrixMaskGeneralizedHoughTransformBasedDrawing
         || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMaskTextureImageBasedDrawing
-        || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMatrixTextureImageBasedDrawing)
+        || DrawingMode == ZoneEditorDrawingMode.SecondaryZoneMatrixTextureImageBasedDrawing
+        || DrawingMode == ZoneEditorDrawingMode.BarcodeZone || DrawingMode == ZoneEditorDrawingMode.NumberRecognitionZone)
       {
         var rbs = this.CreationShape as RectangleBasedShape;
         if (rbs == null)
@@ -836,7 +837,7 @@ namespace ImageUI.WpfControls
 
         this.ShapeBasedZoneCreatedAction?.Invoke(rbs);
       }
-      else if (this.DrawingMode == ZoneEditorDrawingMode.Polygon || this.DrawingMode == ZoneEditorDrawingMode.Move)
+      else if (this.DrawingMode == ZoneEditorDrawingMode.Polygon || this.DrawingMode == ZoneEditorDrawingMode.Drag)
       {
         return;
       }
@@ -847,7 +848,7 @@ namespace ImageUI.WpfControls
           return;
         }
 
-        // Any other mode, such as RegionGrowingMask, reports the contour line; contourLine was
+        // Any other mode, such as ContourLines, reports the contour line; contourLine was
         // already hidden above, but its coordinates remain from the last move.
         this.NewEdgeDrawnAction?.Invoke(new LineStruct((int)contourLine.X1, (int)contourLine.Y1, (int)contourLine.X2, (int)contourLine.Y2));
       }
@@ -877,7 +878,7 @@ namespace ImageUI.WpfControls
         else if (TextureInspectionSettings.IsEnabled)
         {
           // Zones become fully transparent unless the texture overlay shows the original image.
-          s.Layout.Opacity = TextureInspectionSettings.SelectedOverlayImage == SelectedTextureInspectionOverlayImage.Original ? TextureInspectionSettings.ZoneOpacity / 100.0 : 0.0;
+          s.Layout.Opacity = TextureInspectionSettings.SelectedOverlayImage == SelectedTextureInspectionOverlayImage.None ? TextureInspectionSettings.ZoneOpacity / 100.0 : 0.0;
           s.Handler = this.EnhancedInspectionShapeActions;
         }
         else

@@ -1,5 +1,4 @@
 using AuxiliaryFunctions.Extensions;
-using AuxiliaryFunctions.WPF;
 using System;
 using System.Collections.Generic;
 using System.Windows;

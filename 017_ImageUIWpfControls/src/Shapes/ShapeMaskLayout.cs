@@ -59,4 +59,12 @@ namespace ImageUI.WpfControls.Shapes
     {
         public ShapeMaskLayout() : base(System.Drawing.Color.Yellow) {}
     }
+
+    /// <summary>
+    /// Secondary zones are purple.
+    /// </summary>
+    public class ShapeSecondaryLayout : ZoneTypeLayout
+    {
+        public ShapeSecondaryLayout() : base(System.Drawing.Color.Purple) {}
+    }
 }

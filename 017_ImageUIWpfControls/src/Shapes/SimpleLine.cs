@@ -6,7 +6,7 @@ namespace ImageUI.WpfControls.Shapes
 {
     public class SimpleLine : ShapeBase
     {
-        public SimpleLine(ImageControl imageControl, ShapeActions handler, int id) : base(new System.Windows.Shapes.Line(), imageControl, handler, id, false) { }
+        public SimpleLine(ImageControl imageControl, ShapeActions handler, int id = 0) : base(new System.Windows.Shapes.Line(), imageControl, handler, id, false) { }
 
         /// <summary>
         /// A line is always treated as valid, even when it has zero length.

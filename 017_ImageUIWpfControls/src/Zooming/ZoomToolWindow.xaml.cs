@@ -43,7 +43,7 @@ namespace ImageUI.WpfControls.Zooming {
         private void Window_LostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e) {
             // Focus moving into one of this window's own elements keeps it open; any other target,
             // including null, hides the window instead of closing it, so it can be shown again.
-            foreach (UIElement child in this.FindVisualChildren<UIElement>()) {
+            foreach (UIElement child in WpfUtils.FindVisualChildren<UIElement>(this)) {
                 // wenn das mit dem Fokus draussen einer von uns child ist beibehalten
                 if (e.NewFocus == child) {
                     return;

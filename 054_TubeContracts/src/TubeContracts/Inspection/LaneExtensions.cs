@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Linq;
 
 namespace TubeContracts.Inspection
@@ -66,6 +67,14 @@ namespace TubeContracts.Inspection
         public static string GetText(this ILane[] lanes)
         {
             return string.Join(", ", lanes.Select(l => $"{l.Index}:{l.LeftCam}-{l.RightCam}{(l.Enabled ? "" : " off")}"));
+        }
+
+        /// <summary>
+        /// Camera columns of one lane between the rows top and bottom.
+        /// </summary>
+        public static Rectangle GetRect(this ILane lane, int top, int bottom)
+        {
+            return Rectangle.FromLTRB(Math.Min(lane.LeftCam, lane.RightCam), top, Math.Max(lane.LeftCam, lane.RightCam), bottom);
         }
 
         private static int GetLaneAt(ILane[] lanes, int column)
