@@ -184,12 +184,12 @@ namespace JalbeNix.IDS.Ueye
             // thrown.
             if (status == Status.Timeout)
             {
-                return AcquisitionResult.Timeout;
+                return AcquisitionResult.TimeOut;
             }
             if (status != Status.Success)
             {
                 log.Error("Capture status error while waiting for next image: " + UeyeCameraException.GetErrorText(status, SerialNumber));
-                return AcquisitionResult.CaptureError;
+                return AcquisitionResult.ErrorNeedsCameraRestart;
             }
 
             ImageInfo imageInfo;
@@ -209,7 +209,7 @@ namespace JalbeNix.IDS.Ueye
             // The device tick count is read as .NET ticks of 100 ns each.
             s.TimeStamp = TimeSpan.FromTicks((long)imageInfo.TimestampTick);
 
-            return AcquisitionResult.Successful;
+            return AcquisitionResult.Success;
         }
 
         public void ExitCamera()
@@ -226,7 +226,7 @@ namespace JalbeNix.IDS.Ueye
 
         public DeviceType DeviceType
         {
-            get { return DeviceType.CrossLine; }
+            get { return DeviceType.Ueye; }
         }
 
         public string Model
@@ -277,6 +277,25 @@ namespace JalbeNix.IDS.Ueye
         {
             //do nothing here, IDS Cams do not have Overload Handlers
             return;
+        }
+
+        public void NotifyDeviceStatusChanged(DeviceStatus status)
+        {
+            DeviceStatusChanged(status);
+        }
+
+        public void SetTimeout(TimeSpan duration)
+        {
+            // Nothing to set: WaitForImage takes its timeout on each call.
+        }
+
+        /// <summary>
+        /// Hands every stripe's buffer back to the sequence.
+        /// </summary>
+        public void UnlockAllBuffers()
+        {
+            foreach (var stripe in m_Buffers.Values)
+                stripe.Unlock("UnlockAllBuffers");
         }
     }
 }

@@ -1,7 +1,5 @@
 using System.Drawing;
 
-using Brilato.Core.Rendering;
-
 using JalbeNix.Vision.Contracts;
 using JalbeNix.Vision.Settings;
 using JalbeNix.Vision.Data;

@@ -34,6 +34,14 @@ namespace JalbeNix.IDS.Ueye
         }
 
         /// <summary>
+        /// Not supported: the stripe holds only a memory id, not the image format.
+        /// </summary>
+        public void ToBitmap(string fileName)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
         /// Returns the buffer to the sequence for reuse; Data must not be read afterwards. The
         /// reason is ignored.
         /// </summary>

@@ -38,6 +38,32 @@ namespace JalbeNix.IDS.Ueye
 	            return count; }
 	    }
 
+        // Temperatures and the overload handler are not supported here: they read zero or false.
+        public double SensorTemperature
+        {
+            get { return 0; }
+        }
+
+        public double BoardTemperature
+        {
+            get { return 0; }
+        }
+
+        public bool OverloadHandlerActive
+        {
+            get { return false; }
+        }
+
+        public double OverloadHandlerThreshold
+        {
+            get { return 0; }
+        }
+
+        public double OverloadHandlerCameraBufferFillState
+        {
+            get { return 0; }
+        }
+
         protected bool SensorTemperatureSupported
         {
             get { return false; }

@@ -72,7 +72,7 @@ namespace JalbeNix.SimuCam.StripeCamera
 		}
 		public DeviceType DeviceType
 		{
-			get { return DeviceType.LineScanCamera; }
+			get { return DeviceType.Simulation; }
 		}
 
 		public ICameraIO CameraIO
@@ -122,8 +122,7 @@ namespace JalbeNix.SimuCam.StripeCamera
 
 
 		/// <summary>
-		/// Loads this assembly by file name from the working directory to read its file version;
-		/// the title lookup does not affect the result.
+		/// Reads the file version of this assembly; the title lookup does not affect the result.
 		/// </summary>
 		private static FileVersionInfo GenerateDriverVersion()
 		{
@@ -133,7 +132,7 @@ namespace JalbeNix.SimuCam.StripeCamera
 					.OfType<AssemblyTitleAttribute>()
 					.FirstOrDefault();
 
-			return FileVersionInfo.GetVersionInfo(Assembly.LoadFrom(Path.GetFileName(thisAssembly.GetName().CodeBase) ?? "").Location);
+			return FileVersionInfo.GetVersionInfo(thisAssembly.Location);
 		}
 		#endregion
 

@@ -19,7 +19,7 @@ namespace IDS
             ICameraSettingsProxy proxySettings = new ProxySettings();
             // Opens camera id 0 with an empty serial and no driver version, as a quick check that
             // the device opens.
-            new Camera(0, "", null, ref proxySettings);
+            new JalbeNix.IDS.Ueye.Camera(0, "", null, ref proxySettings);
                 Console.ReadLine();
         }
     }
