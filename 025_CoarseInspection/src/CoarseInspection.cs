@@ -51,7 +51,7 @@ namespace CoarseInspection
         {
             get
             {
-                return InspectionDefectType.Coarse;
+                return InspectionDefectType.InspectionDefect;
             }
         }
 
@@ -78,7 +78,7 @@ namespace CoarseInspection
 
                 IRegisteredRepeat registeredRepeat = inspectionResult.RegisteredRepeat;
                 IRepeatSettings repeatSettings = registeredRepeat.RepeatSettings;
-                IDefectInspectionSetting defectInspectionSetting = repeatSettings[SettingsType.CoarseDefectInspection] as IDefectInspectionSetting;
+                IDefectInspectionSetting defectInspectionSetting = repeatSettings[SettingsType.HRDefectInspection] as IDefectInspectionSetting;
                 IDefectViewSettings defectViewSettings = repeatSettings[SettingsType.DefectView] as IDefectViewSettings;
                 IInspectionSettings inspectionSettings = repeatSettings[SettingsType.Inspection] as IInspectionSettings;
                 int repeatIndex = registeredRepeat.RepeatIndex;
@@ -159,8 +159,8 @@ namespace CoarseInspection
 
                             var newRectangle = new TypedInspectionRect
                             {
-                                DefectType = InspectionDefectType.Coarse,
-                                SubType = (uint)nqDefectBlobFlags.FLAG_COLOR,
+                                DefectType = InspectionDefectType.InspectionDefect,
+                                SubType = (uint)nqDefectBlobFlags.dbfBlobDefectTypePrimary,
                                 Rect = rect,
                                 LaneImageMask = new LaneImageMask(laneNo, imageIndex)
                             };
@@ -177,7 +177,7 @@ namespace CoarseInspection
                             {
                                 res.m_FlaggedMask = new FlagedMasks<nqDefectBlobFlags>();
                             }
-                            res.m_FlaggedMask.Or(nqDefectBlobFlags.FLAG_COLOR, newRectangle.LaneImageMask);
+                            res.m_FlaggedMask.Or(nqDefectBlobFlags.dbfBlobDefectTypePrimary, newRectangle.LaneImageMask);
                             res.IsDefective = true;
                         }
                     }
@@ -185,7 +185,7 @@ namespace CoarseInspection
 
                     // Set only when some defect was counted, even if no registered lane produced a
                     // rectangle.
-                    res.RepeatFlags = (uint)nqDefectBlobFlags.FLAG_COLOR;
+                    res.RepeatFlags = (uint)nqDefectBlobFlags.dbfBlobDefectTypePrimary;
                 }
 
                 // Backups happen only while the emergency budget lasts.
@@ -219,7 +219,7 @@ namespace CoarseInspection
             {
                 get
                 {
-                    return InspectionDefectType.Coarse;
+                    return InspectionDefectType.InspectionDefect;
                 }
             }
 
