@@ -408,7 +408,7 @@ namespace JalbeNix.BRIVIVIAExtensions
         /// </summary>
         public BRIVIVIARestResource()
         {
-            workflow = Services[ServiceType.Workflow] as IQLinkConnectService;
+            workflow = Services[ServiceType.QLinkConnect] as IQLinkConnectService;
             if (workflow == null)
             {
                 throw new NullReferenceException("QLinkConnect service is null");
@@ -465,7 +465,7 @@ namespace JalbeNix.BRIVIVIAExtensions
         {
             string fileName = Path.GetFileName(pathInfo.Split(':')[0]);
             s_MessageCounter++;
-            return Path.Combine(BRIVIVIAHttpServer.Settings.CommunicationDirectory, s_FilePrefix + $"_{s_MessageCounter:000}_{fileName.MakeSafeFileName(null, '_')}.{type.MakeSafeFileName(null, '_')}");
+            return Path.Combine(BRIVIVIAHttpServer.Settings.CommunicationDirectory, s_FilePrefix + $"_{s_MessageCounter:000}_{Files.MakeSafeFileName(fileName, null, '_')}.{Files.MakeSafeFileName(type, null, '_')}");
         }
 
 

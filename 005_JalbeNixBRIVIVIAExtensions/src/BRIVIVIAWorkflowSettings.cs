@@ -12,7 +12,7 @@ namespace JalbeNix.BRIVIVIAExtensions
     /// <summary>
     /// Contains settings used by the BRIVIVIAWorkflowExtensions DLL.
     /// </summary>
-    [StoreIn(StoreIn.Json)]
+    [StoreIn(StoreIn.System)]
     public class BRIVIVIAWorkflowSettings : NotifyPropertyChanged, ISettings
     {
         string m_ApiKey = "<API_KEY>";
@@ -116,7 +116,7 @@ namespace JalbeNix.BRIVIVIAExtensions
             }
 
 
-        public IEnumerable<SettingsType> Types =>  new[]{SettingsType.Workflow};
+        public IEnumerable<SettingsType> Types =>  new[]{SettingsType.BRIVIVIAWorkflow};
 
         /// <summary>
         /// Sets the HTTP server runs as secure (SSL).

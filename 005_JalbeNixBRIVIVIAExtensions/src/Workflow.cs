@@ -8,6 +8,7 @@ using Grapevine.Server.Attributes;
 using Grapevine.Shared;
 using Newtonsoft.Json.Linq;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using Newtonsoft.Json;
 using NLog;
 
@@ -119,17 +120,17 @@ namespace JalbeNix.BRIVIVIAExtensions
 
         public static void SetProduction(this IQLinkConnectService me, BRIVIVIAStateChange stateChange)
         {
-            // When switching off, Camera, Inspection and Reference are sent as Unknown and only
-            // Production is sent as Stopped.
-            SystemState state = SystemState.Unknown;
-            if (stateChange.on == true) state = SystemState.Started;
+            // When switching off, Camera, Inspection and Reference are sent as DontChange and only
+            // Production is sent as Off.
+            SystemState state = SystemState.DontChange;
+            if (stateChange.on == true) state = SystemState.On;
 
             SystemStates states = new SystemStates()
             {
                 Camera = state,
                 Inspection = state,
                 Reference = state,
-                Production = stateChange.on ? SystemState.Started : SystemState.Stopped
+                Production = stateChange.on ? SystemState.On : SystemState.Off
             };
 
             me.ChangeSystemState(states);
@@ -137,17 +138,17 @@ namespace JalbeNix.BRIVIVIAExtensions
 
         public static void SetInspection(this IQLinkConnectService me, BRIVIVIAStateChange stateChange)
         {
-            // Production is always sent as Unknown here, so switching inspection never requests a
+            // Production is always sent as DontChange here, so switching inspection never requests a
             // production change.
-            SystemState state = SystemState.Unknown;
-            if (stateChange.on == true) state = SystemState.Started;
+            SystemState state = SystemState.DontChange;
+            if (stateChange.on == true) state = SystemState.On;
 
             SystemStates states = new SystemStates()
             {
                 Camera = state,
-                Production = SystemState.Unknown,
+                Production = SystemState.DontChange,
                 Reference = state,
-                Inspection = stateChange.on ? SystemState.Started : SystemState.Stopped,
+                Inspection = stateChange.on ? SystemState.On : SystemState.Off,
             };
 
             me.ChangeSystemState(states);
@@ -416,10 +417,10 @@ namespace JalbeNix.BRIVIVIAExtensions
 
         private static BRIVIVIARollState ToBRIVIVIARollState(this ConnectRollState me)
         {
-            // Added has no counterpart of its own and is reported as InProduction.
+            // Pending has no counterpart of its own and is reported as InProduction.
             switch (me)
             {
-                case ConnectRollState.Added:
+                case ConnectRollState.Pending:
                     return BRIVIVIARollState.InProduction;
                 case ConnectRollState.InProduction:
                     return BRIVIVIARollState.InProduction;

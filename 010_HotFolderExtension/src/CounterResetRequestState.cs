@@ -1,4 +1,5 @@
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using System;
 
 namespace HotFolderExtension

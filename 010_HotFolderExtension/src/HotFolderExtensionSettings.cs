@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using TubeContracts.Configuration;
+using TubeContracts.IO;
 using TubeContracts.Pattern;
 
 namespace HotFolderExtension
@@ -11,7 +12,7 @@ namespace HotFolderExtension
 	/// <summary>
 	/// Stored in configuration plus user scope; SynchronizeClients is kept as a per-user value.
 	/// </summary>
-	[StoreInAttribute(StoreIn.ConfigurationPlusUser)]
+	[StoreInAttribute(StoreIn.System)]
 	internal class HotFolderExtensionSettings : NotifyPropertyChanged, ISettings, IHotFolderExtensionSettings
 	{
 		public string BackupFolder
@@ -119,7 +120,7 @@ namespace HotFolderExtension
 			}
 		}
 
-		public IEnumerable<SettingsType> Types => new[] { SettingsType.HotFolderExtension };
+		public IEnumerable<SettingsType> Types => new[] { SettingsType.Hotfolder };
 
 
 		/// <summary>

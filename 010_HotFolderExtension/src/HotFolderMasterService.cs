@@ -1,5 +1,6 @@
 using NLog;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using System;
 using System.Collections.Generic;
 using TubeContracts.Configuration;
@@ -8,7 +9,6 @@ using TubeContracts.IO;
 using static AuxiliaryFunctions.Processes;
 using System.Linq;
 using TubeContracts.Hardware;
-using static AuxiliaryFunctions.Stream;
 using TubeContracts.Inspection;
 using JalbeNix.Serialization.Xml;
 using Grapevine.Server;
@@ -53,7 +53,7 @@ namespace HotFolderExtension
 		/// </summary>
 		private bool m_WaitForJobLoad;
 
-		public ServiceType ServiceType => ServiceType.HotFolderExtension;
+		public ServiceType ServiceType => ServiceType.HotFolderMaster;
 		/// <summary>
 		/// Event subscriptions and serializer queues are set up only when every dependency
 		/// resolved; a single missing service leaves the master inactive.
@@ -83,7 +83,7 @@ namespace HotFolderExtension
 
 		public void Initialize()
 		{
-			m_HotFolderExtensionSettings = ServiceExtensions.Settings[SettingsType.HotFolderExtension] as HotFolderExtensionSettings;
+			m_HotFolderExtensionSettings = ServiceExtensions.Settings[SettingsType.Hotfolder] as HotFolderExtensionSettings;
 			m_LaneService = ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
 			m_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
 			m_InspectionService = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
@@ -117,14 +117,14 @@ namespace HotFolderExtension
 
 		private void OnCameraPaused(object sender, CameraStripeEventArgs args)
 		{
-			// Only the camera state is meaningful; Undefined tells the client to leave the other
+			// Only the camera state is meaningful; DontChange tells the client to leave the other
 			// states as they are.
 			SystemStates systemstates = new SystemStates
 			{
-				Camera = SystemState.Stopped,
-				Reference = SystemState.Undefined,
-				Inspection = SystemState.Undefined,
-				Production = SystemState.Undefined
+				Camera = SystemState.Off,
+				Reference = SystemState.DontChange,
+				Inspection = SystemState.DontChange,
+				Production = SystemState.DontChange
 			};
 			Serialize(systemstates, "SystemStateRequest");
 		}
@@ -132,10 +132,10 @@ namespace HotFolderExtension
 		{
 			SystemStates systemstates = new SystemStates
 			{
-				Camera = SystemState.Running,
-				Reference = SystemState.Undefined,
-				Inspection = SystemState.Undefined,
-				Production = SystemState.Undefined
+				Camera = SystemState.On,
+				Reference = SystemState.DontChange,
+				Inspection = SystemState.DontChange,
+				Production = SystemState.DontChange
 			};
 			Serialize(systemstates, "SystemStateRequest");
 		}
@@ -176,10 +176,10 @@ namespace HotFolderExtension
 		{
 			SystemStates systemstates = new SystemStates
 			{
-				Camera = SystemState.Undefined,
-				Reference = SystemState.Undefined,
-				Inspection = args.InspectionEnabled ? SystemState.Running : SystemState.Stopped,
-				Production = SystemState.Undefined
+				Camera = SystemState.DontChange,
+				Reference = SystemState.DontChange,
+				Inspection = args.InspectionEnabled ? SystemState.On : SystemState.Off,
+				Production = SystemState.DontChange
 			};
 			Serialize(systemstates, "SystemStateRequest");
 		}
@@ -188,10 +188,10 @@ namespace HotFolderExtension
 		{
 			SystemStates systemstates = new SystemStates
 			{
-				Camera = SystemState.Running,
-				Reference = SystemState.Requested,
-				Inspection = SystemState.Undefined,
-				Production = SystemState.Undefined
+				Camera = SystemState.On,
+				Reference = SystemState.ForceReference,
+				Inspection = SystemState.DontChange,
+				Production = SystemState.DontChange
 			};
 			Serialize(systemstates, "SystemStateRequest");
 		}

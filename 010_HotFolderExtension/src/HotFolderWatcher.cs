@@ -42,7 +42,7 @@ namespace HotFolderExtension
 				}
 
 
-				if (s_settings.CommunicationMode != CommunicationMode.HTTP_Local)
+				if (s_settings.CommunicationMode != CommunicationMode.HOT_FOLDER)
 				{
 					try
 					{

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using NLog;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,8 +21,8 @@ namespace HotFolderExtension
 		private Thread m_Worker;
 		private object m_Lock = new object();
 		private AutoResetEvent m_ResetEvent = new AutoResetEvent(false);
-		private HotFolderExtensionSettings m_HotFolderExtensionSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.HotFolderExtensionSettings] as HotFolderExtensionSettings ;
-		private IStatusMessageService m_StatusMessageService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.StatusMessageService] as IStatusMessageService ;
+		private HotFolderExtensionSettings m_HotFolderExtensionSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Hotfolder] as HotFolderExtensionSettings ;
+		private IStatusMessageService m_StatusMessageService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.StatusMessage] as IStatusMessageService ;
 		private Dictionary<string, DateTime> m_SentRequests = new Dictionary<string, DateTime>();
 		private bool m_WarnedSendError,m_WarnedTimeout, m_WarnedSendDisabled, m_WarnedTimoutDisabled;
 		private object m_ResponseLock = new object();
@@ -94,7 +95,7 @@ namespace HotFolderExtension
 				{
 					m_WarnedSendError = true;
 					log.Warn( exc, "Couldn't write request {0} to {1}", s, file );
-					m_StatusMessageService.PopupMessage($"Couldn't send {fileName} to {m_Directory}. TubeScan client won't be synchronized.",disabled : SendErrorDisabled);
+					m_StatusMessageService.PopupMessage($"Couldn't send {fileName} to {m_Directory}. TubeScan client won't be synchronized.",messageDisabled: SendErrorDisabled);
 				}
 			}
 		}
@@ -109,7 +110,7 @@ namespace HotFolderExtension
 					if (!GetWarnedWaitingForResponse(resp) || !GetWarnedWaitingForResponseDisabled(resp))
 					{
 						SetWarnedWaitingForResponse(resp, true);
-						m_StatusMessageService.PopupMessage($"Sending new '{req}' to '{m_Directory}' while still waiting for response of last request.", disabled: x => SetWarnedWaitingForResponseDisabled(resp, x));
+						m_StatusMessageService.PopupMessage($"Sending new '{req}' to '{m_Directory}' while still waiting for response of last request.", messageDisabled: x => SetWarnedWaitingForResponseDisabled(resp, x));
 					}
 
 					m_SentRequests[resp] = DateTime.Now ;
@@ -173,7 +174,7 @@ namespace HotFolderExtension
 						if ( !m_WarnedTimeout || !m_WarnedTimoutDisabled )
 						{
 							m_WarnedTimeout = true;
-							m_StatusMessageService.PopupMessage( "Response timeout for "+key+" in "+m_Directory+"." , disabled : TimeoutDisabled);
+							m_StatusMessageService.PopupMessage( "Response timeout for "+key+" in "+m_Directory+"." , messageDisabled: TimeoutDisabled);
 						}
 						m_SentRequests.Remove( key );
 					}

@@ -1,5 +1,6 @@
 using Grapevine.Server;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using System;
 
 

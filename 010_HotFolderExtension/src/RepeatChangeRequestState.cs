@@ -1,5 +1,6 @@
 using System;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 
 namespace HotFolderExtension
 {

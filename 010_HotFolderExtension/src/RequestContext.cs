@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using NLog;
 using NLog.Targets;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using System;
 using System.IO;
 using TubeContracts.Infrastructure;
@@ -11,7 +12,7 @@ namespace HotFolderExtension
 	internal class RequestContext
 	{
 		private static Logger log = LogManager.GetCurrentClassLogger() ;
-		private IQLinkConnectService m_workflow = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.IQLinkConnectService] as IQLinkConnectService ;
+		private IQLinkConnectService m_workflow = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.QLinkConnect] as IQLinkConnectService ;
 		private IRequestState m_GetOrder;
 		private IRequestState m_Subscription;
 		private IRequestState m_LoadRoll;

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using NLog;
 using NLog.Targets;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -97,9 +98,9 @@ namespace HotFolderExtension
 			switch ( me.Scheme.ToLowerInvariant() )
 			{
 				case "http":
-					return UriScheme.HTTP ;
+					return UriScheme.Http ;
 				case "https":
-					return UriScheme.HTTPS ;
+					return UriScheme.Https ;
 				default:
 					throw new ArgumentException( "only http(s) supported" ) ;
 			}

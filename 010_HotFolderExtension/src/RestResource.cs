@@ -9,6 +9,7 @@ using Grapevine.Server;
 using Grapevine.Shared;
 using Newtonsoft.Json;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
 
@@ -28,9 +29,9 @@ namespace HotFolderExtension
     {
       // The three lookups use "as", so a missing or mistyped entry comes back null instead of
       // throwing; only the QLinkConnect service is checked here.
-      m_QLinkConnectService = ServiceExtensions.Services[ServiceType.QLinkConnectService] as IQLinkConnectService;
-      m_HotFolderExtensionSettings = ServiceExtensions.Settings[SettingsType.HotFolderExtensionSettings] as HotFolderExtensionSettings;
-      m_HotFolderMasterService = ServiceExtensions.Services[ServiceType.HotFolderMasterService] as HotFolderMasterService;
+      m_QLinkConnectService = ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectService;
+      m_HotFolderExtensionSettings = ServiceExtensions.Settings[SettingsType.Hotfolder] as HotFolderExtensionSettings;
+      m_HotFolderMasterService = ServiceExtensions.Services[ServiceType.HotFolderMaster] as HotFolderMasterService;
       if (m_QLinkConnectService == null)
       {
         // Construction fails outright without this service, because every handler calls into it.
@@ -497,7 +498,7 @@ namespace HotFolderExtension
           string subscriptionId = context.Request.PathInfo.Substring(prefix.Length).Trim();
           bool succeeded = RestClient.Unsubscribe(m_QLinkConnectService, subscriptionId);
           // RestClient returning false, for example for an unknown id, is reported as 404.
-          SendResponse(context, succeeded ? HttpStatusCode.OK : HttpStatusCode.NotFound);
+          SendResponse(context, succeeded ? HttpStatusCode.Ok : HttpStatusCode.NotFound);
         }
         else
         {

@@ -15,6 +15,7 @@ namespace JalbeNix.ServiceRegistry
     Sealed,
     Skipped,
     Deleted,
-    Finished
+    Finished,
+    EditInProgress
   }
 }

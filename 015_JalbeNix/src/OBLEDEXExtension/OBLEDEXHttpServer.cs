@@ -10,6 +10,7 @@ using Grapevine.Shared;
 using Grapevine.Interfaces.Server;
 using Grapevine.Server.Attributes;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using TubeContracts.Configuration;
 using Newtonsoft.Json;
 using JalbeNix.BRIVIVIAExtensions.Jdf.Serialization;
@@ -42,14 +43,14 @@ namespace JalbeNix.OBLEDEXExtension
         {
             // A missing license service does not block loading. Only a service that reports the
             // feature disabled stops initialization.
-            var licenseService = ServiceExtensions.Services[ServiceType.LICENSE_SERVICE] as ILicenseService;
+            var licenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
             if (licenseService != null && !licenseService.IsLicenseFeatureEnabled(Licenses.AutoServerExtension))
             {
                 logger.Error("Tried to load " + Assembly.GetExecutingAssembly().GetName().Name + " without license. Not loading it.");
                 return;
             }
 
-            if (ServiceExtensions.Services[ServiceType.SETTINGS_SERVICE] is ISettingsService)
+            if (ServiceExtensions.Services[ServiceType.Settings] is ISettingsService)
             {
                 Settings.Register();
             }
@@ -57,6 +58,11 @@ namespace JalbeNix.OBLEDEXExtension
             // The constructor registers the service with the registry, so the instance does not
             // need to be kept here.
             var _ = new ObledexService();
+
+            if (s_server == null)
+            {
+                StartServer();
+            }
         }
 
         /// <summary>
@@ -95,7 +101,7 @@ namespace JalbeNix.OBLEDEXExtension
         {
             if (s_server != null)
             {
-                OBLEDEXWorkflowExtension.Unsubscribe(ServiceExtensions.Services[ServiceType.QLINK_CONNECT_SERVICE] as IQLinkConnectService, Settings.ObledexUrl);
+                OBLEDEXWorkflowExtension.Unsubscribe(ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectService, Settings.ObledexUrl);
                 s_server.Stop();
                 s_server.Dispose();
                 s_server = null;
@@ -170,7 +176,7 @@ namespace JalbeNix.OBLEDEXExtension
 
         public OBLEDEXRestResource()
         {
-            workflow = ServiceExtensions.Services[ServiceType.QLINK_CONNECT_SERVICE] as IQLinkConnectService;
+            workflow = ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectService;
             if (workflow == null)
             {
                 throw new NullReferenceException("QLinkConnect service is null");
@@ -385,7 +391,7 @@ namespace JalbeNix.OBLEDEXExtension
 
     public class ObledexService : JalbeNix.ServiceRegistry.ServiceContracts.IObledexService
     {
-        public ServiceType ServiceType => ServiceType.OBLEDEX_SERVICE;
+        public ServiceType ServiceType => ServiceType.ObledexService;
 
         /// <summary>
         /// Constructing an instance registers it with ServiceExtensions.
@@ -406,7 +412,7 @@ namespace JalbeNix.OBLEDEXExtension
     {
         public static bool Enabled => OBLEDEXHttpServer.Settings.SimulationEnabled;
 
-        private static IQLinkConnectService Workflow => ServiceExtensions.Services[ServiceType.QLINK_CONNECT_SERVICE] as IQLinkConnectService;
+        private static IQLinkConnectService Workflow => ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectService;
 
         /// <summary>
         /// This loads &lt;SimulationPath&gt;/&lt;jobID&gt;.jdf. It returns false only when the file
@@ -445,7 +451,7 @@ namespace JalbeNix.OBLEDEXExtension
     /// XmlIgnore affects XML serialization only. The JSON loader in OBLEDEXHttpServer still reads
     /// these properties.
     /// </summary>
-    [JalbeNix.ServiceRegistry.StoreIn(TubeContracts.IO.StoreIn.LocalApplicationData)]
+    [JalbeNix.ServiceRegistry.StoreIn(TubeContracts.IO.StoreIn.System)]
     public class OBLEDEXWorkflowSettings : TubeContracts.Pattern.NotifyPropertyChanged, ISettings, JalbeNix.ServiceRegistry.ServiceContracts.ICERMWorkflowSettings
     {
         string m_ObledexUrl = "http://192.168.2.47:18326";
@@ -594,7 +600,7 @@ namespace JalbeNix.OBLEDEXExtension
             }
         }
 
-        public IEnumerable<SettingsType> Types => new[] { SettingsType.Devices };
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.Extension };
 
         [System.Xml.Serialization.XmlIgnore]
         public bool UseHttps
@@ -677,11 +683,11 @@ namespace JalbeNix.OBLEDEXExtension
                 // sending anything.
                 switch (notification.NotificationType)
                 {
-                    case ConnectNotificationType.JobStarted:
+                    case ConnectNotificationType.InspectionStart:
                            request.Resource = "/MIS/2.xml";
                         request.Payload = MessageConverter<InspectionStart>.ToString(new InspectionStart("ABCJob", "AppleJuiceOrder", "setuproll2", "6600.000000"));
                         break;
-                    case ConnectNotificationType.JobStopped:
+                    case ConnectNotificationType.InspectionStop:
                         request.Resource = "/MIS/4.xml";
                         request.Payload = MessageConverter<InspectionStop>.ToString(new InspectionStop("ABCJob", "AppleJuiceOrder", "setuproll2", "6600.000000"));
                         break;
@@ -710,8 +716,7 @@ namespace JalbeNix.OBLEDEXExtension
                     case "http":
                         return UriScheme.Http;
                     case "https":
-                        // Grapevine names HTTPS UriScheme.Ssl.
-                        return UriScheme.Ssl;
+                        return UriScheme.Https;
                     default:
                         throw new ArgumentException("only http(s) supported");
                 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 
 namespace JalbeNix.BRIVIVIAExtensions.Jdf.Serialization
 {
