@@ -1,9 +1,12 @@
 using System;
+using System.Drawing;
 using System.Runtime.CompilerServices;
 using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 using Native;
 using TubeContracts;
+using TubeContracts.Enums;
+using TubeContracts.Inspection.Buffers;
 
 namespace TubeSpeedAlgorithms;
 
@@ -24,6 +27,15 @@ public class nqBlobFilter : IDisposable
 	protected bool mHasDefects;
 
 	public nqBlobFilterTiming Timing;
+
+	/// <summary>
+	/// A filter for images of width x height; feeds is kept with the native settings.
+	/// </summary>
+	public unsafe nqBlobFilter(int width, int height, int feeds)
+	{
+		Timing = new nqBlobFilterTiming();
+		filter = Module1.BlobsFilteringCtor((BlobsFiltering*)Module1.@new(32uL), width, height, feeds, Timing.unmTiming);
+	}
 
 	private void DisposeCore()
 	{
@@ -141,7 +153,6 @@ public class nqBlobFilter : IDisposable
 		GC.KeepAlive(this);
 	}
 
-	[IndexerName("MinBlobHotPixels")]
 	public unsafe int this[int fl]
 	{
 		get
@@ -151,6 +162,24 @@ public class nqBlobFilter : IDisposable
 			return result;
 		}
 	}
+
+	public int get_MinBlobHotPixels(int fl)
+	{
+		return this[fl];
+	}
+
+	// The C++/CLI indexed properties, as objects C# callers can index: filter.MinAreaWidth[i].
+	public nqIndexedProperty MinAreaWidth => new nqIndexedProperty(get_MinAreaWidth, set_MinAreaWidth);
+
+	public nqIndexedProperty MinAreaHeight => new nqIndexedProperty(get_MinAreaHeight, set_MinAreaHeight);
+
+	public nqIndexedProperty MinAreaDensityInPercent => new nqIndexedProperty(get_MinAreaDensityInPercent, set_MinAreaDensityInPercent);
+
+	public nqIndexedProperty MinBlobStreakWidth => new nqIndexedProperty(get_MinBlobStreakWidth, set_MinBlobStreakWidth);
+
+	public nqIndexedProperty MinBlobStreakHeight => new nqIndexedProperty(get_MinBlobStreakHeight, set_MinBlobStreakHeight);
+
+	public nqIndexedProperty MinBlobHotPixels => new nqIndexedProperty(get_MinBlobHotPixels, null);
 
 	public bool BlobFilterEnabled
 	{
@@ -288,9 +317,9 @@ public class nqBlobFilter : IDisposable
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
-	public unsafe bool GetBlobsBounds(int blobNumber, int* blobLeft, int* blobTop, int* blobRight, int* blobBottom)
+	public unsafe bool GetBlobsBounds(int blobNumber, out int blobLeft, out int blobTop, out int blobRight, out int blobBottom)
 	{
-		bool result = Module1.aoa(filter, blobNumber, blobLeft, blobTop, blobRight, blobBottom);
+		bool result = Module1.aoa(filter, blobNumber, out blobLeft, out blobTop, out blobRight, out blobBottom);
 		GC.KeepAlive(this);
 		return result;
 	}
@@ -315,6 +344,103 @@ public class nqBlobFilter : IDisposable
 		bool result = Module1.aoe(filter, blobNumber, blobWidth, blobHeight);
 		GC.KeepAlive(this);
 		return result;
+	}
+
+	/// <summary>
+	/// Bounds (right and bottom exclusive), defect pixel count and nqDefectBlobFlags of a blob;
+	/// false for a blob number outside 1 to GetBlobCount().
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	public unsafe bool GetBlobInfo(int blobNumber, ref Rectangle rect, ref int defectPixels, ref int defectFlags)
+	{
+		bool result = Module1.aoa(filter, blobNumber, out int left, out int top, out int right, out int bottom);
+		if (result)
+		{
+			rect = Rectangle.FromLTRB(left, top, right + 1, bottom + 1);
+			defectPixels = Module1.aoc(filter, blobNumber);
+			defectFlags = Module1.BlobsFilteringGetFlags(filter, blobNumber);
+		}
+		GC.KeepAlive(this);
+		return result;
+	}
+
+	/// <summary>
+	/// Filters the planar defect image of src (see Module1's blob filter) in place: the pixels of
+	/// dropped blobs are cleared and the kept blobs become available through GetBlob*.
+	/// </summary>
+	public unsafe void ApplyInPlace(ExclusiveNativeBuffer src)
+	{
+		Module1.BlobsFilteringProcess(filter, (byte*)src.MemoryPtr.ToPointer(), src.Stride, src.ColumnsInUse, src.RowsInUse);
+		mHasDefects = Module1.anz(filter) > 0;
+		Timing.AddMeasures();
+		GC.KeepAlive(this);
+	}
+
+	/// <summary>
+	/// Writes the run-length code of the blob's pixels over its bounds to dest and returns the
+	/// number of blocks; size gets the bytes written (0 when dest is full).
+	/// </summary>
+	public unsafe int ExtractRLECompressedHeaders(int blobNumber, IByteRingBuffer dest, ref long size)
+	{
+		int blocks = Module1.BlobsFilteringEncodeRLE(filter, blobNumber, out byte[] rle);
+		GC.KeepAlive(this);
+		size = rle.Length;
+		IRingBufferPtr ptr = dest.GetWritePtr(size);
+		if (ptr == null)
+		{
+			size = 0;
+			return 0;
+		}
+		using (ptr)
+		{
+			Marshal.Copy(rle, 0, ptr.Ptr, rle.Length);
+		}
+		return blocks;
+	}
+
+	/// <summary>
+	/// Walks the run-length code of a blob with the inclusive bounds x1, y1, x2, y2 and writes
+	/// blue, green and red of each of its pixels in the live image (shifted by regX) to pixels.
+	/// A pixel counts as structured where the feature map is set, or always without one.
+	/// </summary>
+	public static unsafe void ExtractBlobDefectCompressed(IRingBufferBlockPtrs rle, ExclusiveNativeBuffer aFeatureMapByte, ExclusiveNativeSnapshotBuffer aLiveOriginal, int regX,
+		IRingBufferBlockPtrs pixels, int x1, int y1, int x2, int y2, int numberOfRLEBlocks, ref int numberOfDefectPixelsStructured)
+	{
+		int width = x2 - x1 + 1;
+		long rlePos = 0, pixelPos = 0;
+		int position = 0;
+		numberOfDefectPixelsStructured = 0;
+		for (int block = 0; block < numberOfRLEBlocks; block++)
+		{
+			position += ReadVarInt(rle, ref rlePos);
+			int defects = ReadVarInt(rle, ref rlePos);
+			for (int i = 0; i < defects; i++, position++)
+			{
+				int x = x1 + position % width, y = y1 + position / width;
+				byte* live = aLiveOriginal.GetPointer(x + regX, y);
+				for (int c = 0; c < 3; c++)
+					*At(pixels, pixelPos++) = live[c];
+				if (aFeatureMapByte == null || *aFeatureMapByte.GetPointer(x, y) != 0)
+					numberOfDefectPixelsStructured++;
+			}
+		}
+	}
+
+	private static unsafe byte* At(IRingBufferBlockPtrs block, long index)
+	{
+		return index < block.FirstSize ? (byte*)block.FirstPtr + index : (byte*)block.SecondPtr + (index - block.FirstSize);
+	}
+
+	private static unsafe int ReadVarInt(IRingBufferBlockPtrs block, ref long index)
+	{
+		int value = 0;
+		for (int shift = 0; ; shift += 7)
+		{
+			byte b = *At(block, index++);
+			value |= (b & 0x7F) << shift;
+			if ((b & 0x80) == 0)
+				return value;
+		}
 	}
 
 	[HandleProcessCorruptedStateExceptions]

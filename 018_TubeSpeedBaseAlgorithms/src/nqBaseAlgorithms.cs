@@ -56,11 +56,12 @@ namespace TubeSpeedBaseAlgorithms {
         }
 
         /// <summary>
-        /// The source is read as 32-bit pixels and the destination written as bytes.
+        /// The source is read as 32-bit pixels and the destination written as one Int32 per line
+        /// (callers allocate it with CreateUnmanagedInt32Array).
         /// </summary>
         public static unsafe void ComputePartialLineAverages(System.IntPtr source, System.IntPtr destination, int width, int firstLine, int numberOfLines, int firstColumn, int numberOfColumns, byte threshold) {
             var pSource = source.ToPointer();
-            var pDestination = (byte*)destination.ToPointer();
+            var pDestination = (Int32*)destination.ToPointer();
 
             NativeMethods.SafeFastComputePartialLineAverages((UInt32*)pSource, pDestination, width, firstLine, numberOfLines, firstColumn, numberOfColumns, threshold);
         }
@@ -195,6 +196,101 @@ namespace TubeSpeedBaseAlgorithms {
         [return: MarshalAs(UnmanagedType.U1)]
         public static unsafe bool fastCheckLineUp16MinPixelsFromI32(ExclusiveNativeBuffer aSrc, int aWindowWidth, int aWindowHeight, int aMinPixels) {
             return NativeMethods.SafeFastCheckLineUp16MinPixelsFromI32(aSrc.ColumnsInUse, aSrc.RowsInUse, aWindowWidth, aWindowHeight, aMinPixels, aSrc.MemoryPtr.ToPointer());
+        }
+        /// <summary>
+        /// Finds the vertical shift of the live line profile (searchHeight values) against the
+        /// reference profile (refHeight values). Every placement of the reference inside the live
+        /// profile is tried; regY is the placement with the smallest normalised squared difference,
+        /// counted from yOffsetToCenter (live value yOffsetToCenter + regY matches reference value
+        /// 0), and ccNormedSqDiff is 1 minus that difference, so identical profiles give 1. Equal
+        /// differences keep the placement nearest the centre.
+        /// </summary>
+        public static unsafe void ComputeRegistration(System.IntPtr refAvg, System.IntPtr liveAvg, int searchHeight, int yOffsetToCenter, int refHeight, out int regY, out double ccNormedSqDiff) {
+            var pRef = (Int32*)refAvg.ToPointer();
+            var pLive = (Int32*)liveAvg.ToPointer();
+            double best = double.MaxValue;
+            regY = 0;
+            for (int start = 0; start + refHeight <= searchHeight; start++) {
+                double sqDiff = 0, sqRef = 0, sqLive = 0;
+                for (int i = 0; i < refHeight; i++) {
+                    double r = pRef[i], l = pLive[start + i];
+                    sqDiff += (r - l) * (r - l);
+                    sqRef += r * r;
+                    sqLive += l * l;
+                }
+                double norm = Math.Sqrt(sqRef * sqLive);
+                double normedSqDiff = norm > 0 ? sqDiff / norm : (sqDiff == 0 ? 0 : 1);
+                int shift = start - yOffsetToCenter;
+                if (normedSqDiff < best || (normedSqDiff == best && Math.Abs(shift) < Math.Abs(regY))) {
+                    best = normedSqDiff;
+                    regY = shift;
+                }
+            }
+            ccNormedSqDiff = best == double.MaxValue ? 0 : 1 - best;
+        }
+
+        /// <summary>
+        /// Live counterpart of the reference X histogram: the sum of blue + green + red of each of
+        /// the histW + 2 * searchRange columns from histX - searchRange on, over len rows starting
+        /// extraLines rows below the buffer's top line (ring rows wrap).
+        /// </summary>
+        public static unsafe void fastCalculateXHistogram(ExclusiveNativeBuffer aBuffer, int histX, int histW, int searchRange, int extraLines, int len, int[] dst) {
+            var pBuffer = (byte*)aBuffer.MemoryPtr.ToPointer();
+            for (int x = 0; x < histW + 2 * searchRange; x++)
+                dst[x] = 0;
+            for (int y = 0; y < len; y++) {
+                var row = (UInt32*)(pBuffer + ((aBuffer.TopLine + extraLines + y) & aBuffer.CircularRowsMask) * aBuffer.Stride) + histX - searchRange;
+                for (int x = 0; x < histW + 2 * searchRange; x++) {
+                    UInt32 p = row[x];
+                    dst[x] += (int)((p & 0xFF) + ((p >> 8) & 0xFF) + ((p >> 16) & 0xFF));
+                }
+            }
+        }
+
+        /// <summary>
+        /// Live counterpart of the reference Y histogram: for each of size rows starting extraLines
+        /// rows below the top line, the sum of blue + green + red over the histW columns from
+        /// histX + xPos on.
+        /// </summary>
+        public static unsafe void fastCalculateYHistogram(ExclusiveNativeBuffer aBuffer, int histX, int histW, int xPos, int extraLines, int size, int[] dst) {
+            var pBuffer = (byte*)aBuffer.MemoryPtr.ToPointer();
+            for (int y = 0; y < size; y++) {
+                var row = (UInt32*)(pBuffer + ((aBuffer.TopLine + extraLines + y) & aBuffer.CircularRowsMask) * aBuffer.Stride) + histX + xPos;
+                int sum = 0;
+                for (int x = 0; x < histW; x++) {
+                    UInt32 p = row[x];
+                    sum += (int)((p & 0xFF) + ((p >> 8) & 0xFF) + ((p >> 16) & 0xFF));
+                }
+                dst[y] = sum;
+            }
+        }
+
+        /// <summary>
+        /// dst[s] for each shift s from 0 to size - 1 is the sum, over i from aFrom to aTo - 1, of
+        /// the squared difference of aRef[i] and aAct[i + s]. The arrays are indexed with bounds
+        /// checks, so a window past their ends throws IndexOutOfRangeException.
+        /// </summary>
+        public static void fastCalculateSumOfSquareDiffFromI32ToI64(int[] aRef, int[] aAct, int size, int aFrom, int aTo, long[] dst) {
+            for (int s = 0; s < size; s++) {
+                long sum = 0;
+                for (int i = aFrom; i < aTo; i++) {
+                    long d = aRef[i] - (long)aAct[i + s];
+                    sum += d * d;
+                }
+                dst[s] = sum;
+            }
+        }
+
+        /// <summary>
+        /// As fastCalculateSumOfSquareDiffFromI32ToI64 with absolute differences.
+        /// </summary>
+        public static void fastCalculateSumOfAbsDiffFromI32ToI64(int[] aRef, int[] aAct, int size, int aFrom, int aTo, long[] dst) {
+            for (int s = 0; s < size; s++) {
+                long sum = 0;
+                for (int i = aFrom; i < aTo; i++)
+                    sum += Math.Abs(aRef[i] - (long)aAct[i + s]);
+                dst[s] = sum;
+            }
         }
     }
 }

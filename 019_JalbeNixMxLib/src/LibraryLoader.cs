@@ -56,7 +56,7 @@ namespace JalbeNix.MxLib
         /// <summary>
         /// Gets the used libraries.
         /// </summary>
-        public SupportedLibraries[] UsedLibraries => new[] { SupportedLibraries.Mil };
+        public SupportedLibraries[] UsedLibraries => new[] { SupportedLibraries.MIL };
 
         /// <summary>
         /// Gets the installed dll version.
@@ -74,7 +74,7 @@ namespace JalbeNix.MxLib
                     return null;
                 }
 
-                return FileVersionInfo.GetVersionInfo(string.Empty);
+                return FileVersionInfo.GetVersionInfo(Path.Combine(LibraryPath, LibraryName));
             }
         }
 
@@ -186,7 +186,7 @@ namespace JalbeNix.MxLib
         /// <value>
         /// The license service.
         /// </value>
-        private ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService;
+        private ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.License] as ILicenseService;
 
         /// <summary>
         /// Gets a value indicating whether this instance is licensed.

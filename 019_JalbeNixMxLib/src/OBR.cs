@@ -40,7 +40,7 @@ namespace JalbeNix.MxLib
 
 		private MIL_ID MilImageRotated_180 = MIL.M_NULL;
 		private MIL_ID MilImageRotated_90_270 = MIL.M_NULL;
-        private MIL_ID m_MilSystem = LibraryLoader.LibraryLoader.Instance.MilSystem;
+        private MIL_ID m_MilSystem = LibraryLoader.Instance.MilSystem;
         private MIL_ID MilImage = MIL.M_NULL;
 		private MIL_ID MilCodeContext = MIL.M_NULL;
 		private MIL_ID MilCodeResults = MIL.M_NULL;
@@ -117,7 +117,7 @@ namespace JalbeNix.MxLib
 						TubeContracts.Enums. BarcodeDetectionSpeed detectionSpeed = TubeContracts.Enums.BarcodeDetectionSpeed.Medium,
 						bool grading=true, bool checkQuietZone=false, string barcodeType="Code 128", double rotation=0, 
 						TubeContracts.Enums.BarcodeGradingAcceptanceLevel minGradingAcceptanceLevel=TubeContracts.Enums.BarcodeGradingAcceptanceLevel.A,
-						TubeContracts.Enums.BarcodeGradingResultsReportingMethod gradingResultsReportingMethod = TubeContracts.Enums.BarcodeGradingResultsReportingMethod.Default,
+						TubeContracts.Enums.BarcodeGradingResultsReportingMethod gradingResultsReportingMethod = TubeContracts.Enums.BarcodeGradingResultsReportingMethod.LOWEST,
 						int searchAngleToleranceDegrees = 5,
 						string enableIndividualGrade1D = "11111111", string enableIndividualGrade2D = "111111111",
 						bool enableCheckPosition = false,  bool enableImprovedRecognition = true, bool enableImprovedRecognitionDeformed = true, 
@@ -429,8 +429,8 @@ namespace JalbeNix.MxLib
 				int detectionSpeed = 0;
 				switch ((int)value)
 				{
-					case (int)(TubeContracts.Enums.BarcodeDetectionSpeed.Least): detectionSpeed = 0; break;
-					case (int)(TubeContracts.Enums.BarcodeDetectionSpeed.VeryLow): detectionSpeed = 1; break;
+					case (int)(TubeContracts.Enums.BarcodeDetectionSpeed.VeryLow): detectionSpeed = 0; break;
+					case (int)(TubeContracts.Enums.BarcodeDetectionSpeed.Low): detectionSpeed = 1; break;
 					case (int)(TubeContracts.Enums.BarcodeDetectionSpeed.Medium): detectionSpeed = 2; break;
 					case (int)(TubeContracts.Enums.BarcodeDetectionSpeed.High): detectionSpeed = 3; break;
 					case (int)(TubeContracts.Enums.BarcodeDetectionSpeed.VeryHigh): detectionSpeed = 4; break;
@@ -485,7 +485,7 @@ namespace JalbeNix.MxLib
 		}
 		public void Process(ref IBarcodeInspectionResult result)
 		{
-			result.DefectCode = BarcodeDetectionErrorId.None;
+			result.DefectCode = BarcodeDetectionErrorId.NoError;
 			// Appending an empty string leaves earlier content in place; the M_STRING read below
 			// refills the builder.
 			BarcodeString.Append("");
@@ -542,14 +542,14 @@ namespace JalbeNix.MxLib
 
 						if (nbScans == 0)
 						{
-							result.DefectCode |= BarcodeDetectionErrorId.NoBarcodeDetected;
+							result.DefectCode |= BarcodeDetectionErrorId.NotFound;
 						}
 
 						// Per-parameter 1D grades combine across scans by median, maximum, or by
 						// default the worst scan. Grades run from 0 (F) to 4 (A).
 						switch (GradingResultsReportingMethod)
 						{
-							case TubeContracts.Enums.BarcodeGradingResultsReportingMethod.Median:
+							case TubeContracts.Enums.BarcodeGradingResultsReportingMethod.MEDIAN:
 
 								for (int i = 0; i < nbScans; i++)
 								{
@@ -581,7 +581,7 @@ namespace JalbeNix.MxLib
 								}
 								break;
 
-							case TubeContracts.Enums.BarcodeGradingResultsReportingMethod.Maximum:
+							case TubeContracts.Enums.BarcodeGradingResultsReportingMethod.HIGHEST:
 								// Starting at 0 lets Math.Max raise each parameter to its best
 								// scan; with no scans everything stays 0.
 								DecodeGrade = SymbolContrastGrade = ReflectanceMinimumGrade = EdgeContrastMinimumGrade = ModulationGrade = DefectsGrade = DecodabilityGrade = EdgeDeterminationGrade = 0;
@@ -614,7 +614,7 @@ namespace JalbeNix.MxLib
 								}
 								break;
 
-							case TubeContracts.Enums.BarcodeGradingResultsReportingMethod.Default:
+							case TubeContracts.Enums.BarcodeGradingResultsReportingMethod.LOWEST:
 							default:
 								// Starting at 4 lets Math.Min bring each parameter down to its
 								// worst scan; with no scans every grade stays 0, which fails any
@@ -710,7 +710,7 @@ namespace JalbeNix.MxLib
 
 					if (CheckQuietZone && QuietZoneNotFound())
 					{
-						result.DefectCode |= BarcodeDetectionErrorId.MinimumQuietZoneNotFound;
+						result.DefectCode |= BarcodeDetectionErrorId.QuietZone;
 					}
 				}
 				else
@@ -739,7 +739,7 @@ namespace JalbeNix.MxLib
 
 					if (CheckQuietZone && QuietZoneNotFound())
 					{
-						result.DefectCode |= BarcodeDetectionErrorId.MinimumQuietZoneNotFound;
+						result.DefectCode |= BarcodeDetectionErrorId.QuietZone;
 					}
 				}
 				else
@@ -757,7 +757,7 @@ namespace JalbeNix.MxLib
 		/// </summary>
 		private bool ProcessRead(int barcodeTypeId, ref IBarcodeInspectionResult result,int minNumberOfCharacters=2)
 		{
-			result.DefectCode = BarcodeDetectionErrorId.None;
+			result.DefectCode = BarcodeDetectionErrorId.NoError;
 			BarcodeString.Append("");
 			BarcodeGrade.Clear();
 			MIL_INT returnCode = 0;
@@ -835,7 +835,7 @@ namespace JalbeNix.MxLib
 								InitInspectionResult(StringUtil.ReplaceBreaks(" ", BarcodeString.ToString()), ref result);
 								if (CheckQuietZone && QuietZoneNotFound())
 								{
-									result.DefectCode |= BarcodeDetectionErrorId.MinimumQuietZoneNotFound;
+									result.DefectCode |= BarcodeDetectionErrorId.QuietZone;
 								}
 								CheckQuietZone = IsCheckQuietZoneEnabled;
                                 return true;
@@ -869,7 +869,7 @@ namespace JalbeNix.MxLib
 							InitInspectionResult(StringUtil.ReplaceBreaks(" ", BarcodeString.ToString()), ref result);
 							if (CheckQuietZone && QuietZoneNotFound())
 							{
-								result.DefectCode |= BarcodeDetectionErrorId.MinimumQuietZoneNotFound;
+								result.DefectCode |= BarcodeDetectionErrorId.QuietZone;
 							}
 							CheckQuietZone = IsCheckQuietZoneEnabled;
 							return true;
@@ -955,26 +955,26 @@ namespace JalbeNix.MxLib
 		private void InitInspectionResult(string barcodeData,ref IBarcodeInspectionResult result)
 		{
 			result.Data = barcodeData;
-			result.Angle = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_ORIENTATION);
-			result.CellSize = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_CELL_SIZE);
-			result.BarcodeWidth = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_BARCODE_WIDTH);
-			result.BarcodeHeight = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_BARCODE_HEIGHT);
-			result.ApertureSize = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_APERTURE_SIZE);
-			result.GridSizeX = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_MODULE_SIZE_X);
-			result.GridSizeY = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_MODULE_SIZE_Y);
+			result.Angle = GetDetectedResultsParam(MIL.M_ORIENTATION);
+			result.CellSize = GetDetectedResultsParam(MIL.M_CELL_SIZE);
+			result.BarcodeWidth = GetDetectedResultsParam(MIL.M_BARCODE_WIDTH);
+			result.BarcodeHeight = GetDetectedResultsParam(MIL.M_BARCODE_HEIGHT);
+			result.ApertureSize = GetDetectedResultsParam(MIL.M_APERTURE_SIZE);
+			result.GridSizeX = GetDetectedResultsParam(MIL.M_MODULE_SIZE_X);
+			result.GridSizeY = GetDetectedResultsParam(MIL.M_MODULE_SIZE_Y);
 
 			result.Is1DBarcode = m_is1DBarcode;
 
 			if (m_enableCheckPosition)
 			{
-				result.TopLeftX = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_TOP_LEFT_X);
-				result.TopLeftY = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_TOP_LEFT_Y);
-				result.TopRightX = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_TOP_RIGHT_X);
-				result.TopRightY = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_TOP_RIGHT_Y);
-				result.BottomLeftX = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_BOTTOM_LEFT_X);
-				result.BottomLeftY = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_BOTTOM_LEFT_Y);
-				result.BottomRightX = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_BOTTOM_RIGHT_X);
-				result.BottomRightY = GetDetectedResultsParam(TubeContracts.Enums.ResultTypeValues.M_BOTTOM_RIGHT_Y);
+				result.TopLeftX = GetDetectedResultsParam(MIL.M_TOP_LEFT_X);
+				result.TopLeftY = GetDetectedResultsParam(MIL.M_TOP_LEFT_Y);
+				result.TopRightX = GetDetectedResultsParam(MIL.M_TOP_RIGHT_X);
+				result.TopRightY = GetDetectedResultsParam(MIL.M_TOP_RIGHT_Y);
+				result.BottomLeftX = GetDetectedResultsParam(MIL.M_BOTTOM_LEFT_X);
+				result.BottomLeftY = GetDetectedResultsParam(MIL.M_BOTTOM_LEFT_Y);
+				result.BottomRightX = GetDetectedResultsParam(MIL.M_BOTTOM_RIGHT_X);
+				result.BottomRightY = GetDetectedResultsParam(MIL.M_BOTTOM_RIGHT_Y);
 			}
 		}
 		private int GetBarcodeTypeId(string barcodeType)
@@ -1096,25 +1096,25 @@ namespace JalbeNix.MxLib
 		{
 			switch (err)
 			{
-				case 2: return BarcodeDetectionErrorId.EccUnknown;
-				case 3: return BarcodeDetectionErrorId.EccTooManyErrors;
-				case 11: return BarcodeDetectionErrorId.UnreadableCode;
-				case 8: return BarcodeDetectionErrorId.DecodeFailed;
-				case 9: return BarcodeDetectionErrorId.CrcFailed;
-				case 6: return BarcodeDetectionErrorId.BarcodeDecodeTimeout;
+				case 2: return BarcodeDetectionErrorId.ErrorCorrectionUnknown;
+				case 3: return BarcodeDetectionErrorId.ErrorCorrectionUnknown;
+				case 11: return BarcodeDetectionErrorId.NoResult;
+				case 8: return BarcodeDetectionErrorId.NoResult;
+				case 9: return BarcodeDetectionErrorId.EncodingError;
+				case 6: return BarcodeDetectionErrorId.Timeout;
 				case 10: return BarcodeDetectionErrorId.EncodingUnknown;
 				default:
 
-					return TubeContracts.Enums.BarcodeDetectionErrorId.Exception;
+					return TubeContracts.Enums.BarcodeDetectionErrorId.Unknown;
 			}
 		}
 		private void CheckGradingAcceptance(double grade, ref BarcodeDetectionErrorId error )
 		{
 			// Rounds half up before comparing; with the minimum at 4, an overall grade of 3 sets
-			// GradingLevelNotFound.
+			// GradingNotAccepted.
 			if ((MIL_INT)(grade + 0.5) < MinimumGradingAcceptanceLevel)
 			{
-				error |= BarcodeDetectionErrorId.GradingLevelNotFound;
+				error |= BarcodeDetectionErrorId.GradingNotAccepted;
 			}
 		}
 

@@ -174,7 +174,7 @@ namespace JalbeNix.MxLib
             }
         }
 
-        public OCR(int readTimeout = 50, bool foregroundColorBlack = true, NumberRecognitionSpeed recognitionSpeed = NumberRecognitionSpeed.BALANCED,
+        public OCR(int readTimeout = 50, bool foregroundColorBlack = true, NumberRecognitionSpeed recognitionSpeed = NumberRecognitionSpeed.Medium,
                  string fontName = "Arial", int fontSize = 12, string fontChars = "0123456789", double rotation = 0, string configFile = null,
                   double stringAspectRatioMin = 0.9, double stringAspectRationMax = 1.1,
                   int stringSzMin = -1, int stringSzMax = -1)
@@ -523,8 +523,8 @@ namespace JalbeNix.MxLib
             }
             set
             {
-                // Only BALANCED maps to medium speed; every other value selects high.
-                MIL.MstrControl(MilStrContext, CONTEXT, RECOGNITION_SPEED, (MIL_INT)(value == NumberRecognitionSpeed.BALANCED ? RECOGNITION_SPEED_MEDIUM : RECOGNITION_SPEED_HIGH));
+                // Only Medium maps to medium speed; every other value selects high.
+                MIL.MstrControl(MilStrContext, CONTEXT, RECOGNITION_SPEED, (MIL_INT)(value == NumberRecognitionSpeed.Medium ? RECOGNITION_SPEED_MEDIUM : RECOGNITION_SPEED_HIGH));
                 MIL.MstrPreprocess(MilStrContext, MIL.M_DEFAULT);
             }
 
@@ -635,12 +635,12 @@ namespace JalbeNix.MxLib
 
         public void DrawString(IntPtr imgPtr, Int32 width, Int32 height, System.Drawing.Color color)
         {
-            DrawString(width, height, imgPtr, NumberRecognitionOverlayDraw.STRING, color, MilStrResult, m_MilSystem);
+            DrawString(width, height, imgPtr, NumberRecognitionOverlayDraw.String, color, MilStrResult, m_MilSystem);
         }
 
         public void DrawStringCharBox(IntPtr imgPtr, Int32 width, Int32 height, System.Drawing.Color color)
         {
-            DrawString(width, height, imgPtr, NumberRecognitionOverlayDraw.RESULT_CHAR_BOX, color, MilStrResult, m_MilSystem);
+            DrawString(width, height, imgPtr, NumberRecognitionOverlayDraw.StringCharBox, color, MilStrResult, m_MilSystem);
         }
 
         
@@ -654,23 +654,20 @@ namespace JalbeNix.MxLib
             MIL.MgraColor(MIL.M_DEFAULT, (double)MIL.M_RGB888(color));
             switch (operation)
             {
-                case NumberRecognitionOverlayDraw.STRING:
+                case NumberRecognitionOverlayDraw.String:
                     MIL.MstrDraw(MIL.M_DEFAULT, strResult, MilImage, DRAW_STRING, MIL.M_ALL, (IntPtr)MIL.M_NULL, MIL.M_DEFAULT);
                     break;
-                case NumberRecognitionOverlayDraw.REGION:
+                case NumberRecognitionOverlayDraw.StringBox:
                     MIL.MstrDraw(MIL.M_DEFAULT, strResult, MilImage, DRAW_REGION, MIL.M_ALL, (IntPtr)MIL.M_NULL, MIL.M_DEFAULT);
                     break;
-                case NumberRecognitionOverlayDraw.CHARACTER:
+                case NumberRecognitionOverlayDraw.StringContour:
                     MIL.MstrDraw(MIL.M_DEFAULT, strResult, MilImage, DRAW_CHARACTER, MIL.M_ALL, (IntPtr)MIL.M_NULL, MIL.M_DEFAULT);
                     break;
-                case NumberRecognitionOverlayDraw.RESULT_CHAR_BOX:
+                case NumberRecognitionOverlayDraw.StringCharBox:
                     MIL.MstrDraw(MIL.M_DEFAULT, strResult, MilImage, DRAW_RESULT_CHAR_BOX, MIL.M_ALL, (IntPtr)MIL.M_NULL, MIL.M_DEFAULT);
                     break;
-                case NumberRecognitionOverlayDraw.GLOBAL_CHAR_BOX:
+                case NumberRecognitionOverlayDraw.StringCharPosition:
                     MIL.MstrDraw(MIL.M_DEFAULT, strResult, MilImage, DRAW_GLOBAL_CHAR_BOX, MIL.M_ALL, (IntPtr)MIL.M_NULL, MIL.M_DEFAULT);
-                    break;
-                // Draws nothing for this option.
-                case NumberRecognitionOverlayDraw.ORTHOGRAPHIC_CHAR_BOX:
                     break;
             }
             if (MilImage != MIL.M_NULL)
@@ -724,7 +721,7 @@ namespace JalbeNix.MxLib
         /// </summary>
         public void Process(ref INumberRecognitionResult result)
         {
-            result.DefectCode = NumberRecognitionErrorId.NO_ERROR;
+            result.DefectCode = NumberRecognitionErrorId.NoError;
             MIL.MstrRead(MilStrContext, MilImage, MilStrResult);
 
             StringResult.Append("");
@@ -760,15 +757,15 @@ namespace JalbeNix.MxLib
             }
             else if (lastReaderStatus == READER_STATUS_TIMEOUT)
             {
-                result.DefectCode = NumberRecognitionErrorId.TIMEOUT;
+                result.DefectCode = NumberRecognitionErrorId.Timeout;
             }
             else if (stringNumber < 1)
             {
-                result.DefectCode = NumberRecognitionErrorId.NO_STRINGS_FOUND;
+                result.DefectCode = NumberRecognitionErrorId.NotFound;
             }
             else
             {
-                result.DefectCode = NumberRecognitionErrorId.UNKNOWN_ERROR;
+                result.DefectCode = NumberRecognitionErrorId.Unknown;
             }
         }
 
@@ -780,7 +777,7 @@ namespace JalbeNix.MxLib
          int defaultFontSz = 20, double minAcceptScore = 50.0)
         {
 
-            result.DefectCode = NumberRecognitionErrorId.NO_ERROR;
+            result.DefectCode = NumberRecognitionErrorId.NoError;
 
 
             double stringAspectRatio = (StringAspectRatioMaxFactor + StringAspectRatioMinFactor) / 2;
@@ -830,15 +827,15 @@ namespace JalbeNix.MxLib
             }
             else if (lastReaderStatus == READER_STATUS_TIMEOUT)
             {
-                result.DefectCode = NumberRecognitionErrorId.TIMEOUT;
+                result.DefectCode = NumberRecognitionErrorId.Timeout;
             }
             else if (stringNumber < 1)
             {
-                result.DefectCode = NumberRecognitionErrorId.NO_STRINGS_FOUND;
+                result.DefectCode = NumberRecognitionErrorId.NotFound;
             }
             else
             {
-                result.DefectCode = NumberRecognitionErrorId.UNKNOWN_ERROR;
+                result.DefectCode = NumberRecognitionErrorId.Unknown;
             }
         }
 
@@ -852,7 +849,7 @@ namespace JalbeNix.MxLib
          int defaultFontSz = 20, double minAcceptScore = 50.0)
         {
 
-            result.DefectCode = NumberRecognitionErrorId.NO_ERROR;
+            result.DefectCode = NumberRecognitionErrorId.NoError;
 
             if ((ConfigFile != null) && (ConfigFile != ""))
             {
@@ -928,15 +925,15 @@ namespace JalbeNix.MxLib
                     }
                     else if (lastReaderStatus == READER_STATUS_TIMEOUT)
                     {
-                        result.DefectCode = NumberRecognitionErrorId.TIMEOUT;
+                        result.DefectCode = NumberRecognitionErrorId.Timeout;
                     }
                     else if (stringNumber < 1)
                     {
-                        result.DefectCode = NumberRecognitionErrorId.NO_STRINGS_FOUND;
+                        result.DefectCode = NumberRecognitionErrorId.NotFound;
                     }
                     else
                     {
-                        result.DefectCode = NumberRecognitionErrorId.UNKNOWN_ERROR;
+                        result.DefectCode = NumberRecognitionErrorId.Unknown;
                     }
                 }
 
@@ -959,7 +956,7 @@ namespace JalbeNix.MxLib
             // the string length is pinned to the character count of that read.
             if (optimalFontSize != -1)
             {
-                result.DefectCode = NumberRecognitionErrorId.NO_ERROR;
+                result.DefectCode = NumberRecognitionErrorId.NoError;
 
                 m_score = tempStringMaxScore;
                 m_stringScale = tempStringScale;
@@ -997,7 +994,7 @@ namespace JalbeNix.MxLib
         /// </summary>
         public void ProcessExpert(string targetString, ref INumberRecognitionResult result)
         {
-            result.DefectCode = NumberRecognitionErrorId.NO_ERROR;
+            result.DefectCode = NumberRecognitionErrorId.NoError;
 
             // You must specify the characteristics of the string to read before
             // preprocessing it and performing the actual string reading.
@@ -1044,11 +1041,11 @@ namespace JalbeNix.MxLib
             }
             else if (stringNumber < 1)
             {
-                result.DefectCode = NumberRecognitionErrorId.NO_STRINGS_FOUND;
+                result.DefectCode = NumberRecognitionErrorId.NotFound;
             }
             else
             {
-                result.DefectCode = NumberRecognitionErrorId.UNKNOWN_ERROR;
+                result.DefectCode = NumberRecognitionErrorId.Unknown;
             }
         }
 

@@ -42,7 +42,7 @@ namespace JalbeNix.MxLib
         /// When a config file is given, the font is restored before these settings so they act on
         /// the loaded context.
         /// </summary>
-        public OcrReader(bool foregroundColorBlack = true, NumberRecognitionSpeed recognitionSpeed = NumberRecognitionSpeed.Best, double rotation = 0, string configFile = null)
+        public OcrReader(bool foregroundColorBlack = true, NumberRecognitionSpeed recognitionSpeed = NumberRecognitionSpeed.Medium, double rotation = 0, string configFile = null)
         {
             ConfigFile = configFile;
             MocrAllocResult(m_MilSystem, 0x10000000L, ref MilOcrResult);
@@ -180,8 +180,8 @@ namespace JalbeNix.MxLib
             }
             set
             {
-                // Best maps to medium speed, and every other value maps to high speed.
-                MocrControl(MilOcrContext, MIL.M_SPEED, value == NumberRecognitionSpeed.Best ? M_MEDIUM : M_HIGH);
+                // Medium maps to medium speed, and every other value maps to high speed.
+                MocrControl(MilOcrContext, MIL.M_SPEED, value == NumberRecognitionSpeed.Medium ? M_MEDIUM : M_HIGH);
                 MocrPreprocess(MilOcrContext, M_DEFAULT);
             }
         }
@@ -280,7 +280,7 @@ namespace JalbeNix.MxLib
             }
             else if (fullResult < 1)
             {
-                result.DefectCode = NumberRecognitionErrorId.StringNotFound;
+                result.DefectCode = NumberRecognitionErrorId.NotFound;
             }
             else
             {

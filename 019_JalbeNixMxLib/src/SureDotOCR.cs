@@ -253,6 +253,12 @@ namespace JalbeNix.MxLib
 
         public int DotSize { get { return m_dotSize; } set { m_dotSize = value; } }
 
+        // The dot size is this reader's font size.
+        public int FontSize { get { return DotSize; } set { DotSize = value; } }
+        public NumberRecognitionSpeed RecognitionSpeed { get { throw new NotSupportedException(); } set { throw new NotSupportedException(); } }
+        public double StringScale { get { throw new NotSupportedException(); } }
+        public double StringAspectRatio { get { throw new NotSupportedException(); } }
+
         public string FontCharacters { get { return m_fontChars; } set { m_fontChars = value; } }
 
         public int MinStringFontSize { get; set; }
@@ -310,7 +316,7 @@ namespace JalbeNix.MxLib
         /// <summary>
         /// This is static so it can draw any result on any system. It wraps the caller's 3-band
         /// host image for the length of the call and always frees the wrapper before returning.
-        /// StringResultString and StringResultAll draw nothing.
+        /// StringBox draws nothing.
         /// </summary>
         public static void DrawString(int width, int height, IntPtr imgPtr, NumberRecognitionOverlayDraw operation, Color color, MIL_ID strResult, MIL_ID milSystem)
         {
@@ -326,18 +332,14 @@ namespace JalbeNix.MxLib
                 case NumberRecognitionOverlayDraw.String:
                     MIL.MdmrDraw(MIL.M_DEFAULT, strResult, MilImageOCR, DrawStringOperation, MIL.M_ALL, MIL.M_DEFAULT, MIL.M_DEFAULT);
                     break;
-                case NumberRecognitionOverlayDraw.StringCharSegment:
+                case NumberRecognitionOverlayDraw.StringContour:
                     MIL.MdmrDraw(MIL.M_DEFAULT, strResult, MilImageOCR, DrawCharSegmentOperation, MIL.M_ALL, MIL.M_DEFAULT, MIL.M_DEFAULT);
                     break;
                 case NumberRecognitionOverlayDraw.StringCharBox:
                     MIL.MdmrDraw(MIL.M_DEFAULT, strResult, MilImageOCR, DrawCharBoxOperation, MIL.M_ALL, MIL.M_DEFAULT, MIL.M_DEFAULT);
                     break;
-                case NumberRecognitionOverlayDraw.StringCharCenter:
+                case NumberRecognitionOverlayDraw.StringCharPosition:
                     MIL.MdmrDraw(MIL.M_DEFAULT, strResult, MilImageOCR, DrawCharCenterOperation, MIL.M_ALL, MIL.M_DEFAULT, MIL.M_DEFAULT);
-                    break;
-                case NumberRecognitionOverlayDraw.StringResultString:
-                    break;
-                case NumberRecognitionOverlayDraw.StringResultAll:
                     break;
             }
             if (MilImageOCR != MIL.M_NULL)
@@ -376,11 +378,11 @@ namespace JalbeNix.MxLib
                 result.Data = StringUtil.ReplaceBreaks(" ", StringResult.ToString( ));
             }
             else if ( resultType == 2554 )
-                result.DefectCode = NumberRecognitionErrorId.ResultReadTimeout;
+                result.DefectCode = NumberRecognitionErrorId.Timeout;
             else if (stringFoundQuantityMax < 1)
-                result.DefectCode = NumberRecognitionErrorId.StringNotFound;
+                result.DefectCode = NumberRecognitionErrorId.NotFound;
             else
-                result.DefectCode = NumberRecognitionErrorId.ResultUnknownError;
+                result.DefectCode = NumberRecognitionErrorId.Unknown;
         }
 
         public void ProcessAndInitilize(ref INumberRecognitionResult result, int defaultFontSz = 20, double minAcceptScore = 50)

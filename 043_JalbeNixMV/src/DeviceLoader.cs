@@ -14,6 +14,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
+using GenICam = mv.impact.acquire.GenICam;
 
 namespace JalbeNix.MV
 {

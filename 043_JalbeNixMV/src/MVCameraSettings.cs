@@ -12,15 +12,12 @@ namespace JalbeNix.MV
     /// Implements the IMVCameraSettings interface.
     /// </summary>
 
-    [StoreIn(StoreIn.Device)]
-    public class MVCameraSettings : IMVCameraSettings
+    [StoreIn(StoreIn.System)]
+    public class MVCameraSettings : IMVCameraSettings, ISettings
     {
-        /// <summary>
-        /// A single entry holding both flags combined, not two separate entries.
-        /// </summary>
         public IEnumerable<SettingsType> Types => new SettingsType[]
         {
-            SettingsType.CameraSettings | SettingsType.MVCameraSettings
+            SettingsType.MVCameraSettings
         };
 
         /// <summary>

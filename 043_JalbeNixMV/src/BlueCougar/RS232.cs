@@ -5,7 +5,6 @@ using JalbeNix.Controller.Contracts;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Vision;
 using JalbeNix.Vision.Contracts;
-using JalbeNix.Vision.Definition;
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -31,7 +30,7 @@ namespace JalbeNix.MV.BlueCougar {
             115200
         };
 
-        private static IHardwareSettings HardwareSettings => ServiceExtensions.Settings[SettingsType.HardwareSettings] as IHardwareSettings;
+        private static IHardwareSettings HardwareSettings => ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
 
         /// <summary>
         /// Alignment size of the data buffer used when writing via RS232. This alignment is mandatory.
@@ -70,8 +69,8 @@ namespace JalbeNix.MV.BlueCougar {
         public IAcquisitionDevice Camera { get; }
         const Int32 I2C_MASTER_ADDRESS = 0x20; // master address for I2C baud rate configuration.
 
-        readonly IIOControlService m_Controller = ServiceExtensions.Services[ServiceType.IOController] as IIOControlService;
-        readonly IMVCameraSettings m_MVCameraSettings = ServiceExtensions.Settings[SettingsType.CameraSettings] as IMVCameraSettings;
+        readonly IIOControlService m_Controller = ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
+        readonly IMVCameraSettings m_MVCameraSettings = ServiceExtensions.Settings[SettingsType.MVCameraSettings] as IMVCameraSettings;
         private readonly byte m_I2cDeviceAddress;
 
         /// <summary>
@@ -245,11 +244,11 @@ namespace JalbeNix.MV.BlueCougar {
 
             // If no rate worked, the original rate is restored and retried once before giving up
             // with an exception.
-            if ( m_Controller.LastI2CStatus != I2cStatus.Ok ) {
+            if ( m_Controller.LastI2CStatus != I2cStatus.I2C_OK ) {
                 m_SerialInterface.mvSerialInterfaceBaudRate.write( currentBaudRate );
                 DisableGlobalTriggerForTest();
 
-                if ( m_Controller.LastI2CStatus != I2cStatus.Ok ) {
+                if ( m_Controller.LastI2CStatus != I2cStatus.I2C_OK ) {
                     throw new MVCameraException( "Testing I2C communication failed." );
                 }
             }
@@ -266,7 +265,7 @@ namespace JalbeNix.MV.BlueCougar {
 
         private void DirectWrite( byte[] data ) {
             // The status starts as NotOk so that a thrown exception leaves a failure recorded.
-            m_Controller.LastI2CStatus = I2cStatus.NotOk;
+            m_Controller.LastI2CStatus = I2cStatus.NO_STATUS_AVAILABLE;
             int maxRetries = 3;
             // Makes up to 3 attempts. A CommError older than 20 seconds after construction aborts
             // with an exception.
@@ -280,11 +279,11 @@ namespace JalbeNix.MV.BlueCougar {
 
                     // The status is set to Ok right after each write, even when the driver
                     // reported an error, so the success branch below is always taken.
-                    m_Controller.LastI2CStatus = I2cStatus.Ok;
-                    if ( m_Controller.LastI2CStatus != I2cStatus.Ok ) {
+                    m_Controller.LastI2CStatus = I2cStatus.I2C_OK;
+                    if ( m_Controller.LastI2CStatus != I2cStatus.I2C_OK ) {
                         if ( m_InTestMode )
                             break;
-                        if ( m_Controller.LastI2CStatus == I2cStatus.CommError ) {
+                        if ( m_Controller.LastI2CStatus == I2cStatus.I2C_TIME_OUT ) {
                             throw new MVCameraException( "I2C communication failed on camera '" + Camera.SerialNumber + "'" );
                         }
 
@@ -299,7 +298,7 @@ namespace JalbeNix.MV.BlueCougar {
                     log.Error( e, "I2C command failed." );
                 }
 
-                if ( m_Controller.LastI2CStatus == I2cStatus.CommError ) {
+                if ( m_Controller.LastI2CStatus == I2cStatus.I2C_TIME_OUT ) {
                     if ( ( DateTime.Now - m_StartTime ).TotalSeconds > 20.0 ) {
                         throw new MVCameraException( "I2C communication failed." );
                     }
@@ -438,7 +437,7 @@ namespace JalbeNix.MV.BlueCougar {
         }
 
         private Error ReadI2CStatus( out I2cStatus status ) {
-            status = I2cStatus.NotOk;
+            status = I2cStatus.NO_STATUS_AVAILABLE;
             byte[] statusReadCmd =
            {
                 (byte)'R', // block read

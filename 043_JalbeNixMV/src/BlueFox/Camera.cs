@@ -40,7 +40,7 @@ namespace JalbeNix.MV.BlueFox
 
         public Camera(string serialNumber, Version currentDriverVersion, ICameraSettingsProxy proxySettings)
         {
-            if (!ServiceExtensions.Settings.HasSetting(SettingsType.MVCamera))
+            if (!ServiceExtensions.Settings.HasSetting(SettingsType.MVCameraSettings))
                 ISettingsExtensions.Register(new MVCameraSettings());
 
             CurrentDriverVersion = currentDriverVersion;
@@ -250,7 +250,7 @@ namespace JalbeNix.MV.BlueFox
 
         public IAcquisitionStatistics Statistics => statistics;
 
-        public DeviceType DeviceType => DeviceType.Blue;
+        public DeviceType DeviceType => DeviceType.Bluefox;
 
         public void Dispose()
         {
@@ -380,7 +380,7 @@ namespace JalbeNix.MV.BlueFox
 
                 // Requests are re-queued in the background unless this was a plain timeout while
                 // buffers are still capturing; re-queueing then would not be needed.
-                if (ret != AcquisitionResult.Timeout || !IsWaitingForFrames)
+                if (ret != AcquisitionResult.TimeOut || !IsWaitingForFrames)
                     Task.Run(() => AttachAllRequests());
 
                 return ret;
@@ -399,7 +399,7 @@ namespace JalbeNix.MV.BlueFox
             stripe = request;
             m_LastFrameID = request.Update(m_LastFrameID);
             MissedFrames += request.MissedFrames;
-            return AcquisitionResult.OK;
+            return AcquisitionResult.Success;
         }
         public void ImageRequestReset([CallerMemberName] string caller = "")
         {
@@ -420,19 +420,19 @@ namespace JalbeNix.MV.BlueFox
 
         private AcquisitionResult HandleDeviceStatus(TDeviceState deviceState)
         {
-            string errorText = MVCameraException.GetErrorText((int)deviceState, SerialNumber);
+            string errorText = MVCameraException.GetErrorText(deviceState, SerialNumber);
             log.Error("Image acquisition error: " + errorText);
-            CameraErrorOccurred?.Invoke(SerialNumber, CameraErrorType.AcquisitionFailure, deviceState.ToString(),
+            CameraErrorOccurred?.Invoke(SerialNumber, CameraErrorType.DeviceStatusError, deviceState.ToString(),
                 (int)deviceState);
 
-            return AcquisitionResult.Error;
+            return AcquisitionResult.ErrorNeedsCameraRestart;
         }
 
         private AcquisitionResult HandleRequestError(TRequestResult error)
         {
             string errorText = MVCameraException.GetErrorText(error, SerialNumber);
             log.Warn("Image acquisition warning: " + errorText);
-            CameraErrorOccurred?.Invoke(SerialNumber, CameraErrorType.Warning, error.ToString(), (int)error);
+            CameraErrorOccurred?.Invoke(SerialNumber, CameraErrorType.CaptureError, error.ToString(), (int)error);
             return AcquisitionResult.Skipped;
         }
 
@@ -450,11 +450,11 @@ namespace JalbeNix.MV.BlueFox
                     CameraErrorOccurred?.Invoke(SerialNumber, CameraErrorType.DriverError, error.ToString(),
                         (int)error);
 
-                    return AcquisitionResult.Timeout;
+                    return AcquisitionResult.TimeOut;
             }
 
             CameraErrorOccurred?.Invoke(SerialNumber, CameraErrorType.DriverError, error.ToString(), (int)error);
-            return AcquisitionResult.Error;
+            return AcquisitionResult.ErrorNeedsCameraRestart;
         }
 
         public override void StartDevice()
@@ -639,7 +639,7 @@ namespace JalbeNix.MV.BlueFox
 
         private OverloadHandling.OverloadHandlerBase GetOverloadHandler(bool doReset = false)
         {
-            var settings = (ServiceExtensions.Settings[SettingsType.OverloadHandler] as IOverloadHandlerSettings) ??
+            var settings = (ServiceExtensions.Settings[SettingsType.CameraBufferOverloadHandler] as IOverloadHandlerSettings) ??
                            new DefaultOverloadHandlerSettings();
             // On construction the check interval is forced to 0, so the no-check handler is used
             // until RefreshOverloadHandler is called. This also changes the shared settings

@@ -6,15 +6,11 @@ using System.Xml;
 using System.Threading;
 using mv.impact.acquire;
 using mv.impact.acquire.GenICam;
-using JalbeNix.Hardware;
-using JalbeNix.Hardware.Axis.Axes;
-using JalbeNix.Services;
 using JalbeNix.Vision.Contracts;
 using JalbeNix.Vision.Data;
 using JalbeNix.Vision.Exceptions;
 using JalbeNix.Vision.Settings;
 using JalbeNix.Vision.Services;
-using JalbeNix.Vision.Threads;
 using Size = System.Drawing.Size;
 
 namespace JalbeNix.MV.BlueFox
@@ -22,7 +18,7 @@ namespace JalbeNix.MV.BlueFox
    /// <summary>
    /// This is the concrete impelemtation for the MatrixVision BlueFox Camera system
    /// </summary>
-   public class CameraSettings : CameraSettingsBase
+   public partial class CameraSettings : CameraSettingsBase
    {
       #region Private members
 

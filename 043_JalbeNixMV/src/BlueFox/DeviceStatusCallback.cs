@@ -20,7 +20,7 @@ internal class DeviceStatusCallback(object pUserData) : ComponentCallback(pUserD
         isPresent = status.readS().ToLower() == "present";
         if (previousIsPresent != isPresent)
         {
-            (pUserData as Camera).NotifyDeviceStatusChanged(isPresent.Value ? DeviceStatus.Available : DeviceStatus.Removed);
+            (pUserData as Camera).NotifyDeviceStatusChanged(isPresent.Value ? DeviceStatus.Ready : DeviceStatus.NotReady);
         }
     }
 }

@@ -23,7 +23,7 @@ public class I2C : II2C, II2CWriter
     private object m_Lock = new object();
     private readonly DelayedWriter m_DelayedWriter;
     private readonly byte m_I2cDeviceAddress;
-    IFactoryService m_FactoryService = ServiceExtensions.Services[ServiceType.FactoryService] as IFactoryService;
+    IFactoryService m_FactoryService = ServiceExtensions.Services[ServiceType.Factory] as IFactoryService;
 
     public object SyncObject => m_Lock;
 
@@ -94,7 +94,7 @@ public class I2C : II2C, II2CWriter
                         {
                             // Every failed attempt counts as a communication fault, not only the
                             // last one.
-                            m_FactoryService[FactoryData.CommunicationFaults]++;
+                            m_FactoryService[FactoryData.I2CErrors]++;
                         }
 
                         if (i == maxTries - 1)
@@ -140,12 +140,12 @@ public class I2C : II2C, II2CWriter
         // silently after the retries are used up.
         if (result == TDMR_ERROR.DMR_EXECUTION_FAILED)
         {
-            if (ServiceExtensions.Services[ServiceType.StatusMessageService] is IStatusMessageService StatusMessageService)
+            if (ServiceExtensions.Services[ServiceType.StatusMessage] is IStatusMessageService StatusMessageService)
             {
                 StatusMessageService.PopupMessage(
                     "Camera Communication Error. Need to terminate!", null, null, null,
-                    MessageButtons.OK,
-                    InteractionWindowStatus.Manual, null, true);
+                    MessageButtons.Ok,
+                    InteractionWindowStatus.Active, null, true);
                 // Waits ten seconds after the popup before throwing.
                 Thread.Sleep(1000 * 10);
             }

@@ -144,8 +144,8 @@ public class LUTHandling
 
         lut.LUTEnable.write(TBoolean.bTrue);
         // Each entry gets index/ratio plus the gain, clamped to the value range, e.g. gain 100
-        // maps index 4000 to 4095; the last index is never written.
-        for (int i = 0; i < indexMax; i++)
+        // maps index 4000 to 4095.
+        for (int i = 0; i <= indexMax; i++)
         {
             lut.LUTIndex.write(i);
             lut.LUTValue.write(Math.Max(valueMin, Math.Min(valueMax, (i / ratio + gain))));

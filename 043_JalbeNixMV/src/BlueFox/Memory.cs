@@ -55,7 +55,7 @@ internal static class Memory
         }
     }
 
-    public static void CreateCaptureBuffers(Camera camera, int bufferSize, int bufferAlignment)
+    public static void CreateCaptureBuffers(Camera camera, int bufferSize, int bufferAlignment = 0)
     {
         List<CameraStripe> buffers = new List<CameraStripe>();
         FunctionInterface fi = camera.FunctionInterface;

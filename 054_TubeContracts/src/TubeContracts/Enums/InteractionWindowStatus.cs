@@ -10,6 +10,11 @@ namespace TubeContracts.Enums
         /// </summary>
         Info,
         Warning,
-        Error
+        Error,
+        /// <summary>
+        /// A question the operator is asked to act on; Passive, one that may be left open.
+        /// </summary>
+        Active,
+        Passive
     }
 }

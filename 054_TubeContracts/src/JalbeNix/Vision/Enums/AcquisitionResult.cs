@@ -8,6 +8,10 @@ namespace JalbeNix.Vision.Enums
         Success = 0,
         TimeOut = 1,
         ErrorNeedsCameraRestart = 2,
-        ErrorOverload = 3
+        ErrorOverload = 3,
+        /// <summary>
+        /// The frame was dropped (the overload handler skipped it or its request failed).
+        /// </summary>
+        Skipped = 4
     }
 }

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests call the kernels in NativeMethods directly, with raw buffers.
+[assembly: InternalsVisibleTo("TubeSpeedBaseAlgorithms.Tests")]

@@ -1,0 +1,15 @@
+namespace JalbeNix.MV.BlueFox
+{
+    /// <summary>
+    /// The other halves of the partial mirroring controls (not shipped): the settings they act for.
+    /// </summary>
+    internal partial class MirroringByDriver
+    {
+        private readonly CameraSettings settings;
+    }
+
+    internal partial class MirroringByCamera
+    {
+        private readonly CameraSettings settings;
+    }
+}
