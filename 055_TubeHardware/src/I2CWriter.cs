@@ -1,5 +1,4 @@
 using System;
-using Controller;
 using JalbeNix.Controller.Contracts;
 using TubeContracts.Hardware;
 using JalbeNix.ServiceRegistry;
@@ -35,7 +34,7 @@ namespace TubeHardware
         {
             // The register address comes from hardware settings, unlike the traversing camera,
             // which uses a constant.
-            var n = m_Cam.WriteOverSerialBus(SerialPortType.I2C, I2CWriter.IOExpanderOfCamera1Address, HardwareSettings.I2CRegisterAddress, false, data, 0, false);
+            var n = m_Cam.WriteOverSerialBus(SerialPortType.sptI2C, I2CWriter.IOExpanderOfCamera1Address, HardwareSettings.I2CRegisterAddress, false, data, 0, false);
             // Any nonzero completion code is raised as a plain Exception carrying the raw code.
             if (CompletionCode.Success != (CompletionCode) n)
                 throw new Exception(string.Format("Error writing to I2C: {0}", n));

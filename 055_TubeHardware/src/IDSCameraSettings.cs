@@ -12,7 +12,7 @@ namespace TubeHardware
     /// Persisted in configuration; both settings are kept as string lists, one entry per camera
     /// index.
     /// </summary>
-    [StoreIn(StoreIn.Configuration)]
+    [StoreIn(StoreIn.System)]
     public class IDSCameraSettings : NotifyPropertyChanged, ISettings
     {
         private string m_GainBoosts = string.Empty;
@@ -53,19 +53,19 @@ namespace TubeHardware
         /// </summary>
         public bool[] GetGainBoosts()
         {
-            return GainBoosts.FromStringList<bool>(16).ToArray();
+            return ConvertibleStringArrayHelper.FromStringList<bool>(GainBoosts, 16).ToArray();
         }
 
         public int[] GetMasterGains()
         {
-            return MasterGains.FromStringList<int>(16).ToArray();
+            return ConvertibleStringArrayHelper.FromStringList<int>(MasterGains, 16).ToArray();
         }
 
         public void SetGainBoost(int index, bool value)
         {
             // Starts from the stored list without padding, then grows it with false up to the
             // index, e.g. index 3 on a two-entry list adds two entries.
-            var list = new List<bool>(GainBoosts.FromStringList<bool>(0));
+            var list = new List<bool>(ConvertibleStringArrayHelper.FromStringList<bool>(GainBoosts, 0));
             while (list.Count < index + 1)
             {
                 list.Add(false);
@@ -78,13 +78,13 @@ namespace TubeHardware
 
         public void SetGainBoosts(IEnumerable<bool> boosts)
         {
-            GainBoosts = boosts.ToStringList();
+            GainBoosts = ConvertibleStringArrayHelper.ToStringList(boosts);
         }
 
         public void SetMasterGain(int index, int value)
         {
             // Missing entries before the index are filled with 0 so the list stays positional.
-            var list = new List<int>(MasterGains.FromStringList<int>(0));
+            var list = new List<int>(ConvertibleStringArrayHelper.FromStringList<int>(MasterGains, 0));
             while (list.Count < index + 1)
             {
                 list.Add(0);
@@ -98,7 +98,7 @@ namespace TubeHardware
 
         public void SetMasterGains(IEnumerable<int> gains)
         {
-            MasterGains = gains.ToStringList();
+            MasterGains = ConvertibleStringArrayHelper.ToStringList(gains);
         }
     }
 }

@@ -1,7 +1,7 @@
 using JalbeNix.TelnetCommandServer;
 using System;
 using System.Collections.Generic;
-using uEye;
+using static uEye;
 using static TubeHardware.nqEyeStatus;
 
 namespace TubeHardware
@@ -46,7 +46,7 @@ namespace TubeHardware
             Int32 errorValue;
             if (m_ErrorValues.TryGetValue(split[0], out errorValue))
             {
-                nqEyeStatusFlags captureStatus = nqEyeStatusFlags.NONE;
+                nqEyeStatusFlags captureStatus = nqEyeStatusFlags.IS_CAP_STATUS_NONE;
 
                 // Status flags are read only with IS_CAPTURE_STATUS (code 3); unknown flag names
                 // are skipped without error.

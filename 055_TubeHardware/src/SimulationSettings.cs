@@ -17,7 +17,7 @@ namespace TubeHardware
 {
   using System.Text.RegularExpressions;
 
-  [StoreIn(StoreIn.User)]
+  [StoreIn(StoreIn.Job)]
   [Browsable(false)]
   public class SimulationSettings : INotifyPropertyChanged, IInitializableSettings
   {
@@ -182,7 +182,7 @@ namespace TubeHardware
         // The scan settings are looked up lazily on first use. If the lookup succeeds, the getter
         // runs again and takes the cached branch; if it fails, the distance is 0 and the lookup is
         // retried on the next read.
-        m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanInspection] as IScanModeInspectionSetting;
+        m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
         return m_ScanModeInspectionSettings != null ? TotalDistance : 0;
       }
     }
@@ -400,7 +400,7 @@ namespace TubeHardware
       {
         return new[]
                {
-                 SettingsType.SimulationSettings,
+                 SettingsType.Simulation,
                };
       }
     }
@@ -442,7 +442,7 @@ namespace TubeHardware
           DefectState = DefectState.Running;
           // After the stop, the direction is chosen by the right barrier: covered means backwards,
           // free means forward. The flash follows the direction.
-          MachineDirection = m_pins.HasFlag(IOPins.RightPhoto) ? MachineDirection.Backwards : MachineDirection.Forward;
+          MachineDirection = m_pins.HasFlag(IOPins.Out1_DefectFound) ? MachineDirection.Backwards : MachineDirection.Forward;
           Flash = MachineDirection == MachineDirection.Forward;
           break;
         case DefectState.Break:
@@ -455,7 +455,7 @@ namespace TubeHardware
           break;
         case DefectState.Running:
           double targetSpeed = MachineDirection == MachineDirection.Forward ? ForwardSpeed : BackwardsSpeed;
-          if(m_pins.HasFlag(IOPins.MiddlePhoto))
+          if(m_pins.HasFlag(IOPins.Out3_SlowDown))
           {
             targetSpeed = SlowDownSpeed;
           }
@@ -463,13 +463,13 @@ namespace TubeHardware
           // The direction disagrees with the right barrier, so the machine brakes first. It
           // reverses and restarts only once the speed has reached zero, so the direction never
           // flips while moving.
-          if(m_pins.HasFlag(IOPins.RightPhoto) && MachineDirection == MachineDirection.Forward
-             || !m_pins.HasFlag(IOPins.RightPhoto) && MachineDirection == MachineDirection.Backwards)
+          if(m_pins.HasFlag(IOPins.Out1_DefectFound) && MachineDirection == MachineDirection.Forward
+             || !m_pins.HasFlag(IOPins.Out1_DefectFound) && MachineDirection == MachineDirection.Backwards)
           {
             StopMachine();
             if(m_currentSpeed == 0)
             {
-              MachineDirection = m_pins.HasFlag(IOPins.RightPhoto) ? MachineDirection.Backwards : MachineDirection.Forward;
+              MachineDirection = m_pins.HasFlag(IOPins.Out1_DefectFound) ? MachineDirection.Backwards : MachineDirection.Forward;
               Flash = MachineDirection == MachineDirection.Forward;
               RunMachine(targetSpeed);
             }
@@ -507,7 +507,7 @@ namespace TubeHardware
           break;
         case DefectState.Running:
           double targetSpeed = MachineDirection == MachineDirection.Forward ? ForwardSpeed : BackwardsSpeed;
-          if(m_pins.HasFlag(IOPins.MiddlePhoto))
+          if(m_pins.HasFlag(IOPins.Out3_SlowDown))
           {
             targetSpeed = SlowDownSpeed;
           }
@@ -653,7 +653,7 @@ namespace TubeHardware
         return Math.Min(0.9, delay);
       }
 
-      m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanInspection] as IScanModeInspectionSetting;
+      m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
       // Falls back to 0.2 s while the scan settings are unavailable.
       return m_ScanModeInspectionSettings != null ? SpeedToStripeDelay(speedMpS) : 0.2;
     }
@@ -668,26 +668,26 @@ namespace TubeHardware
         switch(StopMode)
         {
           case SimulationStopMode.PharmaRewinderControl:
-            if(!m_pins.HasFlag(IOPins.LeftPhoto) && obj.HasFlag(IOPins.LeftPhoto) && DefectState == DefectState.Running)
+            if(!m_pins.HasFlag(IOPins.Out4_FinalStop) && obj.HasFlag(IOPins.Out4_FinalStop) && DefectState == DefectState.Running)
             {
               DefectState = DefectState.Break;
             }
 
             break;
           case SimulationStopMode.PharmaDefectFound:
-            if(!m_pins.HasFlag(IOPins.RightPhoto) && obj.HasFlag(IOPins.RightPhoto) && DefectState == DefectState.Running)
+            if(!m_pins.HasFlag(IOPins.Out1_DefectFound) && obj.HasFlag(IOPins.Out1_DefectFound) && DefectState == DefectState.Running)
             {
               DefectState = DefectState.Break;
             }
 
             break;
           case SimulationStopMode.Rewinder:
-            if(!m_pins.HasFlag(IOPins.LeftPhoto) && obj.HasFlag(IOPins.LeftPhoto) && DefectState == DefectState.Running)
+            if(!m_pins.HasFlag(IOPins.Out4_FinalStop) && obj.HasFlag(IOPins.Out4_FinalStop) && DefectState == DefectState.Running)
             {
               DefectState = DefectState.Break;
             }
 
-            if(!m_pins.HasFlag(IOPins.RightPhoto) && obj.HasFlag(IOPins.RightPhoto) && DefectState == DefectState.Running)
+            if(!m_pins.HasFlag(IOPins.Out1_DefectFound) && obj.HasFlag(IOPins.Out1_DefectFound) && DefectState == DefectState.Running)
             {
               DefectState = DefectState.Break;
             }

@@ -1,5 +1,6 @@
 using AuxiliaryFunctions;
 using AuxiliaryFunctions.Simulation;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -22,7 +23,7 @@ namespace TubeHardware
         /// Shared machine settings object; the constructor subscribes to its PropertyChanged, so
         /// edits made here and elsewhere flow both ways through it.
         /// </summary>
-        SimulationSettings m_SimSettings = ServiceExtensions.Settings[SettingsType.Machine] as SimulationSettings;
+        SimulationSettings m_SimSettings = ServiceExtensions.Settings[SettingsType.Simulation] as SimulationSettings;
         private MessageHandle handle;
         /// <summary>
         /// Captured at construction so model changes raised on other threads can be marshalled back
@@ -97,7 +98,7 @@ namespace TubeHardware
                 // that FileNameParser cannot read is accepted directly.
                 if (FileNameParser.Read(filename, out MetaData m) && !CommandLineParser.UseSimArg.SimulationMetaData.IsCompatible(m))
                 {
-                    var statusService = ServiceExtensions.Services[ServiceType.Message] as IStatusMessageService;
+                    var statusService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
                     statusService.PopupMessage("The selected film requires a restart. Do you want to restart?", () =>
                     {
                         List<string> copy = new List<string>();
@@ -121,7 +122,7 @@ namespace TubeHardware
                                  applicationService.Exit(false);
                              });
                          });
-                    }, null, null, MessageButtons.YesNo, InteractionWindowStatus.Active, null, false);
+                    }, null, null, MessageButtons.OkCancel, InteractionWindowStatus.Active, null, false);
                 }
                 else
                 {
@@ -225,7 +226,7 @@ namespace TubeHardware
                                 case nameof(m_SimSettings.MotorState):
                                     {
                                         btnStartStop.Text = m_SimSettings.MotorState == MotorState.Stopped ? "Start" : "Stop";
-                                        var statusService = ServiceExtensions.Services[ServiceType.Message] as IStatusMessageService;
+                                        var statusService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
                                         if (!(statusService is null))
                                         {
                                             // Only the stop modes other than Ignore and
@@ -237,7 +238,7 @@ namespace TubeHardware
                                             && m_SimSettings.MotorState == MotorState.Stopped)
                                             {
                                                 handle = statusService.PopupMessage("Machine stopped. Start again?", StartMotor
-                                                                    , null, null, MessageButtons.YesNo, InteractionWindowStatus.Passive, null, false);
+                                                                    , null, null, MessageButtons.OkCancel, InteractionWindowStatus.Passive, null, false);
                                             }
                                         }
                                         break;
@@ -251,19 +252,18 @@ namespace TubeHardware
                                     }
                                 case nameof(m_SimSettings.Pins):
                                     {
-                                        cbInspectionActive.Checked = m_SimSettings.Pins.HasFlag(IOPins.InspectionActive);
-                                        cbDefectIO.Checked = m_SimSettings.Pins.HasFlag(IOPins.DefectFound);
-                                        cbSlowDown.Checked = m_SimSettings.Pins.HasFlag(IOPins.SlowDown);
-                                        cbFinalStop.Checked = m_SimSettings.Pins.HasFlag(IOPins.FinalStop);
-                                        // The signal boxes are numbered one above their pins:
-                                        // Output3 feeds "Signal 4", up to Output8 feeding "Signal
-                                        // 9".
-                                        cbSignal4.Checked = m_SimSettings.Pins.HasFlag(IOPins.Output3);
-                                        cbSignal5.Checked = m_SimSettings.Pins.HasFlag(IOPins.Output4);
-                                        cbSignal6.Checked = m_SimSettings.Pins.HasFlag(IOPins.Output5);
-                                        cbSignal7.Checked = m_SimSettings.Pins.HasFlag(IOPins.Output6);
-                                        cbSignal8.Checked = m_SimSettings.Pins.HasFlag(IOPins.Output7);
-                                        cbSignal9.Checked = m_SimSettings.Pins.HasFlag(IOPins.Output8);
+                                        cbInspectionActive.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out2_InspectionActive);
+                                        cbDefectIO.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out1_DefectFound);
+                                        cbSlowDown.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out3_SlowDown);
+                                        cbFinalStop.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out4_FinalStop);
+                                        // The signal boxes use the 0-based signal numbers:
+                                        // Out5 feeds "Signal 4", up to Out10 feeding "Signal 9".
+                                        cbSignal4.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out5);
+                                        cbSignal5.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out6);
+                                        cbSignal6.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out7);
+                                        cbSignal7.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out8);
+                                        cbSignal8.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out9);
+                                        cbSignal9.Checked = m_SimSettings.Pins.HasFlag(IOPins.Out10);
                                         break;
                                     }
                                 case nameof(m_SimSettings.FileName):
@@ -289,7 +289,7 @@ namespace TubeHardware
             if (m_SimSettings.MotorState == MotorState.Stopped)
             {
                 m_SimSettings.MotorState = MotorState.Running;
-                var statusService = ServiceExtensions.Services[ServiceType.Message] as IStatusMessageService;
+                var statusService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
                 // A manual start closes any pending "Start again?" prompt so that it cannot fire
                 // later.
                 if (!(statusService is null) && handle != 0)

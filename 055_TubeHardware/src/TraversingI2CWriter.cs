@@ -1,5 +1,4 @@
 using System;
-using Controller;
 using JalbeNix.Controller.Contracts;
 
 namespace TubeHardware
@@ -29,7 +28,7 @@ namespace TubeHardware
         public void Write(byte[] data)
         {
             // Throws on any completion code other than Success, same as the fixed-camera writer.
-            var n = m_Cam.WriteOverSerialBus(SerialPortType.I2C_ERTC, IOExpanderOfCamera4Address, RegisterAddressForI2COnTraversingCamera, false, data, 0, false);
+            var n = m_Cam.WriteOverSerialBus(SerialPortType.sptI2CxCP, IOExpanderOfCamera4Address, RegisterAddressForI2COnTraversingCamera, false, data, 0, false);
             if (CompletionCode.Success != (CompletionCode) n)
                 throw new Exception(string.Format("Error writing to I2C: {0}", n));
         }

@@ -1,4 +1,5 @@
 using AuxiliaryFunctions;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 using ImagingCore;
 using JalbeNix.ServiceRegistry;
 using System;
@@ -12,9 +13,9 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Threading;
 using TubeContracts.Configuration;
-using TubeHardware.Native;
+using Native;
 using TubeInterop;
-using uEye;
+using static uEye;
 
 namespace TubeHardware
 {
@@ -55,7 +56,7 @@ namespace TubeHardware
         private object m_QueueLock = new object();
         protected uint _shutterMode = 2u;
         private Stopwatch myStopWatch = new Stopwatch();
-        private SimulationSettings m_SimSettings = ServiceExtensions.Settings[SettingsType.SimulationSetting] as SimulationSettings;
+        private SimulationSettings m_SimSettings = ServiceExtensions.Settings[SettingsType.Simulation] as SimulationSettings;
         private object ReadToBufferLock = new object();
         protected bool _ev2SensorCompensationActive = false;
 
@@ -473,13 +474,24 @@ namespace TubeHardware
             // The first call only sets the reference point; after that, each wait is measured from
             // the end of the last one, so time spent between calls counts towards the next delay.
             if (m_Start < 0)
-                QueryPerformanceCounter(out m_Start);
+                QueryCounter(out m_Start);
             long stop;
             do {
-                QueryPerformanceCounter(out stop);
+                QueryCounter(out stop);
             } while ((stop - m_Start) < waitCounter);
             m_Start = stop;
             return m_Start;
+        }
+
+        private static readonly bool sIsWindows = Environment.OSVersion.Platform == PlatformID.Win32NT;
+
+        private static void QueryCounter(out long ticks)
+        {
+            // Without kernel32, Stopwatch ticks stand in (10 MHz under Mono, as BusyWait assumes).
+            if (sIsWindows)
+                QueryPerformanceCounter(out ticks);
+            else
+                ticks = Stopwatch.GetTimestamp();
         }
 
         public Int32 GetImageInfo(Int32 nImageBufferID, ref UEYEIMAGEINFO pImageInfo, Int32 nImageInfoSize)
@@ -644,39 +656,63 @@ namespace TubeHardware
             uint read;
             do
             {
-                Kernel32.ReadFile(mSafeFileHandle, destination, numberOfBytesToRead, out read, IntPtr.Zero);
+                ReadFile(destination, numberOfBytesToRead, out read);
                 numberOfBytesToRead -= read;
                 destination += (int)read;
                 // At end of file the read goes back to the file start, so the image replays in a
                 // loop, and the rest of the line is filled from the beginning.
                 if (read == 0)
                 {
-                    Kernel32.SetFilePointerEx(mSafeFileHandle, 0, out var newFilePointer, Kernel32.MoveMethod.FILE_BEGIN);
+                    SetFilePointerEx(0, out var newFilePointer, Kernel32.MoveMethod.FILE_BEGIN);
                 }
             } while (numberOfBytesToRead > 0);
         }
 
         private void StepBackwards(uint numberOfBytesToRead)
         {
-            if(Kernel32.SetFilePointerEx(mSafeFileHandle, 0, out var newFilePointer, Kernel32.MoveMethod.FILE_CURRENT))
+            if(SetFilePointerEx(0, out var newFilePointer, Kernel32.MoveMethod.FILE_CURRENT))
             {
                 // If fewer bytes than one line lie before the current position, the seek wraps to
                 // the same distance before the end of the file, so backwards replay loops as well.
                 if(newFilePointer > numberOfBytesToRead)
                 {
-                    Kernel32.SetFilePointerEx(mSafeFileHandle, -numberOfBytesToRead, out var _, Kernel32.MoveMethod.FILE_CURRENT);
+                    SetFilePointerEx(-numberOfBytesToRead, out var _, Kernel32.MoveMethod.FILE_CURRENT);
                 }
                 else
                 {
                     var lengthToSeek = ( long) numberOfBytesToRead - (long)newFilePointer;
-                    Kernel32.SetFilePointerEx(mSafeFileHandle, -lengthToSeek, out var _, Kernel32.MoveMethod.FILE_END);
+                    SetFilePointerEx(-lengthToSeek, out var _, Kernel32.MoveMethod.FILE_END);
                 }
             }
         }
+        private byte[] mLineBytes = new byte[0];
+
+        private void ReadFile(IntPtr destination, uint numberOfBytesToRead, out uint read)
+        {
+            if (sIsWindows)
+            {
+                Kernel32.ReadFile(mSafeFileHandle, destination, numberOfBytesToRead, out read, IntPtr.Zero);
+                return;
+            }
+            if (mLineBytes.Length < numberOfBytesToRead)
+                mLineBytes = new byte[numberOfBytesToRead];
+            read = (uint)mFileStream.Read(mLineBytes, 0, (int)numberOfBytesToRead);
+            Marshal.Copy(mLineBytes, 0, destination, (int)read);
+        }
+
+        private bool SetFilePointerEx(long distanceToMove, out long newFilePointer, Kernel32.MoveMethod moveMethod)
+        {
+            if (sIsWindows)
+                return Kernel32.SetFilePointerEx(mSafeFileHandle, distanceToMove, out newFilePointer, moveMethod);
+            // MoveMethod Begin/Current/End have the values of SeekOrigin.
+            newFilePointer = mFileStream.Seek(distanceToMove, (SeekOrigin)moveMethod);
+            return true;
+        }
+
         private Dispatcher SimWindowDispatcher;
         int m_LinesToDiscard = 0;
         bool m_Forward = true;
-        private static IScanModeInspectionSetting ScanModeInspectionSettings => ServiceExtensions.Settings[SettingsType.ScanModeSetting] as IScanModeInspectionSetting;
-        private static IWebViewingSettings WebViewingSettings => ServiceExtensions.Settings[SettingsType.WebViewingSetting] as IWebViewingSettings;
+        private static IScanModeInspectionSetting ScanModeInspectionSettings => ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
+        private static IWebViewingSettings WebViewingSettings => ServiceExtensions.Settings[SettingsType.WebViewing] as IWebViewingSettings;
     }
 }
