@@ -289,19 +289,19 @@ namespace TubeWpfControls
                     this.DistanceMonitoringRow.Height = zeroHeight;
                 }
 
-                if (!m_LicenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.BARCODE)
+                if (!m_LicenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.Barcode)
                     && !m_LicenseService.IsQLinkRewinder())
                 {
                     this.BarcodeRow.Height = zeroHeight;
                 }
 
-                if (!m_LicenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.DELTAE)
+                if (!m_LicenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.DeltaE)
                     && !m_LicenseService.IsQLinkRewinder())
                 {
                     this.DeltaERow.Height = zeroHeight;
                 }
 
-                if (!m_LicenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.NUMBERING)
+                if (!m_LicenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.NumberRecognition)
                     && !m_LicenseService.IsQLinkRewinder())
                 {
                     this.NumberingRow.Height = zeroHeight;
@@ -370,7 +370,7 @@ namespace TubeWpfControls
             => ServiceExtensions.Settings[SettingsType.RollCounter] as IRollCounterSettings;
 
         private Brilato.Licensing.ILicenseService m_LicenseService
-            => ServiceExtensions.Services[ServiceType.LICENSING] as Brilato.Licensing.ILicenseService;
+            => ServiceExtensions.Services[ServiceType.License] as Brilato.Licensing.ILicenseService;
 
         #endregion
     }

@@ -107,9 +107,9 @@ namespace TubeWpfControls
                 PropertyInfo info = prop.Info;
                 // Only properties stored in the job can be copied to all jobs; a double-click on
                 // anything else does nothing.
-                if (prop.Component is object obj && info is object && info.GetStoreType(obj) == StoreIn.JOB)
+                if (prop.Component is object obj && info is object && info.GetStoreType(obj) == StoreIn.Job)
                 {
-                    var statusService = ServiceExtensions.Services[ServiceType.STATUS_MESSAGE_SERVICE] as IStatusMessageService;
+                    var statusService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
                     if (statusService is object)
                     {
                         statusService.PopupMessage(
@@ -120,7 +120,7 @@ namespace TubeWpfControls
                                 },
                             null,
                             null,
-                            MessageButtons.YesNo);
+                            MessageButtons.OkCancel);
                     }
                     else
                     {
@@ -148,7 +148,7 @@ namespace TubeWpfControls
             if (valueString is string)
             {
                 IEnumerable<string> directories = Directories.JobDirectories;
-                if (ServiceExtensions.Services[ServiceType.STORAGE_SERVICE] is IStorageService storageService
+                if (ServiceExtensions.Services[ServiceType.Storage] is IStorageService storageService
                     && !storageService.UsingDefaultJob)
                 {
                     // The config directory counts as one more job unless the default job is in
@@ -244,7 +244,7 @@ namespace TubeWpfControls
                 // Removes the trailing newline when the last section isn't the error list.
                 message = message.TrimEnd();
                 log.Info(message);
-                var statusService = ServiceExtensions.Services[ServiceType.STATUS_MESSAGE_SERVICE] as IStatusMessageService;
+                var statusService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
                 statusService?.PopupMessage(
                     message,
                     null,
@@ -252,7 +252,7 @@ namespace TubeWpfControls
             }
             else
             {
-                var statusService = ServiceExtensions.Services[ServiceType.STATUS_MESSAGE_SERVICE] as IStatusMessageService;
+                var statusService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
                 statusService?.PopupMessage(
                     $"Can't synchronize setting {info.Name} in {fileName}, because serialization of {valObj} wasn't possible.",
                     null,

@@ -138,7 +138,7 @@ namespace TubeWpfControls
                         {
                             var message = new Utilities.InteractionWindow(
                                                               String.Format(UserMessages.PROCESS_FAILED_TO_START, "Touch Keyboard (osk.exe)"),
-                              TubeContracts.Enums.InteractionWindowStatus.Failure);
+                              TubeContracts.Enums.InteractionWindowStatus.Error);
 
                             message.Focus();
                             message.ShowDialog();

@@ -28,7 +28,7 @@ namespace TubeWpfControls
         /// Resolved from the service registry when the view is constructed; a missing or
         /// differently typed service leaves this null and Unit then throws.
         /// </summary>
-        private IUserIOConversionService m_UserIOConversionService = ServiceExtensions.Services[ServiceType.USER_UNIT_CONVERSION] as IUserIOConversionService;
+        private IUserIOConversionService m_UserIOConversionService = ServiceExtensions.Services[ServiceType.UserIOConversion] as IUserIOConversionService;
 
         /// <summary>
         /// Starting threshold value shown before any change.

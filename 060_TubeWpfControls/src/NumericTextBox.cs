@@ -48,7 +48,7 @@ namespace TubeWpfControls
 		/// Taken from the service registry when the box is created; only the mm and meter units use
 		/// it, so it may be null when Unit is None.
 		/// </summary>
-		private IUserIOConversionService m_UserIOConversionService = ServiceExtensions.Services[ServiceType.UserIOConversionService] as IUserIOConversionService;
+		private IUserIOConversionService m_UserIOConversionService = ServiceExtensions.Services[ServiceType.UserIOConversion] as IUserIOConversionService;
 		[SuppressMessage("Microsoft.Usage", "CA2214:DoNotCallOverridableMethodsInConstructors")]
 		public NumericTextBox()
 		{

@@ -319,7 +319,7 @@ namespace TubeWpfControls
 		{
 			get
 			{
-				return ServiceExtensions.Settings[SettingsType.ZoneProcessingSystemSettings] as IZoneProcessingSystemSettings;
+				return ServiceExtensions.Settings[SettingsType.ZoneProcessing] as IZoneProcessingSystemSettings;
 			}
 		}
 

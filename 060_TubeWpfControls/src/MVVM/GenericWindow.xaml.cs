@@ -47,7 +47,7 @@ namespace TubeWpfControls.MVVM
             InitializeComponent();
             
             // Topmost unless a debugger is attached; the command line switch /Topmost forces it on.
-            Topmost = !Debugger.IsAttached || CommandLineParser.Arguments.Instance["Topmost"].IsSet;
+            Topmost = !Debugger.IsAttached || AuxiliaryFunctions.CommandLineParser.Arguments.Instance["Topmost"].IsSet;
         }
 
         protected override void OnActivated(EventArgs e)

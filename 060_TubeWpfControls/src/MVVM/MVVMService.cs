@@ -10,8 +10,6 @@ using System.Windows.Markup;
 using System.Windows.Threading;
 using TubeContracts.Infrastructure;
 using TubeContracts.MVVM;
-using TubeContracts.PrintInspection.Model;
-using TubeControls.Controls;
 
 namespace TubeWpfControls.MVVM
 {

@@ -2,9 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
-using TubeContracts.Annotation;
 using TubeContracts.Inspection;
-using TubeContracts.Plugin.ForwardLook;
 
 namespace TubeWpfControls.Zoom
 {

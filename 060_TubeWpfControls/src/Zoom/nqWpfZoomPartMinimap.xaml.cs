@@ -318,7 +318,7 @@ namespace TubeWpfControls.Zoom
 
         private bool NaviRectBoundaryCheck = true;
 
-        private IDefectViewSettings m_DefectViewSettings = ServiceExtensions.Settings[SettingsType.DefectViewSetting] as IDefectViewSettings;
+        private IDefectViewSettings m_DefectViewSettings = ServiceExtensions.Settings[SettingsType.DefectView] as IDefectViewSettings;
 
 
         public nqWpfZoomPartMinimap()
@@ -605,7 +605,7 @@ namespace TubeWpfControls.Zoom
 
             // Auto zoom applies only when the setting enables it and defect bounds are given.
             // Otherwise the normal button zoom path is used.
-            if (this.m_DefectViewSettings.AutoZoomMode != TubeContracts.Configuration.AutoZoomMode.None && zoomBounds != null)
+            if (this.m_DefectViewSettings.AutoZoomMode != TubeContracts.Configuration.AutoZoomMode.Off && zoomBounds != null)
             {
                 if (zoomBounds.Value.Height > 0 && zoomBounds.Value.Width > 0)
                 {

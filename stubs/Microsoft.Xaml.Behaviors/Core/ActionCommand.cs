@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.Xaml.Behaviors.Core.ActionCommand (Microsoft.Xaml.Behaviors.Wpf is not served):
-// an ICommand that runs the given action and can always execute.
+// an ICommand that runs the given action (with or without the command parameter) and can always execute.
 using System;
 using System.Windows.Input;
 
@@ -9,9 +9,16 @@ namespace Microsoft.Xaml.Behaviors.Core
     {
         private readonly Action action;
 
+        private readonly Action<object> objectAction;
+
         public ActionCommand(Action action)
         {
             this.action = action;
+        }
+
+        public ActionCommand(Action<object> objectAction)
+        {
+            this.objectAction = objectAction;
         }
 
         public event EventHandler CanExecuteChanged;
@@ -23,7 +30,14 @@ namespace Microsoft.Xaml.Behaviors.Core
 
         public void Execute(object parameter)
         {
-            action?.Invoke();
+            if (objectAction != null)
+            {
+                objectAction(parameter);
+            }
+            else
+            {
+                action?.Invoke();
+            }
         }
     }
 }

@@ -32,7 +32,7 @@ namespace JalbeNix.WaitScreen
 
             // Topmost stays off while a debugger is attached unless the Topmost argument is given,
             // so the window does not cover the debugger.
-            Topmost = !System.Diagnostics.Debugger.IsAttached || CommandLineParser.Arguments.Instance["Topmost"].IsSet;
+            Topmost = !System.Diagnostics.Debugger.IsAttached || AuxiliaryFunctions.CommandLineParser.Arguments.Instance["Topmost"].IsSet;
 
             if (!string.IsNullOrWhiteSpace(message))
                 tbMessage.Text = message;
@@ -41,7 +41,7 @@ namespace JalbeNix.WaitScreen
 
             // If licensing is not yet registered the serial number is hidden; OnServiceInitialized
             // shows it later once the service comes up.
-            if (ServiceRegistry.ServiceExtensions.Services[ServiceType.Licensing] is Brilato.Licensing.ILicenseService lservice)
+            if (ServiceRegistry.ServiceExtensions.Services[ServiceType.License] is Brilato.Licensing.ILicenseService lservice)
                 tbSerialNumber.Text = lservice.LicenseSystemSN;
             else
                 tbSerialNumber.Visibility = Visibility.Collapsed;
@@ -55,7 +55,7 @@ namespace JalbeNix.WaitScreen
         /// </summary>
         private void OnServiceInitialized(IService[] services)
         {
-            if (services.FirstOrDefault(s => s.ServiceType == ServiceType.Licensing) is Brilato.Licensing.ILicenseService lservice)
+            if (services.FirstOrDefault(s => s.ServiceType == ServiceType.License) is Brilato.Licensing.ILicenseService lservice)
                 SetSerialNumber(lservice.LicenseSystemSN);
         }
 

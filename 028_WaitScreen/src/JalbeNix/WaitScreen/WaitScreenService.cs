@@ -36,7 +36,7 @@ namespace JalbeNix.WaitScreen
             this.Register();
 
             // With NoSplash no window or timer is created and every call on Splash does nothing.
-            if (CommandLineParser.Arguments.Instance["NoSplash"].IsSet)
+            if (AuxiliaryFunctions.CommandLineParser.Arguments.Instance["NoSplash"].IsSet)
             {
                 Splash = new SplashScreenFake();
                 return;

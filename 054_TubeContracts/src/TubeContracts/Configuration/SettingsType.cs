@@ -119,6 +119,7 @@ namespace TubeContracts.Configuration
         CoatingQualityInspection,
         SizeInspection,
         GarroVan,
-        RegistrationZoomTool
+        RegistrationZoomTool,
+        JobService
     }
 }

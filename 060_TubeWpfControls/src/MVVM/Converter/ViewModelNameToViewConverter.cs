@@ -6,7 +6,6 @@ using System.Windows.Data;
 using System.Windows.Markup;
 using TubeContracts.Infrastructure;
 using TubeContracts.MVVM;
-using TubeControls.Controls;
 
 namespace TubeWpfControls.MVVM.Converter
 {

@@ -1,0 +1,25 @@
+namespace TubeWpfControls
+{
+	/// <summary>
+	/// Kind of marking a SelectionRectangle shows (fill and centre symbol).
+	/// </summary>
+	public enum SelectionSymbol
+	{
+		None,
+		Waste,
+		AutoWaste,
+		AutoWasteScale,
+		DisabledLane,
+		Outside,
+		Zoom
+	}
+
+	/// <summary>
+	/// How the symbol of a SelectionRectangle is drawn: alone, or as a cross.
+	/// </summary>
+	public enum SelectionSymbolMode
+	{
+		Single,
+		Plus
+	}
+}
