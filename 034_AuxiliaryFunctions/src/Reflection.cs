@@ -14,7 +14,7 @@ namespace AuxiliaryFunctions
         /// <param name="src"></param>
         /// <param name="dst"></param>
         /// <param name="ignore"></param>
-        public static void AssignFromOther(object src, object dst, params string[] ignore)
+        public static void AssignFromOther(this object src, object dst, params string[] ignore)
         {
             if (src == null || dst == null)
             {

@@ -19,10 +19,10 @@ namespace TubeSystem
         {
             if (aAccumulatedDefects >= aActivationCount)
             {
-                if (aWasteState.HasFlag(WasteState.InWaste))
+                if (aWasteState.HasFlag(WasteState.Waste))
                 {
-                    aWasteState &= ~WasteState.StartWasteSegment;
-                    aWasteState &= ~(WasteState.SampleWasteStart | WasteState.SampleWasteEnd);
+                    aWasteState &= ~WasteState.Start;
+                    aWasteState &= ~(WasteState.Sample | WasteState.SampleComing);
                     if (aStoreSamples)
                     {
                         // Position inside the waste run. Example with activation 3, sample
@@ -33,17 +33,17 @@ namespace TubeSystem
                         // are stored.
                         if (segPos % aSampleDistance == 0)
                         {
-                            aWasteState |= WasteState.SampleWasteStart;
+                            aWasteState |= WasteState.Sample;
                         }
                         if ((segPos + 1) % aSampleDistance == 0)
                         {
-                            aWasteState |= WasteState.SampleWasteEnd;
+                            aWasteState |= WasteState.SampleComing;
                         }
                     }
                 }
                 else
                 {
-                    aWasteState = WasteState.InWaste | WasteState.StartWasteSegment;
+                    aWasteState = WasteState.Waste | WasteState.Start;
                 }
             }
             else if (aAccumulatedDefects > 0)
@@ -52,13 +52,13 @@ namespace TubeSystem
             }
             else 
             {
-                if (aWasteState.HasFlag(WasteState.InWaste))
+                if (aWasteState.HasFlag(WasteState.Waste))
                 {
-                    aWasteState = WasteState.WasteEnds;
+                    aWasteState = WasteState.Stop;
                 }
                 else
                 {
-                    aWasteState = WasteState.Normal;
+                    aWasteState = WasteState.None;
                 }
             }
         }
@@ -71,13 +71,13 @@ namespace TubeSystem
         {
             if (aAccumulatedDefects >= aActivationCount)
             {
-                if (aWasteState.HasFlag(WasteState.InWaste))
+                if (aWasteState.HasFlag(WasteState.Waste))
                 {
-                    aWasteState &= ~WasteState.StartWasteSegment;
+                    aWasteState &= ~WasteState.Start;
                 }
                 else
                 {
-                    aWasteState = WasteState.InWaste | WasteState.StartWasteSegment;
+                    aWasteState = WasteState.Waste | WasteState.Start;
                 }
             }
             else if (aAccumulatedDefects > 0)
@@ -86,13 +86,13 @@ namespace TubeSystem
             }
             else
             {
-                if (aWasteState.HasFlag(WasteState.InWaste))
+                if (aWasteState.HasFlag(WasteState.Waste))
                 {
-                    aWasteState = WasteState.WasteEnds;
+                    aWasteState = WasteState.Stop;
                 }
                 else
                 {
-                    aWasteState = WasteState.Normal;
+                    aWasteState = WasteState.None;
                 }
             }
         }
@@ -111,7 +111,7 @@ namespace TubeSystem
         public void Reset()
         {
             AccumulatedDefects = 0;
-            WasteState = WasteState.Normal;
+            WasteState = WasteState.None;
         }
         public void ProcessState(int aActivationCount, int aSampleDistance, bool aStoreSamples, int laneID, RecurringDefectsInfo repeatInfo)
         {
@@ -127,15 +127,15 @@ namespace TubeSystem
         internal void ProcessNotInspected(int lane, RecurringDefectsInfo repeatInfo)
         {
             AccumulatedDefects = repeatInfo.DefectiveLanes.IsSet(lane) ? AccumulatedDefects + 1 : 0; //consecutive defective lanes
-            if (WasteState.HasFlag(WasteState.InWaste))
+            if (WasteState.HasFlag(WasteState.Waste))
             {
-                if (WasteState.HasFlag(WasteState.WasteEnds))
-                    WasteState = WasteState.Normal;
+                if (WasteState.HasFlag(WasteState.Stop))
+                    WasteState = WasteState.None;
                 else
                 {
-                    if (WasteState.HasFlag(WasteState.StartWasteSegment))
-                        WasteState &= ~WasteState.StartWasteSegment;
-                    WasteState |= WasteState.WasteEnds;
+                    if (WasteState.HasFlag(WasteState.Start))
+                        WasteState &= ~WasteState.Start;
+                    WasteState |= WasteState.Stop;
                 }
             }
         }
@@ -161,7 +161,7 @@ namespace TubeSystem
         public WasteState AllLanesWasteState;
 
         IAutoWasteSettings m_AutoWasteSettings = ServiceExtensions.Settings[SettingsType.AutoWaste] as IAutoWasteSettings;
-        ILaneService m_LaneService = ServiceExtensions.Services[ServiceType.LaneService] as ILaneService;
+        ILaneService m_LaneService = ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
         public WasteOperationControl()
         {
             // Fixed at 64 lanes, one per bit of the lane mask; lane indexes must stay below 64.
@@ -185,7 +185,7 @@ namespace TubeSystem
             {
                 WasteState lws = this[i];
                 // A lane that is starting a sample does not count as in waste.
-                if (!lws.HasFlag(WasteState.InWaste) || lws.HasFlag(WasteState.SampleWasteStart))
+                if (!lws.HasFlag(WasteState.Waste) || lws.HasFlag(WasteState.Sample))
                     return false;
             }
             return true;
@@ -200,7 +200,7 @@ namespace TubeSystem
                 {
                     // Only the exact InWaste state sets a bit; InWaste with StartWasteSegment or
                     // sample flags is excluded.
-                    if (LaneWaste[i].WasteState == WasteState.InWaste)
+                    if (LaneWaste[i].WasteState == WasteState.Waste)
                     {
                         // 1 << i is an int shift, so lane 31 gives the sign bit and lanes 32-63
                         // wrap onto bits 0-31.
@@ -218,7 +218,7 @@ namespace TubeSystem
             foreach (var eLaneWaste in LaneWaste)
                 eLaneWaste.Reset();
             WebAccumulatedDefects = 0;
-            WebWasteState         = WasteState.Normal;
+            WebWasteState         = WasteState.None;
         }
 
         /// <summary>
@@ -256,7 +256,7 @@ namespace TubeSystem
 
             // Sample flags come only from the web-wide state so all lanes in waste sample the same
             // repeats.
-            var globalWasteState = WebWasteState & (WasteState.SampleWasteStart | WasteState.SampleWasteEnd);
+            var globalWasteState = WebWasteState & (WasteState.Sample | WasteState.SampleComing);
 
             bool allInWaste = true;
             for (int i = 0; i < enabledLaneCount; i++)
@@ -269,8 +269,8 @@ namespace TubeSystem
 
                 // Lanes use no own sampling; stale sample flags are cleared, then web flags copied
                 // onto lanes in waste.
-                laneWaste.WasteState &= ~(WasteState.SampleWasteStart | WasteState.SampleWasteEnd);
-                if ((laneWaste.WasteState & WasteState.InWaste) != 0)
+                laneWaste.WasteState &= ~(WasteState.Sample | WasteState.SampleComing);
+                if ((laneWaste.WasteState & WasteState.Waste) != 0)
                 {
                     laneWaste.WasteState |= globalWasteState;
                 }
@@ -279,13 +279,13 @@ namespace TubeSystem
                 // waste.
                 if (eLane.Enabled)
                 {
-                    allInWaste &= (laneWaste.WasteState & WasteState.InWaste) != 0;
+                    allInWaste &= (laneWaste.WasteState & WasteState.Waste) != 0;
                 }
             }
 
             // With no enabled lanes allInWaste stays true and AllLanesWasteState follows the web
             // state.
-            AllLanesWasteState = allInWaste ? WebWasteState : WasteState.Normal;
+            AllLanesWasteState = allInWaste ? WebWasteState : WasteState.None;
             return WebWasteState;
         }
 
@@ -294,18 +294,18 @@ namespace TubeSystem
             // Lanes beyond LaneService.LaneCount keep their state untouched.
             for (int i = 0, c = m_LaneService.LaneCount; i < c; ++i)
                 LaneWaste[i].ProcessNotInspected(i, laneMask);
-            if (WebWasteState.HasFlag(WasteState.InWaste))
+            if (WebWasteState.HasFlag(WasteState.Waste))
             {
-                if (WebWasteState.HasFlag(WasteState.WasteEnds))
-                    return (WebWasteState = (AllLanesWasteState = WasteState.Normal));
+                if (WebWasteState.HasFlag(WasteState.Stop))
+                    return (WebWasteState = (AllLanesWasteState = WasteState.None));
                 else
                 {
-                    if (WebWasteState.HasFlag(WasteState.StartWasteSegment))
-                        WebWasteState &= ~WasteState.StartWasteSegment;
-                    WebWasteState |= WasteState.WasteEnds;
+                    if (WebWasteState.HasFlag(WasteState.Start))
+                        WebWasteState &= ~WasteState.Start;
+                    WebWasteState |= WasteState.Stop;
                 }
             }
-            AllLanesWasteState = WasteState.Normal;
+            AllLanesWasteState = WasteState.None;
             return WebWasteState;
         }
     }

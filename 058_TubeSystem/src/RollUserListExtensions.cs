@@ -40,7 +40,7 @@ namespace TubeSystem
 
     private static bool Register(RollUserList userList, string name, WorkflowEditorMode mode)
     {
-      return mode == WorkflowEditorMode.EditWorkflow ? userList.RegisterEditor(name, RollUserList.TIMEOUT_MS) : userList.RegisterReader(name, RollUserList.TIMEOUT_MS);
+      return mode == WorkflowEditorMode.Editor ? userList.RegisterEditor(name, RollUserList.TIMEOUT_MS) : userList.RegisterReader(name, RollUserList.TIMEOUT_MS);
     }
 
     #endregion Methods

@@ -1,4 +1,3 @@
-using TubeContracts.Diagnostics;
 using TubeContracts.Enums;
 using JalbeNix.ServiceRegistry;
 using NLog;

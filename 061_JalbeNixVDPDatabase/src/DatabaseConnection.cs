@@ -29,7 +29,7 @@ namespace JalbeNix.VDPDatabase
         private string m_Delimiter = string.Empty;
         private int m_MaxOccurences = 1;
         private string m_Escape = "\"";
-        private DatabaseLoad m_LoadOn = DatabaseLoad.Start;
+        private DatabaseLoad m_LoadOn = DatabaseLoad.ProductionStart;
 
         private string m_OutputDirectory = string.Empty;
         private string m_IgnoreCode = string.Empty;
@@ -286,10 +286,10 @@ namespace JalbeNix.VDPDatabase
         /// </summary>
         public override bool Equals(object obj)
         {
-            return this.PublicInstancePropertiesEqual(obj as DatabaseConnection);
+            return Reflection.PublicInstancePropertiesEqual(this, obj as DatabaseConnection);
         }
 
         private static VDPDatabaseService DatabaseManager =>
-            ServiceRegistry.ServiceExtensions.Services[VDPServiceTypes.VDPDatabase] as VDPDatabaseService;
+            ServiceRegistry.ServiceExtensions.Services[ServiceType.VDPDatabase] as VDPDatabaseService;
     }
 }

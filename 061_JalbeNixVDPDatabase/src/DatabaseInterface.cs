@@ -78,13 +78,13 @@ namespace JalbeNix.VDPDatabase
         private List<IVDPResult> m_CurrentRepeatResults = new List<IVDPResult>();
         private Dictionary<int, string> m_ZoneValues = new Dictionary<int, string>();
         private EnvironmentStringReplacer m_ReplacementService =
-            ServiceRegistry.ServiceExtensions.Services[ServiceType.Environment] as EnvironmentStringReplacer;
+            ServiceRegistry.ServiceExtensions.Services[ServiceType.Replacement] as EnvironmentStringReplacer;
 
         private IStorageService m_StorageService =
             ServiceRegistry.ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
 
         private IStatusMessageService m_StatusMessageService =
-            ServiceRegistry.ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+            ServiceRegistry.ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
         private IDatabaseZoneSetting m_Settings;
         private CsvWriter m_CSVWriter;
@@ -228,7 +228,7 @@ namespace JalbeNix.VDPDatabase
             // is on.
             if(IgnoreIgnoreCode && result.Data == IgnoreCode)
             {
-                return VDPAddResult.Pass;
+                return VDPAddResult.Success;
             }
             RepeatInfo ri = new RepeatInfo
             {
@@ -248,11 +248,11 @@ namespace JalbeNix.VDPDatabase
 
                 try
                 {
-                    result.DatabaseResult = VDPAddResult.Pass;
+                    result.DatabaseResult = VDPAddResult.Success;
 
                     if (string.IsNullOrWhiteSpace(result.Data))
                     {
-                        result.DatabaseResult |= VDPAddResult.NoData;
+                        result.DatabaseResult |= VDPAddResult.EmptyCode;
                         return result.DatabaseResult;
                     }
 
@@ -262,7 +262,7 @@ namespace JalbeNix.VDPDatabase
                         codes = m_UnknownCodes;
                         if (MustExist)
                         {
-                            result.DatabaseResult |= VDPAddResult.DataNotInDatabase;
+                            result.DatabaseResult |= VDPAddResult.UnknownCode;
                         }
                         // The first sighting of an unknown code gets Empty, which counts as not in
                         // use.
@@ -281,7 +281,7 @@ namespace JalbeNix.VDPDatabase
                         {
                             if(result.Data != previous)
                             {
-                                result.DatabaseResult |= VDPAddResult.DataMismatch;
+                                result.DatabaseResult |= VDPAddResult.NotIdentical;
                             }
                         }
                         else
@@ -292,7 +292,7 @@ namespace JalbeNix.VDPDatabase
                         {
                             if (value.RepeatIndex != result.Repeat)
                             {
-                                result.DatabaseResult |= VDPAddResult.AlreadyUsed;
+                                result.DatabaseResult |= VDPAddResult.ReadTooOften;
                             }
                         }
                         else
@@ -309,7 +309,7 @@ namespace JalbeNix.VDPDatabase
                         {
                             if (result.Data != previous)
                             {
-                                result.DatabaseResult |= VDPAddResult.DataMismatch;
+                                result.DatabaseResult |= VDPAddResult.NotIdentical;
                             }
                         }
                         else
@@ -319,7 +319,7 @@ namespace JalbeNix.VDPDatabase
                         // The same zone type reading the code again is always reuse.
                         if (value.InUse(result.ZoneType))
                         {
-                            result.DatabaseResult |= VDPAddResult.AlreadyUsed;
+                            result.DatabaseResult |= VDPAddResult.ReadTooOften;
                         }
                         else if (value.InUse(~result.ZoneType)) //Other zone in use
                         {
@@ -333,7 +333,7 @@ namespace JalbeNix.VDPDatabase
                             }
                             else
                             {
-                                result.DatabaseResult |= VDPAddResult.AlreadyUsed;
+                                result.DatabaseResult |= VDPAddResult.ReadTooOften;
                             }
                         }
                         else
@@ -347,7 +347,7 @@ namespace JalbeNix.VDPDatabase
                 {
                     // The finally block runs after the return value is computed, so onDefect fires
                     // for any non-Pass outcome, NoData included.
-                    if (result.DatabaseResult != VDPAddResult.Pass)
+                    if (result.DatabaseResult != VDPAddResult.Success)
                     {
                         onDefect?.Invoke();
                     }
@@ -519,7 +519,7 @@ namespace JalbeNix.VDPDatabase
             string badDots;
             if (vdp.DefectMatrix == null)
             {
-                type = InspectionDefectType.None;
+                type = InspectionDefectType.NoDefect;
                 badDots = string.Empty;
             }
             else

@@ -124,7 +124,7 @@ namespace JalbeNix.VDPDatabase
             HashSet<string> result = new HashSet<string>();
             foreach (var zone in m_BarcodeZoneSettings.Zones)
             {
-                if (zone.EvaluationLogic != VariableDataEvaluationLogic.VDP_ONLY)
+                if (zone.EvaluationLogic != VariableDataEvaluationLogic.Database)
                     continue;
                 var connection = zone.DatabaseConnection;
                 if (connection == null)
@@ -136,7 +136,7 @@ namespace JalbeNix.VDPDatabase
             }
             foreach (var zone in m_NumberingSettings.Zones)
             {
-                if (zone.EvaluationLogic != VariableDataEvaluationLogic.VDP_ONLY)
+                if (zone.EvaluationLogic != VariableDataEvaluationLogic.Database)
                     continue;
                 var connection = zone.DatabaseConnection;
                 if (connection == null)
@@ -152,13 +152,13 @@ namespace JalbeNix.VDPDatabase
         {
             foreach (var zone in m_BarcodeZoneSettings.Zones)
             {
-                if (zone.EvaluationLogic != VariableDataEvaluationLogic.VDP_ONLY)
+                if (zone.EvaluationLogic != VariableDataEvaluationLogic.Database)
                     continue;
                 yield return zone;
             }
             foreach (var zone in m_NumberingSettings.Zones)
             {
-                if (zone.EvaluationLogic != VariableDataEvaluationLogic.VDP_ONLY)
+                if (zone.EvaluationLogic != VariableDataEvaluationLogic.Database)
                     continue;
                 yield return zone;
             }
@@ -183,14 +183,14 @@ namespace JalbeNix.VDPDatabase
         /// </summary>
         public void Initialize()
         {
-            m_BarcodeZoneSettings = Settings[SettingsType.PALETTE_BARCODEZONES] as IBarcodeZoneSettings;
-            m_NumberingSettings = Settings[SettingsType.PALETTE_NUMBERRECOGNITIONZONES] as INumberRecognitionZoneSettings;
-            m_StorageService = Services[ServiceType.STORAGE] as IStorageService;
-            m_StatusMessageService = Services[ServiceType.STATUS_MESSAGE_SERVICE] as IStatusMessageService;
-            m_QLinkProductionService = Services[ServiceType.QLINKPRODUCTION] as IQLinkProductionService;
-            m_ReplacementService = Services[ServiceType.STRINGREPLACER] as EnvironmentStringReplacer;
-            m_InspectionService = Services[ServiceType.INSPECTION] as IInspectionService;
-            m_AsyncEventQueueService = Services[ServiceType.ASYNCEVENTQUEUESERVICE] as IAsyncEventQueueService;
+            m_BarcodeZoneSettings = Settings[SettingsType.BarcodeZones] as IBarcodeZoneSettings;
+            m_NumberingSettings = Settings[SettingsType.NumberRecognitionZones] as INumberRecognitionZoneSettings;
+            m_StorageService = Services[ServiceType.Storage] as IStorageService;
+            m_StatusMessageService = Services[ServiceType.StatusMessage] as IStatusMessageService;
+            m_QLinkProductionService = Services[ServiceType.QLinkProduction] as IQLinkProductionService;
+            m_ReplacementService = Services[ServiceType.Replacement] as EnvironmentStringReplacer;
+            m_InspectionService = Services[ServiceType.Inspection] as IInspectionService;
+            m_AsyncEventQueueService = Services[ServiceType.AsyncEventQueue] as IAsyncEventQueueService;
             
             // Handlers are attached only when every dependency resolved; otherwise the service
             // stays inert.
@@ -263,7 +263,7 @@ namespace JalbeNix.VDPDatabase
                 // A reference-image load reloads every known database regardless of its configured
                 // load point; other triggers reload only the databases configured for that
                 // trigger.
-                if (toLoad == DatabaseLoad.REFERENCE_IMAGE || zone.LoadOn == toLoad)
+                if (toLoad == DatabaseLoad.ZoneCreation || zone.LoadOn == toLoad)
                 {
                     // The old instance is removed before loading, so if loading fails the alias
                     // stays absent rather than keeping stale or half-read data.
@@ -279,7 +279,7 @@ namespace JalbeNix.VDPDatabase
                         // On a reference-image reload, failures are reported only for databases
                         // configured to load on the reference image, so databases meant for a
                         // later trigger do not raise popups.
-                        if (toLoad != DatabaseLoad.REFERENCE_IMAGE || zone.LoadOn == DatabaseLoad.REFERENCE_IMAGE) // don't be too noisy
+                        if (toLoad != DatabaseLoad.ZoneCreation || zone.LoadOn == DatabaseLoad.ZoneCreation) // don't be too noisy
                         {
                             m_StatusMessageService.PopupMessage(string.Format(UserMessages.UNABLE_TO_LOAD_VDP_DATABASE, zone.DatabaseFile, ex.Message));
                             log.Warn(ex, "Couldn't load database {0} with alias {1}", zone.DatabaseFile, zone.DatabaseAlias);
@@ -334,21 +334,21 @@ namespace JalbeNix.VDPDatabase
             if (m_ProductionStart)
             {
                 m_ProductionStart = false;
-                LoadDatabases(DatabaseLoad.PRODUCTION_START);
+                LoadDatabases(DatabaseLoad.ProductionStart);
             }
-            LoadDatabases(DatabaseLoad.FIRST_REPEAT);
+            LoadDatabases(DatabaseLoad.RollChange);
         }
 
         private void OnStateChanged(IProductionState obj, IRollTicketInfo prev)
         {
-            if (obj.Id == ProductionStateID.STARTUP)
+            if (obj.Id == ProductionStateID.InProduction)
             {
                 m_ProductionStart = true;
                 return;
             }
             // Leaving a production roll for the ready state closes that roll's files; current
             // results are discarded first, and finishing is queued after pending writes.
-            if (prev != null && prev.IsProductionRoll && obj.Id == ProductionStateID.READY)
+            if (prev != null && prev.IsProductionRoll && obj.Id == ProductionStateID.MakeReady)
             {
                 foreach (var database in m_Databases.Values)
                 {
@@ -367,7 +367,7 @@ namespace JalbeNix.VDPDatabase
             Cleanup();
             if (m_StorageService.ConfigPreinitialized)
             {
-                LoadDatabases(DatabaseLoad.REFERENCE_IMAGE);
+                LoadDatabases(DatabaseLoad.ZoneCreation);
                 m_LoadedAfterChangeWithoutReferenceImage = true;
             }
             else
@@ -382,7 +382,7 @@ namespace JalbeNix.VDPDatabase
         {
             if (!m_LoadedAfterChangeWithoutReferenceImage)
             {
-                LoadDatabases(DatabaseLoad.REFERENCE_IMAGE);
+                LoadDatabases(DatabaseLoad.ZoneCreation);
                 m_LoadedAfterChangeWithoutReferenceImage = true;
             }            
         }
@@ -393,7 +393,7 @@ namespace JalbeNix.VDPDatabase
         /// <summary>
         /// IService.ServiceType
         /// </summary>
-        public ServiceType ServiceType => ServiceType.DATABASE_SERVICE;
+        public ServiceType ServiceType => ServiceType.VDPDatabase;
         #endregion
     }
 }

@@ -5,7 +5,6 @@ using AuxiliaryFunctions;
 using AuxiliaryFunctions.IO;
 using Brilato.Core;
 using Brilato.Core.InspectionConfig;
-using Brilato.Interface.Settings.Forms.ConfigurationForms.WebViewingSettings;
 using JalbeNix.Serialization;
 using JalbeNix.Serialization.Xml;
 using TubeSystem;
@@ -71,7 +70,7 @@ namespace TubeUpdate
 
             // WebViewingSystemSettings.xml is written as a new file in the settings directory,
             // format version 1.
-            CustomXmlSerializer.SerializeToFile(systemSettings, System.IO.Path.Combine(info.DirectoryPath, "WebViewingSystemSettings.xml"), 1, "WebViewingSettings", FileOptions.WriteThrough, MemberSerializationOptions.None);
+            CustomXmlSerializer.SerializeToFile(systemSettings, System.IO.Path.Combine(info.DirectoryPath, "WebViewingSystemSettings.xml"), 1, "WebViewingSettings", FileOptions.WriteThrough, MemberSerializationOptions.DontCare);
         }
     }
 }

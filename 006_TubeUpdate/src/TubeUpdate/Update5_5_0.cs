@@ -71,13 +71,13 @@ namespace TubeUpdate
             // settingsCreated is true on both branches, so the file is always rewritten.
             if (settingsCreated)
             {
-                CustomXmlSerializer.SerializeToFile(scanModeInspectionSettings, Path.Combine(info.DirectoryPath, "ScanModeInspectionSettings.xml"), 1, "ScanModeInspectionSettings", FileOptions.WriteThrough, MemberSerializationOptions.None);
+                CustomXmlSerializer.SerializeToFile(scanModeInspectionSettings, Path.Combine(info.DirectoryPath, "ScanModeInspectionSettings.xml"), 1, "ScanModeInspectionSettings", FileOptions.WriteThrough, MemberSerializationOptions.DontCare);
 
                 // The backup folder may not exist yet; it is created before the copy of the
                 // settings is written into it.
                 Directory.CreateDirectory(info.DirectoryBackupPath);
 
-                CustomXmlSerializer.SerializeToFile(scanModeInspectionSettings, Path.Combine(info.DirectoryBackupPath, "ScanModeInspectionSettings.xml"), 1, "ScanModeInspectionSettings", FileOptions.WriteThrough, MemberSerializationOptions.None);
+                CustomXmlSerializer.SerializeToFile(scanModeInspectionSettings, Path.Combine(info.DirectoryBackupPath, "ScanModeInspectionSettings.xml"), 1, "ScanModeInspectionSettings", FileOptions.WriteThrough, MemberSerializationOptions.DontCare);
             }
 
         }

@@ -5,7 +5,6 @@ using AuxiliaryFunctions.IO;
 using Brilato.Core;
 using Brilato.Core.InspectionConfig;
 using Brilato.Core.SystemSettings;
-using Brilato.Interface.Settings.Forms.ConfigurationForms.WebViewingSettings;
 using JalbeNix.Serialization;
 using JalbeNix.Serialization.Xml;
 using TubeContracts.Structs;

@@ -19,6 +19,8 @@ namespace AuxiliaryFunctions.Hardware
 
 		public static Screen PrimaryScreen => new Screen(System.Windows.Forms.Screen.PrimaryScreen);
 
+		public static IEnumerable<Screen> AllScreens => System.Windows.Forms.Screen.AllScreens.Select(s => new Screen(s));
+
 		public static IEnumerable<Screen> SecondaryScreens => System.Windows.Forms.Screen.AllScreens.Where(s => !s.Primary).Select(s => new Screen(s));
 
 		/// <summary>

@@ -472,6 +472,17 @@ namespace AuxiliaryFunctions.IO
 
             try
             {
+                // Link targets and mapped drives are Windows only; elsewhere the drive holding the
+                // path answers.
+                if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+                {
+                    var pathDrive = new DriveInfo(Path.GetFullPath(lookupPath));
+                    location = lookupPath;
+                    freeSpace = pathDrive.AvailableFreeSpace;
+                    totalSpace = pathDrive.TotalSize;
+                    return true;
+                }
+
                 var fullLookupPath = SymbolicLink.GetTarget(lookupPath);
 
                 // A null target with no ':' in the path means the path is used as it stands, e.g.

@@ -27,5 +27,16 @@ namespace AuxiliaryFunctions.UI
             return (DialogResult)System.Windows.Forms.MessageBox.Show(text, caption,
                 (System.Windows.Forms.MessageBoxButtons)buttons, (System.Windows.Forms.MessageBoxIcon)icon);
         }
+
+        /// <summary>
+        /// With topMost the box is shown on top of all windows.
+        /// </summary>
+        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon, bool topMost)
+        {
+            return (DialogResult)System.Windows.Forms.MessageBox.Show(text, caption,
+                (System.Windows.Forms.MessageBoxButtons)buttons, (System.Windows.Forms.MessageBoxIcon)icon,
+                System.Windows.Forms.MessageBoxDefaultButton.Button1,
+                topMost ? System.Windows.Forms.MessageBoxOptions.DefaultDesktopOnly : 0);
+        }
     }
 }

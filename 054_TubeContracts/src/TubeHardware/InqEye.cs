@@ -31,7 +31,7 @@ namespace TubeHardware
         /// </summary>
         string AppendSerialNumberToFilename(string filename, char separator);
         int CaptureStatus(uint nCommand, System.IntPtr pParam, uint SizeOfParam);
-        int CaptureVideo(int wait);
+        int CaptureVideo(int wait = 0);
         int ClearSequence();
         void ConfigureGPIOforI2C();
         int ExitCamera();
@@ -57,7 +57,7 @@ namespace TubeHardware
         /// Sets up the given number of image buffers at one size.
         /// </summary>
         void InitializeImageMemory(int numberOfBuffers, int imageWidth, int imageHeight);
-        int InitImageQueue(int mode);
+        int InitImageQueue(int mode = 0);
         int IO(uint nCommand, System.IntPtr pParam, uint SizeOfParam);
         bool IsOpen();
         /// <summary>

@@ -192,7 +192,7 @@ namespace TubeRecorder
         {
             Task.Run(() =>
                      {
-                         LaneImageMask onlyImageMask = header.Data.Rect.ImageMaskFromRectangle();
+                         LaneImageMask onlyImageMask = MaskExtensions.ImageMaskFromRectangle(header.Data.Rect);
                          header.Data.LaneMask = onlyImageMask.LaneMask;
                          header.Data.ImageMask = (byte)onlyImageMask.ImageMask;
 
@@ -203,8 +203,8 @@ namespace TubeRecorder
 
                              if (header.Data.NumberOfDefectPixelsStructured > 0)
                              {
-                                 header.Data.DefectFlags |= nqDefectBlobFlags.nqIncludesLiveData; // do not remove. It needs to be nqDefectBlobFlag.LiveData to enable tube playback!
-                                 blobInfo.DefectFlags |= (int)nqDefectBlobFlags.nqIncludesLiveData;
+                                 header.Data.DefectFlags |= nqDefectBlobFlags.dbfHasLivePixels; // do not remove. It needs to be nqDefectBlobFlag.LiveData to enable tube playback!
+                                 blobInfo.DefectFlags |= (int)nqDefectBlobFlags.dbfHasLivePixels;
                              }
 
                              if (aFeatureMapByte != null && header.Data.NumberOfDefectPixelsUnstructured > 0)
@@ -312,7 +312,7 @@ namespace TubeRecorder
         {
             if (blob.Valid && blob.DefectPixels > 0)
             {
-                headerStruct.DefectFlags = (nqDefectBlobFlags)((int)nqDefectBlobFlags.nqDefectBlobFlag | blob.DefectFlags);
+                headerStruct.DefectFlags = (nqDefectBlobFlags)((int)nqDefectBlobFlags.dbfHeaderNotV0 | blob.DefectFlags);
                 headerStruct.x1 = (ushort)(blob.Rect.Left);
                 headerStruct.y1 = (ushort)(blob.Rect.Top);
                 headerStruct.x2 = (ushort)(blob.Rect.Right);

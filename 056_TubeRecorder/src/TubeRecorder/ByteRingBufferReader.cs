@@ -441,6 +441,32 @@ namespace TubeRecorder
                 m_maxReadIndex = MoveIndex(m_maxReadIndex, size);
         }
 
+        /// <summary>
+        /// Writes the struct at pos, split across the buffer end when needed.
+        /// </summary>
+        internal unsafe void Write<T>(long pos, ref T data) where T : struct
+        {
+            var size = Marshal.SizeOf<T>();
+            byte* buffer = stackalloc byte[size];
+            Marshal.StructureToPtr(data, (nint)buffer, false);
+            Write(pos, (nint)buffer, size);
+        }
+
+        /// <summary>
+        /// Reads the struct stored at pos, joining the two parts when it wraps at the buffer end.
+        /// </summary>
+        public unsafe T Read<T>(long pos) where T : struct
+        {
+            var size = Marshal.SizeOf<T>();
+            var first = Size - pos;
+            if (first >= size)
+                return Marshal.PtrToStructure<T>(GetPtr(pos));
+            byte* buffer = stackalloc byte[size];
+            Memory.memcpy((nint)buffer, GetPtr(pos), (ulong)first);
+            Memory.memcpy((nint)(buffer + first), Ptr, (ulong)(size - first));
+            return Marshal.PtrToStructure<T>((nint)buffer);
+        }
+
         public long CalculateSize(long start, long stop)
         {
             return start <= stop ? stop - start : Size - start + stop;

@@ -431,35 +431,35 @@ namespace TubeRecorder
 
                 //using PerformanceMonitoring System
                 m_defectEntryWriteMeasure = m_performanceMonitoring.GetMeasure(
-                    PerformanceMonitoring.MeasureType.ContiniousMeasurement,
+                    PerformanceMonitoring.MeasureType.AverageTimer,
                     "RollmapDefectEntry Write time",
-                    measureUnit: "µs",
-                    unitFactor: 1000000d // seconds -> µs
+                    unit: "µs",
+                    scaling: 1000000d // seconds -> µs
                     ,
-                    metaData: null,
-                    parentName: "Rollmap Processing");
+                    help: null,
+                    parent: "Rollmap Processing");
                 m_defectHeaderWriteMeasure = m_performanceMonitoring.GetMeasure(
-                        PerformanceMonitoring.MeasureType.ContiniousMeasurement,
+                        PerformanceMonitoring.MeasureType.AverageTimer,
                         "RollmapDefectHeader Write time",
-                        measureUnit: "µs",
-                        unitFactor: 1000000 // seconds -> µs
+                        unit: "µs",
+                        scaling: 1000000 // seconds -> µs
                         ,
-                        metaData: null,
-                        parentName: "Rollmap Processing");
+                        help: null,
+                        parent: "Rollmap Processing");
                 m_defectEntryWrittenBytes = m_performanceMonitoring.GetMeasure(
-                        PerformanceMonitoring.MeasureType.ScalarValue,
+                        PerformanceMonitoring.MeasureType.RateOfCountsPerSecond,
                         "RollmapDefectEntry Written",
-                        measureUnit: "b/s",
-                        unitFactor: 1, // bytes -> bytes
-                        metaData: null,
-                        parentName: "RollmapDefectEntry Write time");
+                        unit: "b/s",
+                        scaling: 1, // bytes -> bytes
+                        help: null,
+                        parent: "RollmapDefectEntry Write time");
                 m_defectHeaderWrittenBytes = m_performanceMonitoring.GetMeasure(
-                        PerformanceMonitoring.MeasureType.ScalarValue,
+                        PerformanceMonitoring.MeasureType.RateOfCountsPerSecond,
                         "RollmapDefectHeader Written",
-                        measureUnit: "b/s",
-                        unitFactor: 1, // bytes -> bytes
-                        metaData: null,
-                        parentName: "RollmapDefectHeader Write time");
+                        unit: "b/s",
+                        scaling: 1, // bytes -> bytes
+                        help: null,
+                        parent: "RollmapDefectHeader Write time");
             }
         }
 
@@ -575,7 +575,7 @@ namespace TubeRecorder
                 if (m_defectFile.DefectFileCreateReferenceEntry(aCurrentProcessedLine, aCurrentRepeatNumber, aRegQualityReference,
                     aReferenceBuffer, aReferenceProcessedLine, aReferenceRepeatNumber, aTotalNumberOfUsedPixels))
                 {
-                    AddBookmark(CustomizableBookmarkFactory.Create(CustomizableBookmarkType.Reference, (int)aCurrentRepeatNumber));
+                    AddBookmark(CustomizableBookmarkFactory.Create(CustomizableBookmarkType.ReferenceImage, (int)aCurrentRepeatNumber));
                 }
                 m_invalidated = true;
             }
@@ -630,7 +630,7 @@ namespace TubeRecorder
         {
             // Defects are tied to the most recent file entry, index TotalNumberOfEntries - 1; with
             // no entries yet this is -1.
-            m_defectsData.AddInspectionDefectOnCurrentPosition(InspectionDefectType.Inspection, laneNumber, m_defectFile.TotalNumberOfEntries - 1,
+            m_defectsData.AddInspectionDefectOnCurrentPosition(InspectionDefectType.InspectionDefect, laneNumber, m_defectFile.TotalNumberOfEntries - 1,
                 laneWasteState, errorSize, defectMatrix, -1, suppressNotifyUpdate);
             m_invalidated = true;
         }

@@ -73,7 +73,7 @@ namespace TubeRecorder
 
         /// <summary>Extract all defective pixels of type <see cref="nqDefectBlobFlags.nqDefectBlobFlag"/>.</summary>
         /// <returns>All defective pixels.</returns>
-        public IEnumerable<(System.Drawing.Point pixel, nqDefectBlobFlags flags)> GetDefectivePixels()
+        public IEnumerable<(System.Drawing.Point imagePoint, nqDefectBlobFlags defectFlags)> GetDefectivePixels()
         {
             foreach (var blob in GetBlobs())
             {
@@ -137,7 +137,7 @@ namespace TubeRecorder
                 // As soon as the RollMap gets destroyed the data in the ringbuffer can be reused and hence
                 // the blob offsets and their pointers are invalid.
                 DefectHeaderV3 header = m_DataBuffer.Read<DefectHeaderV3>(blobOffset);
-                long rlePos = blobOffset + header.RLEOffset;
+                long rlePos = (blobOffset + header.RLEOffset) % m_DataBuffer.Size;
                 if (m_DataBuffer.AllocatedBlocks(rlePos, header.RLESize) is IRingBufferBlockPtrs blob)
                 {
                     yield return (header, blob);

@@ -33,21 +33,21 @@ namespace TubeRecorder
                 var defectiveArea = blobFilter.MinBlobHotPixels[blobZoneFilter] * blobFilter.DownsamplingHorizontal * blobFilter.DownsamplingVertical;
 
                 if (defectivePixels < defectiveArea * s_MediumSizeFactor)
-                    return nqDefectBlobFlags.Minor;
+                    return nqDefectBlobFlags.dbfBlobDefectSmall;
                 else if (defectivePixels < defectiveArea * s_LargeSizeFactor)
-                    return nqDefectBlobFlags.Medium;
-                else return nqDefectBlobFlags.Large;
+                    return nqDefectBlobFlags.dbfBlobDefectMedium;
+                else return nqDefectBlobFlags.dbfBlobDefectLarge;
             }
             else
             {
                 // Absolute mode compares raw pixel counts. Example: thresholds 50 and 200 make 49
                 // Minor, 50 Medium, 200 Large.
                 if (defectivePixels < s_MediumSizeAbsolute)
-                    return nqDefectBlobFlags.Minor;
+                    return nqDefectBlobFlags.dbfBlobDefectSmall;
                 else if (defectivePixels < s_LargeSizeAbsolute)
-                    return nqDefectBlobFlags.Medium;
+                    return nqDefectBlobFlags.dbfBlobDefectMedium;
                 else
-                    return nqDefectBlobFlags.Large;
+                    return nqDefectBlobFlags.dbfBlobDefectLarge;
             }
         }
 

@@ -173,8 +173,11 @@ namespace TubeSystem.CameraLiveStream
                             var lpNumberOfBytesWritten = 0u;
                             // The size is lines × width × 4 bytes, for example 64 × 512 × 4 =
                             // 131072. The bytes written and the return value are not checked.
-                            Kernel32.WriteFile(simulationOutputStreamsWithPtr[n].fileHandle, ptr, (uint) (aCameraStripeHeight_lines * stripeWidthPerCamera * 4),
-                                ref lpNumberOfBytesWritten, IntPtr.Zero);
+                            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                                Kernel32.WriteFile(simulationOutputStreamsWithPtr[n].fileHandle, ptr, (uint) (aCameraStripeHeight_lines * stripeWidthPerCamera * 4),
+                                    ref lpNumberOfBytesWritten, IntPtr.Zero);
+                            else
+                                simulationOutputStreamsWithPtr[n].Write(ptr, aCameraStripeHeight_lines * stripeWidthPerCamera * 4);
                         }
                     }
                 }

@@ -98,6 +98,16 @@ namespace TubeSystem.CameraLiveStream
             }
         }
 
+        /// <summary>
+        /// Writes through the FileStream where Kernel32.WriteFile on the handle is not available
+        /// (not on Windows).
+        /// </summary>
+        public unsafe void Write(IntPtr data, int size)
+        {
+            using (var source = new UnmanagedMemoryStream((byte*)data, size))
+                source.CopyTo(outputStream);
+        }
+
         public override string ToString()
         {
             return streamFileName;

@@ -8,7 +8,6 @@ using TubeContracts.IO;
 using TubeContracts.QLink;
 using TubeContracts.Rollmap;
 using TubeStorage.Binary;
-using TubeSystem.Exceptions;
 using TubeSystem.Workflow;
 using TubeContracts;
 using TubeContracts.Inspection;
@@ -440,8 +439,8 @@ namespace TubeSystem.Objects
             var load = lanesFilter.LanesToLoad;
             foreach (var lane in load )
             {
-                if(UserLaneState.Length > lane.InternalNumber)
-                   UserLaneState[lane.InternalNumber] = source.UserLaneState[lane.InternalNumber];
+                if(UserLaneState.Length > lane.Item1)
+                   UserLaneState[lane.Item1] = source.UserLaneState[lane.Item1];
             }
             //Disable waste zones outside the available lanes
             List<UserWasteZone> newZones = new List<UserWasteZone>();
@@ -462,10 +461,10 @@ namespace TubeSystem.Objects
                 {
                     foreach (var lane in load)
                     {
-                        if (lane.InternalNumber == i)
+                        if (lane.Item1 == i)
                         {
-                            min = Math.Min(lane.InternalNumber, min);
-                            max = Math.Max(lane.InternalNumber, max);
+                            min = Math.Min(lane.Item1, min);
+                            max = Math.Max(lane.Item1, max);
                         }
                     }
                 }

@@ -9,11 +9,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Threading;
 using NLog;
-using JalbeNix.AuxiliaryFunctions;
-using JalbeNix.AuxiliaryFunctions.Extensions;
+using AuxiliaryFunctions;
+using AuxiliaryFunctions.Extensions;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.ServiceRegistry.Plugins;
-using LanviVel.AuxFunctions.Extensions;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
 using TubeContracts.Enums.QLink;
@@ -25,7 +23,6 @@ using TubeContracts.Rollmap;
 using TubeInterop;
 using TubeStorage;
 using TubeStorage.Binary;
-using TubeSystem.Migration;
 using TubeSystem.Objects.Bookmarks;
 using TubeSystem.Objects.RollMap;
 using TubeSystem.Workflow;
@@ -98,7 +95,7 @@ namespace TubeSystem.Objects
 
         protected Stopwatch measureUpdateTime = new Stopwatch();
         private AutoResetEvent liveUpdateAutoResetEvent = new AutoResetEvent(false);
-        protected NotifyAction liveUpdateNotificationType = NotifyAction.Update_resize_to_fit;
+        protected NotifyAction liveUpdateNotificationType = NotifyAction.UpdateMaximum;
         private readonly int _fixedStorageSize = -1;
         /// <summary>
         /// Each increment or decrement moves the position by one repeat.
@@ -106,11 +103,11 @@ namespace TubeSystem.Objects
         private readonly double Add = 1d;
         protected internal ListLaneWaste m_WebWaste = new ListLaneWaste(InitialLaneWasteCapacity, 0);
         private int m_ClearCounter = 0;
-        private IIOControlSettings m_IOControlSettings = Settings[SettingsType.IO_CONTROL] as IIOControlSettings;
-        private IWasteRemovalDetection m_WasteRemovalDetection = Services[ServiceType.WASTEREMOVALDETECTION] as IWasteRemovalDetection;
-        private IPharmaService m_PharmaService = Services[ServiceType.PHARMA_SERVICE] as IPharmaService;
-        private IInspectionSettings m_inspectionSettings = Settings[SettingsType.INSPECTION] as IInspectionSettings;
-        private IRollMapSettings m_RollMapSettings = Settings[SettingsType.ROLLMAP_SETTINGS] as IRollMapSettings;
+        private IIOControlSettings m_IOControlSettings = Settings[SettingsType.IOControl] as IIOControlSettings;
+        private IWasteRemovalDetection m_WasteRemovalDetection = Services[ServiceType.WasteRemovalDetection] as IWasteRemovalDetection;
+        private IPharmaService m_PharmaService = Services[ServiceType.Pharma] as IPharmaService;
+        private IInspectionSettings m_inspectionSettings = Settings[SettingsType.Inspection] as IInspectionSettings;
+        private IRollMapSettings m_RollMapSettings = Settings[SettingsType.RollMap] as IRollMapSettings;
         /// <summary>
         /// The dispatcher is captured on the thread that creates the object.
         /// </summary>
@@ -181,12 +178,12 @@ namespace TubeSystem.Objects
             (this as IBinaryAccess).BinaryWrite(io, writer);
         }
 
-        public  void ExternalUpdateAllPresenters(NotifyAction action = NotifyAction.Update_resize_to_fit)
+        public  void ExternalUpdateAllPresenters(NotifyAction action = NotifyAction.UpdateMaximum)
         {
             NotifyAllPresentersToUpdate(action);
         }
 
-        public void NotifyAllPresentersToUpdate(NotifyAction aNotifyAction)
+        public void NotifyAllPresentersToUpdate(NotifyAction aNotifyAction = NotifyAction.UpdateMaximum)
         {
             this.DefectPresentersRegistrar?.NotifyUpdate(this, aNotifyAction);
         }
@@ -196,9 +193,9 @@ namespace TubeSystem.Objects
             var laneDefectAlreadyAdded = new HashSet<int>(64);
             // The order critical, major, minor matters because the shared set keeps the first size
             // added for each lane.
-            AddInspectionDefects(defectMatrix, ImageDefectMatrixFilter.INSPECTION_CRITICAL, entryNumber, LaneDefectSize.Critical, laneDefectAlreadyAdded);
-            AddInspectionDefects(defectMatrix, ImageDefectMatrixFilter.INSPECTION_MAJOR, entryNumber, LaneDefectSize.Major, laneDefectAlreadyAdded);
-            AddInspectionDefects(defectMatrix, ImageDefectMatrixFilter.INSPECTION_MINOR, entryNumber, LaneDefectSize.Minor, laneDefectAlreadyAdded);
+            AddInspectionDefects(defectMatrix, ImageDefectMatrixFilter.INSPECTION_CRITICAL, entryNumber, LaneDefectSize.Large, laneDefectAlreadyAdded);
+            AddInspectionDefects(defectMatrix, ImageDefectMatrixFilter.INSPECTION_MAJOR, entryNumber, LaneDefectSize.Medium, laneDefectAlreadyAdded);
+            AddInspectionDefects(defectMatrix, ImageDefectMatrixFilter.INSPECTION_MINOR, entryNumber, LaneDefectSize.Small, laneDefectAlreadyAdded);
 
             var allDefectsForm = defectMatrix.GetDefectTypes();
             // The entry number is passed as both event and defect storage index and truncated to
@@ -217,7 +214,7 @@ namespace TubeSystem.Objects
                 // Stop once every lane set in this filter's mask is in the shared set. Lanes added
                 // by a more severe filter count too, so each lane gets at most one defect, with
                 // the most severe size first.
-                if (laneDefectAlreadyAdded.Count == validLaneMask.SetCount)
+                if (laneDefectAlreadyAdded.Count == validLaneMask.SetLanes.Count())
                 {
                     return; //we've added all lanes in major or minor image, no more needed
                 }
@@ -228,8 +225,8 @@ namespace TubeSystem.Objects
                     continue;
                 }
 
-                AddInspectionDefectOnCurrentPosition(InspectionDefectType.Missing_Feature, laneNumber, (int) entryNumber,
-                    WasteState.Marking, errorSize, defectMatrix, 0, true);
+                AddInspectionDefectOnCurrentPosition(InspectionDefectType.InspectionDefect, laneNumber, (int) entryNumber,
+                    WasteState.None, errorSize, defectMatrix, 0, true);
 
                 laneDefectAlreadyAdded.Add(laneNumber);
             }
@@ -241,8 +238,8 @@ namespace TubeSystem.Objects
         {
             // Marking, or the Reserved8 flag, records a single defect. Every other state only
             // opens or closes lane waste.
-            if (laneWasteState == WasteState.Marking ||
-                laneWasteState.HasFlag(WasteState.Reserved8))
+            if (laneWasteState == WasteState.None ||
+                laneWasteState.HasFlag(WasteState.Sample))
             {
                 //Error has its own deficated state
                 var defect = new LaneError(lane, -1, Position, defectMatrix,
@@ -256,16 +253,16 @@ namespace TubeSystem.Objects
 
                 if (!suppressNotifyUpdate)
                 {
-                    NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+                    NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
                 }
             }
             else
             {
-                if (laneWasteState.HasFlag(WasteState.Start_stop_unknown))
+                if (laneWasteState.HasFlag(WasteState.Start))
                 {
                     AddLaneWasteStartPosition(lane, Position);
                 }
-                else if (laneWasteState.HasFlag(WasteState.Reserved16))
+                else if (laneWasteState.HasFlag(WasteState.Stop))
                 {
                     // Waste stops before the current repeat. That repeat is already good, so the
                     // range ends at Position minus one.
@@ -274,7 +271,7 @@ namespace TubeSystem.Objects
 
                 if (!suppressNotifyUpdate)
                 {
-                    NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+                    NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
                 }
             }
         }
@@ -286,11 +283,11 @@ namespace TubeSystem.Objects
 
         public void AddWebWaste(WasteState webWaste)
         {
-            if (webWaste.HasFlag(WasteState.Start_stop_unknown))
+            if (webWaste.HasFlag(WasteState.Start))
             {
                 AddWebWasteStartPosition(Position);
             }
-            else if (webWaste.HasFlag(WasteState.Reserved16))
+            else if (webWaste.HasFlag(WasteState.Stop))
             {
                 AddWebWasteStopPosition(Position - 1);
             }
@@ -343,7 +340,7 @@ namespace TubeSystem.Objects
                     {Start = startPosition, Stop = Double.MaxValue});
             }
 
-            NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
         }
 
         public void AddWebWasteStopPosition(double stopPosition)
@@ -358,7 +355,7 @@ namespace TubeSystem.Objects
                 }
             }
 
-            NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
         }
 
 
@@ -390,7 +387,7 @@ namespace TubeSystem.Objects
                 laneWaste.IncrementLocalChanges();
             }
 
-            NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
         }
 
         private void AddLaneWasteStopPosition(int lane, double stopPosition)
@@ -416,7 +413,7 @@ namespace TubeSystem.Objects
                 }
             }
 
-            NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
         }
 
         /// <summary>
@@ -461,7 +458,7 @@ namespace TubeSystem.Objects
                 laneInspectionOffOn.IncrementLocalChanges();
             }
 
-            NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
         }
 
         public void AddLaneInspectionOnPosition(int lane, double inspectionOnPosition)
@@ -487,7 +484,7 @@ namespace TubeSystem.Objects
                 }
             }
 
-            NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
         }
 
         private void ResetLastUsedIndicies()
@@ -608,7 +605,7 @@ namespace TubeSystem.Objects
             }
 
             var actRollMapNotifyAction =
-                isRewindMode ? NotifyAction.Update_keep_position : NotifyAction.Update_resize_to_fit;
+                isRewindMode ? NotifyAction.Invalidate : NotifyAction.UpdateMaximum;
             CheckLiveUpdateTaskRunning(actRollMapNotifyAction);
             CheckForceNewUpdate();
         }
@@ -633,7 +630,7 @@ namespace TubeSystem.Objects
             Position += Add;
             
             if(invalidateVisual)
-                this.NotifyAllPresentersToUpdate(NotifyAction.Update_resize_to_fit);
+                this.NotifyAllPresentersToUpdate(NotifyAction.UpdateMaximum);
         }
 
         public void LivePositionSetToMaximum(double position)
@@ -662,7 +659,7 @@ namespace TubeSystem.Objects
             measureUpdateTime.Restart();
         }
 
-        protected void CheckLiveUpdateTaskRunning(NotifyAction notifyAction = NotifyAction.Update_resize_to_fit)
+        protected void CheckLiveUpdateTaskRunning(NotifyAction notifyAction = NotifyAction.UpdateMaximum)
         {
             // The notification type is shared with the running task and read at its next wakeup,
             // so the latest caller decides the action.
@@ -679,7 +676,7 @@ namespace TubeSystem.Objects
 
         public void UpdateAllToMaximum()
         {
-            this.NotifyAllPresentersToUpdate(NotifyAction.Update_resize_to_fit);
+            this.NotifyAllPresentersToUpdate(NotifyAction.UpdateMaximum);
         }
 
         public  void rmwAddLaneInspectionDisabledBookmarkOnCurrentPosition(int laneNumber)
@@ -701,7 +698,7 @@ namespace TubeSystem.Objects
             if (eventDef != null)
             {
                 StoreLastEventPosition(eventDef, Position, eventStorageIndex);
-                NotifyAllPresentersToUpdate(NotifyAction.Update_no_resize_to_fit);
+                NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
             }
         }
 
@@ -744,7 +741,7 @@ namespace TubeSystem.Objects
             // The clear counter is reported with the machine counters, so readers can tell the
             // data was reset between two reads.
             Interlocked.Increment(ref m_ClearCounter);
-            NotifyAllPresentersToUpdate(NotifyAction.Force_context_to_refresh_all);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
             m_Defects.Clear();
             foreach (var te in _trackEvents)
             {
@@ -797,13 +794,13 @@ namespace TubeSystem.Objects
             Position = 0;
             Minimum = Maximum = 0;
             ResetLastUsedIndicies();
-            NotifyAllPresentersToUpdate(NotifyAction.Clear_tube_counter_new_roll);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
         }
 
         public virtual void ResetTo(int repeat)
         {
             Interlocked.Increment(ref m_ClearCounter);
-            NotifyAllPresentersToUpdate(NotifyAction.Force_context_to_refresh_all);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
             m_Defects.ResetTo(repeat);
             foreach (var trackEvent in _trackEvents)
             {
@@ -876,7 +873,7 @@ namespace TubeSystem.Objects
             // there.
             Maximum = Position = repeat;
             SetLastUsedIndicies();
-            NotifyAllPresentersToUpdate(NotifyAction.Clear_tube_counter_new_roll);
+            NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
         }
 
         public  void LoadWasteAndBookmarks(IRollTicket roll)
@@ -1066,7 +1063,7 @@ namespace TubeSystem.Objects
             var changed = Workflow.ToggleDefect(selectedDefect, activeLanes, toggleTo);
             if (changed)
             {
-                ExternalUpdateAllPresenters(NotifyAction.Update_no_resize_to_fit);
+                ExternalUpdateAllPresenters(NotifyAction.Invalidate);
             }
 
             return changed;
@@ -1179,7 +1176,7 @@ namespace TubeSystem.Objects
             }
             else
             {
-                aCurrentProductionState = ProductionStateID.Empty;
+                aCurrentProductionState = ProductionStateID.Undefined;
                 // With no subscriber, every counter is zero, lane states are empty, and the
                 // machine reports as running.
                 aRepeatCounterTotal = 

@@ -20,10 +20,10 @@ namespace TubeSystem.Objects {
         private RollMap.FeatureLanes m_MeasurementDefects;
 
         public FeatureDefects() {
-            m_DeltaEDefects = new RollMap.FeatureLanes(InspectionDefectType.DeltaE);
-            m_BarcodeDefects = new RollMap.FeatureLanes(InspectionDefectType.Barcode);
-            m_OCRDefects = new RollMap.FeatureLanes(InspectionDefectType.OCR);
-            m_MeasurementDefects = new RollMap.FeatureLanes(InspectionDefectType.DistanceMonitoring);
+            m_DeltaEDefects = new RollMap.FeatureLanes(InspectionDefectType.DeltaEDefect);
+            m_BarcodeDefects = new RollMap.FeatureLanes(InspectionDefectType.BarcodeDefect);
+            m_OCRDefects = new RollMap.FeatureLanes(InspectionDefectType.OCRDefect);
+            m_MeasurementDefects = new RollMap.FeatureLanes(InspectionDefectType.MeasurementDefect);
         }
 
         public bool HasDefects =>
@@ -60,19 +60,19 @@ namespace TubeSystem.Objects {
         /// </summary>
         public void Add(LaneError e) {
             switch (e.DefectType) {
-                case InspectionDefectType.DistanceMonitoring:
+                case InspectionDefectType.MeasurementDefect:
                     m_MeasurementDefects.Add(e);
                     break;
 
-                case InspectionDefectType.DeltaE:
+                case InspectionDefectType.DeltaEDefect:
                     m_DeltaEDefects.Add(e);
                     break;
 
-                case InspectionDefectType.Barcode:
+                case InspectionDefectType.BarcodeDefect:
                     m_BarcodeDefects.Add(e);
                     break;
 
-                case InspectionDefectType.OCR:
+                case InspectionDefectType.OCRDefect:
                     m_OCRDefects.Add(e);
                     break;
 
@@ -89,19 +89,19 @@ namespace TubeSystem.Objects {
         /// </summary>
         public LaneError Add(double pos, ILaneImageDefectMatrix defectMatrix, int defectStorageIndex, int eventStorageIndex, TubeContracts.Enums.InspectionDefectType defectTypes) {
             LaneError result = null;
-            if (defectTypes.HasFlag(TubeContracts.Enums.InspectionDefectType.Barcode)) {
+            if (defectTypes.HasFlag(TubeContracts.Enums.InspectionDefectType.BarcodeDefect)) {
                 result = m_BarcodeDefects.Add(pos, defectMatrix, defectStorageIndex, eventStorageIndex);
             }
 
-            if (defectTypes.HasFlag(TubeContracts.Enums.InspectionDefectType.DeltaE)) {
+            if (defectTypes.HasFlag(TubeContracts.Enums.InspectionDefectType.DeltaEDefect)) {
                 result = m_DeltaEDefects.Add(pos, defectMatrix, defectStorageIndex, eventStorageIndex);
             }
 
-            if (defectTypes.HasFlag(TubeContracts.Enums.InspectionDefectType.DistanceMonitoring)) {
+            if (defectTypes.HasFlag(TubeContracts.Enums.InspectionDefectType.MeasurementDefect)) {
                 result = m_MeasurementDefects.Add(pos, defectMatrix, defectStorageIndex, eventStorageIndex);
             }
 
-            if (defectTypes.HasFlag(TubeContracts.Enums.InspectionDefectType.OCR)) {
+            if (defectTypes.HasFlag(TubeContracts.Enums.InspectionDefectType.OCRDefect)) {
                 result = m_OCRDefects.Add(pos, defectMatrix, defectStorageIndex, eventStorageIndex);
             }
 
@@ -324,7 +324,7 @@ namespace TubeSystem.Objects {
         /// </summary>
         public void ToggleDefects(ListLaneError acceptedFeatureDefects, bool accepted, int activeLanes) {
             foreach (var error in acceptedFeatureDefects) {
-                if ((error.DefectType & InspectionDefectType.Barcode) > 0) {
+                if ((error.DefectType & InspectionDefectType.BarcodeDefect) > 0) {
                     m_BarcodeDefects.Toggle(error.DefectPosition, accepted, activeLanes);
                 }
             }

@@ -57,7 +57,7 @@ namespace TubeSystem.Objects
 		/// <summary>
 		/// 
 		/// </summary>
-		public LaneDefectSize DefectSize = LaneDefectSize.Regular;
+		public LaneDefectSize DefectSize = LaneDefectSize.Small;
 
 		private double m_DefectPosition = -1;
 		/// <summary>

@@ -28,7 +28,7 @@ namespace TubeSystem.Objects
 				var locationKind = LocationKind.Unknown;
 				if (m_Uri != null)
 				{
-					locationKind = m_Uri.IsLoopback ? LocationKind.Local : LocationKind.Network;
+					locationKind = m_Uri.IsLoopback ? LocationKind.Local : LocationKind.Remote;
 				}
 				return locationKind;
 			}

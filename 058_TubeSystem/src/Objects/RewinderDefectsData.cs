@@ -27,7 +27,7 @@ namespace TubeSystem.Objects
         IWasteRemovalDetection m_WasteRemovalService =
             Services[ServiceType.WasteRemovalDetection] as IWasteRemovalDetection; //The Actuator objects
 
-        IQLinkSignalService m_QLinkSignalService = Services[ServiceType.QLinkSignalService] as IQLinkSignalService; //Service to determine if a signal was live during workflow
+        IQLinkSignalService m_QLinkSignalService = Services[ServiceType.QLinkSignals] as IQLinkSignalService; //Service to determine if a signal was live during workflow
 
         WasteRewinderCutting m_WasteRewinderHandling;//handles rewinding when waste is detected
 
@@ -122,7 +122,7 @@ namespace TubeSystem.Objects
         /// </summary>
         public void LivePositionIncrement() // increment the position (after a defects has been passed)
         {
-            CheckLiveUpdateTaskRunning(TubeContracts.Rollmap.NotifyAction.InspectRedraw);
+            CheckLiveUpdateTaskRunning(TubeContracts.Rollmap.NotifyAction.Invalidate);
 
             // Item1 and Item2 start at double.MinValue, so no jump happens until OnWasteStop sets
             // a range.
@@ -167,7 +167,7 @@ namespace TubeSystem.Objects
             // position at or past Maximum prevents it from firing.
             m_EndOfRollAlreadyFired = Position >= Maximum;
             if (invalidateVisual)
-                NotifyAllPresentersToUpdate(TubeContracts.Rollmap.NotifyAction.InspectRedraw); ;
+                NotifyAllPresentersToUpdate(TubeContracts.Rollmap.NotifyAction.Invalidate); ;
         }
 
 

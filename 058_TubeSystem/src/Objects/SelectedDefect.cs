@@ -1,6 +1,5 @@
 using TubeContracts.Enums;
 using TubeContracts.Inspection;
-using TubeContracts.Workflow;
 
 namespace TubeSystem.Objects
 {

@@ -1,4 +1,5 @@
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using TubeResources;
 using TubeSystem.Objects.Orders;
 using TubeContracts.Enums.QLink;

@@ -2,6 +2,7 @@ using System;
 using TubeContracts.QLink;
 using TubeSystem.Workflow.NetCounters;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 
 namespace TubeSystem.Workflow
 {

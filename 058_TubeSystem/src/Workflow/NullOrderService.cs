@@ -1,4 +1,5 @@
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using System;
 using TubeContracts.Infrastructure;
 using TubeContracts.QLink;
@@ -37,7 +38,7 @@ namespace TubeSystem.Workflow
         #region IService Members
         public ServiceType ServiceType
         {
-            get { return ServiceType.OrderService; }
+            get { return ServiceType.Order; }
         }
         public bool IsReady { get { return false; } }
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Linq;
-using AuxiliaryFunctions.Serialization;
-using AuxiliaryFunctions.TubeScanStorage;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.QLink;
 using TubeContracts.Configuration;

@@ -62,13 +62,13 @@ namespace TubeSystem.Workflow
     /// </summary>
     public bool Equals(IRollInfoInput? other)
     {
-      if (other == null || m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.NotDefined)
+      if (other == null || m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.None)
         return false;
 
       if (m_QLinkSettings.RollInfoInputMode == QLinkExpressionInputMode.Barcode)
         return Barcode == other.Barcode;
 
-      if (m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.AB)
+      if (m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.Text)
         return OrderID == other.OrderID &&
           ArticleID == other.ArticleID &&
           RollNumber == other.RollNumber;
@@ -96,7 +96,7 @@ namespace TubeSystem.Workflow
       if (m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.Barcode)
         return (hash * 7) + Barcode.GetHashCode();
 
-      if (m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.AB)
+      if (m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.Text)
         return (hash * 7) + RollNumber.GetHashCode();
 
       // The fallback is the reference hash, which matches Equals returning false for every other

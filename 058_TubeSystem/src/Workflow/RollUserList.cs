@@ -111,7 +111,7 @@ namespace TubeSystem.Workflow
 
     public bool RegisterWriter(string name, int timeOutMS = TIMEOUT_MS)
     {
-      FileUser user = new FileUser(name, FileUsage.Modify);
+      FileUser user = new FileUser(name, FileUsage.Edit);
 
       return this.AddUser(user, timeOutMS);
     }
@@ -243,7 +243,7 @@ namespace TubeSystem.Workflow
 
       switch (user.Usage)
       {
-        case FileUsage.Modify:
+        case FileUsage.Edit:
           if (writer != null)
           {
             m_lockingUsers.Add(writer);
@@ -329,7 +329,7 @@ namespace TubeSystem.Workflow
               {
                 exclusive = u;
               }
-              else if (u.Usage == FileUsage.Modify)
+              else if (u.Usage == FileUsage.Edit)
               {
                 writer = u;
               }

@@ -75,5 +75,15 @@ namespace TubeContracts.Configuration
         /// Sets the left padding and used width for one camera, given by cameraIndex.
         /// </summary>
         void SetPadding(int cameraIndex, int padding, int usedWidth);
+
+        /// <summary>
+        /// Key of the scan mode in use (for example "REFLECTIVE_BRIGHTFIELD").
+        /// </summary>
+        string SelectedSettingsKey { get; }
+
+        /// <summary>
+        /// Digital gain of one stripe camera, from StripeCameraDigitalGains.
+        /// </summary>
+        double GetDigitalGain(int cameraIndex);
     }
 }

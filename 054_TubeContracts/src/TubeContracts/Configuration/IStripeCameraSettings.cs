@@ -52,5 +52,10 @@ namespace TubeContracts.Configuration
         /// Declared here directly, since this interface does not extend INotifyPropertyChanged.
         /// </summary>
         event PropertyChangedEventHandler PropertyChanged;
+
+        /// <summary>
+        /// Shift of the white balance gains: the averages are scaled by 2^divider (0..7).
+        /// </summary>
+        int WhiteBalanceShiftDivider { get; }
     }
 }

@@ -19,5 +19,9 @@ namespace TubeContracts.Enums
         /// Defective repeats are being counted, the activation count is not reached yet.
         /// </summary>
         WasteCounting = 0x40,
+        /// <summary>
+        /// The lane is masked out; its defects are not recorded.
+        /// </summary>
+        Masked = 0x80,
     }
 }

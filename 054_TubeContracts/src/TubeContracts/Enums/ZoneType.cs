@@ -19,5 +19,10 @@ namespace TubeContracts.Enums
         NumberRecognition,
 
         PdfOverlayBoundary,
+
+        /// <summary>
+        /// Shapes that stand for no zone type, e.g. those of the variable data editors.
+        /// </summary>
+        None,
     }
 }

@@ -160,5 +160,10 @@ namespace TubeContracts.Hardware
         /// Read only; it is reported by the hardware.
         /// </summary>
         int FirmwareRevision { get; }
+
+        /// <summary>
+        /// Multiplier the controller applies to the encoder pulses.
+        /// </summary>
+        int ControllerMultiplier { get; }
     }
 }

@@ -81,5 +81,14 @@ namespace TubeContracts.Inspection
         public bool Equals(LaneType other) => m_Lanes == other.m_Lanes;
         public override bool Equals(object obj) => obj is LaneType other && Equals(other);
         public override int GetHashCode() => m_Lanes.GetHashCode();
+
+        /// <summary>
+        /// Writes the 8 mask bytes to dest and returns the number of bytes written.
+        /// </summary>
+        public unsafe int Write(byte* dest)
+        {
+            *(ulong*)dest = m_Lanes;
+            return sizeof(ulong);
+        }
     }
 }

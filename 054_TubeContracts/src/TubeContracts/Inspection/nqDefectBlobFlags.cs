@@ -31,6 +31,11 @@ namespace TubeContracts.Inspection
         SEVERITY_CRITICAL = 1 << 27, //see the definition in algorithm DefectFlags.h
         [XmlIgnore]
         ANY_DEFECT = SEVERITY_CRITICAL | SEVERITY_MAJOR | SEVERITY_MINOR | dbfBlobDefectSmall | dbfBlobDefectMedium | dbfBlobDefectLarge
-            | dbfBlobDefectTypePrimary | dbfBlobDefectTypeSecondary | dbfBlobDefectTypeMatrix | dbfStreak | dbfRepeat | dbfSplash | dbfStructure
+            | dbfBlobDefectTypePrimary | dbfBlobDefectTypeSecondary | dbfBlobDefectTypeMatrix | dbfStreak | dbfRepeat | dbfSplash | dbfStructure,
+        /// <summary>
+        /// Status bit: the blob has unstructured pixels on the feature map.
+        /// </summary>
+        [XmlIgnore]
+        NoPixelData = 1 << 16
     }
 }

@@ -2,8 +2,6 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using TubeContracts.Inspection;
-using TubeUtilities.MemoryManagement;
-using TubeContracts.Interop;
 
 namespace TubeRecorder.DefectFile
 {

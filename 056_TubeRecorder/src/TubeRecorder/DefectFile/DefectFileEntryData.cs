@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using TubeContracts.Enums;
@@ -218,7 +219,7 @@ namespace TubeRecorder.DefectFile
             {
                 get
                 {
-                    return DefectiveLanes.SetCount;
+                    return DefectiveLanes.SetLanes.Count();
                 }
             }
 
@@ -254,11 +255,11 @@ namespace TubeRecorder.DefectFile
                     {
                         if (CurrentEntryType == nqDefectFileEntryType.dfeDefect)
                         {
-                            return InspectionDefectType.Defect;
+                            return InspectionDefectType.InspectionDefect;
                         }
                         else
                         {
-                            return InspectionDefectType.OK;
+                            return InspectionDefectType.NoDefect;
                         }
                     }
 
@@ -781,7 +782,7 @@ namespace TubeRecorder.DefectFile
             m_entryHeader.CurrentEntryNumber = aCurrentEntryIndex;
             // Any type above OK is written as a defect entry; OK entries are written with the
             // reference entry type.
-            m_entryHeader.CurrentEntryType = type > InspectionDefectType.OK ? nqDefectFileEntryType.dfeDefect : nqDefectFileEntryType.dfeReference;
+            m_entryHeader.CurrentEntryType = type > InspectionDefectType.NoDefect ? nqDefectFileEntryType.dfeDefect : nqDefectFileEntryType.dfeReference;
             m_entryHeader.CurrentProcessedLine = aCurrentProcessedLine;
             m_entryHeader.CurrentRepeatNumber = (ulong)aCurrentRepeatNumber;
             m_entryHeader.LaneTypeSize = 8;
@@ -1085,9 +1086,9 @@ namespace TubeRecorder.DefectFile
                     NumberRecognition = new FlagedMasks<NumberRecognitionErrorId>()
                 };
                 //legacy data respresentation.
-                m_LaneImageDefectMatrix.Inspection.Or(nqDefectBlobFlags.CaptionOrCodeSizeClassMask, new LaneImageMask(m_entryHeader.LargeDefectiveLaneMask));
-                m_LaneImageDefectMatrix.Inspection.Or(nqDefectBlobFlags.CaptionOrCodeSizeClassMask2, new LaneImageMask(m_entryHeader.MediumDefectiveLaneMask));
-                m_LaneImageDefectMatrix.Inspection.Or(nqDefectBlobFlags.CaptionOrCodeSizeClassMask3, new LaneImageMask((LaneType)~(ulong)(m_entryHeader.LargeDefectiveLaneMask | m_entryHeader.MediumDefectiveLaneMask) & m_entryHeader.DefectiveLanes));
+                m_LaneImageDefectMatrix.Inspection.Or(nqDefectBlobFlags.dbfBlobDefectLarge, new LaneImageMask(m_entryHeader.LargeDefectiveLaneMask));
+                m_LaneImageDefectMatrix.Inspection.Or(nqDefectBlobFlags.dbfBlobDefectMedium, new LaneImageMask(m_entryHeader.MediumDefectiveLaneMask));
+                m_LaneImageDefectMatrix.Inspection.Or(nqDefectBlobFlags.dbfBlobDefectSmall, new LaneImageMask((LaneType)~(ulong)(m_entryHeader.LargeDefectiveLaneMask | m_entryHeader.MediumDefectiveLaneMask) & m_entryHeader.DefectiveLanes));
                 //when defect matrix is present this data is loaded instead.
             }
 

@@ -5,11 +5,9 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
 using NLog;
-using TubeContracts.Exceptions;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.Buffers;
 using TubeContracts.Inspection.Features.Measurement;
-using TubeContracts.Inspection.Images;
 using TubeContracts.Inspection.VariableData;
 using TubeContracts.Enums;
 using Native;
@@ -161,13 +159,13 @@ namespace TubeRecorder.DefectFile
         {
             // Hiding is stored as a DONT_SHOW_RECT flag inside DefectType rather than as a
             // separate field, so the struct size on disk stays the same.
-            get { return (DefectType & InspectionDefectType.DONT_SHOW_RECT) == 0; }
+            get { return (DefectType & InspectionDefectType.SkipViewing) == 0; }
             set
             {
                 if (value)
-                    DefectType &= ~InspectionDefectType.DONT_SHOW_RECT;
+                    DefectType &= ~InspectionDefectType.SkipViewing;
                 else
-                    DefectType |= InspectionDefectType.DONT_SHOW_RECT;
+                    DefectType |= InspectionDefectType.SkipViewing;
             }
         }
 
@@ -179,7 +177,7 @@ namespace TubeRecorder.DefectFile
         /// <param name="blobHeaderOffset">Offset value of the blob position in the file</param>           
         /// <param name="header">Defect header</param>        
         public DefectAreaHeaderV3(Rectangle enhancedRectangle, int blobHeaderOffset, DefectHeaderV3 header) :
-            this(enhancedRectangle, InspectionDefectType.ACTION_DEFECTS, new LaneImageMask(header.LaneMask, (ImageType)header.ImageMask), (uint)header.DefectFlags, blobHeaderOffset)
+            this(enhancedRectangle, InspectionDefectType.InspectionDefect, new LaneImageMask(header.LaneMask, (ImageType)header.ImageMask), (uint)header.DefectFlags, blobHeaderOffset)
         {
 
         }
@@ -203,7 +201,7 @@ namespace TubeRecorder.DefectFile
         /// <param name="rect">Bounding rectangle that identifies the defect area.</param>        
         /// <param name="res">Inspection result for the measurement result.</param>            
         public DefectAreaHeaderV3(Rectangle rect, IMeasurementResult res) :
-            this(rect, InspectionDefectType.MEASUREMENT, res.LaneMask, (uint)res.MeasurementError, res.ID)
+            this(rect, InspectionDefectType.MeasurementDefect, res.LaneMask, (uint)res.MeasurementError, res.ID)
         {
             MeasurementDifferenceMM = res.DifferenceInMillimeter;
         }
@@ -228,7 +226,7 @@ namespace TubeRecorder.DefectFile
             LaneMask = laneMask.LaneMask;
             ImageMask = laneMask.ImageMask;
             SubDefectType = subDefectType;
-            ValidationDefectType = VDPAddResult.NONE;
+            ValidationDefectType = VDPAddResult.Success;
             ID = id;
             MeasurementDifferenceMM = 0;
         }
@@ -250,8 +248,8 @@ namespace TubeRecorder.DefectFile
             LaneMask = (LaneType)(SubDefectType = 0);
             ImageMask = (ImageType)0;
             ID = 0;
-            ValidationDefectType = VDPAddResult.NONE;
-            DefectType = InspectionDefectType.NONE;
+            ValidationDefectType = VDPAddResult.Success;
+            DefectType = InspectionDefectType.NoDefect;
             MeasurementDifferenceMM = 0;
         }
 

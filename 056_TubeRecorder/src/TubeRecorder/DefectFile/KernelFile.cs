@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Runtime.InteropServices;
 using Microsoft.Win32.SafeHandles;
 using NLog;
@@ -26,6 +27,11 @@ namespace TubeRecorder.DefectFile
         private SafeFileHandle m_safeHandle;
 
         /// <summary>
+        /// Used instead of the kernel32 handle when not on Windows.
+        /// </summary>
+        private FileStream m_stream;
+
+        /// <summary>
         /// This is a cached position that is updated after every successful read, write or seek, so
         /// Recreate can put a reopened handle back at the same offset.
         /// </summary>
@@ -37,7 +43,7 @@ namespace TubeRecorder.DefectFile
             Kernel32.ECreationDisposition dwCreationDisposition,
             Kernel32.EFileAttributes dwFlagsAndAttributes)
         {
-            if (m_safeHandle != null)
+            if (m_safeHandle != null || m_stream != null)
                 throw new InvalidOperationException("File was already created.");
 
             m_fileName = lpFileName;
@@ -45,6 +51,25 @@ namespace TubeRecorder.DefectFile
             m_shareMode = dwShareMode;
             m_creationDisposition = dwCreationDisposition;
             m_fagsAndAttributes = dwFlagsAndAttributes;
+
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                // CreationDisposition and share values equal FileMode and FileShare.
+                var access = ((dwDesiredAccess & Kernel32.EFileAccess.GenericRead) != 0 ? FileAccess.Read : 0)
+                    | ((dwDesiredAccess & Kernel32.EFileAccess.GenericWrite) != 0 ? FileAccess.Write : 0);
+                try
+                {
+                    m_stream = new FileStream(lpFileName, (FileMode)dwCreationDisposition, access, (FileShare)dwShareMode);
+                    m_stream.Position = m_filePos;
+                    return true;
+                }
+                catch (Exception e)
+                {
+                    log.Warn("Error '{0}' creating file {1}", e.Message, lpFileName);
+                    CleanUp();
+                    return false;
+                }
+            }
 
             m_safeHandle = Kernel32.CreateFile(lpFileName,
                 dwDesiredAccess,
@@ -83,9 +108,12 @@ namespace TubeRecorder.DefectFile
         {
             // When the handle was dropped, a reopen is attempted before the operation; an
             // exception is thrown only when the reopen fails.
-            if (m_safeHandle == null)
+            if (m_safeHandle == null && m_stream == null)
                 if (!Recreate())
                     throw new InvalidOperationException("File not yet created.");
+
+            if (m_stream != null)
+                return StreamCall(() => m_filePos = m_stream.Seek(liDistanceToMove, (SeekOrigin)dwMoveMethod), out lpNewFilePointer);
 
             Int64 newFilePointer;
             if (Kernel32.SetFilePointerEx(m_safeHandle, liDistanceToMove, out newFilePointer, dwMoveMethod))
@@ -118,9 +146,12 @@ namespace TubeRecorder.DefectFile
 
         public bool SetEndOfFile()
         {
-            if (m_safeHandle == null)
+            if (m_safeHandle == null && m_stream == null)
                 if (!Recreate())
                     throw new InvalidOperationException("File not yet created.");
+
+            if (m_stream != null)
+                return StreamCall(() => { m_stream.SetLength(m_stream.Position); return 0; }, out _);
 
             if (Kernel32.SetEndOfFile(m_safeHandle))
                 return true;
@@ -140,18 +171,24 @@ namespace TubeRecorder.DefectFile
 
         public bool FlushFileBuffers()
         {
-            if (m_safeHandle == null)
+            if (m_safeHandle == null && m_stream == null)
                 if (!Recreate())
                     throw new InvalidOperationException("File not yet created.");
+
+            if (m_stream != null)
+                return StreamCall(() => { m_stream.Flush(true); return 0; }, out _);
 
             return Kernel32.FlushFileBuffers(m_safeHandle);
         }
 
         public bool ReadFile(IntPtr pBuffer, Int64 numberOfBytesToRead, out Int64 pNumberOfBytesRead)
         {
-            if (m_safeHandle == null)
+            if (m_safeHandle == null && m_stream == null)
                 if (!Recreate())
                     throw new InvalidOperationException("File not yet created.");
+
+            if (m_stream != null)
+                return StreamCall(() => StreamRead(pBuffer, numberOfBytesToRead), out pNumberOfBytesRead);
 
             UInt32 numberOfBytesRead;
             // The 64-bit count is cast to UInt32, so requests of 4 GB or more are truncated. A
@@ -179,9 +216,12 @@ namespace TubeRecorder.DefectFile
 
         public bool WriteFile(IntPtr pBuffer, Int64 numberOfBytesToWrite, out Int64 pNumberOfBytesWritten)
         {
-            if (m_safeHandle == null)
+            if (m_safeHandle == null && m_stream == null)
                 if (!Recreate())
                     throw new InvalidOperationException("File not yet created.");
+
+            if (m_stream != null)
+                return StreamCall(() => StreamWrite(pBuffer, numberOfBytesToWrite), out pNumberOfBytesWritten);
 
             UInt32 numberOfBytesWritten;
             if (Kernel32.WriteFile(m_safeHandle, pBuffer, (UInt32)numberOfBytesToWrite, out numberOfBytesWritten, IntPtr.Zero))
@@ -205,6 +245,49 @@ namespace TubeRecorder.DefectFile
             return false;
         }
 
+
+        /// <summary>
+        /// Runs a FileStream operation; an I/O error is logged and gives false, like the kernel32
+        /// calls.
+        /// </summary>
+        private bool StreamCall(Func<Int64> operation, out Int64 result)
+        {
+            try
+            {
+                result = operation();
+                return true;
+            }
+            catch (IOException e)
+            {
+                log.Warn("Error '{0}' accessing file {1}", e.Message, m_fileName);
+                result = 0;
+                return false;
+            }
+        }
+
+        private Int64 StreamRead(IntPtr pBuffer, Int64 count)
+        {
+            var chunk = new byte[Math.Min(count, 1 << 16)];
+            Int64 total = 0;
+            int read;
+            while (total < count && (read = m_stream.Read(chunk, 0, (int)Math.Min(chunk.Length, count - total))) > 0)
+            {
+                Marshal.Copy(chunk, 0, new IntPtr(pBuffer.ToInt64() + total), read);
+                total += read;
+            }
+            m_filePos += total;
+            return total;
+        }
+
+        private unsafe Int64 StreamWrite(IntPtr pBuffer, Int64 count)
+        {
+            // Flushed at once, so readers of the file see the data as with WriteFile.
+            using (var source = new UnmanagedMemoryStream((byte*)pBuffer, count))
+                source.CopyTo(m_stream);
+            m_stream.Flush();
+            m_filePos += count;
+            return count;
+        }
 
         /// <summary>
         /// Must be called directly after the failing P/Invoke, before any other call can overwrite
@@ -236,6 +319,9 @@ namespace TubeRecorder.DefectFile
 
         void CleanUp()
         {
+            m_stream?.Dispose();
+            m_stream = null;
+
             if (m_safeHandle != null)
                 m_safeHandle.Dispose();
 

@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
-using TubeContracts.Inspection.Images;
 using TubeContracts.Enums;
 using TubeSpeedAlgorithms;
 using JalbeNix.ServiceRegistry;
@@ -47,17 +46,17 @@ namespace TubeRecorder.DefectFile
         /// <summary>
         /// The ILane Service
         /// </summary>
-        private static ILaneService m_LaneService = ServiceExtensions.Services[ServiceType.LaneService] as ILaneService;
+        private static ILaneService m_LaneService = ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
 
         /// <summary>
         /// Access to the rollmap settings
         /// </summary>
-        private IRollMapSettings rollMapSettings = ServiceExtensions.Settings[SettingsType.RollMapSettings] as IRollMapSettings;
+        private IRollMapSettings rollMapSettings = ServiceExtensions.Settings[SettingsType.RollMap] as IRollMapSettings;
 
         /// <summary>
         /// Access to the inspection settings
         /// </summary>
-        private IInspectionSettings m_InspectionSettings = ServiceExtensions.Settings[SettingsType.InspectionSettings] as IInspectionSettings;
+        private IInspectionSettings m_InspectionSettings = ServiceExtensions.Settings[SettingsType.Inspection] as IInspectionSettings;
 
         /// <summary>
         /// Resets the whole classification
@@ -97,10 +96,10 @@ namespace TubeRecorder.DefectFile
                 {
                     if (inspectionResults[j, laneIndex] != 0)
                     {
-                        Lanes[laneIndex] = LaneDefectSize.LARGE;
+                        Lanes[laneIndex] = LaneDefectSize.Large;
                         // When an image has a non-zero result the lane is forced to LARGE, without
                         // looking at blob size.
-                        LargeDefectLanesMask.Set(laneIndex);
+                        LargeDefectLanesMask |= LaneType.Get(laneIndex);
                     }
                 }
             }
@@ -156,13 +155,13 @@ namespace TubeRecorder.DefectFile
                 mediumDefectPixels = int.MaxValue;
 
             // setting lane size
-            LaneDefectSize laneDefectSize = LaneDefectSize.NORMAL;
+            LaneDefectSize laneDefectSize = LaneDefectSize.Small;
             // LARGE is checked first, so when the medium threshold is above the large one the blob
             // is still classed as LARGE.
             if (pixelCount >= largeDefectPixels)
-                laneDefectSize = LaneDefectSize.LARGE;
+                laneDefectSize = LaneDefectSize.Large;
             else if (pixelCount >= mediumDefectPixels)
-                laneDefectSize = LaneDefectSize.MEDIUM;
+                laneDefectSize = LaneDefectSize.Medium;
 
             // determine which laneindex should be used
             int left, top, right, bottom;
@@ -189,14 +188,14 @@ namespace TubeRecorder.DefectFile
 
             switch (size)
             {
-                case LaneDefectSize.MEDIUM:
-                    MediumDefectLanesMask.Set(laneID);
+                case LaneDefectSize.Medium:
+                    MediumDefectLanesMask |= LaneType.Get(laneID);
                     break;
-                case LaneDefectSize.LARGE:
-                    LargeDefectLanesMask.Set(laneID);
+                case LaneDefectSize.Large:
+                    LargeDefectLanesMask |= LaneType.Get(laneID);
                     break;
                 default:
-                    NormalDefectLanesMask.Set(laneID);
+                    NormalDefectLanesMask |= LaneType.Get(laneID);
                     break;
             }
 

@@ -15,7 +15,7 @@ using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.Buffers;
 using TubeInterop;
-using TubeInterop.Kernel32;
+using static TubeInterop.Kernel32;
 using TubeRecorder.DefectFile.Index;
 using TubeSpeedAlgorithms;
 using TubeSystem;
@@ -254,7 +254,7 @@ namespace TubeRecorder.DefectFile
                     throw new Exception(string.Format("Inconsistence detected during scan of defect file: index entry has defective lanes code {0} but defect has defective lanes code {1} for entry with number {2}.", indexFileEntry.DefectiveLanes, CurrentEntry.DefectiveLanes, idx));
                 }
 
-                if (CurrentEntry.CurrentEntryNumber != idx)
+                if (CurrentEntry.CurrentEntryNumber != (ulong)idx)
                 {
                     throw new Exception(string.Format("Inconsistence detected during scan of defect file: entry number does not mach expected number."));
                 }
@@ -696,7 +696,7 @@ namespace TubeRecorder.DefectFile
             return writeNumOfBytes;
         }
 
-        private PerformanceMonitoring.IMeasure m_writeEntry = PerformanceMonitoring.GetMeasure(MeasureType.CUSTOMMEASURE | MeasureType.LOGFILE, "File Write Time", "µs", 1e6, null, "RollmapDefectEntry Write time");
+        private PerformanceMonitoring.IMeasure m_writeEntry = PerformanceMonitoring.GetMeasure(MeasureType.AverageTimer, "File Write Time", "µs", 1e6, null, "RollmapDefectEntry Write time");
 
         private static PerformanceMonitoring.IPerformanceMonitoringService PerformanceMonitoring
         {

@@ -69,22 +69,22 @@ namespace TubeSystem.Objects.Bookmarks
                 case CustomizableBookmarkType.StripeEvent:
                     // Camera events get a symbol only when the roll map settings enable camera
                     // errors; otherwise the result is null.
-                    if ((ServiceExtensions.Settings[SettingsType.RollMapSettings] as IRollMapSettings)?.ShowCameraErrors ?? false)
+                    if ((ServiceExtensions.Settings[SettingsType.RollMap] as IRollMapSettings)?.ShowCameraErrors ?? false)
                     {
                         // Assumes every StripeEvent bookmark is a BookmarkStripeEvent whose
                         // EventData is set.
                         var eventData = (bookmark as BookmarkStripeEvent).EventData;
                         switch (eventData.InfoType)
                         {
-                            case StripeInfoType.Pause:
+                            case StripeInfoType.CameraWasPaused:
                                 return PauseEventSymbol;
-                            case StripeInfoType.Stopped:
+                            case StripeInfoType.MachineWasStopped:
                                 return StopEventSymbol;
-                            case StripeInfoType.CameraError:
+                            case StripeInfoType.Error:
                                 return CameraErrorSymbol;
-                            case StripeInfoType.Timeout:
+                            case StripeInfoType.TimeOut:
                                 return TimeoutEventSymbol;
-                            case StripeInfoType.MissedTriggerCount:
+                            case StripeInfoType.MissedTrigger:
                                 return MissedTriggerSymbol;
                         }
                         // Info types without a case here fall out of the switch to the "?" symbol.

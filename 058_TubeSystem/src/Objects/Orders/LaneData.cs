@@ -122,8 +122,8 @@ namespace TubeSystem.Objects.Orders
         }
 
 
-        private IDistortionService DistortionService => Services[ServiceType.DistortionService] as IDistortionService;
-        private ILaneService LaneService => Services[ServiceType.LaneService] as ILaneService;
-        private ILaneDividerSettings LaneDividerSettings => Settings[SettingsType.LaneDividerSettings] as ILaneDividerSettings;
+        private IDistortionService DistortionService => Services[ServiceType.Distortion] as IDistortionService;
+        private ILaneService LaneService => Services[ServiceType.Lane] as ILaneService;
+        private ILaneDividerSettings LaneDividerSettings => Settings[SettingsType.LaneDivider] as ILaneDividerSettings;
   }
 }

@@ -226,8 +226,8 @@ namespace TubeSystem.Objects.Orders
             return result;
         }
 
-        private IDistortionService DistortionService => Services[ServiceType.DistortionService] as IDistortionService;
-        private ILaneService LaneService => Services[ServiceType.LaneService] as ILaneService;
+        private IDistortionService DistortionService => Services[ServiceType.Distortion] as IDistortionService;
+        private ILaneService LaneService => Services[ServiceType.Lane] as ILaneService;
         public double RepeatLeftMM { get; private set; }
     }
 }

@@ -13,6 +13,7 @@ using TubeContracts.IO;
 using TubeContracts.QLink;
 using TubeResources;
 using TubeStorage;
+using TubeSystem.Objects.RollMap;
 using TubeStorage.Binary;
 using System.Runtime.CompilerServices;
 using System.Diagnostics;
@@ -93,7 +94,7 @@ namespace TubeSystem.Objects.Orders
             }
             else
             {
-                RollNumber = JalbeNix.ServiceRegistry.ServiceExtensions.Services.GetService<IRollCounterReadService>().RollNumber;
+                RollNumber = (JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService).RollNumber;
                 RollID = GetInitialRollID(null);
                 RelativeDirectory = String.Empty;
 
@@ -138,7 +139,7 @@ namespace TubeSystem.Objects.Orders
         public bool IsProductionRoll { get; private set; }
 
         [XmlIgnore]
-        public bool IsInProduction { get { return m_State == RollState.Creation; } }
+        public bool IsInProduction { get { return m_State == RollState.InProduction; } }
 
         public string Version
         {
@@ -253,18 +254,18 @@ namespace TubeSystem.Objects.Orders
                 RollHash = CalculateRollHash();
                 licensed = true;
             }
-            if (JalbeNix.ServiceRegistry.ServiceExtensions.Services.GetService<ILicenseService>() is ILicenseService ls)
+            if (JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.License] is ILicenseService ls)
             {
                 switch (explicitUsage)
                 {
                     case RollTicketUsage.None:
-                        if (ls.IsWritableQLink()) Sign(RollTicketUsage.WritableQLink);
-                        else if (ls.IsReadableQLink()) Sign(RollTicketUsage.ReadOnlyQLink);
+                        if (ls.IsWritableQLink()) Sign(RollTicketUsage.Editable);
+                        else if (ls.IsReadableQLink()) Sign(RollTicketUsage.Viewable);
                         break;
-                    case RollTicketUsage.ReadOnlyQLink:
+                    case RollTicketUsage.Viewable:
                         if (ls.IsReadableQLink()) Sign(explicitUsage);
                         break;
-                    case RollTicketUsage.WritableQLink:
+                    case RollTicketUsage.Editable:
                         if (ls.IsWritableQLink()) Sign(explicitUsage);
                         break;
                     default:
@@ -386,7 +387,7 @@ namespace TubeSystem.Objects.Orders
             get
             {
 
-                if (LanesStates.All(p => p == LaneProcessingState.Skip)) return 100;
+                if (LanesStates.All(p => p == LaneProcessingState.Waste)) return 100;
                 var counts = CountNotInsepctedAsBad ? DefectCounter + InspectionOffCounter : DefectCounter;
                 if (counts == 0) return 0;
                 return Math.Max(counts * 100.0 / RepeatCounter, 0.1);
@@ -449,7 +450,7 @@ namespace TubeSystem.Objects.Orders
                     case RollState.Skipped: return SkippedTime;
                     case RollState.Archived: return ArchivedTime;
                     case RollState.BackedUp: return BackedUpTime;
-                    case RollState.Creation: return CreationTime;
+                    case RollState.InProduction: return CreationTime;
                     default: return DateTime.MaxValue;
                 }
             }
@@ -582,7 +583,7 @@ namespace TubeSystem.Objects.Orders
         #region Roll Data
         public string RollUniqueID { get;set; } = string.Empty;
 
-        public ResizableCollection<LaneProcessingState> LanesStates { get; set; } = new ResizableCollection<LaneProcessingState>(LaneProcessingState.None);
+        public ResizableCollection<LaneProcessingState> LanesStates { get; set; } = new ResizableCollection<LaneProcessingState>(LaneProcessingState.NoDefect);
 
         public ResizableCollection<string> LaneIDs { get; set; } = new ResizableCollection<string>(string.Empty);
 

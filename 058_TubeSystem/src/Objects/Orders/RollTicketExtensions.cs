@@ -15,14 +15,14 @@ namespace TubeSystem.Objects.Orders
         /// <summary>
         /// Any other state, including Archived, has no queue folder and yields null.
         /// </summary>
-        public static string GetTicketSubfolder(RollState state)
+        public static string GetTicketSubfolder(this RollState state)
         {
             switch (state)
             {
-                case RollState.Active:
+                case RollState.InProduction:
                     return Directories.PathTicketQueueProduction;
 
-                case RollState.Inactive:
+                case RollState.Pending:
                     return Directories.PathTicketQueuePending;
 
                 case RollState.Sealed:
@@ -54,7 +54,7 @@ namespace TubeSystem.Objects.Orders
                 // only logged, so callers never see an exception.
                 if (file.Exists)
                     file.Delete();
-                CustomXmlSerializer.WriteToFile(CustomXmlSerializer.Serialize(archived, 1, "RollTicket", MemberSerializationOptions.None), file.FullName, FileOptions.WriteThrough);
+                CustomXmlSerializer.WriteToFile(CustomXmlSerializer.Serialize(archived, 1, "RollTicket", MemberSerializationOptions.DontCare), file.FullName, FileOptions.WriteThrough);
             }
             catch (Exception ex)
             {
@@ -70,13 +70,13 @@ namespace TubeSystem.Objects.Orders
                 // With ignoreLock set the file is written even when the lock could not be taken.
                 if (fl.IsLocked || ignoreLock)
                 {
-                    CustomXmlSerializer.WriteToFile(CustomXmlSerializer.Serialize(roll, 1, "RollTicket", MemberSerializationOptions.None), targetFile.FullName, FileOptions.WriteThrough);
+                    CustomXmlSerializer.WriteToFile(CustomXmlSerializer.Serialize(roll, 1, "RollTicket", MemberSerializationOptions.DontCare), targetFile.FullName, FileOptions.WriteThrough);
                     return true;
                 }
 
                 // On a lock failure the ticket is still written next to the target with the .error
                 // extension before throwing, so the content is not lost.
-                CustomXmlSerializer.WriteToFile(CustomXmlSerializer.Serialize(roll, 1, "RollTicket", MemberSerializationOptions.None), Path.ChangeExtension(targetFile.FullName, ".error"), FileOptions.WriteThrough);
+                CustomXmlSerializer.WriteToFile(CustomXmlSerializer.Serialize(roll, 1, "RollTicket", MemberSerializationOptions.DontCare), Path.ChangeExtension(targetFile.FullName, ".error"), FileOptions.WriteThrough);
                 throw new IOException($"Could not lock for roll with name: {roll}");
             }
         }

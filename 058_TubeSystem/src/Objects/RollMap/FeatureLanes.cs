@@ -22,9 +22,9 @@ namespace TubeSystem.Objects.RollMap
     public class FeatureLanes : LaneBasedEntries
     {
         private readonly IRollMapSettings m_RollMapSettings =
-            ServiceExtensions.Settings[SettingsType.Gui] as IRollMapSettings;
+            ServiceExtensions.Settings[SettingsType.RollMap] as IRollMapSettings;
         private readonly ILaneService m_LaneService =
-            ServiceExtensions.Services[ServiceType.TubeLaneService] as ILaneService;
+            ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
 
         /// <summary>
         /// Single list used when features are not shown on defect lanes; every access goes through

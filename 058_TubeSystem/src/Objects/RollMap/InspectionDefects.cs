@@ -18,7 +18,7 @@ namespace TubeSystem.Objects.RollMap
     {
         private static Logger log = LogManager.GetCurrentClassLogger();
         private static readonly ILaneService m_LaneService =
-            ServiceExtensions.Services[ServiceType.TubeLaneService] as ILaneService;
+            ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
 
 
         public InspectionDefects()
@@ -42,15 +42,15 @@ namespace TubeSystem.Objects.RollMap
             LaneBasedEntries disList;
             switch (d.DefectSize)
             {
-                case LaneDefectSize.SMALL:
+                case LaneDefectSize.Small:
                     disList = Small;
                     break;
 
-                case LaneDefectSize.MEDIUM:
+                case LaneDefectSize.Medium:
                     disList = Medium;
                     break;
 
-                case LaneDefectSize.LARGE:
+                case LaneDefectSize.Large:
                     disList = Large;
                     break;
 
@@ -387,15 +387,15 @@ namespace TubeSystem.Objects.RollMap
             LaneBasedEntries disList;
             switch (d.DefectSize)
             {
-                case LaneDefectSize.SMALL:
+                case LaneDefectSize.Small:
                     disList = Small;
                     break;
 
-                case LaneDefectSize.MEDIUM:
+                case LaneDefectSize.Medium:
                     disList = Medium;
                     break;
 
-                case LaneDefectSize.LARGE:
+                case LaneDefectSize.Large:
                     disList = Large;
                     break;
 
@@ -421,15 +421,15 @@ namespace TubeSystem.Objects.RollMap
             LaneBasedEntries disList = null;
             switch (defectSize)
             {
-                case LaneDefectSize.SMALL:
+                case LaneDefectSize.Small:
                     disList = Small;
                     break;
 
-                case LaneDefectSize.MEDIUM:
+                case LaneDefectSize.Medium:
                     disList = Medium;
                     break;
 
-                case LaneDefectSize.LARGE:
+                case LaneDefectSize.Large:
                     disList = Large;
                     break;
 
@@ -498,13 +498,13 @@ namespace TubeSystem.Objects.RollMap
         {
             switch (defectSize)
             {
-                case LaneDefectSize.SMALL:
+                case LaneDefectSize.Small:
                     return ((List<LaneError>)Small[lane]).Count;
 
-                case LaneDefectSize.MEDIUM:
+                case LaneDefectSize.Medium:
                     return ((List<LaneError>)Medium[lane]).Count;
 
-                case LaneDefectSize.LARGE:
+                case LaneDefectSize.Large:
                     return ((List<LaneError>)Large[lane]).Count;
             }
 
@@ -517,19 +517,9 @@ namespace TubeSystem.Objects.RollMap
             // 0.
             switch (defectType)
             {
-                case InspectionDefectType.WELD:
+                case InspectionDefectType.InspectionDefect:
                     return GetDefectCountOfLane(lane);
-                case InspectionDefectType.NONE:
-                case InspectionDefectType.UNSPECIFIED:
-                case InspectionDefectType.SENSORJUMP:
-                case InspectionDefectType.OVERLAP:
-                case InspectionDefectType.MAPPING:
-                case InspectionDefectType.LENGTH:
-                case InspectionDefectType.BEVELWIDTH:
-                case InspectionDefectType.ALL:
-                case InspectionDefectType.UNCLASSIFIED:
-                case InspectionDefectType.NSD:
-                case InspectionDefectType.TOTAL_MECH:
+                case InspectionDefectType.NoDefect:
                     break;
             }
 
@@ -540,15 +530,15 @@ namespace TubeSystem.Objects.RollMap
         {
             switch (size)
             {
-                case LaneDefectSize.SMALL:
+                case LaneDefectSize.Small:
                     // Returns the live lane list, not a copy, so changes made by the caller alter
                     // this collection.
                     return Small[lane];
 
-                case LaneDefectSize.MEDIUM:
+                case LaneDefectSize.Medium:
                     return Medium[lane];
 
-                case LaneDefectSize.LARGE:
+                case LaneDefectSize.Large:
                     return Large[lane];
             }
 

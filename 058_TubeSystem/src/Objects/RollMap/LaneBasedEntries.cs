@@ -24,7 +24,7 @@ namespace TubeSystem.Objects.RollMap
 
         private ListLaneError[] m_EntryLanes;
 
-        private readonly ILaneService m_LaneService = Services[ServiceType.LaneService] as ILaneService;
+        private readonly ILaneService m_LaneService = Services[ServiceType.Lane] as ILaneService;
 
         public LaneBasedEntries()
         {

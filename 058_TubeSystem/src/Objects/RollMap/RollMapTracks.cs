@@ -24,7 +24,7 @@ namespace TubeSystem.Objects.RollMap
         public int NumberRecognitionTrackId { get; private set; } = -1;
 
         private readonly IRollMapSettings m_RollMapSettings =
-            Settings[SettingsType.RollMapSettings] as IRollMapSettings;
+            Settings[SettingsType.RollMap] as IRollMapSettings;
 
         private RollMapTracks(RollmapTracksSettings set)
         {
@@ -97,7 +97,7 @@ namespace TubeSystem.Objects.RollMap
 
             internal RollmapTracksSettings()
             {
-                var licenseService = Services[ServiceType.LicenseService] as ILicenseService;
+                var licenseService = Services[ServiceType.License] as ILicenseService;
                 Measurement = licenseService.IsDistanceMonitoringEnabled();
                 // A missing service counts as disabled.
                 DeltaE = ServiceAccess.DeltaEService != null && ServiceAccess.DeltaEService.Enabled;
@@ -108,10 +108,10 @@ namespace TubeSystem.Objects.RollMap
             public RollmapTracksSettings(InspectionDefectType typesToShow)
             {
                 // Measurement is driven by the Flaw flag, not by a separate measurement flag.
-                Measurement = typesToShow.HasFlag(InspectionDefectType.Flaw);
-                DeltaE = typesToShow.HasFlag(InspectionDefectType.DeltaE);
-                Barcode = typesToShow.HasFlag(InspectionDefectType.Barcode);
-                OCR = typesToShow.HasFlag(InspectionDefectType.Ocr);
+                Measurement = typesToShow.HasFlag(InspectionDefectType.InspectionDefect);
+                DeltaE = typesToShow.HasFlag(InspectionDefectType.DeltaEDefect);
+                Barcode = typesToShow.HasFlag(InspectionDefectType.BarcodeDefect);
+                OCR = typesToShow.HasFlag(InspectionDefectType.OCRDefect);
             }
         }
     }

@@ -43,7 +43,7 @@ namespace TubeSystem.Objects.Storage {
     }
 
     public class OrderStorageEventArgs : StorageEventArgs {
-        public OrderStorageEventArgs(string path, IOrder order) : base(path, StoreIn.Orders)
+        public OrderStorageEventArgs(string path, IOrder order) : base(path, StoreIn.Order)
             => Order = order;
         
         public string OrderID => Order.OrderID;

@@ -65,7 +65,7 @@ namespace TubeSystem.Workflow.Archiving
                 if (total < roll.RollSize && !hideTotalSpaceAlert)
                 {
                     // Alert, available space will NEVER be sufficient
-                    var msgService = ServiceExtensions.Services[ServiceType.MessageService] as IStatusMessageService;
+                    var msgService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
                     if (msgService != null)
                     {
 
@@ -100,11 +100,11 @@ namespace TubeSystem.Workflow.Archiving
 
           
             List<RollState> SortedRollStates = new List<RollState>();
-            SortedRollStates.Add(RollState.ArchivingFinished);           // 1. overwrite old archived tickets+directories  
+            SortedRollStates.Add(RollState.Archived);           // 1. overwrite old archived tickets+directories  
             SortedRollStates.Add(RollState.ErrorArchiving);              // 2. overwrite archiving errors
             SortedRollStates.Add(RollState.Archiving);                   // 3. overwrite archiving occured
             SortedRollStates.Add(RollState.ReadyForArchiving);           // 4. overwrite rolls ready for archiving  
-            SortedRollStates.Add(RollState.ProcessingFinished);          // 5. overwrite processed rolls
+            SortedRollStates.Add(RollState.Finished);          // 5. overwrite processed rolls
 
 
             // This is the byte shortfall, size + buffer - free. Example: free 10 GB, roll 4 GB,
@@ -137,6 +137,7 @@ namespace TubeSystem.Workflow.Archiving
                             if (fileLock.IsLocked)
                             {
                                 RollTicket rollTicket = CustomXmlDeserializer.DeserializeTypeFile<RollTicket>(file, 1, Path.GetDirectoryName(file));
+                                rollTicket.DeserializedFrom = Path.GetDirectoryName(file);
                                 if (rollTicket.State != RollState.Overwritten)  
                                 {
                                     toBeDeleted.Add(rollTicket);
@@ -166,6 +167,7 @@ namespace TubeSystem.Workflow.Archiving
                             if (fileLock.IsLocked)
                             {
                                 RollTicket rollTicket = CustomXmlDeserializer.DeserializeTypeFile<RollTicket>(file, 1, Path.GetDirectoryName(file));
+                                rollTicket.DeserializedFrom = Path.GetDirectoryName(file);
                                 if (rollTicket.State == RollState.MarkedForArchiving)  
                                 {
                                     toBeDeleted.Add(rollTicket);
@@ -230,7 +232,7 @@ namespace TubeSystem.Workflow.Archiving
                                             {
                                                 log.Warn("Failed to resolve Path \"" + m_QLinkConfig.MoveRollNextLevelPath + "\"! Abort FreeSpaceOverwrite.");
                                                
-                                                var msgService = ServiceExtensions.Services[ServiceType.MessageService] as IStatusMessageService;
+                                                var msgService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
                                                 if (msgService != null)
                                                 {
                                                     msgService.PopupMessage(string.Format(TubeResources.UserMessages.MOVE_ROLL_NEXT_LEVEL_PATH_NOT_RESOLVED, m_QLinkConfig.MoveRollNextLevelPath), null, null, null, MessageButtons.Ok, InteractionWindowStatus.Warning, (x) => { hideNextLevelPathNotFoundAlert = x; });
@@ -335,10 +337,10 @@ namespace TubeSystem.Workflow.Archiving
             {
                 switch (state)
                 {
-                    case RollState.ProcessingFinished: return 4;
+                    case RollState.Finished: return 4;
                     case RollState.ReadyForArchiving: return 3;
                     case RollState.Archiving: return 2;
-                    case RollState.ArchivingFinished: return 0;
+                    case RollState.Archived: return 0;
                     case RollState.ErrorArchiving: return 1;
                     case RollState.MarkedForArchiving: return 1;
                     default: return 10;
@@ -347,7 +349,7 @@ namespace TubeSystem.Workflow.Archiving
         }
 
 
-        public (TimeSpan?, TimeSpan?, ArchivingMode) GetArchivingInfo(RollTicket roll)
+        public (TimeSpan? min_age, TimeSpan? max_age, ArchivingMode mode) GetArchivingInfo(RollTicket roll)
         {
             var setting = m_settings[roll.State];
             var first = setting.ArchiveIn(roll);
@@ -363,7 +365,7 @@ namespace TubeSystem.Workflow.Archiving
 
         public void CheckSpace()
         {
-            var msgService = ServiceExtensions.Services[ServiceType.MessageService] as IStatusMessageService;
+            var msgService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
             if (msgService != null)
             {
                 foreach (var rollstate in m_settings.Archiver.Keys)

@@ -1,4 +1,3 @@
-using AuxiliaryFunctions.Conditions;
 
 namespace TubeSystem.Workflow.Archiving
 {

@@ -73,7 +73,7 @@ namespace TubeSystem.Workflow.Archiving
         /// </summary>
         public static void StoreTicket(this TubeContracts.QLink.IRollTicket ticket, string fileName)
         {
-            var ser = CustomXmlSerializer.Serialize(ticket, 1, "RollTicket", MemberSerializationOptions.Default);
+            var ser = CustomXmlSerializer.Serialize(ticket, 1, "RollTicket", MemberSerializationOptions.DontCare);
             // Write-through so the stored ticket reaches disk before the caller goes on.
             ser.WriteToFile(fileName, FileOptions.WriteThrough);
         }

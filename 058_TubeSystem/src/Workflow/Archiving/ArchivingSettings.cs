@@ -16,7 +16,7 @@ namespace TubeSystem.Workflow.Archiving
     /// <summary>
     /// The obsolete file name lets settings be found under the earlier file name.
     /// </summary>
-    [StoreIn(StoreIn.Active)]
+    [StoreIn(StoreIn.System)]
     [ObsoleteFileName("TubeSystem_QLinkArchiver_ArchivingSettings.xml")]
     public class ArchivingSettings : NotifyPropertyChanged, ISettings, IAssignableSetting
     {
@@ -32,7 +32,7 @@ namespace TubeSystem.Workflow.Archiving
 
         public IEnumerable<SettingsType> Types
         {
-            get { yield return SettingsType.Archiver; }
+            get { yield return SettingsType.QLinkArchiver; }
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace TubeSystem.Workflow.Archiving
 
         public void AssignAs(object src, StoreIn storeIn)
         {
-            if (storeIn == StoreIn.Active)
+            if (storeIn == StoreIn.System)
             {
                 ArchivingSettings srcSettings = src as ArchivingSettings;
                 if (srcSettings != null)
@@ -133,7 +133,6 @@ namespace TubeSystem.Workflow.Archiving
                 switch (index)
                 {
                     case RollState.Pending:
-                    case RollState.Done:
                     case RollState.Sealed:
                     case RollState.Finished:
                     case RollState.Skipped:

@@ -20,7 +20,7 @@ namespace TubeSystem.Workflow.Archiving
 			string destDirectory = Path.Combine(destDir, Files.MakeSafeFileName(rollTicket.OrderID), Path.GetFileName(absoluteDirectory));
 			// The exported ticket sits inside its own job folder, hence the relative path ".".
 			rollTicket.RelativeDirectory = ".";
-			rollTicket.ChangeState(RollState.archived);
+			rollTicket.ChangeState(RollState.Archived);
 			// The ticket is rewritten inside the source folder before copying, so the copy carries
 			// an archived ticket.
 			ArchivingSettingExtensions.StoreTicket(rollTicket, Path.Combine(absoluteDirectory, Path.GetFileName(absoluteDirectory) + ".item"));

@@ -32,7 +32,7 @@ namespace TubeSystem.Workflow.Archiving
 			{
 				switch (index)
 				{
-					case RollState.simulatedMachined:
+					case RollState.SimulatedMachined:
 					{
 						return this.rewinderArchiving;
 					}

@@ -19,7 +19,7 @@ namespace TubeSystem.Workflow.Archiving
     /// Enumerates all ticket-files in a headless QLink system (ThroughPut, IRMA etc...).
     /// This class looks for files in <see cref="Directories.PathOrders"/> folder.
     /// </summary>
-    public class TicketArchiver : ITicketArchiver
+    public class TicketArchiver : ITicketArchiver, IService
     {
         /// <summary>
         /// Commands cancellation (service is being stopped).
@@ -122,7 +122,7 @@ namespace TubeSystem.Workflow.Archiving
             if (this.Initialized)
                 return;
 
-            m_LicenseService = ServiceExtensions.Services[ServiceType.Licensing] as ILicenseService;
+            m_LicenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
             m_QLinkSettings = ServiceExtensions.Settings[SettingsType.QLink] as IQLinkSettings;
 
             // If a service is missing, the search folder and m_archiver stay unset and Start will
@@ -245,6 +245,7 @@ namespace TubeSystem.Workflow.Archiving
                             var roll = CustomXmlDeserializer.DeserializeTypeFile<RollTicket>(ticketFileName,
                                                                                              1,
                                                                                              Path.GetDirectoryName(ticketFileName));
+                            roll.DeserializedFrom = Path.GetDirectoryName(ticketFileName);
                             // Roll size must be current because ArchivingInfo.SizeMB is derived
                             // from it.
                             roll.UpdateRollSize();
@@ -252,9 +253,9 @@ namespace TubeSystem.Workflow.Archiving
                             resultTicket = new ArchivingInfo()
                             {
                                 Ticket = roll,
-                                ArchiveIn = archivingInfo.archiveIn,
-                                ArchiveAfter = archivingInfo.archiveAfter,
-                                ArchiveMode = archivingInfo.archiveMode,
+                                ArchiveIn = archivingInfo.min_age,
+                                ArchiveAfter = archivingInfo.max_age,
+                                ArchiveMode = archivingInfo.mode,
                                 ArchiveRoll = () =>
                                 {
                                     // Manual archiving from the list ignores the waiting time, but
@@ -280,6 +281,7 @@ namespace TubeSystem.Workflow.Archiving
             var rollTicket = CustomXmlDeserializer.DeserializeTypeFile<RollTicket>(ticketFileName,
                                                                                    1,
                                                                                    Path.GetDirectoryName(ticketFileName));
+            rollTicket.DeserializedFrom = Path.GetDirectoryName(ticketFileName);
             Archive(archiver, ticketFileName, rollTicket);
         }
 

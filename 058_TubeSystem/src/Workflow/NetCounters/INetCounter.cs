@@ -1,4 +1,3 @@
-using TubeSystem.Extensions;
 using TubeSystem.Objects.Orders;
 namespace TubeSystem.Workflow.NetCounters
 {

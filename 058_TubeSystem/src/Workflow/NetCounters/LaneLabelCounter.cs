@@ -13,7 +13,7 @@ namespace TubeSystem.Workflow.NetCounters
     [Serializable]
     public class LaneLabelCounter
     {
-        protected IRollCounterReadService m_RollCounter = Services[ServiceType.DecodeInspectionService]
+        protected IRollCounterReadService m_RollCounter = Services[ServiceType.RollCounter]
                                                             as IRollCounterReadService;
 
         public LaneLabelCounter() { }

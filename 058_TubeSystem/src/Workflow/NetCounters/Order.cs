@@ -1,6 +1,5 @@
 using AuxiliaryFunctions.IO;
 using TubeContracts.Infrastructure;
-using TubeContracts.Objects.QLink;
 using TubeContracts.QLink;
 using TubeResources;
 using NLog;
@@ -31,7 +30,7 @@ namespace TubeSystem.Workflow.NetCounters
         private IOrderPosition m_CurrentPosition = new EmptyOrderPosition();
         private OrderNetCounter m_OrderCounter = new OrderNetCounter();
 
-        private IRollCounterReadService m_RollCounter = Services[ServiceType.DecodeInspectionService]
+        private IRollCounterReadService m_RollCounter = Services[ServiceType.RollCounter]
                                                     as IRollCounterReadService;
 
         static NLog.Logger log = LogManager.GetCurrentClassLogger();

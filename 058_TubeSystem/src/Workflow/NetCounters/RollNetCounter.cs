@@ -19,9 +19,9 @@ namespace TubeSystem.Workflow.NetCounters
         protected double m_RepeatHeight_M;
         protected int m_LaneCount;
         protected int m_ImagesPerLane;
-        protected IRollCounterReadService m_RollCounter = Services[ServiceType.DecodeInspectionService]
+        protected IRollCounterReadService m_RollCounter = Services[ServiceType.RollCounter]
                                                             as IRollCounterReadService;
-        protected IRollCounterSettings m_RollCounterSettings = Settings[SettingsType.RollCounterSettings]
+        protected IRollCounterSettings m_RollCounterSettings = Settings[SettingsType.RollCounter]
                                                             as IRollCounterSettings;
 
         [XmlIgnore]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using AuxiliaryFunctions.Convert;
+using Color = System.Drawing.Color;
 
 using Brilato.Pdf;
 
@@ -20,9 +21,9 @@ namespace JalbeNix.PdfReport
   /// </summary>
   public class PdfRollDefectHistoryChart
   {
-    private static IRollCounterSettings m_RollCounterSettings => Settings[SettingsType.RollCounter] as IRollCounterSettings;
-    private static IRollSettings m_RollSettings => Settings[SettingsType.Roll] as IRollSettings;
-    private static IUserIOSettings m_UserIOSettings => Settings[SettingsType.UserIO] as IUserIOSettings;
+    private static IRollCounterSettings m_RollCounterSettings => ServiceRegistry.ServiceExtensions.Settings[SettingsType.RollCounter] as IRollCounterSettings;
+    private static IRollSettings m_RollSettings => ServiceRegistry.ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
+    private static IUserIOSettings m_UserIOSettings => ServiceRegistry.ServiceExtensions.Settings[SettingsType.UserIO] as IUserIOSettings;
     private PdfPage pdfPage;
     private float posx;
     private float topposy;
@@ -495,8 +496,8 @@ namespace JalbeNix.PdfReport
           case TubeContracts.Enums.LaneDefectSize.Medium:
             m_DefectLineHalfWidth[(int)TubeContracts.Enums.LaneDefectSize.Medium] = AuxiliaryFunctions.AuxMath.LimitValue(halfSpace / 2, 2, 80f / 3);
             break;
-          case TubeContracts.Enums.LaneDefectSize.Big:
-            m_DefectLineHalfWidth[(int)TubeContracts.Enums.LaneDefectSize.Big] = AuxiliaryFunctions.AuxMath.LimitValue(halfSpace * 0.75f, 4, MAXLARGEDEFECTLINELENGTH);
+          case TubeContracts.Enums.LaneDefectSize.Large:
+            m_DefectLineHalfWidth[(int)TubeContracts.Enums.LaneDefectSize.Large] = AuxiliaryFunctions.AuxMath.LimitValue(halfSpace * 0.75f, 4, MAXLARGEDEFECTLINELENGTH);
             break;
           default:
             // Any value other than the three sizes writes to the None slot, which stays zero.

@@ -23,20 +23,32 @@ namespace Brilato.Core.ImageProcessing
 
             using (var file = new Bitmap(fileName))
             {
-                var rectangle = new Rectangle(0, 0, file.Width, file.Height);
-                if (file.PixelFormat == PixelFormat.Format8bppIndexed && file.Palette.Entries.All(c => c.R == c.G && c.G == c.B))
-                {
-                    m_bitmap = file.Clone(rectangle, PixelFormat.Format8bppIndexed);
-                }
-                else
-                {
-                    m_bitmap = new Bitmap(file.Width, file.Height, PixelFormat.Format32bppArgb);
-                    using (var g = Graphics.FromImage(m_bitmap))
-                    {
-                        g.DrawImage(file, rectangle);
-                    }
-                }
+                m_bitmap = Copy(file);
             }
+        }
+
+        /// <summary>
+        /// Copies a bitmap the same way a file is loaded: gray stays 8 bit, the rest becomes 32 bit BGRA.
+        /// </summary>
+        public Image(Bitmap bitmap, string name)
+        {
+            m_bitmap = Copy(bitmap);
+        }
+
+        private static Bitmap Copy(Bitmap source)
+        {
+            var rectangle = new Rectangle(0, 0, source.Width, source.Height);
+            if (source.PixelFormat == PixelFormat.Format8bppIndexed && source.Palette.Entries.All(c => c.R == c.G && c.G == c.B))
+            {
+                return source.Clone(rectangle, PixelFormat.Format8bppIndexed);
+            }
+
+            var copy = new Bitmap(source.Width, source.Height, PixelFormat.Format32bppArgb);
+            using (var g = Graphics.FromImage(copy))
+            {
+                g.DrawImage(source, rectangle);
+            }
+            return copy;
         }
 
         /// <summary>
@@ -127,9 +139,13 @@ namespace Brilato.Core.ImageProcessing
             }
         }
 
+        /// <summary>
+        /// The extension picks the format: .bmp, .jpg/.jpeg, else PNG.
+        /// </summary>
         public void Save(string fileName)
         {
-            m_bitmap.Save(fileName);
+            var extension = System.IO.Path.GetExtension(fileName).ToLowerInvariant();
+            m_bitmap.Save(fileName, extension == ".bmp" ? ImageFormat.Bmp : extension == ".jpg" || extension == ".jpeg" ? ImageFormat.Jpeg : ImageFormat.Png);
         }
 
         public void Dispose()

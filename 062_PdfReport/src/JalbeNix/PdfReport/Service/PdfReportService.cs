@@ -49,13 +49,13 @@ namespace JalbeNix.PdfReport.Service
         public PdfReportService()
         {
             // Registers this instance with the service registry from the constructor, so creating
-            // it is enough to make it reachable by ServiceType.PdfReportService.
+            // it is enough to make it reachable by ServiceType.PdfReport.
             this.Register();
         }
 
         #region Implementation of IService
 
-        public ServiceType ServiceType => ServiceType.PdfReportService;
+        public ServiceType ServiceType => ServiceType.PdfReport;
 
         #endregion
 
@@ -111,7 +111,7 @@ namespace JalbeNix.PdfReport.Service
         {
             #region setup
 
-            PdfTextLanguage PrefferedLanguage = PdfTextLanguage.SAME_AS_WINDOWS;
+            PdfTextLanguage PrefferedLanguage = PdfTextLanguage.Default;
 
             //set probable or validate raconstructed roll length corresponding to roll repeat corcouter settings 
             bool m_CountNotInspactedAsBad = m_RollCounterSettings.CountNotInspectedAsDefect;
@@ -493,10 +493,10 @@ namespace JalbeNix.PdfReport.Service
                                               setup.InspectionInfo.ColorToleranceRed,
                                               setup.InspectionInfo.ColorToleranceGreen,
                                               setup.InspectionInfo.ColorToleranceBlue) +
-                                GetFlashText(LightType.Frontlight) +
-                                GetFlashText(LightType.UV) +
-                                GetFlashText(LightType.Back1) +
-                                GetFlashText(LightType.Back2);
+                                GetFlashText(LightType.FrontLight) +
+                                GetFlashText(LightType.UVLight) +
+                                GetFlashText(LightType.BackLight1) +
+                                GetFlashText(LightType.BackLight2);
                 }
                 else
                 {
@@ -783,16 +783,16 @@ namespace JalbeNix.PdfReport.Service
             var t = "";
             switch (type)
             {
-                case LightType.Frontlight:
+                case LightType.FrontLight:
                     t = Translations.FRONT_LIGHT;
                     break;
-                case LightType.UV:
+                case LightType.UVLight:
                     t = Translations.UV;
                     break;
-                case LightType.Back1:
+                case LightType.BackLight1:
                     t = string.Format(Translations.BACK_LIGHT, 1);
                     break;
-                case LightType.Back2:
+                case LightType.BackLight2:
                     t = string.Format(Translations.BACK_LIGHT, 2);
                     break;
             }
@@ -811,17 +811,17 @@ namespace JalbeNix.PdfReport.Service
         /// Resolved on every access with "as", so a missing or wrongly typed registry entry yields
         /// null here.
         /// </summary>
-        private static IRollCounterReadService m_RollCounter => ServiceExtensions.Services[ServiceType.RollCounterService] as IRollCounterReadService;
+        private static IRollCounterReadService m_RollCounter => ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
 
-        private static IRollCounterSettings m_RollCounterSettings => ServiceExtensions.Settings[SettingsType.RollCounterSettings] as IRollCounterSettings;
+        private static IRollCounterSettings m_RollCounterSettings => ServiceExtensions.Settings[SettingsType.RollCounter] as IRollCounterSettings;
 
-        private static IPdfReportSettings m_PdfReportSettings => ServiceExtensions.Settings[SettingsType.PdfReportSettings] as IPdfReportSettings;
+        private static IPdfReportSettings m_PdfReportSettings => ServiceExtensions.Settings[SettingsType.PdfReport] as IPdfReportSettings;
 
-        private static IRollSettings m_RollSettings => ServiceExtensions.Settings[SettingsType.RollSettings] as IRollSettings;
+        private static IRollSettings m_RollSettings => ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
 
-        private static ILaneService m_LaneService => ServiceExtensions.Services[ServiceType.LaneService] as ILaneService;
+        private static ILaneService m_LaneService => ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
 
-        private static IUserIOSettings m_UserIOSettings => ServiceExtensions.Settings[SettingsType.UserIOSettings] as IUserIOSettings;
+        private static IUserIOSettings m_UserIOSettings => ServiceExtensions.Settings[SettingsType.UserIO] as IUserIOSettings;
 
         #endregion
     }

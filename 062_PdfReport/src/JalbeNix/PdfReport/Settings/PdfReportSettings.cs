@@ -12,7 +12,7 @@ namespace JalbeNix.PdfReport.Settings
 	using TubeContracts.Pattern;
 	using System.Xml.Serialization;
 
-	[StoreIn(StoreIn.MdfFile)]
+	[StoreIn(StoreIn.System)]
 	public class PdfReportSettings : NotifyPropertyChanged, ISettings, IPdfReportSettings
 	{
 		public IEnumerable<SettingsType> Types => new[] { SettingsType.PdfReport };
@@ -245,7 +245,7 @@ namespace JalbeNix.PdfReport.Settings
 		private bool m_CreateInMakeReady;
 		private bool m_GroupByJobName;
 		private bool m_UseLastReportName;
-		private LaneDefectSize m_InspectionDefectSizeToPdfReport = LaneDefectSize.Normal;
+		private LaneDefectSize m_InspectionDefectSizeToPdfReport = LaneDefectSize.Small;
 		private bool m_AutomaticallyCreateReportOnRollReset;
 		#endregion
 	}

@@ -6,6 +6,7 @@ namespace JalbeNix.PdfReport.UI
 	using System.Linq;
 	using System.Windows;
 	using System.Windows.Input;
+	using ICommand = System.Windows.Input.ICommand;
 	using AuxiliaryFunctions.Extensions;
     using JalbeNix.PdfReport.Resources;
 	using JalbeNix.ServiceRegistry;
@@ -21,6 +22,7 @@ namespace JalbeNix.PdfReport.UI
 	using TubeSystem.Workflow;
 	using TubeWpfControls.Commands;
 	using Microsoft.Xaml.Behaviors.Core;
+	using ActionCommand = Microsoft.Xaml.Behaviors.Core.ActionCommand;
 	using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
 	/// <summary>
@@ -274,7 +276,7 @@ namespace JalbeNix.PdfReport.UI
 			private IRollCounterReadService RollCounter => Services[ServiceType.RollCounter] as IRollCounterReadService;
 			private IPdfReportService PdfReportService => Services[ServiceType.PdfReport] as IPdfReportService;
 			private IQLinkProductionService QLinkProductionService => Services[ServiceType.QLinkProduction] as IQLinkProductionService;
-			private IOrderService OrderService => Services[ServiceType.OrderService] as IOrderService;
+			private IOrderService OrderService => Services[ServiceType.Order] as IOrderService;
 			private IStorageService StorageService => Services[ServiceType.Storage] as IStorageService;
 
 		#endregion

@@ -1,0 +1,25 @@
+using System;
+
+namespace AuxiliaryFunctions
+{
+    /// <summary>
+    /// Constants of the program.
+    /// </summary>
+    public static class nqConst
+    {
+        /// <summary>
+        /// Shortest exposure the stripe cameras are run with, whatever the flash durations.
+        /// </summary>
+        public static readonly TimeSpan MinimumExposureTime = TimeSpan.FromTicks(100);
+
+        /// <summary>
+        /// Bounds of the primary monitor in device pixels.
+        /// </summary>
+        public static System.Drawing.Rectangle PrimaryMonitorRectangle => System.Windows.Forms.Screen.PrimaryScreen.Bounds;
+
+        /// <summary>
+        /// Top of the row along the top screen edge where result windows sit as 64 pixel high icons.
+        /// </summary>
+        public const int MinimizedWindowIconTop = 0;
+    }
+}

@@ -1,0 +1,159 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.ExceptionServices;
+using System.Threading;
+using Brilato.Core;
+using Brilato.Core.InspectionConfig;
+using Castle.DynamicProxy;
+using JalbeNix.EagleView.Settings.CameraImage;
+using JalbeNix.Serialization.Xml;
+using JalbeNix.ServiceRegistry;
+using TubeContracts.Infrastructure;
+using TubeContracts.IO;
+using Xunit;
+
+namespace Brilato.Core.Tests
+{
+    public class CoreTests : IDisposable
+    {
+        readonly string m_Dir = Path.Combine(Path.GetTempPath(), "BrilatoCoreTests_" + Guid.NewGuid().ToString("N"));
+
+        public CoreTests()
+        {
+            Directory.CreateDirectory(Path.Combine(m_Dir, "job"));
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(m_Dir, true);
+        }
+
+        [Fact]
+        public void TypeMappingsLetSettingsWithAnInterfaceTypedMemberDeserialize()
+        {
+            // Stabilization is declared as IImageStabilization and stored without a type name.
+            string file = Path.Combine(m_Dir, "EagleViewCameraImageSettings.xml");
+            File.WriteAllText(file, "<CameraImage DocumentVersion=\"1\" type=\"JalbeNix.EagleView.Settings.CameraImage.EagleViewCameraImageSettings\">"
+                + "<Stabilization><NumberOfColumns>128</NumberOfColumns></Stabilization></CameraImage>");
+
+            Assert.Throws<CustomXmlException>(() => CustomXmlDeserializer.DeserializeTypeFile<EagleViewCameraImageSettings>(file));
+
+            StandardXMLTypeMapping.InitializeTypeMappings();
+
+            Assert.Equal(128, CustomXmlDeserializer.DeserializeTypeFile<EagleViewCameraImageSettings>(file).Stabilization.NumberOfColumns);
+        }
+
+        [Fact]
+        public void ReInitFromDirectoryReloadsSystemSettingsOnlyWhenTheDefaultConfigurationChanged()
+        {
+            OnOwnRegistry(() =>
+            {
+                WriteScanModes("NORMAL");
+                var modes = new ScanModeInspectionSettings();
+                ServiceExtensions.NoStorageSystem = false;
+                var storage = ProxyOf<IStorageService>(new Dictionary<string, object>
+                {
+                    { "get_ServiceType", ServiceType.Storage }, { "get_Initialized", true },
+                    { "get_SystemStorage", new DirectoryStorage(m_Dir, StoreIn.System) },
+                    { "get_JobStorage", new DirectoryStorage(Path.Combine(m_Dir, "job"), StoreIn.Job) },
+                });
+                storage.Register();
+                modes.Register();
+                SettingsService.Register();
+                Assert.True(ServiceExtensions.Services.Initialize());
+                Assert.Equal(new[] { "NORMAL" }, modes.Keys);
+
+                // A compatibility update rewrites the file in the configuration directory.
+                WriteScanModes("NORMAL", "REFLECTIVE_BRIGHTFIELD");
+
+                Core.ReInitFromDirectory(false, false);
+                Assert.Equal(new[] { "NORMAL" }, modes.Keys);
+
+                Core.ReInitFromDirectory(true, false);
+                Assert.Equal(new[] { "NORMAL", "REFLECTIVE_BRIGHTFIELD" }, modes.Keys);
+                Assert.Same(modes, ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.ScanModeInspection]);
+            });
+        }
+
+        void WriteScanModes(params string[] keys)
+        {
+            var modes = new ScanModeInspectionSettings();
+            foreach (string key in keys)
+            {
+                modes.Add(key, new nqScanModeInspectionSetting { GlobalStripeOffset = 3 });
+            }
+            CustomXmlSerializer.SerializeToFile(modes, Path.Combine(m_Dir, "ScanModeInspectionSettings.xml"), 1, "ScanModeInspectionSettings", FileOptions.WriteThrough);
+        }
+
+        /// <summary>
+        /// Under tests, registry and settings service are per thread.
+        /// </summary>
+        static void OnOwnRegistry(Action body)
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try { body(); }
+                catch (Exception e) { error = e; }
+            });
+            thread.Start();
+            thread.Join();
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
+        /// <summary>
+        /// An implementation of T answering the given getters, defaults otherwise.
+        /// </summary>
+        static T ProxyOf<T>(Dictionary<string, object> answers) where T : class
+        {
+            return new ProxyGenerator().CreateInterfaceProxyWithoutTarget<T>(new Answers(answers));
+        }
+
+        class Answers : IInterceptor
+        {
+            readonly Dictionary<string, object> m_Answers;
+
+            public Answers(Dictionary<string, object> answers)
+            {
+                m_Answers = answers;
+            }
+
+            public void Intercept(IInvocation invocation)
+            {
+                Type returnType = invocation.Method.ReturnType;
+                if (m_Answers.TryGetValue(invocation.Method.Name, out object value)) invocation.ReturnValue = value;
+                else if (returnType.IsValueType && returnType != typeof(void)) invocation.ReturnValue = Activator.CreateInstance(returnType);
+            }
+        }
+
+        /// <summary>
+        /// A settings directory: a type is stored as TypeName.xml.
+        /// </summary>
+        class DirectoryStorage : IStorage, IStorageEventArgs
+        {
+            public DirectoryStorage(string directory, StoreIn type)
+            {
+                Directory = directory;
+                StorageType = type;
+            }
+
+            public string Directory { get; }
+            public StoreIn StorageType { get; }
+            public bool IsValid => true;
+            public IStorageEventArgs Info => this;
+
+            public object Load(Type t, params object[] ctorArgs)
+            {
+                string file = Path.Combine(Directory, t.Name + ".xml");
+                return File.Exists(file)
+                    ? typeof(CustomXmlDeserializer).GetMethod("DeserializeTypeFile", new[] { typeof(string) }).MakeGenericMethod(t).Invoke(null, new object[] { file })
+                    : null;
+            }
+
+            public T Load<T>(string fileName, params object[] ctorArgs) where T : class => (T)Load(typeof(T));
+            public void Save(object toStore) => throw new NotSupportedException();
+            public void Save(string fileName, object toStore) => throw new NotSupportedException();
+        }
+    }
+}
