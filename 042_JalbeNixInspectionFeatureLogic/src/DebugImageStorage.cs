@@ -30,7 +30,7 @@ namespace JalbeNix.InspectionFeatureLogic
             Refresh();
         }
 
-        protected IGlobalInspectionFeatureSettings GlobalInspectionFeatureSettings => Settings[SettingsType.InspectionFeatureSettings] as IGlobalInspectionFeatureSettings;
+        protected IGlobalInspectionFeatureSettings GlobalInspectionFeatureSettings => Settings[SettingsType.GlobalInspectionFeature] as IGlobalInspectionFeatureSettings;
 
         public DebugImageSaver Saver { get; protected set; }
 

@@ -83,11 +83,11 @@ namespace JalbeNix.InspectionFeatureLogic
 
         public override bool HasZones => ZoneControl.CurrentNumberOfZones > 0;
 
-        protected IGlobalInspectionFeatureSettings GlobalSettings => ServiceExtensions.Settings[SettingsType.InspectionFeatureSettings] as IGlobalInspectionFeatureSettings;
+        protected IGlobalInspectionFeatureSettings GlobalSettings => ServiceExtensions.Settings[SettingsType.GlobalInspectionFeature] as IGlobalInspectionFeatureSettings;
 
-        protected IQLinkProductionService m_QLinkProductionService => Services[ServiceType.QLinkProductionService] as IQLinkProductionService;
+        protected IQLinkProductionService m_QLinkProductionService => Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
-        protected static IStorageService StorageService => Services[ServiceType.StorageService] as IStorageService;
+        protected static IStorageService StorageService => Services[ServiceType.Storage] as IStorageService;
 
         public override void CleanUpCsvDirectory()
         {

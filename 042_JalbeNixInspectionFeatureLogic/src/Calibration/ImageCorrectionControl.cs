@@ -1,8 +1,8 @@
-using Brilato.Core.SystemSettings;
 using JalbeNix.ServiceRegistry;
 using TubeContracts;
 using System.Windows;
 using TubeContracts.Configuration;
+using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
@@ -19,11 +19,11 @@ namespace JalbeNix.InspectionFeatureLogic.Calibration
         // Singleton
         public static ImageCorrectionControl Instance => instance ?? (instance = new ImageCorrectionControl());
 
-        public IGlobalInspectionFeatureSettings GlobalSettings => Settings[SettingsType.InspectionMarker] as IGlobalInspectionFeatureSettings;
+        public IGlobalInspectionFeatureSettings GlobalSettings => Settings[SettingsType.GlobalInspectionFeature] as IGlobalInspectionFeatureSettings;
 
         public static IDistortionService DistortionService => Services[ServiceType.Distortion] as IDistortionService;
 
-        protected static HardwareSettings HardwareSettings => Settings[SettingsType.Hardware] as HardwareSettings;
+        protected static IHardwareSettings HardwareSettings => Settings[SettingsType.Hardware] as IHardwareSettings;
 
         /// <summary>
         /// When the editor does not use corrected images, coordinates are already raw and are

@@ -12,7 +12,7 @@ namespace JalbeNix.InspectionFeatureLogic.Configuration
   /// Global switches kept with the vision system settings. Each setter raises PropertyChanged only
   /// when the value actually changes.
   /// </summary>
-  [StoreIn(StoreIn.VisionSystem)]
+  [StoreIn(StoreIn.System)]
   public class GlobalInspectionFeatureSettings : IGlobalInspectionFeatureSettings, INotifyPropertyChanged, IInitializableSettings, ISettings
   {
     /// <summary>
@@ -20,7 +20,7 @@ namespace JalbeNix.InspectionFeatureLogic.Configuration
     /// </summary>
     public bool Initialized { get; private set; }
 
-    public IEnumerable<SettingsType> Types => new[] { SettingsType.GlobalInspectionFeatureSettings };
+    public IEnumerable<SettingsType> Types => new[] { SettingsType.GlobalInspectionFeature };
 
     public event PropertyChangedEventHandler PropertyChanged;
 

@@ -257,7 +257,7 @@ namespace JalbeNix.InspectionFeatureLogic.Configuration
     }
 
     /// <summary>
-    /// Switching away from CheckDatabase unsubscribes from the database and drops it, so a later
+    /// Switching away from Database unsubscribes from the database and drops it, so a later
     /// switch back needs a new DatabaseConnection.
     /// </summary>
     public VariableDataEvaluationLogic EvaluationLogic
@@ -271,7 +271,7 @@ namespace JalbeNix.InspectionFeatureLogic.Configuration
         if (m_evaluationLogic != value)
         {
           m_evaluationLogic = value;
-          if (m_evaluationLogic != VariableDataEvaluationLogic.CheckDatabase && m_Database != null)
+          if (m_evaluationLogic != VariableDataEvaluationLogic.Database && m_Database != null)
           {
             m_Database.PropertyChanged -= OnDatabaseConnectionChanged;
             m_Database = null;
@@ -297,7 +297,7 @@ namespace JalbeNix.InspectionFeatureLogic.Configuration
             m_Database = new DatabaseConnection();
           }
 
-          var vdpService = ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.VDP] as VDPDatabaseService;
+          var vdpService = ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.VDPDatabase] as VDPDatabaseService;
           if (vdpService != null)
           {
             // If the alias already belongs to a different registered connection, the stored alias

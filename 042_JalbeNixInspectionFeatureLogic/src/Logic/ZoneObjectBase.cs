@@ -35,13 +35,13 @@ namespace JalbeNix.InspectionFeatureLogic.Logic
     /// </summary>
     public ZoneObjectBase()
     {
-      s_evaluatorFactory[VariableDataEvaluationLogic.None] = () => new NoInspectionStrategy();
-      s_evaluatorFactory[VariableDataEvaluationLogic.StaticCode] = () => new StaticCodeStrategy();
+      s_evaluatorFactory[VariableDataEvaluationLogic.NoInspection] = () => new NoInspectionStrategy();
+      s_evaluatorFactory[VariableDataEvaluationLogic.Static] = () => new StaticCodeStrategy();
       s_evaluatorFactory[VariableDataEvaluationLogic.Increment] = () => new IncrementStrategy();
       s_evaluatorFactory[VariableDataEvaluationLogic.Decrement] = () => new DecrementStrategy();
-      s_evaluatorFactory[VariableDataEvaluationLogic.CheckDatabase] = () => new DataBaseInspectionStrategy();
-      s_evaluatorFactory[VariableDataEvaluationLogic.IncrementAlphaNumeric] = () => new IncrementAlphaNumericStrategy();
-      s_evaluatorFactory[VariableDataEvaluationLogic.DecrementAlphaNumeric] = () => new DecrementAlphaNumericStrategy();
+      s_evaluatorFactory[VariableDataEvaluationLogic.Database] = () => new DataBaseInspectionStrategy();
+      s_evaluatorFactory[VariableDataEvaluationLogic.IncrementString] = () => new IncrementAlphaNumericStrategy();
+      s_evaluatorFactory[VariableDataEvaluationLogic.DecrementString] = () => new DecrementAlphaNumericStrategy();
     }
 
     /// <summary>
@@ -135,20 +135,20 @@ namespace JalbeNix.InspectionFeatureLogic.Logic
 
     /// <summary>
     /// Only 90, 180 and 270 are recognised. Any other value, including negative or 360, falls back
-    /// to Degree0.
+    /// to Bottom.
     /// </summary>
     protected static SideMarkerOrientation FromDegrees(int rotation)
     {
       switch (rotation)
       {
         case 270:
-          return SideMarkerOrientation.Degree270Counterclockwise;
+          return SideMarkerOrientation.Right;
         case 90:
-          return SideMarkerOrientation.Degree90Counterclockwise;
+          return SideMarkerOrientation.Left;
         case 180:
-          return SideMarkerOrientation.Degree180Counterclockwise;
+          return SideMarkerOrientation.Top;
         default:
-          return SideMarkerOrientation.Degree0;
+          return SideMarkerOrientation.Bottom;
       }
     }
 

@@ -231,7 +231,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
 
                 // The stored path is passed through MakeSafePath on read as well as on write, so
                 // comparisons use the same form.
-                return JalbeNix.AuxiliaryFunctions.IO.Files.MakeSafePath(model.DatabaseFile);
+                return AuxiliaryFunctions.IO.Files.MakeSafePath(model.DatabaseFile);
             }
 
             set
@@ -239,7 +239,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
                 IDatabaseZoneSetting model;
                 if (m_Model.TryGetTarget(out model))
                 {
-                    value = JalbeNix.AuxiliaryFunctions.IO.Files.MakeSafePath(value);
+                    value = AuxiliaryFunctions.IO.Files.MakeSafePath(value);
                     // Comparing the normalized path against the raw stored path means a path that
                     // differs only before normalization still counts as a change.
                     if(value != model.DatabaseFile)
@@ -504,7 +504,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
                 IDatabaseZoneSetting model;
                 if (!m_Model.TryGetTarget(out model))
                 {
-                    return DatabaseLoad.InspectStart;
+                    return DatabaseLoad.ProductionStart;
                 }
 
                 return model.LoadOn;
@@ -659,7 +659,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
             {
                 // Looked up on every access; the result is null if the registered service is of
                 // another type.
-                return ServiceExtensions.Services[ServiceType.VDPDatabaseService] as VDPDatabaseService;
+                return ServiceExtensions.Services[ServiceType.VDPDatabase] as VDPDatabaseService;
             }
         }
 

@@ -13,7 +13,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
     /// </summary>
     public static class EvaluationLogicSettingsWindowFactory
     {
-        private static VDPDatabaseService DatabaseManager => Services[ServiceType.VDPDatabaseService] as VDPDatabaseService;
+        private static VDPDatabaseService DatabaseManager => Services[ServiceType.VDPDatabase] as VDPDatabaseService;
 
         /// <summary>
         /// Returns null for logic types without a settings window; callers must check for it before
@@ -23,7 +23,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
         {
             switch (model.EvaluationLogic)
             {
-                case VariableDataEvaluationLogic.EDNYDatabase:
+                case VariableDataEvaluationLogic.Database:
                     // A database zone gets a default connection on first open, so the model always
                     // has a connection to bind to; this changes the passed-in model.
                     if(model.DatabaseConnection == null) { 
@@ -36,12 +36,12 @@ namespace JalbeNix.InspectionFeatureLogic.UI
 
                 // Increment and decrement share one window; the model decides which direction
                 // applies.
-                case VariableDataEvaluationLogic.EDNYIncrement:
-                case VariableDataEvaluationLogic.EDNYDecrement:
+                case VariableDataEvaluationLogic.Increment:
+                case VariableDataEvaluationLogic.Decrement:
                     return new EvaluationLogicSettingsWindow(new IncrementDecrementModel(model));
 
-                case VariableDataEvaluationLogic.EDNYStringIncrement:
-                case VariableDataEvaluationLogic.EDNYStringDecrement:
+                case VariableDataEvaluationLogic.IncrementString:
+                case VariableDataEvaluationLogic.DecrementString:
                     return new StringLogicSettingsWindow(new IncrementDecrementStringModel(model));
 
                 default:

@@ -2,9 +2,7 @@ using ImageUI.WpfControls.Shapes;
 using System.Windows;
 using System.Windows.Media;
 using ImageUI.WpfControls;
-using ImageUI.WpfControls.Points;
 using TubeContracts.Inspection.Features;
-using ImagingCore.Shapes;
 
 namespace JalbeNix.InspectionFeatureLogic.UI
 {

@@ -57,7 +57,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
             {
                 // Decrement logic shows its step as a negative number. For example, DecrementStep
                 // 3 is shown as StepSize -3, and entering -5 stores DecrementStep 5.
-                if(m_ZoneData.EvaluationLogic == VariableDataEvaluationLogic.ReferenceDecrement)
+                if(m_ZoneData.EvaluationLogic == VariableDataEvaluationLogic.Decrement)
                 {
                     return -m_ZoneData.DecrementStep;
                 }
@@ -70,7 +70,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
                 // when nothing changed.
                 if(value != this.StepSize)
                 {
-                    if (m_ZoneData.EvaluationLogic == VariableDataEvaluationLogic.ReferenceDecrement)
+                    if (m_ZoneData.EvaluationLogic == VariableDataEvaluationLogic.Decrement)
                     {
                         m_ZoneData.DecrementStep = -value;
                     }

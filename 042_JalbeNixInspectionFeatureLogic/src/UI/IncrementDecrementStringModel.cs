@@ -57,7 +57,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
             {
                 // Same sign rule as the numeric model, but keyed on the string decrement logic.
                 // For example, DecrementStep 2 is shown as -2.
-                if (m_ZoneData.EvaluationLogic == VariableDataEvaluationLogic.ReferenceStringDecrement)
+                if (m_ZoneData.EvaluationLogic == VariableDataEvaluationLogic.DecrementString)
                 {
                     return -m_ZoneData.DecrementStep;
                 }
@@ -68,7 +68,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
             {
                 if (value != this.StepSize)
                 {
-                    if (m_ZoneData.EvaluationLogic == VariableDataEvaluationLogic.ReferenceStringDecrement)
+                    if (m_ZoneData.EvaluationLogic == VariableDataEvaluationLogic.DecrementString)
                     {
                         m_ZoneData.DecrementStep = -value;
                     }

@@ -406,7 +406,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
 		{
 			switch (state)
 			{
-				case ResultWindowState.Iconified:
+				case ResultWindowState.Icon:
 					Iconify();
 					break;
 				case ResultWindowState.Visible:

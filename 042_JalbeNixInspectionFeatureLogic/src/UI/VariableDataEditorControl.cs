@@ -36,7 +36,7 @@ namespace JalbeNix.InspectionFeatureLogic.UI
             get => DrawingMode == MyDrawingMode;
             // Turning creation off sets the mode to None; turning it on restores this control's
             // own mode.
-            set => DrawingMode = value ? MyDrawingMode : ZoneEditorDrawingMode.None;
+            set => DrawingMode = value ? MyDrawingMode : ZoneEditorDrawingMode.Generic;
         }
 
 		/// <summary>
@@ -131,5 +131,10 @@ namespace JalbeNix.InspectionFeatureLogic.UI
 		{
 			ShapeResized();
 		}
+
+		/// <summary>
+		/// Handlers for the zone shapes of this editor; stop-move and resize are raised to the subclass.
+		/// </summary>
+		protected ShapeActions Handler => new ShapeActions(OnShapeSelected, OnShapeStartMove, OnShapeMoving, OnShapeStopMove, null, null, OnShapeResize);
 	}
 }

@@ -1,13 +1,15 @@
 namespace TubeContracts.Configuration
 {
     /// <summary>
-    /// Member order sets the underlying values 0 to 3.
+    /// Member order sets the underlying values 0 to 5.
     /// </summary>
     public enum RewindHandling
     {
         Rewind,
         RewindReverse,
         Pharma,
-        ClearStripeQueue
+        ClearStripeQueue,
+        None,
+        Strong
     }
 }
