@@ -64,11 +64,14 @@ namespace TubeStorage.Binary.BaseGenericClasses
         }
 
         /// <summary>
-        /// The type id, header and elements from skipFirst on, in a new stream positioned at its end.
+        /// The type id, header and elements from skipFirst on, in a new stream positioned at its start.
         /// </summary>
         public Stream RemoteToBinaryStreamWithLast(IBinaryListTypeIO io, int skipFirst)
         {
-            return io.TypedBinaryListContentToStream<BinaryList<T>, T>(this, skipFirst);
+            // Rewound, as every other stream handed to WCF is: the receiver reads from the position.
+            var stream = io.TypedBinaryListContentToStream<BinaryList<T>, T>(this, skipFirst);
+            stream.Position = 0;
+            return stream;
         }
 
         public void BinaryWriteHeader(BinaryWriter writer)

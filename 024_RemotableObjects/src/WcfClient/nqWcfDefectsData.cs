@@ -224,18 +224,17 @@ namespace RemotableObjects.WcfClient
 
                     if (uMask > 0 && counter > 0)
                     {
-                        // startFrom is the server count minus the local count, e.g. server 12 and
-                        // local 10 gives 2. That value is passed as the range start, so the server
-                        // defines what 'from' means for this call.
-                        var startFrom = counter - m_LaneOffOn[i].Count;
-                        if (startFrom >= 0)
+                        // The local count is used as the start index, so only new entries are
+                        // requested.
+                        var startFrom = m_LaneOffOn[i].Count;
+                        if (counter - startFrom >= 0)
                         {
                             var laneStream = _remoteProvider.LaneOffOn_GetLaneRange(lane: i, from: startFrom);
                             var newItems = new BinaryReader(laneStream);
 
                             var l = io.BinaryRead(newItems) as ListLaneDisabled;
 
-                            m_LaneOffOn[i].UpdateRange(l);
+                            m_LaneOffOn[i].AddRange(l);
                         }
                     }
                 }
@@ -440,7 +439,7 @@ namespace RemotableObjects.WcfClient
 
                             var l = io.BinaryRead(newItems) as ListLaneError;
 
-                            _trackEvents[i].UpdateRange(l);
+                            _trackEvents[i].AddRange(l);
                         }
                     }
                 }
@@ -526,7 +525,7 @@ namespace RemotableObjects.WcfClient
 
                             var l = io.BinaryRead(br) as ListLaneWaste;
 
-                            m_LaneWaste[i].UpdateRange(l);
+                            m_LaneWaste[i].AddRange(l);
                         }
                     }
                 }
@@ -540,13 +539,12 @@ namespace RemotableObjects.WcfClient
                     var webWaste = counter - m_WebWaste.Count;
                     if (webWaste >= 0)
                     {
-                        // The difference is sent as the range start, not the local count.
-                        var trackEventStream = _remoteProvider.WebWaste_GetRange(webWaste);
+                        var trackEventStream = _remoteProvider.WebWaste_GetRange(m_WebWaste.Count);
                         br = new BinaryReader(trackEventStream);
 
                         var l = io.BinaryRead(br) as ListLaneWaste;
 
-                        m_WebWaste.UpdateRange(l);
+                        m_WebWaste.AddRange(l);
                     }
                 }
             }

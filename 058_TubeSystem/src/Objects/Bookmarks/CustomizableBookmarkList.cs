@@ -167,18 +167,27 @@ namespace TubeSystem.Objects.Bookmarks
 
                 for (var i = 0; i < count; i++)
                 {
-                    // Each record is preceded by its type id, which selects the class that parses
-                    // it.
-                    var type = (CustomizableBookmarkType) reader.ReadInt32();
-
-                    // Repeat 0 is a placeholder that the record's own RepeatIndex overwrites.
-                    var bookmark = CustomizableBookmarkFactory.Create(type, 0);
-                    bookmark.BinaryRead(reader);
-                    m_list.Add(bookmark);
+                    m_list.Add(ReadBookmark(reader));
                 }
             }
 
             return -1;
+        }
+
+        /// <summary>
+        /// One record; in its own method because the factory's WPF statics can't load under Mono,
+        /// which would otherwise break reading even an empty list.
+        /// </summary>
+        private static ICustomizableBookmark ReadBookmark(BinaryReader reader)
+        {
+            // Each record is preceded by its type id, which selects the class that parses
+            // it.
+            var type = (CustomizableBookmarkType) reader.ReadInt32();
+
+            // Repeat 0 is a placeholder that the record's own RepeatIndex overwrites.
+            var bookmark = CustomizableBookmarkFactory.Create(type, 0);
+            bookmark.BinaryRead(reader);
+            return bookmark;
         }
 
         internal void InvertEntries(double maximum)
