@@ -30,6 +30,14 @@ namespace JalbeNix.Controller.Tests
             return response != null;
         }
 
+        public void Reset()
+        {
+        }
+
+        public object SyncObject { get; } = new object();
+
+        public int MaxPackageLen => 32;
+
         /// <summary>V3 words as sent: low byte first.</summary>
         public List<int> Words()
         {

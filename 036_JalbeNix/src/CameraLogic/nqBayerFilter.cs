@@ -55,9 +55,9 @@ namespace CameraLogic
         private static readonly Dictionary<string, nqBayerFilter> instanceGUI =
             new Dictionary<string, nqBayerFilter>();
 
-        public static readonly nqBayerFilter Software3x3 = new nqBayerFilter("SOFTWARE_3X3", "SW 3x3", TubeHardware.nqEyeColorConverter.COLOR_CONV_SOFT_3x3);
-        public static readonly nqBayerFilter Software5x5 = new nqBayerFilter("SOFTWARE_5x5", "SW 5x5", TubeHardware.nqEyeColorConverter.COLOR_CONV_SOFT_5x5);
-        public static readonly nqBayerFilter Hardware3x3 = new nqBayerFilter("HARDWARE_3X3", "HW 3x3", TubeHardware.nqEyeColorConverter.COLOR_CONV_HARD_3x3);
+        public static readonly nqBayerFilter Software3x3 = new nqBayerFilter("SOFTWARE_3X3", "SW 3x3", TubeHardware.nqEyeColorConverter.IS_CONV_MODE_SOFTWARE_3X3);
+        public static readonly nqBayerFilter Software5x5 = new nqBayerFilter("SOFTWARE_5x5", "SW 5x5", TubeHardware.nqEyeColorConverter.IS_CONV_MODE_SOFTWARE_5X5);
+        public static readonly nqBayerFilter Hardware3x3 = new nqBayerFilter("HARDWARE_3X3", "HW 3x3", TubeHardware.nqEyeColorConverter.IS_CONV_MODE_HARDWARE_3X3);
 
         /// <summary>
         /// Declared after the three instances on purpose: static fields initialise in text order,

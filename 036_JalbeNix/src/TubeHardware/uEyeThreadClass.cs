@@ -3,13 +3,9 @@ namespace TubeHardware
     using static global::uEye;
     using Native;
     using Brilato.Core;
-    using Brilato.Core.InspectionConfig;
-    using Brilato.Core.ResultData;
     using JalbeNix.CameraLogic;
     using JalbeNix.CameraLogic.Illumination;
-    using JalbeNix.Configuration;
     using JalbeNix.Controller.Contracts;
-    using JalbeNix.Equipment;
     using JalbeNix.ServiceRegistry;
     using JalbeNix.Signaling.Interface;
     using JalbeNix.Vision.Contracts;
@@ -33,7 +29,6 @@ namespace TubeHardware
     using System.Windows.Forms;
     using TubeContracts.Configuration;
     using TubeContracts.Configuration.EagleView;
-    using TubeContracts.Controller;
     using TubeContracts.Hardware;
     using TubeContracts.Hardware.StepperMotor.Parameters;
     using TubeContracts.Infrastructure;
@@ -45,6 +40,8 @@ namespace TubeHardware
     using Application = System.Windows.Forms.Application;
     using Message = System.Windows.Forms.Message;
     using ServiceRegistry = JalbeNix.ServiceRegistry.ServiceExtensions;
+    using ICameraSettings = TubeContracts.Hardware.ICameraSettings;
+    using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
     /// <summary>
     /// This is the uEye camera grab main thread.
@@ -211,33 +208,33 @@ namespace TubeHardware
         /// <summary>
         /// all camera settings
         /// </summary>
-        protected ICameraSettings m_CameraSettings = ServiceRegistry.Settings[SettingsType.CameraSettings] as ICameraSettings;
+        protected ICameraSettings m_CameraSettings = ServiceRegistry.Settings[SettingsType.Camera] as ICameraSettings;
 
         /// <summary>
         /// hardware settings
         /// </summary>
-        private IHardwareSettings m_HardwareSettings = ServiceRegistry.Settings[SettingsType.HardwareSettings] as IHardwareSettings;
+        private IHardwareSettings m_HardwareSettings = ServiceRegistry.Settings[SettingsType.Hardware] as IHardwareSettings;
 
         /// <summary>
         /// EagleView settings
         /// </summary>
-        private IEagleViewCameraImage m_EagleViewSettings = ServiceRegistry.Settings[SettingsType.EagleViewCameraImageConfig] as IEagleViewCameraImage;
-        private IIOControlService m_IOControlService = ServiceRegistry.Services[ServiceType.IOControlService] as IIOControlService;
+        private IEagleViewCameraImage m_EagleViewSettings = ServiceRegistry.Settings[SettingsType.EagleViewCameraImage] as IEagleViewCameraImage;
+        private IIOControlService m_IOControlService = ServiceRegistry.Services[ServiceType.IOControl] as IIOControlService;
 
         /// <summary>
         /// EagleView illumination settings
         /// </summary>
-        private IIlluminationSettings m_EagleViewIlluminationSettings = ServiceRegistry.Settings[SettingsType.EagleViewIllumination] as EagleViewIlluminationSettings;
+        private IIlluminationSettings m_EagleViewIlluminationSettings = ServiceRegistry.Settings[SettingsType.EagleViewIllumination] as IIlluminationSettings;
 
         /// <summary>
         /// Line Illumination settings
         /// </summary>
-        private IIlluminationSettings m_StrobeIlluminationSettings = ServiceRegistry.Settings[SettingsType.StrobeIllumination] as StrobeIlluminationSettings;
+        private IIlluminationSettings m_StrobeIlluminationSettings = ServiceRegistry.Settings[SettingsType.StrobeIllumination] as IIlluminationSettings;
 
         /// <summary>
         /// special for image acquisition: m_ImageAcquisitionSettings.AllowBacklog, m_ImageAcquisitionSettings.WriteImagesInSeparateThread
         /// </summary>
-        private IImageAcquisitionSettings m_ImageAcquisitionSettings = ServiceRegistry.Settings[SettingsType.ImageAcquisitionConfig] as IImageAcquisitionSettings;
+        private IImageAcquisitionSettings m_ImageAcquisitionSettings = ServiceRegistry.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
 
         /// <summary>
         /// number of stripe cameras (without traversing camera), because of simulation mode
@@ -307,20 +304,34 @@ namespace TubeHardware
             threadPriority = m_CameraSettings.CameraThreadPriority;
             CopyThreadCount = m_CameraSettings.CopyThreadCount;
 
-            m_ScanModeInspectionSettings = ServiceRegistry.Settings[SettingsType.ScanModeInspectionSetting] as IScanModeInspectionSetting;
+            m_ScanModeInspectionSettings = ServiceRegistry.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
             if(m_ScanModeInspectionSettings != null)
             {
-                // Weak handlers keep the settings objects from holding this instance alive.
-                WeakEventManager<System.ComponentModel.INotifyPropertyChanged, System.ComponentModel.PropertyChangedEventArgs>
-                    .AddHandler(m_ScanModeInspectionSettings, nameof(m_ScanModeInspectionSettings.PropertyChanged), OnScanModeSettingsChanged);
-
-                WeakEventManager<System.ComponentModel.INotifyPropertyChanged, System.ComponentModel.PropertyChangedEventArgs>
-                    .AddHandler(m_CameraSettings, nameof(m_CameraSettings.PropertyChanged), OnCameraSettingsPropertyChanged);
+                // Mono's WindowsBase has no WeakEventManager<,>, so off Windows the handlers are attached directly.
+                if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                {
+                    AddWeakHandlers();
+                }
+                else
+                {
+                    m_ScanModeInspectionSettings.PropertyChanged += OnScanModeSettingsChanged;
+                    m_CameraSettings.PropertyChanged += OnCameraSettingsPropertyChanged;
+                }
 
                 // Without scan-mode settings the stripe height stays 0 and the camera-setting
                 // handler is not registered.
                 m_StripeHeight = m_ScanModeInspectionSettings.CameraStripeHeight_lines; //Default value
             }
+        }
+
+        private void AddWeakHandlers()
+        {
+            // Weak handlers keep the settings objects from holding this instance alive.
+            WeakEventManager<System.ComponentModel.INotifyPropertyChanged, System.ComponentModel.PropertyChangedEventArgs>
+                .AddHandler(m_ScanModeInspectionSettings, nameof(m_ScanModeInspectionSettings.PropertyChanged), OnScanModeSettingsChanged);
+
+            WeakEventManager<System.ComponentModel.INotifyPropertyChanged, System.ComponentModel.PropertyChangedEventArgs>
+                .AddHandler(m_CameraSettings, nameof(m_CameraSettings.PropertyChanged), OnCameraSettingsPropertyChanged);
         }
 
         private void OnCameraSettingsPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -1418,7 +1429,7 @@ namespace TubeHardware
                     return new Rectangle();
                 }
 
-                int returnCode = m_uEyes[0].GetAoi(ref aoi);
+                int returnCode = m_uEyes[0].GetAoi(out aoi);
 
                 if (returnCode != 0)
                 {
@@ -1625,7 +1636,7 @@ namespace TubeHardware
             }
 
             // This needs a master camera.
-            if (this.MasterCamera.PortType == SerialPortType.CP)
+            if (this.MasterCamera.PortType == SerialPortType.sptxCP)
             {
                 this.MasterCamera.ConfigureGPIOforI2C();
             }
@@ -1840,11 +1851,11 @@ namespace TubeHardware
         [HandleProcessCorruptedStateExceptions]
         private void StripeCameraThreadFunction(int aThreadId)
         {
-            m_cameraEventService = ServiceRegistry.Services[ServiceType.CameraInfoService] as TubeContracts.Hardware.ICameraInfoProvider;
+            m_cameraEventService = ServiceRegistry.Services[ServiceType.CameraInfo] as TubeContracts.Hardware.ICameraInfoProvider;
 
             m_cameraEventService.SetCameraThread(this);
-            var stripeCameraSettings = ServiceRegistry.Settings[SettingsType.StripeCameraSettings_DaVinci] as Brilato.Core.StripeCameraSettings;
-            var rollSettings = ServiceRegistry.Settings[SettingsType.RollSettings] as TubeContracts.Configuration.IRollSettings;
+            var stripeCameraSettings = ServiceRegistry.Settings[SettingsType.StripeCamera] as IStripeCameraSettings;
+            var rollSettings = ServiceRegistry.Settings[SettingsType.Roll] as TubeContracts.Configuration.IRollSettings;
 
             void LocalUnlock(ICameraStripe str, AcquisitionResult result)
             {
@@ -1915,7 +1926,7 @@ namespace TubeHardware
                     // pause, counter realignment and resume, before the pause request is checked.
                     if (emergencyError.Active)
                     {
-                        TubeContracts.Hardware.StripeInfo emergencyInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.EmergencyError, -1);
+                        TubeContracts.Hardware.StripeInfo emergencyInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.Error, -1);
                         log.Warn("Camera thread with sequency ID {0} starts to handle an emergency error.", threadID);
                         PauseStripeCameras(lastImageIDs, null, true);
                         skipIdsTimingMeasure = 3;
@@ -1931,7 +1942,7 @@ namespace TubeHardware
                         ResumeStripeCameras(true);
                         allStripeBuffersLocked = false;
 
-                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Restart;
+                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.CameraResetOrOverload;
                         emergencyError.ErrorMessage = "Camera Reset or Overload";
                         emergencyError.Stop = GetTickCount64();
                         emergencyError.RepeatHeight = rollSettings.PhysicalRepeatHeight_mm;
@@ -1993,9 +2004,9 @@ namespace TubeHardware
                                 // A single failure in the cycle clears takeNextPicture, which
                                 // suppresses the frame-difference check below. The frame is still
                                 // passed on with null stripes.
-                                takeNextPicture &= result == AcquisitionResult.Successful;
+                                takeNextPicture &= result == AcquisitionResult.Success;
 
-                                if (result == AcquisitionResult.Successful)
+                                if (result == AcquisitionResult.Success)
                                 {
                                     stripes[i] = lastStripe;
                                     numMissedStripes[i] = lastStripe.MissedFrames;
@@ -2020,7 +2031,7 @@ namespace TubeHardware
 
                                 switch (result)
                                 {
-                                    case AcquisitionResult.Successful:
+                                    case AcquisitionResult.Success:
                                         if (i == 0)
                                         {
                                             // Camera 0's timestamp gap is tracked. A gap longer
@@ -2061,10 +2072,10 @@ namespace TubeHardware
                                         }
 
                                         break;
-                                    case AcquisitionResult.Overload:
-                                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Restart;
+                                    case AcquisitionResult.ErrorOverload:
+                                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.CameraResetOrOverload;
                                         emergencyError.ErrorMessage = "Error Overload";
-                                        stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.EmergencyError, i, emergencyError));
+                                        stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.Error, i, emergencyError));
 
                                         if (i == 0)
                                         {
@@ -2074,10 +2085,10 @@ namespace TubeHardware
                                         }
 
                                         break;
-                                    case AcquisitionResult.Error:
-                                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Error;
+                                    case AcquisitionResult.ErrorNeedsCameraRestart:
+                                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Active;
                                         emergencyError.ErrorMessage = "Error needs camera restart";
-                                        stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.EmergencyError, i, emergencyError));
+                                        stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.Error, i, emergencyError));
 
                                         if (i == 0)
                                         {
@@ -2087,7 +2098,7 @@ namespace TubeHardware
                                         }
 
                                         break;
-                                    case AcquisitionResult.Timeout:
+                                    case AcquisitionResult.TimeOut:
                                         // The speed from the camera info service is multiplied by
                                         // 60. The log and the threshold of 5 treat the product as
                                         // metres per minute.
@@ -2136,7 +2147,7 @@ namespace TubeHardware
 
                                             doResetSpeedStatistic();
 
-                                            stripeInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.MachineStopped, -1);
+                                            stripeInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.MachineWasStopped, -1);
                                             m_cameraEventService?.FireMachineStopped();
 
                                             // While STARTED, the thread keeps waiting after a
@@ -2149,7 +2160,7 @@ namespace TubeHardware
                                             break;
                                         }
 
-                                        stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.Timeout, i));
+                                        stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.TimeOut, i));
 
                                         break;
 
@@ -2256,7 +2267,7 @@ namespace TubeHardware
             // resume the hardware. For STOPPED it returns true without resuming.
             if (desiredStripeCameraState == uEyeThreadState.PAUSED)
             {
-                TubeContracts.Hardware.StripeInfo stripeInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.CameraPaused, -1);
+                TubeContracts.Hardware.StripeInfo stripeInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.CameraWasPaused, -1);
 
                 m_cameraEventService?.FireCameraPausing();
                 PauseStripeCameras(previousImageIDs, lastStripes, true);
@@ -2309,10 +2320,10 @@ namespace TubeHardware
         private void StripeCameraThreadFunctionOld(int aThreadId)
         {
             
-            m_cameraEventService = ServiceRegistry.Services[ServiceType.CameraInfoService] as JalbeNix.CameraLogic.CameraInfoService;
+            m_cameraEventService = ServiceRegistry.Services[ServiceType.CameraInfo] as JalbeNix.CameraLogic.CameraInfoService;
             m_cameraEventService.SetCameraThread(this);
-            var stripeCameraSettings = ServiceRegistry.Settings[SettingsType.StripeCameraSettings_DaVinci] as Brilato.Core.StripeCameraSettings;
-            var rollSettings = ServiceRegistry.Settings[SettingsType.RollSettings] as TubeContracts.Configuration.IRollSettings;
+            var stripeCameraSettings = ServiceRegistry.Settings[SettingsType.StripeCamera] as IStripeCameraSettings;
+            var rollSettings = ServiceRegistry.Settings[SettingsType.Roll] as TubeContracts.Configuration.IRollSettings;
 
             void logError(int index, string err)
             {
@@ -2387,7 +2398,7 @@ namespace TubeHardware
                         }
                         else
                         {
-                            TubeContracts.Hardware.StripeInfo emergencyInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.EmergencyError, -1);
+                            TubeContracts.Hardware.StripeInfo emergencyInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.Error, -1);
                             log.Warn("Camera thread with sequency ID {0} starts to handle an emergency error.", threadID);
                             // The emergency recovery pauses all stripe cameras, realigns the
                             // per-camera line counters to camera 0, and resumes. The error record
@@ -2406,7 +2417,7 @@ namespace TubeHardware
                             ResumeStripeCameras(true);
                             allStripeBuffersLocked = false;
 
-                            emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Restart;
+                            emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.CameraResetOrOverload;
                             emergencyError.ErrorMessage = "Camera reset or overload";
                             emergencyError.RepeatHeight = rollSettings.PhysicalRepeatHeight_mm;
 
@@ -2475,7 +2486,7 @@ namespace TubeHardware
 
                                 if (m_cameraEventService != null && m_cameraEventService.FireMachineStopped())
                                 {
-                                    stripeInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.MachineStopped, -1);
+                                    stripeInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.MachineWasStopped, -1);
                                 }
 
                                 // With several cameras, the first timeout since the last stripe
@@ -2639,8 +2650,8 @@ namespace TubeHardware
                                         CameraErrors.StripeCameras.IS_CANT_COMMUNICATE_WITH_DRIVER_Errors++;
                                         break;
                                     case (int)IDSRetVal.IS_CAPTURE_STATUS:
-                                        TubeContracts.Hardware.StripeInfo captureStatusInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.EmergencyError, i);
-                                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Error;
+                                        TubeContracts.Hardware.StripeInfo captureStatusInfo = new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.Error, i);
+                                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Active;
                                         CameraErrors.StripeCameras.IS_CAP_STATUS_Errors.Total++;
                                         nqEyeStatus.nqEyeStatusFlags status = m_uEyes[i].CaptureStatusAndLogErrors(i, true);
                                         statusFlags[i] = status;
@@ -2728,7 +2739,7 @@ namespace TubeHardware
                                                 } while (!timeout && retRetry != (int)IDSRetVal.IS_SUCCESS);
 
                                                 // Only reconfgure if we have a CP controller. It may happen, that reconnect takes so long, that I2C vanishes.
-                                                if (MasterCamera.PortType == SerialPortType.CP)
+                                                if (MasterCamera.PortType == SerialPortType.sptxCP)
                                                 {
                                                     MasterCamera.ConfigureGPIOforI2C();
                                                 }
@@ -2780,7 +2791,7 @@ namespace TubeHardware
                                         }
                                         CameraErrors.StripeCameras.IS_TIMED_OUT_Errors++;
                                         masterIsFaulty = true;
-                                        stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.Timeout, i));
+                                        stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.TimeOut, i));
                                         break;
                                     default:
                                         logError(i, string.Format("Camera {0}: WaitForNextImage returned error code: {1}.", i, returnCodes[i]));
@@ -2871,7 +2882,7 @@ namespace TubeHardware
                                                     // through SetMissedTriggerAsEmergencyError.
                                                     if (detectMissedStripes[i] >= uEyeThreadClass.Const.MissedTriggerAsEmergencyError)
                                                     {
-                                                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Error;
+                                                        emergencyError.Type = TubeContracts.Hardware.EmergencyError.ErrorType.Active;
                                                         emergencyError.ErrorMessage = "Missed Trigger";
 
                                                         emergencyError.Stop = GetTickCount64();
@@ -2890,7 +2901,7 @@ namespace TubeHardware
 
                                             if (emergencyErrorDetected)
                                             {
-                                                stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.EmergencyError, -1, emergencyError));
+                                                stripeInfos.Add(new TubeContracts.Hardware.StripeInfo(TubeContracts.Hardware.StripeInfoType.Error, -1, emergencyError));
                                             }
                                         }
                                         else
@@ -3347,7 +3358,7 @@ namespace TubeHardware
                 int cameraID = cameraIDs[i];
                 // The camera with the highest ID is first taken to be the traversing camera. The
                 // serial-number match below decides the final role.
-                nqEye.CameraModes ccd = (traversingCameraExpected && (cameraID == fullNumberOfCamerasExpected)) ? nqEye.CameraModes.TRAVERSE_CAM : nqEye.CameraModes.STRIPE_CAM;
+                nqEye.CameraModes ccd = (traversingCameraExpected && (cameraID == fullNumberOfCamerasExpected)) ? nqEye.CameraModes.Traversing : nqEye.CameraModes.Stripe;
 
                 nqEye camera;
                 if (aForceUseRealTraversingCameraDuringSimulation && nqEyeSimulation.UseSimulation && cameraID == fullNumberOfCamerasExpected)
@@ -3376,7 +3387,7 @@ namespace TubeHardware
                 if (traversingCameraExpected && actualCameraSerialNumber == traversingCameraSerialNumber)
                 {
                     log.Info("uEyeThread.CameraInit: The current camera is the traversing camera.");
-                    camera.CameraMode = nqEye.CameraModes.TRAVERSE_CAM;
+                    camera.CameraMode = nqEye.CameraModes.Traversing;
                     TraversingCamera = camera;
                 }
                 else
@@ -3386,7 +3397,7 @@ namespace TubeHardware
                     if (cameraIndex != -1)
                     {
                         log.Info("uEyeThread.CameraInit: The current camera is the stripe camera with TubeScan's camera ID {0}.", cameraIndex + 1);
-                        camera.CameraMode = nqEye.CameraModes.STRIPE_CAM;
+                        camera.CameraMode = nqEye.CameraModes.Stripe;
                         m_uEyes[cameraIndex] = camera;
 
                         openCameraIDs.Remove(cameraIndex + 1);
@@ -3416,7 +3427,7 @@ namespace TubeHardware
                 if (openCameraIDs.Count > 0)
                 {
                     log.Warn("uEyeThread.CameraInit: Making the current camera '{1}' a stripe camera with TubeScan's camera ID {0}.", openCameraIDs[0], cameraSerialNumber);
-                    camera.CameraMode = nqEye.CameraModes.STRIPE_CAM;
+                    camera.CameraMode = nqEye.CameraModes.Stripe;
 
                     // When the current camera was associated with an unused camera index, 
                     // use it as a camera, which the system expects.
@@ -3450,7 +3461,7 @@ namespace TubeHardware
             {
                 stripeCameras.LoadCameras(stripeCameraSerialNumbers, hardwareSettings.MasterIndex, aStripeOffsets, aGlobalStripeOffset, numberOfStripeCamerasExpected, aNoOfStripeBuffers, aStripeMaxMemoryHeightPerCamera, aStripeHeightPerCamera, aStripeCameraLeftRightMirror, aStripeCameraUpDownMirror);
 
-                var stripeConfig = ServiceRegistry.Settings[SettingsType.StripeCameraSettings_DaVinci] as Brilato.Core.StripeCameraSettings;
+                var stripeConfig = ServiceRegistry.Settings[SettingsType.StripeCamera] as IStripeCameraSettings;
                 if (!stripeCameras.WhiteBalanceFilesAvailable)
                 {
                     stripeConfig.UseWhiteBalance = false;
@@ -3495,7 +3506,7 @@ namespace TubeHardware
                                        aTraversingCameraUpDownMirror,
                                        aTraversingCameraMasterGainFactor);
 
-            var stripeSettings = ServiceRegistry.Settings[SettingsType.StripeCameraSettings_DaVinci] as IStripeCameraSettings;
+            var stripeSettings = ServiceRegistry.Settings[SettingsType.StripeCamera] as IStripeCameraSettings;
             SetPhysicalStripeHeight(aEncoderOffset,
                                     aEncoderStripeHeightCorrected_pulses,
                                     aStripeCameraLeftRightMirror,
@@ -3614,7 +3625,7 @@ namespace TubeHardware
                                              int correctionExpansion)
         {
             IlluminationTimings strobeLineIllumination = IlluminationSettings.GetIlluminationTimings(m_StrobeIlluminationSettings);
-            var stripeSettings = ServiceRegistry.Settings[SettingsType.StripeCameraSettings_DaVinci] as IStripeCameraSettings;
+            var stripeSettings = ServiceRegistry.Settings[SettingsType.StripeCamera] as IStripeCameraSettings;
 
             aCameraPixelClock = 0;
             int sensorStartingPosition = 0;
@@ -3622,7 +3633,7 @@ namespace TubeHardware
             for (int i = 0; i < m_uEyes.Length; i++)
             {
                 var camera = m_uEyes[i];
-                camera.LoadIniFile(aMaxPixelClock, ref aCameraPixelClock, UseSimulation);
+                camera.LoadIniFile(aMaxPixelClock, out aCameraPixelClock, UseSimulation);
 
                 // Reset the aoi
                 if (aStripeHeightPerCamera == 0)
@@ -3961,7 +3972,7 @@ namespace TubeHardware
 				return;
 			}
 			// Only a CP port needs the GPIO reconfiguration after stop and resume.
-			if (this.MasterCamera.PortType != SerialPortType.CP)
+			if (this.MasterCamera.PortType != SerialPortType.sptxCP)
 			{
 				return;
 			}
@@ -4009,7 +4020,7 @@ namespace TubeHardware
                     }
                 }
 
-                var ioControlService = ServiceRegistry.Settings[SettingsType.IOControlService] as JalbeNix.CameraLogic.I2c.IOControlService;
+                var ioControlService = ServiceRegistry.Services[ServiceType.IOControl] as JalbeNix.CameraLogic.I2c.IOControlService;
                 if(ioControlService != null)
                 {
                     ioControlService.SetController(null);
@@ -4093,8 +4104,16 @@ namespace TubeHardware
         private const string traversingCameraSyncLedOutOfFieldOfViewMessageFormat =
             "uEyeThread.ReadTraversingCameraSyncLedsState: At least one traversing camera sync LED is out of field of view. syncLed3YAbsolute = {0}; syncLed2YAbsolute = {1}; syncLed1YAbsolute = {2}; syncLed0YAbsolute = {3}; cameraStripeHeight = {4}.";
 
-        [DllImport("kernel32")]
-        private static extern ulong GetTickCount64();
+        [DllImport("kernel32", EntryPoint = "GetTickCount64")]
+        private static extern ulong GetTickCount64Native();
+
+        /// <summary>
+        /// Milliseconds since start; without kernel32 the Stopwatch counter stands in.
+        /// </summary>
+        private static ulong GetTickCount64()
+        {
+            return Environment.OSVersion.Platform == PlatformID.Win32NT ? GetTickCount64Native() : (ulong)(Stopwatch.GetTimestamp() * 1000 / Stopwatch.Frequency);
+        }
 
 
         #region TubeScan data

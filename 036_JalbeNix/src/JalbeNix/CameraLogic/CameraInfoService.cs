@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Forms;
 
 using Brilato.Core;
-using Brilato.Core.SystemSettings;
 
 using JalbeNix.ServiceRegistry;
 
@@ -15,8 +14,6 @@ using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 
 using TubeHardware;
-
-using TubeSystem.Common;
 
 namespace JalbeNix.CameraLogic
 {
@@ -30,7 +27,7 @@ namespace JalbeNix.CameraLogic
         {
             get
             {
-                return ServiceType.CameraInfoService;
+                return ServiceType.CameraInfo;
             }
         }
 
@@ -132,11 +129,11 @@ namespace JalbeNix.CameraLogic
         StripeList m_StripeList = new StripeList();
         bool m_LastFlash = true;
         Boolean m_MachineWasRunning;
-        FlashOffDetectionSettings m_FlashOffDetectionSettings;
+        IFlashOffDetectionSettings m_FlashOffDetectionSettings;
         IScanModeInspectionSetting m_ScanModeInspectionSettings;
         IIOControlSettings m_IOControlSettings;
         IStatusMessageService m_StatusMessageService;
-        StripeCameraSettings m_StripeCameraSettings;
+        IStripeCameraSettings m_StripeCameraSettings;
         IInspectionService m_InspectionService;
         IPlacementSettings m_PlacementSettings;
         IStatisticsService m_StatisticsService;
@@ -158,20 +155,20 @@ namespace JalbeNix.CameraLogic
             {
                 return;
             }
-            this.m_FlashOffDetectionSettings = (ServiceExtensions.Settings[SettingsType.FlashOffDetection] as FlashOffDetectionSettings);
-            this.m_ScanModeInspectionSettings = (ServiceExtensions.Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting);
-            this.m_IOControlSettings = (ServiceExtensions.Settings[SettingsType.IOControlSettings] as IIOControlSettings);
-            this.m_StatusMessageService = (ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService);
-            this.m_StripeCameraSettings = (ServiceExtensions.Settings[SettingsType.StripeCameraSettings] as StripeCameraSettings);
-            this.m_InspectionService = (ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService);
-            this.m_PlacementSettings = (ServiceExtensions.Settings[SettingsType.PlacementSettings] as IPlacementSettings);
-            this.m_StatisticsService = (ServiceExtensions.Services[ServiceType.StatisticsService] as IStatisticsService);
+            this.m_FlashOffDetectionSettings = (ServiceExtensions.Settings[SettingsType.FlashOffDetection] as IFlashOffDetectionSettings);
+            this.m_ScanModeInspectionSettings = (ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting);
+            this.m_IOControlSettings = (ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings);
+            this.m_StatusMessageService = (ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService);
+            this.m_StripeCameraSettings = (ServiceExtensions.Settings[SettingsType.StripeCamera] as IStripeCameraSettings);
+            this.m_InspectionService = (ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService);
+            this.m_PlacementSettings = (ServiceExtensions.Settings[SettingsType.Placement] as IPlacementSettings);
+            this.m_StatisticsService = (ServiceExtensions.Services[ServiceType.Statistics] as IStatisticsService);
             this.m_StatisticsInputService = (this.m_StatisticsService as IStatisticsInputService);
             // Subscriptions happen only when all lookups succeeded, so a failed first call can be
             // retried without double-subscribing.
             if (this.Initialized)
             {
-                this.m_pharmaMode = (this.m_IOControlSettings.RewindHandling > PharmaMode.Off);
+                this.m_pharmaMode = (this.m_IOControlSettings.RewindHandling == RewindHandling.Pharma);
                 this.m_StripeLines = this.m_ScanModeInspectionSettings.CameraStripeHeight_lines;
                 this.m_StripeHeight = this.m_ScanModeInspectionSettings.CameraPhysicalStripeHeight_mm;
                 this.m_BlackThreshold = this.m_FlashOffDetectionSettings.BlackThreshold;
@@ -266,7 +263,7 @@ namespace JalbeNix.CameraLogic
         void OnIOControlSettingsChanged(object sender, PropertyChangedEventArgs e)
         {
             if (e.PropertyName == "RewindHandling")
-                m_pharmaMode = (this.m_IOControlSettings.RewindHandling > PharmaMode.Off);
+                m_pharmaMode = (this.m_IOControlSettings.RewindHandling == RewindHandling.Pharma);
         }
 
         public void SetCameraThread(object cameraThread)
@@ -281,7 +278,7 @@ namespace JalbeNix.CameraLogic
             {
                 return;
             }
-            uEyeThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.StripeStart, false);
+            uEyeThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED, false);
         }
 
         public void PauseCamera()
@@ -291,7 +288,7 @@ namespace JalbeNix.CameraLogic
             {
                 return;
             }
-            uEyeThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.StripePause, false);
+            uEyeThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED, false);
         }
 
         public void FireAcquiredLine(Int32 missedTriggers, Int64 timeStamp, StripeInfo[] infos)
@@ -441,7 +438,7 @@ namespace JalbeNix.CameraLogic
             }
             // Reached only when the stripe stayed dark, i.e. lit is false and the web is treated
             // as reversing; the returned true means "flash off".
-            m_StatusMessageService.SetText("Reversing", MessageType.warning);
+            m_StatusMessageService.SetText("Reversing", Alert.ALERT);
             return m_LastFlash = true;
         }
 

@@ -1,5 +1,4 @@
 using NLog;
-using Brilato.Core.InspectionConfig;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Controller;
 using JalbeNix.Controller.Contracts;
@@ -15,8 +14,6 @@ using TubeContracts.Enums;
 using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeHardware;
-using TubeLog.Globals;
-using Brilato.Core.SystemSettings;
 using JalbeNix.CameraLogic.Illumination;
 using JalbeNix.CameraLogic.I2c;
 using JalbeNix.CameraLogic.CameraControl;
@@ -92,12 +89,12 @@ namespace JalbeNix.CameraLogic
 		{
 
 			// Starts at V2 and is raised to V3 when the firmware revision is 3 or higher; in
-			// non-vision simulation it becomes FPGA_Sim instead. m_HardwareSettings is already set
+			// non-vision simulation it becomes Simulation instead. m_HardwareSettings is already set
 			// here because field initializers run before the constructor body.
-			FPGAVersion fpgaversion = FPGAVersion.FPGA_V2;
+			FPGAVersion fpgaversion = FPGAVersion.V2;
 			if (this.m_HardwareSettings.FirmwareRevision >=3) //If firmware revision is 3 or higher use FPGAVersion 3
 			{
-				fpgaversion = FPGAVersion.FPGA_V3;
+				fpgaversion = FPGAVersion.V3;
 			}
 			this.m_Vision = vision;
             if (vision)
@@ -118,7 +115,7 @@ namespace JalbeNix.CameraLogic
 				}
                 else
                 {
-					fpgaversion = FPGAVersion.FPGA_Sim;
+					fpgaversion = FPGAVersion.Simulation;
 				}
 			}
             // A null traversingCamera leaves m_TraversingComms null, and eagle-view illumination
@@ -129,7 +126,7 @@ namespace JalbeNix.CameraLogic
 				this.m_Traversing = new TraversingI2CWriter(traversingCamera);
 				// The traversing controller is always created as V2, whatever variant was picked
 				// for the master.
-				this.m_TraversingComms = ControllerFactory.CreateTraversing(this.m_Traversing, FPGAVersion.FPGA_V2);
+				this.m_TraversingComms = ControllerFactory.CreateTraversing(this.m_Traversing, FPGAVersion.V2);
 			}
 			ICachedFPGACommunication controller = ControllerFactory.CreateInstance(this.m_Master, fpgaversion);
             // ControllerInfos is static, so the version is read only once per process, by the
@@ -151,7 +148,7 @@ namespace JalbeNix.CameraLogic
             this.m_IOControlService.SetEVMode(traversingCamera != null);
             this.m_IOControlService.SetSoftwareTrigger(0d);
             this.m_IOControlService.SetStripeHeight(stripeHeight);
-            this.m_IOControlService.SetIO(IOPins.IO1, false);
+            this.m_IOControlService.SetIO(IOPins.Out1, false);
 			this.m_IOControlService.Refresh(true);
 		}
 
@@ -180,7 +177,7 @@ namespace JalbeNix.CameraLogic
 
                 for (; ; )
                 {
-                    var lls = socketManager.Receive(ref data);
+                    var lls = socketManager.Receive(out data);
                     // Only packets whose source matches the version socket are handed to the
                     // version handler; other packets are dropped.
                     if (lls != null && versionHandler.Socket.Src == lls.Src)
@@ -301,14 +298,14 @@ namespace JalbeNix.CameraLogic
 			switch (device)
 			{
 				case IlluminationDevice.UVLight:
-					return TimeRegister.UvLightDuration;
+					return TimeRegister.UVLight;
 				case IlluminationDevice.BackLight1:
-					return TimeRegister.BackLightDuration;
+					return TimeRegister.BackLight1;
 				case IlluminationDevice.BackLight2:
-					return TimeRegister.BackLight2Duration;
+					return TimeRegister.BackLight2;
 				// Any device not listed, FrontLight included, maps to the front light register.
 				default:
-					return TimeRegister.FrontLightDuration;
+					return TimeRegister.FrontLight;
 			}
 		}
 
@@ -329,18 +326,18 @@ namespace JalbeNix.CameraLogic
 			// never included.
 			get
 			{
-				TimeRegister timeRegister = TimeRegister.None;
+				TimeRegister timeRegister = 0;
 				if (this.m_StrobeIlluminationSettings.UVLightEnabled)
 				{
-					timeRegister |= TimeRegister.UvLightDuration;
+					timeRegister |= TimeRegister.UVLight;
 				}
 				if (this.m_StrobeIlluminationSettings.FrontLightEnabled)
 				{
-					timeRegister |= TimeRegister.FrontLightDuration;
+					timeRegister |= TimeRegister.FrontLight;
 				}
 				if (this.m_StrobeIlluminationSettings.BackLight1Enabled)
 				{
-					timeRegister |= TimeRegister.BackLightDuration;
+					timeRegister |= TimeRegister.BackLight1;
 				}
 				return timeRegister;
 			}
@@ -357,15 +354,15 @@ namespace JalbeNix.CameraLogic
 			this.m_TraversingComms.SetDistanceBetweenImages((int)this.CurrentDistanceBetweenImages_EncoderPulses);
 			this.NotifyUpdateDistanceBetweenImages(isHardwareFullResolutionMode, (int)this.CurrentDistanceBetweenImages_EncoderPulses, aResetTriggerOffset);
 			// ForSafety always resets the offset to the minimum: 0 becomes -2 and is clamped to 1.
-			if (aResetTriggerOffset == ResetTriggerOffsetControl.ForSafety)
+			if (aResetTriggerOffset == ResetTriggerOffsetControl.tocResetToZero)
 			{
 				this.SendTriggerOffset_FullEncoderPulses(0);
 				return;
 			}
 			
-			// IfNecessary resends only when the offset is not below the new spacing; passing the
+			// tocDontChange resends only when the offset is not below the new spacing; passing the
 			// spacing itself then lets the clamp pull the offset to spacing minus 2.
-			if(aResetTriggerOffset == ResetTriggerOffsetControl.IfNecessary && CurrentDistanceBetweenImages_EncoderPulses < CurrentTriggerOffset_EncoderPulses)
+			if(aResetTriggerOffset == ResetTriggerOffsetControl.tocDontChange && CurrentDistanceBetweenImages_EncoderPulses <= CurrentTriggerOffset_EncoderPulses)
 			{
 				SendTriggerOffset_FullEncoderPulses(aDistanceBetweenImages_FullEncoderImpulses);
 			}
@@ -492,15 +489,15 @@ namespace JalbeNix.CameraLogic
 
 		private DateTime lastSendTriggerOffset = DateTime.Now;
 
-		private IIOControlService m_IOControlService = ServiceExtensions.Services[ServiceType.ControllerConfigurator] as IIOControlService;
+		private IIOControlService m_IOControlService = ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
 
 		private IEagleViewCameraImage m_EagleViewSettings = ServiceExtensions.Settings[SettingsType.EagleViewCameraImage] as IEagleViewCameraImage;
 
-		private Brilato.Core.InspectionConfig.StrobeIlluminationSettings m_StrobeIlluminationSettings = ServiceExtensions.Settings[SettingsType.StrobeIlluminationSettings] as Brilato.Core.InspectionConfig.StrobeIlluminationSettings;
+		private IIlluminationSettings m_StrobeIlluminationSettings = ServiceExtensions.Settings[SettingsType.StrobeIllumination] as IIlluminationSettings;
 
-		private Brilato.Core.SystemSettings.HardwareSettings m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as HardwareSettings;
+		private IHardwareSettings m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
 
-		private Brilato.Core.InspectionConfig.EagleViewIlluminationSettings m_EagleViewIlluminationSettings = ServiceExtensions.Settings[SettingsType.IlluminationSettings] as Brilato.Core.InspectionConfig.EagleViewIlluminationSettings;
+		private IIlluminationSettings m_EagleViewIlluminationSettings = ServiceExtensions.Settings[SettingsType.EagleViewIllumination] as IIlluminationSettings;
 
 		private TubeContracts.Configuration.IImageAcquisitionSettings m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as TubeContracts.Configuration.IImageAcquisitionSettings;
 

@@ -19,8 +19,8 @@ namespace JalbeNix.CameraLogic
         private readonly IScanModeInspectionSetting m_ScanModeInspectionSettings =
             ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
-        private readonly StripeCameraSettings m_StripeCameraSettings =
-            ServiceExtensions.Settings[SettingsType.StripeCamera] as StripeCameraSettings;
+        private readonly IStripeCameraSettings m_StripeCameraSettings =
+            ServiceExtensions.Settings[SettingsType.StripeCamera] as IStripeCameraSettings;
 
         private static WhiteBalanceSettings instance;
         public static WhiteBalanceSettings Instance

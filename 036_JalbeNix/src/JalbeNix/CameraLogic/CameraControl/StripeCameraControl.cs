@@ -3,20 +3,18 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Native;
-using Brilato.Core.Settings;
 using AuxiliaryFunctions.Extensions;
 using AuxiliaryFunctions;
 using AuxiliaryFunctions.IO;
 using JalbeNix.Controller.Timing;
 using JalbeNix.Vision.Contracts;
+using JalbeNix.Vision.Data;
 using JalbeNix.Vision.Extensions;
 using JalbeNix.Vision.Enums;
 using JalbeNix.Vision.Settings;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.CameraLogic.Illumination;
-using Brilato.Core.InspectionConfig;
 using Brilato.Core.ImageTransfer;
-using Brilato.Core.ImageDisplay;
 using TubeContracts.Infrastructure;
 using TubeContracts.Configuration;
 using TubeContracts.Hardware;
@@ -34,7 +32,7 @@ namespace JalbeNix.CameraLogic.CameraControl
         /// Resolved once when the instance is created; a later registration of the IO control
         /// service is not picked up.
         /// </summary>
-        private readonly IIOControlService? m_IOControlService = ServiceExtensions.Services[ServiceType.IOControlService] as IIOControlService;
+        private readonly IIOControlService? m_IOControlService = ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
         /// <summary>
         /// Camera ID meaning "apply to every camera" for the setters that take an optional ID.
         /// </summary>
@@ -56,10 +54,10 @@ namespace JalbeNix.CameraLogic.CameraControl
             m_cameras = CameraService.Devices;
         }
 
-        private static IDeviceLoader? CameraService => ServiceExtensions.Services[ServiceType.DeviceLoaderService] as IDeviceLoader;
-        private static CameraDeviceSettings? DeviceSettings => ServiceExtensions.Settings[SettingsType.CameraDeviceSettings] as CameraDeviceSettings;
-        private ScanModeInspectionSettings? ScanModeInspectionSettings => ServiceExtensions.Settings[SettingsType.ScanModeSettings] as ScanModeInspectionSettings;
-        private static ICameraStatusService? CameraStatusService => ServiceExtensions.Services[ServiceType.CameraStatusService] as ICameraStatusService;
+        private static IDeviceLoader? CameraService => ServiceExtensions.Services[ServiceType.DeviceLoader] as IDeviceLoader;
+        private static CameraDeviceSettings? DeviceSettings => ServiceExtensions.Settings[SettingsType.CameraDevice] as CameraDeviceSettings;
+        private IScanModeInspectionSetting? ScanModeInspectionSettings => ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
+        private static ICameraStatusService? CameraStatusService => ServiceExtensions.Services[ServiceType.CameraStatus] as ICameraStatusService;
 
        
         public IOverloadHandlerSettings? OverloadHandlerSettings { get; set; }
@@ -68,7 +66,7 @@ namespace JalbeNix.CameraLogic.CameraControl
         public II2C? MasterComms { get; private set; }
         public II2C? SocketComms { get; private set;}
 
-        public static IEnhancedZoneInspectionService? EnhancedZoneInspectionService => ServiceExtensions.Services[ServiceType.EnhancedZoneInspectionService] as IEnhancedZoneInspectionService;
+        public static IEnhancedZoneInspectionService? EnhancedZoneInspectionService => ServiceExtensions.Services[ServiceType.EnhancedZoneInspection] as IEnhancedZoneInspectionService;
 
         public List<AoiCalculator> AoiCalculators => m_cameras.Select(c => c.Settings.AoiCalculator).ToList();
 
@@ -103,14 +101,14 @@ namespace JalbeNix.CameraLogic.CameraControl
         /// </summary>
         public void LoadCameras(string[] serials, int masterIndex, int[] stripeOffsets, int globalStripeOffset, int numberOfCameras, int numberOfStripeBuffers, int maxStripeHeight, int stripeHeight, bool mirrorLeftRight, bool mirrorUpDown)
         {
-            IlluminationTimings illuminationTimings = IlluminationSettings.GetIlluminationTimings(ServiceExtensions.Settings[SettingsType.IlluminationSettings] as IIlluminationSettings);
+            IlluminationTimings illuminationTimings = IlluminationSettings.GetIlluminationTimings(ServiceExtensions.Settings[SettingsType.StrobeIllumination] as IIlluminationSettings);
             // Must run before loading so the loader's device list starts empty and camera indices
             // match the loop index.
             this.UnloadCameras();
 
             List<ICameraSettingsProxy> cameraSettings = new List<ICameraSettingsProxy>();
 
-            bool applyMirrorOnCamera = (ServiceExtensions.Settings[SettingsType.CameraSettings] as TubeContracts.Hardware.ICameraSettings)!.ApplyMirroringOnCamera;
+            bool applyMirrorOnCamera = (ServiceExtensions.Settings[SettingsType.Camera] as TubeContracts.Hardware.ICameraSettings)!.ApplyMirroringOnCamera;
             bool hasWhiteBalanceFiles = true;
             for (int i = 0; i < numberOfCameras; i++)
             {
@@ -202,7 +200,7 @@ namespace JalbeNix.CameraLogic.CameraControl
 
         public void ApplyIlluminationTimings()
         {
-            var illuminationSettings = ServiceExtensions.Settings[SettingsType.IlluminationSettings] as IIlluminationSettings;
+            var illuminationSettings = ServiceExtensions.Settings[SettingsType.StrobeIllumination] as IIlluminationSettings;
             var illuminationTimings = IlluminationSettings.GetIlluminationTimings(illuminationSettings);
             m_cameras.ForEach(cam => ApplyIlluminationTimings(cam, illuminationTimings));
         }
@@ -560,7 +558,7 @@ namespace JalbeNix.CameraLogic.CameraControl
             }
             proxySettings = GetProxySettingsBySerial(serialNumber);
             //loads settings from active directory
-            var camera = CameraService.LoadDevice(devInfo, DeviceUsage.ColorStripe, OverloadHandlerSettings, SettingsFileSuffix, ref proxySettings);
+            var camera = CameraService.LoadDevice(devInfo, DeviceUsage.Stripe, OverloadHandlerSettings, SettingsFileSuffix, ref proxySettings);
             // Image memory is sized for the largest stripe so later AOI changes up to that height
             // fit without reallocation.
             camera.InitializeImageMemory(numberOfStripeBuffers, maxStripeHeight);

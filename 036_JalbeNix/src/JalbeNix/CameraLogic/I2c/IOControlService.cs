@@ -21,7 +21,7 @@ namespace JalbeNix.CameraLogic.I2c
 	/// logs a warning and does nothing. Calls that return a value then hand back the input, or -1
 	/// for ReadRegister.
 	/// </summary>
-	public class IOControlService : IIOControlService
+	public class IOControlService : IIOControlService, IInitializableService
 	{
 		private IHardwareSettings m_HardwareSettings;
 
@@ -37,7 +37,7 @@ namespace JalbeNix.CameraLogic.I2c
 
 		public ServiceType ServiceType
 		{
-			get { return ServiceType.IOControlService; }
+			get { return ServiceType.IOControl; }
 		}
 
 		/// <summary>
@@ -51,7 +51,7 @@ namespace JalbeNix.CameraLogic.I2c
 				return;
 			}
 
-			this.m_HardwareSettings = ServiceExtensions.Settings[SettingsType.HardwareMaintenance] as IHardwareSettings;
+			this.m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
 
 			if (this.Initialized)
 			{

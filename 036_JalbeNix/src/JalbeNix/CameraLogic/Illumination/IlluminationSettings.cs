@@ -33,7 +33,7 @@ namespace JalbeNix.CameraLogic.Illumination
                         FlashDelay = settings.UVLightFlashDelay,
                         ExposureTimeOffset = settings.ExposureTimeOffset
                     };
-                case IlluminationDevice.Backlight:
+                case IlluminationDevice.BackLight1:
                     return new IlluminationDeviceInfo
                     {
                         DeviceEnabled = settings.BackLight1Enabled,
@@ -49,7 +49,7 @@ namespace JalbeNix.CameraLogic.Illumination
                         FlashDelay = settings.BackLight2FlashDelay,
                         ExposureTimeOffset = settings.ExposureTimeOffset
                     };
-                case IlluminationDevice.RedLight:
+                case IlluminationDevice.FrontLight:
                 default:
                     return new IlluminationDeviceInfo
                     {
