@@ -172,7 +172,7 @@ namespace TS_Factory_Settings
                             throw new InvalidOperationException("Bad limited license: " + lic);
                         }
                     }
-                    if (name.FromDescription(out l))
+                    if (EnumExtensions.FromDescription(name, out l))
                     {
                         // No brackets means unlimited (DateTime.MaxValue). Positive days count
                         // from today: "(30)" gives today + 30. Zero or negative gives

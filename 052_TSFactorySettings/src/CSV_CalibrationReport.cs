@@ -30,7 +30,7 @@ namespace TS_Factory_Settings
         public static void UpdateTemperatures()
         {
             // Readings arrive in tenths of a degree. Example: 452 becomes 45.2.
-            double ioTemperature = s_FactoryService[FactoryData.MainboardTemperature] / 10.0;
+            double ioTemperature = s_FactoryService[FactoryData.BoardTemp] / 10.0;
             // A zero reading is taken as no value and restarts that source's statistics instead of
             // being averaged in.
             if (ioTemperature != 0)
@@ -38,13 +38,16 @@ namespace TS_Factory_Settings
             else
                 Temperatures["CameraBoard"] = new Averager();
 
-            double cameraTemperature = s_FactoryService[FactoryData.CameraBoardTemperature] / 10.0;
+            double cameraTemperature = s_FactoryService[FactoryData.SensorTemp] / 10.0;
             if (cameraTemperature != 0)
                 Temperatures["CameraSensor"].Add(cameraTemperature);
             else
                 Temperatures["CameraSensor"] = new Averager();
 
-            // Each thermal zone reported by WMI gets its own entry, created on first sight.
+            // Each thermal zone reported by WMI gets its own entry, created on first sight. WMI
+            // exists only on Windows; elsewhere there are no thermal zones.
+            if (s_ManagementClass == null)
+                return;
             ManagementObjectCollection getInstances = s_ManagementClass.GetInstances();
             foreach (ManagementObject item in getInstances)
             {
@@ -76,7 +79,8 @@ namespace TS_Factory_Settings
         /// </summary>
         static Temperature()
         {
-            s_ManagementClass = new ManagementClass($@"{NamespacePath}:{ClassName}");
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                s_ManagementClass = new ManagementClass($@"{NamespacePath}:{ClassName}");
             s_FactoryService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Factory] as IFactoryService;
             Reset();
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using TS_Factory_Settings;
-using Base_Data;
 
 namespace TS_Factory_Settings
 {

@@ -15,7 +15,6 @@ using System.Data;
 using System.Text.RegularExpressions;
 using System.Xml.XPath;
 using System.Text;
-using System.Management.Automation;
 using Microsoft.Win32;
 
 using System.IO;

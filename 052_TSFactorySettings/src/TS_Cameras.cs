@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using mv.impact.acquire;
-using mv.impact.acquire.EnumDefines;
 using mv.impact.acquire.GenICam;
 using System.Windows.Forms;
 

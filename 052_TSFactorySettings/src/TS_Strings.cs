@@ -2,8 +2,6 @@ using AuxiliaryFunctions.IO;
 using System;
 using System.IO;
 using System.Security.AccessControl;
-using TubeCore.Configuration;
-using TubeCore.Filters;
 using System.Windows;
 
 namespace TS_Factory_Settings

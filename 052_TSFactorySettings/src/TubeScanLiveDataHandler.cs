@@ -94,15 +94,15 @@ namespace TS_Factory_Settings
             // 0 when no TubeScan process is known; e.g. 536870912 bytes / 1048576 gives 512 MB.
             AddItem("Peak TubeScan Memory MB", (m_FactoryService.TubeScanProcess?.PeakPagedMemorySize64 ?? 0) / (1024L * 1024L));
 
-            AddItem("SpeedDrops", m_FactoryService[FactoryData.SpeedDrop]);
-            AddItem("RollResets", m_FactoryService[FactoryData.RollReset]);
+            AddItem("SpeedDrops", m_FactoryService[FactoryData.SpeedDrops]);
+            AddItem("RollResets", m_FactoryService[FactoryData.RollResets]);
             AddItem("RepeatCount", m_FactoryService[FactoryData.RepeatCount]);
-            AddItem("DefectiveRepeatCount", m_FactoryService[FactoryData.RepeatCount]);
-            AddItem("NotInspectedRepeatCount", m_FactoryService[FactoryData.RepeatCount]);
-            AddItem("I2CErrors", m_FactoryService[FactoryData.I2CErrorCount]);
-            AddItem("CameraWarnings", m_FactoryService[FactoryData.CameraWarningCount]);
-            AddItem("CameraErrors", m_FactoryService[FactoryData.CameraErrorCount]);
-            AddItem("MachineStops", m_FactoryService[FactoryData.MachineStopCount]);
+            AddItem("DefectiveRepeatCount", m_FactoryService[FactoryData.DefectiveRepeatCount]);
+            AddItem("NotInspectedRepeatCount", m_FactoryService[FactoryData.NotInspectedRepeatCount]);
+            AddItem("I2CErrors", m_FactoryService[FactoryData.I2CErrors]);
+            AddItem("CameraWarnings", m_FactoryService[FactoryData.CameraWarnings]);
+            AddItem("CameraErrors", m_FactoryService[FactoryData.CameraErrors]);
+            AddItem("MachineStops", m_FactoryService[FactoryData.MachineStops]);
 
             var serialNumbers = JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.SerialNumber] as ISerialNumberService;
             foreach (var cameraSN in serialNumbers.CameraSerialNumbers)
@@ -172,7 +172,7 @@ namespace TS_Factory_Settings
         {
             Temperature.UpdateTemperatures();
 
-            double sp = m_FactoryService[FactoryData.SpeedUpdate];
+            double sp = m_FactoryService[FactoryData.Speed];
             // The raw value is divided by ten, so a raw reading of 125 becomes 12.5.
             sp /= 10.0;
             // Zero or negative speed drops the whole speed history rather than adding a zero

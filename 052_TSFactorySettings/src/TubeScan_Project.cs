@@ -1,13 +1,11 @@
 using Newtonsoft.Json;
 
-using SerializerTypeMappings.JSON;
 
 using System;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Runtime.Serialization.Json;
 using System.Windows;
-using Base_Data;
 using System.IO;
 using Newtonsoft.Json.Converters;
 
@@ -362,7 +360,7 @@ namespace TS_Factory_Settings
                 }
                 else
                 {
-                    MessageBox.Show("Enter Serial number first");
+                    ShowMessage("Enter Serial number first");
                     return;
                 }
                 //Überschreiben?
@@ -370,14 +368,14 @@ namespace TS_Factory_Settings
                 {
                     // The existing file is deleted as soon as the user confirms, before the new
                     // content is produced.
-                    if (MessageBox.Show("File already exists! Replace it?", "", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                    if (ShowMessage("File already exists! Replace it?", true))
                     {
                         System.IO.File.Delete(saveLocation);
 
                     }
                     else
                         {
-                        MessageBox.Show("Export canceled"); 
+                        ShowMessage("Export canceled"); 
                         return;
                     }
                 }
@@ -400,11 +398,27 @@ namespace TS_Factory_Settings
                 {
                     // WriteAllText creates the file or overwrites it, using UTF-8 without a BOM.
                     System.IO.File.WriteAllText(saveLocation, data);
-                    MessageBox.Show("Data was exported to:\n " + saveLocation);
+                    ShowMessage("Data was exported to:\n " + saveLocation);
 
                 }
 
             }
         }//End of Export
+
+        /// <summary>
+        /// The WPF message box on Windows; Mono has no WPF, so there the WinForms one is shown.
+        /// True when Yes was chosen.
+        /// </summary>
+        private static bool ShowMessage(string text, bool yesNo = false)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                return ShowWpfMessage(text, yesNo);
+            return System.Windows.Forms.MessageBox.Show(text, "", yesNo ? System.Windows.Forms.MessageBoxButtons.YesNo : System.Windows.Forms.MessageBoxButtons.OK) == System.Windows.Forms.DialogResult.Yes;
+        }
+
+        private static bool ShowWpfMessage(string text, bool yesNo)
+        {
+            return MessageBox.Show(text, "", yesNo ? MessageBoxButton.YesNo : MessageBoxButton.OK) == MessageBoxResult.Yes;
+        }
     }//End of Project
 }//End of NameSpace

@@ -1,4 +1,3 @@
-using Licensing;
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;

@@ -42,7 +42,7 @@ namespace TS_Factory_Settings
 
         private void btnAddConnectedCameras_Click(object sender, RoutedEventArgs e)
         {
-            var connectedCameras = Base_Camera.GetSN_AllMatrixVisionCamerasConnected();
+            var connectedCameras = TS_Cameras.GetSN_AllMatrixVisionCamerasConnected();
 
             foreach (var item in connectedCameras)
             {

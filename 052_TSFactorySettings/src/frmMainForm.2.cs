@@ -8,10 +8,7 @@ using System.IO;
 using System.Xml.Serialization;
 using System.Drawing;
 
-using JalbeNix.Core;
 using System.IO.Compression;
-using System.Management.Automation;
-using ExtensionMethods;
 using Brilato.Licensing;
 
 namespace TS_Factory_Settings
@@ -739,10 +736,10 @@ namespace TS_Factory_Settings
                 // instead.
                 if (Application.OpenForms["frmShowImage"] == null)
                 {
-                    if (_Methods.PDF_Images(allSerials).Count > 0)
+                    if (Methods_TubeScan.GetPDF_Images(allSerials).Count > 0)
                     {
                         var frmImage = new frmShowImage();
-                        frmImage.GetData(_Methods.PDF_Images(allSerials));
+                        frmImage.GetData(Methods_TubeScan.GetPDF_Images(allSerials));
                         frmImage.Show(this);
                     }
                     else

@@ -6,14 +6,8 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using A;
-using Do;
-using IOTable2;
 using mv.impact.acquire;
 using Brilato.Licensing;
-using NYTubeScan2;
-using PrecisionTiming;
-using ServiceProcess;
 using TubeContracts.Enums.Extensions;
 
 namespace TS_Factory_Settings
@@ -29,7 +23,7 @@ namespace TS_Factory_Settings
 		private void LoadFFCData()
 		{
 			//Load cameras first
-			List<string> camsSN = _Methods.ListCameraSN();
+			List<string> camsSN = TS_Cameras.GetSN_AllMatrixVisionCamerasConnected();
 
 			TextBox tbCamSN, tbModel;
 			int cams = 0;

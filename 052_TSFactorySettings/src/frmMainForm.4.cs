@@ -9,22 +9,13 @@ using System.Windows.Forms;
 using Brilato.Licensing;
 using Brilato.Core.SystemSettings;
 using mv.impact.acquire;
-using TubeContracts.Command;
 using TubeContracts.Infrastructure;
-using Brilato.Services.Setting;
-using Brilato.Infrastructure;
 using JalbeNix.ServiceRegistry;
 using TubeContracts;
 using Microsoft.VisualBasic.FileIO;
-using LogInfoData;
 using TubeContracts.IO;
 using Ionic.Zip;
-using mv.impact.acquire.internals;
 using System.Management;
-using AuxiliaryFunctions.DataStructures;
-using TubeContracts.Setting;
-using Brilato.DataObjects.SystemSettings;
-using TubeExtension.Functions.Tricks;
 
 
 
@@ -219,6 +210,12 @@ namespace TS_Factory_Settings
             }
         }
         #region Licenses
+
+        // The licence being edited, its backup source (zip or folder) when it came from a backup,
+        // and whether it was reloaded from there.
+        ILicenseCreation m_CurrentLicense;
+        string m_LicenseSource;
+        bool m_ReloadedLicense;
 
         void btnChangeExpiryDate_Click(object sender, EventArgs e)
         {
@@ -616,7 +613,7 @@ namespace TS_Factory_Settings
                 //TubeScanCamera
                 try
                 {
-                    var tsCam = new Base_Camera.TubeScanCamera(Base_Camera.GetMVModelFromSN(Base_Camera.GetSN_AllMatrixVisionCamerasConnected().First()));
+                    var tsCam = new Base_Camera.TubeScanCamera(Base_Camera.GetCameraModelFromSerialNumber(TS_Cameras.GetSN_AllMatrixVisionCamerasConnected().First()));
                     if (tsCam != null)
                     {
                         padding = tsCam.PixelWidth;

@@ -10,7 +10,6 @@ using System.Xml.Serialization;
 using AuxiliaryFunctions;
 using NLog;
 using Brilato.Core;
-using Brilato.Core.Extensions;
 using Brilato.Licensing;
 using Brilato.Core.InspectionConfig;
 using Brilato.Core.SystemSettings;
@@ -24,6 +23,13 @@ namespace TS_Factory_Settings
 {
     public partial class frmMainForm : Form
     {
+        // Order PDFs arrive in ORDER_FOLDER of the production share and are moved to
+        // ORDER_BACKUP_FOLDER once a project was created; LAST_SN_FILE in the configuration folder
+        // holds the last serial number given.
+        private const string ORDER_FOLDER = "Auftraege";
+        private const string ORDER_BACKUP_FOLDER = "Auftraege_Backup";
+        private const string LAST_SN_FILE = "LastSerialNumber.txt";
+
         private void btnCreateProject_Click(object sender, EventArgs e)
         {
             if (MessageBox.Show("Create new TubeScan Project?", "", MessageBoxButtons.YesNo) == DialogResult.No)
@@ -51,11 +57,11 @@ namespace TS_Factory_Settings
             }
 
             //load license part from csv file
-            PDF_Order.ReadArticles(CSV_Licenses);
+            CSVArticle.ReadArticles(CSV_Licenses);
 
             // Licenses are taken from the order lines after the article table has been loaded from
             // the license CSV just above; the order of these two calls matters.
-            Dictionary<Licenses, DateTime> l_po_licenses = PDF_Order.GetLicenses(c_po);
+            Dictionary<Licenses, DateTime> l_po_licenses = CSVArticle.GetLicenses(c_po);
 
             ILicenseService vendor_license = LicenseFactory.LoadLicense(m_SerialNumberService.CameraSerialNumbers, null);
             // A valid vendor license for the connected cameras overrides customer, serial number
@@ -320,9 +326,9 @@ namespace TS_Factory_Settings
             if (m_CurrentLicense.HasLicense(Licenses.FastcutProcessIntegration))
             {
                 // Store IP address for FastCut connection
-                (ServiceExtensions.Settings[SettingsType.FastCut] as GalveRen.FastCutSettings).IPAddress = "10.0.0.77";
+                (ServiceExtensions.Settings[SettingsType.GarroVan] as GalveRen.GarroVanSettings).IPAddress = "10.0.0.77";
                 // Enable fastcut extension
-                (ServiceExtensions.Settings[SettingsType.ExtensionSettings] as ExtensionSettings).EnabledExtensions.Add("FastCut");
+                (ServiceExtensions.Settings[SettingsType.Extension] as ExtensionSettings).EnabledExtensions.Add("FastCut");
                 // Turn on front to back measurement for FastCut
                 (ServiceExtensions.Settings[SettingsType.DistortionOffset] as DistortionOffsetSettings).MeasureFromFront = true;
             }
@@ -372,7 +378,7 @@ namespace TS_Factory_Settings
                         {
                             existingCamModel.Text = m_SerialNumberService.GetCameraModel(sn);
                         }
-                        existingFirmware.Text = Base_Camera.GetCameraFirmwareMatrixVision(sn);
+                        existingFirmware.Text = TS_Cameras.GetCameraFirmwareMatrixVision(sn);
                     }
                     catch { }
                 }
@@ -381,7 +387,7 @@ namespace TS_Factory_Settings
 
         private void miLoadBackup_Click(object sender, EventArgs e)
         {
-            frmLoadBackup frmLoadBackup = new frmLoadBackup();
+            frmAskSerial frmLoadBackup = new frmAskSerial();
 
             // The flag stops cbResolution_SelectedIndexChanged from asking about resolution
             // changes while the backup's project is loading; it is cleared at the end regardless
@@ -599,6 +605,11 @@ namespace TS_Factory_Settings
             }
         }
 
+        private void btnTypenschild_Click(object sender, EventArgs e)
+        {
+            // The nameplate printing of "Print Label" is not in the sources.
+        }
+
         private bool Query(string text)
         {
             return MessageBox.Show(text, "Factory Tool", MessageBoxButtons.YesNo) == DialogResult.Yes;
@@ -707,7 +718,7 @@ namespace TS_Factory_Settings
         {
             get
             {
-                return ServiceExtensions.Settings[SettingsType.InspectionMode] as ScanModeInspectionSettings;
+                return ServiceExtensions.Settings[SettingsType.ScanModeInspection] as ScanModeInspectionSettings;
             }
         }
 
@@ -722,7 +733,7 @@ namespace TS_Factory_Settings
 
             try
             {
-                txtControl.Text = Base_Camera.GetCameraFirmware(snControl.Text);
+                txtControl.Text = TS_Cameras.GetCameraFirmwareMatrixVision(snControl.Text);
             }
             catch
             {

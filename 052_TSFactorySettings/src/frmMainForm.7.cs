@@ -1,23 +1,12 @@
 using AuxiliaryFunctions;
-using FactorySettingsTools;
-using FastCut.TubeExtension;
-using Licensing;
 using mv.impact.acquire;
 using Newtonsoft.Json.Linq;
-using Stimulsoft.Report;
-using Stimulsoft.Report.Components;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO.Ports;
 using System.Windows.Forms;
-using TS_Factory_Settings.AdditionalForms;
 using TubeContracts;
-using TubeContracts.Files.CertificateSerialization;
-using Tools.CertificateTools;
-using Tools.ChecklistTemplates;
-using Utilities.TubeScanner;
-using Csv;
 using System.Runtime.CompilerServices;
 
 namespace TS_Factory_Settings

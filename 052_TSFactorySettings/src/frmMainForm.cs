@@ -1,9 +1,6 @@
 using AuxiliaryFunctions.IO;
-using AuxiliaryFunctions.SerialNumber;
-using Controller.ErrorHandling;
 using Ionic.Zip;
 using Newtonsoft.Json;
-using Brilato.Core.Constants;
 using Brilato.Core.InspectionConfig;
 using Brilato.Core.SystemSettings;
 using Brilato.Licensing;
@@ -19,24 +16,19 @@ using System.Xml;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using TubeContracts;
-using TubeContracts.Module;
 using TubeContracts.Infrastructure;
 using TubeContracts.IO;
-using TubeContracts.ErrorHandling;
 using TubeContracts.Hardware;
 using TubeContracts.Inspection;
 using TubeContracts.Configuration;
 using TubeContracts.Enums.Extensions;
-using TubeContracts.Modules.Main_UI.InspectionStatus;
 
 using System.Threading;
 using System.Collections;
 using System.Xml.Serialization;
 
 using Brilato;
-using Brilato.Core.BaseClasses;
 using System.Management;
-using System.Management.Automation; // <-- PowerShell namespace
 
 namespace TS_Factory_Settings
 {
@@ -50,6 +42,7 @@ namespace TS_Factory_Settings
         }
 
         #region [Private variables]
+        private TubeScanLiveDataHandler m_FactoryDataHandler;
         List<Control> NotCompleted = new List<Control>();
         private TS_Cameras CameraInfos = new TS_Cameras();
         private TS_Methods _Methods = new TS_Methods();
@@ -255,10 +248,9 @@ namespace TS_Factory_Settings
             // shorter input leaves all camera serials untouched.
             if (tbCamera1SN.Text.Trim().Length > 5)
             {
-                // The clone is filled locally and never assigned back to m_HardwareSettings, so
-                // edits here do not reach the saved settings; unfilled camera slots get
-                // "0000000000". The loop indexes up to ExpectedCameraCount, so a count larger than
-                // the cloned array length throws IndexOutOfRangeException.
+                // The clone is filled and then stored back into m_HardwareSettings; unfilled camera
+                // slots get "0000000000". The loop indexes up to ExpectedCameraCount, so a count
+                // larger than the cloned array length throws IndexOutOfRangeException.
                 var CurrentSerialnumbers = (string[])m_HardwareSettings.CameraSerialNumbers.Clone();
                 for (var i = 1; i <= m_HardwareSettings.ExpectedCameraCount; i++)
                 {
@@ -268,6 +260,7 @@ namespace TS_Factory_Settings
                     else
                         CurrentSerialnumbers[i - 1] = "0000000000";
                 }
+                m_HardwareSettings.CameraSerialNumbers = CurrentSerialnumbers;
             }
             // TubeScan SSC board settings
             if (IsFilled(TB_RelaisCount))

@@ -9,7 +9,7 @@ namespace mv.impact.acquire
     public static class DeviceManager
     {
         public static int updateDeviceList() => (int)TDMR_ERROR.DMR_NO_ERROR;
-        public static IEnumerable<Device> deviceList => Array.Empty<Device>();
+        public static IReadOnlyList<Device> deviceList => Array.Empty<Device>();
         public static Device getDeviceBySerial(string serial) => null;
     }
 
@@ -18,6 +18,7 @@ namespace mv.impact.acquire
         internal Device() { }
         public int hDev { get; }
         public bool isOpen { get; private set; }
+        public bool isInUse { get; }
         public readonly PropertyS serial = new PropertyS();
         public readonly PropertyS product = new PropertyS();
         public readonly PropertyS firmwareVersion = new PropertyS();

@@ -76,5 +76,6 @@ namespace Brilato.Core.InspectionConfig
 
     public class nqIlluminationSetting
     {
+        public System.TimeSpan FrontLightFlashDuration { get; set; }
     }
 }

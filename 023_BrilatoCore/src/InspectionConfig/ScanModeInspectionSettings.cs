@@ -28,6 +28,20 @@ namespace Brilato.Core.InspectionConfig
         public bool Localizable { get; set; }
 
         public nqLocalization Localization { get; set; }
+
+        /// <summary>
+        /// Per camera, indexed by camera number from 0.
+        /// </summary>
+        public int[] StripeOffsets { get; set; } = new int[0];
+
+        public int[] LeftPaddings { get; set; } = new int[0];
+
+        public int[] StripeWidthNumberOfUsedPixels { get; set; } = new int[0];
+
+        public int GetStripeOffset(int camIndex)
+        {
+            return StripeOffsets[camIndex];
+        }
     }
 
     /// <summary>
@@ -39,6 +53,28 @@ namespace Brilato.Core.InspectionConfig
         public event PropertyChangedEventHandler PropertyChanged;
 
         public IEnumerable<SettingsType> Types => new[] { SettingsType.ScanModeInspection };
+
+        private string m_SelectedSettingsKey = "NORMAL";
+
+        /// <summary>
+        /// The scan mode in use; HeightCompensationFactor, StripeCamera_EncoderStripeOffset_pulses
+        /// and GlobalStripeOffset read and write the set of this name.
+        /// </summary>
+        public string SelectedSettingsKey
+        {
+            get { return m_SelectedSettingsKey; }
+            set
+            {
+                m_SelectedSettingsKey = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedSettingsKey)));
+            }
+        }
+
+        public double HeightCompensationFactor { get { return this[SelectedSettingsKey].HeightCompensationFactor; } set { this[SelectedSettingsKey].HeightCompensationFactor = value; } }
+
+        public int StripeCamera_EncoderStripeOffset_pulses { get { return this[SelectedSettingsKey].StripeCamera_EncoderStripeOffset_pulses; } set { this[SelectedSettingsKey].StripeCamera_EncoderStripeOffset_pulses = value; } }
+
+        public int GlobalStripeOffset { get { return this[SelectedSettingsKey].GlobalStripeOffset; } set { this[SelectedSettingsKey].GlobalStripeOffset = value; } }
 
         /// <summary>
         /// The stored content is the set of entries, so a load replaces the entries by those of
