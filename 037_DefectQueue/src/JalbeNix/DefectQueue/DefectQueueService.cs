@@ -1,10 +1,8 @@
 using AuxiliaryFunctions;
-using AuxiliaryFunctions.Eventing;
 using Brilato.Licensing;
 using JalbeNix.DefectQueue.Graphical;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Signaling.Interface;
-using JalbeNix.Signaling.Services;
 using JalbeNix.Utils;
 using NLog;
 using System;
@@ -20,10 +18,11 @@ using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.Signals;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace JalbeNix.DefectQueue
 {
-	public class DefectQueueService : IDefectQueueService
+	public class DefectQueueService : IDefectQueueService, IInitializableService
 	{
 		private static Logger log = LogManager.GetCurrentClassLogger();
 
@@ -40,7 +39,7 @@ namespace JalbeNix.DefectQueue
 		private DispatcherWindowThread<GraphicalDefectQueueWindow> m_GraphicalQueue;
 		private DefectQueueWindow m_ListQueue;
 		private List<IDefect> m_Defects;
-		private RewindHandling m_RewindHandling;
+		private RewindHandling m_RewindHandling = RewindHandling.None;
 
 		private IDefectQueueSettings m_DefectQueueSettings;
 		private IIOControlSettings m_IOControlSettings;
@@ -101,7 +100,7 @@ namespace JalbeNix.DefectQueue
 		{
 			// Q-Link entries are expected marks, not defects. A real defect is passed on only
 			// while its image is still in the buffer.
-			if (defect.InspectionDefectType == InspectionDefectType.QLinkSignal) // Ignore Q-Link signals
+			if (defect.InspectionDefectType == InspectionDefectType.QLink) // Ignore Q-Link signals
 				return;
 
 			if (IsInbuffer(defect))
@@ -145,7 +144,7 @@ namespace JalbeNix.DefectQueue
 
 		public ServiceType ServiceType
 		{
-			get { return ServiceType.DefectQueueService; }
+			get { return ServiceType.DefectQueue; }
 		}
 
 		public bool Initialized
@@ -172,18 +171,18 @@ namespace JalbeNix.DefectQueue
 			if (Initialized)
 				return;
 
-			m_CameraInfo = ServiceExtensions.Services[ServiceType.CameraInfoService] as ICameraInfoService;
-			m_DefectQueueSettings = ServiceExtensions.Settings[SettingsType.DefectQueueSettings] as IDefectQueueSettings;
-			m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControlSettings] as IIOControlSettings;
-			m_InspectionInfoService = ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService;
-			m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisitionSettings] as IImageAcquisitionSettings;
-			m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounterService] as IRollCounterReadService;
-			m_LicenseService = ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService;
-			m_QLinkSignalService = ServiceExtensions.Services[ServiceType.QLinkSignalService] as IQLinkSignalService;
-			m_SignalQueue = ServiceExtensions.Services[ServiceType.SignalQueueService] as ISignalQueue;
-			m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanInspectionSettings] as IScanModeInspectionSetting;
-			m_SignalOutput = ServiceExtensions.Services[ServiceType.OutputSignalService] as ISignalOutput;
-			m_HardwareSettings = ServiceExtensions.Settings[SettingsType.HardwareSettings] as IHardwareSettings;
+			m_CameraInfo = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
+			m_DefectQueueSettings = ServiceExtensions.Settings[SettingsType.DefectQueue] as IDefectQueueSettings;
+			m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
+			m_InspectionInfoService = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
+			m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
+			m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
+			m_LicenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
+			m_QLinkSignalService = ServiceExtensions.Services[ServiceType.QLinkSignals] as IQLinkSignalService;
+			m_SignalQueue = ServiceExtensions.Services[ServiceType.SignalQueue] as ISignalQueue;
+			m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
+			m_SignalOutput = ServiceExtensions.Services[ServiceType.SignalOutput] as ISignalOutput;
+			m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
 
 			if (Initialized)
 			{
@@ -203,6 +202,7 @@ namespace JalbeNix.DefectQueue
 				HideGraphicalQueue();
 
 				m_ListQueue.EvtPositionSelected += OnDefectSelected;
+				m_ListQueue.ClearDefectAndRewinderControlQueuesEvent += OnClearDefectAndRewinderControlQueuesRequested;
 				m_GraphicalQueue.Window.DefectSelected += OnDefectSelected;
 
 				m_GraphicalQueue.Window.Released += () => Released();
@@ -238,7 +238,7 @@ namespace JalbeNix.DefectQueue
 		{
 			long lastStopCameraLine = m_CameraInfo.LastCameraStripe.SignalLine;
 
-			IPlacementSettings placementSettings = ServiceExtensions.Settings[SettingsType.PlacementSettings] as IPlacementSettings;
+			IPlacementSettings placementSettings = ServiceExtensions.Settings[SettingsType.Placement] as IPlacementSettings;
 
 			double cameraResolutionMM = m_HardwareSettings.StripeCameraResolutionMM;
 			long cameraToTargetLines = placementSettings.CameraToTarget_lines;
@@ -253,7 +253,7 @@ namespace JalbeNix.DefectQueue
 				if (repeatDif > 0)
 				{
 					var pos = lastStopCameraLine + repeatDif * (long)repeatHeight - cameraToTargetLines;
-					m_Defects.Add(new Defect(signal.Repeat, pos, pos, InspectionDefectType.QLinkSignal));
+					m_Defects.Add(new Defect(signal.Repeat, pos, pos, InspectionDefectType.QLink));
 				}
 			}
 		}
@@ -279,7 +279,7 @@ namespace JalbeNix.DefectQueue
 
 			var type = inspectionResult.DefectType;
 
-			if (type != InspectionDefectType.None)
+			if (type != InspectionDefectType.NoDefect)
 			{
 				int repeat = registeredRepeat.RepeatIndex;
 				Defect defect = new Defect(registeredRepeat,
@@ -386,7 +386,7 @@ namespace JalbeNix.DefectQueue
 					{
 						// When a synced Q-Link rewinder exists, the expected signal marks survive
 						// the clear and only the defects go.
-						m_Defects.RemoveAll(d => !d.InspectionDefectType.HasFlag(InspectionDefectType.QLinkSignal));
+						m_Defects.RemoveAll(d => !d.InspectionDefectType.HasFlag(InspectionDefectType.QLink));
 						return;
 					}
 				}

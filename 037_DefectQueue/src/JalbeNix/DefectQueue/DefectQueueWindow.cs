@@ -190,7 +190,7 @@ namespace JalbeNix.DefectQueue
                 // broadcast selected defect - is used to focus the actuator on this defect
                 if (EvtPositionSelected != null)
                 {
-                    EvtPositionSelected(error, DefectSelectionAction.AutoFocus);
+                    EvtPositionSelected(error, DefectSelectionAction.ForceAndVisualize);
                 }
             }
         }

@@ -3,11 +3,10 @@ using System.Diagnostics;
 
 using JalbeNix;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.TubeContracts;
-using JalbeNix.TubeContracts.Configuration;
-using JalbeNix.TubeContracts.Enums;
-using JalbeNix.TubeContracts.Events;
-using JalbeNix.TubeContracts.Pattern;
+using TubeContracts;
+using TubeContracts.Configuration;
+using TubeContracts.Enums;
+using TubeContracts.Pattern;
 
 namespace JalbeNix.DefectQueue.Graphical
 {
@@ -225,11 +224,11 @@ namespace JalbeNix.DefectQueue.Graphical
             /// These settings are fetched from the registry on every access, so each calculation
             /// uses the current values.
             /// </summary>
-            private static IScanModeInspectionSetting m_ScanModeInspectionSettings => JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.ScanMode] as IScanModeInspectionSetting;
+            private static IScanModeInspectionSetting m_ScanModeInspectionSettings => JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
             private static TubeContracts.Hardware.IHardwareSettings m_HardwareSettings => JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.Hardware] as TubeContracts.Hardware.IHardwareSettings;
 
-            private static IImageAcquisitionSettings m_ImageAcquisitionSettings => JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.ImageProcessing] as IImageAcquisitionSettings;
+            private static IImageAcquisitionSettings m_ImageAcquisitionSettings => JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
 
             private static IRollSettings m_RollSettings => JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
 
@@ -265,7 +264,7 @@ namespace JalbeNix.DefectQueue.Graphical
         /// below are read on every access.
         /// </summary>
         private IDefectQueueSettings m_DefectQueueSettings = ServiceExtensions.Settings[SettingsType.DefectQueue] as IDefectQueueSettings;
-        private IScanModeInspectionSetting m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanMode] as IScanModeInspectionSetting;
+        private IScanModeInspectionSetting m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
         private IIOControlSettings m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
 
         public Distances SignalPosition { get; } = new Distances();
@@ -285,12 +284,12 @@ namespace JalbeNix.DefectQueue.Graphical
             // 800.
             switch (m_IOControlSettings.RewindHandling)
             {
-                case RewindHandling.Disabled:
+                case RewindHandling.None:
                     target = m_PlacementSettings.CameraToTarget > 0 ? m_DefectQueueSettings.VisibleWebRangeBeforeCamera + m_PlacementSettings.CameraToTarget : m_DefectQueueSettings.VisibleWebRangeBeforeCamera;
                     camera = m_PlacementSettings.CameraToTarget > 0 ? m_DefectQueueSettings.VisibleWebRangeBeforeCamera : m_DefectQueueSettings.VisibleWebRangeBeforeCamera + Math.Abs(m_PlacementSettings.CameraToTarget);
                     break;
 
-                case RewindHandling.Enabled:
+                case RewindHandling.Rewind:
                     // Example: CameraToTarget -200 and PlacementOffset_mm 10 give target 100 and
                     // camera 200 + 100 + 10 = 310.
                     if (m_PlacementSettings.CameraToTarget < 0)
@@ -308,7 +307,6 @@ namespace JalbeNix.DefectQueue.Graphical
                     }
                     break;
 
-                case RewindHandling.Unknown:
                 default:
                     target = Math.Abs(m_PlacementSettings.CameraToTarget) + m_ScanModeInspectionSettings.PlacementOffset_mm;
                     camera = 0;
@@ -322,7 +320,7 @@ namespace JalbeNix.DefectQueue.Graphical
         }
 
         private IPlacementSettings m_PlacementSettings => ServiceExtensions.Settings[SettingsType.Placement] as IPlacementSettings;
-        private IImageAcquisitionSettings m_ImageAcquisitionSettings => ServiceExtensions.Settings[SettingsType.ImageProcessing] as IImageAcquisitionSettings;
+        private IImageAcquisitionSettings m_ImageAcquisitionSettings => ServiceExtensions.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
         private IRollSettings m_RollSettings => ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
     }
 }

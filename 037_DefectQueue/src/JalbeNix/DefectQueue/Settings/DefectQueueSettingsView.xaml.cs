@@ -27,15 +27,15 @@ namespace JalbeNix.DefectQueue.Settings
         /// </summary>
         public void OnActivated()
         {
-            var ioControlSettings = ServiceExtensions.Settings[SettingsType.IO_CONTROL_SETTINGS] as IIOControlSettings;
+            var ioControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
             if (ioControlSettings != null)
             {
-                var flashOffSettings = ServiceExtensions.Settings[SettingsType.FLASH_OFF_SETTINGS] as IFlashOffDetectionSettings;
+                var flashOffSettings = ServiceExtensions.Settings[SettingsType.FlashOffDetection] as IFlashOffDetectionSettings;
                 if (flashOffSettings != null)
                 {
                     // Threshold measurement is only switched on when a rewind handling is
                     // configured. If either settings object is missing, nothing is changed.
-                    if (ioControlSettings.RewindHandling != RewindHandling.NONE)
+                    if (ioControlSettings.RewindHandling != RewindHandling.None)
                     {
                         flashOffSettings.MeasureThreshold = true;
                     }
@@ -47,7 +47,7 @@ namespace JalbeNix.DefectQueue.Settings
         {
             // This runs regardless of the rewind handling, so a measurement started in OnActivated
             // stops together with the view.
-            var flashOffSettings = ServiceExtensions.Settings[SettingsType.FLASH_OFF_SETTINGS] as IFlashOffDetectionSettings;
+            var flashOffSettings = ServiceExtensions.Settings[SettingsType.FlashOffDetection] as IFlashOffDetectionSettings;
             if (flashOffSettings != null)
             {
                 // Disable

@@ -9,6 +9,7 @@ using TubeContracts.Infrastructure;
 using TubeContracts.MVVM;
 using TubeContracts.Pattern;
 using TubeResources;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace JalbeNix.DefectQueue.Settings
 {
@@ -52,17 +53,17 @@ namespace JalbeNix.DefectQueue.Settings
             // Each lookup must resolve to the expected type. Five of them are used directly below,
             // so a missing registration throws here; m_scanModeSettings is first read in
             // CurrentCameraToTarget.
-            m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IO_CONTROL_SETTINGS] as IIOControlSettings;
-            m_WasteService = ServiceExtensions.Services[ServiceType.WASTE_DETECTION] as IWasteRemovalDetection;
-            m_FlashOffSettings = ServiceExtensions.Settings[SettingsType.FLASH_OFF_SETTINGS] as IFlashOffDetectionSettings;
-            m_PlacementSettings = ServiceExtensions.Settings[SettingsType.PLACEMENT_SETTINGS] as IPlacementSettings;
-            m_scanModeSettings = ServiceExtensions.Settings[SettingsType.SCAN_MODE_INSPECTION_SETTINGS] as IScanModeInspectionSetting;
-            m_defectQueueSettings = ServiceExtensions.Settings[SettingsType.DEFECT_QUEUE_SETTINGS] as IDefectQueueSettings;
+            m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
+            m_WasteService = ServiceExtensions.Services[ServiceType.WasteRemovalDetection] as IWasteRemovalDetection;
+            m_FlashOffSettings = ServiceExtensions.Settings[SettingsType.FlashOffDetection] as IFlashOffDetectionSettings;
+            m_PlacementSettings = ServiceExtensions.Settings[SettingsType.Placement] as IPlacementSettings;
+            m_scanModeSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
+            m_defectQueueSettings = ServiceExtensions.Settings[SettingsType.DefectQueue] as IDefectQueueSettings;
 
             // Measurements are only received while a rewind handling is set.
             // OnIOControlSettingsChanged adds or removes this handler when RewindHandling changes
             // later.
-            if (m_IOControlSettings.RewindHandling != RewindHandling.NONE)
+            if (m_IOControlSettings.RewindHandling != RewindHandling.None)
             {
                 m_WasteService.OnWasteThresholdMeasurement += OnWasteThresholdMeasurement;
             }
@@ -238,7 +239,7 @@ namespace JalbeNix.DefectQueue.Settings
         {
             // This is true only for PHARMA. The view binds it through BoolToVisibility, so false
             // collapses the pharma options.
-            get { return m_IOControlSettings.RewindHandling == RewindHandling.PHARMA; }
+            get { return m_IOControlSettings.RewindHandling == RewindHandling.Pharma; }
         }
 
         /// <summary>
@@ -247,7 +248,7 @@ namespace JalbeNix.DefectQueue.Settings
         /// <value> <c>true</c> if rewind reverse; otherwise, <c>false</c> . </value>
         public bool RewindReverse
         {
-            get { return m_IOControlSettings.RewindHandling == RewindHandling.REWIND_REVERSE; }
+            get { return m_IOControlSettings.RewindHandling == RewindHandling.RewindReverse; }
         }
 
         /// <summary>
@@ -382,7 +383,7 @@ namespace JalbeNix.DefectQueue.Settings
                 case "RewindHandling":
                     // The subscription follows RewindHandling: it is added for any value other
                     // than NONE and removed for NONE.
-                    if (m_IOControlSettings.RewindHandling != RewindHandling.NONE)
+                    if (m_IOControlSettings.RewindHandling != RewindHandling.None)
                     {
                         m_WasteService.OnWasteThresholdMeasurement += OnWasteThresholdMeasurement;
                     }
