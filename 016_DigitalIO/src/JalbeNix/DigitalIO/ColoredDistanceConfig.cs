@@ -14,10 +14,10 @@ namespace JalbeNix.DigitalIO
         {
             switch (flagtype)
             {
-                case Functions.FORWARD_FLAG:
+                case Functions.InsertGreenFlag:
                     Color = Colors.Green;
                     break;
-                case Functions.SINGLE_FLAG:
+                case Functions.InsertYellowFlag:
                     Color = Colors.Yellow;
                     break;
                 default:

@@ -13,7 +13,6 @@ using TubeContracts.Configuration;
 using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeRecorder;
-using Defect = TubeContracts.Defect;
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
 namespace JalbeNix.DigitalIO
@@ -29,37 +28,37 @@ namespace JalbeNix.DigitalIO
             if (s_DigitalIOControl == null)
             {
                 CustomXmlDeserializer.AddTypeMapping<PinConfig>(typeof(IPinConfig));
-                s_DefectFileService = Services[ServiceType.DEFECT_FILE] as DefectFileService;
+                s_DefectFileService = Services[ServiceType.DefectFile] as DefectFileService;
                 if (s_DefectFileService == null)
                     throw new Exception("DefectFileService not found!");
 
-                s_InspectionService = Services[ServiceType.INSPECTION] as IInspectionService;
+                s_InspectionService = Services[ServiceType.Inspection] as IInspectionService;
                 if (s_InspectionService == null)
                     throw new Exception("InspectionService not found!");
 
-                s_CameraInfoService = Services[ServiceType.CAMERAINFO] as ICameraInfoService;
+                s_CameraInfoService = Services[ServiceType.CameraInfo] as ICameraInfoService;
                 if (s_CameraInfoService == null)
                     throw new Exception("CameraInfoService not found!");
 
-                s_SignalQueueSettings = ServiceExtensions.Settings[SettingsType.QUEUE_SETTING] as ISignalQueueSettings;
+                s_SignalQueueSettings = ServiceExtensions.Settings[SettingsType.SignalQueue] as ISignalQueueSettings;
                 if (s_SignalQueueSettings == null)
                     throw new Exception("SignalQueueSettings not found!");
 
-                s_DefectQueueService = Services[ServiceType.DEFECT_QUEUE] as IDefectQueueService;
+                s_DefectQueueService = Services[ServiceType.DefectQueue] as IDefectQueueService;
                 if (s_DefectQueueService == null)
                     throw new Exception("DefectQueueService not found!");
 
-                s_ApplicationService = Services[ServiceType.APPLICATION] as TubeContracts.Infrastructure.IApplicationService;
+                s_ApplicationService = Services[ServiceType.Application] as TubeContracts.Infrastructure.IApplicationService;
                 if (s_ApplicationService == null)
                     throw new Exception("ApplicationService not found!");
 
-                s_QLinkConnectService = Services[ServiceType.QLINKCONNECTION] as IQLinkConnectService;
+                s_QLinkConnectService = Services[ServiceType.QLinkConnect] as IQLinkConnectService;
                 if (s_QLinkConnectService == null)
                     throw new Exception("QLinkConnectService not found!");
 
                 // Settings are registered only when a settings service is present; otherwise the
                 // in-memory defaults are used.
-                if (Services[ServiceType.SETTINGS] is ISettingsService)
+                if (Services[ServiceType.Settings] is ISettingsService)
                     Settings.Register();
 
                 s_DigitalIOControl = new InstantDiCtrl();
@@ -243,8 +242,8 @@ namespace JalbeNix.DigitalIO
         /// edge.
         /// </summary>
         private static ActiveSignal TriggersToActiveSignal(Triggers trigger) =>
-            trigger == Triggers.FALLING ? ActiveSignal.FallingEdge :
-            trigger == Triggers.BOTH ? ActiveSignal.BothEdge :
+            trigger == Triggers.FallingEdge ? ActiveSignal.FallingEdge :
+            trigger == Triggers.BothEdges ? ActiveSignal.BothEdge :
             ActiveSignal.RisingEdge;
 
         public static void Uninitialize()

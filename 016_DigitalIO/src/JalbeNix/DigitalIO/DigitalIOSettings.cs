@@ -15,7 +15,7 @@ namespace JalbeNix.DigitalIO
     /// <summary>
     /// Stored locally only, so device and pin settings stay with each machine.
     /// </summary>
-    [StoreIn(StoreIn.LOCAL_ONLY)]
+    [StoreIn(StoreIn.System)]
     public class DigitalIOSettings : NotifyPropertyChanged, IInitializableSettings, IDigitalIOSettings
     {
         private int m_DeviceIndex;
@@ -24,7 +24,7 @@ namespace JalbeNix.DigitalIO
         /// <summary>
         /// Before Initialize finds a license service, only the directory flag is offered.
         /// </summary>
-        private IEnumerable<Functions> m_AvailableFunctions = new List<Functions> { Functions.DIRECTORY_FLAG };
+        private IEnumerable<Functions> m_AvailableFunctions = new List<Functions> { Functions.StartNewRoll };
 
         public int DeviceIndex
         {
@@ -68,7 +68,7 @@ namespace JalbeNix.DigitalIO
             }
         }
 
-        IEnumerable<SettingsType> ISettings.Types => new[] { SettingsType.DIGITALIOSETTINGS };
+        IEnumerable<SettingsType> ISettings.Types => new[] { SettingsType.DigitalIO };
 
         [XmlIgnore]
         public IEnumerable<Functions> AvailableFunctions
@@ -94,24 +94,24 @@ namespace JalbeNix.DigitalIO
 
         public void Initialize()
         {
-            m_LicenseService = Services[ServiceType.LICENSE] as Brilato.Licensing.ILicenseService;
+            m_LicenseService = Services[ServiceType.License] as Brilato.Licensing.ILicenseService;
 
             if (Initialized)
             {
                 // These four functions need no license; the digital IO license adds the distance
                 // flags and the camera license adds the camera and application functions.
-                var list = new List<Functions> { Functions.DIRECTORY_FLAG, Functions.CAMERA_NAME_FLAG, Functions.MARK_FLAG, Functions.RESET_FLAG };
+                var list = new List<Functions> { Functions.StartNewRoll, Functions.ShutDown, Functions.SkipNextDefect, Functions.ResetDefectQueue };
 
                 if (m_LicenseService.IsLicenseFeatureEnabled(Licenses.DIGITALIO))
                 {
-                    list.Add(Functions.DISTANCE_FLAG);
-                    list.Add(Functions.SINGLE_FLAG);
-                    list.Add(Functions.FORWARD_FLAG);
+                    list.Add(Functions.InsertRedFlag);
+                    list.Add(Functions.InsertYellowFlag);
+                    list.Add(Functions.InsertGreenFlag);
                 }
                 if (m_LicenseService.IsLicenseFeatureEnabled(Licenses.CAMERA))
                 {
-                    list.Add(Functions.CAMERA_FUNCTION);
-                    list.Add(Functions.APPLICATION);
+                    list.Add(Functions.InspectionOff);
+                    list.Add(Functions.InspectionOn);
                 }
 
                 AvailableFunctions = list;

@@ -28,7 +28,7 @@ namespace JalbeNix.DigitalIO
 
         public virtual int RequiredParameters => 1;
 
-        private const Functions DEFAULT_FUNCTION = Functions.DIRECTORY_FLAG;
+        private const Functions DEFAULT_FUNCTION = Functions.StartNewRoll;
 
         /// <summary>
         /// Accepts text of the form "FUNCTION;param;...". Empty or unknown text falls back to the
@@ -43,17 +43,26 @@ namespace JalbeNix.DigitalIO
             switch (function)
             {
                 // A directory flag carries a distance but no colour.
-                case Functions.DIRECTORY_FLAG:
+                case Functions.StartNewRoll:
                     return new DistanceConfig(values);
-                case Functions.DISTANCE_FLAG:
-                    return new ColoredDistanceConfig(function, values);
-                case Functions.FORWARD_FLAG:
-                    return new ColoredDistanceConfig(function, values);
-                case Functions.SINGLE_FLAG:
-                    return new ColoredDistanceConfig(function, values);
+                case Functions.InsertRedFlag:
+                    return NewColoredDistanceConfig(function, values);
+                case Functions.InsertGreenFlag:
+                    return NewColoredDistanceConfig(function, values);
+                case Functions.InsertYellowFlag:
+                    return NewColoredDistanceConfig(function, values);
                 default:
                     return new FunctionConfig(function);
             }
+        }
+
+        /// <summary>
+        /// Kept apart from FromText: the colour is a WPF type, which Mono cannot load, so only the
+        /// flag functions need WPF.
+        /// </summary>
+        private static FunctionConfig NewColoredDistanceConfig(Functions function, string[] values)
+        {
+            return new ColoredDistanceConfig(function, values);
         }
 
         public override bool Equals(object obj)

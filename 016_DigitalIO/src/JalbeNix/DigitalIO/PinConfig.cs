@@ -15,7 +15,7 @@ namespace JalbeNix.DigitalIO
         /// <summary>
         /// A new pin starts as a directory flag with a distance of 0.
         /// </summary>
-        FunctionConfig m_FunctionConfig = JalbeNix.DigitalIO.FunctionConfig.FromText(Functions.DIRECTORY_FLAG.ToString());
+        FunctionConfig m_FunctionConfig = JalbeNix.DigitalIO.FunctionConfig.FromText(Functions.StartNewRoll.ToString());
 
         public PinConfig()
         {

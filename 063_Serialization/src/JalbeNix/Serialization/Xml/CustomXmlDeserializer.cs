@@ -143,6 +143,12 @@ namespace JalbeNix.Serialization.Xml
 			}
 
 			Type type = typeName.Length != 0 ? ResolveType(typeName) : null;
+			// Mappings also apply inside generic arguments (List<IX> -> List<X>); a result the member
+			// can't hold is read as the declared type.
+			if (type != null && declaredType != null && !declaredType.IsAssignableFrom(type))
+			{
+				type = declaredType;
+			}
 			if (type == null)
 			{
 				if (typeName.Length != 0)

@@ -11,6 +11,7 @@ using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
 using TubeContracts.MVVM;
 using TubeContracts.Pattern;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace JalbeNix.DigitalIO.UI.ViewModels
 {
@@ -24,7 +25,7 @@ namespace JalbeNix.DigitalIO.UI.ViewModels
         /// </summary>
         private IDigitalIOSettings m_DigitalIOSettings = ServiceExtensions.Settings[SettingsType.DigitalIO] as IDigitalIOSettings;
         private bool m_ShowAdditionalSettingsColumn;
-        private Brilato.Licensing.ILicenseService m_LicenseService = ServiceExtensions.Services[ServiceType.LicenseService] as Brilato.Licensing.ILicenseService;
+        private Brilato.Licensing.ILicenseService m_LicenseService = ServiceExtensions.Services[ServiceType.License] as Brilato.Licensing.ILicenseService;
 
         public DigitalIOViewModel()
         {

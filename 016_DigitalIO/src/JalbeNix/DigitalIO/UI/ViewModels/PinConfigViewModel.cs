@@ -8,6 +8,7 @@ using TubeContracts.Configuration;
 using TubeContracts.Pattern;
 using TubeContracts.MVVM;
 using TubeContracts;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace JalbeNix.DigitalIO.UI.ViewModels
 {
@@ -44,10 +45,10 @@ namespace JalbeNix.DigitalIO.UI.ViewModels
             // should be reset to not visible
             switch (m_PinConfig.Function)
             {
-                case Functions.Distance:
-                case Functions.DistanceContinuous:
-                case Functions.ColoredDistance:
-                case Functions.ColoredDistanceContinuous:
+                case Functions.StartNewRoll:
+                case Functions.InsertGreenFlag:
+                case Functions.InsertRedFlag:
+                case Functions.InsertYellowFlag:
                     View = new DistanceConfigView(m_PinConfig.FunctionConfig);
                     break;
                 default:

@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using TubeContracts.MVVM;
-using TubeRecorder.UI.ViewModels;
 using TubeWpfControls;
 
 namespace JalbeNix.DigitalIO.UI.Views
