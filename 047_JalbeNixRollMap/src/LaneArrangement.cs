@@ -6,6 +6,36 @@ using System.Runtime.CompilerServices;
 namespace JalbeNix.RollMap
 {
     /// <summary>
+    /// Lets string values, such as XAML attributes, convert through LaneArrangement's explicit string
+    /// operators.
+    /// </summary>
+    public class LaneArrangementConverter : TypeConverter
+    {
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            return sourceType == typeof(String);
+        }
+
+        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            return (LaneArrangement)(string)value;
+        }
+
+        public override bool CanConvertTo(ITypeDescriptorContext context, Type destinationType)
+        {
+            return destinationType == typeof(String);
+        }
+
+        public override object ConvertTo(ITypeDescriptorContext context,
+           System.Globalization.CultureInfo culture, object value, Type destinationType)
+        {
+            if (value != null)
+                return (string)((LaneArrangement)value);
+            return null;
+        }
+    }
+
+    /// <summary>
     /// Enum-like class: fixed instances found by name, GUI text or integer value.
     /// </summary>
     [TypeConverter(typeof(LaneArrangementConverter))]

@@ -88,18 +88,18 @@ namespace JalbeNix.RollMap
                 // least ActiveLanes entries.
                 switch (defectsData.Workflow.UserLaneState[lane]) // set pen colour
                 {
-                    case LaneState.Enabled:
+                    case LaneState.Normal:
                         pen = drawingInstruments.lanePen;
                         break;
-                    case LaneState.Disabled:
+                    case LaneState.UserDisabled:
                         pen = drawingInstruments.laneDisabledPen;
                         // Disabled lanes draw all of their defects with the accepted pen.
                         setSmall = true;
                         break;
-                    case LaneState.Selected:
+                    case LaneState.UserSelected:
                         pen = drawingInstruments.laneSelectedPen;
                         break;
-                    case LaneState.DisabledAndSelected:
+                    case LaneState.UserDisabled | LaneState.UserSelected:
                         pen = drawingInstruments.laneDisabledSelectedPen;
                         setSmall = true;
                         break;
@@ -340,15 +340,15 @@ namespace JalbeNix.RollMap
                     DefectCategory category = m_CategoriesToDraw[i].Item1;
                     switch (category)
                     {
-                        case DefectCategory.SizeSmall:
+                        case DefectCategory.InspectionSmall:
                             laneDefects = lanedefects.Small[lane];
                             usedDefectPen = SmallSizeDefectPen;
                             break;
-                        case DefectCategory.SizeMiddle:
+                        case DefectCategory.InspectionMedium:
                             laneDefects = lanedefects.Medium[lane];
                             usedDefectPen = MediumSizeDefectPen;
                             break;
-                        case DefectCategory.SizeLarge:
+                        case DefectCategory.InspectionLarge:
                             laneDefects = lanedefects.Large[lane];
                             usedDefectPen = LargeSizeDefectPen;
                             break;
@@ -360,15 +360,15 @@ namespace JalbeNix.RollMap
                             laneDefects = defectsData.FeatureDefects.GetLaneByType(lane, category);
                             usedDefectPen = PenDeltaEDefect;
                             break;
-                        case DefectCategory.Measurement:
+                        case DefectCategory.DistanceMonitoring:
                             laneDefects = defectsData.FeatureDefects.GetLaneByType(lane, category);
                             usedDefectPen = PenMeasurementDefect;
                             break;
-                        case DefectCategory.Ocr:
+                        case DefectCategory.OCR:
                             laneDefects = defectsData.FeatureDefects.GetLaneByType(lane, category);
                             usedDefectPen = PenOcrDefect;
                             break;
-                        case DefectCategory.Accepted:
+                        case DefectCategory.QLinkAccepted:
                             laneDefects = lanedefects.GetAcceptedFromLane(lane);
                             usedDefectPen = drawingInstruments.AcceptedDefectPen;
                             useHeight = acceptedHeight;
@@ -493,19 +493,19 @@ namespace JalbeNix.RollMap
 
                     switch (destination[i].Item1)
                     {
-                        case DefectCategory.SizeSmall:
+                        case DefectCategory.InspectionSmall:
                             continue;
-                        case DefectCategory.SizeMiddle:
+                        case DefectCategory.InspectionMedium:
                             continue;
-                        case DefectCategory.SizeLarge:
+                        case DefectCategory.InspectionLarge:
                             continue;
                         case DefectCategory.Barcode:
-                        case DefectCategory.Measurement:
+                        case DefectCategory.DistanceMonitoring:
                         case DefectCategory.DeltaE:
-                        case DefectCategory.Ocr:
+                        case DefectCategory.OCR:
                             destination.RemoveAt(i);
                             break;
-                        case DefectCategory.Accepted:
+                        case DefectCategory.QLinkAccepted:
                             continue;
                         default:
                             continue;

@@ -2,7 +2,7 @@ namespace JalbeNix.RollMap
 {
     using System.Windows;
     using System.Windows.Media;
-    using JalbeNix.TubeResources;
+    using TubeResources;
 
     /// <summary>
     /// A shared instance of <see cref="Pen"/> and <see cref="Brush"/> objects used to cache drawing

@@ -27,8 +27,6 @@ using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
 namespace JalbeNix.RollMap
 {
-    public delegate void FreezeEventHandler(bool freezed);
-
     public class nqWPFCustomTickBar : FrameworkElement
     {
         private static DependencyProperty VirtualWidthProperty =
@@ -236,8 +234,8 @@ namespace JalbeNix.RollMap
         private bool m_IsFrozen;
         private DefectSelection defectSelection = new DefectSelection() {Visibility = Visibility.Collapsed, Brush = System.Windows.Media.Brushes.Yellow};
         private List<(System.Windows.Point point, TubeSystem.Objects.Bookmarks.ICustomizableBookmark bookmark)> m_BookmarkPositions = new List<(System.Windows.Point, ICustomizableBookmark bookmark)>();
-        private IRollMapSettings m_RollMapSettings = Settings[SettingsType.RollMap] as IRollMapSettings;
-        private DefectFileService m_DefectFileService = Services[ServiceType.DefectFileService] as DefectFileService;
+        private IRollMapSettings m_RollMapSettings = ServiceExtensions.Settings[SettingsType.RollMap] as IRollMapSettings;
+        private DefectFileService m_DefectFileService = ServiceExtensions.Services[ServiceType.DefectFile] as DefectFileService;
         static double m_PixelsPerDip = 1.0;
 
         public nqWPFCustomTickBar()
@@ -373,9 +371,9 @@ namespace JalbeNix.RollMap
                     }
                     if (sb.Length > 0)
                     {
-                        if (Services[ServiceType.StatusMessage] is IStatusMessageService service)
+                        if (ServiceExtensions.Services[ServiceType.StatusMessage] is IStatusMessageService service)
                         {
-                            service.PopupMessage(sb.ToString(), null, null, null, MessageButtons.OK);
+                            service.PopupMessage(sb.ToString(), null, null, null, MessageButtons.Ok);
                             return;
                         }
                     }
@@ -503,7 +501,7 @@ namespace JalbeNix.RollMap
 
             if (!anyMatch)
             {
-                var flag = CustomizableBookmarkFactory.Create(CustomizableBookmarkType.COLORED_FLAG, pos) as BookmarkColoredFlag;
+                var flag = CustomizableBookmarkFactory.Create(CustomizableBookmarkType.Flag, pos) as BookmarkColoredFlag;
                 flag.Color = c;
                 flag.Pos = pos;
                 m_DefectFileService.AddBookmark(flag);
@@ -916,25 +914,25 @@ namespace JalbeNix.RollMap
         {
             switch (penType)
             {
-                case DefectPenType.SMALL:
+                case DefectPenType.Small:
                     DrawingInstruments.SmallSizedDefectPen = _createFrozenSmallDefectPen();
                     break;
-                case DefectPenType.MEDIUM:
+                case DefectPenType.Medium:
                     DrawingInstruments.MediumSizedDefectPen = _createFrozenMediumDefectPen();
                     break;
-                case DefectPenType.LARGE:
+                case DefectPenType.Large:
                     DrawingInstruments.LargeSizedDefectPen = _createFrozenLargeDefectPen();
                     break;
-                case DefectPenType.ACCEPTED:
+                case DefectPenType.Accepted:
                     DrawingInstruments.AcceptedDefectPen = _createFrozenAcceptedDefectPen();
                     break;
-                case DefectPenType.MEASUREMENT:
+                case DefectPenType.Measurement:
                     DrawingInstruments.MeasurementDefectPen = _createFrozenMeasurementDefectPen();
                     break;
-                case DefectPenType.DELTA_E:
+                case DefectPenType.DeltaE:
                     DrawingInstruments.DeltaEDefectPen = _createFrozenDeltaEDefectPen();
                     break;
-                case DefectPenType.BARCODE:
+                case DefectPenType.Barcode:
                     DrawingInstruments.BarcodeDefectPen = _createFrozenBarcodeDefectPen();
                     break;
                 case DefectPenType.OCR:
@@ -1592,12 +1590,12 @@ namespace JalbeNix.RollMap
         protected void DrawMarkers(DrawingContext dc, double leftValues, double rightValues,
                                         double logicalToPhysical)
         {
-            // Markers reach from the top down to the bottom of the last track. A Counter marker is
+            // Markers reach from the top down to the bottom of the last track. A Relative marker is
             // measured back from the current position, which is capped at the roll maximum.
             double tickBarHeight = ConfigurationProvider.tracksStop + ConfigurationProvider.TrackHeight + ConfigurationProvider.TrackSpace;
             foreach (var marker in ConfigurationProvider.Markers.Values.Where(p => p.Visible == true))
             {
-                var repeatMarker = (marker.Relation == RollMapMarkerPositionDefinition.Counter) ? Math.Min(ConfigurationProvider.Position, ParentAsControlState.Maximum) - marker.Value : marker.Value;
+                var repeatMarker = (marker.Relation == RollMapMarkerRelation.Relative) ? Math.Min(ConfigurationProvider.Position, ParentAsControlState.Maximum) - marker.Value : marker.Value;
 
                 if (repeatMarker >= leftValues && repeatMarker <= rightValues)
                 {
@@ -3047,8 +3045,8 @@ namespace JalbeNix.RollMap
         {
             get
             {
-                var settingsService = Services[ServiceType.Settings] as ISettingsService;
-                return settingsService[SettingsType.LaneRolllengthVisualizing] as IRollLengthVisualizingSettings;
+                var settingsService = ServiceExtensions.Services[ServiceType.Settings] as ISettingsService;
+                return settingsService[SettingsType.RollLengthVisualizing] as IRollLengthVisualizingSettings;
             }
         }
 
@@ -3056,7 +3054,7 @@ namespace JalbeNix.RollMap
         {
             get
             {
-                return Services[ServiceType.UserIO] as IUserIOConversionService;
+                return ServiceExtensions.Services[ServiceType.UserIOConversion] as IUserIOConversionService;
             }
         }
 

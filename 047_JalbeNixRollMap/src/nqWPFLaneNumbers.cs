@@ -61,7 +61,7 @@ namespace JalbeNix.RollMap
         public event Action<int, int> LaneClicked = (x, y) => { };
 
         private IRollMapSettings? m_RollMapSettings =>
-           (ServiceExtensions.Settings[SettingsType.RollMapSettings])
+           (ServiceExtensions.Settings[SettingsType.RollMap])
             as IRollMapSettings;
 
         protected override void OnInitialized(EventArgs e)

@@ -27,12 +27,6 @@ using TubeWpfControls;
 #endregion
 
 namespace JalbeNix.RollMap {
-    public delegate void FreezeEventHandler(bool isFrozen);
-
-    public delegate void UserWasteZoneDefinitionEventHandler(UserWasteZoneDefinitionEventArgs args);
-
-    public delegate void UserIgnoreZoneDefinitionEventHandler(UserIgnoreZoneDefinitionEventArgs args);
-
     public partial class nqWPFRollMapControl : ContentControl, INotifyPropertyChanged, IWpfRollMapControlConfiguration, IWpfRollMapPropertyChanged, IWpfRollMapControlState, IDefectsPresenter {
         protected static internal double CheckerSize = 3;
         protected static internal double RadiusSize = 8;
@@ -1281,13 +1275,13 @@ namespace JalbeNix.RollMap {
             }
             // Only the ignore canvas starts visible. Zoom and waste selection start hidden and are
             // switched on through the IsDragging properties.
-            ZoomSelectionCanvas = new nqWPFSelectionCanvas(tickBar, this, SelectionSymbol.LineCross);
+            ZoomSelectionCanvas = new nqWPFSelectionCanvas(tickBar, this, SelectionSymbol.Zoom);
             SetupSelectionCanvas(ZoomSelectionCanvas, ZoomSelectionCanvas_RegionDefined, null, Visibility.Hidden, true, false);
 
             WasteSelectionCanvas = new nqWPFSelectionCanvas(tickBar, this, SelectionSymbol.None);
             SetupSelectionCanvas(WasteSelectionCanvas, WasteSelectionCanvas_RegionDefined, WasteSelectionCanvas_MaybeRegionChangeConfirmed, Visibility.Hidden, true,  false);
 
-            IgnoreSelectionCanvas = new nqWPFSelectionCanvas(tickBar, this, SelectionSymbol.Square);
+            IgnoreSelectionCanvas = new nqWPFSelectionCanvas(tickBar, this, SelectionSymbol.None);
             SetupSelectionCanvas(IgnoreSelectionCanvas, IgnoreSelectionCanvas_RegionDefined, null, Visibility.Visible, false, false);
 
             hScroller.SetParentAsControlState(this);
@@ -1476,7 +1470,7 @@ namespace JalbeNix.RollMap {
             var direction = RollDirection == RollDirection.LeftRight ? 1 : -1;
             defectsData.Workflow.ResizeZone(direction * CurrentMouseDeltaX / tickBar.GetLogicalToPhysical(), CurrentMouseDeltaY, _changingZone);
             SetStartStop(_changingZone);
-            defectsData.NotifyAllPresentersToUpdate(NotifyAction.RedrawCurrent);
+            defectsData.NotifyAllPresentersToUpdate(NotifyAction.Invalidate);
             UserWasteZoneChanged(new UserWasteZoneDefinitionEventArgs(_changingZone.Start, _changingZone.Stop, null, _changingZone.LaneStart, _changingZone.LaneStop));
             _changingZone = null;
         }
@@ -1586,12 +1580,12 @@ namespace JalbeNix.RollMap {
 
             switch (aNotifyAction) {
                 
-                case NotifyAction.RedrawCurrent:
+                case NotifyAction.Invalidate:
                     InvalidateVisual();
                     tickBar.InvalidateVisual();
                     break;
 
-                case NotifyAction.UpdateAnyway: {
+                case NotifyAction.UpdateMaximum: {
                         if (!isFrozen) {
                             Minimum = aDefectsData.Minimum;
                             Maximum = aDefectsData.Maximum;
@@ -1600,17 +1594,17 @@ namespace JalbeNix.RollMap {
                         break;
                     }
 
-                case NotifyAction.UpdateHistory:
+                case NotifyAction.NavigateToCurrent:
                     if (!isFrozen) {
                         Minimum = aDefectsData.Minimum;
                         Maximum = aDefectsData.Maximum;
                     }
                     UpdateAndScrollToCurrent(true, false);
                     break;
-                case NotifyAction.PauseRendering:
+                case NotifyAction.PauseBackgroundDrawing:
                     tickBar.PauseBackgroundDrawing();
                     break;
-                case NotifyAction.ResumeRendering:
+                case NotifyAction.ResumeBackgroundDrawing:
                     tickBar.ResumeBackgroundDrawing();
                     break;
             }
@@ -1990,14 +1984,14 @@ namespace JalbeNix.RollMap {
 
         private void _PreviewKeyDown(object sender, KeyEventArgs e) {
             if (e.IsDown && e.Key == Key.LeftShift && !e.IsRepeat) {
-                ZoomSelectionCanvas.dragSelectionBorder.SymbolMode = SelectionSymbolMode.InvertedLineCross;
+                ZoomSelectionCanvas.dragSelectionBorder.SymbolMode = SelectionSymbolMode.Single;
                 ZoomSelectionCanvas.dragSelectionBorder.InvalidateVisual();
             }
         }
 
         private void _PreviewKeyUp(object sender, KeyEventArgs e) {
             if (e.IsUp && e.Key == Key.LeftShift && !e.IsRepeat) {
-                ZoomSelectionCanvas.dragSelectionBorder.SymbolMode = SelectionSymbolMode.LineCross;
+                ZoomSelectionCanvas.dragSelectionBorder.SymbolMode = SelectionSymbolMode.Plus;
                 ZoomSelectionCanvas.dragSelectionBorder.InvalidateVisual();
             }
         }
@@ -2236,7 +2230,7 @@ namespace JalbeNix.RollMap {
                 start = defectsData.GetStartPosition(left, startLane, stopLane);
                 // The last argument tells the lookup whether the data is WCF-backed, so remote and
                 // local data can resolve stop positions differently.
-                if (!defectsData.GetStopPosition(right, startLane, stopLane, ref stop, defectsData is nqWcfDefectsData))
+                if (!defectsData.GetStopPosition(right, startLane, stopLane, out stop, defectsData is nqWcfDefectsData))
                 {
                     right = left - 1;
                     return;

@@ -14,7 +14,6 @@ using Brilato.Licensing;
 using JalbeNix.RollMap.UI.Settings;
 using JalbeNix.RollMap.UI.Settings.Filter;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.ServiceRegistry.Settings;
 using JalbeNix.UI.Settings.Colors;
 using JalbeNix.Utils;
 using TubeContracts.Configuration;
@@ -30,7 +29,6 @@ using TubeSystem.Objects.Orders;
 using TubeSystem.Objects.RollMap;
 using TubeSystem.Objects.Storage;
 using TubeSystem.Workflow;
-using TubeWpfControls.RollMap;
 using TubeWpfControls.Utilities;
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
@@ -99,36 +97,36 @@ namespace JalbeNix.RollMap
         private SelectedDefect m_SelectedDefect = new SelectedDefect();
 
         private readonly ILicenseService s_licenseService =
-            Services[ServiceType.License] as ILicenseService;
+            ServiceExtensions.Services[ServiceType.License] as ILicenseService;
 
         private readonly IQLinkSettings m_QLinkConfig =
-            Settings[SettingsType.QLink] as IQLinkSettings;
+            ServiceExtensions.Settings[SettingsType.QLink] as IQLinkSettings;
 
         private readonly IMVVMService m_MVVMService =
-            Services[ServiceType.MVVMService] as IMVVMService;
+            ServiceExtensions.Services[ServiceType.MVVM] as IMVVMService;
 
-        private readonly IRollManagementSettings m_RollManagementSettings = Settings[SettingsType.RollManagement] as IRollManagementSettings;
-        private IOrderService OrderService => Services[ServiceType.OrderService] as IOrderService;
+        private readonly IRollManagementSettings m_RollManagementSettings = ServiceExtensions.Settings[SettingsType.RollManagement] as IRollManagementSettings;
+        private IOrderService OrderService => ServiceExtensions.Services[ServiceType.Order] as IOrderService;
 
         private readonly IQLinkProductionService m_QLinkProductionService =
-            Services[ServiceType.QLinkProduction] as IQLinkProductionService;
+            ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
         private readonly IReferenceImageService m_ReferenceImageService =
-            Services[ServiceType.ReferenceImage] as IReferenceImageService;
+            ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService;
 
         private readonly IRollCounterReadService m_RollCounterService =
-            Services[ServiceType.RollCounter] as IRollCounterReadService;
+            ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
 
         private readonly INextRollService m_NextRollService =
-            Services[ServiceType.NextRoll] as INextRollService;
+            ServiceExtensions.Services[ServiceType.NextRollTicket] as INextRollService;
 
-        private static IStorageService StorageService => Services[ServiceType.StorageService] as IStorageService;
+        private static IStorageService StorageService => ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
 
         private ZoneProcessingSettings ZoneProcessingSettings =>
-            Settings[SettingsType.ZoneProcessing] as ZoneProcessingSettings;
+            ServiceExtensions.Settings[SettingsType.ZoneProcessing] as ZoneProcessingSettings;
 
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
-        private IRollMapSettings m_RollMapSettings => Settings[SettingsType.RollMap] as IRollMapSettings;
+        private IRollMapSettings m_RollMapSettings => ServiceExtensions.Settings[SettingsType.RollMap] as IRollMapSettings;
 
         private WindowHandle m_SettingsWindowHandle;
 
@@ -175,7 +173,7 @@ namespace JalbeNix.RollMap
             RollTicket.RollTicketChanged += (Action<RollTicket, string>)(Invoker<RollTicket, string>)new Action<RollTicket, string>(OnTicketChanged);
             m_QLinkProductionService.StateChanged += OnProductionStateChanged;
 
-            if (Services[ServiceType.LaneManager] is ILaneService laneService)
+            if (ServiceExtensions.Services[ServiceType.Lane] is ILaneService laneService)
             {
                 laneService.LanesChanged += OnLanesChanged;
                 ActiveLanes = laneService.LaneCount;
@@ -284,7 +282,7 @@ namespace JalbeNix.RollMap
                 m_RollCounterService.AfterReset -= OnRollCounterReset;
                 m_RollMapSettings.PropertyChanged -= OnRollMapSettingsChanged;
 
-                if (Services[ServiceType.LaneManager] is ILaneService laneService)
+                if (ServiceExtensions.Services[ServiceType.Lane] is ILaneService laneService)
                 {
                     laneService.LanesChanged -= OnLanesChanged;
                 }
@@ -302,7 +300,7 @@ namespace JalbeNix.RollMap
         /// </summary>
         private void OnLanesChanged(object sender, bool allChanged)
         {
-            if (allChanged && Services[ServiceType.LaneManager] is ILaneService laneService)
+            if (allChanged && ServiceExtensions.Services[ServiceType.Lane] is ILaneService laneService)
             {
                 ActiveLanes = laneService.LaneCount;
             }
@@ -612,7 +610,7 @@ namespace JalbeNix.RollMap
                 Dispatcher.Invoke((Action)(() => OnProductionStateChanged(state, prev)));
                 return;
             }
-            IsInProduction = state.Id == ProductionStateID.Running;
+            IsInProduction = state.Id == ProductionStateID.InProduction;
         }
 
         // ------ user operations from ui buttons ------
@@ -799,7 +797,7 @@ namespace JalbeNix.RollMap
         /// </summary>
         private void ResetRoll(bool askForConfirmation = true)
         {
-            if (Services.TryGet(ServiceType.QLinkRewinder, out IService s1))
+            if (ServiceExtensions.Services.TryGet(ServiceType.QLinkRewinder, out IService s1))
             {
                 if (s1 is IQLinkRewinder service && service.Synced)
                 {
@@ -808,7 +806,7 @@ namespace JalbeNix.RollMap
                     return;
                 }
             }
-            _ = Services[ServiceType.RollCounter];
+            _ = ServiceExtensions.Services[ServiceType.RollCounter];
             Task.Run(() => NullResetClicked(false, askForConfirmation));
         }
 
@@ -821,7 +819,7 @@ namespace JalbeNix.RollMap
             get
             {
                 return !m_QLinkConfig.InputGroupNames
-                    .Any(x => x.Equals(nameof(RollInfoKey.RollID), StringComparison.OrdinalIgnoreCase));
+                    .Any(x => x.Equals(nameof(QLinkRollInfoSelectionFlags.RollID), StringComparison.OrdinalIgnoreCase));
             }
         }
 
@@ -851,7 +849,7 @@ namespace JalbeNix.RollMap
         {
             var info = GetNextRollInfo();
             // When the order may not change, the rename dialog is limited to the roll ID.
-            var selectionFlags = CanChangeOrder ? QLinkRollInfoSelectionFlags.AllNoError : QLinkRollInfoSelectionFlags.RollIDOnly;
+            var selectionFlags = CanChangeOrder ? QLinkRollInfoSelectionFlags.Any : QLinkRollInfoSelectionFlags.RollID;
             m_QLinkProductionService.RenameRoll(info, selectionFlags);
         }
 
@@ -863,7 +861,7 @@ namespace JalbeNix.RollMap
         /// </summary>
         private IRollInfoInput GetNextRollInfo()
         {
-            var rollnumber = m_NextRollService.TryParseRollInfoFromRollID(ActiveRoll.RollID, out var rollinfo) ? rollinfo.sequenceNumber : ActiveRoll.RollNumber; 
+            var rollnumber = m_NextRollService.TryParseRollInfoFromRollID(ActiveRoll.RollID, out var rollinfo) ? rollinfo.counter : ActiveRoll.RollNumber; 
             
             var info =
                 new RollInfoInput(
@@ -918,7 +916,7 @@ namespace JalbeNix.RollMap
         private void ButtonPreviousDefect_Click(object sender, RoutedEventArgs e)
         {
             if (!rollMap.TryFindAndSelectPreviousDefect(m_SelectedDefect.DefectPosition,
-                    DefectSearchTypes.AnyEvent))
+                    DefectSearchTypes.All))
             {
                 ButtonPreviousDefect.IsEnabled = false;
             }
@@ -927,7 +925,7 @@ namespace JalbeNix.RollMap
         private void ButtonNextDefect_Click(object sender, RoutedEventArgs e)
         {
             if (!rollMap.TryFindAndSelectNextDefect(m_SelectedDefect.DefectPosition,
-                    DefectSearchTypes.AnyEvent))
+                    DefectSearchTypes.All))
             {
                 ButtonNextDefect.IsEnabled = false;
             }

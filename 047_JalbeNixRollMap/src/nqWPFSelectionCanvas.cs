@@ -54,7 +54,7 @@ namespace JalbeNix.RollMap
             // without Shift sets the mode back to Add.
             if (e.IsDown && (e.Key == Key.LeftShift) && e.IsRepeat == false)
             {
-                dragSelectionBorder.SymbolMode = SelectionSymbolMode.Remove;
+                dragSelectionBorder.SymbolMode = SelectionSymbolMode.Single;
                 dragSelectionBorder.InvalidateVisual();
             }
         }
@@ -210,10 +210,10 @@ namespace JalbeNix.RollMap
             }
             if (!inverseZoom)
             {
-                dragSelectionBorder.SymbolMode = SelectionSymbolMode.Add;
+                dragSelectionBorder.SymbolMode = SelectionSymbolMode.Plus;
             }
             else
-                dragSelectionBorder.SymbolMode = SelectionSymbolMode.Remove;
+                dragSelectionBorder.SymbolMode = SelectionSymbolMode.Single;
 
             // FillWidth takes precedence when both FillWidth and FillHeight are set.
             if (!FillWidth && !FillHeight)

@@ -35,7 +35,7 @@ namespace JalbeNix.RollMap.Services {
         #endregion "IDefectCategoryFilterService"
 
         #region "IService"
-        public ServiceType ServiceType { get { return ServiceType.DefectCategoryFilterService; } }
+        public ServiceType ServiceType { get { return ServiceType.DefectCategoryFilter; } }
         #endregion "IService"
 
         #region "IInitializableService"

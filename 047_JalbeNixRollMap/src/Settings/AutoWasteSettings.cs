@@ -7,13 +7,13 @@ namespace JalbeNix.RollMap.Settings {
     using TubeContracts.Configuration;
     using TubeContracts.Pattern;
     
-    [StoreIn(TubeContracts.IO.StoreIn.Local | TubeContracts.IO.StoreIn.LocalImmediate)]
+    [StoreIn(TubeContracts.IO.StoreIn.System)]
     public class AutoWasteSettings : NotifyPropertyChanged, ISettings, IAutoWasteSettings {
         public IEnumerable<SettingsType> Types => new SettingsType[] { SettingsType.AutoWaste };
 
         bool? m_Enabled = null;
         /// <summary>
-        /// This legacy flag only maps an old stored value onto AutoWasteMode: true becomes Qualify
+        /// This legacy flag only maps an old stored value onto AutoWasteMode: true becomes Normal
         /// and false becomes Off. The getter always returns null, so the flag is never written
         /// back.
         /// </summary>
@@ -26,7 +26,7 @@ namespace JalbeNix.RollMap.Settings {
             }
             set {
                 if (value.HasValue) {
-                    AutoWasteMode = value.Value ? AutoWasteMode.Qualify : AutoWasteMode.Off;
+                    AutoWasteMode = value.Value ? AutoWasteMode.Normal : AutoWasteMode.Off;
                     m_Enabled = null;
                 }
             }
@@ -77,7 +77,7 @@ namespace JalbeNix.RollMap.Settings {
 
         public bool AutoWasteEnabled => AutoWasteMode != AutoWasteMode.Off;
 
-        private AutoWasteMode m_AutoWasteMode = AutoWasteMode.Qualify;
+        private AutoWasteMode m_AutoWasteMode = AutoWasteMode.Normal;
         public AutoWasteMode AutoWasteMode {
             get {
                 return m_AutoWasteMode;
@@ -85,7 +85,7 @@ namespace JalbeNix.RollMap.Settings {
             set {
                 if (value != m_AutoWasteMode) {
                     // AutoWasteEnabled is derived from the mode. It is notified only when the
-                    // change crosses Off, for example Qualify to Off, and not for a change between
+                    // change crosses Off, for example Normal to Off, and not for a change between
                     // two non-Off modes.
                     bool oldMode = AutoWasteEnabled;
                     m_AutoWasteMode = value;

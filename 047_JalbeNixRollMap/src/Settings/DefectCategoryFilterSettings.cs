@@ -16,7 +16,7 @@ namespace JalbeNix.RollMap.Settings {
     using TubeContracts.Enums.Inspection;
     using TubeContracts.Infrastructure.Observables.Collection;
 
-    [StoreIn(TubeContracts.IO.StoreIn.Local | TubeContracts.IO.StoreIn.LocalImmediate)]
+    [StoreIn(TubeContracts.IO.StoreIn.System)]
     public class DefectCategoryFilterSettings : NotifyPropertyChanged, IInitializableSettings, IDefectCategoryFilterSettings {
         /// <summary>
         /// Maps the interface to the concrete item type so stored lists can be deserialized.
@@ -25,7 +25,7 @@ namespace JalbeNix.RollMap.Settings {
             CustomXmlDeserializer.AddTypeMapping<DefectCategoryFilterItem>(typeof(IDefectCategoryFilterItem));
         }
 
-        private ILicenseService m_LicenseService = ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService;
+        private ILicenseService m_LicenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
         public DefectCategoryFilterSettings() {
             m_DefectCategoryFilter = new ObservableCollectionLogItemChange<IDefectCategoryFilterItem>();
         }
@@ -91,7 +91,7 @@ namespace JalbeNix.RollMap.Settings {
         }
 
         public void Initialize() {
-            m_LicenseService = ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService;
+            m_LicenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
             if (Initialized) {
                 // The call order sets the default display order. Categories restored from storage
                 // keep their stored position, and new ones are appended.

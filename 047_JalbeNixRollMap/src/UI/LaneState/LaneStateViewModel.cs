@@ -7,7 +7,7 @@ namespace JalbeNix.RollMap.UI.LaneState {
     public class LaneStateViewModel : NotifyPropertyChanged {
         public event Action<LaneStateViewModel> StateChangeRequested = b => { /* Nothing */ };
 
-        public LaneStateViewModel(int lane, LaneProcessingState state = LaneProcessingState.Pending) {
+        public LaneStateViewModel(int lane, LaneProcessingState state = LaneProcessingState.NoDefect) {
             this.Lane = lane;
             this.State = state;
             this.CommandNextState = new ActionCommand(ChangeState);

@@ -170,9 +170,9 @@ namespace JalbeNix.RollMap.UI.LaneState {
             // starts from the ticket's current value.
             LaneProcessingState current = CurrentRoll.GetLaneState(lane);
             LaneProcessingState next = current.GetNextState();
-            // The WasteManual flag is added to the stored state, but the event reports next
+            // The Overriden (user) flag is added to the stored state, but the event reports next
             // without it. The event is raised only if the ticket accepts the change.
-            if (CurrentRoll.ChangeLaneState(lane, current.GetNextState() | LaneProcessingState.WasteManual, true)) {
+            if (CurrentRoll.ChangeLaneState(lane, current.GetNextState() | LaneProcessingState.Overriden, true)) {
                 StateChanged(new StateChangedEventArgs(lane, current, next));
             }
         }
@@ -183,7 +183,7 @@ namespace JalbeNix.RollMap.UI.LaneState {
     }
     static class IRollTicketExtension {
         /// <summary>
-        /// A null ticket counts as not editable. Only the New, Running and Paused states allow
+        /// A null ticket counts as not editable. Only the Pending, InProduction and Paused states allow
         /// editing.
         /// </summary>
         public static bool IsEditable(this IRollTicket concrete) {
@@ -191,7 +191,7 @@ namespace JalbeNix.RollMap.UI.LaneState {
                 return false;
             }
             RollState state = concrete.State;
-            return state == RollState.Running || state == RollState.Paused || state == RollState.New;
+            return state == RollState.InProduction || state == RollState.Paused || state == RollState.Pending;
         }
     }
 }

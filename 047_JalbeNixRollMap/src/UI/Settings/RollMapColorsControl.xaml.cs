@@ -20,7 +20,7 @@ namespace JalbeNix.RollMap.UI.Settings
         /// The colour values live in the shared roll map colours settings; this control keeps no
         /// copy, so every getter reads the current shared value.
         /// </summary>
-        IRollMapColorsSettings m_RollMapColorsSettings = ServiceExtensions.Settings[SettingsType.ROLLMAP_COLORS_SETTINGS] as IRollMapColorsSettings;
+        IRollMapColorsSettings m_RollMapColorsSettings = ServiceExtensions.Settings[SettingsType.RollMapColors] as IRollMapColorsSettings;
         #endregion
 
 

@@ -18,10 +18,10 @@ namespace JalbeNix.RollMap.UI.Settings
         private bool m_AutoSave;
 
         #region Settings
-        IRollMapSettings m_RollMapSettings = ServiceExtensions.Settings[SettingsType.ROLLMAP_SETTINGS] as IRollMapSettings;
-        IAutoWasteSettings m_AutoWasteSettings = ServiceExtensions.Settings[SettingsType.AUTOWASTE_SETTINGS] as IAutoWasteSettings;
-        IDefectViewEnhancementSettings m_DefectViewEnhancementSettings = ServiceExtensions.Settings[SettingsType.DEFECT_VIEW_ENHANCEMENT_SETTINGS] as IDefectViewEnhancementSettings;
-        IInspectionSettings m_InspectionSettings = ServiceExtensions.Settings[SettingsType.INSPECTION_SETTINGS] as IInspectionSettings;
+        IRollMapSettings m_RollMapSettings = ServiceExtensions.Settings[SettingsType.RollMap] as IRollMapSettings;
+        IAutoWasteSettings m_AutoWasteSettings = ServiceExtensions.Settings[SettingsType.AutoWaste] as IAutoWasteSettings;
+        IDefectViewEnhancementSettings m_DefectViewEnhancementSettings = ServiceExtensions.Settings[SettingsType.DefectViewEnhancement] as IDefectViewEnhancementSettings;
+        IInspectionSettings m_InspectionSettings = ServiceExtensions.Settings[SettingsType.Inspection] as IInspectionSettings;
         #endregion
 
         #region ctor

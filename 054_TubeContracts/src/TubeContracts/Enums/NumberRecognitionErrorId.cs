@@ -42,5 +42,10 @@ namespace TubeContracts.Enums
         /// </summary>
         [XmlIgnore]
         ANY_DEFECT = SEVERITY_CRITICAL | SEVERITY_MAJOR | SEVERITY_MINOR | NotFound | Timeout | Unknown | NumberConversionFailed | EvaluationFailed,
+
+        /// <summary>
+        /// The zone's evaluation has no reference reading yet, so nothing was processed.
+        /// </summary>
+        OCRProcessNotConfigured = 4,
     }
 }

@@ -52,6 +52,7 @@ namespace TubeContracts.QLink
         ReadyForArchiving,
         MarkedForArchiving,
         Overwritten,
-        SimulatedMachined
+        SimulatedMachined,
+        Paused
     }
 }

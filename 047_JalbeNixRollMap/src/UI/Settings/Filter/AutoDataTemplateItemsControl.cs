@@ -57,6 +57,6 @@ namespace JalbeNix.RollMap.UI.Settings.Filter
             }
         }
 
-        static IMVVMService m_MVVMService => ServiceExtensions.Services[ServiceType.MVVM_SERVICE] as IMVVMService;
+        static IMVVMService m_MVVMService => ServiceExtensions.Services[ServiceType.MVVM] as IMVVMService;
     }
 }

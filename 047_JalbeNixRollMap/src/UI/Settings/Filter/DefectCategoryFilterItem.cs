@@ -22,7 +22,7 @@ namespace JalbeNix.RollMap.UI.Settings.Filter
         /// The colours are not stored per item; each category maps onto one slot in the shared
         /// colour settings.
         /// </summary>
-        IRollMapColorsSettings m_RollMapColorsSettings = ServiceExtensions.Settings[SettingsType.ROLLMAP_COLORS_SETTINGS] as IRollMapColorsSettings;
+        IRollMapColorsSettings m_RollMapColorsSettings = ServiceExtensions.Settings[SettingsType.RollMapColors] as IRollMapColorsSettings;
         #endregion
         //for serialization
         public DefectCategoryFilterItem()
@@ -124,14 +124,14 @@ namespace JalbeNix.RollMap.UI.Settings.Filter
         {
             switch (DefectCategory)
             {
-                case DefectCategory.Small: return m_RollMapColorsSettings.SmallDefectColor;
-                case DefectCategory.Medium: return m_RollMapColorsSettings.MediumDefectColor;
-                case DefectCategory.Large: return m_RollMapColorsSettings.LargeDefectColor;
+                case DefectCategory.InspectionSmall: return m_RollMapColorsSettings.SmallDefectColor;
+                case DefectCategory.InspectionMedium: return m_RollMapColorsSettings.MediumDefectColor;
+                case DefectCategory.InspectionLarge: return m_RollMapColorsSettings.LargeDefectColor;
                 case DefectCategory.Barcode: return m_RollMapColorsSettings.BarcodeDefectColor;
                 case DefectCategory.DeltaE: return m_RollMapColorsSettings.DeltaEDefectColor;
-                case DefectCategory.Measurement: return m_RollMapColorsSettings.MeasurementDefectColor;
+                case DefectCategory.DistanceMonitoring: return m_RollMapColorsSettings.MeasurementDefectColor;
                 case DefectCategory.OCR: return m_RollMapColorsSettings.OCRDefectColor;
-                case DefectCategory.Accepted: return m_RollMapColorsSettings.AcceptedDefectColor;
+                case DefectCategory.QLinkAccepted: return m_RollMapColorsSettings.AcceptedDefectColor;
                 case DefectCategory.Unknown:
                 case DefectCategory.Definition:
                 case DefectCategory.CycleStart:
@@ -146,14 +146,14 @@ namespace JalbeNix.RollMap.UI.Settings.Filter
         {
             switch (DefectCategory)
             {
-                case DefectCategory.Small: m_RollMapColorsSettings.SmallDefectColor = color; break;
-                case DefectCategory.Medium: m_RollMapColorsSettings.MediumDefectColor = color; break;
-                case DefectCategory.Large: m_RollMapColorsSettings.LargeDefectColor = color; break;
+                case DefectCategory.InspectionSmall: m_RollMapColorsSettings.SmallDefectColor = color; break;
+                case DefectCategory.InspectionMedium: m_RollMapColorsSettings.MediumDefectColor = color; break;
+                case DefectCategory.InspectionLarge: m_RollMapColorsSettings.LargeDefectColor = color; break;
                 case DefectCategory.Barcode: m_RollMapColorsSettings.BarcodeDefectColor = color; break;
                 case DefectCategory.DeltaE: m_RollMapColorsSettings.DeltaEDefectColor = color; break;
-                case DefectCategory.Measurement: m_RollMapColorsSettings.MeasurementDefectColor = color; break;
+                case DefectCategory.DistanceMonitoring: m_RollMapColorsSettings.MeasurementDefectColor = color; break;
                 case DefectCategory.OCR: m_RollMapColorsSettings.OCRDefectColor = color; break;
-                case DefectCategory.Accepted: m_RollMapColorsSettings.AcceptedDefectColor = color; break;
+                case DefectCategory.QLinkAccepted: m_RollMapColorsSettings.AcceptedDefectColor = color; break;
                 case DefectCategory.Unknown:
                 case DefectCategory.Definition:
                 case DefectCategory.CycleStart:

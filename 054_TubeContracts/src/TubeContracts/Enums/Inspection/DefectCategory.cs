@@ -39,5 +39,19 @@ namespace TubeContracts.Enums.Inspection
 
         [LocalizedDescription("DEFECTCATEGORY_QLINKACCEPTED", typeof(Translations))]
         QLinkAccepted,
+
+        // Categories of the roll map's category filter (047 DefectCategoryFilterSettings) and the
+        // ones its colour lookup names.
+        Defects,
+        Cuts,
+        Thickness,
+        Lot,
+        Schriftzug,
+        Inkjet,
+        Length,
+        Splice,
+        Unknown,
+        Definition,
+        CycleStart,
     }
 }

@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Input;
+using ICommand = System.Windows.Input.ICommand;
 using TubeContracts.Configuration;
 using TubeContracts.MVVM;
 using TubeContracts.Pattern;
@@ -69,7 +70,7 @@ namespace JalbeNix.UI.Settings.Colors
         /// Taken from the settings registry by cast; if the entry is missing or of another type
         /// this is null and the constructor fails.
         /// </summary>
-        private IRollMapColorsSettings m_RollMapColorsSettings = ServiceSettings.Settings[SettingsType.RollMapColorsSettings] as IRollMapColorsSettings;
+        private IRollMapColorsSettings m_RollMapColorsSettings = ServiceSettings.Settings[SettingsType.RollMapColors] as IRollMapColorsSettings;
 
         public RollMapColorsViewModel()
         {

@@ -18,5 +18,12 @@ namespace TubeSystem
             CrashDiagnostic.Add("ThreadException:", string.Format("{0} ({1}): {2}", threadName, threadID, ex.Message));
             MessageBox.Show(string.Format("The thread '{0}' ended with an error:\n{1}", threadName, ex.Message), threadName, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
+
+        public static void HandleException(string threadName, Exception ex)
+        {
+            log.Error(ex, "Thread '{0}' ended with an exception.", threadName);
+            CrashDiagnostic.Add("ThreadException:", string.Format("{0}: {1}", threadName, ex.Message));
+            MessageBox.Show(string.Format("The thread '{0}' ended with an error:\n{1}", threadName, ex.Message), threadName, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
     }
 }
