@@ -34,6 +34,62 @@ namespace ImageUI.WpfControls
         }
 
         /// <summary>
+        /// Rounds to the nearest whole pixel instead of cutting.
+        /// </summary>
+        public static System.Drawing.Rectangle ToRoundedGdiRectangle(this Rect me)
+        {
+            return new System.Drawing.Rectangle((int)System.Math.Round(me.X), (int)System.Math.Round(me.Y), (int)System.Math.Round(me.Width), (int)System.Math.Round(me.Height));
+        }
+
+        public static Rect ToWpfRectangle(this System.Drawing.Rectangle me)
+        {
+            return new Rect(me.X, me.Y, me.Width, me.Height);
+        }
+
+        public static Size ToWpfSize(this System.Drawing.Size me)
+        {
+            return new Size(me.Width, me.Height);
+        }
+
+        public static Vector ToVector(this System.Drawing.Point me)
+        {
+            return new Vector(me.X, me.Y);
+        }
+
+        /// <summary>
+        /// The middle pixel, cut towards the top left: (0, 0, 5, 4) gives (2, 2).
+        /// </summary>
+        public static System.Drawing.Point GetCenter(this System.Drawing.Rectangle me)
+        {
+            return new System.Drawing.Point(me.X + me.Width / 2, me.Y + me.Height / 2);
+        }
+
+        /// <summary>
+        /// True when the rectangle covers no pixel.
+        /// </summary>
+        public static bool IsAreaEmpty(this System.Drawing.Rectangle me)
+        {
+            return me.Width <= 0 || me.Height <= 0;
+        }
+
+        /// <summary>
+        /// The same rectangle in the image turned by 180 degrees: (10, 20, 30, 40) in a 100 x 200
+        /// image gives (60, 140, 30, 40).
+        /// </summary>
+        public static System.Drawing.Rectangle RotateInImage180(this System.Drawing.Rectangle me, int imageWidth, int imageHeight)
+        {
+            return new System.Drawing.Rectangle(imageWidth - me.Right, imageHeight - me.Bottom, me.Width, me.Height);
+        }
+
+        /// <summary>
+        /// The square of the given side centred on the point.
+        /// </summary>
+        public static Rect SquareFromCenter(this Point me, int size)
+        {
+            return new Rect(me.X - size / 2d, me.Y - size / 2d, size, size);
+        }
+
+        /// <summary>
         /// The opposite offset: (3, -2) gives (-3, 2).
         /// </summary>
         public static System.Drawing.Point Turn(this System.Drawing.Point me)

@@ -1,5 +1,9 @@
 using System.Collections.Generic;
 using Brilato.Core.InspectionConfig;
+using JalbeNix.ServiceRegistry;
+using TubeContracts.Configuration;
+using TubeContracts.IO;
+using TubeContracts.Pattern;
 
 namespace Brilato.Core
 {
@@ -83,9 +87,18 @@ namespace Brilato.Core
     }
 
     /// <summary>
-    /// The magic wand tool settings of the zone processing.
+    /// The magic wand tool settings of the zone processing: how far a filled area is widened and
+    /// up to which size enclosed holes are filled, in pixels.
     /// </summary>
-    public class AutoMatrixMagicWandToolSettings
+    [StoreIn(StoreIn.System)]
+    public class AutoMatrixMagicWandToolSettings : NotifyPropertyChanged, ISettings
     {
+        private int m_ExpansionSizeInPixel;
+        private int m_FillingHoleSizeInPixel;
+
+        public int ExpansionSizeInPixel { get { return m_ExpansionSizeInPixel; } set { SetProperty(ref m_ExpansionSizeInPixel, value); } }
+        public int FillingHoleSizeInPixel { get { return m_FillingHoleSizeInPixel; } set { SetProperty(ref m_FillingHoleSizeInPixel, value); } }
+
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.AutoMatrixMagicWandTool };
     }
 }

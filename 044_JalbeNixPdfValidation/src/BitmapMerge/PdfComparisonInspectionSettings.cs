@@ -17,14 +17,14 @@ namespace JalbeNix.PdfValidation.BitmapMerge
 	/// Mask settings for PDF validation functions
 	/// </summary>
 	[ObsoleteFileName("PDFValidation_ReferenceValidation_DifferenceMarkerSettings.xml")]
-	[StoreIn(StoreIn.RootConfiguration)]
+	[StoreIn(StoreIn.System)]
 	public class PdfComparisonInspectionSettings : ISettings, INotifyPropertyChanged
     {
 		/// <summary>
 		/// Reference validation types to store
 		/// </summary>
 		/// <value>The types.</value>
-		public IEnumerable<SettingsType> Types => new[] { SettingsType.TubeScanConfiguration };
+		public IEnumerable<SettingsType> Types => new[] { SettingsType.DifferenceMarker };
 
 		/// <summary>
 		/// If true, the migrated pdf will be inspected during validation

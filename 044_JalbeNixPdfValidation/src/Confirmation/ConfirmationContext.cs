@@ -34,7 +34,7 @@ namespace JalbeNix.PdfValidation.Confirmation
     private Rectangle m_selected; // Currently selected grid-element
     private Canvas m_canvas;
 
-    private IScanModeInspectionSetting ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
+    private IScanModeInspectionSetting ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
     #endregion Private fields
 
     #region Public properties
@@ -155,7 +155,7 @@ namespace JalbeNix.PdfValidation.Confirmation
     /// <summary>
     /// PDF validation settings
     /// </summary>
-    private PdfConfirmationSettings Settings => ServiceExtensions.Settings[SettingsType.PdfConfirmationSettings] as PdfConfirmationSettings;
+    private PdfConfirmationSettings Settings => ServiceExtensions.Settings[SettingsType.PDFConfirmation] as PdfConfirmationSettings;
     #endregion Public properties
 
     #region Private Properties

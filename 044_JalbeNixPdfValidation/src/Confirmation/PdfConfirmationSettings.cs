@@ -14,7 +14,7 @@ namespace JalbeNix.PdfValidation.Confirmation
 	/// Persisted settings for the confirmation view. Properties marked XmlIgnore hold the current
 	/// view state only and are not serialized. The others keep their defaults until they are set.
 	/// </summary>
-	[StoreIn(StoreIn.Database)]
+	[StoreIn(StoreIn.System)]
 	public class PdfConfirmationSettings : ISettings, INotifyPropertyChanged
 	{
 		/// <inheritdoc/> 
@@ -406,7 +406,7 @@ namespace JalbeNix.PdfValidation.Confirmation
 		public IEnumerable<SettingsType> Types
 		{
 			// These settings are reported only as user settings.
-			get { return new[] { SettingsType.User }; }
+			get { return new[] { SettingsType.PDFConfirmation }; }
 		}
 	}
 }

@@ -3,12 +3,9 @@ using System.Drawing.Imaging;
 using System.Windows;
 
 using Brilato.Core.ImageProcessing;
-using Brilato.Core.PDF;
 
-using Brilato.Core.Util;
 using ImageUI.WpfControls;
 using JalbeNix.ServiceRegistry;
-using ImageUI.Services;
 using System.Runtime.CompilerServices;
 
 using TubeContracts.Configuration;
@@ -157,9 +154,9 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 
     public bool LeftToRight => true;
 
-    private static IHardwareSettings HardwareSettings => Settings[SettingsType.HardwareSettings] as IHardwareSettings;
+    private static IHardwareSettings HardwareSettings => Settings[SettingsType.Hardware] as IHardwareSettings;
 
-    private static IScanModeInspectionSetting ScanModeInspectionSettings => Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
+    private static IScanModeInspectionSetting ScanModeInspectionSettings => Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
     public Vector[] UndistortionVectors => new Vector[] { new Vector(0, 0), new Vector(DistortedWidth, UndistortedRight) };
 

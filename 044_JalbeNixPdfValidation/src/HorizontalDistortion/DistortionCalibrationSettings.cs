@@ -5,7 +5,6 @@ using System.IO;
 using System.Linq;
 using System.Windows;
 using TubeContracts.Configuration;
-using TubeContracts.Image;
 using TubeContracts.Infrastructure;
 
 namespace JalbeNix.PdfValidation.HorizontalDistortion
@@ -32,7 +31,7 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
             CalibrationDate = DateTime.Now;
             CalibrationLeft = (int)UndistortionArray[0];
             CalibrationRight = (int)UndistortionArray[UndistortionArray.Length - 1];
-            if(this.Settings(SettingsType.ScanModeInspectionSetting) is IScanModeInspectionSetting scanModeInspections)
+            if(ServiceExtensions.Settings[SettingsType.ScanModeInspection] is IScanModeInspectionSetting scanModeInspections)
             {
                 CalibrationBitmapWidth = scanModeInspections.StripeWidthTotalNumberOfUsedPixels;
             }
@@ -148,12 +147,12 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
         {
             get
             {
-                var distortionSettings = ((this.Services(ServiceType.DataService) as ISettingsService)[SettingsType.DistortionOffset] as DistortionOffsetSettings);
+                var distortionSettings = ((ServiceExtensions.Services[ServiceType.Settings] as ISettingsService)[SettingsType.DistortionOffset] as DistortionOffsetSettings);
                 for (int i = 0; i < distortionSettings.CameraCount; i++)
                 {
                     var info = distortionSettings.CameraInfo[i];
-                    if (info.serial == SerialNumber)
-                        return info.width;
+                    if (info.sn == SerialNumber)
+                        return info.calibrationRight;
                 }
                 // A serial number that is not listed gives width 0, which also makes Calibrated
                 // false.

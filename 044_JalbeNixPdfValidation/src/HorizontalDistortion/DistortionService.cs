@@ -19,7 +19,6 @@ using TubeContracts.Imaging;
 using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 using TubeContracts.IO;
-using TubeUtilities.LimitedValues;
 using IStorage = TubeContracts.IO.IStorage;
 using Point = System.Drawing.Point;
 using Size = System.Drawing.Size;
@@ -64,12 +63,12 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 
 			// get services
 			m_storageService    = this.GetRegistry()[ServiceType.Storage]              as IStorageService;
-			m_serialNumberService                                                      = (this.GetRegistry()[ServiceType.Configuration_SerialNumbers] as ISerialNumberService);
-			m_WebViewingSetting = ServiceExtensions.Settings[SettingsType.WebViewingSetting]     as IWebViewingSettings;
+			m_serialNumberService                                                      = (this.GetRegistry()[ServiceType.SerialNumber] as ISerialNumberService);
+			m_WebViewingSetting = ServiceExtensions.Settings[SettingsType.WebViewing]     as IWebViewingSettings;
 
-			m_distortionOffsetSettings = ServiceExtensions.Settings[SettingsType.Distortion] as Brilato.Core.SystemSettings.DistortionOffsetSettings;
+			m_distortionOffsetSettings = ServiceExtensions.Settings[SettingsType.DistortionOffset] as Brilato.Core.SystemSettings.DistortionOffsetSettings;
 
-			m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspectionSetting] as IScanModeInspectionSetting;
+			m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
 			// If any dependency is missing, the service stays uninitialised and a later call to
 			// Initialize tries again. The public members then throw InvalidOperationException.
@@ -149,7 +148,7 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 
 			// The NoDistortion switch, or having no camera entries, counts as calibrated with an
 			// identity mapping.
-			if (CommandLineParser.Arguments.Instance["NoDistortion"].IsSet || m_distortionOffsetSettings.CameraInfo.Length == 0)
+			if (AuxiliaryFunctions.CommandLineParser.Arguments.Instance["NoDistortion"].IsSet || m_distortionOffsetSettings.CameraInfo.Length == 0)
 			{
 				Settings = new UndistortedSettings(true);
 			}

@@ -3,11 +3,9 @@ using AuxiliaryFunctions.IO;
 using Newtonsoft.Json;
 
 using NLog;
-using ImageUI.Services;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.PdfValidation.UI.Windows;
 
-using Brilato.Core.Imaging;
 
 using TubeContracts.Configuration;
 using TubeContracts.Hardware;
@@ -38,7 +36,7 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 
     public bool Initialized { get; private set; }
 
-    public ServiceType ServiceType => ServiceType.DistortionUIService;
+    public ServiceType ServiceType => ServiceType.DistortionUI;
     
     /// <summary>
     /// Registers itself in the service registry; its dependencies are resolved later in Initialize
@@ -51,8 +49,8 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 
     public void Initialize()
     {
-      this.distortionService = (IDistortionService)this.GetRegistry()[ServiceType.DistortionService];
-      this.conversionService = (IUserIOConversionService)this.GetRegistry()[ServiceType.UserIOConversionService];
+      this.distortionService = (IDistortionService)this.GetRegistry()[ServiceType.Distortion];
+      this.conversionService = (IUserIOConversionService)this.GetRegistry()[ServiceType.UserIOConversion];
       // Stays uninitialized if either dependency is missing, so ValidateCalibration throws rather
       // than failing later with a null reference.
       if (this.distortionService == null || this.conversionService == null)
@@ -107,8 +105,8 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 
     private void SaveValidationReport()
     {
-      IReferenceImageService refImgSvc = ServiceRegistry.ServiceExtensions.Services[ServiceType.ReferenceImageService] as IReferenceImageService;
-      IWebViewingSettings settings = Settings[SettingsType.WebViewingSettings] as IWebViewingSettings;
+      IReferenceImageService refImgSvc = ServiceRegistry.ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService;
+      IWebViewingSettings settings = Settings[SettingsType.WebViewing] as IWebViewingSettings;
 
       var repeatInfo = refImgSvc.ReferenceImageInfo;
 
@@ -199,11 +197,11 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
     /// </summary>
     private class ValidationReport
     {
-      public IWebViewingSettings WebViewingSettings { get; set; } = (Services[ServiceType.SettingsLogger] as ISettingsLogger).GetSnapshot(SettingsType.WebViewingSettings) as IWebViewingSettings;
+      public IWebViewingSettings WebViewingSettings { get; set; } = (Services[ServiceType.SettingsLogger] as ISettingsLogger).GetSnapshot(SettingsType.WebViewing) as IWebViewingSettings;
 
-      public IStripeCameraSettings StripeCameraSettings { get; set; } = (Services[ServiceType.SettingsLogger] as ISettingsLogger).GetSnapshot(SettingsType.StripeCameraSettings) as IStripeCameraSettings;
+      public IStripeCameraSettings StripeCameraSettings { get; set; } = (Services[ServiceType.SettingsLogger] as ISettingsLogger).GetSnapshot(SettingsType.StripeCamera) as IStripeCameraSettings;
 
-      public IHardwareSettings HardwareSettings { get; set; } = (Services[ServiceType.SettingsLogger] as ISettingsLogger).GetSnapshot(SettingsType.HardwareSettings) as IHardwareSettings;
+      public IHardwareSettings HardwareSettings { get; set; } = (Services[ServiceType.SettingsLogger] as ISettingsLogger).GetSnapshot(SettingsType.Hardware) as IHardwareSettings;
 
       public DateTime ValidationDate { get; set; } = DateTime.Now;
     }

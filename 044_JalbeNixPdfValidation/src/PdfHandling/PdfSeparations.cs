@@ -1,10 +1,6 @@
+using Apitron.PDF.Kit;
 using Apitron.PDF.Kit.FixedLayout;
-using Apitron.PDF.Kit.FixedLayout.ColorSpaces;
-using Apitron.PDF.Kit.FixedLayout.Content.ContentStreams;
-using Apitron.PDF.Kit.FixedLayout.Content.ContentStreams.PainterOperators;
 using Apitron.PDF.Kit.FixedLayout.Resources;
-using Apitron.PDF.Kit.FixedLayout.RichMedia.ActionDictionary;
-using PDFCore;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

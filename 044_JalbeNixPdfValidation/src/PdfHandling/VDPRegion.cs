@@ -238,6 +238,6 @@ namespace JalbeNix.PdfValidation.PdfHandling
         private VDPRegion() { }
 
         private static TubeContracts.Configuration.IWebViewingSettings WebViewingSetting => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.WebViewing] as TubeContracts.Configuration.IWebViewingSettings;
-        private IDistortionService DistortionService => ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.DistortionService] as IDistortionService;
+        private IDistortionService DistortionService => ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Distortion] as IDistortionService;
     }
 }

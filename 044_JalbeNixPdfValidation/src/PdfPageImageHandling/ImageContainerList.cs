@@ -118,7 +118,7 @@ namespace JalbeNix.PdfValidation.PdfPageImageHandling
         public ImageContainerBase GetImageFromPoint(Point point)
         {
             // Checks from the topmost copy down, so the copy drawn last wins where copies overlap.
-            foreach (var page in Images.Reverse())
+            foreach (var page in Enumerable.Reverse(Images))
             {
                 if (page.Contains(point))
                 {

@@ -19,7 +19,7 @@ namespace JalbeNix.PdfValidation.UI
 		/// Taken once from the shared settings registry; the cast yields null if the entry is
 		/// another type, and the constructor then throws on subscribing.
 		/// </summary>
-		private readonly PdfConfirmationSettings m_settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.PdfConfirmation] as PdfConfirmationSettings;
+		private readonly PdfConfirmationSettings m_settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.PDFConfirmation] as PdfConfirmationSettings;
 		private DefectFading m_fadingAnimation;
 
 		public CommandHandler(ConfirmationWindow confirmationWindow)
@@ -184,7 +184,7 @@ namespace JalbeNix.PdfValidation.UI
 				m_fadingAnimation.Pause();
 				m_fadingAnimation.Reset();
 
-				if (m_settings.DisplayMode == DisplayModes.Blinking)
+				if (m_settings.DisplayMode == DisplayModes.PDF)
 				{
 					m_confirmationWindow.defectZoomControl.fadeInImage.Visibility = Visibility.Hidden;
 				}

@@ -15,7 +15,7 @@ namespace JalbeNix.PdfValidation.UI
 		#region Private Members
 
 		private Storyboard m_story;
-		private readonly PdfConfirmationSettings m_settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.PdfConfirmation] as PdfConfirmationSettings;
+		private readonly PdfConfirmationSettings m_settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.PDFConfirmation] as PdfConfirmationSettings;
 		private readonly System.Windows.Controls.Image m_fadeInImage;
 
 		#endregion

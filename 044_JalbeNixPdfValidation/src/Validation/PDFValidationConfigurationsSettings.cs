@@ -69,7 +69,7 @@ namespace JalbeNix.PdfValidation.Validation {
         /// Key under which the settings service looks up this object; it must match the
         /// SettingsType used when the service reads it back.
         /// </summary>
-        public IEnumerable<SettingsType> Types => new SettingsType[] { SettingsType.PdfValidation };
+        public IEnumerable<SettingsType> Types => new SettingsType[] { SettingsType.ValidationArticle };
 
         protected void NotifyPropertyChange([CallerMemberName] string propertyName = "") {
             PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
@@ -80,10 +80,10 @@ namespace JalbeNix.PdfValidation.Validation {
     /// Overlay placement, stored per roller; stretch factors default to 1, meaning no scaling.
     /// </summary>
     [ObsoleteFileName("PDFValidation_ReferenceValidation_ValidationSystemSettings.xml")]
-    [StoreIn(StoreIn.SystemPerRoller)]
+    [StoreIn(StoreIn.System)]
     public class PdfValidationSystemSettings : ISettings, INotifyPropertyChanged {
         public event PropertyChangedEventHandler PropertyChanged = delegate { };
-        public IEnumerable<SettingsType> Types => new SettingsType[] { SettingsType.PdfValidationSystemSettings };
+        public IEnumerable<SettingsType> Types => new SettingsType[] { SettingsType.Validation };
 
         private double m_verticalStretch = 1;
         public double VerticalStretch {

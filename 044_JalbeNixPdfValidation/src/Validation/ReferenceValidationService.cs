@@ -32,8 +32,8 @@ namespace JalbeNix.PdfValidation.Validation {
         /// Resolved on every access, so a settings object replaced later is picked up; the result
         /// is null if the entry has another type.
         /// </summary>
-        private PdfValidationSystemSettings systemSettings => Settings[SettingsType.PdfValidationSystemSettings] as PdfValidationSystemSettings;
-        private PdfValidationArticleSettings articleSettings => Settings[SettingsType.PdfValidation] as PdfValidationArticleSettings;
+        private PdfValidationSystemSettings systemSettings => Settings[SettingsType.Validation] as PdfValidationSystemSettings;
+        private PdfValidationArticleSettings articleSettings => Settings[SettingsType.ValidationArticle] as PdfValidationArticleSettings;
 
         private IStorageService storageService;
         private IDistortionService distortionService;
@@ -59,15 +59,15 @@ namespace JalbeNix.PdfValidation.Validation {
             if (Initialized) {
                 return;
             }
-            storageService = Services[ServiceType.MachineStorage] as IStorageService;
+            storageService = Services[ServiceType.Storage] as IStorageService;
             distortionService = Services[ServiceType.Distortion] as IDistortionService;
-            licenseService = Services[ServiceType.LicenseService] as ILicenseService;
-            var PDFValidator = Services[ServiceType.PDFValidation];
-            m_RollSettings = Settings[SettingsType.Rolls] as IRollSettings;
-            m_ReferenceImageService = Services[ServiceType.ReferenceImageService] as IReferenceImageService;
+            licenseService = Services[ServiceType.License] as ILicenseService;
+            var PDFValidator = Services[ServiceType.DistortionUI];
+            m_RollSettings = Settings[SettingsType.Roll] as IRollSettings;
+            m_ReferenceImageService = Services[ServiceType.ReferenceImage] as IReferenceImageService;
             // All settings and services must be registered, or the window is never created and
             // every guarded member throws.
-            if (Settings[SettingsType.UISettings] != null && Settings[SettingsType.PdfValidation] != null && Settings[SettingsType.PdfValidationSystemSettings] != null && Settings[SettingsType.AvailablePdfValidation] != null && Settings[SettingsType.PDFDistortion] != null && PDFValidator != null && storageService != null && distortionService != null && licenseService != null && m_RollSettings != null && m_ReferenceImageService != null) {
+            if (Settings[SettingsType.UI] != null && Settings[SettingsType.ValidationArticle] != null && Settings[SettingsType.Validation] != null && Settings[SettingsType.Validation] != null && Settings[SettingsType.DistortionOffset] != null && PDFValidator != null && storageService != null && distortionService != null && licenseService != null && m_RollSettings != null && m_ReferenceImageService != null) {
                 validationWindow = new ValidationWindow();
                 validationWindow.Done += new Action(OnUpdateSettings);
 
@@ -179,7 +179,7 @@ namespace JalbeNix.PdfValidation.Validation {
             }
         }
 
-        public TubeContracts.Infrastructure.ServiceType ServiceType => ServiceType.PdfValidation;
+        public TubeContracts.Infrastructure.ServiceType ServiceType => ServiceType.ReferenceValidation;
 
         public string[] PdfFiles {
             get {
@@ -294,7 +294,7 @@ namespace JalbeNix.PdfValidation.Validation {
 
             this.validationWindow.SetReferenceImageUndistort(image, imageHeightMM);
 
-            if (Settings[SettingsType.UISettings] is IUISettings uiSettings && uiSettings.MovableMainWindow) {
+            if (Settings[SettingsType.UI] is IUISettings uiSettings && uiSettings.MovableMainWindow) {
                 this.validationWindow.WindowStyle = WindowStyle.SingleBorderWindow;
                 this.validationWindow.WindowState = WindowState.Normal;
             }
@@ -338,7 +338,7 @@ namespace JalbeNix.PdfValidation.Validation {
 
             this.validationWindow.SetReferenceImageUndistort(image, m_RollSettings.PhysicalRepeatHeight_mm);
 
-            if (Settings[SettingsType.UISettings] is IUISettings uiSettings && uiSettings.MovableMainWindow) {
+            if (Settings[SettingsType.UI] is IUISettings uiSettings && uiSettings.MovableMainWindow) {
                 this.validationWindow.WindowStyle = WindowStyle.SingleBorderWindow;
                 this.validationWindow.WindowState = WindowState.Normal;
             }
@@ -354,7 +354,7 @@ namespace JalbeNix.PdfValidation.Validation {
         /// fails because the report could not be written.
         /// </summary>
         private void StoreValidationImages(IStorage storage, DateTime validation, bool showMessage) {
-            var licenseService = Services[ServiceType.LicenseService] as ILicenseService;
+            var licenseService = Services[ServiceType.License] as ILicenseService;
             if (!(storage.Info is RollStorageEventArgs rollEventArgs)) {
                 logger.Warn("tried to store comparison images to a non order directory");
                 return;
@@ -370,7 +370,7 @@ namespace JalbeNix.PdfValidation.Validation {
                     }
                 }
 
-                var comparisonConfiguration = ((Services[ServiceType.SettingsService] as ISettingsService)[SettingsType.PdfComparisonConfiguration] as IPdfComparisonConfiguration);
+                var comparisonConfiguration = ((Services[ServiceType.Settings] as ISettingsService)[SettingsType.PdfComparison] as IPdfComparisonConfiguration);
 
                 // A configured report directory replaces the roll directory.
                 if (!string.IsNullOrWhiteSpace(comparisonConfiguration.ReportDirectory)) {
@@ -409,7 +409,7 @@ namespace JalbeNix.PdfValidation.Validation {
                     // failed lookup, or a path shorter than the target, keeps the real directory.
                     if (!licenseService.IsLicenseFeatureEnabled(Licenses.License_OrderManagement) && string.IsNullOrWhiteSpace(comparisonConfiguration.ReportDirectory)) {
                         try {
-                            var junctionpointTargetPdfReport = JunctionPoint.GetTarget(Directories.PathPdfComparison);
+                            var junctionpointTargetPdfReport = SymbolicLink.GetTarget(Directories.PathPdfComparison);
                             var directoryStart = directory.Substring(0, junctionpointTargetPdfReport.Length);
                             if (junctionpointTargetPdfReport.Equals(directoryStart, StringComparison.InvariantCultureIgnoreCase)) {
                                 directory = System.IO.Path.Combine(Directories.PathPdfComparison, directory.Substring(junctionpointTargetPdfReport.Length));

@@ -1,6 +1,4 @@
-using JalbeNix.PdfValidation.Ekb;
 using JalbeNix.PdfValidation.PdfHandling;
-using TubeContracts.Model.StatusContracts;
 using System.Windows;
 using System.Windows.Controls;
 using JalbeNix.PdfValidation.Resources;

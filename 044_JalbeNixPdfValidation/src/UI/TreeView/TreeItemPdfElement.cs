@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Data;
+using System.Windows.Controls;
 using JalbeNix.PdfValidation.PdfHandling;
 
 namespace JalbeNix.PdfValidation.UI.TreeView

@@ -1,11 +1,9 @@
-using JalbeNix.PdfValidation.Ekb;
 using ImageUI.WpfControls;
 using ImageUI.WpfControls.Shapes;
 using System.Windows;
 using System.Windows.Controls;
 using TubeContracts.Enums;
 using AuxiliaryFunctions.Extensions;
-using AuxiliaryFunctions.Media;
 using System.Windows.Threading;
 
 namespace JalbeNix.PdfValidation.UI.ViewControl

@@ -6,7 +6,6 @@ using AuxiliaryFunctions.Extensions;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Controls;
-using AuxiliaryFunctions.Media;
 
 namespace JalbeNix.PdfValidation.UI.ViewControl
 {

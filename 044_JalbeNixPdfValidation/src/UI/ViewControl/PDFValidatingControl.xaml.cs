@@ -1,4 +1,3 @@
-using JalbeNix.PdfValidation.Ekb;
 using ImageUI.WpfControls;
 using ImageUI.WpfControls.Shapes;
 using System;
@@ -8,7 +7,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using TubeContracts.Enums;
 using AuxiliaryFunctions.Extensions;
-using AuxiliaryFunctions.Media;
 using System.Windows.Threading;
 using AuxiliaryFunctions.Hardware;
 
@@ -148,7 +146,7 @@ namespace JalbeNix.PdfValidation.UI.ViewControl
         private void ResizeAnchorControl()
         {
             var pincushionScaling = 10;
-            var dpmm = ScreenInformations.GetDpmm(DpiType.Actual, new System.Drawing.Point(0, 0));
+            var dpmm = ScreenInformations.GetDpmm(DpiType.RAW, new System.Drawing.Point(0, 0));
             // This keeps the marker at about 10 mm on screen. For example, at 4 dots per mm and a
             // canvas scaling of 2, the size is 10 * 4 / 2 = 20 canvas units.
             var size = pincushionScaling * dpmm.X / UnzoomedCanvasScaling.X;

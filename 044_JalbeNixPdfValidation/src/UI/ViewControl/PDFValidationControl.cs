@@ -1,6 +1,5 @@
 using ImageUI.WpfControls;
 using ImageUI.WpfControls.Shapes;
-using JalbeNix.PdfValidation.Ekb;
 using TubeContracts.Enums;
 using System;
 using System.ComponentModel;
@@ -8,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using AuxiliaryFunctions.Extensions;
 using System.Windows.Media.Effects;
-using AuxiliaryFunctions.Media;
 using System.Runtime.CompilerServices;
 using AuxiliaryFunctions.Hardware;
 
@@ -22,7 +20,7 @@ namespace JalbeNix.PdfValidation.UI.ViewControl
             // PdfOverlayBoundary, which is the layout name CropArea switches to.
             this.CurrentZoneType = ZoneType.PdfOverlayBoundary;
             this.DrawingMode = ZoneEditorDrawingMode.Rectangle;
-            AddLayout(new CropAreaLayout(), ZoneType.PdfOverlayBoundary, ZoneEditorDrawingMode.Default, null);
+            AddLayout(new CropAreaLayout(), ZoneType.PdfOverlayBoundary, ZoneEditorDrawingMode.Generic, null);
         }
 
         #region Properties

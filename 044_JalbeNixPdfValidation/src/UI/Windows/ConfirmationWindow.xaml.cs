@@ -22,7 +22,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
 		/// </summary>
 		private readonly CommandHandler m_commandHandler;
 		private readonly ConfirmationContext m_confirmation = ConfirmationContext.Instance;
-		private readonly PdfConfirmationSettings m_settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.PdfConfirmation] as PdfConfirmationSettings;
+		private readonly PdfConfirmationSettings m_settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.PDFConfirmation] as PdfConfirmationSettings;
 		private readonly DispatcherTimer m_dispatcherTimer = new DispatcherTimer();
 		private int m_blinkInterval;
 

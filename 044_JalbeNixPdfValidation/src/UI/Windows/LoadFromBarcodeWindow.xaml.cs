@@ -1,5 +1,3 @@
-using JalbeNix.PdfValidation.Configuration;
-using JalbeNix.PdfValidation.Serialization;
 using JalbeNix.ServiceRegistry;
 using System;
 using System.Diagnostics;
@@ -13,13 +11,9 @@ using System.Windows.Forms.Integration;
 using System.Windows.Input;
 using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
-using TubeContracts.Models;
 using TubeWpfControls;
 using TubeWpfControls.Commands;
-using TubeWpfControls.KeyboardTextbox;
-using TubeWpfControls.Panels;
-using TubeWpfControls.Results;
-using TubeWpfControls.Views;
+using static TubeWpfControls.KeyboardTextbox;
 
 namespace JalbeNix.PdfValidation.UI.Windows
 {
@@ -118,7 +112,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
 
                 // With a barcode reader only cursor keys are offered, since the scanner supplies
                 // the text.
-                return conf.BarcodeReaderAvailable ? KeyboardType.Cursor : KeyboardType.Full;
+                return conf.BarcodeReaderAvailable ? KeyboardType.None : KeyboardType.Default;
             }
         }
 

@@ -3,19 +3,14 @@ using ImageUI.WpfControls.Shapes;
 using Native;
 using NLog;
 using Brilato.Core;
-using Brilato.Core.Annotations;
-using Brilato.Core.Converter;
 using Brilato.Core.ImageProcessing;
-using Brilato.Core.TextInspection;
 using JalbeNix.PdfValidation.BitmapMerge;
 using JalbeNix.PdfValidation.PdfHandling;
 using JalbeNix.PdfValidation.PdfPageImageHandling;
 using JalbeNix.PdfValidation.Resources;
 using JalbeNix.PdfValidation.UI.ViewControl;
-using JalbeNix.PdfValidation.UI.Windows.VDP;
 using JalbeNix.PdfValidation.Validation;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.ServiceRegistry.WpfUtilities;
 using System;
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
@@ -34,6 +29,8 @@ using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using Xceed.Wpf.Toolkit;
+using AuxiliaryFunctions.Extensions;
+using JalbeNix.PdfValidation.UI.Converter;
 using Color = System.Drawing.Color;
 using DialogResult = System.Windows.Forms.DialogResult;
 using Image = Brilato.Core.ImageProcessing.Image;
@@ -100,7 +97,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
         public PdfComparisonInspectionSettings DifferenceMarkerSettings
         {
             get {
-                return Settings[SettingsType.PDFComparisonInspectionSettings] as PdfComparisonInspectionSettings;
+                return Settings[SettingsType.DifferenceMarker] as PdfComparisonInspectionSettings;
             }
         }
         private double SelectedOpacity
@@ -165,7 +162,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
             DataContext = this;
             distortion =
                 Services[ServiceType.Distortion] as IDistortionService;
-            conversionService = Services[ServiceType.UserIOConversionService] as IUserIOConversionService;
+            conversionService = Services[ServiceType.UserIOConversion] as IUserIOConversionService;
             conversionService.UserFormatChanged += OnUserFormatChanged;
 
             // The horizontal resolution comes from the distortion calibration and is refreshed on
@@ -512,12 +509,12 @@ namespace JalbeNix.PdfValidation.UI.Windows
             // are disabled in Mask mode and enabled in Validation mode.
             if(mode == ValidationMode.Mask)
             {
-                var settings = Settings[SettingsType.PDFMaskSeparationsAndLayersSettings] as PdfMaskSeparationsAndLayersSettings;
+                var settings = Settings[SettingsType.MaskSeparationsAndLayers] as PdfMaskSeparationsAndLayersSettings;
                 settings?.Apply(document, StorageApplicationType.UnknownDisabled);
             }
             else if (mode == ValidationMode.Validation)
             {
-                var settings = Settings[SettingsType.PDFValidationSeparationsAndLayersSettings] as PdfValidationSeparationsAndLayersSettings;
+                var settings = Settings[SettingsType.ValidationSeparationsAndLayers] as PdfValidationSeparationsAndLayersSettings;
                 settings?.Apply(document, StorageApplicationType.UnknownEnabled);
             }
 
@@ -1000,7 +997,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
             }
         }
 
-        private TubeContracts.Enums.ZoneType currentZoneType = TubeContracts.Enums.ZoneType.MatrixMask;
+        private TubeContracts.Enums.ZoneType currentZoneType = TubeContracts.Enums.ZoneType.Matrix;
         public TubeContracts.Enums.ZoneType CurrentZoneType 
         {
             get 
@@ -1013,13 +1010,13 @@ namespace JalbeNix.PdfValidation.UI.Windows
                 SelectToolZone(currentZoneType);
                 switch (currentZoneType)
                 {
-                    case TubeContracts.Enums.ZoneType.BarcodeMask:
+                    case TubeContracts.Enums.ZoneType.Mask:
                         toggleButtonMask.IsChecked = true;
                         break;
-                    case TubeContracts.Enums.ZoneType.MatrixMask:
+                    case TubeContracts.Enums.ZoneType.Matrix:
                         toggleButtonMatrix.IsChecked = true;
                         break;
-                    case TubeContracts.Enums.ZoneType.ErrorMask:
+                    case TubeContracts.Enums.ZoneType.Secondary:
                         toggleButtonSecondary.IsChecked = true;
                         break;
                 }
@@ -1183,7 +1180,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
 
         private void SetLayerAndSeparationVisibility()
         {
-            var settings = Settings[mode == ValidationMode.Mask ? SettingsType.PDFMaskSeparationsAndLayersSettings : SettingsType.PDFValidationSeparationsAndLayersSettings] as DocumentStorage;
+            var settings = Settings[mode == ValidationMode.Mask ? SettingsType.MaskSeparationsAndLayers : SettingsType.ValidationSeparationsAndLayers] as DocumentStorage;
             foreach (var doc in treeViewPDF.Documents)
             {
                 // Loading wraps Apply, presumably so per-page changes don't each re-render; one
@@ -1229,7 +1226,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
                 mode == ValidationMode.Mask  // we need greyscale to create the mask
                 || !ignoreGaps;       // we need greyscale to place it between actual diffs
 
-            var overlayImage = new Image(size.Width, size.Height, targetIsColorImage: false, name: "overlay", keepGrayscaleOnIntensityMerge: keepGreyScaleOnMatchingBlocks, canceable:true);
+            var overlayImage = new Image(size.Width, size.Height, false, "overlay", keepGreyScaleOnMatchingBlocks, true);
             ErrorDuringRendering = !images.DrawTo(overlayImage.Bitmap, ignoreGaps, out intersection);
             if (ErrorDuringRendering && !newOverlayPending)
             {
@@ -1461,8 +1458,8 @@ namespace JalbeNix.PdfValidation.UI.Windows
                 if (mode == ValidationMode.Validation)
                 {
                     UpdateValidatedView();
-                    var settings = Settings[SettingsType.PDFValidationSeparationsAndLayersSettings] as PdfValidationSeparationsAndLayersSettings;
-                    settings.AssignAs(GetCurrentSeparationsAndLayers(), StoreIn.Current);
+                    var settings = Settings[SettingsType.ValidationSeparationsAndLayers] as PdfValidationSeparationsAndLayersSettings;
+                    settings.AssignAs(GetCurrentSeparationsAndLayers(), StoreIn.Job);
 
                     // In Validation mode with confirmation required, Accept is refused until
                     // differences are confirmed. Any change that resets m_Confirmed requires
@@ -1477,8 +1474,8 @@ namespace JalbeNix.PdfValidation.UI.Windows
                 }
                 else if(mode == ValidationMode.Mask)
                 {
-                    var settings = Settings[SettingsType.PDFMaskSeparationsAndLayersSettings] as PdfMaskSeparationsAndLayersSettings;
-                    settings.AssignAs(GetCurrentSeparationsAndLayers(), StoreIn.Current);
+                    var settings = Settings[SettingsType.MaskSeparationsAndLayers] as PdfMaskSeparationsAndLayersSettings;
+                    settings.AssignAs(GetCurrentSeparationsAndLayers(), StoreIn.Job);
                 }
                 accepted = true;
                 DialogResult = true;
@@ -1555,7 +1552,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
         private void buttonPDF_Click(object sender, RoutedEventArgs e)
         {
             var loadFromBarcode = Services[ServiceType.Settings] as ISettingsService;
-            var PDFComparisonSettings = loadFromBarcode[SettingsType.PDFComparisonSettings] as IPdfComparisonConfiguration;
+            var PDFComparisonSettings = loadFromBarcode[SettingsType.PdfComparison] as IPdfComparisonConfiguration;
             if (PDFComparisonSettings.CanLoadFromBarcode)
             {
                 var window = new LoadFromBarcodeWindow();
@@ -1994,17 +1991,17 @@ namespace JalbeNix.PdfValidation.UI.Windows
 
         private void buttonMask_Click(object sender, RoutedEventArgs e)
         {
-            SelectToolZone(TubeContracts.Enums.ZoneType.BarcodeMask);
+            SelectToolZone(TubeContracts.Enums.ZoneType.Mask);
         }
 
         private void buttonMatrix_Click(object sender, RoutedEventArgs e)
         {
-            SelectToolZone(TubeContracts.Enums.ZoneType.MatrixMask);
+            SelectToolZone(TubeContracts.Enums.ZoneType.Matrix);
         }
 
         private void buttonSecondary_Click(object sender, RoutedEventArgs e)
         {
-            SelectToolZone(TubeContracts.Enums.ZoneType.ErrorMask);
+            SelectToolZone(TubeContracts.Enums.ZoneType.Secondary);
         }
 
         private void buttonMaskSelection_Click(object sender, RoutedEventArgs e)
@@ -2025,14 +2022,14 @@ namespace JalbeNix.PdfValidation.UI.Windows
         {
             switch (type)
             {
-                case TubeContracts.Enums.ZoneType.BarcodeMask:
+                case TubeContracts.Enums.ZoneType.Mask:
                     maskSelectionImage.Source = maskImage.Source;
                     break;
-                case TubeContracts.Enums.ZoneType.MatrixMask:
+                case TubeContracts.Enums.ZoneType.Matrix:
                 default:
                     maskSelectionImage.Source = matrixImage.Source;
                     break;
-                case TubeContracts.Enums.ZoneType.ErrorMask:
+                case TubeContracts.Enums.ZoneType.Secondary:
                     maskSelectionImage.Source = secondaryImage.Source;
                     break;
             }
@@ -2049,7 +2046,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
         {
             // Zone selection is disabled in Color mode, since the colours then come from the PDF
             // itself.
-            GridZoneTypeMask.IsEnabled = ColoredPdf != PdfMaskColorMode.Color;
+            GridZoneTypeMask.IsEnabled = ColoredPdf != PdfMaskColorMode.Colored;
 
             if (groupBoxMaskColorModeSelection.Visibility == Visibility.Visible)
             {
@@ -2065,23 +2062,23 @@ namespace JalbeNix.PdfValidation.UI.Windows
 
         private void comboBoxMaskColorMode_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            GridZoneTypeMask.IsEnabled = ColoredPdf != PdfMaskColorMode.Color;
+            GridZoneTypeMask.IsEnabled = ColoredPdf != PdfMaskColorMode.Colored;
             UpdateOverlay();
         }
 
         private void toggleButtonMask_Checked(object sender, RoutedEventArgs e)
         {
-            SetZoneType(TubeContracts.Enums.ZoneType.BarcodeMask);
+            SetZoneType(TubeContracts.Enums.ZoneType.Mask);
         }
 
         private void toggleButtonMatrix_Checked(object sender, RoutedEventArgs e)
         {
-            SetZoneType(TubeContracts.Enums.ZoneType.MatrixMask);
+            SetZoneType(TubeContracts.Enums.ZoneType.Matrix);
         }
 
         private void toggleButtonSecondary_Checked(object sender, RoutedEventArgs e)
         {
-            SetZoneType(TubeContracts.Enums.ZoneType.ErrorMask);
+            SetZoneType(TubeContracts.Enums.ZoneType.Secondary);
         }
 
         private void SetZoneType(TubeContracts.Enums.ZoneType zone)
@@ -2210,7 +2207,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
         private void HandelButtonAcceptEnabled()
         {
             var PDFComparisonSettings = Services[ServiceType.Settings] as ISettingsService;
-            var pdfComparisonConfiguration = PDFComparisonSettings[SettingsType.PDFComparisonSettings] as IPdfComparisonConfiguration;
+            var pdfComparisonConfiguration = PDFComparisonSettings[SettingsType.PdfComparison] as IPdfComparisonConfiguration;
             var isEnabled = images.Images.Length > 0;
             if (pdfComparisonConfiguration.ConfirmationRequired && mode == ValidationMode.Validation)
             {
@@ -2238,7 +2235,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
             // Color mode reduces the composite to the zone colours plus white. Binary and the
             // remaining mode paint black pixels (grey 0) in the current zone colour and white
             // (255) as transparent.
-            if (ColoredPdf == PdfMaskColorMode.Color)
+            if (ColoredPdf == PdfMaskColorMode.Colored)
             {
                 if (DilateMask && MagicWandSettings.ExpansionSizeInPixel > 0)
                 {
@@ -2373,17 +2370,17 @@ namespace JalbeNix.PdfValidation.UI.Windows
 
         private static IPdfComparisonConfiguration PdfComparisonSettings
         {
-            get { return Settings[SettingsType.PDFComparisonSettings] as IPdfComparisonConfiguration;  }
+            get { return Settings[SettingsType.PdfComparison] as IPdfComparisonConfiguration;  }
         }
 
         private static IRollSettings RollSettings
         {
-            get { return Settings[SettingsType.RollSettings] as IRollSettings; }
+            get { return Settings[SettingsType.Roll] as IRollSettings; }
         }
 
         private static AutoMatrixMagicWandToolSettings MagicWandSettings
         {
-            get { return Settings[SettingsType.MagicWand] as AutoMatrixMagicWandToolSettings; }
+            get { return Settings[SettingsType.AutoMatrixMagicWandTool] as AutoMatrixMagicWandToolSettings; }
         }
 
         private static IReferenceImageService ReferenceImageService

@@ -16,7 +16,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
     public class WaitCursor : IDisposable
     {
         [CanBeNull]
-        private IWaitScreenService m_WaitScreenService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.WaitScreenServiceProxy] as IWaitScreenService;
+        private IWaitScreenService m_WaitScreenService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.WaitScreen] as IWaitScreenService;
         private System.Windows.Input.Cursor _previousCursor;
         private bool _clearMouseEvents;
         private int m_HourGlass;

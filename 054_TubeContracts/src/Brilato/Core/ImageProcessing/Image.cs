@@ -8,7 +8,7 @@ namespace Brilato.Core.ImageProcessing
     /// <summary>
     /// An image held in a GDI+ bitmap: 8 bit gray (indexed, gray palette) or 32 bit BGRA.
     /// </summary>
-    public class Image : IDisposable
+    public partial class Image : IDisposable
     {
         /// <summary>
         /// Loads an image file. Gray files stay 8 bit; every other format is turned into 32 bit BGRA.
@@ -28,11 +28,15 @@ namespace Brilato.Core.ImageProcessing
         }
 
         /// <summary>
-        /// Copies a bitmap the same way a file is loaded: gray stays 8 bit, the rest becomes 32 bit BGRA.
+        /// Shares the pixels of a 32 bit or 8 bit gray bitmap, so writing to the image writes to the
+        /// bitmap, which stays the caller's. Any other format is copied the way a file is loaded.
         /// </summary>
         public Image(Bitmap bitmap, string name)
         {
-            m_bitmap = Copy(bitmap);
+            var shareable = bitmap.PixelFormat == PixelFormat.Format32bppArgb || bitmap.PixelFormat == PixelFormat.Format32bppRgb
+                || bitmap.PixelFormat == PixelFormat.Format8bppIndexed && bitmap.Palette.Entries.All(c => c.R == c.G && c.G == c.B);
+            m_bitmap = shareable ? bitmap : Copy(bitmap);
+            m_shared = shareable;
         }
 
         private static Bitmap Copy(Bitmap source)
@@ -55,7 +59,7 @@ namespace Brilato.Core.ImageProcessing
         /// Creates a black image; a color one is fully transparent until <see cref="SetAlpha"/>.
         /// The conversion flags concern images assigned later, which no caller does yet.
         /// </summary>
-        public Image(int width, int height, bool isGray, string name, bool convertToGrayAutomatically, bool convertToColorAutomatically)
+        public Image(int width, int height, bool isGray, string name, bool convertToGrayAutomatically, bool convertToColorAutomatically = false)
         {
             m_bitmap = new Bitmap(width, height, isGray ? PixelFormat.Format8bppIndexed : PixelFormat.Format32bppArgb);
             if (isGray)
@@ -66,6 +70,48 @@ namespace Brilato.Core.ImageProcessing
                     palette.Entries[i] = Color.FromArgb(i, i, i);
                 }
                 m_bitmap.Palette = palette;
+            }
+        }
+
+        /// <summary>
+        /// Copies a 32 bit BGRA buffer of width * 4 bytes per line kept as a ring buffer: image line y
+        /// is buffer line (y + topLine) &amp; rowMask.
+        /// </summary>
+        public unsafe Image(IntPtr buffer, int width, int height, long topLine, long rowMask, string name)
+            : this(width, height, false, name, false, false)
+        {
+            var data = Lock();
+            try
+            {
+                for (var y = 0; y < height; y++)
+                {
+                    Buffer.MemoryCopy((byte*)buffer + ((y + topLine) & rowMask) * width * 4L, (byte*)data.Scan0 + (long)y * data.Stride, data.Stride, width * 4L);
+                }
+            }
+            finally
+            {
+                Unlock(data);
+            }
+        }
+
+        /// <summary>
+        /// Copies a buffer of width * 4 bytes per line (BGRA) or width bytes per line (gray).
+        /// </summary>
+        public unsafe Image(IntPtr buffer, int width, int height, bool isGray, string name)
+            : this(width, height, isGray, name, false, false)
+        {
+            var lineBytes = isGray ? width : width * 4L;
+            var data = Lock();
+            try
+            {
+                for (var y = 0; y < height; y++)
+                {
+                    Buffer.MemoryCopy((byte*)buffer + y * lineBytes, (byte*)data.Scan0 + (long)y * data.Stride, data.Stride, lineBytes);
+                }
+            }
+            finally
+            {
+                Unlock(data);
             }
         }
 
@@ -150,9 +196,14 @@ namespace Brilato.Core.ImageProcessing
 
         public void Dispose()
         {
-            m_bitmap.Dispose();
+            if (!m_shared)
+            {
+                m_bitmap.Dispose();
+            }
         }
 
         private readonly Bitmap m_bitmap;
+
+        private readonly bool m_shared;
     }
 }

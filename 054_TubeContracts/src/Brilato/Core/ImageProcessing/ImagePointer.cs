@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using TubeContracts.Imaging;
 
 namespace Brilato.Core.ImageProcessing
 {
@@ -7,7 +8,7 @@ namespace Brilato.Core.ImageProcessing
     /// Locks the pixels of an <see cref="Image"/> or a <see cref="WpfImage"/> for pointer access
     /// until it is disposed.
     /// </summary>
-    public unsafe class ImagePointer : IDisposable
+    public unsafe class ImagePointer : IImagePointerData, IDisposable
     {
         private Action unlock;
 
@@ -17,6 +18,9 @@ namespace Brilato.Core.ImageProcessing
             Pointer = data.Scan0;
             ImageStride = data.Stride;
             BytesPerPixel = image.IsGray ? 1 : 4;
+            Width = image.Width;
+            Height = image.Height;
+            LockObject = image;
             unlock = () => image.Unlock(data);
         }
 
@@ -29,8 +33,11 @@ namespace Brilato.Core.ImageProcessing
                 Pointer = wpf.Writeable.BackBuffer;
                 ImageStride = wpf.Writeable.BackBufferStride;
                 BytesPerPixel = (wpf.Writeable.Format.BitsPerPixel + 7) / 8;
+                Width = wpf.Width;
+                Height = wpf.Height;
             };
             lockWpf(image);
+            LockObject = image;
             unlock = () => image.Writeable.Unlock();
         }
 
@@ -45,6 +52,15 @@ namespace Brilato.Core.ImageProcessing
         public int ImageStride { get; private set; }
 
         public int BytesPerPixel { get; private set; }
+
+        public int Width { get; private set; }
+
+        public int Height { get; private set; }
+
+        /// <summary>
+        /// The image whose pixels are locked.
+        /// </summary>
+        public object LockObject { get; private set; }
 
         /// <summary>
         /// Address of the pixel at <paramref name="location"/>.
