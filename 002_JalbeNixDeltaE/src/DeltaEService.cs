@@ -1,9 +1,7 @@
 using Brilato.Licensing;
-using JalbeNix.DeltaE.Comm.Log;
 using JalbeNix.DeltaE.Configuration;
 using JalbeNix.DeltaE.Data;
 using JalbeNix.DeltaE.Logic;
-using JalbeNix.DeltaE.Logic.Algorithm;
 using JalbeNix.DeltaE.UI;
 using JalbeNix.InspectionFeatureLogic;
 using JalbeNix.InspectionFeatureLogic.Configuration;
@@ -11,8 +9,6 @@ using JalbeNix.InspectionFeatureLogic.Logic;
 using JalbeNix.InspectionFeatureLogic.UI;
 using JalbeNix.Lanes;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.ServiceRegistry.ServiceImplementation;
-using JalbeNix.ServiceRegistry.ServiceImplementation.Logging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,14 +34,14 @@ namespace JalbeNix.DeltaE
 		private DeltaEInspectionResultsWindow m_resultWindow;
 
 		private Dictionary<DeltaEZoneData, IEnumerable<string>> m_variableData = new Dictionary<DeltaEZoneData, IEnumerable<string>>();
-		private DeltaEZoneSettings m_deltaEZoneSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaEZone] as DeltaEZoneSettings;
-		private DeltaESystemSettings m_deltaESystemSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaESystem] as DeltaESystemSettings;
+		private DeltaEZoneSettings m_deltaEZoneSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaEZones] as DeltaEZoneSettings;
+		private DeltaESystemSettings m_deltaESystemSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaE] as DeltaESystemSettings;
 
 		#region Overrides
 
 		public event Action<ViewableInspectionResult[], int, double> Inspected = delegate { };
 
-		public override ServiceType ServiceType => ServiceType.DeltaEInspection;
+		public override ServiceType ServiceType => ServiceType.DeltaE;
 
 		/// <summary>
 		/// Both the DeltaE feature and the master software feature must be licensed. Most public
@@ -87,8 +83,8 @@ namespace JalbeNix.DeltaE
 		{
 			// Settings are read again here because the field initializers ran at construction,
 			// which may be before the settings were loaded.
-			m_deltaEZoneSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaEZone] as DeltaEZoneSettings;
-			m_deltaESystemSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaESystem] as DeltaESystemSettings;
+			m_deltaEZoneSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaEZones] as DeltaEZoneSettings;
+			m_deltaESystemSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaE] as DeltaESystemSettings;
 
 			// If either settings object is missing, base initialization is skipped and the service
 			// stays uninitialized.
@@ -150,12 +146,12 @@ namespace JalbeNix.DeltaE
 					// value exactly equal to the threshold is not a defect.
 					if (Math.Abs(viewableResult.DeltaE) > DeltaESystemSettings.Instance.DeltaEDefectThreshold)
 					{
-						viewableResult.DefectCode = DeltaEDefectType.Saturated;
+						viewableResult.DefectCode = DeltaEDefectType.OutOfTolerance;
 						defectiveLanesMask.Or(viewableResult.DefectCode, zone.LanesMask);
 					}
 					else
 					{
-						viewableResult.DefectCode = DeltaEDefectType.None;
+						viewableResult.DefectCode = DeltaEDefectType.Success;
 					}
 
 					// This is the sum of the per-zone times, not wall-clock time. Because the
@@ -221,7 +217,7 @@ namespace JalbeNix.DeltaE
 			if (state == ResultWindowState.Visible)
 			{
 				// A visible window is hidden when there are no zones to show.
-				if (DeltaEZoneSettings.Instance.Zones.Count == 0) state = ResultWindowState.Invisible;
+				if (DeltaEZoneSettings.Instance.Zones.Count == 0) state = ResultWindowState.Hidden;
 			}
 
 			m_resultWindow?.SetWindowState(state);
@@ -237,6 +233,17 @@ namespace JalbeNix.DeltaE
 
 			ShapeControl.Instance.RemoveAllZones();
 			DeltaEZoneSettings.Instance.Zones.Clear();
+		}
+
+		/// <summary>
+		/// The editor shows the reference image the zones are placed on.
+		/// </summary>
+		public override void OpenEditor(System.Drawing.Size windowSize, System.Drawing.Point location)
+		{
+			if (!Enabled) return;
+
+			m_editor.Source = ReferenceWpfCalibrated?.Writeable;
+			base.OpenEditor(windowSize, location);
 		}
 
 		public override void StartUI()

@@ -74,13 +74,13 @@ namespace JalbeNix.EnhancedZoneInspection
                 return;
             }
 
-            m_TextInspectionSettings = Settings[SettingsType.TextInspectionSettings] as TextInspectionSettings;
-            m_TextureInspectionSettings = Settings[SettingsType.TextureInspectionSettings] as TextureInspectionSettings;
-            m_ZoneSettings = Settings[SettingsType.ZoneSettings] as ZoneSettings;
-            m_HRDefectInspectionSettings = Settings[SettingsType.HRDefectInspectionSettings] as HRDefectInspectionSettings;
-            m_ReferenceImageService = Services[ServiceType.ReferenceImageProvider] as IReferenceImageService;
+            m_TextInspectionSettings = Settings[SettingsType.TextInspection] as TextInspectionSettings;
+            m_TextureInspectionSettings = Settings[SettingsType.TextureInspection] as TextureInspectionSettings;
+            m_ZoneSettings = Settings[SettingsType.Zone] as ZoneSettings;
+            m_HRDefectInspectionSettings = Settings[SettingsType.HRDefectInspection] as HRDefectInspectionSettings;
+            m_ReferenceImageService = Services[ServiceType.ReferenceImage] as IReferenceImageService;
 
-            m_ReferenceImageService = (Services[ServiceType.ReferenceImageProvider] as IReferenceImageService);
+            m_ReferenceImageService = (Services[ServiceType.ReferenceImage] as IReferenceImageService);
 
             // The HR defect settings are not part of this check. If they are missing, the
             // AssignHandler call below throws even though Initialized is already true.

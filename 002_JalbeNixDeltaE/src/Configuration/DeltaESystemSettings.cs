@@ -7,15 +7,16 @@ using JalbeNix.InspectionFeatureLogic.Configuration;
 using TubeContracts.Configuration;
 using System.Xml.Serialization;
 using AuxiliaryFunctions.Convert;
+using AuxiliaryFunctions.Extensions;
 using JalbeNix.DeltaE.Logic;
 
 namespace JalbeNix.DeltaE.Configuration
 {
     [ObsoleteFileName("DeltaE_DeltaESystemSettings.xml")]
-    [StoreIn(StoreIn.Default)]
+    [StoreIn(StoreIn.System)]
     public class DeltaESystemSettings : InspectionFeatureSettingsBase, IDeltaESystemSettings, IInitializableSettings
     {
-        public static DeltaESystemSettings Instance => Find.Settings<DeltaESystemSettings>();
+        public static DeltaESystemSettings Instance => ServiceExtensions.Settings[SettingsType.DeltaE] as DeltaESystemSettings;
 
         private double m_ProcessingAreaSize_mm = 2;
         private double m_BorderDistance_mm = 1.5;
@@ -26,9 +27,9 @@ namespace JalbeNix.DeltaE.Configuration
         /// This can be null if the settings are not yet registered; Initialize fetches them again
         /// later.
         /// </summary>
-        private IScanModeInspectionSetting m_ScanModeInspectionSettings = Find.Settings<IScanModeInspectionSetting>();
+        private IScanModeInspectionSetting m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
-        public DeltaESystemSettings() : base(SettingsType.Delta_E, System.Drawing.Color.OrangeRed.ToHexString())
+        public DeltaESystemSettings() : base(20, System.Drawing.Color.OrangeRed.ToHexString())
 
         {
         }
@@ -131,7 +132,7 @@ namespace JalbeNix.DeltaE.Configuration
             set => ZoneColorSelectedZone = value.ToHexString();
         }
 
-        public override IEnumerable<SettingsType> Types => new List<SettingsType> { SettingsType.Delta_E };
+        public override IEnumerable<SettingsType> Types => new List<SettingsType> { SettingsType.DeltaE };
 
         /// <summary>
         /// Only the presence of the scan-mode settings counts as initialised; the pixel sizes above
@@ -149,7 +150,7 @@ namespace JalbeNix.DeltaE.Configuration
                 return;
             }
 
-            m_ScanModeInspectionSettings = Find.Settings<IScanModeInspectionSetting>();
+            m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
         }
 
         int IDeltaESystemSettings.ResultsWindowUpdateTimerInterval_ms { get => base.ResultsWindowUpdateTimerInterval_ms; }

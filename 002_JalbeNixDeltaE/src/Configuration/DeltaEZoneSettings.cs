@@ -9,7 +9,7 @@ using TubeContracts.IO;
 
 namespace JalbeNix.DeltaE.Configuration
 {
-    [StoreIn(StoreIn.Shared)]
+    [StoreIn(StoreIn.Job)]
     [ObsoleteFileName("DeltaE_DeltaEZoneSettings.xml")]
     public class DeltaEZoneSettings : INotifyPropertyChanged, IInitializableSettings, ISettings, IDeltaEZoneSettings
     {
@@ -17,7 +17,7 @@ namespace JalbeNix.DeltaE.Configuration
         {
             get
             {
-                return ServiceExtensions.Settings[SettingsType.DeltaE] as DeltaEZoneSettings;
+                return ServiceExtensions.Settings[SettingsType.DeltaEZones] as DeltaEZoneSettings;
             }
         }
 
@@ -25,7 +25,7 @@ namespace JalbeNix.DeltaE.Configuration
         {
             get
             {
-                return new[] { SettingsType.DeltaE };
+                return new[] { SettingsType.DeltaEZones };
             }
         }
 
@@ -51,7 +51,7 @@ namespace JalbeNix.DeltaE.Configuration
             }
         }
 
-        public bool Initialized => ServiceExtensions.Settings[SettingsType.Scan] != null;
+        public bool Initialized => ServiceExtensions.Settings[SettingsType.ScanModeInspection] != null;
 
         /// <summary>
         /// Starts with an empty handler so NotifyPropertyChange can raise the event without a null

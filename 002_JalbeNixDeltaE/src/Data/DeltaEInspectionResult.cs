@@ -112,7 +112,7 @@ namespace JalbeNix.DeltaE.Data
         {
             get
             {
-                return InspectionDefectType.DeltaE;
+                return InspectionDefectType.DeltaEDefect;
             }
         }
 

@@ -1,9 +1,10 @@
-using Brilato.Core.Contracts.ImageProcessing.GenericImaging;
 using Brilato.Core.ImageProcessing;
 using JalbeNix.DeltaE.Configuration;
 using JalbeNix.DeltaE.UI;
 using JalbeNix.InspectionFeatureLogic.Logic;
 using JalbeNix.ServiceRegistry;
+using TubeContracts.Configuration;
+using TubeContracts.Infrastructure;
 using AuxiliaryFunctions.Convert;
 using ImageUI.WpfControls;
 using ImageUI.WpfControls.Shapes;
@@ -49,10 +50,10 @@ namespace JalbeNix.DeltaE.Logic
 		/// </summary>
 		protected int NextID => m_Zones.Count + 1;
 
-		public DeltaESystemSettings Settings => Find.Settings<DeltaESystemSettings>();
-		public DeltaEZoneSettings ZoneSettings => Find.Settings<DeltaEZoneSettings>();
+		public DeltaESystemSettings Settings => ServiceExtensions.Settings[SettingsType.DeltaE] as DeltaESystemSettings;
+		public DeltaEZoneSettings ZoneSettings => ServiceExtensions.Settings[SettingsType.DeltaEZones] as DeltaEZoneSettings;
 		public override int CurrentNumberOfZones => m_Zones.Count;
-        public DeltaEService Service => Find.Service<IDeltaEService>() as DeltaEService;
+        public DeltaEService Service => ServiceExtensions.Services[ServiceType.DeltaE] as DeltaEService;
 
         public override bool HasOneSelectedZone => m_Zones.Count(z => z.UIZone.IsSelected) == 1;
 
@@ -88,7 +89,7 @@ namespace JalbeNix.DeltaE.Logic
             var zones = new List<IDeltaEZoneData>();
             m_Zones.ForEach(z => zones.Add(new DeltaEZoneData
             {
-                Center = z.UIZone.Center,
+                CenterCalibrated = z.UIZone.Center,
                 ProcessingColorOnReferenceImage = z.ReferenceColor.ToHexString(),
                 ProcessingLabColorOnReferenceImage = z.ReferenceLabColor
             }));

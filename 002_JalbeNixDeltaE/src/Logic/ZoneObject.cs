@@ -3,6 +3,7 @@ using Brilato.Core.ImageProcessing;
 using JalbeNix.DeltaE.UI;
 using JalbeNix.InspectionFeatureLogic.Logic;
 using JalbeNix.ServiceRegistry;
+using TubeContracts.Infrastructure;
 using ImageUI.WpfControls;
 using ImagingCore;
 using ImagingCore.Contracts;
@@ -63,7 +64,7 @@ namespace JalbeNix.DeltaE.Logic
 			ipObject = CreateImageProcessingObject();
 		}
 
-		public DeltaEService Service => Find.Service<IDeltaEService>() as DeltaEService;
+		public DeltaEService Service => ServiceExtensions.Services[ServiceType.DeltaE] as DeltaEService;
 
 		public void RefreshUILayout()
 		{

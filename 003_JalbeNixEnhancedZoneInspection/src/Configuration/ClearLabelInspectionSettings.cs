@@ -13,7 +13,7 @@ namespace JalbeNix.EnhancedZoneInspection.Configuration
     /// <summary>
     /// Clear label inspection settings.
     /// </summary>
-    [StoreIn(StoreIn.SYSTEMSETUP)]
+    [StoreIn(StoreIn.System)]
     public class ClearLabelInspectionSettings : ISettings, IClearLabelInspectionSettings
     {
         /// <summary>
@@ -23,7 +23,7 @@ namespace JalbeNix.EnhancedZoneInspection.Configuration
         {
             get
             {
-                return new[] { SettingsType.ClearLabelInspectionSettings };
+                return new[] { SettingsType.ClearLabelInspection };
             }
         }
 

@@ -14,14 +14,14 @@ namespace JalbeNix.EnhancedZoneInspection.Configuration
     /// <summary>
     /// Persisted with the system setup rather than per job.
     /// </summary>
-    [StoreIn(StoreIn.SYSTEMSETUP)]
+    [StoreIn(StoreIn.System)]
     public class TextInspectionSettings : ZoneInspectionSettingsGeneration0, ITextInspectionSettings
     {
         public override IEnumerable<SettingsType> Types
         {
             get
             {
-                return new[] { SettingsType.TextInspectionSettings };
+                return new[] { SettingsType.TextInspection };
             }
         }
 

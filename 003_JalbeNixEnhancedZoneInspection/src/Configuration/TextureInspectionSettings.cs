@@ -14,7 +14,7 @@ using DataClasses = TubeContracts.DataClasses;
 using InspectionTolerance = TubeContracts.DataClasses.InspectionTolerance;
 namespace JalbeNix.EnhancedZoneInspection.Configuration
 {
-    [StoreIn(TubeContracts.IO.StoreIn.Default)]
+    [StoreIn(TubeContracts.IO.StoreIn.System)]
     public class TextureInspectionSettings : ZoneInspectionSettingsGeneration0, ISettings, INotifyPropertyChanged, ITextureInspectionSettings, IZoneInspectionSettingsGeneration0, ICloneable
     {
         private bool m_IsForegroundDarkOnBright = true;
@@ -24,7 +24,7 @@ namespace JalbeNix.EnhancedZoneInspection.Configuration
         /// </summary>
         public override IEnumerable<SettingsType> Types
         {
-            get { return new[] { SettingsType.Inspection }; }
+            get { return new[] { SettingsType.TextureInspection }; }
         }
         
         #region Defect Threshold Settings
@@ -123,7 +123,7 @@ namespace JalbeNix.EnhancedZoneInspection.Configuration
         {
             // No notification is raised for this property; listeners only see
             // BlobsLightTolerancePercentage change.
-            get { return (int)(BlobsLightTolerancePercentage * 2.55); }
+            get { return (int)(BlobsLightTolerancePercentage * 255 / 100); }
         }
 
         [Description("Defines a minimum blob bounding box in terms of pixels for the referance/live images " + 
@@ -323,7 +323,7 @@ namespace JalbeNix.EnhancedZoneInspection.Configuration
         }
 
         private SelectedTextureInspectionOverlayImage m_SelectedOverlayImage =
-            SelectedTextureInspectionOverlayImage.NoOverlay;
+            SelectedTextureInspectionOverlayImage.None;
 
         [Description("Selection of an intermediate image to be superimposed (for debugging) on the" +
                      " referenced image during job setup.")]

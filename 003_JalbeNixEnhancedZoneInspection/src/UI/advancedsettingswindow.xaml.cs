@@ -17,7 +17,7 @@ namespace JalbeNix.EnhancedZoneInspection.UI
         public AdvancedSettingsWindow()
         {
             InitializeComponent();
-            m_settings = Settings[SettingsType.TextInspectionSettings] as TextInspectionSettings;
+            m_settings = Settings[SettingsType.TextInspection] as TextInspectionSettings;
             DataContext = m_settings;
             controlVotingWindowRadiusSize.DataContext = m_settings.VotingWindowRadiusSize;
         }

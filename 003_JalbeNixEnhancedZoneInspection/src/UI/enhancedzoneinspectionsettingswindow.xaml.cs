@@ -30,7 +30,7 @@ namespace JalbeNix.EnhancedZoneInspection.UI
         {
             get
             {
-                return Settings[SettingsType.TextInspectionSettings] as TextInspectionSettings;
+                return Settings[SettingsType.TextInspection] as TextInspectionSettings;
             }
         }
 
@@ -38,7 +38,7 @@ namespace JalbeNix.EnhancedZoneInspection.UI
         {
             get
             {
-                return Settings[SettingsType.TextureInspectionSettings] as TextureInspectionSettings;
+                return Settings[SettingsType.TextureInspection] as TextureInspectionSettings;
             }
         }
 

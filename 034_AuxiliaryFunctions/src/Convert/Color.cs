@@ -136,7 +136,7 @@ namespace AuxiliaryFunctions.Convert
             return System.Drawing.Color.FromName(colorName);
         }
 
-        public static string ToHexString(System.Drawing.Color c)
+        public static string ToHexString(this System.Drawing.Color c)
         {
             // Always writes all four channels as #AARRGGBB, e.g. opaque red gives "#FFFF0000".
             return "#"
@@ -147,7 +147,7 @@ namespace AuxiliaryFunctions.Convert
                     ;
         }
 
-        public static string ToHexString(System.Windows.Media.Color c)
+        public static string ToHexString(this System.Windows.Media.Color c)
         {
             return "#"
                     + c.A.ToString("X2")

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using JalbeNix.ServiceRegistry;
+using TubeContracts.Configuration;
+using TubeContracts.IO;
+using TubeContracts.Pattern;
+
+namespace Brilato.Core.InspectionConfig
+{
+    /// <summary>
+    /// The inspection zones of a job.
+    /// </summary>
+    [StoreIn(StoreIn.Job)]
+    public class ZoneSettings : NotifyPropertyChanged, ISettings
+    {
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.Zone };
+    }
+}
