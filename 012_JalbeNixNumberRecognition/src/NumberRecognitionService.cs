@@ -52,8 +52,8 @@ namespace JalbeNix.NumberRecognition
         /// new regions arrive.
         /// </summary>
         readonly Dictionary<NumberRecognitionZoneData, IEnumerable<string>> m_variableData = new Dictionary<NumberRecognitionZoneData, IEnumerable<string>>();
-        NumberRecognitionZoneSettings m_numberRecognitionZoneSettings = SettingsType.NumberRecognitionZoneSettings.Settings() as NumberRecognitionZoneSettings;
-        NumberRecognitionSystemSettings m_numberRecognitionSystemSettings = SettingsType.NumberRecognitionSystemSettings.Settings() as NumberRecognitionSystemSettings;
+        NumberRecognitionZoneSettings m_numberRecognitionZoneSettings = ServiceExtensions.Settings[SettingsType.NumberRecognitionZones] as NumberRecognitionZoneSettings;
+        NumberRecognitionSystemSettings m_numberRecognitionSystemSettings = ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
 
         NumberRecognitionEditor m_editor;
         NumberRecognitionResultsWindow m_resultWindow;
@@ -142,8 +142,8 @@ namespace JalbeNix.NumberRecognition
         
         public override void Initialize()
         {
-            m_numberRecognitionZoneSettings = SettingsType.NumberRecognitionZoneSettings.Settings() as NumberRecognitionZoneSettings;
-            m_numberRecognitionSystemSettings = SettingsType.NumberRecognitionSystemSettings.Settings() as NumberRecognitionSystemSettings;
+            m_numberRecognitionZoneSettings = ServiceExtensions.Settings[SettingsType.NumberRecognitionZones] as NumberRecognitionZoneSettings;
+            m_numberRecognitionSystemSettings = ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
 
             // Without both settings objects nothing is initialized and the service stays unusable.
             if (m_numberRecognitionZoneSettings == null || m_numberRecognitionSystemSettings == null) return;
@@ -210,7 +210,7 @@ namespace JalbeNix.NumberRecognition
                          i =>
                          {
                              viewableResults[i] = new ViewableInspectionResult { ID = i + 1 };
-                             INumberRecognitionResult curResult = viewableResults[i];
+                             var curResult = viewableResults[i];
                              curResult.Repeat = repeatIndex + 1;
                              curResult.RollTicket = rollTicket;
                              var zone = zones[i];
@@ -301,8 +301,8 @@ namespace JalbeNix.NumberRecognition
             if (!Enabled) return;
 
             // An eject request with no zones closes the result window instead.
-            if (state == ResultWindowState.Eject && NumberRecognitionZoneSettings.Instance.Zones.Count == 0)
-                state = ResultWindowState.Close;
+            if (state == ResultWindowState.Visible && NumberRecognitionZoneSettings.Instance.Zones.Count == 0)
+                state = ResultWindowState.Hidden;
 
             m_resultWindow?.SetWindowState(state);
         }
@@ -446,7 +446,7 @@ namespace JalbeNix.NumberRecognition
                 // Lane mask follows the zone's inspection rectangle and has to be recalculated
                 // whenever that rectangle changes.
                 var rect = zone.InspectionRect;
-                zone.LanesMask = rect.ImageMaskFromRectangle();
+                zone.LanesMask = MaskExtensions.ImageMaskFromRectangle(rect);
             }
         }
         #endregion

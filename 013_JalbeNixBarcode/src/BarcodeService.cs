@@ -47,8 +47,8 @@ namespace JalbeNix.Barcode
         /// </summary>
         private Dictionary<BarcodeZoneData, IEnumerable<string>> m_variableData = new Dictionary<BarcodeZoneData, IEnumerable<string>>();
 
-        private BarcodeZoneSettings m_barcodeZoneSettings = ServiceExtensions.Settings[SettingsType.Barcode] as BarcodeZoneSettings;
-        private BarcodeSystemSettings m_barcodeSystemSettings = ServiceExtensions.Settings[SettingsType.BarcodeSystem] as BarcodeSystemSettings;
+        private BarcodeZoneSettings m_barcodeZoneSettings = ServiceExtensions.Settings[SettingsType.BarcodeZones] as BarcodeZoneSettings;
+        private BarcodeSystemSettings m_barcodeSystemSettings = ServiceExtensions.Settings[SettingsType.Barcode] as BarcodeSystemSettings;
 
         /// <summary>
         /// Map the reference data type identifier to the matching barcode type string
@@ -67,7 +67,7 @@ namespace JalbeNix.Barcode
         };
         private JalbeNix.Barcode.UI.BarcodeEditor m_editor = null;
 
-        public override ServiceType ServiceType => ServiceType.UDI;
+        public override ServiceType ServiceType => ServiceType.Barcode;
 
         /// <summary>
         /// Both the OCR and the Barcode license feature must be enabled; every public entry point
@@ -96,8 +96,8 @@ namespace JalbeNix.Barcode
         {
             // Settings are read again here because the field initializers run at construction,
             // when the settings store may not hold them yet.
-            m_barcodeZoneSettings = ServiceExtensions.Settings[SettingsType.Barcode] as BarcodeZoneSettings;
-            m_barcodeSystemSettings = ServiceExtensions.Settings[SettingsType.BarcodeSystem] as BarcodeSystemSettings;
+            m_barcodeZoneSettings = ServiceExtensions.Settings[SettingsType.BarcodeZones] as BarcodeZoneSettings;
+            m_barcodeSystemSettings = ServiceExtensions.Settings[SettingsType.Barcode] as BarcodeSystemSettings;
 
             if (m_barcodeZoneSettings == null || m_barcodeSystemSettings == null)
             {
@@ -216,9 +216,9 @@ namespace JalbeNix.Barcode
             {
                 return;
             }
-            if(state==ResultWindowState.Inspecting && BarcodeZoneSettings.Instance.Zones.Count==0)
+            if(state==ResultWindowState.Visible && BarcodeZoneSettings.Instance.Zones.Count==0)
             {
-                state = ResultWindowState.NoInspection;
+                state = ResultWindowState.Hidden;
             }
 
             m_resultWindow?.SetWindowState(state);
@@ -355,7 +355,7 @@ namespace JalbeNix.Barcode
                 Rectangle inspectionRectangle = zone.InspectionRect;
                 // Lane masks follow the inspection rectangle, so they must be rebuilt after zones
                 // move or the calibration changes.
-                zone.LanesMask = inspectionRectangle.ImageMaskFromRectangle();
+                zone.LanesMask = MaskExtensions.ImageMaskFromRectangle(inspectionRectangle);
             }
         }
 

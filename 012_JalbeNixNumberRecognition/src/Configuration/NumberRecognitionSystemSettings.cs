@@ -20,7 +20,7 @@ namespace JalbeNix.NumberRecognition.Configuration
   /// Stored per user, so every product on this station shares these operator-facing font and
   /// display choices.
   /// </summary>
-  [StoreInAttribute(StoreIn.User)]
+  [StoreInAttribute(StoreIn.Job)]
   public class NumberRecognitionSystemSettings : InspectionFeatureSettingsBase, INumberRecognitionSystemSettings
   {
     /// <summary>
@@ -38,7 +38,7 @@ namespace JalbeNix.NumberRecognition.Configuration
     /// </summary>
     public override IEnumerable<SettingsType> Types
     {
-      get { return new[] { SettingsType.NumberRecognitionSystem }; }
+      get { return new[] { SettingsType.NumberRecognition }; }
     }
 
 
@@ -191,14 +191,14 @@ namespace JalbeNix.NumberRecognition.Configuration
     {
       // Stored as a color name or hex string for XML, exposed as a WPF color for binding; not
       // serialized itself.
-      get { return OcrResultStringColor.ResolveColorFromName().ToWpfColor(); }
-      set { OcrResultStringColor = value.ToGdiColor().Name; }
+      get { return AuxiliaryFunctions.Convert.Color.ResolveColorFromName(OcrResultStringColor).ToWpfColor(); }
+      set { OcrResultStringColor = value.ToHexString(); }
     }
 
     [XmlIgnore]
     public System.Windows.Media.Color NumberRecognitionZoneColor
     {
-      get { return ZoneColor.ResolveColorFromName().ToWpfColor(); }
+      get { return AuxiliaryFunctions.Convert.Color.ResolveColorFromName(ZoneColor).ToWpfColor(); }
       // Written back as hex while the getter resolves by name, so the stored text may change form
       // after a round trip.
       set { ZoneColor = value.ToHexString(); }
@@ -207,7 +207,7 @@ namespace JalbeNix.NumberRecognition.Configuration
     [XmlIgnore]
     public System.Windows.Media.Color NumberRecognitionZoneColorSelected
     {
-      get { return ZoneColorSelectedZone.ResolveColorFromName().ToWpfColor(); }
+      get { return AuxiliaryFunctions.Convert.Color.ResolveColorFromName(ZoneColorSelectedZone).ToWpfColor(); }
       set { ZoneColorSelectedZone = value.ToHexString(); }
     }
 
@@ -262,7 +262,7 @@ namespace JalbeNix.NumberRecognition.Configuration
     private List<string> m_userVisibleFonts = new List<string> { "Arial", "Franklin Gothic Medium", "Garamond", "Georgia", "Impact", "Lucida Sans Unicode", "Tahoma", "Times New Roman", "Verdana" };
     private int m_readTimeout_ms = 50;
     /// <summary> number recognition speed</summary>
-    private NumberRecognitionSpeed m_recognitionSpeed = NumberRecognitionSpeed.MEDIUM;
+    private NumberRecognitionSpeed m_recognitionSpeed = NumberRecognitionSpeed.Medium;
     /// <summary> display OCT result on top of the image, default is true</summary>
     private bool m_showResultString = true;
     /// <summary> if <see cref="m_showResultString"/>=true determine in what color the string is displayed</summary>

@@ -179,7 +179,7 @@ namespace JalbeNix.NumberRecognition.Configuration
         // Caches the lookup only once it returns non-null, so a missing service is retried on each
         // access.
         return m_ZoneSettings ??
-          (m_ZoneSettings = ServiceExtensions.Settings[SettingsType.NumberRecognitionZoneSettings]
+          (m_ZoneSettings = ServiceExtensions.Settings[SettingsType.NumberRecognitionZones]
           as NumberRecognitionZoneSettings);
       }
     }
@@ -188,7 +188,7 @@ namespace JalbeNix.NumberRecognition.Configuration
     /// it holds a value only if that key resolves to this type.
     /// </summary>
     private NumberRecognitionZoneSettings m_ZoneSettings
-      = ServiceExtensions.Settings[SettingsType.NumberRecognitionSystem]
+      = ServiceExtensions.Settings[SettingsType.NumberRecognition]
       as NumberRecognitionZoneSettings;
 
     #region Fields
@@ -204,7 +204,7 @@ namespace JalbeNix.NumberRecognition.Configuration
     #endregion
 
     [XmlIgnore, AsDefaultIgnore]
-    public (double avgWidth, double avgSpacing, double scoreAvg)
+    public (double Scale, double Height, double Aspect)
       Score
     {
       get; set;
@@ -279,7 +279,7 @@ namespace JalbeNix.NumberRecognition.Configuration
       {
 
         EvaluationLogic = typedSrc.EvaluationLogic;
-        if (EvaluationLogic == VariableDataEvaluationLogic.DATABASEONLY)
+        if (EvaluationLogic == VariableDataEvaluationLogic.Database)
         {
           DatabaseConnection = typedSrc.DatabaseConnection;
         }
@@ -341,9 +341,9 @@ namespace JalbeNix.NumberRecognition.Configuration
       var result = AuxiliaryFunctions.Reflection.PublicInstancePropertiesEqual<NumberRecognitionZoneData, AsDefaultIgnoreAttribute>(this, ZoneSettings.DefaultZone as NumberRecognitionZoneData);
       // For database-only zones the connection must also match, since it is ignored by the
       // attribute-based comparison.
-      if (result && this.EvaluationLogic == VariableDataEvaluationLogic.DATABASEONLY)
+      if (result && this.EvaluationLogic == VariableDataEvaluationLogic.Database)
       {
-        result = this.DatabaseConnection.PublicInstancePropertiesEqual(ZoneSettings.DefaultZone.DatabaseConnection);
+        result = AuxiliaryFunctions.Reflection.PublicInstancePropertiesEqual(this.DatabaseConnection, ZoneSettings.DefaultZone.DatabaseConnection);
       }
       return result;
     }

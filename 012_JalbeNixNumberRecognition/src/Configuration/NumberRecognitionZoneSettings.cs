@@ -18,7 +18,7 @@ namespace JalbeNix.NumberRecognition.Configuration
   /// <summary>
   /// Stored per product, unlike the system settings which are stored per user.
   /// </summary>
-  [StoreIn(StoreIn.Product)]
+  [StoreIn(StoreIn.Job)]
   public class NumberRecognitionZoneSettings
     : IInitializableSettings, INotifyPropertyChanged, INumberRecognitionZoneSettings, ICloneable
   {
@@ -163,7 +163,7 @@ namespace JalbeNix.NumberRecognition.Configuration
         return;
       }
 
-      m_ocrSettings = ServiceExtensions.Settings[SettingsType.NumberRecognitionSystem] as INumberRecognitionSystemSettings;
+      m_ocrSettings = ServiceExtensions.Settings[SettingsType.NumberRecognition] as INumberRecognitionSystemSettings;
     }
 
     /// <summary>
@@ -172,7 +172,7 @@ namespace JalbeNix.NumberRecognition.Configuration
     /// <value><c>true</c> if initialized; otherwise, <c>false</c>.</value>
     public bool Initialized
     {
-      get { return ServiceExtensions.Settings[SettingsType.OCRZoneSettings] != null && m_ocrSettings != null ; }
+      get { return ServiceExtensions.Settings[SettingsType.NumberRecognition] != null && m_ocrSettings != null ; }
     }
 
     #endregion IInitializable
@@ -183,13 +183,13 @@ namespace JalbeNix.NumberRecognition.Configuration
     /// </summary>
     public static NumberRecognitionZoneSettings Instance
     {
-      get { return ServiceExtensions.Settings[SettingsType.NumberRecognitionZoneSettings] as NumberRecognitionZoneSettings; }
+      get { return ServiceExtensions.Settings[SettingsType.NumberRecognitionZones] as NumberRecognitionZoneSettings; }
     }
 
     #region ISettings
     public IEnumerable<SettingsType> Types
     {
-      get { return new[] { SettingsType.NumberRecognitionZoneSettings }; }
+      get { return new[] { SettingsType.NumberRecognitionZones }; }
     }
     #endregion // ISettings
     #endregion Methods

@@ -46,7 +46,7 @@ namespace JalbeNix.NumberRecognition.Data
             if (first > NumberRecognitionErrorId.NoError)
                 str = first.ToString();
             var second = (DetectionLogicError)((int)errorCode & 0x300);
-            if (second > DetectionLogicError.NoError)
+            if (second > DetectionLogicError.Success)
             {
                 if (string.IsNullOrEmpty(str))
                     str = second.ToString();

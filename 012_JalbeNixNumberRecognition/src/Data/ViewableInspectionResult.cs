@@ -10,7 +10,7 @@ namespace JalbeNix.NumberRecognition.Data
         // IResult
         public int ID { get; set; }
         public string TypeName => @"NumberRecognition";
-        public ZoneTypes ZoneType => ZoneTypes.NumberRecognition;
+        public ZoneTypes ZoneType => ZoneTypes.OCR;
         public int Repeat { get; set; }
         public IRollTicketInfo RollTicket { get; set; }
         public ILaneImageDefectMatrix DefectMatrix { get; set; }
@@ -18,11 +18,11 @@ namespace JalbeNix.NumberRecognition.Data
         /// A result is a defect when either OCR or detection logic set a code, or when adding it to
         /// the database failed.
         /// </summary>
-        public bool IsDefect => DefectCode > NumberRecognitionErrorId.NoError || DatabaseResult != VDPAddResult.NoError;
+        public bool IsDefect => DefectCode > NumberRecognitionErrorId.NoError || DatabaseResult != VDPAddResult.Success;
         public VDPAddResult DatabaseResult { get; set; }
 
         // IVDPResult
-        public InspectionDefectType InspectionDefectType => InspectionDefectType.NumberRecognition;
+        public InspectionDefectType InspectionDefectType => InspectionDefectType.OCRDefect;
         public string GradingResult => string.Empty;
 
         public string DefectDescription

@@ -5,13 +5,11 @@ using System.Windows;
 using ImageUI.WpfControls;
 using ImageUI.WpfControls.Shapes;
 using Brilato.Core.ImageProcessing;
-using Brilato.Core.ImageProcessing.Basic;
 using JalbeNix.InspectionFeatureLogic.Logic;
 using JalbeNix.NumberRecognition.Configuration;
 using JalbeNix.NumberRecognition.UI;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
-using TubeContracts.Inspection.Acquisition;
 using TubeContracts.Inspection.Features.OCR;
 
 namespace JalbeNix.NumberRecognition.Logic
@@ -65,7 +63,7 @@ namespace JalbeNix.NumberRecognition.Logic
         {
             get
             {
-                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.NumberRecognitionSystemSettings] as NumberRecognitionSystemSettings;
+                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
             }
         }
 
@@ -73,7 +71,7 @@ namespace JalbeNix.NumberRecognition.Logic
         {
             get
             {
-                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.NumberRecognitionZoneSettings] as NumberRecognitionZoneSettings;
+                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.NumberRecognitionZones] as NumberRecognitionZoneSettings;
             }
         }
 

@@ -22,7 +22,7 @@ using JalbeNix.NumberRecognition.Logic;
 using JalbeNix.NumberRecognition.UI;
 using JalbeNix.InspectionFeatureLogic.Logic;
 using JalbeNix.InspectionFeatureLogic.ResultEvaluation;
-using JalbeNix.Licensing;
+using Brilato.Licensing;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.Features.OCR;
@@ -34,8 +34,8 @@ namespace JalbeNix.NumberRecognition.Logic
     using MxLib;
     using System.Runtime.CompilerServices;
     using TubeContracts.Inspection.Features;
-    using TubeContracts.Inspection.Features.OCR.ResultEvaluation;
     using Image = Brilato.Core.ImageProcessing.Image;
+    using Rectangle = System.Drawing.Rectangle;
 
 
     public class ZoneObject : ZoneObjectBase
@@ -46,8 +46,8 @@ namespace JalbeNix.NumberRecognition.Logic
         /// </summary>
         internal static (double Score, double StringAspectRatio, double StringScale) AutoFontSizeDetectionResultInvalid => (double.NaN, double.NaN, double.NaN);
         internal NumberRecognitionZoneDataViewModel ZoneData { get; } = new NumberRecognitionZoneDataViewModel();
-        private readonly IWebViewingSettings m_WebViewingSetting = ServiceExtensions.Settings[SettingsType.WebViewingSettings] as IWebViewingSettings;
-        private readonly IInspectionService m_inspectionService = ServiceExtensions.Services[ServiceType.InspectionController] as IInspectionService;
+        private readonly IWebViewingSettings m_WebViewingSetting = ServiceExtensions.Settings[SettingsType.WebViewing] as IWebViewingSettings;
+        private readonly IInspectionService m_inspectionService = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
 
         private INumberRecognition m_reader;
         private Image m_referenceImageGray;
@@ -74,11 +74,11 @@ namespace JalbeNix.NumberRecognition.Logic
         internal NumberRecognitionZone UIZone { get; set; }
         internal bool ForceAutoFontSizeDetection { get; set; }
 
-        private NumberRecognitionSystemSettings Settings => ServiceExtensions.Settings[SettingsType.NumberRecognitionSettings] as NumberRecognitionSystemSettings;
+        private NumberRecognitionSystemSettings Settings => ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
         private bool IsCustomSetup => ZoneData.UseCustomSetup && File.Exists(ZoneData.CustomConfigurationFile);
         private bool IsOcrReaderConfig => IsCustomSetup && Path.GetExtension(ZoneData.CustomConfigurationFile) == ".mfo";
 
-        public LaneImageMask LanesMask { get; internal set; } = null;
+        public LaneImageMask LanesMask { get; internal set; } = default;
         public double AspectRatioMinFactor
         {
             // Without a reader the getter reports the default band 0.9 to 1.1, and the setter
@@ -211,7 +211,7 @@ namespace JalbeNix.NumberRecognition.Logic
                 CurrentEvaluationStrategy = s_evaluatorFactory[ZoneData.EvaluationLogic].Invoke();
 
             DetectionLogicError dle = default;
-            CurrentEvaluationStrategy.Initialize(resultIfce.Data, Settings.NumberOfRepeatsToSkipAfterResume, ref dle);
+            CurrentEvaluationStrategy.Initialize(resultIfce.Data, Settings.NumberOfRepeatsToSkipAfterResume, out dle);
             // Errors from strategy initialization are merged into the result's defect code as
             // extra bits and keep any OCR error already set.
             resultIfce.DefectCode |= (NumberRecognitionErrorId)dle;
@@ -261,12 +261,12 @@ namespace JalbeNix.NumberRecognition.Logic
         }   // CreateResultStringImage
 
         /// <summary>
-        /// Codes above NoError up to InternalResolveProblem are taken as failures to read, so no
+        /// Codes above NoError up to Unknown are taken as failures to read, so no
         /// recognized string is drawn; larger codes still show it.
         /// </summary>
         private bool CanNotShowResultString(NumberRecognitionResult result)
         {
-            return result.DefectCode > NumberRecognitionErrorId.NoError && result.DefectCode <= NumberRecognitionErrorId.InternalResolveProblem;
+            return result.DefectCode > NumberRecognitionErrorId.NoError && result.DefectCode <= NumberRecognitionErrorId.Unknown;
         }   // CanNotShowResultString
 
         public void DrawResultStringToOverlay(WpfImage overlay)
@@ -530,7 +530,7 @@ namespace JalbeNix.NumberRecognition.Logic
                 }
             }
             if (m_referenceImageGray == null)
-                m_referenceImageGray = new Image(sz.Width, sz.Height, true, "numbering");
+                m_referenceImageGray = new Image(sz.Width, sz.Height, true, "numbering", false);
 
             RoiToGrayScale();
         }   // HandleNewRoi

@@ -62,7 +62,7 @@ namespace JalbeNix.NumberRecognition.UI
         {
             get
             {
-                return SettingsType.NumberRecognitionSystemSettings.Settings() as NumberRecognitionSystemSettings;
+                return ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
             }
         }
 

@@ -87,7 +87,7 @@ namespace JalbeNix.NumberRecognition.UI
             }
         }
 
-        public override ZoneEditorDrawingMode MyDrawingMode => ZoneEditorDrawingMode.NumberRecognition;
+        public override ZoneEditorDrawingMode MyDrawingMode => ZoneEditorDrawingMode.NumberRecognitionZone;
 
         public NumberRecognitionZone CreateZone(NumberRecognitionZoneData zoneData, bool suppressUpdate = false)
         {

@@ -1,6 +1,5 @@
 using AuxiliaryFunctions;
 using ImageUI.WpfControls;
-using ImageUI.WpfControls.Collections;
 using ImageUI.WpfControls.Shapes;
 using Brilato.Core.ImageProcessing;
 using JalbeNix.InspectionFeatureLogic.Configuration;
@@ -15,7 +14,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Media.Imaging;
-using ISettings = JalbeNix.ServiceRegistry.ISettings;
+using ISettings = TubeContracts.Configuration.ISettings;
 using SettingsType = TubeContracts.Configuration.SettingsType;
 using System.Windows;
 using System.Windows.Controls;
@@ -34,8 +33,8 @@ namespace JalbeNix.NumberRecognition.UI
         #region Member Variables
         private readonly ViewModel m_viewModel = ViewModel.Instance;
         private readonly NumberRecognitionZoneSettingsWindow m_numberRecognitionZoneSettingsWindow = new NumberRecognitionZoneSettingsWindow();
-        private readonly NumberRecognitionSystemSettings m_numberRecognitionSystemSettings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.NumberRecognitionSystem] as NumberRecognitionSystemSettings;
-        private NumberRecognitionZoneSettings m_numberRecognitionZoneSettings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.NumberRecognitionZone] as NumberRecognitionZoneSettings;
+        private readonly NumberRecognitionSystemSettings m_numberRecognitionSystemSettings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
+        private NumberRecognitionZoneSettings m_numberRecognitionZoneSettings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.NumberRecognitionZones] as NumberRecognitionZoneSettings;
         private readonly DispatcherTimer m_blinkTimer = new DispatcherTimer();
         private bool fullSize;
         private GridLength m_rowControlDefaultHeight;
@@ -81,7 +80,7 @@ namespace JalbeNix.NumberRecognition.UI
 
             // The editor stays on top unless a debugger is attached. The "Topmost" command-line
             // switch forces it on top even under a debugger.
-            if (!Debugger.IsAttached || CommandLineParser.Arguments.Instance["Topmost"].IsSet)
+            if (!Debugger.IsAttached || AuxiliaryFunctions.CommandLineParser.Arguments.Instance["Topmost"].IsSet)
             {
                 Topmost = true;
             }

@@ -13,7 +13,6 @@ using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
 using TubeContracts.Inspection.VariableData;
-using TubeContracts.RecipeDefinition;
 using JalbeNix.InspectionFeatureLogic.Configuration;
 using JalbeNix.InspectionFeatureLogic.UI;
 
@@ -24,8 +23,8 @@ namespace JalbeNix.NumberRecognition.UI
     /// </summary>
     public partial class NumberRecognitionResultsWindow : InspectionResultsWindow
     {
-        private readonly NumberRecognitionSystemSettings m_settings = ServiceExtensions.Settings[SettingsType.NumberRecognitionSystem] as NumberRecognitionSystemSettings;
-        private readonly NumberRecognitionZoneSettings m_zoneSettings = ServiceExtensions.Settings[SettingsType.NumberRecognitionZone] as NumberRecognitionZoneSettings;
+        private readonly NumberRecognitionSystemSettings m_settings = ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
+        private readonly NumberRecognitionZoneSettings m_zoneSettings = ServiceExtensions.Settings[SettingsType.NumberRecognitionZones] as NumberRecognitionZoneSettings;
         protected override InspectionFeatureSettingsBase Settings => m_settings;
         protected override int IconLeftPositionIndex => 2;
 
@@ -100,7 +99,7 @@ namespace JalbeNix.NumberRecognition.UI
             Dispatcher.Invoke(() =>
             {
                 m_labelRepeatValue.Content = repeatIndex.ToString();
-                SetWindowState(ResultWindowState.OFFLINE);
+                SetWindowState(ResultWindowState.Visible);
             });
         }
 
@@ -129,7 +128,7 @@ namespace JalbeNix.NumberRecognition.UI
             Dispatcher.Invoke(() =>
             {
                 m_labelRepeatValue.Content = repeatIndex.ToString();
-                SetWindowState(ResultWindowState.OFFLINE);
+                SetWindowState(ResultWindowState.Visible);
             });
         }
 
@@ -139,6 +138,12 @@ namespace JalbeNix.NumberRecognition.UI
             // swaps back to live data.
             m_isOffline = false;
             m_changeResultsItemSource = true;
+        }
+
+        protected override void ResolveDefectResult(IViewableVariableDataInspectionResult src, ref IViewableVariableDataInspectionResult dst)
+        {
+            // The defect code was set by the zone's evaluation strategy during inspection.
+            dst.Assign(src);
         }
 
         // Events

@@ -25,7 +25,7 @@ namespace JalbeNix.NumberRecognition.UI
         /// Looked up on every access. It must be static because field initialisers cannot use
         /// instance members.
         /// </summary>
-        private static NumberRecognitionSystemSettings Settings => ServiceExtensions.Settings[SettingsType.NumberRecognitionSystem] as NumberRecognitionSystemSettings;
+        private static NumberRecognitionSystemSettings Settings => ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
 
         public override Brush RegularBrush => m_RegularBrush;
 

@@ -39,7 +39,7 @@ namespace JalbeNix.NumberRecognition.UI
         private double m_StringScaling;
         private double m_QualityScore;
         private bool m_CurrentlyInputActive; // prevent hide window if input is active
-        private readonly NumberRecognitionSystemSettings m_settings = ServiceExtensions.Settings[SettingsType.NumberRecognitionSystem] as NumberRecognitionSystemSettings;
+        private readonly NumberRecognitionSystemSettings m_settings = ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
 
         public NumberRecognitionZoneDataViewModel()
         {

@@ -28,10 +28,10 @@ namespace JalbeNix.NumberRecognition.UI {
 
       private NumberRecognitionZoneSettings ZoneSettings {
          [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes")]
-         get => Settings[SettingsType.NumberRecognition] as NumberRecognitionZoneSettings;
+         get => Settings[SettingsType.NumberRecognitionZones] as NumberRecognitionZoneSettings;
       }
 
-      private ILicenseService LicenseService => Services[ServiceType.LicenseService] as ILicenseService;
+      private ILicenseService LicenseService => Services[ServiceType.License] as ILicenseService;
 
       public bool CanUseCustomSetup {
          get => m_settings.CanUseCustomSetup;
@@ -49,7 +49,7 @@ namespace JalbeNix.NumberRecognition.UI {
       private INumberRecognitionZoneData m_ZoneData;
 
       private OcrZoneDataWindow m_ocrZoneDataWindow;
-      private readonly NumberRecognitionSystemSettings m_settings = Settings[SettingsType.NumberRecognitionSystem]
+      private readonly NumberRecognitionSystemSettings m_settings = Settings[SettingsType.NumberRecognition]
                                                                            as NumberRecognitionSystemSettings;
 
       /// <summary>
@@ -65,7 +65,7 @@ namespace JalbeNix.NumberRecognition.UI {
             if (ZoneSettings.Zones.Count > 0) {
                ((NumberRecognitionZoneData)ZoneSettings.Zones[0]).EqualsDefault = true;
             } else {
-               ZoneSettings.DefaultZone.EvaluationLogic = VariableDataEvaluationLogic.Normal;
+               ZoneSettings.DefaultZone.EvaluationLogic = VariableDataEvaluationLogic.Static;
             }
          }
 

@@ -23,7 +23,7 @@ namespace JalbeNix.NumberRecognition.UI {
       /// changes do not affect shapes that already exist.
       /// </summary>
       public NumberRecognitionZoneShapeLayout() {
-         var settings = Settings[SettingsType.NumberRecognitionSystem] as NumberRecognitionSystemSettings;
+         var settings = Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
          m_Brush = new SolidColorBrush(settings.NumberRecognitionZoneColor);
 
          // The fill is transparent, so only the coloured outline is drawn and the image inside the

@@ -26,7 +26,7 @@ namespace JalbeNix.NumberRecognition.UI {
       private static ViewModel instance;
 
       private NumberRecognitionSystemSettings Settings
-         => ServiceExtensions.Settings[SettingsType.NumberRecognitionSystem] as NumberRecognitionSystemSettings;
+         => ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionSystemSettings;
 
       private bool m_HasAllZonesSelected;
 

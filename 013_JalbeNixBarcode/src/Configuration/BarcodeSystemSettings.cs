@@ -5,7 +5,6 @@ namespace JalbeNix.Barcode.Configuration
   using System.Collections.Generic;
   using System.Text;
   using AuxiliaryFunctions.Convert;
-  using JalbeNix.Barcode.Properties;
   using JalbeNix.ServiceRegistry;
   using System.ComponentModel;
   using System.Xml.Serialization;
@@ -17,7 +16,7 @@ namespace JalbeNix.Barcode.Configuration
   /// Implements settings, which apply to the Barcode
   /// and are the same for all lanes
   /// </summary>
-  [StoreIn(StoreIn.CurrentRecipeFeatures)]
+  [StoreIn(StoreIn.Job)]
   public class BarcodeSystemSettings : InspectionFeatureSettingsBase, IBarcodeSystemSettings
   {
     private int m_readTimeout_ms = 50;
@@ -29,7 +28,7 @@ namespace JalbeNix.Barcode.Configuration
     private bool m_autoDetectTiltedCodes = false;
 
     private BarcodeGradingResultsReportingMethod m_barcodeGradingResultsReportingMethod =
-      BarcodeGradingResultsReportingMethod.Minimum;
+      BarcodeGradingResultsReportingMethod.LOWEST;
 
     private int m_searchAngleToleranceDegrees = 5;
 

@@ -5,7 +5,6 @@ namespace JalbeNix.Barcode.Configuration
   using System.Runtime.CompilerServices;
   using System.Windows;
   using System.Xml.Serialization;
-  using JalbeNix.Barcode.Properties;
   using JalbeNix.InspectionFeatureLogic.Configuration;
   using JalbeNix.ServiceRegistry;
   using TubeContracts;
@@ -16,9 +15,6 @@ namespace JalbeNix.Barcode.Configuration
   using TubeContracts.Inspection;
   using TubeContracts.Inspection.Features;
   using TubeContracts.Inspection.Features.Barcode;
-  using TubeContracts.Inspection.Features.NoDataFound;
-  using TubeContracts.Inspection.Features.VariableDataMatch;
-  using TubeContracts.Inspection.Results;
   using TubeContracts.Hardware;
   using Convert = AuxiliaryFunctions.Convert;
 
@@ -158,10 +154,10 @@ namespace JalbeNix.Barcode.Configuration
         {
           m_GradingAcceptanceLevel = value;
           NotifyPropertyChanged();
-          // Keeps IsGradingEnabled in step with the level: only DoNotGrade turns grading off.
+          // Keeps IsGradingEnabled in step with the level: only NONE turns grading off.
           // Setting IsGradingEnabled directly can make the two disagree until the level changes
           // again.
-          IsGradingEnabled = value != BarcodeGradingAcceptanceLevel.DoNotGrade;
+          IsGradingEnabled = value != BarcodeGradingAcceptanceLevel.NONE;
         }
       }
     }
@@ -355,11 +351,11 @@ namespace JalbeNix.Barcode.Configuration
     {
       get
       {
-        // With no grading text the grade reads as Pass10 and the display string is cleared.
+        // With no grading text the grade reads as A and the display string is cleared.
         if (string.IsNullOrWhiteSpace(this.m_DetectedGrading))
         {
           this.OverallGradeString = "";
-          return BarcodeGradingAcceptanceLevel.Pass10;
+          return BarcodeGradingAcceptanceLevel.A;
         }
 
         var grade = this.m_DetectedGrading[0];
@@ -371,28 +367,28 @@ namespace JalbeNix.Barcode.Configuration
         {
           case 'F':
             {
-              return BarcodeGradingAcceptanceLevel.Fail40;
+              return BarcodeGradingAcceptanceLevel.F;
             }
 
           case 'D':
             {
-              return BarcodeGradingAcceptanceLevel.Fail20;
+              return BarcodeGradingAcceptanceLevel.D;
             }
 
           case 'C':
             {
-              return BarcodeGradingAcceptanceLevel.Pass30;
+              return BarcodeGradingAcceptanceLevel.C;
             }
 
           case 'B':
             {
-              return BarcodeGradingAcceptanceLevel.Pass20;
+              return BarcodeGradingAcceptanceLevel.B;
             }
 
-          // Any first character other than F, D, C or B, including 'A', maps to Pass10.
+          // Any first character other than F, D, C or B, including 'A', maps to A.
           default:
             {
-              return BarcodeGradingAcceptanceLevel.Pass10;
+              return BarcodeGradingAcceptanceLevel.A;
             }
         }
       }
@@ -512,9 +508,9 @@ namespace JalbeNix.Barcode.Configuration
           return;
         }
 
-        // Only a false-to-true change from the UI copies the default zone's values into this zone.
+        // Only a false-to-true change from the UI copies this zone's values into the default zone.
         // The flag is set when the change comes from NotifyPropertyChanged, so recomputing the
-        // flag never overwrites the zone's data.
+        // flag never overwrites the default zone's data.
         if (!this.m_equalsDefault & value && ZoneSettings != null && !this.m_suppressAssignDefault)
         {
           this.AssignFromOther(ZoneSettings.DefaultZone as BarcodeZoneData, "EqualsDefault");
@@ -560,7 +556,7 @@ namespace JalbeNix.Barcode.Configuration
     {
       // Compares every public instance property of the interface, including the detected results,
       // unlike GetEqualsDefault, which skips AsDefaultIgnore members.
-      return this.PublicInstancePropertiesEqual<IBarcodeZoneData>(this, other);
+      return Reflection.PublicInstancePropertiesEqual<IBarcodeZoneData>(this, other);
     }
 
     #endregion IEquatable
@@ -578,9 +574,9 @@ namespace JalbeNix.Barcode.Configuration
       if (srcZone != null)
       {
         this.EvaluationLogic = srcZone.EvaluationLogic;
-        // A connection is only carried over for DatabaseLookup; any other logic leaves this zone
+        // A connection is only carried over for Database; any other logic leaves this zone
         // with no connection.
-        if (this.EvaluationLogic == VariableDataEvaluationLogic.DatabaseLookup)
+        if (this.EvaluationLogic == VariableDataEvaluationLogic.Database)
         {
           this.DatabaseConnection = srcZone.DatabaseConnection;
         }
@@ -642,13 +638,13 @@ namespace JalbeNix.Barcode.Configuration
 
       // Results and other fields marked AsDefaultIgnore are skipped, so a zone still matches the
       // default after grading data arrives.
-      var result = this.PublicInstancePropertiesEqual<BarcodeZoneData, AsDefaultIgnoreAttribute>(this.ZoneSettings.DefaultZone as BarcodeZoneData);
-      if (result && this.EvaluationLogic == VariableDataEvaluationLogic.DatabaseLookup)
+      var result = Reflection.PublicInstancePropertiesEqual<BarcodeZoneData, AsDefaultIgnoreAttribute>(this, this.ZoneSettings.DefaultZone as BarcodeZoneData);
+      if (result && this.EvaluationLogic == VariableDataEvaluationLogic.Database)
       {
-        // For DatabaseLookup the connections are compared as well; two zones that differ only in
+        // For Database the connections are compared as well; two zones that differ only in
         // their connection are not default.
-        result = this.DatabaseConnection.PublicInstancePropertiesEqual
-          (((IVariableDataZoneData)this.ZoneSettings.DefaultZone).DatabaseConnection);
+        result = Reflection.PublicInstancePropertiesEqual
+          (this.DatabaseConnection, ((IVariableDataZoneData)this.ZoneSettings.DefaultZone).DatabaseConnection);
       }
 
       return result;

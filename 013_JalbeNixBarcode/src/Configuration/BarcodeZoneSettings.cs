@@ -13,7 +13,7 @@ namespace JalbeNix.Barcode.Configuration
   using TubeContracts.IO;
 
   /// <inheritdoc cref="IBarcodeZoneSettings" />
-  [StoreIn(StoreIn.CurrentRecipe)]
+  [StoreIn(StoreIn.Job)]
   public class BarcodeZoneSettings : IInitializableSettings, IBarcodeZoneSettings
   {
     /// <summary>
@@ -199,9 +199,9 @@ namespace JalbeNix.Barcode.Configuration
     /// </value>
     public bool Initialized
     {
-      // Reports ready only once the BarcodeSystem settings are registered; this type's own state
+      // Reports ready only once the Barcode settings are registered; this type's own state
       // is not checked.
-      get { return ServiceExtensions.Settings[SettingsType.BarcodeSystem] != null; }
+      get { return ServiceExtensions.Settings[SettingsType.Barcode] != null; }
     }
 
     #endregion IDataZoneSettings implementation

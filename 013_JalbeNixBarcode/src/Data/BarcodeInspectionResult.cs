@@ -15,7 +15,7 @@ namespace JalbeNix.Barcode.Data {
 		/// </summary>
 		protected const int DetectionLogicErrorMask = 0x300;
 
-		private const BarcodeDetectionErrorId RelevantBarcodeErrorMask = (BarcodeDetectionErrorId)0x0E00E7FF;
+		private const BarcodeDetectionErrorId RelevantBarcodeErrorMask = (BarcodeDetectionErrorId)0x0E00E4FF;
 
 		public string Data { get; set; }
 		public string GradingResult { get; set; }

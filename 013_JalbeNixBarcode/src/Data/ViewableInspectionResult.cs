@@ -5,7 +5,7 @@ using TubeContracts.Inspection.VariableData;
 using TubeContracts.QLink;
 
 namespace JalbeNix.Barcode.Data {
-	public class ViewableInspectionResult : BarcodeInspectionResult, IViewableVariableDataInspectionResult {
+	public class ViewableInspectionResult : BarcodeInspectionResult, IViewableVariableDataInspectionResult, IVDPResult {
 		public int ID { get; set; }
 		public int Repeat { get; set; }
 		public IRollTicketInfo RollTicket { get; set; }
@@ -41,7 +41,7 @@ namespace JalbeNix.Barcode.Data {
 		}
 		public string TypeName => "Barcode";
 		public ZoneTypes ZoneType => ZoneTypes.Barcode;
-		public InspectionDefectType InspectionDefectType => InspectionDefectType.Barcode;
+		public InspectionDefectType InspectionDefectType => InspectionDefectType.BarcodeDefect;
 
 		public void Assign(IViewableVariableDataInspectionResult source) {
 			var barcodeSource = source as BarcodeInspectionResult;

@@ -53,7 +53,7 @@ namespace JalbeNix.Barcode.Logic {
 
 		internal BarcodeZone UIZone { get; set; }
 
-		private static BarcodeSystemSettings Settings => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.BarcodeSettings] as BarcodeSystemSettings;
+		private static BarcodeSystemSettings Settings => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Barcode] as BarcodeSystemSettings;
 
 		public TubeContracts.Inspection.LaneImageMask LanesMask { get; internal set; }
 
@@ -115,7 +115,7 @@ namespace JalbeNix.Barcode.Logic {
 				CurrentEvaluationStrategy = s_evaluatorFactory[ZoneData.EvaluationLogic]();
 			}
 
-			CurrentEvaluationStrategy.Initialize(result.Data, Settings.NumberOfRepeatsToSkipAfterResume, ref delError);
+			CurrentEvaluationStrategy.Initialize(result.Data, Settings.NumberOfRepeatsToSkipAfterResume, out delError);
 			// Errors from initializing the evaluation strategy are ORed into the reference result,
 			// so they show up next to any decode errors.
 			result.DefectCode |= (BarcodeDetectionErrorId)delError;
@@ -166,7 +166,7 @@ namespace JalbeNix.Barcode.Logic {
 				result.LaneMask = ReferenceResult.LaneMask;
 				result.InspectedRect = ReferenceResult.InspectedRect;
 				result.ProcessingTime_ms = 0;
-				result.DefectCode = BarcodeDetectionErrorId.NOK_TOO_FEW_REPEATS_SINCE_RESUME_SO_FAR;
+				result.DefectCode = BarcodeDetectionErrorId.NoResultAvailable;
 				result.Data = string.Empty;
 				return false;
 			}

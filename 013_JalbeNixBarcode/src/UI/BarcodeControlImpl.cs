@@ -29,7 +29,7 @@ namespace JalbeNix.Barcode.UI
         public BarcodeControlImpl() : base()
         {
             CurrentZoneType = ZoneType.Barcode;
-            DrawingMode = ZoneEditorDrawingMode.Select;
+            DrawingMode = ZoneEditorDrawingMode.Drag;
 
             AddLayout(new BarcodeZoneShapeLayout(), ZoneType.Barcode, MyDrawingMode, (ic, handler) => new BarcodeZone(ic, handler));
 
@@ -53,7 +53,7 @@ namespace JalbeNix.Barcode.UI
             }
         }
 
-        public override ZoneEditorDrawingMode MyDrawingMode => ZoneEditorDrawingMode.DrawBarcode;
+        public override ZoneEditorDrawingMode MyDrawingMode => ZoneEditorDrawingMode.BarcodeZone;
 
         public BarcodeZone CreateZone(BarcodeZoneData zoneData)
         {

@@ -47,7 +47,7 @@ namespace JalbeNix.Barcode.UI
 			ShapeControl.Instance.OnSelectedZonesChanged += HandleZoneSelection;
 			stackPanelSettings.DataContext = m_barcodeSystemSettings;
 			DataContext = m_viewModel;
-			if (!System.Diagnostics.Debugger.IsAttached || CommandLineParser.Arguments.Instance["Topmost"].IsSet)
+			if (!System.Diagnostics.Debugger.IsAttached || AuxiliaryFunctions.CommandLineParser.Arguments.Instance["Topmost"].IsSet)
 			{
 				Topmost = true;
 			}

@@ -17,8 +17,6 @@ using TubeContracts.Enums;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.Features.Barcode;
 using TubeContracts.Inspection.VariableData;
-using TubeControls.Localization;
-using TubeResources.Language;
 
 namespace JalbeNix.Barcode.UI
 {
@@ -30,7 +28,7 @@ namespace JalbeNix.Barcode.UI
         protected override int IconLeftPositionIndex => 1;
         protected override InspectionFeatureSettingsBase Settings => m_settings;
         private BarcodeSystemSettings m_settings = ServiceExtensions.Settings[SettingsType.Barcode] as BarcodeSystemSettings;
-        private BarcodeZoneSettings m_zoneSettings = (ServiceExtensions.Settings[SettingsType.BarcodeZone] as BarcodeZoneSettings);
+        private BarcodeZoneSettings m_zoneSettings = (ServiceExtensions.Settings[SettingsType.BarcodeZones] as BarcodeZoneSettings);
 
         public BarcodeInspectionResultsWindow() : base()
         {
@@ -103,7 +101,7 @@ namespace JalbeNix.Barcode.UI
             Dispatcher.Invoke(() =>
             {
                 m_labelRepeatValue.Content = m_repeat.ToString();
-                SetWindowState(ResultWindowState.Minimize);
+                SetWindowState(ResultWindowState.Icon);
             });
         }
 
@@ -129,7 +127,7 @@ namespace JalbeNix.Barcode.UI
             Dispatcher.Invoke(() =>
             {
                 m_labelRepeatValue.Content = m_repeat.ToString();
-                SetWindowState(ResultWindowState.Minimize);
+                SetWindowState(ResultWindowState.Icon);
             });
         }
         
@@ -138,6 +136,12 @@ namespace JalbeNix.Barcode.UI
             // Returning to live data also needs the item source swapped back on the next tick.
             m_isOffline = false;
             m_changeResultsItemSource = true;
+        }
+
+        protected override void ResolveDefectResult(IViewableVariableDataInspectionResult src, ref IViewableVariableDataInspectionResult dst)
+        {
+            // The defect code was already set by the zone's evaluation during inspection.
+            dst.Assign(src);
         }
 
         private void OnWindowLoaded(object sender, RoutedEventArgs e)

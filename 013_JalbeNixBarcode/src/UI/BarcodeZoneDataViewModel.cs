@@ -268,7 +268,7 @@ namespace JalbeNix.Barcode.UI
 
         static IUISettings UISettings
         {
-            get { return ServiceRegistry.ServiceExtensions.Settings[SettingsType.Main] as IUISettings; }
+            get { return ServiceRegistry.ServiceExtensions.Settings[SettingsType.UI] as IUISettings; }
         }
     }
 }

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using AuxiliaryFunctions;
 using JalbeNix.Barcode.Configuration;
-using JalbeNix.InspectionFeatureLogic.AuxiliaryFunction;
 using JalbeNix.InspectionFeatureLogic.UI;
 using JalbeNix.InspectionFeatureLogic.UI.Converter;
 using JalbeNix.ServiceRegistry;
@@ -28,14 +27,14 @@ namespace JalbeNix.Barcode.UI
         private BarcodeZoneDataWindow m_BarcodeZoneDataDetailsWindow;
         private IBarcodeZoneData m_ZoneData;
 
-        private BarcodeZoneSettings ZoneSettings => ServiceExtensions.Settings[SettingsType.BarcodeZone] as BarcodeZoneSettings;
+        private BarcodeZoneSettings ZoneSettings => ServiceExtensions.Settings[SettingsType.BarcodeZones] as BarcodeZoneSettings;
         private ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.License] as ILicenseService;
 
         public BarcodeZoneSettingsWindow()
         {
             // A default zone set to the customizable database query but with no connection is
             // repaired before the controls bind to it.
-            if (ZoneSettings.DefaultZone.EvaluationLogic == VariableDataEvaluationLogic.CustomizableDbQuery &&
+            if (ZoneSettings.DefaultZone.EvaluationLogic == VariableDataEvaluationLogic.Database &&
                 ZoneSettings.DefaultZone.DatabaseConnection == null)
             {
                 // With zones present, the first zone is flagged as equal to the default; with
@@ -46,7 +45,7 @@ namespace JalbeNix.Barcode.UI
                 }
                 else
                 {
-                    ZoneSettings.DefaultZone.EvaluationLogic = VariableDataEvaluationLogic.CompareWithDefaultEnteredByUser;
+                    ZoneSettings.DefaultZone.EvaluationLogic = VariableDataEvaluationLogic.Static;
                 }
             }
 

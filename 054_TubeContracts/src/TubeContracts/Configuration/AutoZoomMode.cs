@@ -7,6 +7,9 @@ namespace TubeContracts.Configuration
     {
         Off,
         SmallDefects,
-        AllDefects
+        AllDefects,
+        Simple,
+        Roiwitdh,
+        SimpleWithOptimalRatio,
     }
 }

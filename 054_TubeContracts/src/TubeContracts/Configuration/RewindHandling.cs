@@ -10,6 +10,8 @@ namespace TubeContracts.Configuration
         Pharma,
         ClearStripeQueue,
         None,
-        Strong
+        Strong,
+        OnlyInspected,
+        WithSynchronization,
     }
 }

@@ -9,5 +9,9 @@ namespace TubeContracts.Enums
         ShowNextDefect,
         TeachDefect,
         UpdateUIOnly,
+        DefectImage,
+        Delete,
+        Duplicate,
+        RepeatImage,
     }
 }

@@ -62,5 +62,13 @@ namespace TubeContracts.Enums
         /// The repeat gave no results to evaluate.
         /// </summary>
         NoResults = 1 << 7,
+        Matrix = 1 << 8,
+        Streak = 1 << 9,
+        SlowTriggeredWebAutoWastePseudoDefectRepeat = 1 << 10,
+        Keyed = 1 << 11,
+        Overload = 1 << 12,
+        InspectionError = 1 << 13,
+        FastAutoWasteSkippedInspection = 1 << 14,
+        Registration = short.MinValue,
     }
 }

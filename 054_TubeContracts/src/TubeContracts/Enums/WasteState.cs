@@ -23,5 +23,10 @@ namespace TubeContracts.Enums
         /// The lane is masked out; its defects are not recorded.
         /// </summary>
         Masked = 0x80,
+        AutoWasteWarningLane = 0x100,
+        DefectInLane = 0x200,
+        Chunk = 0x400,
+        RejectWaste = 0x800,
+        QualityWaste = 0x1000,
     }
 }

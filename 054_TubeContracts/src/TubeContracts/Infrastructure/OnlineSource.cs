@@ -6,6 +6,7 @@ namespace TubeContracts.Infrastructure
     public enum OnlineSource
     {
         Camera = 0,
-        Target = 1
+        Target = 1,
+        DefectQueue,
     }
 }

@@ -13,6 +13,10 @@ namespace TubeContracts.Infrastructure
         EnabledLanesArea = 2,
         InspectedArea = 4,
         ManualZoom = 8,
-        AllDefects = 16
+        AllDefects = 16,
+        Simple = 32,
+        RoiWidth = 64,
+        OptimalWorldRatioOnly = 128,
+        KeepRelativeAspectToWidth = 256,
     }
 }

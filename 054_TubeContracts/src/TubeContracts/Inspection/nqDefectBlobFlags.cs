@@ -36,6 +36,8 @@ namespace TubeContracts.Inspection
         /// Status bit: the blob has unstructured pixels on the feature map.
         /// </summary>
         [XmlIgnore]
-        NoPixelData = 1 << 16
+        NoPixelData = 1 << 16,
+        Bright = 1 << 17,
+        Faint = 1 << 18,
     }
 }

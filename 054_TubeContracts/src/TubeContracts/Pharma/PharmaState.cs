@@ -43,6 +43,16 @@ namespace TubeContracts.Pharma
         DefectFoundForwardUninspected = 5,
 
         [LocalizedDescription("PHARMASTATE_WAITINGFORFORWARD", typeof(Translations))]
-        WaitingForForward = 6
+        WaitingForForward = 6,
+        Done,
+        NotYetStarted,
+        Scanning,
+        Synchronizing,
+        InRewindMode,
+        RewindingAfterSync,
+        RewindingBeforeShadowScan,
+        Shadowing,
+        Labelers_Stopped,
+        Missing,
     }
 }

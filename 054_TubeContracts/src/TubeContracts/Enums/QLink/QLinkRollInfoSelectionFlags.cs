@@ -17,5 +17,8 @@ namespace TubeContracts.Enums.QLink
         ArticleID = 0x04,
 
         Any = RollID | OrderID | ArticleID,
+        AddRoll = 0x08,
+        GoodSample = 0x10,
+        SwitchOrder = 0x20,
     }
 }

@@ -8,6 +8,7 @@ namespace TubeContracts.Infrastructure.Observables
         Add = 0,
         Remove,
         ValueChanged,
-        Reset
+        Reset,
+        Move,
     }
 }
