@@ -104,7 +104,9 @@ namespace UpdateTask {
           Thread.Sleep(500);
           allExited = true;
           foreach(Process runningInstance in runningInstances) {
-            if(timer.Elapsed.TotalSeconds > WaitForExitSeconds) {
+            // Mono's WaitForExit can return before a process that is not its child has gone, so
+            // an instance that exited meanwhile is not killed again.
+            if(timer.Elapsed.TotalSeconds > WaitForExitSeconds && !runningInstance.HasExited) {
               runningInstance.Kill();
               runningInstance.WaitForExit();
             }

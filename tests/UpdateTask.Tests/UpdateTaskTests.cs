@@ -29,7 +29,7 @@ namespace UpdateTask.Tests
 
         private static Process Run(string file, string args, string dir = null)
         {
-            var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = dir ?? "", RedirectStandardInput = true });
+            var p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = dir ?? "", RedirectStandardInput = true, RedirectStandardError = true });
             p.StandardInput.Close();
             return p;
         }
@@ -40,6 +40,7 @@ namespace UpdateTask.Tests
             bool windows = Environment.OSVersion.Platform == PlatformID.Win32NT;
             Process p = windows ? Run(exe, args, work) : Run("mono", $"\"{exe}\" {args}", work);
             Assert.True(p.WaitForExit(60000));
+            Assert.True(p.ExitCode == 0, p.StandardError.ReadToEnd());
             for (int i = 0; i < 50 && Started == null; i++)
                 System.Threading.Thread.Sleep(100);
             return p.ExitCode;
