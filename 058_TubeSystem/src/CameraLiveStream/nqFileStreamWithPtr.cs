@@ -86,6 +86,14 @@ namespace TubeSystem.CameraLiveStream
                 throw (new InvalidOperationException(String.Format("nqFileStreamWithPtr: SafeFileHandle failed with invalid file handle.")));
             }
 
+            // The raw handle only serves Kernel32.WriteFile on Windows; elsewhere Write goes
+            // through the stream, which keeps its handle to itself.
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
+            {
+                isHandleValid = false;
+                return;
+            }
+
             fileHandle = outputStream.SafeFileHandle.DangerousGetHandle();
 
             //

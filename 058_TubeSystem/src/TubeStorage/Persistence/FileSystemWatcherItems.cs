@@ -36,7 +36,9 @@ namespace TubeStorage.Persistence
             Path = path;
             m_filter = filter;
             m_includeSubdirectories = includeSubdirectories;
-            m_stateTimer.Elapsed += (s, e) => CheckState();
+            // The folder is compared every second as well, so a change the watcher missed (lost
+            // events, network folders) is still reported.
+            m_stateTimer.Elapsed += (s, e) => { if (m_enableRaisingEvents) ForceUpdate(); else CheckState(); };
             m_stateTimer.Start();
         }
 
@@ -182,6 +184,10 @@ namespace TubeStorage.Persistence
                         m_items[e.FullPath] = GetLastWriteTime(e.FullPath);
                         break;
                     default:
+                        // Events may arrive out of order: a change of a file not reported yet
+                        // reports it as new.
+                        if (!m_items.ContainsKey(e.FullPath))
+                            e = CreateArgs(WatcherChangeTypes.Created, e.FullPath);
                         m_items[e.FullPath] = GetLastWriteTime(e.FullPath);
                         break;
                 }

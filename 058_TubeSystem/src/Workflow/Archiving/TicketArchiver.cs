@@ -102,10 +102,10 @@ namespace TubeSystem.Workflow.Archiving
                 // Flush before cancelling so the stop message is written even if the process ends
                 // soon after.
                 LogManager.Flush();
-                m_cancelSource.Cancel();
                 // Raised back to normal so Join does not wait long on a starved lowest-priority
-                // thread.
+                // thread; raised before the cancel, while the thread is surely still alive.
                 m_archiverThread.Priority = ThreadPriority.Normal;
+                m_cancelSource.Cancel();
                 m_archiverThread.Join();
                 // Cleared only after Join, because the worker reads the token through
                 // m_cancelSource until it exits.
