@@ -14,6 +14,17 @@ namespace Brilato.Core
     {
         public IEnumerable<SettingsType> Types => new SettingsType[] { SettingsType.ZoneProcessing };
 
+        private System.Drawing.Color m_MaskColor = System.Drawing.Color.Red;
+        private System.Drawing.Color m_MatrixColor = System.Drawing.Color.Blue;
+        private System.Drawing.Color m_SecondaryZoneColor = System.Drawing.Color.Green;
+
+        /// <summary>
+        /// Outline colours of the no-inspection, matrix and secondary zones on the reference image.
+        /// </summary>
+        public System.Drawing.Color MaskColor { get { return m_MaskColor; } set { SetProperty(ref m_MaskColor, value); } }
+        public System.Drawing.Color MatrixColor { get { return m_MatrixColor; } set { SetProperty(ref m_MatrixColor, value); } }
+        public System.Drawing.Color SecondaryZoneColor { get { return m_SecondaryZoneColor; } set { SetProperty(ref m_SecondaryZoneColor, value); } }
+
         private bool m_TeachingEnabled;
         /// <summary>
         /// Whether a selected defect may be taught out from the roll map.

@@ -10,12 +10,13 @@ namespace Brilato.Core
     {
         public enum nqMessageBoxButton
         {
-            OK
+            OK,
+            YesNo
         }
 
         public static DialogResult Show(string message, nqMessageBoxButton buttons, bool topMost = false)
         {
-            var boxButtons = MessageBoxButtons.OK;
+            var boxButtons = buttons == nqMessageBoxButton.YesNo ? MessageBoxButtons.YesNo : MessageBoxButtons.OK;
             return topMost ? nqTopMostMessageBox.Show(message, boxButtons) : MessageBox.Show(message, string.Empty, boxButtons);
         }
     }

@@ -21,5 +21,13 @@ namespace AuxiliaryFunctions
         /// Top of the row along the top screen edge where result windows sit as 64 pixel high icons.
         /// </summary>
         public const int MinimizedWindowIconTop = 0;
+
+        /// <summary>
+        /// Group names of the roll information parsed from QLink input (named capture groups).
+        /// </summary>
+        public const string KeyName_RollID = "RollID";
+        public const string KeyName_OrderID = "OrderID";
+        public const string KeyName_ArticleID = "ArticleID";
+        public const string KeyName_Lane = "Lane";
     }
 }

@@ -2,5 +2,6 @@ public enum QLinkExpressionInputMode
 {
     None,
     Text,
-    Barcode
+    Barcode,
+    Parallel
 }

@@ -1,8 +1,6 @@
 namespace TubeScan
 {
 	using Brilato.Core;
-	using Brilato.Core.TextInspection;
-	using Brilato.Core.TextureInspection;
 	using System;
 	using System.ComponentModel;
 	using System.Diagnostics;
@@ -476,8 +474,8 @@ namespace TubeScan
                 {
                         // settings
                         IInspectionSettings inspSet = repeatSettings[SettingsType.Inspection] as IInspectionSettings;
-                        ILightInspectionSetting lightSet = repeatSettings[SettingsType.LightCalibration] as ILightInspectionSetting;
-                        IColorInspectionSetting colorSet = repeatSettings[SettingsType.ColorShiftCalibration] as IColorInspectionSetting;
+                        ILightInspectionSetting lightSet = repeatSettings[SettingsType.HRLightInspection] as ILightInspectionSetting;
+                        IColorInspectionSetting colorSet = repeatSettings[SettingsType.HRColorInspection] as IColorInspectionSetting;
                         IAveragingSettings avgSet = repeatSettings[SettingsType.Averaging] as IAveragingSettings;
 
                 bool edgeTolerantBuffers = inspSet.EdgeTolerantMode;

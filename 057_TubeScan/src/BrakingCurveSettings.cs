@@ -17,7 +17,7 @@ namespace TubeScan;
 /// Records speed and line position while the line coasts to a stop. It then turns them into a table
 /// of braking distance and time-to-stop, ordered by falling speed.
 /// </summary>
-[StoreIn(StoreIn.WithTubeSpeed)]
+[StoreIn(StoreIn.System)]
 public class BrakingCurveSettings : IInitializableSettings, IBrakingCurveSettings
 {
     private List<Stripe> m_Stripes = [];
@@ -219,8 +219,8 @@ public class BrakingCurveSettings : IInitializableSettings, IBrakingCurveSetting
             return;
         }
 
-        this.m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraService] as ICameraInfoService;
-        this.m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+        this.m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
+        this.m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
         if (this.Initialized)
         {

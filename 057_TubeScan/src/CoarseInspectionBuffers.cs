@@ -16,24 +16,24 @@ namespace TubeScan
             m_Owner = owner;
         }
 
-        public Brilato.Native.ExclusiveNativeBufferRGBTuple MinLiveGrRGB
+        public Native.ExclusiveNativeBufferRGBTuple MinLiveGrRGB
         {
             // Each getter reads the singleton on every call, so callers always see the buffer
             // currently assigned, never a cached copy.
             get { return Brilato.Core.tsMemory.Instance.mMinLiveGrRGB; }
         }
 
-        public Brilato.Native.ExclusiveNativeBufferRGBTuple AvgLiveGrRGB
+        public Native.ExclusiveNativeBufferRGBTuple AvgLiveGrRGB
         {
             get { return Brilato.Core.tsMemory.Instance.mAvgLiveGrRGB; }
         }
 
-        public Brilato.Native.ExclusiveNativeBufferRGBTuple MinRefGrRGB
+        public Native.ExclusiveNativeBufferRGBTuple MinRefGrRGB
         {
             get { return Brilato.Core.tsMemory.Instance.MinRefGrRGB; }
         }
 
-        public Brilato.Native.ExclusiveNativeBufferRGBTuple MaxRefGrRGB
+        public Native.ExclusiveNativeBufferRGBTuple MaxRefGrRGB
         {
             get { return Brilato.Core.tsMemory.Instance.MaxRefGrRGB; }
         }

@@ -22,20 +22,20 @@ public class DataProcessing
     /// Static fields are resolved once per process, on first use of the type. Blob filters are
     /// shared across restarts of the thread.
     /// </summary>
-    private static IInspectionSettings m_InspectionSettings = ServiceExtensions.Settings[SettingsType.InspectionSettings] as IInspectionSettings;
+    private static IInspectionSettings m_InspectionSettings = ServiceExtensions.Settings[SettingsType.Inspection] as IInspectionSettings;
     private static BlobFilters s_blobFilters = null;
 
     private static readonly Logger log = LogManager.GetCurrentClassLogger();
     private volatile bool m_finishDataProcessing;
     private readonly TubeScanMain m_tubeScanMain;
     private readonly IRollCounterReadService m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
-    private readonly IStatusMessageService m_messageService = ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService;
-    private readonly StripeCameraSettings m_StripeCameraSettings = ServiceExtensions.Settings[SettingsType.ESSCameraSettingsId] as StripeCameraSettings;
-    private readonly IScanModeInspectionSetting m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
-    private readonly IRollSettings m_RollSettings = ServiceExtensions.Settings[SettingsType.RollSettings] as IRollSettings;
-    private ICameraSettings m_CameraSettings = ServiceExtensions.Settings[SettingsType.CameraSettings] as ICameraSettings;
-    private readonly IMeasure m_NormalInspectionTaskMeasure = PerfMonService.GetMeasure(MeasureType.NORMAL_INSPECTION_TASK, "NormalInspectionTask (Stripes Arrived)", "µs");
-    private readonly IDefectQueueService m_DefectQueueService = ServiceExtensions.Services[ServiceType.DefectQueueService] as IDefectQueueService;
+    private readonly IStatusMessageService m_messageService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
+    private readonly StripeCameraSettings m_StripeCameraSettings = ServiceExtensions.Settings[SettingsType.StripeCamera] as StripeCameraSettings;
+    private readonly IScanModeInspectionSetting m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
+    private readonly IRollSettings m_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
+    private ICameraSettings m_CameraSettings = ServiceExtensions.Settings[SettingsType.Camera] as ICameraSettings;
+    private readonly IMeasure m_NormalInspectionTaskMeasure = PerfMonService.GetMeasure(MeasureType.AverageTimer, "NormalInspectionTask (Stripes Arrived)", "µs");
+    private readonly IDefectQueueService m_DefectQueueService = ServiceExtensions.Services[ServiceType.DefectQueue] as IDefectQueueService;
 	private bool m_defectQueueWindowIsShown;
     private static DataProcessing s_dataProcessingClassObject;
     private readonly Thread m_dataProcessingThread;
@@ -150,7 +150,7 @@ public class DataProcessing
         }
     }
 
-    private static IPerformanceMonitoringService PerfMonService => ServiceExtensions.Services[ServiceType.PerformanceMonitoringService] as IPerformanceMonitoringService;
+    private static IPerformanceMonitoringService PerfMonService => ServiceExtensions.Services[ServiceType.PerformanceMonitoring] as IPerformanceMonitoringService;
 
     /// <summary>
     /// Data processing thread.

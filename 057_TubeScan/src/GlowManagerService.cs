@@ -154,7 +154,7 @@ namespace TubeScan {
 			default:
 				m_LastCameraImage = view;
 				break;
-			case OnlineSource.DefectAtTarget:
+			case OnlineSource.Target:
 				m_LastTargetImage = view;
 				break;
 			}
@@ -165,7 +165,7 @@ namespace TubeScan {
 			case OnlineSource.Camera:
 			default:
 				return m_LastCameraImage;
-			case OnlineSource.DefectAtTarget:
+			case OnlineSource.Target:
 				return m_LastTargetImage;
 			}
 		}
@@ -217,7 +217,7 @@ namespace TubeScan {
 				}
 				// With rewind handling off no pharma freeze is ever held; otherwise the freeze
 				// follows the repeat's pharma state.
-				if (m_RewindHandling == RewindHandling.Off) PharmaFreeze = false;
+				if (m_RewindHandling == RewindHandling.None) PharmaFreeze = false;
 				else if (repeat != null) {
 					PharmaFreeze = IsFreezeState(repeat.PharmaState);
 				}
@@ -331,12 +331,12 @@ namespace TubeScan {
 			public Rect GetZoomedRect(Size viewSize, ZoomMode mode) {
 				if (mode == ZoomMode.None) return UnzoomedRect;
 				Rect overallZoomRect = UnzoomedRect;
-				if (mode.HasFlag(ZoomMode.InspectionLane)) {
+				if (mode.HasFlag(ZoomMode.EnabledLanesArea)) {
 					int left = DefectInfo.RepeatConfig.WebLanes.GetLeftEnabledInspectionLaneBoundary();
 					int right = DefectInfo.RepeatConfig.WebLanes.GetRightEnabledInspectionLaneBoundary();
 					overallZoomRect.X = left;
 					overallZoomRect.Width = right - left;
-				} else if (mode.HasFlag(ZoomMode.AllInspectionLanes)) {
+				} else if (mode.HasFlag(ZoomMode.EnabledLanesArea)) {
 					int left = DefectInfo.RepeatConfig.WebLanes.GetLeftInspectionLaneBoundary();
 					int right = DefectInfo.RepeatConfig.WebLanes.GetRightInspectionLaneBoundary();
 					overallZoomRect.X = left;
@@ -344,13 +344,13 @@ namespace TubeScan {
 				}
 				Rect? singleZoomRect = null;
 				Rect? zoomedRect = null;
-				if (mode.HasFlag(ZoomMode.DefectObject) && DefectInfo?.RepeatConfig != null) {
+				if (mode.HasFlag(ZoomMode.SmallDefects) && DefectInfo?.RepeatConfig != null) {
 					System.Drawing.Rectangle? zoom = DefectInfo.DefectAreas.GetSingleZoomRect();
 					if (zoom.HasValue) {
 						singleZoomRect = zoom.Value.ToWpfRectangle();
 					}
 				}
-				if (mode.HasFlag(ZoomMode.BoundingBox) && DefectInfo.BoundingBox.HasValue) {
+				if (mode.HasFlag(ZoomMode.AllDefects) && DefectInfo.BoundingBox.HasValue) {
 					if (singleZoomRect.HasValue) singleZoomRect = Rect.Union(DefectInfo.BoundingBox.Value.ToWpfRectangle(), singleZoomRect.Value);
 					else singleZoomRect = DefectInfo.BoundingBox.Value.ToWpfRectangle();
 					if (singleZoomRect.HasValue && overallZoomRect.Width > 0 && overallZoomRect.Height > 0) {
@@ -373,7 +373,7 @@ namespace TubeScan {
 				} else if (singleZoomRect.HasValue && overallZoomRect.Width > 0 && overallZoomRect.Height > 0) zoomedRect = ZoomArea(overallZoomRect.Size, s_GlowManagerService.m_DefectViewSettings.DefectZoomFactor, singleZoomRect.Value);
 				if (zoomedRect.HasValue) zoomedRect = s_GlowManagerService.OptimizeZoom(overallZoomRect, viewSize, zoomedRect.Value);
 				Rect? manualZoom = s_GlowManagerService.ManualZoom;
-				if (manualZoom.HasValue && mode.HasFlag(ZoomMode.Manual)) zoomedRect = manualZoom;
+				if (manualZoom.HasValue && mode.HasFlag(ZoomMode.ManualZoom)) zoomedRect = manualZoom;
 				if (zoomedRect.HasValue) {
 					zoomedRect = Rect.Intersect(overallZoomRect, zoomedRect.Value);
 					if (zoomedRect.Value.Width > 0 && zoomedRect.Value.Height > 0) return zoomedRect.Value;
@@ -428,7 +428,7 @@ namespace TubeScan {
 
 		#region IService Implementation
 
-		public ServiceType ServiceType => ServiceType.InspectionView;
+		public ServiceType ServiceType => ServiceType.GlowManager;
 
 		public bool Initialized =>
 			m_DefectViewSettings != null
@@ -449,7 +449,7 @@ namespace TubeScan {
 			m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
 			m_DefectQueueSettings = ServiceExtensions.Settings[SettingsType.DefectQueue] as IDefectQueueSettings;
 			m_DefectViewEnhancementSettings = ServiceExtensions.Settings[SettingsType.DefectViewEnhancement] as IDefectViewEnhancementSettings;
-			m_LRDefectSettings = ServiceExtensions.Settings[SettingsType.LRDefect] as Brilato.Core.InspectionConfig.LRDefectInspectionSettings;
+			m_LRDefectSettings = ServiceExtensions.Settings[SettingsType.LRDefectInspection] as Brilato.Core.InspectionConfig.LRDefectInspectionSettings;
 			m_InspectionSettings = ServiceExtensions.Settings[SettingsType.Inspection] as IInspectionSettings;
 			m_LicenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
 			m_ReferenceImageService = ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService;
@@ -501,7 +501,7 @@ namespace TubeScan {
 			m_Freeze = m_DefectViewSettings.FreezeLiveViewDuringDefectsAfterGlowTime;
 			m_RewindHandling = m_IOControlSettings.RewindHandling;
 			m_VPadding = m_LRDefectSettings.GridY;
-			OnlineSource = m_DefectQueueSettings.ShowDefectOnTarget ? OnlineSource.DefectAtTarget : OnlineSource.Camera;
+			OnlineSource = m_DefectQueueSettings.ShowDefectOnTarget ? OnlineSource.Target : OnlineSource.Camera;
 			SetGalleryImageSize();
 			SetVPadding();
 		}
@@ -546,7 +546,7 @@ namespace TubeScan {
 			switch (e.PropertyName) {
 			case nameof(IDefectQueueSettings.ShowDefectOnTarget):
 				StopOfflineImage();
-				OnlineSource = m_DefectQueueSettings.ShowDefectOnTarget ? OnlineSource.DefectAtTarget : OnlineSource.Camera;
+				OnlineSource = m_DefectQueueSettings.ShowDefectOnTarget ? OnlineSource.Target : OnlineSource.Camera;
 				break;
 			case "ShowNextDefectToBePlaced":
 				StopOfflineImage();

@@ -29,7 +29,7 @@ namespace TubeScan
     /// Everything that cannot be done on the UI thread should be implemented here
     /// </summary>
 
-    public class JobService : IJobService
+    public class JobService : IJobService, IInitializableService
     {
         private static uEyeThreadClass MyVision => (uEyeThreadClass)Brilato.Core.Vision.Instance;
         private bool m_stripeCameraWasRunning;
@@ -49,18 +49,18 @@ namespace TubeScan
         public bool Initialized => m_StorageService != null && m_UserControlScaleService != null && m_ReferenceImageService != null 
             && m_CameraStatusService != null && m_InspectionService != null && m_IOControlService != null;
 
-        public ServiceType ServiceType => ServiceType.JobService;
+        public ServiceType ServiceType => ServiceType.Job;
 
         public bool JobLoadInProgress { get; private set; }
 
         public void Initialize()
         {
-            m_StorageService = ServiceExtensions.Services[ServiceType.StorageService] as IStorageService;
-            m_UserControlScaleService = ServiceExtensions.Services[ServiceType.UserControlScaleService] as UserControlScaleService;
-            m_ReferenceImageService = ServiceExtensions.Services[ServiceType.ReferenceImageService] as IReferenceImageProvider;
-            m_CameraStatusService = ServiceExtensions.Services[ServiceType.CameraStatusService] as ICameraStatusService;
-            m_InspectionService = ServiceExtensions.Services[ServiceType.InspectionService] as InspectionService;
-            m_IOControlService = ServiceExtensions.Services[ServiceType.IO_OutputsService] as IOControlService;
+            m_StorageService = ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
+            m_UserControlScaleService = ServiceExtensions.Services[ServiceType.UserControlScale] as UserControlScaleService;
+            m_ReferenceImageService = ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageProvider;
+            m_CameraStatusService = ServiceExtensions.Services[ServiceType.CameraStatus] as ICameraStatusService;
+            m_InspectionService = ServiceExtensions.Services[ServiceType.Inspection] as InspectionService;
+            m_IOControlService = ServiceExtensions.Services[ServiceType.IOControl] as IOControlService;
         }
 
         /// <summary>
@@ -102,7 +102,7 @@ namespace TubeScan
         {
             // Template loading only runs when a production service is registered and not in
             // production; otherwise the call returns without loading or throwing.
-            if (ServiceExtensions.Services[ServiceType.QLinkProductionService] is IQLinkProductionService qLinkProductionService && !qLinkProductionService.IsInProduction)
+            if (ServiceExtensions.Services[ServiceType.QLinkProduction] is IQLinkProductionService qLinkProductionService && !qLinkProductionService.IsInProduction)
             {
                 // Null means no settings window is reopened after a template load.
                 m_showInspectionSettings = null;

@@ -25,8 +25,8 @@ namespace TubeScan
    /// </summary>
    public class LaneConfigurationViewModel : INotifyPropertyChanged, IViewModelBase, IHideChildWindows
    {
-      private ILaneService m_LaneService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Lanes] as ILaneService;
-      private IDistortionService m_DistortionService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.DistortionService] as IDistortionService;
+      private ILaneService m_LaneService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Lane] as ILaneService;
+      private IDistortionService m_DistortionService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Distortion] as IDistortionService;
 
       private int m_LaneCount;
       private double m_LaneWidth;
@@ -107,7 +107,7 @@ namespace TubeScan
       {
          switch (state)
          {
-            case AutoMatrixState.StartedAutoMatrixDetection:
+            case AutoMatrixState.Started:
                {
                   ControlsEnabled = false;
                   AllowUIToUpdate();
@@ -362,20 +362,20 @@ namespace TubeScan
          {
             switch (IOControlSettings.DefectControlMethod)
             {
-               case DefectSignalOutputMethod.ForAllLanes:
+               case DefectSignalOutputMethod.LaneOutput4:
                   {
                      return Math.Min(4, LaneDividerSettings.MaxNumberOfLanes);
                   }
-               case DefectSignalOutputMethod.ForLanesZeroAndTwo0xFF:
+               case DefectSignalOutputMethod.LaneOutput6:
                   {
                      return Math.Min(6, LaneDividerSettings.MaxNumberOfLanes);
                   }
-               case DefectSignalOutputMethod.DualSignalsInLanesZeroAndTwo:
+               case DefectSignalOutputMethod.LaneOutput10:
                   {
                      return Math.Min(10, LaneDividerSettings.MaxNumberOfLanes);
                   }
                default:
-               case DefectSignalOutputMethod.StandardMethod:
+               case DefectSignalOutputMethod.Regular:
                   {
                      return LaneDividerSettings.MaxNumberOfLanes;
                   }
@@ -723,13 +723,13 @@ namespace TubeScan
 
       private static ZoneProcessingSettings ZoneProcessingSettings => ServiceExtensions.Settings[SettingsType.ZoneProcessing] as ZoneProcessingSettings;
       private static AutoMatrixDetectionSettings AutoMatrixDetectionSettings => ServiceExtensions.Settings[SettingsType.AutoMatrixDetection] as AutoMatrixDetectionSettings;
-      private static IInspectionSettings InspectionSettings => ServiceExtensions.Settings[SettingsType.InspectionSettings] as IInspectionSettings;
-      private static DistortionOffsetSettings DistortionOffsetSettings => ServiceExtensions.Settings[SettingsType.DistortionOffsetSettings] as DistortionOffsetSettings;
-      private ILaneDividerSettings LaneDividerSettings => ServiceExtensions.Settings[SettingsType.LaneDividerSettings] as ILaneDividerSettings;
-      private IIOControlSettings IOControlSettings => ServiceExtensions.Settings[SettingsType.IOControlSettings] as IIOControlSettings;
+      private static IInspectionSettings InspectionSettings => ServiceExtensions.Settings[SettingsType.Inspection] as IInspectionSettings;
+      private static DistortionOffsetSettings DistortionOffsetSettings => ServiceExtensions.Settings[SettingsType.DistortionOffset] as DistortionOffsetSettings;
+      private ILaneDividerSettings LaneDividerSettings => ServiceExtensions.Settings[SettingsType.LaneDivider] as ILaneDividerSettings;
+      private IIOControlSettings IOControlSettings => ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
 
-      private IReferenceImageService ReferenceImageService => ServiceExtensions.Services[ServiceType.ReferenceImageService] as IReferenceImageService;
-      private ILaneService LaneService => ServiceExtensions.Services[ServiceType.Lanes] as ILaneService;
+      private IReferenceImageService ReferenceImageService => ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService;
+      private ILaneService LaneService => ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
 
       public bool Topmost
       {

@@ -37,8 +37,8 @@ namespace TubeScan
 
       private PrioThreadPool m_StripeCopyThreadPool;
 
-      private IReferenceImageService m_ReferenceImageService = ServiceExtensions.Services[ServiceType.ReferenceImageService] as IReferenceImageService;
-      private IStatisticsInputService m_StatisticsService = ServiceExtensions.Services[ServiceType.StatisticsInput] as IStatisticsInputService;
+      private IReferenceImageService m_ReferenceImageService = ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService;
+      private IStatisticsInputService m_StatisticsService = ServiceExtensions.Services[ServiceType.Statistics] as IStatisticsInputService;
 
       public LineCounterQueue(
          System.Threading.ThreadPriority prio,

@@ -37,7 +37,7 @@ namespace TubeScan
     {
       if (s_IOControlSettings == null)
       {
-        var settingsService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.IOControlHandling] as JalbeNix.ServiceRegistry.ISettingsService;
+        var settingsService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Settings] as JalbeNix.ServiceRegistry.ISettingsService;
         s_IOControlSettings = settingsService[SettingsType.IOControl] as IIOControlSettings;
       }
       Snapshot = snapshot;
@@ -48,7 +48,7 @@ namespace TubeScan
       OverloadedDropFrame = overloaded;
       // && binds tighter than ||, so FlashOff only skips the image when rewind handling is active;
       // an overloaded drop, a non-viewable snapshot or an Overload defect always skip it.
-      SkipImage = OverloadedDropFrame || !snapshot.IsViewable || s_IOControlSettings.RewindHandling != RewindHandling.NoHandling && snapshot.FlashOff || inspection.DefectType.HasFlag(TubeContracts.Enums.InspectionDefectType.Overload);
+      SkipImage = OverloadedDropFrame || !snapshot.IsViewable || s_IOControlSettings.RewindHandling != RewindHandling.None && snapshot.FlashOff || inspection.DefectType.HasFlag(TubeContracts.Enums.InspectionDefectType.Overload);
     }
 
     public IRepeatConfig RepeatConfig

@@ -17,14 +17,14 @@ namespace TubeScan
   /// It only logs a message when the speed changes by a factor defined
   /// by the service's setting.
   /// </summary>
-  [StoreIn(TubeContracts.IO.StoreIn.UserHome)]
+  [StoreIn(TubeContracts.IO.StoreIn.System)]
   internal class MachineSpeedLogger : IInitializableSettings, INotifyPropertyChanged
   {
     public System.Collections.Generic.IEnumerable<SettingsType> Types
     {
       get
       {
-        return new[] { SettingsType.LiveWindowSettings };
+        return new[] { SettingsType.SpeedLogger };
       }
     }
 
@@ -86,13 +86,13 @@ namespace TubeScan
       {
         return;
       }
-      m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraInfoService] 
+      m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraInfo] 
         as ICameraInfoService;
-      m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessageService] 
+      m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessage] 
         as IStatusMessageService;
-      m_SignalQueueSettings = ServiceExtensions.Settings[SettingsType.SignalQueueSettings]
+      m_SignalQueueSettings = ServiceExtensions.Settings[SettingsType.SignalQueue]
         as ISignalQueueSettings;
-      m_FactoryService = ServiceExtensions.Services[ServiceType.FactoryService]
+      m_FactoryService = ServiceExtensions.Services[ServiceType.Factory]
         as IFactoryService;
 
       // Handlers and the timer start only if every service was found; otherwise a later call
@@ -128,7 +128,7 @@ namespace TubeScan
         // CurrentSpeed is in m/s and is logged in m/min.
         var speed = m_CameraInfoService.CurrentSpeed * 60;
         // The factory value holds tenths of m/min; 2 m/s is 120 m/min and stores 1200.
-        m_FactoryService[FactoryData.MotorSpeedM_20Min] = (long)(speed * 10);
+        m_FactoryService[FactoryData.Speed] = (long)(speed * 10);
         log.Info("Machine speed: {0:0.00} m/min", speed);
       }
     }
@@ -163,7 +163,7 @@ namespace TubeScan
         m_LastSpeed = speed;
         log.Info("Machine speed changed: {0:0.00} m/min", speed * 60);
         // speed times 600 equals m/min times 10, the same unit the timer writes.
-        m_FactoryService[FactoryData.MotorSpeedM_20Min] = (long)(speed * 600);
+        m_FactoryService[FactoryData.Speed] = (long)(speed * 600);
       }
 
       // count sudden drops
@@ -202,7 +202,7 @@ namespace TubeScan
             // Going back to waiting means the speed must climb above the warn speed again before
             // another drop is counted.
             m_WarnState = WarnState.WaitingForMinSpeed;
-            m_FactoryService[FactoryData.LifeMotorStops] += 1;
+            m_FactoryService[FactoryData.MachineStops] += 1;
             // Show message box?
             if (m_EnableWarnMessageBox)
             {

@@ -13,7 +13,7 @@ namespace TubeScan
         /// <summary>
         /// Resolved once at construction; the services below are looked up on each access.
         /// </summary>
-        private IInspectionService m_InspectionService = Services[Infrastructure.ServiceType.InspectionService] as IInspectionService;
+        private IInspectionService m_InspectionService = ServiceExtensions.Services[Infrastructure.ServiceType.Inspection] as IInspectionService;
 
         public PharmaReverseWarner()
         {
@@ -23,7 +23,7 @@ namespace TubeScan
         private void OnPharmaStateChanged(object sender, Pattern.TypedEventArgs<PharmaState> state)
         {
             // Read on every event, so a settings change takes effect without resubscribing.
-            if (IOControlSettings.RewindHandling != RewindHandling.Disabled)
+            if (IOControlSettings.RewindHandling != RewindHandling.None)
             {
                 // A labelers-stopped state is dropped while inspection is off; every other state
                 // still reaches the status bar.
@@ -36,10 +36,10 @@ namespace TubeScan
             }
         }
 
-        private IPharmaService PharmaService => Services[Infrastructure.ServiceType.PharmaService] as IPharmaService;
+        private IPharmaService PharmaService => ServiceExtensions.Services[Infrastructure.ServiceType.Pharma] as IPharmaService;
 
-        private IStatusMessageService StatusMessageService => Services[Infrastructure.ServiceType.StatusMessageService] as IStatusMessageService;
+        private IStatusMessageService StatusMessageService => ServiceExtensions.Services[Infrastructure.ServiceType.StatusMessage] as IStatusMessageService;
 
-        private IIOControlSettings IOControlSettings => Settings[SettingsType.IOControl] as IIOControlSettings;
+        private IIOControlSettings IOControlSettings => ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
     }
 }

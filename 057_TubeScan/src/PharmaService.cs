@@ -124,14 +124,14 @@ namespace TubeScan
 
         public bool Initialized { get; private set; }
 
-        public ServiceType ServiceType => ServiceType.PharmaService;
+        public ServiceType ServiceType => ServiceType.Pharma;
 
 
-        private IStatusMessageService m_StatusMessageService = Services[ServiceType.StatusMessageService] as IStatusMessageService;
-        private IRollCounterReadService m_RollCounterService = Services[ServiceType.RollCounter] as IRollCounterReadService;
+        private IStatusMessageService m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
+        private IRollCounterReadService m_RollCounterService = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
 
-        private IInspectionSettings m_InspectionSettings = Settings[SettingsType.InspectionSettings] as IInspectionSettings;
-        private IAutoWasteSettings m_AutoWasteSettings = Settings[SettingsType.AutoWasteSettings] as IAutoWasteSettings;
+        private IInspectionSettings m_InspectionSettings = ServiceExtensions.Settings[SettingsType.Inspection] as IInspectionSettings;
+        private IAutoWasteSettings m_AutoWasteSettings = ServiceExtensions.Settings[SettingsType.AutoWaste] as IAutoWasteSettings;
 
         public PharmaService()
         {
@@ -150,18 +150,18 @@ namespace TubeScan
                 return;
             }
 
-            m_InspectionService = Services[ServiceType.InspectionService] as IInspectionService;
-            m_CameraInfo = Services[ServiceType.CameraInfo] as ICameraInfoService;
-            m_RollCounter = Services[ServiceType.RollCounter] as IRollCounterWriteService;
+            m_InspectionService = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
+            m_CameraInfo = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
+            m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterWriteService;
 
-            m_IOControlSettings = Settings[SettingsType.IOControlSettings] as IIOControlSettings;
-            m_ImageAcquisitionSettings = Settings[SettingsType.ImageAcquisitionSettings] as IImageAcquisitionSettings;
-            m_PlacementSettings = Settings[SettingsType.PlacementSettings] as IPlacementSettings;
-            m_StatusMessageService = Services[ServiceType.StatusMessageService] as IStatusMessageService;
-            m_RollCounterService = Services[ServiceType.RollCounter] as IRollCounterReadService;
-            m_InspectionSettings = Settings[SettingsType.InspectionSettings] as IInspectionSettings;
-            m_AutoWasteSettings = Settings[SettingsType.AutoWasteSettings] as IAutoWasteSettings;
-            m_RollSettings = Settings[SettingsType.RollSettings] as IRollSettings;
+            m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
+            m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
+            m_PlacementSettings = ServiceExtensions.Settings[SettingsType.Placement] as IPlacementSettings;
+            m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
+            m_RollCounterService = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
+            m_InspectionSettings = ServiceExtensions.Settings[SettingsType.Inspection] as IInspectionSettings;
+            m_AutoWasteSettings = ServiceExtensions.Settings[SettingsType.AutoWaste] as IAutoWasteSettings;
+            m_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
 
             Initialized = m_InspectionService != null &&
                       m_CameraInfo != null &&
@@ -623,7 +623,7 @@ namespace TubeScan
             result.PharmaState = PharmaState;
         }
 
-        static TubeRecorder.DefectFileService s_defectFileService => Services[ServiceType.DefectFileService] as TubeRecorder.DefectFileService;
+        static TubeRecorder.DefectFileService s_defectFileService => ServiceExtensions.Services[ServiceType.DefectFile] as TubeRecorder.DefectFileService;
         /// <summary>
         /// Does nothing unless the dynamic roll map is running.
         /// </summary>
@@ -653,7 +653,7 @@ namespace TubeScan
             public void Reset() => m_repeats.Clear();
 
             object m_lock = new object();
-            ICameraInfoService m_CameraInfo = Services[ServiceType.CameraInfo] as ICameraInfoService;
+            ICameraInfoService m_CameraInfo = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
 
             /// <summary>
             /// A start line at or before the newest stored stripe drops all stored stripes, keeping

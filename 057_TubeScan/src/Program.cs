@@ -1,3 +1,4 @@
+using Brilato.Core.Services;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,20 +12,12 @@ using AuxiliaryFunctions;
 using AuxiliaryFunctions.IO;
 using Brilato.Core;
 using Brilato.Core.DistanceMonitoring;
-using Brilato.Core.Extensions;
-using Brilato.Core.Services;
-using Brilato.Core.Services.Lanes;
-using Brilato.Core.Services.QLinkConnect;
-using Brilato.Core.Services.SerialNumbers;
 using Brilato.Core.SystemSettings;
-using Brilato.Core.SystemSettings.QLink;
 using Brilato.Licensing;
 using JalbeNix.Barcode;
 using JalbeNix.Barcode.Configuration;
 using JalbeNix.CameraLogic;
 using JalbeNix.CameraLogic.I2c;
-using JalbeNix.CameraStatus;
-using JalbeNix.CameraStatus.Configuration;
 using JalbeNix.DefectQueue;
 using JalbeNix.DeltaE;
 using JalbeNix.DeltaE.Configuration;
@@ -53,7 +46,6 @@ using JalbeNix.RollMap.Settings;
 using JalbeNix.Serialization.Xml;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Signaling.Interface;
-using JalbeNix.Signaling.SystemSettings;
 using JalbeNix.VDPDatabase;
 using JalbeNix.Vision.Services;
 using JalbeNix.Vision.Settings;
@@ -75,6 +67,7 @@ using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
 using System.Diagnostics;
 using TubeContracts.Enums;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace TubeScan
 {
@@ -319,14 +312,14 @@ namespace TubeScan
                 UpdateIntention compatUpdateIntention = CompatibilityUpdate.Check(Directories.PathConfig, "DEFAULT_JOB");
                 switch (compatUpdateIntention)
                 {
-                    case UpdateIntention.RequiredForCompatibility:
+                    case UpdateIntention.Required:
                         ReportProgress(Translations.UPDATE_SETTINGS);
                         CompatibilityUpdate.ApplyUpdates();
                         break;
 
                     // In the restart case, native libraries are released and the process exits
                     // without showing the UI.
-                    case UpdateIntention.RestartRequired:
+                    case UpdateIntention.Rejected:
                         ServiceAccess.LibraryService?.UnloadLibraries();
                         return;
                 }
@@ -390,7 +383,7 @@ namespace TubeScan
                     "Trying to start with configuration from newer version.\nThis might cause loss of data.\nPress cancel to exit TubeScan, otherwise the current settings will be overridden?",
                     positiveAction: () => SettingsArchiver.ArchiveBeforeSettingsUpdate(settingsVersion),
                     negativeAction: () => { doCancel = true; },
-                    TubeContracts.Enums.InteractionWindowStatus.Cancel);
+                    TubeContracts.Enums.InteractionWindowStatus.Active);
                 iWin.ShowDialog();
             }
             else if (intResult > 0)
@@ -767,7 +760,7 @@ namespace TubeScan
             TubeScanMain.StopHangingWorkflowEditor();
 
             // CommandServer
-            var application = ServiceExtensions.Services[ServiceType.ApplicationService] as TubeContracts.Infrastructure.IApplicationService;
+            var application = ServiceExtensions.Services[ServiceType.Application] as TubeContracts.Infrastructure.IApplicationService;
             // A port of -1 for both arguments is passed on as given. Any CommandPort or TelnetPort
             // options are handled by the service.
             application.StartCommandServer(-1, -1);

@@ -21,7 +21,6 @@ using TubeContracts.Pattern;
 using TubeContracts.Structs;
 using TubeRecorder;
 using TubeResources;
-using TubeScan.Statistics;
 
 namespace TubeScan
 {
@@ -93,10 +92,10 @@ namespace TubeScan
 		{
 			if (Initialized) return;
 
-			m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisitionSettings] as IImageAcquisitionSettings;
-			m_AutoMatrixDetectionSettings = ServiceExtensions.Settings[SettingsType.AutoMatrixDetectionSettings] as AutoMatrixDetectionSettings;
-			m_InspectionService = ServiceExtensions.Services[ServiceType.InspectionService] as InspectionService;
-			m_StatisticsService = ServiceExtensions.Services[ServiceType.StatisticsService] as IStatisticsService;
+			m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
+			m_AutoMatrixDetectionSettings = ServiceExtensions.Settings[SettingsType.AutoMatrixDetection] as AutoMatrixDetectionSettings;
+			m_InspectionService = ServiceExtensions.Services[ServiceType.Inspection] as InspectionService;
+			m_StatisticsService = ServiceExtensions.Services[ServiceType.Statistics] as IStatisticsService;
 
 			if (Initialized)
 				m_AutoMatrixDetectionSettings.PropertyChanged += OnAutoMatrixSettingsChanged;
@@ -119,7 +118,7 @@ namespace TubeScan
 				}
 		}
 
-		public ServiceType ServiceType => ServiceType.ReferenceImageService;
+		public ServiceType ServiceType => ServiceType.ReferenceImage;
 
 		public IReferenceRepeatInfo ReferenceImageInfo => m_ReferenceRepeat;
 
@@ -147,7 +146,7 @@ namespace TubeScan
 					updatedInfo.LabelTopDetected = false;
 					if (updatedInfo.HasAutoMatrix && !updatedInfo.AutoMatrixRoi.IsEmpty)
 					{
-						this.FireAutoMatrixChange(AutoMatrixState.Busy);
+						this.FireAutoMatrixChange(AutoMatrixState.Started);
 						// notify is false because this setter raises Busy and Ready itself around
 						// the whole update.
 						this.RunAutoMatrix(updatedInfo, Rectangle.Empty, false, true, false);
@@ -158,7 +157,7 @@ namespace TubeScan
 					// Averaged min/max images built against the old offset no longer match, so
 					// they are reset.
 					AveragingMinMaxCreator.Instance.Reset(true);
-					this.FireAutoMatrixChange(AutoMatrixState.Ready);
+					this.FireAutoMatrixChange(AutoMatrixState.Done);
 					// Job settings are invalidated only when a non-default job is active.
 					if (!StorageService.UsingDefaultJob)
 					{
@@ -177,7 +176,7 @@ namespace TubeScan
 		/// </summary>
 		public void RunAutoMatrix(IReferenceRepeatInfo info, Rectangle roi, bool lane, bool matrix, bool notify = true)
 		{
-			if (notify) FireAutoMatrixChange(AutoMatrixState.Busy);
+			if (notify) FireAutoMatrixChange(AutoMatrixState.Started);
 
 			try
 			{
@@ -210,7 +209,7 @@ namespace TubeScan
 			}
 			finally
 			{
-				if (notify) this.FireAutoMatrixChange(AutoMatrixState.Ready);
+				if (notify) this.FireAutoMatrixChange(AutoMatrixState.Done);
 			}
 		}
 
@@ -269,7 +268,7 @@ namespace TubeScan
             {
                 var registration = RegistrationSettings;
                 var scanSettings = ScanModeInspectionSettings;
-                var inspectionSettings = repeatSettings[SettingsType.InspectionSettings] as IInspectionSettings;
+                var inspectionSettings = repeatSettings[SettingsType.Inspection] as IInspectionSettings;
                 int repeatsInReference = inspectionSettings.RepeatsInReferenceImage;
                 var snapshotBuffer = (ExclusiveNativeSnapshotBuffer)snapshot;
 
@@ -328,7 +327,7 @@ namespace TubeScan
 		/// repeat, e.g. 1000 rows and 50 extra lines give Y 50, height 900. Without one, it centres
 		/// the corrected repeat height in the live snapshot with a null buffer.
 		/// </summary>
-		public (IExclusiveNativeBuffer buffer, Rectangle rectangle) GetReferenceImageWithRect()
+		public (IExclusiveNativeBuffer referenceImage, Rectangle roi) GetReferenceImageWithRect()
 		{
 			var info = this.RefInfo;
 			if (!info.IsEmpty)
@@ -363,27 +362,27 @@ namespace TubeScan
 		}
 
 		
-		private static DefectFileService DefectFileService => ServiceExtensions.Services[ServiceType.DefectFileService] as DefectFileService;
+		private static DefectFileService DefectFileService => ServiceExtensions.Services[ServiceType.DefectFile] as DefectFileService;
 
-		private static StripeCameraSettings StripeCameraSettings => ServiceExtensions.Settings[SettingsType.StripeCameraSettings] as StripeCameraSettings;
+		private static StripeCameraSettings StripeCameraSettings => ServiceExtensions.Settings[SettingsType.StripeCamera] as StripeCameraSettings;
 
-		private static IScanModeInspectionSetting ScanModeInspectionSettings => ServiceExtensions.Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
+		private static IScanModeInspectionSetting ScanModeInspectionSettings => ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
-		private static Brilato.Core.SystemSettings.RegistrationSettings RegistrationSettings => ServiceExtensions.Settings[SettingsType.RegistrationSettings] as Brilato.Core.SystemSettings.RegistrationSettings;
+		private static Brilato.Core.SystemSettings.RegistrationSettings RegistrationSettings => ServiceExtensions.Settings[SettingsType.Registration] as Brilato.Core.SystemSettings.RegistrationSettings;
 
-		private static Brilato.Licensing.ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.LicenseService] as Brilato.Licensing.ILicenseService;
+		private static Brilato.Licensing.ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.License] as Brilato.Licensing.ILicenseService;
 
-		private static IQLinkRewinderSettings QLinkRewinderSettings => ServiceExtensions.Settings[SettingsType.QLinkRewinderSettings] as IQLinkRewinderSettings;
+		private static IQLinkRewinderSettings QLinkRewinderSettings => ServiceExtensions.Settings[SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
 
 		private static IWasteRemovalDetection WasteRemovalDetection => ServiceExtensions.Services[ServiceType.WasteRemovalDetection] as IWasteRemovalDetection;
 
-		private static IStatusMessageService StatusMessageService => ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+		private static IStatusMessageService StatusMessageService => ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
-		private static IWebViewingSettings WebViewingSettings => ServiceExtensions.Settings[SettingsType.WebViewingSettings] as IWebViewingSettings;
+		private static IWebViewingSettings WebViewingSettings => ServiceExtensions.Settings[SettingsType.WebViewing] as IWebViewingSettings;
 
-		private static IStorageService StorageService => ServiceExtensions.Services[ServiceType.StorageService] as IStorageService;
+		private static IStorageService StorageService => ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
 
-		private ILaneService LaneService => ServiceExtensions.Services[ServiceType.LaneService] as ILaneService;
+		private ILaneService LaneService => ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
 
 		public void DiscardReferenceImage()
 		{

@@ -1,9 +1,6 @@
 using AuxiliaryFunctions.IO;
-using AuxiliaryInspection;
 using Native;
 using Brilato.Core;
-using Brilato.Core.Inspection.ErrorHandling;
-using Brilato.Core.ServiceRegistry;
 using JalbeNix.AuxiliaryInspection;
 using JalbeNix.Lanes;
 using JalbeNix.ServiceRegistry;
@@ -14,7 +11,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Runtime.ExceptionServices;
-using TubeAlgorithms;
 using TubeContracts;
 using TubeContracts.Configuration;
 using TubeContracts.Configuration.Inspection;
@@ -24,8 +20,6 @@ using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.Buffers;
 using TubeContracts.Inspection.Features;
-using TubeContracts.Inspection.Features.DistanceMonitoring;
-using TubeContracts.Inspection.Features.FeatureResult;
 using TubeContracts.Inspection.Features.Measurement;
 using TubeContracts.IO;
 using TubeRecorder;
@@ -38,9 +32,7 @@ using TubeSystem.Workflow;
 using NLog;
 using CoarseInspection;
 using ILane = TubeContracts.Inspection.ILane;
-using TubeContracts.Inspection.Features.AutoWase;
 using Brilato.Licensing;
-using Brilato.Core.Services.QLinkConnect;
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
 namespace TubeScan
@@ -76,25 +68,25 @@ namespace TubeScan
         private WasteOperationControl m_WasteOperationControl = new WasteOperationControl();
         private TimeProfileCreateMinMax m_ProfileMM = new TimeProfileCreateMinMax();
         private TimeProfileDefectDetect m_ProfileDD = new TimeProfileDefectDetect();
-        private IRollCounterWriteService m_RollCounter = Services[ServiceType.RollCounterWriteService] as IRollCounterWriteService;
-        private IStatisticsService m_StatisticsService = Services[ServiceType.StatisticsService] as IStatisticsService;
-        private IPharmaService m_PharmaStateMachine = Services[ServiceType.PharmaService] as IPharmaService;
-        private InspectionService m_InspectionService = Services[ServiceType.InspectionService] as InspectionService;
-        private IQLinkProductionService m_ProductionStateService = Services[ServiceType.QLinkProductionService] as IQLinkProductionService;
-        private IOrderService m_OrderManagementService = Services[ServiceType.OrderService] as IOrderService;
-        private IStorageService m_StorageService = Services[ServiceType.StorageService] as IStorageService;
-        private ISignalQueue m_SignalQueue = Services[ServiceType.SignalQueue] as ISignalQueue;
-        private static ILicenseService LicenseService => Services[ServiceType.LicenseService] as ILicenseService;
-        private IRollSettings m_RollSettings = Settings[SettingsType.RollSettings] as IRollSettings;
-        private IHardwareSettings m_HardwareSettings = Settings[SettingsType.HardwareSettings] as IHardwareSettings;
+        private IRollCounterWriteService m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterWriteService;
+        private IStatisticsService m_StatisticsService = ServiceExtensions.Services[ServiceType.Statistics] as IStatisticsService;
+        private IPharmaService m_PharmaStateMachine = ServiceExtensions.Services[ServiceType.Pharma] as IPharmaService;
+        private InspectionService m_InspectionService = ServiceExtensions.Services[ServiceType.Inspection] as InspectionService;
+        private IQLinkProductionService m_ProductionStateService = ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
+        private IOrderService m_OrderManagementService = ServiceExtensions.Services[ServiceType.Order] as IOrderService;
+        private IStorageService m_StorageService = ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
+        private ISignalQueue m_SignalQueue = ServiceExtensions.Services[ServiceType.SignalQueue] as ISignalQueue;
+        private static ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.License] as ILicenseService;
+        private IRollSettings m_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
+        private IHardwareSettings m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
         private static NLog.Logger log = LogManager.GetCurrentClassLogger();
 
-        private IMeasure m_FineCoarseProcessing = PerfMonService.GetMeasure(MeasureType.Container, "Fine/Coarse Processing", "µs", 1E6, null, "Inspection Overall Processing");
-        private IMeasure m_AutoWasteProcessing = PerfMonService.GetMeasure(MeasureType.Container, "AutoWaste Processing", "µs", 1E6, null, "Inspection Overall Processing");
-        private IMeasure m_BlobInfoExtraction = PerfMonService.GetMeasure(MeasureType.Container, "BlobInfo Extraction", "µs", 1E6, null, "Inspection Overall Processing");
-        private IMeasure m_InspectedProcessing = PerfMonService.GetMeasure(MeasureType.Container, "Inspected Processing", "µs", 1E6, null, "Inspection Overall Processing");
-        private IMeasure m_InspectionResultProcessing = PerfMonService.GetMeasure(MeasureType.Container, "Result Processing", "µs", 1E6, null, "Inspection Overall Processing");
-        private static PerformanceMonitoring.IPerformanceMonitoringService PerfMonService => Services[ServiceType.PerformanceMonitoring] as PerformanceMonitoring.IPerformanceMonitoringService;
+        private IMeasure m_FineCoarseProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Fine/Coarse Processing", "µs", 1E6, null, "Inspection Overall Processing");
+        private IMeasure m_AutoWasteProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "AutoWaste Processing", "µs", 1E6, null, "Inspection Overall Processing");
+        private IMeasure m_BlobInfoExtraction = PerfMonService.GetMeasure(MeasureType.AverageTimer, "BlobInfo Extraction", "µs", 1E6, null, "Inspection Overall Processing");
+        private IMeasure m_InspectedProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Inspected Processing", "µs", 1E6, null, "Inspection Overall Processing");
+        private IMeasure m_InspectionResultProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Result Processing", "µs", 1E6, null, "Inspection Overall Processing");
+        private static PerformanceMonitoring.IPerformanceMonitoringService PerfMonService => ServiceExtensions.Services[ServiceType.PerformanceMonitoring] as PerformanceMonitoring.IPerformanceMonitoringService;
 
         public RepeatInspection(RepeatRegistration reg, FeatureControl fc, AveragingMinMaxCreator avg, Brilato.Core.TextInspection.TextInspectionControl textInspectionControl, Brilato.Core.TextureInspection.TextureInspectionControl textureInspectionControl)
         {
@@ -110,7 +102,7 @@ namespace TubeScan
             m_StorageService.JobLoad += OnJobLoad;
             m_PharmaStateMachine.RollMapReset += OnPharmaRollMapReset;
             m_RollCounter.BeforeReset += OnBeforeCounterReset;
-            m_CoarseInspection = new CoarseInspection.CoarseInspection(new CoarseInspectionBuffers(this), Services[ServiceType.StorageService] as IStorageService);
+            m_CoarseInspection = new CoarseInspection.CoarseInspection(new CoarseInspectionBuffers(this), ServiceExtensions.Services[ServiceType.Storage] as IStorageService);
             m_InspectionRegistry.Register(m_CoarseInspection);
             m_InspectionRegistry.Initialize();
         }
@@ -170,10 +162,10 @@ namespace TubeScan
         {
 
             var repeatSettings = registeredRepeat.RepeatSettings;
-            var autoWasteSettings = repeatSettings[SettingsType.AutoWasteSettings] as IAutoWasteSettings;
-            var inspectionSettings = repeatSettings[SettingsType.InspectionSettings] as IInspectionSettings;
-            var rollSettings = repeatSettings[SettingsType.RollSettings] as IRollSettings;
-            var distanceMonitoring = repeatSettings[SettingsType.FeatureDistanceMonitoring] as IDistanceMonitoringSettings;
+            var autoWasteSettings = repeatSettings[SettingsType.AutoWaste] as IAutoWasteSettings;
+            var inspectionSettings = repeatSettings[SettingsType.Inspection] as IInspectionSettings;
+            var rollSettings = repeatSettings[SettingsType.Roll] as IRollSettings;
+            var distanceMonitoring = repeatSettings[SettingsType.DistanceMonitoring] as IDistanceMonitoringSettings;
             var inspectionLanes = repeatSettings.Lanes;
 
             TubeContracts.Enums.WasteState[] noWasteStates;
@@ -209,7 +201,7 @@ namespace TubeScan
                         // new object.
                         inspectionResult = (Brilato.Core.InspectionResult)m_InspectionRegistry.Inspect(registeredRepeat);
                         inspectionResult.Inspected = true;
-                        var coarseInspectionStep = inspectionResult.InspectionSteps[TubeContracts.Enums.InspectionDefectType.FineInspection];
+                        var coarseInspectionStep = inspectionResult.InspectionSteps[TubeContracts.Enums.InspectionDefectType.InspectionDefect];
 
                         if (coarseInspectionStep.IsDefective)
                         {
@@ -246,7 +238,7 @@ namespace TubeScan
                         if (RunCoarseInspection(inspectionResult, registeredRepeat.RepeatIndex, registeredRepeat.Line, registeredRepeat.RepeatSettings.ReferenceImageInfo.CurrentSelection, (ExclusiveNativeSnapshotBuffer)registeredRepeat.Snapshot, (ExclusiveNativeBuffer)inspectionResult.SubSampledResultMask, registeredRepeat.RegistrationInfo.RegX / inspectionSettings.SubsamplingHorizontal, registeredRepeat.RegistrationInfo.RegY / inspectionSettings.SubsamplingVertical))
                         {
                             // Eine oder mehrere Abweichungen wurden detekiert. Diese falls vorhanden anfordern
-                            inspectionResult.AddInspectionDefectType(TubeContracts.Enums.InspectionDefectType.FineInspection);
+                            inspectionResult.AddInspectionDefectType(TubeContracts.Enums.InspectionDefectType.InspectionDefect);
                         }
                         m_FineCoarseProcessing.StopMeasure();
                     }
@@ -262,10 +254,10 @@ namespace TubeScan
                     // and 2 of every group of 4 are skipped and offset 3 is inspected. A
                     // SkipInspectionCount of 0 never skips, because the modulo by 1 is always 0
                     // and 0 < 0 is false.
-                    if (((autoWasteSettings.AutoWasteMode == AutoWasteMode.FastTriggeredAutoWaste &&
-                          (m_WasteOperationControl.AllLanesWasteState & WasteState.Wasted) == WasteState.ContinueWaste) ||
-                          (autoWasteSettings.AutoWasteMode == AutoWasteMode.FastTriggeredAutoWasteWeb &&
-                          (m_WasteOperationControl.WebWasteState & WasteState.Wasted) == WasteState.ContinueWaste)) &&
+                    if (((autoWasteSettings.AutoWasteMode == AutoWasteMode.SkippingAllLanesWaste &&
+                          (m_WasteOperationControl.AllLanesWasteState & WasteState.Waste) == WasteState.Waste) ||
+                          (autoWasteSettings.AutoWasteMode == AutoWasteMode.SkippingWebWaste &&
+                          (m_WasteOperationControl.WebWasteState & WasteState.Waste) == WasteState.Waste)) &&
                          m_StatisticsService.AverageMachineSpeed_m_per_sec * 60 > autoWasteSettings.MinFastWebModeSpeed_m_per_min &&
                          (registeredRepeat.RepeatIndex - m_WebWasteStartRepeat - 1) % (autoWasteSettings.SkipInspectionCount + 1) < autoWasteSettings.SkipInspectionCount)
                     {
@@ -280,8 +272,8 @@ namespace TubeScan
                         // check while the web is still being wasted is run with the fastAutoWaste
                         // flag. Its results are then duplicated from the last repeat, not counted
                         // as a new inspection.
-                        lastRepeatMustBeWasted = autoWasteSettings.AutoWasteMode == AutoWasteMode.SlowTriggeredAutoWasteWeb &&
-                                                 (m_WasteOperationControl.WebWasteState & WasteState.Wasted) == WasteState.ContinueWaste &&
+                        lastRepeatMustBeWasted = autoWasteSettings.AutoWasteMode == AutoWasteMode.ShortcutWebWaste &&
+                                                 (m_WasteOperationControl.WebWasteState & WasteState.Waste) == WasteState.Waste &&
                                                  !CheckInspectionFrequency(registeredRepeat, rollSettings, autoWasteSettings);
 
                         m_FineCoarseProcessing.StartMeasure();
@@ -290,7 +282,7 @@ namespace TubeScan
                             if (defectDetected)
                             {
                                 //Eine oder mehrere Abweichungen wurden detektiert. Diese fcalls vorhanden anfordern
-                                inspectionResult.AddInspectionDefectType(TubeContracts.Enums.InspectionDefectType.FineInspection);
+                                inspectionResult.AddInspectionDefectType(TubeContracts.Enums.InspectionDefectType.InspectionDefect);
 
                                 if (lastRepeatMustBeWasted)
                                 {
@@ -313,7 +305,7 @@ namespace TubeScan
                         {
                             HandleAutoWaste(registeredRepeat, inspectionResult);
 
-                            if ((inspectionResult.DefectType & TubeContracts.Enums.InspectionDefectType.FineInspection) != 0)
+                            if ((inspectionResult.DefectType & TubeContracts.Enums.InspectionDefectType.InspectionDefect) != 0)
                             {
                                 m_BlobInfoExtraction.StartMeasure();
 
@@ -412,7 +404,7 @@ namespace TubeScan
                     m_FeatureControl.Inspect(registeredRepeat.Snapshot, registeredRepeat.RepeatIndex, reg.RegX, repeatSettings, inspectionResult);
                     // A repeat with no defect of any kind, feature defects included, restarts
                     // defect accumulation.
-                    if (inspectionResult.DefectType == TubeContracts.Enums.InspectionDefectType.None)
+                    if (inspectionResult.DefectType == TubeContracts.Enums.InspectionDefectType.NoDefect)
                     {
                         m_DefectRepeatAccumulated = 0;
                     }
@@ -440,34 +432,34 @@ namespace TubeScan
         private void HandleAutoWaste(IRegisteredRepeat registeredRepeat, InspectionResult inspectionResult)
         {
             var repeatSettings = registeredRepeat.RepeatSettings;
-            var autoWasteSettings = repeatSettings[SettingsType.AutoWasteSettings] as IAutoWasteSettings;
+            var autoWasteSettings = repeatSettings[SettingsType.AutoWaste] as IAutoWasteSettings;
             if (autoWasteSettings.AutoWasteEnabled)
             {
                 m_AutoWasteProcessing.StartMeasure();
                 // ProcessStates works from the recurring defect info set by the result output that
                 // ran just before this call.
                 var wasteState = inspectionResult.WasteState = m_WasteOperationControl.ProcessStates(m_RecurringDefectsInfo, repeatSettings.Lanes);
-                if ((wasteState & WasteState.AutoWasteWarningWeb) != 0)
+                if ((wasteState & WasteState.Start) != 0)
                 {
                     // The start repeat recorded here is the base of the skip pattern used in fast
                     // triggered web mode.
                     m_WebWasteStartRepeat = registeredRepeat.RepeatIndex;
                 }
-                if ((wasteState & (WasteState.AutoWasteWarningLane | WasteState.AutoWasteWarningWeb)) != 0)
+                if ((wasteState & (WasteState.AutoWasteWarningLane | WasteState.Start)) != 0)
                 {
-                    var ntype = ConnectNotificationType.AlarmDetectionWebLevel;
+                    var ntype = ConnectNotificationType.AutoWasteStart;
                     // A lane-level warning takes priority over a web-level warning when both are
                     // set.
                     if ((wasteState & WasteState.AutoWasteWarningLane) != 0)
                     {
-                        ntype = ConnectNotificationType.AlarmDetectionLaneLevel;
+                        ntype = ConnectNotificationType.AutoWasteStart;
                     }
                     if (m_RunWorkflow && m_ProductionStateService.IsInProduction)
                     {
                         var notification = new ConnectNotification(ntype, (TubeSystem.Objects.Orders.RollTicket)registeredRepeat.RepeatSettings.RollTicket, m_OrderManagementService.Current);
                         // The notification is queued asynchronously. If the queue service is
                         // missing or refuses the item, the event is only logged.
-                        if (!(Services[ServiceType.AsyncEventQueueSrvice] is IAsyncEventQueueService ae) || !ae.Enqueue(() => m_FeatureControl.DistanceMonitoring.EnqueueSignal(notification)))
+                        if (!(ServiceExtensions.Services[ServiceType.AsyncEventQueue] is IAsyncEventQueueService ae) || !ae.Enqueue(() => m_FeatureControl.DistanceMonitoring.EnqueueSignal(notification)))
                         {
                             log.Info("Couldn't enqueue AutoWaste Event.");
                         }
@@ -480,7 +472,7 @@ namespace TubeScan
                     // Lanes that are being wasted without a defect of their own are still added,
                     // over their full height, to the defect bounding box so the wasted area is
                     // shown.
-                    if (status.HasFlag(WasteState.ContinueWaste) && !status.HasFlag(WasteState.DefectInLane))
+                    if (status.HasFlag(WasteState.Waste) && !status.HasFlag(WasteState.DefectInLane))
                     {
                         var rect = lane.GetRect(0, registeredRepeat.Snapshot.RowsInUse);
                         if (inspectionResult.DefectBoundingBox.HasValue)
@@ -510,8 +502,8 @@ namespace TubeScan
             }
             m_FeatureControl.DistanceMonitoring.ResultsWindow.MeasurementDefectCount = m_RollCounter.MeasurementDefectCount;
 
-            var rollSettings = repeatSettings[SettingsType.RollSettings] as IRollSettings;
-            var ioSettings = repeatSettings[SettingsType.IOControlSettings] as IIOControlSettings;
+            var rollSettings = repeatSettings[SettingsType.Roll] as IRollSettings;
+            var ioSettings = repeatSettings[SettingsType.IOControl] as IIOControlSettings;
             // The signal is suppressed when a fine signal was already queued since the last
             // inspected repeat, or when distance monitoring is switched off in IO settings.
             if ((isInspectionDefect && !m_CanEnqueueDistanceMonitoringSignal) || !ioSettings.DistanceMonitoring)
@@ -523,7 +515,7 @@ namespace TubeScan
             if (CheckAccumulatedDefect(repeatSettings, true))
 
             {
-                var signal = m_SignalQueue.CreateSignal(repeatID, rollSettings.ImagesPerLane, TubeContracts.Enums.SignalTypes.CenterSignal);
+                var signal = m_SignalQueue.CreateSignal(repeatID, rollSettings.ImagesPerLane, TubeContracts.Enums.SignalTypes.Inspection);
                 LaneImageMask laneMask = default(LaneImageMask);
                 // Throws when results is null, even though the null check above allows it.
                 foreach (var res in results)
@@ -563,9 +555,9 @@ namespace TubeScan
             m_RecurringDefectsInfo.Reset();
 
             var repeatSettings = inspectionResult.RegisteredRepeat.RepeatSettings;
-            var defectInspectionSetting = repeatSettings[SettingsType.DefectInspectionSettings] as IDefectInspectionSetting;
-            var defectView = repeatSettings[SettingsType.DefectViewSettings] as IDefectViewSettings;
-            var inspectionSettings = repeatSettings[SettingsType.InspectionSettings] as IInspectionSettings;
+            var defectInspectionSetting = repeatSettings[SettingsType.HRDefectInspection] as IDefectInspectionSetting;
+            var defectView = repeatSettings[SettingsType.DefectView] as IDefectViewSettings;
+            var inspectionSettings = repeatSettings[SettingsType.Inspection] as IInspectionSettings;
             int subsamplingHorizontal = inspectionSettings.SubsamplingHorizontal;
             int subsamplingVertical = inspectionSettings.SubsamplingVertical;
 
@@ -601,7 +593,7 @@ namespace TubeScan
 
             if (aDefectDetected)
             {
-                int imagesPerLane = (repeatSettings[SettingsType.RollSettings] as IRollSettings).ImagesPerLane;
+                int imagesPerLane = (repeatSettings[SettingsType.Roll] as IRollSettings).ImagesPerLane;
                 // Spreads the reference rows evenly over the images. Example: 1000 rows with 4
                 // images gives 250 rows each, so image 1 covers rows 250 to 500.
                 double scale = refImage.RowsInUse / (double)imagesPerLane;
@@ -648,8 +640,8 @@ namespace TubeScan
             defectDetected = false;
             var registeredRepeat = inspectionResult.RegisteredRepeat;
             var repeatSettings = registeredRepeat.RepeatSettings;
-            var inspectionSettings = repeatSettings[SettingsType.InspectionSettings] as IInspectionSettings;
-            var averagingSettings = repeatSettings[SettingsType.AveragingSettings] as IAveragingSettings;
+            var inspectionSettings = repeatSettings[SettingsType.Inspection] as IInspectionSettings;
+            var averagingSettings = repeatSettings[SettingsType.Averaging] as IAveragingSettings;
             var repeatCounterTotal = registeredRepeat.RepeatIndex;
 
             try
@@ -728,8 +720,8 @@ namespace TubeScan
 
         private void FillBlobFilter(IRepeatSettings settings, nqBlobFilter blobFilter)
         {
-            var inspectionSettings = settings[SettingsType.InspectionSettings] as IInspectionSettings;
-            var clInspSettings = settings[SettingsType.ClearLabelInspectionSettings] as IClearLabelInspectionSettings;
+            var inspectionSettings = settings[SettingsType.Inspection] as IInspectionSettings;
+            var clInspSettings = settings[SettingsType.ClearLabelInspection] as IClearLabelInspectionSettings;
 
             // extra blobfilter settings that depend on globals
             blobFilter.NumberOfParallelThreads = inspectionSettings.NumberOfBlobFilterThreads;
@@ -750,15 +742,15 @@ namespace TubeScan
                     case 0:
                     case 3:
                         recipe = clInspSettings.IsEnabled ?
-                            settings[SettingsType.ClearLabelWeakerDefectsSoftCenterInspectionSettings] as IHRDefectInspectionRecipe :
-                            settings[SettingsType.LowReflectiveDefectsSoftCenterInspectionSettings] as IHRDefectInspectionRecipe;
+                            settings[SettingsType.HRDefectInspectionClearLabel] as IHRDefectInspectionRecipe :
+                            settings[SettingsType.HRDefectInspection] as IHRDefectInspectionRecipe;
                         break;
                     case 1:
                     case 4:
-                        recipe = settings[SettingsType.SoftCenterInspectionSettings] as IHRDefectInspectionRecipe;
+                        recipe = settings[SettingsType.HRDefectInspectionSecondary] as IHRDefectInspectionRecipe;
                         break;
                     default:
-                        recipe = settings[SettingsType.SoftEdgesInspectionSettings] as IHRDefectInspectionRecipe;
+                        recipe = settings[SettingsType.HRDefectInspectionMatrix] as IHRDefectInspectionRecipe;
                         break;
                 }
 
@@ -779,8 +771,8 @@ namespace TubeScan
             m_InspectionResultProcessing.StartMeasure();
 
             var repeatSettings = result.RegisteredRepeat.RepeatSettings;
-            var ioSettings = repeatSettings[SettingsType.IOControlSettings] as IIOControlSettings;
-            var rollSettings = repeatSettings[SettingsType.RollSettings] as IRollSettings;
+            var ioSettings = repeatSettings[SettingsType.IOControl] as IIOControlSettings;
+            var rollSettings = repeatSettings[SettingsType.Roll] as IRollSettings;
             bool defectReset = CheckAccumulatedDefect(repeatSettings, aDefectDetected);
             var debounceLaneDefectSize = ioSettings.InspectionDefectSize;
             var lanes = repeatSettings.Lanes;
@@ -835,7 +827,7 @@ namespace TubeScan
 
             if (m_TextureInspectionControl.IsActive)
             {
-                if ((repeatSettings[SettingsType.InspectionSettings] as IInspectionSettings).AssertLaneDefectAreaSignalForStartingRepeat)
+                if ((repeatSettings[SettingsType.Inspection] as IInspectionSettings).AssertLaneDefectAreaSignalForStartingRepeat)
                 {
                     for (int lane = 0; lane < ZoneInfo.LaneDefects.m_maxNumberLanes; lane++)
                     {
@@ -846,14 +838,14 @@ namespace TubeScan
                             // The signal is moved back to the first repeat of the lane's defect
                             // area: a defect spanning 3 repeats at repeat 100 signals from repeat
                             // 98.
-                            var signal = m_SignalQueue.CreateSignal(repeatID - ZoneInfo.LaneDefects.m_lanes[lane].defectAreaNumberOfRepeats + 1, 1, TubeContracts.Enums.SignalTypes.FineSignal);
+                            var signal = m_SignalQueue.CreateSignal(repeatID - ZoneInfo.LaneDefects.m_lanes[lane].defectAreaNumberOfRepeats + 1, 1, TubeContracts.Enums.SignalTypes.Inspection);
                             signal.LaneMask = (LaneType)laneMask;
                             m_SignalQueue.Add(signal);
-                            defectSizes.Lanes[lane] = LaneDefectSize.LargeDefect;
+                            defectSizes.Lanes[lane] = LaneDefectSize.Large;
                         }
                         else
                         {
-                            defectSizes.Lanes[lane] = LaneDefectSize.NoDefect;
+                            defectSizes.Lanes[lane] = LaneDefectSize.None;
                         }
                     }
                 }
@@ -862,12 +854,12 @@ namespace TubeScan
                     var laneMask = ZoneInfo.LaneDefects.GetLaneDefectMaskAndReset(false);
                     if (laneMask > 0)
                     {
-                        var signal = m_SignalQueue.CreateSignal(repeatID, 1, TubeContracts.Enums.SignalTypes.FineSignal);
+                        var signal = m_SignalQueue.CreateSignal(repeatID, 1, TubeContracts.Enums.SignalTypes.Inspection);
                         signal.LaneMask = (LaneType)laneMask;
                         m_SignalQueue.Add(signal);
                         for (int lane = 0; lane < ZoneInfo.LaneDefects.m_maxNumberLanes; lane++)
                         {
-                            defectSizes.Lanes[lane] = (laneMask & (1 << lane)) != 0 ? LaneDefectSize.LargeDefect : LaneDefectSize.NoDefect;
+                            defectSizes.Lanes[lane] = (laneMask & (1 << lane)) != 0 ? LaneDefectSize.Large : LaneDefectSize.None;
                         }
                     }
                 }
@@ -882,7 +874,7 @@ namespace TubeScan
                     if (m_ImageLineDefectDetected[imgIdx])
                     {
                         // Signal image numbers are 1-based.
-                        var signal = m_SignalQueue.CreateSignal(repeatID, imgIdx + 1, TubeContracts.Enums.SignalTypes.FineSignal);
+                        var signal = m_SignalQueue.CreateSignal(repeatID, imgIdx + 1, TubeContracts.Enums.SignalTypes.Inspection);
                         signal.LaneMask = m_RecurringDefectsInfo.DefectiveLanes;
                         m_SignalQueue.Add(signal);
                     }
@@ -898,7 +890,7 @@ namespace TubeScan
         {
             bool result;
 
-            var placementSettings = repeatSettings[SettingsType.PlacementSettings] as IPlacementSettings;
+            var placementSettings = repeatSettings[SettingsType.Placement] as IPlacementSettings;
             int aDefectAccumulation = placementSettings.DefectRepeatAccumulation;
             if (aDefectAccumulation > 0)
             {
@@ -949,7 +941,7 @@ namespace TubeScan
 
         private void ResetNotInspectedRepeat(InspectionResult inspectionResult)
         {
-            var autoWasteSettings = inspectionResult.RegisteredRepeat.RepeatSettings[SettingsType.AutoWasteSettings] as IAutoWasteSettings;
+            var autoWasteSettings = inspectionResult.RegisteredRepeat.RepeatSettings[SettingsType.AutoWaste] as IAutoWasteSettings;
             m_RollCounter.AddNotInspectedRepeat(inspectionResult.RegisteredRepeat.RepeatSettings.Lanes);
 
             if (autoWasteSettings.AutoWasteEnabled)

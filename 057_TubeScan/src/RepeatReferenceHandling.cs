@@ -1,28 +1,21 @@
 using AuxiliaryFunctions;
 using AuxiliaryFunctions.IO;
-using AuxiliaryInspection;
-using Barcode.Internal;
-using DefectQueue;
 using ImagingCore;
 using Native;
 using Brilato.Core;
 using Brilato.Core.DistanceMonitoring;
 using Brilato.Core.ImageProcessing;
 using static Brilato.Core.nqZoneProcessing;
-using Brilato.Core.TextInspection;
-using Brilato.Core.TextureInspection;
 using JalbeNix.AuxiliaryInspection;
 using JalbeNix.Lanes;
 using JalbeNix.ServiceRegistry;
 using PerformanceMonitoring;
-using RepeatInspection.ReferenceImage;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Runtime.ExceptionServices;
-using TubeCommon;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
 using TubeContracts.Infrastructure;
@@ -35,9 +28,7 @@ using TubeResources;
 using TubeScan.Inspection;
 using TubeSpeedAlgorithms;
 using TubeTraverse;
-using Ring_buffer;
 using Brilato.Core.Inspection;
-using Brilato.Core.Triggering;
 
 namespace TubeScan
 {
@@ -76,7 +67,7 @@ namespace TubeScan
                 CrashDiagnostic.Add("NewReference", string.Format("RepeatCounter: {0}", repeatCounterTotal));
 
                 // Notify that auto matrix detection is in progress...
-                m_ReferenceImageService.FireAutoMatrixChange(AutoMatrixState.Active);
+                m_ReferenceImageService.FireAutoMatrixChange(AutoMatrixState.Started);
 
                 //Execute Auto Matrix on repeat and set new Image in Image Source
                 try
@@ -110,7 +101,7 @@ namespace TubeScan
                 finally
                 {
                     // ... and finished (in any case!!!)
-                    m_ReferenceImageService.FireAutoMatrixChange(AutoMatrixState.NotActive);
+                    m_ReferenceImageService.FireAutoMatrixChange(AutoMatrixState.Done);
                 }
             }
             else
@@ -137,7 +128,7 @@ namespace TubeScan
         private (bool, bool, bool, bool, Rectangle) ExecuteAutoMatrix(ref long processedLines, ExclusiveNativeSnapshotBuffer stripedBitmapRingBufferSnapshot, RepeatSettings repeatSettings)
         {
             var ws = (IWebViewingSettings)repeatSettings[SettingsType.WebViewing];
-            var px = (IZoneProcessingAutoMatrixDetectionSystemSettings)repeatSettings[SettingsType.ZoneProcessingSystem];
+            var px = (IZoneProcessingAutoMatrixDetectionSystemSettings)repeatSettings[SettingsType.ZoneProcessing];
             var sm = (IScanModeInspectionSetting)repeatSettings[SettingsType.ScanModeInspection];
             bool laneDetectionSucceeded = false, labelTopCorrectionSucceeded = false, autoMatrixFound = false, websReferenceDetected = false;
 
@@ -546,7 +537,7 @@ namespace TubeScan
                 if (m_ConfirmedNoMinMax)
                 {
                     m_ConfirmedNoMinMax = false;
-                    m_StatusMessageService.PopupMessage(UserMessages.MIN_MAX_NOT_CREATED, ConfirmedNoMinMax, null, null, MessageButtons.OK);
+                    m_StatusMessageService.PopupMessage(UserMessages.MIN_MAX_NOT_CREATED, ConfirmedNoMinMax, null, null, MessageButtons.Ok);
                 }
             }
 
@@ -569,9 +560,9 @@ namespace TubeScan
         {
             log.Info("Started generation of MinMax images and inspection zones for coarse inspection.");
 
-            var defect = (IDefectInspectionSetting)repeatSettings[SettingsType.DefectInspection];
-            var light = (ILightInspectionSetting)repeatSettings[SettingsType.LightInspection];
-            var color = (IColorInspectionSetting)repeatSettings[SettingsType.ColorInspection];
+            var defect = (IDefectInspectionSetting)repeatSettings[SettingsType.HRDefectInspection];
+            var light = (ILightInspectionSetting)repeatSettings[SettingsType.HRLightInspection];
+            var color = (IColorInspectionSetting)repeatSettings[SettingsType.HRColorInspection];
             var inspection = (IInspectionSettings)repeatSettings[SettingsType.Inspection];
 
             try
@@ -631,7 +622,7 @@ namespace TubeScan
         {
             var inspection = (IInspectionSettings)JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.Inspection];
 
-            var referenceRepeatInfo = ((IReferenceImageService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.ReferenceImageService]).ReferenceImageInfo;
+            var referenceRepeatInfo = ((IReferenceImageService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.ReferenceImage]).ReferenceImageInfo;
             if (referenceRepeatInfo.IsEmpty)
                 return null;
 
@@ -669,8 +660,8 @@ namespace TubeScan
                 throw new ArgumentNullException(nameof(referenceImage));
 
             var inspection = (IInspectionSettings)repeatSettings[SettingsType.Inspection];
-            var light = (ILightInspectionSetting)repeatSettings[SettingsType.FineLightInspection];
-            var color = (IColorInspectionSetting)repeatSettings[SettingsType.FineColorInspection];
+            var light = (ILightInspectionSetting)repeatSettings[SettingsType.HRLightInspection];
+            var color = (IColorInspectionSetting)repeatSettings[SettingsType.HRColorInspection];
 
             // Edges are detected at working resolution: the downsampled map when subsampling is
             // on, the full map otherwise.
@@ -925,7 +916,7 @@ namespace TubeScan
         /// <returns>bool representing success</returns>
         public bool GenerateMinMaxImagesAndInspectionZonesMultipleZones(IRepeatSettings repeatSettings)
         {
-            var zones = (ZoneSettings)repeatSettings[SettingsType.ZoneSettings];
+            var zones = (ZoneSettings)repeatSettings[SettingsType.Zone];
             var secondaryZones = zones.SecondaryZones;
             var matrixZones = zones.MatrixZones;
 
@@ -939,7 +930,7 @@ namespace TubeScan
             var inspection = (IInspectionSettings)repeatSettings[SettingsType.Inspection];
             var camera = (IStripeCameraSettings)repeatSettings[SettingsType.StripeCamera];
             var scanMode = (IScanModeInspectionSetting)repeatSettings[SettingsType.ScanModeInspection];
-            var autoMatrix = (IZoneProcessingAutoMatrixDetectionSystemSettings)repeatSettings[SettingsType.ZoneProcessingSystem];
+            var autoMatrix = (IZoneProcessingAutoMatrixDetectionSystemSettings)repeatSettings[SettingsType.ZoneProcessing];
 
             // This must run before the zones are built, because it fills mReferenceClone's feature
             // maps and min/max.
@@ -981,7 +972,7 @@ namespace TubeScan
             zoneProcessingControl.DebugSaveImageFromBuffer(inspectionZones, $"GenMinMax_InspectionZones_{++debugImageCounter}_AfterSecondaryApplied.bmp");
 
             //Insert auto-matrix zones, if any
-            if (autoMatrix.ZoneType != ZoneType.Disabled)
+            if (autoMatrix.ZoneType != ZoneType.None)
             {
 
                 zoneProcessingControl.AutoMatrixDataToInspectionZones(inspectionZones);
@@ -1043,7 +1034,7 @@ namespace TubeScan
 
             // With the zone type disabled, the auto matrix data is applied after the masks, so it
             // is not removed by them.
-            if (autoMatrix.ZoneType == ZoneType.Disabled)
+            if (autoMatrix.ZoneType == ZoneType.None)
             {
                 zoneProcessingControl.AutoMatrixDataToInspectionZones(inspectionZones);
 
@@ -1240,7 +1231,7 @@ namespace TubeScan
                                                                                                             traversingNow,
                                                                                                             (int)Math.Round(m_InspectionService.RepeatLines),
                                                                                                             stripeCameraSettings.CameraStripeHeight_lines,
-                                                                                                            ref ledCode);
+                                                                                                            out ledCode);
             }
 
             return ledCode;
@@ -1281,16 +1272,16 @@ namespace TubeScan
         #region Services
 
         private TubeContracts.Hardware.ICameraInfoService m_cameraInfoService = (TubeContracts.Hardware.ICameraInfoService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.CameraInfo];
-        private Brilato.Core.InspectionService m_InspectionService = (Brilato.Core.InspectionService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.InspectionService];
-        private IReferenceImageProvider m_ReferenceImageService = (IReferenceImageProvider)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.ReferenceImageService];
-        private IStatusMessageService m_StatusMessageService = (IStatusMessageService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.GlobalStatusMessageService];
-        private DefectFileService m_DefectFileService = (DefectFileService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.DefectFileService];
+        private Brilato.Core.InspectionService m_InspectionService = (Brilato.Core.InspectionService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.Inspection];
+        private IReferenceImageProvider m_ReferenceImageService = (IReferenceImageProvider)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.ReferenceImage];
+        private IStatusMessageService m_StatusMessageService = (IStatusMessageService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.StatusMessage];
+        private DefectFileService m_DefectFileService = (DefectFileService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.DefectFile];
         private IRollCounterWriteService m_RollCounter = (IRollCounterWriteService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.RollCounter];
         private IStatisticsService m_StatisticsService = (IStatisticsService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.Statistics];
-        private SnapshotLaneService m_SnapshotLaneService = (SnapshotLaneService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.SnapshotLaneService];
-        private LaneService m_LaneService = (LaneService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.LaneService];
-        private TubeContracts.IO.IStorageService m_StorageService = (TubeContracts.IO.IStorageService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.TubeStorageService];
-        private MeasurementSettings m_MeasurementSettings = (MeasurementSettings)JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.DistanceMeasurement];
+        private SnapshotLaneService m_SnapshotLaneService = (SnapshotLaneService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.SnapshotLane];
+        private LaneService m_LaneService = (LaneService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.Lane];
+        private TubeContracts.IO.IStorageService m_StorageService = (TubeContracts.IO.IStorageService)JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.Storage];
+        private MeasurementSettings m_MeasurementSettings = (MeasurementSettings)JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.Measurement];
         #endregion
 
         #region Performance monitoring

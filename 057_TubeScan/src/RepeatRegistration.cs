@@ -73,20 +73,20 @@ namespace TubeScan
 		private readonly MissedTriggerList m_MissedTriggerList = new MissedTriggerList();
 
 		private ICameraInfoService m_CameraInfoService =
-			ServiceExtensions.Services[ServiceType.CameraInfoService] as ICameraInfoService;
+			ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
 
 		private readonly InspectionService m_InspectionService =
-			ServiceExtensions.Services[ServiceType.InspectionService] as InspectionService;
+			ServiceExtensions.Services[ServiceType.Inspection] as InspectionService;
 
 		private readonly IReferenceImageProvider m_ReferenceImageService =
-			ServiceExtensions.Services[ServiceType.ReferenceImageService] as IReferenceImageProvider;
+			ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageProvider;
 
 		private readonly IWasteRemovalDetection m_WasteRemovalService =
 			ServiceExtensions.Services[(ServiceType)ExpertServiceTypeEx.WasteRemovalDetection] as
 				IWasteRemovalDetection;
 
 		private readonly IStorageService m_StorageService =
-			ServiceExtensions.Services[ServiceType.StorageService] as IStorageService;
+			ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
 
 		private readonly RegistrationSettings m_RegistrationSettings =
 			ServiceExtensions.Settings[SettingsType.Registration] as RegistrationSettings;
@@ -101,11 +101,11 @@ namespace TubeScan
 			ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
 
 		private readonly IMeasure m_CoarseRegistrationProcessing =
-			PerfMonService.GetMeasure(MeasureType.RepeatProcessing, "Coarse Registration Processing", "µs",
+			PerfMonService.GetMeasure(MeasureType.AverageTimer, "Coarse Registration Processing", "µs",
 				1000000.0, null, "Repeat Processing");
 
 		private readonly IMeasure m_FineRegistrationProcessing =
-			PerfMonService.GetMeasure(MeasureType.RepeatProcessing, "Fine Registration Processing", "µs",
+			PerfMonService.GetMeasure(MeasureType.AverageTimer, "Fine Registration Processing", "µs",
 				1000000.0, null, "Repeat Processing");
 
 		public RepeatRegistration()
@@ -614,7 +614,7 @@ namespace TubeScan
 		}
 
 		private static IPerformanceMonitoringService PerfMonService =>
-			ServiceExtensions.Services[ServiceType.PerformanceMonitoringService] as
+			ServiceExtensions.Services[ServiceType.PerformanceMonitoring] as
 				IPerformanceMonitoringService;
 
 		private static Logger log = LogManager.GetCurrentClassLogger();

@@ -71,7 +71,7 @@ namespace TubeScan
             && m_QLinkProductionService != null
             && m_ReportSettings != null
             && m_StorageService != null;
-        public ServiceType ServiceType => ServiceType.SettingsLogging;
+        public ServiceType ServiceType => ServiceType.SettingsLogger;
 
         public void Initialize()
         {
@@ -79,7 +79,7 @@ namespace TubeScan
 
             m_SettingsService = ServiceExtensions.Services[ServiceType.Settings] as ISettingsService;
             m_RollCounterService = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
-            m_QLinkProductionService = ServiceExtensions.Services[ServiceType.QLinkProductionService] as IQLinkProductionService;
+            m_QLinkProductionService = ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
             m_ReportSettings = ServiceExtensions.Settings[SettingsType.PdfReport] as IPdfReportSettings;
             m_StorageService = ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
 
@@ -333,7 +333,7 @@ namespace TubeScan
                 r.Log(log);
                 switch (r.StoreType)
                 {
-                    case StoreIn.User:
+                    case StoreIn.Job:
                         m_UserLog?.Write(r);
                         m_RollLog?.Write(r);
                         break;

@@ -1,6 +1,4 @@
 using AuxiliaryFunctions;
-using AuxiliaryFunctions.WPF;
-using HLSLShader;
 using ImageUI.WpfControls;
 using Native;
 using Brilato.Core;
@@ -359,7 +357,7 @@ namespace TubeScan
 
 
 
-                s_ZoneProcessingSettings = JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.ZoneProcessingSystem] as TubeContracts.Configuration.IZoneProcessingSystemSettings;
+                s_ZoneProcessingSettings = JalbeNix.ServiceRegistry.ServiceExtensions.Settings[SettingsType.ZoneProcessing] as TubeContracts.Configuration.IZoneProcessingSystemSettings;
                 s_ZoneProcessingSettings.PropertyChanged += OnZoneProcessingSettingsChanged;
                 OnZoneProcessingSettingsChanged(s_ZoneProcessingSettings, new PropertyChangedEventArgs(null));
 
@@ -464,7 +462,7 @@ namespace TubeScan
         private void OnZoomChanged(object sender, TypedEventArgs<Rect?> e)
         {
             // Manual zoom events are ignored unless the user zoom flag is set in the zoom mode.
-            if (ZoomMode.HasFlag(ZoomMode.User))
+            if (ZoomMode.HasFlag(ZoomMode.ManualZoom))
             {
                 Dispatcher.InvokeAsync(() =>
                 {
@@ -1098,7 +1096,7 @@ namespace TubeScan
                             }
 
                             // Disabled takes priority over waste when a lane has both.
-                            selectionRect.Symbol = isDisabled ? SelectionSymbol.NotAvailable : SelectionSymbol.Solid;
+                            selectionRect.Symbol = isDisabled ? SelectionSymbol.DisabledLane : SelectionSymbol.Solid;
                             selectionRect.SetValue(Canvas.TopProperty, 0.0);
                             selectionRect.SetValue(Canvas.LeftProperty, (double)lane.LeftCam);
                             selectionRect.Width = lane.WidthCam;
@@ -1352,7 +1350,7 @@ namespace TubeScan
                 SetValue(Canvas.LeftProperty, rect.Left);
 
                 Brush brush;
-                if (area.DefectType.HasFlag(InspectionDefectType.Blob))
+                if (area.DefectType.HasFlag(InspectionDefectType.InspectionDefect))
                 {
                     brush = Brushes.Red;
                     // Subtype bit 2 takes precedence over bit 4 for the colour; other blob
@@ -1399,7 +1397,7 @@ namespace TubeScan
                 {
                     brush = Brushes.Lime;
                 }
-                else if (area.DefectType.HasFlag(InspectionDefectType.Color))
+                else if (area.DefectType.HasFlag(InspectionDefectType.DeltaEDefect))
                 {
                     brush = Brushes.IndianRed;
                 }
@@ -1407,7 +1405,7 @@ namespace TubeScan
                 {
                     brush = Brushes.Green;
                 }
-                else if (area.DefectType.HasFlag(InspectionDefectType.Code))
+                else if (area.DefectType.HasFlag(InspectionDefectType.BarcodeDefect))
                 {
                     brush = Brushes.Blue;
                 }
@@ -1441,12 +1439,12 @@ namespace TubeScan
                     text += "F";
                 }
 
-                if ((flags & nqDefectBlobFlags.Streak) != 0)
+                if ((flags & nqDefectBlobFlags.dbfStreak) != 0)
                 {
                     text += "S";
                 }
 
-                if ((flags & nqDefectBlobFlags.Repeat) != 0)
+                if ((flags & nqDefectBlobFlags.dbfRepeat) != 0)
                 {
                     text += "R";
                 }

@@ -24,19 +24,19 @@ namespace TubeScan
         private int IndexOfCurrentRepeatInLiveView;
         private ExclusiveNativeBuffer m_ResultDisplayBuffer;
         private bool ShowDefectBuffer = true;
-        private readonly IGlowManagerService m_GlowManager = Services[ServiceType.Glow] as IGlowManagerService;
+        private readonly IGlowManagerService m_GlowManager = ServiceExtensions.Services[ServiceType.GlowManager] as IGlowManagerService;
         private readonly static NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
-        private readonly DefectViewSettings m_DefectViewSettings = Settings[SettingsType.DefectViewSettings] as DefectViewSettings;
-        private readonly IDefectQueueSettings m_DefectQueueSettings = Settings[SettingsType.DefectQueueSettings] as IDefectQueueSettings;
+        private readonly DefectViewSettings m_DefectViewSettings = ServiceExtensions.Settings[SettingsType.DefectView] as DefectViewSettings;
+        private readonly IDefectQueueSettings m_DefectQueueSettings = ServiceExtensions.Settings[SettingsType.DefectQueue] as IDefectQueueSettings;
 
-        private static IPerformanceMonitoringService PerfMonService { get { return Services[ServiceType.PerfMonService] as IPerformanceMonitoringService; } }
-        private readonly InspectionService m_InspectionService = Services[ServiceType.InspectionService] as InspectionService;
-        private readonly IMeasure m_StrobeDefectCopy = PerfMonService.GetMeasure(MeasureType.Time, "Strobe Defect Copy", "µs", 1000000, null, "Strobe Processing");
-        private readonly IMeasure m_StrobeWindowCall = PerfMonService.GetMeasure(MeasureType.Time, "Strobe Window Call", "µs", 1000000, null, "Strobe Processing");
-        private readonly IMeasure m_StrobeFrameCounter = PerfMonService.GetMeasure(MeasureType.Frequency, "Live Window Frames", "Frames/s", 1, null, "Strobe Processing");
-        private readonly IMeasure m_StrobeZoom = PerfMonService.GetMeasure(MeasureType.Time, "Strobe Zoom", "µs", 1000000, null, "Strobe Processing");
-        private readonly IMeasure m_StrobeClear = PerfMonService.GetMeasure(MeasureType.Time, "Clear Result Buffer", "µs", 1000000, null, "Strobe Processing");
-        private readonly IMeasure m_DroppedFrames = PerfMonService.GetMeasure(MeasureType.Frequency, "Dropped Live Window Frames", "Frames/s", 1, null, "Strobe Processing");
+        private static IPerformanceMonitoringService PerfMonService { get { return ServiceExtensions.Services[ServiceType.PerformanceMonitoring] as IPerformanceMonitoringService; } }
+        private readonly InspectionService m_InspectionService = ServiceExtensions.Services[ServiceType.Inspection] as InspectionService;
+        private readonly IMeasure m_StrobeDefectCopy = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Strobe Defect Copy", "µs", 1000000, null, "Strobe Processing");
+        private readonly IMeasure m_StrobeWindowCall = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Strobe Window Call", "µs", 1000000, null, "Strobe Processing");
+        private readonly IMeasure m_StrobeFrameCounter = PerfMonService.GetMeasure(MeasureType.RateOfCountsPerSecond, "Live Window Frames", "Frames/s", 1, null, "Strobe Processing");
+        private readonly IMeasure m_StrobeZoom = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Strobe Zoom", "µs", 1000000, null, "Strobe Processing");
+        private readonly IMeasure m_StrobeClear = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Clear Result Buffer", "µs", 1000000, null, "Strobe Processing");
+        private readonly IMeasure m_DroppedFrames = PerfMonService.GetMeasure(MeasureType.RateOfCountsPerSecond, "Dropped Live Window Frames", "Frames/s", 1, null, "Strobe Processing");
 
         private AuxiliaryFunctions.DispatcherWindowThread<StrobeWindowWPF> m_StrobeDispatcher;
 
@@ -61,7 +61,7 @@ namespace TubeScan
                 m_StrobeDispatcher.Window.AddAction(() => {
                     switch (action) {
                         case DefectSelectionAction.DefectImage:
-                        case DefectSelectionAction.OfflineNextDefect:
+                        case DefectSelectionAction.ShowNextDefect:
                             m_GlowManager.StartOfflineImage(inspectionResult.RegisteredRepeat.Snapshot,
                                 inspectionResult.UpsampledResultMask, inspectionResult.RegisteredRepeat.RegistrationInfo.RegX,
                                 wasteInfo, inspectionResult.RegisteredRepeat.ReferenceImage, inspectionResult.RegisteredRepeat.Line);
@@ -75,7 +75,7 @@ namespace TubeScan
 
                     // The offline image is kept only for OfflineNextDefect and RepeatImage; a
                     // plain defect image is stopped after it is shown.
-                    if (action != DefectSelectionAction.OfflineNextDefect && action != DefectSelectionAction.RepeatImage) {
+                    if (action != DefectSelectionAction.ShowNextDefect && action != DefectSelectionAction.RepeatImage) {
                         m_GlowManager.StopOfflineImage();
                     }
 
@@ -102,7 +102,7 @@ namespace TubeScan
             ExclusiveNativeBuffer defectBuffer, bool showDefectBuffer, InspectionDefectType defectType, IWasteInfo wasteInfo = null) {
             m_StrobeWindowCall.StartMeasure();
             // With no combined snapshot, the repeat's own snapshot is displayed.
-            this.m_GlowManager.SetOnlineImage(OnlineSource.Production, repeat, liveView ?? repeat.RegisteredRepeat.Snapshot,
+            this.m_GlowManager.SetOnlineImage(OnlineSource.Camera, repeat, liveView ?? repeat.RegisteredRepeat.Snapshot,
                     showDefectBuffer ? defectBuffer : null, repeat.RegisteredRepeat.RegistrationInfo.RegX, wasteInfo);
             // The last defect view is passed only in single-repeat mode.
             ShowImageInStrobeWindow(m_GlowManager.CurrentView, m_DefectViewSettings.NumberOfRepeatsToShowInLiveView == 1 ? m_GlowManager.LastDefectView : null);

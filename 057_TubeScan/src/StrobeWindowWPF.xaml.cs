@@ -19,12 +19,10 @@ using System.Drawing;
 using ImageUI.WpfControls;
 using PerformanceMonitoring;
 using Rectangle = System.Windows.Shapes.Rectangle;
-using TubeUpdate.Update;
 using System.ComponentModel;
 using TubeWpfControls;
 using TubeWpfControls.Extensions;
-using TubeSystem.QLink;
-using QLinkEditor.ReferenceMethods;
+using ServiceRegistry = JalbeNix.ServiceRegistry.ServiceExtensions;
 namespace TubeScan
 {
     /// <summary>
@@ -34,34 +32,34 @@ namespace TubeScan
     {
         private static Logger log = LogManager.GetCurrentClassLogger();
         private Brilato.Core.SystemSettings.RegistrationSettings m_RegistrationSettings =
-            ServiceRegistry.Settings[SettingsType.nqRegistrationSettings] as Brilato.Core.SystemSettings.RegistrationSettings;
+            ServiceRegistry.Settings[SettingsType.Registration] as Brilato.Core.SystemSettings.RegistrationSettings;
 
         private IGlowManagerService m_GlowManagerService =
-            ServiceRegistry.Services[ServiceType.nqGlowManagerService] as IGlowManagerService;
+            ServiceRegistry.Services[ServiceType.GlowManager] as IGlowManagerService;
 
         private IReferenceImageService m_ReferenceImageService =
-            ServiceRegistry.Services[ServiceType.ReferenceImageService] as IReferenceImageService;
+            ServiceRegistry.Services[ServiceType.ReferenceImage] as IReferenceImageService;
 
         private DefectViewSettings m_DefectViewSettings =
-                ServiceRegistry.Settings[SettingsType.DefectViewSettings] as DefectViewSettings;
+                ServiceRegistry.Settings[SettingsType.DefectView] as DefectViewSettings;
 
         private IUISettings m_UISettings =
-            ServiceRegistry.Settings[SettingsType.UISettings] as IUISettings;
+            ServiceRegistry.Settings[SettingsType.UI] as IUISettings;
 
         private IRollMapSettings m_RollMapSettings =>
-            ServiceRegistry.Settings[SettingsType.REGISTRATION] as IRollMapSettings;
+            ServiceRegistry.Settings[SettingsType.Registration] as IRollMapSettings;
 
         private static IPerformanceMonitoringService PerfMonService =>
-            ServiceRegistry.Services[ServiceType.PerformanceMonitoringService] as IPerformanceMonitoringService;
+            ServiceRegistry.Services[ServiceType.PerformanceMonitoring] as IPerformanceMonitoringService;
 
         private IInspectionSettings m_InspectionSettings =
             ServiceRegistry.Settings[SettingsType.Inspection] as IInspectionSettings;
 
         private IDefectQueueService m_DefectQueueService =
-            ServiceRegistry.Services[ServiceType.DefectQueueService] as IDefectQueueService;
+            ServiceRegistry.Services[ServiceType.DefectQueue] as IDefectQueueService;
 
         private IStatusMessageService m_StatusMessageService =
-            ServiceRegistry.Services[ServiceType.nqStatusMessageService] as IStatusMessageService;
+            ServiceRegistry.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
         private DispatcherTimer m_QueueTimer = new DispatcherTimer()
         {
@@ -74,7 +72,7 @@ namespace TubeScan
 
         private ConcurrentQueue<LiveWindowUpdateInfo> m_ViewQueue = new ConcurrentQueue<LiveWindowUpdateInfo>();
 
-        private IMeasure m_DroppedFrames = PerfMonService.GetMeasure(MeasureType.led, "Dropped Live Window Frames", "Frames/s", 1, stage: "Strobe Processing");
+        private IMeasure m_DroppedFrames = PerfMonService.GetMeasure(MeasureType.RateOfCountsPerSecond, "Dropped Live Window Frames", "Frames/s", 1, parent: "Strobe Processing");
 
         private BitmapImage m_BackgroundLogo;
         private static readonly SolidColorBrush greenSolidColorBrush = new SolidColorBrush(Colors.Green);
@@ -391,11 +389,11 @@ namespace TubeScan
             // Inspected-area-only is a flag that is combined with whichever auto-zoom mode is
             // chosen. Any AutoZoomMode value not listed here leaves the current ZoomMode
             // unchanged.
-            var inspectZoomMode = ZoomMode.Default;
+            var inspectZoomMode = ZoomMode.None;
 
             if (m_DefectViewSettings.DisplayInspectedAreaOnly)
             {
-                inspectZoomMode = ZoomMode.InspectedAreaOnly;
+                inspectZoomMode = ZoomMode.InspectedArea;
             }
 
             switch (m_DefectViewSettings.AutoZoomMode)
@@ -426,12 +424,12 @@ namespace TubeScan
                     Gallery.ClearGallery();
                     break;
 
-                case GalleryDisplay.Right:
+                case GalleryDisplay.Vertical:
                     Gallery.Visibility = Visibility.Visible;
                     MainSplitView.SplitOrientation = Orientation.Horizontal;
                     break;
 
-                case GalleryDisplay.Bottom:
+                case GalleryDisplay.Horizontal:
                     Gallery.Visibility = Visibility.Visible;
                     MainSplitView.SplitOrientation = Orientation.Vertical;
                     break;
@@ -462,7 +460,7 @@ namespace TubeScan
                 ReferenceView.TitleAlignement = TitleAlignement.Hidden;
             }
 
-            if (m_DefectViewSettings.ScreenSplitting == ScreenSplitting.MasterOnly)
+            if (m_DefectViewSettings.ScreenSplitting == ScreenSplitting.Off)
             {
                 MasterView.TitleAlignement = TitleAlignement.Hidden;
             }
@@ -489,7 +487,7 @@ namespace TubeScan
             // completely (Collapsed). Otherwise the reference view is only Hidden when there is no
             // reference image, which keeps its space in the split.
             if (m_DefectViewSettings.NumberOfRepeatsToShowInLiveView > 1 ||
-                m_DefectViewSettings.ScreenSplitting == ScreenSplitting.MasterOnly)
+                m_DefectViewSettings.ScreenSplitting == ScreenSplitting.Off)
             {
                 ReferenceView.Visibility = Visibility.Collapsed;
                 ReferenceView.TitleAlignement = TitleAlignement.Hidden;
@@ -523,11 +521,11 @@ namespace TubeScan
                     }
                     break;
                 //veritcal
-                case ScreenSplitting.Veritcal:
+                case ScreenSplitting.Vertical:
                     MasterReferenceSplitView.SplitOrientation = Orientation.Vertical;
                     break;
                 //horizontal
-                case ScreenSplitting.MasterOnly:
+                case ScreenSplitting.Off:
                 case ScreenSplitting.Horizontal:
                 default:
                     MasterReferenceSplitView.SplitOrientation = Orientation.Horizontal;
@@ -568,7 +566,7 @@ namespace TubeScan
 
             // In master-only mode the reference view is not shown, so its overlays are left as
             // they are.
-            if (m_DefectViewSettings.ScreenSplitting != ScreenSplitting.MasterOnly)
+            if (m_DefectViewSettings.ScreenSplitting != ScreenSplitting.Off)
             {
                 ReferenceView.BackgroundOverlay = overlays.background;
                 ReferenceView.ForegroundOverlay = overlays.foreground;

@@ -21,8 +21,8 @@ namespace TubeScan
         /// the field null and the member using it throws.
         /// </summary>
         private IWebViewingSettings m_WebViewingSetting = ServiceExtensions.Settings[SettingsType.WebViewing] as IWebViewingSettings;
-        private StripeCameraSettings m_StripeCameraSettings = ServiceExtensions.Settings[SettingsType.StripeCameraSettings] as StripeCameraSettings;
-        private IHardwareSettings m_HardwareSettings = ServiceExtensions.Settings[SettingsType.HardwareConfiguration] as IHardwareSettings;
+        private StripeCameraSettings m_StripeCameraSettings = ServiceExtensions.Settings[SettingsType.StripeCamera] as StripeCameraSettings;
+        private IHardwareSettings m_HardwareSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
         private IImageAcquisitionSettings m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
         private IViewWindow m_ViewWindowSettings = ServiceExtensions.Settings[SettingsType.EagleViewViewWindow] as IViewWindow;
         private IUserInterface m_UserInterfaceSettings = ServiceExtensions.Settings[SettingsType.EagleViewUserInterface] as IUserInterface;
@@ -196,8 +196,8 @@ namespace TubeScan
             {
                 // Rotation here is only ever None or 180, tied to SwapYPosition.
                 if (!this.SwapYPosition)
-                    return Rotation4.None;
-                return Rotation4._180;
+                    return Rotation4.RotationNone;
+                return Rotation4.Rotation180;
             }
         }
 
@@ -219,7 +219,7 @@ namespace TubeScan
             {
                 // Since the default is only None or 180, this is true exactly when SwapYPosition
                 // is true.
-                return this.DefaultImageRotation == Rotation4._90 || this.DefaultImageRotation == Rotation4._180;
+                return this.DefaultImageRotation == Rotation4.Rotation90 || this.DefaultImageRotation == Rotation4.Rotation180;
             }
         }
 

@@ -136,37 +136,37 @@ namespace TubeScan
 		private bool? m_canRefreshCylinderImage;
 
 		private IHardwareSettings m_HardwareSettings =
-			ServiceExtensions.Settings[ SettingsType.HardwareSettings ] as IHardwareSettings;
+			ServiceExtensions.Settings[ SettingsType.Hardware ] as IHardwareSettings;
 
 		private IRollSettings m_RollSettings =
-			ServiceExtensions.Settings[ SettingsType.RollManagerSettings ] as IRollSettings;
+			ServiceExtensions.Settings[ SettingsType.Roll ] as IRollSettings;
 
 		private IImageAcquisitionSettings m_ImageAcquisitionSettings =
-			ServiceExtensions.Settings[ SettingsType.ImageAcquisitionSettings ] as IImageAcquisitionSettings;
+			ServiceExtensions.Settings[ SettingsType.ImageAcquisition ] as IImageAcquisitionSettings;
 
 		private IScanModeInspectionSetting m_ScanModeInspectionSettings =
-			ServiceExtensions.Settings[ SettingsType.ScanModeInspectionSetting ] as IScanModeInspectionSetting;
+			ServiceExtensions.Settings[ SettingsType.ScanModeInspection ] as IScanModeInspectionSetting;
 
 		private IViewWindow m_EagleViewViewWindowSettings =
-			ServiceExtensions.Settings[ SettingsType.EagleViewViewWindowSettings ] as IViewWindow;
+			ServiceExtensions.Settings[ SettingsType.EagleViewViewWindow ] as IViewWindow;
 
 		private IEagleViewCameraImage m_EagleViewCameraImageSettings =
-			ServiceExtensions.Settings[ SettingsType.EagleViewCameraImageSettings ] as IEagleViewCameraImage;
+			ServiceExtensions.Settings[ SettingsType.EagleViewCameraImage ] as IEagleViewCameraImage;
 
 		private IStepperMotor m_EagleViewStepperMotorSettings =
-			ServiceExtensions.Settings[ SettingsType.EagleViewStepperMotorSettings ] as IStepperMotor;
+			ServiceExtensions.Settings[ SettingsType.EagleViewStepperMotor ] as IStepperMotor;
 
 		private IUserInterface m_EagleViewUserInterfaceSettings =
-			ServiceExtensions.Settings[ SettingsType.EagleViewUserInterfaceSettings ] as IUserInterface;
+			ServiceExtensions.Settings[ SettingsType.EagleViewUserInterface ] as IUserInterface;
 
 		private IInspectionSettings m_InspectionSettings =
-			ServiceExtensions.Settings[ SettingsType.InspectionSettings ] as IInspectionSettings;
+			ServiceExtensions.Settings[ SettingsType.Inspection ] as IInspectionSettings;
 
 		private IReferenceImageProvider m_ReferenceImageService =
-			ServiceExtensions.Services[ ServiceType.ReferenceImageService ] as IReferenceImageProvider;
+			ServiceExtensions.Services[ ServiceType.ReferenceImage ] as IReferenceImageProvider;
 
 		private CylindersSettings m_CylinderSettings =
-			ServiceExtensions.Settings[ SettingsType.CylinderSettings ] as CylindersSettings;
+			ServiceExtensions.Settings[ SettingsType.Cylinders ] as CylindersSettings;
 
 		private TraversingCameraCalibrationPositions m_TraversingCameraCalibrationPositions =
 			ServiceExtensions.Settings[ SettingsType.TraversingCameraCalibrationPositions ] as
@@ -1420,7 +1420,7 @@ namespace TubeScan
 								m_CylinderSettings.TrackingLengthOffsetMM.ToString( "0.000" );
 						}
 						SystemProvider.Instance.TraversingCamera.RaiseSendDistanceBetweenImagesEvent(
-							ResetTriggerOffsetControl.IncreaseImagesCount );
+							ResetTriggerOffsetControl.tocDontChange );
 					}
 					else
 					{
@@ -1446,7 +1446,7 @@ namespace TubeScan
 						label_LengthOffset_mm.Text = m_CylinderSettings.TrackingLengthOffsetMM.ToString( "0.000" );
 					}
 					SystemProvider.Instance.TraversingCamera.RaiseSendDistanceBetweenImagesEvent(
-						ResetTriggerOffsetControl.IncreaseImagesCount );
+						ResetTriggerOffsetControl.tocDontChange );
 				}
 				// Every cylinder change drops the current reference image, because the sequence
 				// height may differ.
@@ -1558,7 +1558,7 @@ namespace TubeScan
 				m_RollSettings.EagleViewTrackingOffsetMM = num3;
 			}
 			label_LengthOffset_mm.Text = num3.ToString( "0.000" );
-			SystemProvider.Instance.TraversingCamera.RaiseSendDistanceBetweenImagesEvent( ResetTriggerOffsetControl.ChangeStepperMotorOffset );
+			SystemProvider.Instance.TraversingCamera.RaiseSendDistanceBetweenImagesEvent( ResetTriggerOffsetControl.tocDontChange );
 		}
 
 		private void button_IncrementLengthOffset_mm_Click( object sender, EventArgs e )
@@ -1635,7 +1635,7 @@ namespace TubeScan
 				}
 				label_LengthOffset_mm.Text = value.ToString("0.000");
 				SystemProvider.Instance.TraversingCamera.RaiseSendDistanceBetweenImagesEvent(
-					ResetTriggerOffsetControl.ChangeStepperMotorOffset);
+					ResetTriggerOffsetControl.tocDontChange);
 			}
 		}
 
@@ -2066,7 +2066,7 @@ namespace TubeScan
 		{
 			get
 			{
-				return ServiceExtensions.Services[ ServiceType.InspectionService ] as IInspectionService;
+				return ServiceExtensions.Services[ ServiceType.Inspection ] as IInspectionService;
 			}
 		}
 
@@ -2074,7 +2074,7 @@ namespace TubeScan
 		{
 			get
 			{
-				return ServiceExtensions.Services[ ServiceType.StorageService ] as IStorageService;
+				return ServiceExtensions.Services[ ServiceType.Storage ] as IStorageService;
 			}
 		}
 
@@ -2082,7 +2082,7 @@ namespace TubeScan
 		{
 			get
 			{
-				return ServiceExtensions.Services[ ServiceType.JobService ] as IJobService;
+				return ServiceExtensions.Services[ ServiceType.Job ] as IJobService;
 			}
 		}
 

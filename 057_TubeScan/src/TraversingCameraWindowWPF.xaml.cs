@@ -1,3 +1,4 @@
+using JalbeNix.ServiceRegistry;
 using AuxiliaryFunctions.CommandLineParser;
 using AuxiliaryFunctions.Hardware;
 using NLog;
@@ -12,6 +13,7 @@ using TubeContracts.Configuration;
 using TubeContracts.Configuration.EagleView;
 using TubeContracts.Hardware.StepperMotor.Parameters;
 using TubeHardware;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
 namespace TubeScan;
@@ -33,9 +35,9 @@ public partial class TraversingCameraWindowWPF : Window
     private readonly WriteableBitmap imageWriteableBitmap;
     private DateTime lastDisplayUtcTime;
 
-    private readonly IViewWindow m_EagleViewViewWindowSettings = Settings[SettingsType.EagleViewView] as IViewWindow;
-    private readonly IEagleViewCameraImage m_EagleViewCameraImageSettings = Settings[SettingsType.EagleViewCameraImage] as IEagleViewCameraImage;
-    private readonly IStepperMotor m_EagleViewStepperMotorSettings = Settings[SettingsType.EagleViewStepperMotor] as IStepperMotor;
+    private readonly IViewWindow m_EagleViewViewWindowSettings = ServiceExtensions.Settings[SettingsType.EagleViewViewWindow] as IViewWindow;
+    private readonly IEagleViewCameraImage m_EagleViewCameraImageSettings = ServiceExtensions.Settings[SettingsType.EagleViewCameraImage] as IEagleViewCameraImage;
+    private readonly IStepperMotor m_EagleViewStepperMotorSettings = ServiceExtensions.Settings[SettingsType.EagleViewStepperMotor] as IStepperMotor;
 
     #endregion
 

@@ -81,11 +81,6 @@ namespace TubeScan
             Environment.FailFast(string.Format("TubeScan has not yet exited after {0} seconds. Probably deadlock. Killing TubeScan now!", 15));
         }
 
-        private void MinimizeDynamicRollMapWindow()
-        {
-            dynamicRollMapWindow?.Window?.VisualMinimize();
-        }
-
         protected class MyFlatButtonAppearance
         {
             public Color BackColor { get; set; }

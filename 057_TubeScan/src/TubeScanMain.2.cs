@@ -3,105 +3,40 @@ using System.Drawing;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
 using AuxiliaryFunctions;
-using AuxiliaryFunctions.Lang;
 using ImageUI.WpfControls;
 using Microsoft.Win32;
-using Brilato.AdvancedAlgorithms.Speed;
 using JalbeNix.Barcode.Configuration;
-using Brilato.Barcode.Model;
 using Brilato.Core;
-using Brilato.Core.Configuration;
-using Brilato.Core.Entities;
-using Brilato.Core.Film;
-using Brilato.Core.Logging;
-using Brilato.Core.Rollcounter;
-using Brilato.Core.SequentialTasks;
-using Brilato.Core.TaskManager;
-using Brilato.CoreInspection.Mapping;
-using Brilato.CoreInspection.Object;
-using Brilato.CoreInspection.Tasks;
-using Brilato.Lanes;
-using Brilato.Lanes.Configuration;
 using Brilato.Licensing;
-using Brilato.Performance;
-using Brilato.Signaling.AdvancedFunctions;
-using Brilato.System;
-using Brilato.TubeSystem.Application;
-using Brilato.TubeSystem.Base;
-using Brilato.TubeSystem.Objects;
 using TubeSystem.Objects.Bookmarks;
 using TubeSystem.Objects.Orders;
-using Brilato.TubeSystem.Security;
-using Brilato.UI.WPF;
-using Brilato.Utilities;
-using Brilato.Zerocross;
 using JalbeNix.Controller;
 using JalbeNix.Controller.Contracts;
-using JalbeNix.Controller.Emulation;
-using JalbeNix.Controller.Implementation;
-using JalbeNix.Controller.Interface;
-using JalbeNix.Controller.Rewinder;
-using JalbeNix.Controller.Status;
 using JalbeNix.DeltaE.Configuration;
-using JalbeNix.DeltaE.Interface;
-using JalbeNix.DeltaE.Model;
-using JalbeNix.DeltaE.Object;
-using JalbeNix.Licensing;
 using JalbeNix.LibraryLoader;
 using JalbeNix.NumberRecognition.Configuration;
-using JalbeNix.NumberRecognition.Zones;
-using JalbeNix.RollmapWriter;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.Signaling.Behaviors;
 using JalbeNix.Signaling.Interface;
-using JalbeNix.System;
-using JalbeNix.Upgrade;
 using TubeContracts;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
-using TubeContracts.Exceptions;
-using TubeContracts.Functions;
-using TubeContracts.Functions.CalculateFitForPurpose;
 using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.Buffers;
-using TubeContracts.Inspection.GlowEffect;
 using TubeContracts.Inspection.ReferenceImage;
-using TubeContracts.Logging;
-using TubeContracts.Misc;
-using TubeContracts.NamedPipes;
 using TubeControls;
-using TubeControls.Controls;
-using TubeControls.Drawing;
-using TubeControls.Enums;
-using TubeControls.Misc;
-using TubeControls.Objects;
 using TubeForms;
-using TubeForms.Commands;
-using TubeForms.Interface;
-using TubeForms.Misc;
-using TubeForms.SubForms;
 using TubeHardware;
-using TubeHardware.Implementation.Simulation;
-using TubeHardware.Misc;
 using TubeInterop;
 using TubeLog;
 using TubeRecorder;
 using TubeResources;
 using TubeScan.Commands;
-using TubeScan.Configuration;
-using TubeScan.GUI;
-using TubeScan.GUI.SubForms;
-using TubeScan.Utilities;
-using TubeScan.Windows;
 using TubeSpeedAlgorithms;
-using TubeTraverse.Services.CameraTraversing;
-using TubeTraverse.Services.TraversingCamera;
 using TubeUpdate;
-using TubeUpdate.Interface;
 using TubeUtilities;
-using WaitScreenScreenInterface;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 using Image = System.Drawing.Image;
 using Rectangle = System.Drawing.Rectangle;
 
@@ -140,19 +75,19 @@ namespace TubeScan
         /// This method retrieves the zone settings.
         /// </summary>
         /// <value> Zone DeltaE settings.</value>
-        private DeltaEZoneSettings DeltaEZoneSettings => ServiceExtensions.Settings[SettingsType.DeltaESettings] as DeltaEZoneSettings;
+        private DeltaEZoneSettings DeltaEZoneSettings => ServiceExtensions.Settings[SettingsType.DeltaE] as DeltaEZoneSettings;
 
         /// <summary>
         /// This method retrieves the barcode zone settings.
         /// </summary>
         /// <value> Barcode zone settings.</value>
-        private BarcodeZoneSettings BarcodeZoneSettings => ServiceExtensions.Settings[SettingsType.BarcodeSettings] as BarcodeZoneSettings;
+        private BarcodeZoneSettings BarcodeZoneSettings => ServiceExtensions.Settings[SettingsType.Barcode] as BarcodeZoneSettings;
 
         /// <summary>
         /// This method retrieves the number recognition zone settings.
         /// </summary>
         /// <value> Number recognition zone settings.</value>
-        private NumberRecognitionZoneSettings NumberRecognitionZoneSettings => ServiceExtensions.Settings[SettingsType.NumberRecognitionSettings] as NumberRecognitionZoneSettings;
+        private NumberRecognitionZoneSettings NumberRecognitionZoneSettings => ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionZoneSettings;
 
         /// <summary>
         /// This method is used to process a striped bitmap ring buffer snapshot.
@@ -167,13 +102,13 @@ namespace TubeScan
             // Preparation
             CameraStripeInfo cameraStripeInfo = m_cameraInfoService.LastCameraStripe;
             RepeatSettings repeatSettings = new RepeatSettings { InspectionEnabled = m_InspectionService.InspectionEnabled, ReferenceImageInfo = m_ReferenceImageService.ReferenceImageInfo, RollTicket = m_OrderService.CurrentRollTicket, Lanes = m_RepeatReferenceHandling.MinMaxImageLanes, WebLanes = m_RepeatReferenceHandling.MinMaxImagesWebLanes, DisabledLanesMask = m_RepeatReferenceHandling.DisabledLanesMask };
-            IImageAcquisitionSettings settings = repeatSettings[SettingsType.ImageAcquisitionSettings] as IImageAcquisitionSettings;
+            IImageAcquisitionSettings settings = repeatSettings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
             Native.ExclusiveNativeSnapshotBuffer snapshot = Brilato.Core.tsMemory.Instance.StripedBitmapRingBuffer.CreateCircularSnapShot(nextUsedLine, settings.LiveSnapshotHeight);
 
             tsProductionData.Instance.MachineStopped = false;
 
             // Registration
-            m_RepeatRegistration.RegisterRepeat(ref processedLines, repeatCounterTotal, (Native.ExclusiveNativeBuffer)snapshot, repeatSettings, out bool flashOff, out bool processThisRepeat, out bool viewThisRepeat);
+            m_RepeatRegistration.RegisterRepeat(ref processedLines, repeatCounterTotal, snapshot, repeatSettings, out bool flashOff, out bool processThisRepeat, out bool viewThisRepeat);
 
             // A vertical registration offset of more than half the snapshot height means the
             // registration locked onto the next repeat. For example, RegY 1300 on a 2000-row
@@ -206,7 +141,7 @@ namespace TubeScan
 
             // HandleReference may clear processThisRepeat and move processedLines. That is why it
             // must run before the stop check and before the registered repeat is built.
-            m_RepeatReferenceHandling.HandleReference(repeatCounterTotal, ref processedLines, (Native.ExclusiveNativeBuffer)snapshot, repeatSettings, ref processThisRepeat, out IReferenceRepeatInfo referenceRepeatInfo, stripeInfos);
+            m_RepeatReferenceHandling.HandleReference(repeatCounterTotal, ref processedLines, snapshot, repeatSettings, ref processThisRepeat, out IReferenceRepeatInfo referenceRepeatInfo, stripeInfos);
 
             // Evaluate
             bool repeatContainsMachineStop = false;
@@ -218,7 +153,7 @@ namespace TubeScan
                 // handled normally.
                 if (notInspectableRepeats > 1.0)
                 {
-                    if (!(repeatSettings[SettingsType.IOControlSettings] as IIOControlSettings).InspectionActiveIfNotProcessible)
+                    if (!(repeatSettings[SettingsType.IOControl] as IIOControlSettings).InspectionActiveIfNotProcessible)
                     {
                         HandleInspectionOnOff(inspectionEnabled: false);
                     }
@@ -236,7 +171,7 @@ namespace TubeScan
 
             // Check
             processThisRepeat = VerifyMachineStop(repeatSettings, repeatCounterTotal, processThisRepeat, stripeInfos, ref repeatContainsMachineStop);
-            IRegistrationSettings settings2 = repeatSettings[SettingsType.RegistrationSettings] as IRegistrationSettings;
+            IRegistrationSettings settings2 = repeatSettings[SettingsType.Registration] as IRegistrationSettings;
             IRegisteredRepeat registeredRepeat = new RegisteredRepeat
             {
                 RepeatIndex = repeatCounterTotal,
@@ -264,7 +199,7 @@ namespace TubeScan
             // The active output follows the user switch. If the settings do not allow staying
             // active on unprocessible repeats, the output also drops on any repeat that cannot be
             // processed.
-            HandleInspectionOnOff(repeatSettings.InspectionEnabled && ((repeatSettings[SettingsType.IOControlSettings] as IIOControlSettings).InspectionActiveIfNotProcessible || registeredRepeat.IsProcessible));
+            HandleInspectionOnOff(repeatSettings.InspectionEnabled && ((repeatSettings[SettingsType.IOControl] as IIOControlSettings).InspectionActiveIfNotProcessible || registeredRepeat.IsProcessible));
 
             // Injected test defects are painted into the snapshot before inspection, so the
             // inspection treats them like real print faults.
@@ -366,7 +301,7 @@ namespace TubeScan
         {
             if (repeatContainsMachineStop)
             {
-                IPlacementSettings settings = repeatSettings[SettingsType.PlacementSettings] as IPlacementSettings;
+                IPlacementSettings settings = repeatSettings[SettingsType.Placement] as IPlacementSettings;
                 if (machineStopRepeat + settings.ResumeAfterStart_repeats > repeatCounterTotal)
                 {
                     processThisRepeat = false;
@@ -410,14 +345,14 @@ namespace TubeScan
             ILane[] minMaxImageLanes = m_RepeatReferenceHandling.MinMaxImageLanes;
             if (minMaxImageLanes != null)
             {
-                if (!(repeatSettings[SettingsType.IOControlSettings] as IIOControlSettings).InspectionActiveIfNotProcessible)
+                if (!(repeatSettings[SettingsType.IOControl] as IIOControlSettings).InspectionActiveIfNotProcessible)
                 {
                     HandleInspectionOnOff(inspectionEnabled: false);
                 }
                 m_RollCounter.AddNotInspectedRepeat(minMaxImageLanes);
                 m_DefectFileService.LivePositionIncrementToMaximum();
                 Brilato.Core.tsProductionData.Instance.InspectionHasRunOnLastRepeat = false;
-                ICustomizableBookmark bookmark = CustomizableBookmarkFactory.Create(CustomizableBookmarkType.MissedRepeat, currentRepeat);
+                ICustomizableBookmark bookmark = CustomizableBookmarkFactory.Create(CustomizableBookmarkType.RegistrationMissed, currentRepeat);
                 m_DefectFileService.AddBookmark(bookmark);
                 currentRepeat++;
             }
@@ -435,7 +370,7 @@ namespace TubeScan
                 {
                     switch (stripeInfo.InfoType)
                     {
-                        case StripeInfoType.MachineStop:
+                        case StripeInfoType.MachineWasStopped:
                             machineStopped = true;
                             // machineStopRepeat is the start point for the resume delay in
                             // VerifyMachineStop.
@@ -445,12 +380,12 @@ namespace TubeScan
                             // An Error stripe must carry an EmergencyError. If the data is null,
                             // .Value throws.
                             EmergencyError value = ((EmergencyError?)stripeInfo.Data).Value;
-                            if (value.Type == EmergencyError.ErrorType.RsError || value.Type == EmergencyError.ErrorType.Timeout)
+                            if (value.Type == EmergencyError.ErrorType.CameraResetOrOverload || value.Type == EmergencyError.ErrorType.CameraResetOrOverload)
                             {
                                 // Only RS errors and timeouts count as lost material. The averaged
                                 // min/max images are reset because the web moved past unseen.
                                 mAveragingMinMaxCreator.Reset();
-                                IRollSettings rollSettings = repeatSettings[SettingsType.RollSettings] as IRollSettings;
+                                IRollSettings rollSettings = repeatSettings[SettingsType.Roll] as IRollSettings;
                                 // Converts lost metres into repeats. For example, 0.9 m with a 300
                                 // mm repeat gives 1000 * 0.9 / 300 = 3 repeats.
                                 double num = 1000.0 * value.LostMeters / rollSettings.PhysicalRepeatHeight_mm;
@@ -518,7 +453,7 @@ namespace TubeScan
                 // The output is left alone when it was set manually with inspection off, when it
                 // is claimed elsewhere, when control is disabled, or when the ready output shares
                 // relay 6.
-                if ((!m_InspectionService.InspectionEnabled && m_IOControlSettings.IOManuallyActivated) || m_IOControlSettings.InspectionActiveOccupied || !m_IOControlSettings.InspectionActiveControlEnabled || m_IOControlSettings.InspectionReadyOutput == IOPins.TSIORelay6)
+                if ((!m_InspectionService.InspectionEnabled && m_IOControlSettings.IOManuallyActivated) || m_IOControlSettings.InspectionActiveOccupied || !m_IOControlSettings.InspectionActiveControlEnabled || m_IOControlSettings.InspectionReadyOutput == IOPins.Out6)
                 {
                     return;
                 }
@@ -526,11 +461,11 @@ namespace TubeScan
                 // says.
                 if (m_IOControlSettings.OutputSignalsEnabled)
                 {
-                    m_IOControlService.SetIO(IOPins.TSIORelay6, inspectionEnabled, true);
+                    m_IOControlService.SetIO(IOPins.Out6, inspectionEnabled, true);
                 }
                 else
                 {
-                    m_IOControlService.ResetIO(IOPins.TSIORelay6, true);
+                    m_IOControlService.ResetIO(IOPins.Out6, true);
                 }
             }
         }
@@ -544,7 +479,7 @@ namespace TubeScan
             {
                 return;
             }
-            if (t.Action == DefectSelectionAction.Teach)
+            if (t.Action == DefectSelectionAction.TeachDefect)
             {
                 IDefectStreamInfo blobData = insResult.BlobData;
                 try
@@ -635,7 +570,7 @@ namespace TubeScan
             m_DefectViewSettings.BackgroundOverlay = StrobeOverlay.None;
 
             // Licensing
-            if ((ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService).IsLicenseFeatureEnabled(Licenses.StimulSoft))
+            if ((ServiceExtensions.Services[ServiceType.License] as ILicenseService).IsLicenseFeatureEnabled(Licenses.StimulSoft))
             {
                 if (PdfComparisonSettings.OpenComparisonAutomatically || !PdfComparisonSettings.InspectionWithoutComparison)
                 {
@@ -799,8 +734,8 @@ namespace TubeScan
                 m_IOControlService.ClearIO();
                 if (sendSignal && m_IOControlSettings.QueueClearedSignal)
                 {
-                    m_IOControlService.SetIO(IOPins.TSIORelay2, false);
-                    ISignal signal = m_SignalQueue.CreateImmediateSignal(SignalTypes.ClearDefectQueue);
+                    m_IOControlService.SetIO(IOPins.Out2, false);
+                    ISignal signal = m_SignalQueue.CreateImmediateSignal(SignalTypes.ClearQueue);
                     signal.EventMask = uint.MaxValue;
                     m_SignalQueue.Add(signal);
                 }

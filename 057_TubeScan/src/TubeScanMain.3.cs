@@ -1,57 +1,30 @@
+using TubeTraverse;
 using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using Brilato.Core.ImageProcessing;
-using Brilato.Core.Components;
-using Brilato.Core.ImageSeriesAnalysis;
-using Brilato.Core.Statistic;
-using Brilato.Core.StemMarking;
-using Brilato.Core.SequentialTasks;
-using Brilato.Core.SDSR4;
-using Brilato.Core.tsScanning;
-using Brilato.Core.Probe;
-using Brilato.Core.Util;
 using Brilato.Core;
 using Brilato.Core.Inspection;
-using Brilato.Core.Inspection.Logic;
-using Brilato.Core.Inspection.ImageProcessing;
-using Brilato.Core.AutomaticSlideAdjust;
-using Brilato.Core.AutomaticSlideAdjust.Logic;
-using Brilato.Core.AutomaticSlideAdjust.ImageProcessing;
-using Brilato.Core.Settings;
 using JalbeNix.Lanes;
-using JalbeNix.TubeTraverse;
 using JalbeNix.Vision;
-using JalbeNix.Delta;
 using JalbeNix.InspectionFeatureLogic;
 using JalbeNix.AuxiliaryInspection;
-using JalbeNix.CsvSettingsImportExport;
-using JalbeNix.AuxiliaryInspection.Logic;
 using JalbeNix.QLink;
 using JalbeNix.QLink.UI;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.ServiceRegistry.Queue;
-using BrilatoSystem.Wait;
 using System.Linq;
 using System.Windows.Media;
-using DSPDefectClassification;
 using System.Collections.Concurrent;
-using Stimulsoft.Report.Export;
-using Stimulsoft.Base;
-using JalbeNix.PDFValidation;
-using Stimulsoft.Report;
 using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Threading.Tasks;
-using TubeContracts.BinaryData;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
 using TubeContracts.Infrastructure;
 using TubeControls;
 using TubeForms;
 using TubeLog;
-using TubeMeasurement;
 using TubeRecorder;
 using TubeResources;
 using TubeSpeedAlgorithms;
@@ -59,39 +32,22 @@ using TubeUtilities;
 using Type = TubeSpeedAlgorithms.Type;
 using TubeContracts;
 using AuxiliaryFunctions.Convert;
-using Brilato.Core.ControllerClientService;
 using JalbeNix.Barcode.Configuration;
 using JalbeNix.DeltaE.Configuration;
-using JalbeNix.Lanes.ViewModel;
 using JalbeNix.NumberRecognition.Configuration;
-using JalbeNix.ServiceRegistry.Mask;
-using JalbeNix.ServiceRegistry.ReferenceImage;
-using JalbeNix.ServiceRegistry.RepeatLocation;
-using JalbeNix.ServiceRegistry.ScanControl;
-using JalbeNix.ServiceRegistry.UserManagement;
 using JalbeNix.Signaling.Interface;
-using JalbeNix.Telnet;
-using JalbeNix.Zones;
-using Skyscanner;
-using TubeScan.Enums;
-using TubeScan.Puller;
-using TubeScan.WaitMessages;
 using TubeScan.Zones;
 using AuxiliaryFunctions;
 using ImageUI.WpfControls;
 using Brilato.Core.DistanceMonitoring;
-using JalbeNix.NumberRecognition.Logging;
 using TubeContracts.Inspection.Features;
 using TubeContracts.Inspection.Features.Barcode;
 using TubeContracts.Inspection.Features.DeltaE;
 using TubeContracts.Inspection.Features.OCR;
-using TubeContracts.Inspection.DefectQueue;
-using TubeControls.Zooming;
 using Convert = System.Convert;
 using Native;
 using TubeContracts.Inspection.ReferenceImage;
 using TubeScan.Zooming;
-using TubeContracts.Wcf;
 using Barcode = TubeContracts.Barcode;
 using TubeContracts.Inspection.Buffers;
 
@@ -671,7 +627,7 @@ namespace TubeScan
             // high.
             if (lineLag < 0 || lineLag >= 0.8 * m_InspectionSettings.StripedBitmapRingBufferLines)
             {
-                var avgSettings = ((ISettingsService)ServiceAccess.Settings)[SettingsType.Averaging] as AveragingSettings;
+                var avgSettings = ((ISettingsService)ServiceAccess.SettingsService)[SettingsType.Averaging] as AveragingSettings;
                 // Averaging over several repeats cannot keep up at this lag, so its partial result
                 // is discarded. The user is only told when images had already been collected.
                 if (avgSettings.RepeatCount > 1)
@@ -680,7 +636,7 @@ namespace TubeScan
                     {
                         m_StatusMessageService.PopupMessage(
                             string.Format(UserMessages.TOO_FAST_FOR_AVERAGING, avgSettings.RepeatCount), null, null, null,
-                            MessageButtons.None, InteractionWindowStatus.RemainOpen);   
+                            MessageButtons.None, InteractionWindowStatus.Passive);   
                     }
                     mAveragingMinMaxCreator.Reset(true);
                 }
@@ -706,7 +662,7 @@ namespace TubeScan
 
                     m_StatusMessageService.PopupMessage(
                         "Data processing too slow. Deactivating inspection!", null, null, null,
-                        MessageButtons.OK, InteractionWindowStatus.RemainOpen);
+                        MessageButtons.Ok, InteractionWindowStatus.Passive);
 
                     Task.Run(() => { m_InspectionService.DeactivateInspection("Data overrun"); });
                 }
@@ -778,10 +734,10 @@ namespace TubeScan
         private static TubeHardware.uEyeThreadClass MyVision => (TubeHardware.uEyeThreadClass)Brilato.Core.Vision.Instance;
 
         private ISignalQueue SignalQueue
-            => ServiceAccess.SignalQueue;
+            => ServiceExtensions.Services[ServiceType.SignalQueue] as ISignalQueue;
 
         private ISignalOutput SignalOutput
-            => ServiceAccess.SignalOutput;
+            => ServiceExtensions.Services[ServiceType.SignalOutput] as ISignalOutput;
 
         private TubeForms.nqUCDebug DebugOutput
             => settingsWindow.UCDebug;

@@ -9,29 +9,18 @@ using System.Drawing.Imaging;
 
 using JalbeNix.Barcode;
 using Brilato.Core;
-using Brilato.Core.TextInspection;
-using Brilato.Core.TextureInspection;
-using JalbeNix.DataLogging;
 using JalbeNix.DeltaE;
 using JalbeNix.Lanes;
 using ImagingCore;
 using ImagingCore.Contracts;
-using ImagingCore.Exceptions;
 using Brilato.Core.DistanceMonitoring;
-using ImagingCore.ImageObserver;
 using JalbeNix.NumberRecognition;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Signaling.Interface;
 using TubeStorage;
-using AuxiliaryInspection;
-using QueueName = JalbeNix.DeltaE.QueueName;
 using DeltaEService = JalbeNix.DeltaE.DeltaEService;
 using AuxiliaryFunctions;
 using CoarseInspection;
-using InspectionFeatureLogic;
-using Lanes;
-using LibraryLoader;
-using Signaling;
 using TubeContracts;
 using JalbeNix.WaitScreen.Resources;
 using TubeContracts.Configuration;
@@ -44,64 +33,37 @@ using TubeContracts.IO;
 using System.Windows.Threading;
 using PerformanceMonitoring;
 using ImageUI;
-using Brilato.Core.ImageLib;
 using JalbeNix.Vision.Contracts;
 using TubeForms;
 using TubeResources;
 using TubeScan.RollMapWriting;
-using TubeSystem.Defects;
 using NLog;
-using Core;
-using ImageUI.Enhancement;
 using System.Windows;
-using JalbeNix.ServiceRegistry.InspectionLogic;
-using JalbeNix.ServiceRegistry.Jobs;
-using JalbeNix.Vision.Contracts.Devices;
-using TubeScan.Communication.Trigger;
 using TubeScan.Inspection;
-using TubeScan.Jobs;
-using TubeScan.Logic;
 using TubeScan.Services;
-using WindowsFormsIntegration;
 using Button = System.Windows.Controls.Button;
 using Cursors = System.Windows.Input.Cursors;
 using DataFormats = System.Windows.Forms.DataFormats;
 using DragEventArgs = System.Windows.DragEventArgs;
 using Image = System.Windows.Controls.Image;
-using ImageLoader = Brilato.Core.ImageLib.ImageLoader;
 using MessageBox = System.Windows.MessageBox;
 using Panel = System.Windows.Controls.Panel;
 
-using static ImagingCore.Aux1d;
-using TubeWpfControls = TubeScan.UserControls.TubeWpfControls;
-using static TubeContracts.TubeProcessingTask;
-using Brilato.Core.DefectQueueing;
-using Brilato.Core.SystemSettings.QLink;
 using Brilato.Core.InspectionConfig;
 using TubeSystem.Workflow;
-using static ImagingCore.ImageConversions;
 using System.Collections.Concurrent;
 using TubeSystem;
-using TubeSpeedAdvancedAlgorithms;
 using JalbeNix.WaitScreen;
-using static AuxiliaryFunctions.LogManager;
 using System.Windows.Forms;
 using JalbeNix.PdfReport.UI;
-using JalbeNix.PdfReport.UI.Interfaces;
 using Brilato.Core.SystemSettings;
 using Cursor = System.Windows.Input.Cursor;
 using JalbeNix.Serialization;
-using TubeSystem.Machine;
-using TubeSystem.Common.Common;
 using static Brilato.Core.SystemSettings.IOControlSettings;
-using WaitScreen;
-using TubeScan.Logic.CameraStatus;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using TubeSystem.Common.Infrastructure;
 using AuxiliaryFunctions.Thread;
-using TubeSystem.Infrastructure;
-using TubeScan.CLV;
+using ServiceRegistry = JalbeNix.ServiceRegistry.ServiceExtensions;
 
 namespace TubeScan
 {
@@ -125,7 +87,7 @@ namespace TubeScan
 
         WorkflowNetCounterButtonViewState currentWorkflowNetCounterButtonViewState = WorkflowNetCounterButtonViewState.ShowNetCounter;
 
-        private IFactoryService m_FactoryService = ServiceRegistry.Services[ServiceType.FactoryService] as IFactoryService;
+        private IFactoryService m_FactoryService = ServiceRegistry.Services[ServiceType.Factory] as IFactoryService;
 
         private nqFastNcc64x64 fastNcc64x64 = new nqFastNcc64x64();
         private IRegistration nqRegistrationSSD = new SumOfSquaredDifferencesAvx2();
@@ -146,33 +108,33 @@ namespace TubeScan
         int m_OldCameraRepeatHeightCorrected_lines = Int32.MinValue;
 
         private bool m_CurrentControlEnabledState = true;
-        private IDistanceMonitoringSettings m_IDistanceMonitoringConfiguration = ServiceRegistry.Services.Settings[SettingsType.DistanceMonitoringSettings] as IDistanceMonitoringSettings;
-        private IDefectViewEnhancementSettings m_DefectViewEnhancementSettings = ServiceRegistry.Services.Settings[SettingsType.DefectViewEnhancementSettings] as IDefectViewEnhancementSettings;
-        private DefectViewSettings m_DefectViewSettings = ServiceRegistry.Services.Settings[SettingsType.DefectViewSettings] as DefectViewSettings;
-        private IIOControlSettings m_IOControlSettings = ((ISettingsService)ServiceRegistry.Services[ServiceType.SettingsService])[SettingsType.IOControlSettings] as IIOControlSettings;
-        private IPdfReportSettings m_PdfReportSettings = ((ISettingsService)ServiceRegistry.Services[ServiceType.SettingsService])[SettingsType.PdfReportSettings] as IPdfReportSettings;
-        private IRollCounterSettings m_RollCounterSettings = ServiceRegistry.Services.Settings[SettingsType.RollCounter] as IRollCounterSettings;
-        private IRollMapSettings m_RollMapSettings = ((ISettingsService)ServiceRegistry.Services[ServiceType.SettingsService])[SettingsType.RollMapSettings] as IRollMapSettings;
-        private IStatusMessageService m_statusMessageService = ServiceRegistry.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+        private IDistanceMonitoringSettings m_IDistanceMonitoringConfiguration = ServiceRegistry.Settings[SettingsType.DistanceMonitoring] as IDistanceMonitoringSettings;
+        private IDefectViewEnhancementSettings m_DefectViewEnhancementSettings = ServiceRegistry.Settings[SettingsType.DefectViewEnhancement] as IDefectViewEnhancementSettings;
+        private DefectViewSettings m_DefectViewSettings = ServiceRegistry.Settings[SettingsType.DefectView] as DefectViewSettings;
+        private IIOControlSettings m_IOControlSettings = ((ISettingsService)ServiceRegistry.Services[ServiceType.Settings])[SettingsType.IOControl] as IIOControlSettings;
+        private IPdfReportSettings m_PdfReportSettings = ((ISettingsService)ServiceRegistry.Services[ServiceType.Settings])[SettingsType.PdfReport] as IPdfReportSettings;
+        private IRollCounterSettings m_RollCounterSettings = ServiceRegistry.Settings[SettingsType.RollCounter] as IRollCounterSettings;
+        private IRollMapSettings m_RollMapSettings = ((ISettingsService)ServiceRegistry.Services[ServiceType.Settings])[SettingsType.RollMap] as IRollMapSettings;
+        private IStatusMessageService m_statusMessageService = ServiceRegistry.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
-        private IQLinkRewinderSettings m_QLinkRewinderSettings = ServiceRegistry.Services.Settings[SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
+        private IQLinkRewinderSettings m_QLinkRewinderSettings = ServiceRegistry.Settings[SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
 
-        private IGlowManagerService m_GlowManager = ServiceRegistry.Services[ServiceType.GlowManagerService] as IGlowManagerService;
-        internal InspectionService m_InspectionService = ServiceRegistry.Services[ServiceType.InspectionService] as InspectionService;
+        private IGlowManagerService m_GlowManager = ServiceRegistry.Services[ServiceType.GlowManager] as IGlowManagerService;
+        internal InspectionService m_InspectionService = ServiceRegistry.Services[ServiceType.Inspection] as InspectionService;
         private ISignalQueue m_SignalQueue = ServiceRegistry.Services[ServiceType.SignalQueue] as ISignalQueue;
         private ISignalOutput m_SignalOutput = ServiceRegistry.Services[ServiceType.SignalOutput] as ISignalOutput;
-        private IPharmaService m_PharmaStateMachine = ServiceRegistry.Services[ServiceType.PharmaService] as IPharmaService;
-        private IRollSettings m_RollSettings = ServiceRegistry.Services.Settings[SettingsType.RollSettings] as IRollSettings;
-        private RegistrationSettings m_RegistrationSettings = ServiceRegistry.Services.Settings[SettingsType.RegistrationSettings] as RegistrationSettings;
-        private IAutoWasteSettings m_AutoWasteSettings = ServiceRegistry.Services.Settings[SettingsType.AutoWaste] as IAutoWasteSettings;
-        private LRColorInspectionSettings m_LRColorSettings = ServiceRegistry.Services.Settings[SettingsType.LRWebColorInspectionSettings] as LRColorInspectionSettings;
-        private LRDefectInspectionSettings m_LRDefectSettings = ServiceRegistry.Services.Settings[SettingsType.LRWebDefectInspectionSettings] as LRDefectInspectionSettings;
-        private LRLightInspectionSettings m_LRLightSettings = ServiceRegistry.Services.Settings[SettingsType.LRWebLightInspectionSettings] as LRLightInspectionSettings;
-        private HRColorInspectionSettings m_HRColorSettings = ServiceRegistry.Services.Settings[SettingsType.HRWebColorInspectionSettings] as HRColorInspectionSettings;
-        private HRDefectInspectionSettings m_HRDefectSettings = ServiceRegistry.Services.Settings[SettingsType.HRWebDefectInspectionSettings] as HRDefectInspectionSettings;
-        private HRLightInspectionSettings m_HRLightSettings = ServiceRegistry.Services.Settings[SettingsType.HRWebLightInspectionSettings] as HRLightInspectionSettings;
-        private MeasurementSettings m_MeasurementSettings = ServiceRegistry.Services.Settings[SettingsType.Measurement] as MeasurementSettings;
-        private IDefectQueueService m_DefectQueueService = ServiceRegistry.Services[ServiceType.DefectQueueService] as IDefectQueueService;
+        private IPharmaService m_PharmaStateMachine = ServiceRegistry.Services[ServiceType.Pharma] as IPharmaService;
+        private IRollSettings m_RollSettings = ServiceRegistry.Settings[SettingsType.Roll] as IRollSettings;
+        private RegistrationSettings m_RegistrationSettings = ServiceRegistry.Settings[SettingsType.Registration] as RegistrationSettings;
+        private IAutoWasteSettings m_AutoWasteSettings = ServiceRegistry.Settings[SettingsType.AutoWaste] as IAutoWasteSettings;
+        private LRColorInspectionSettings m_LRColorSettings = ServiceRegistry.Settings[SettingsType.LRColorInspection] as LRColorInspectionSettings;
+        private LRDefectInspectionSettings m_LRDefectSettings = ServiceRegistry.Settings[SettingsType.LRDefectInspection] as LRDefectInspectionSettings;
+        private LRLightInspectionSettings m_LRLightSettings = ServiceRegistry.Settings[SettingsType.LRLightInspection] as LRLightInspectionSettings;
+        private HRColorInspectionSettings m_HRColorSettings = ServiceRegistry.Settings[SettingsType.HRColorInspection] as HRColorInspectionSettings;
+        private HRDefectInspectionSettings m_HRDefectSettings = ServiceRegistry.Settings[SettingsType.HRDefectInspection] as HRDefectInspectionSettings;
+        private HRLightInspectionSettings m_HRLightSettings = ServiceRegistry.Settings[SettingsType.HRLightInspection] as HRLightInspectionSettings;
+        private MeasurementSettings m_MeasurementSettings = ServiceRegistry.Settings[SettingsType.Measurement] as MeasurementSettings;
+        private IDefectQueueService m_DefectQueueService = ServiceRegistry.Services[ServiceType.DefectQueue] as IDefectQueueService;
         private bool showDataOverrunMessage = true;
 
         private SyncLed m_SyncLed = SyncLed.Green;
@@ -180,9 +142,9 @@ namespace TubeScan
 
         private string SpeedStobeString = string.Empty;
 
-        private PdfComparisonSettings PdfComparisonSettings = ((ISettingsService)ServiceRegistry.Services[ServiceType.SettingsService])[SettingsType.PdfComparsion] as PdfComparisonSettings;
+        private PdfComparisonSettings PdfComparisonSettings = ((ISettingsService)ServiceRegistry.Services[ServiceType.Settings])[SettingsType.PdfComparison] as PdfComparisonSettings;
 
-        private IIOControlService m_IOControlService = ServiceRegistry.Services[ServiceType.IOControlService] as IIOControlService;
+        private IIOControlService m_IOControlService = ServiceRegistry.Services[ServiceType.IOControl] as IIOControlService;
 
         private ExitWindow exitWindow = new ExitWindow();
 
@@ -216,67 +178,67 @@ namespace TubeScan
         private StrobeWindowUpdater m_StrobeWindowUpdater = new StrobeWindowUpdater();
         private PdfReportCreationViewModel m_PdfReportCreationViewModel = new PdfReportCreationViewModel();
 
-        AveragingSettings m_AveragingSettings = ServiceRegistry.Services.Settings[SettingsType.Averaging] as AveragingSettings;
-        private IQLinkRewinderSettings m_RewinderSettings = ServiceRegistry.Services.Settings[SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
-        private IQLinkSignalService m_QLinkSignalService = ServiceRegistry.Services[ServiceType.QLinkSignalService] as IQLinkSignalService;
-        private IRollCounterWriteService m_RollCounter = ServiceRegistry.Services[ServiceType.RollCounterService] as IRollCounterWriteService;
-        private IDefectQueueSettings m_DefectQueueSettings = ServiceRegistry.Services.Settings[SettingsType.DefectQueueSettings] as IDefectQueueSettings;
-        private IPlacementSettings m_PlacementSettings = ServiceRegistry.Services.Settings[SettingsType.PlacementSettings] as IPlacementSettings;
+        AveragingSettings m_AveragingSettings = ServiceRegistry.Settings[SettingsType.Averaging] as AveragingSettings;
+        private IQLinkRewinderSettings m_RewinderSettings = ServiceRegistry.Settings[SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
+        private IQLinkSignalService m_QLinkSignalService = ServiceRegistry.Services[ServiceType.QLinkSignals] as IQLinkSignalService;
+        private IRollCounterWriteService m_RollCounter = ServiceRegistry.Services[ServiceType.RollCounter] as IRollCounterWriteService;
+        private IDefectQueueSettings m_DefectQueueSettings = ServiceRegistry.Settings[SettingsType.DefectQueue] as IDefectQueueSettings;
+        private IPlacementSettings m_PlacementSettings = ServiceRegistry.Settings[SettingsType.Placement] as IPlacementSettings;
 
-        private IPdfReportService m_PdfReportService = ServiceRegistry.Services[ServiceType.PdfReportService] as IPdfReportService;
-        private IDistortionService m_distortion = ServiceRegistry.Services[ServiceType.DistortionService] as IDistortionService;
-        private QLinkConfiguration m_QLinkConfig = ServiceRegistry.Services.Settings[SettingsType.QLink] as QLinkConfiguration;
+        private IPdfReportService m_PdfReportService = ServiceRegistry.Services[ServiceType.PdfReport] as IPdfReportService;
+        private IDistortionService m_distortion = ServiceRegistry.Services[ServiceType.Distortion] as IDistortionService;
+        private QLinkConfiguration m_QLinkConfig = ServiceRegistry.Settings[SettingsType.QLink] as QLinkConfiguration;
 
-        private TubeRecorder.DefectFileService m_DefectFileService = ServiceRegistry.Services[ServiceType.DefectFileService] as TubeRecorder.DefectFileService;
-        private IStorageService m_StorageService = ServiceRegistry.Services[ServiceType.StorageService] as IStorageService;
-        private IInspectionSettings m_InspectionSettings = ServiceRegistry.Services.Settings[SettingsType.InspectionSettings] as IInspectionSettings;
-        private CylindersSettings m_CylindersSettings = ServiceRegistry.Services.Settings[SettingsType.Cylinders] as CylindersSettings;
-        private IOrderService m_OrderService = ServiceRegistry.Services[ServiceType.OrderService] as IOrderService;
-        private IClearLabelInspectionSettings m_ClearLabelInspectionSettings = ServiceRegistry.Services.Settings[SettingsType.ClearLabelInspectionSettings] as IClearLabelInspectionSettings;
-        private StripeCameraSettings m_StripeCameraSettings = ServiceRegistry.Services.Settings[SettingsType.StripeCameraSettings] as StripeCameraSettings;
-        private HardwareSettings m_HardwareSettings = ServiceRegistry.Services.Settings[SettingsType.Hardware] as HardwareSettings;
+        private TubeRecorder.DefectFileService m_DefectFileService = ServiceRegistry.Services[ServiceType.DefectFile] as TubeRecorder.DefectFileService;
+        private IStorageService m_StorageService = ServiceRegistry.Services[ServiceType.Storage] as IStorageService;
+        private IInspectionSettings m_InspectionSettings = ServiceRegistry.Settings[SettingsType.Inspection] as IInspectionSettings;
+        private CylindersSettings m_CylindersSettings = ServiceRegistry.Settings[SettingsType.Cylinders] as CylindersSettings;
+        private IOrderService m_OrderService = ServiceRegistry.Services[ServiceType.Order] as IOrderService;
+        private IClearLabelInspectionSettings m_ClearLabelInspectionSettings = ServiceRegistry.Settings[SettingsType.ClearLabelInspection] as IClearLabelInspectionSettings;
+        private StripeCameraSettings m_StripeCameraSettings = ServiceRegistry.Settings[SettingsType.StripeCamera] as StripeCameraSettings;
+        private HardwareSettings m_HardwareSettings = ServiceRegistry.Settings[SettingsType.Hardware] as HardwareSettings;
         private ICameraInfoService m_cameraInfoService = ServiceRegistry.Services[ServiceType.CameraInfo] as ICameraInfoService;
 
-        private ZoneProcessingSettings m_ZoneProcessingSettings = ServiceRegistry.Services.Settings[SettingsType.ZoneProcessing] as ZoneProcessingSettings;
-        private AutoMatrixDetectionSettings m_AutoMatrixDetectionSettings = ServiceRegistry.Services.Settings[SettingsType.AutoMatrixDetection] as AutoMatrixDetectionSettings;
-        private AutoMatrixMagicWandToolSettings m_AutoMatrixMagicWandToolSettings = ServiceRegistry.Services.Settings[SettingsType.AutoMatrixMWTool] as AutoMatrixMagicWandToolSettings;
-        private IWebViewingSettings m_WebViewingSetting = ServiceRegistry.Services.Settings[SettingsType.WebViewing] as IWebViewingSettings;
+        private ZoneProcessingSettings m_ZoneProcessingSettings = ServiceRegistry.Settings[SettingsType.ZoneProcessing] as ZoneProcessingSettings;
+        private AutoMatrixDetectionSettings m_AutoMatrixDetectionSettings = ServiceRegistry.Settings[SettingsType.AutoMatrixDetection] as AutoMatrixDetectionSettings;
+        private AutoMatrixMagicWandToolSettings m_AutoMatrixMagicWandToolSettings = ServiceRegistry.Settings[SettingsType.AutoMatrixMagicWandTool] as AutoMatrixMagicWandToolSettings;
+        private IWebViewingSettings m_WebViewingSetting = ServiceRegistry.Settings[SettingsType.WebViewing] as IWebViewingSettings;
 
-        private LaneService m_LaneService = ServiceRegistry.Services[ServiceType.LaneService] as LaneService;
-        private IMVVMService m_MVVMService = ServiceRegistry.Services[ServiceType.MVVMService] as IMVVMService;
+        private LaneService m_LaneService = ServiceRegistry.Services[ServiceType.Lane] as LaneService;
+        private IMVVMService m_MVVMService = ServiceRegistry.Services[ServiceType.MVVM] as IMVVMService;
 
-        private IScanModeInspectionSetting m_ScanModeInspectionSettings = ServiceRegistry.Services.Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
-        private IImageAcquisitionSettings m_ImageAcquisitionSettings = ServiceRegistry.Services.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
+        private IScanModeInspectionSetting m_ScanModeInspectionSettings = ServiceRegistry.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
+        private IImageAcquisitionSettings m_ImageAcquisitionSettings = ServiceRegistry.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
 
-        private IUserIOSettings m_UserIOSettings = ServiceRegistry.Services.Settings[SettingsType.UserIODecective] as IUserIOSettings;
-        private IUserIOConversionService m_UserIOConversionService = ServiceRegistry.Services[ServiceType.UserIOConversionService] as IUserIOConversionService;
+        private IUserIOSettings m_UserIOSettings = ServiceRegistry.Settings[SettingsType.UserIO] as IUserIOSettings;
+        private IUserIOConversionService m_UserIOConversionService = ServiceRegistry.Services[ServiceType.UserIOConversion] as IUserIOConversionService;
 
 
-        private DeltaEService m_DeltaEService = ServiceRegistry.Services[ServiceType.DeltaEService] as DeltaEService;
-        private NumberRecognitionService m_NumberRecognitionService = ServiceRegistry.Services[ServiceType.NumberRecognizeService] as NumberRecognitionService;
-        private BarcodeService m_BarcodeService = ServiceRegistry.Services[ServiceType.BarcodeService] as BarcodeService;
+        private DeltaEService m_DeltaEService = ServiceRegistry.Services[ServiceType.DeltaE] as DeltaEService;
+        private NumberRecognitionService m_NumberRecognitionService = ServiceRegistry.Services[ServiceType.NumberRecognition] as NumberRecognitionService;
+        private BarcodeService m_BarcodeService = ServiceRegistry.Services[ServiceType.Barcode] as BarcodeService;
 
-        private ICameraSettings m_CameraSettings = ServiceRegistry.Services.Settings[SettingsType.Camera] as ICameraSettings;
-        private IEagleViewCameraImage m_EagleViewCameraImageSettings = ServiceRegistry.Services.Settings[SettingsType.EagleViewCameraImageConfiguration] as IEagleViewCameraImage;
-        private SnapshotRecordingSettings m_SnapshotRecordingSettings = ServiceRegistry.Services.Settings[SettingsType.SnapShotRecording] as SnapshotRecordingSettings;
-        private Brilato.Core.InspectionConfig.nqIlluminationSetting m_EagleViewIlluminationSettings = ServiceRegistry.Services.Settings[SettingsType.EagleViewIlluminationSetting] as EagleViewIlluminationSettings;
-        private StrobeIlluminationSettings m_StrobeIlluminationSettings = ServiceRegistry.Services.Settings[SettingsType.StrobeIlluminationSettings] as StrobeIlluminationSettings;
-        private UserControlScaleService m_UserControlScaleService = ServiceRegistry.Services[ServiceType.UserControlScaleService] as UserControlScaleService;
-        private IUISettings m_UISettings = ServiceRegistry.Services.Settings[SettingsType.UISettings] as IUISettings;
+        private TubeContracts.Hardware.ICameraSettings m_CameraSettings = ServiceRegistry.Settings[SettingsType.Camera] as TubeContracts.Hardware.ICameraSettings;
+        private IEagleViewCameraImage m_EagleViewCameraImageSettings = ServiceRegistry.Settings[SettingsType.EagleViewCameraImage] as IEagleViewCameraImage;
+        private SnapshotRecordingSettings m_SnapshotRecordingSettings = ServiceRegistry.Settings[SettingsType.SnapshotRecording] as SnapshotRecordingSettings;
+        private Brilato.Core.InspectionConfig.nqIlluminationSetting m_EagleViewIlluminationSettings = ServiceRegistry.Settings[SettingsType.EagleViewIllumination] as EagleViewIlluminationSettings;
+        private StrobeIlluminationSettings m_StrobeIlluminationSettings = ServiceRegistry.Settings[SettingsType.StrobeIllumination] as StrobeIlluminationSettings;
+        private UserControlScaleService m_UserControlScaleService = ServiceRegistry.Services[ServiceType.UserControlScale] as UserControlScaleService;
+        private IUISettings m_UISettings = ServiceRegistry.Settings[SettingsType.UI] as IUISettings;
 
-        private IQLinkProductionService m_QLinkProductionService = ServiceRegistry.Services[ServiceType.QLinkProductionService] as IQLinkProductionService;
-        private ZoneSettings m_ZoneSettings = ServiceRegistry.Services.Settings[SettingsType.Zone] as ZoneSettings;
-        private IReferenceImageProvider m_ReferenceImageService = ServiceRegistry.Services[ServiceType.ReferenceImageService] as IReferenceImageProvider;
-        private IReferenceValidationService m_ReferenceValidationService = ServiceRegistry.Services[ServiceType.ReferenceValidationService] as IReferenceValidationService;
+        private IQLinkProductionService m_QLinkProductionService = ServiceRegistry.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
+        private ZoneSettings m_ZoneSettings = ServiceRegistry.Settings[SettingsType.Zone] as ZoneSettings;
+        private IReferenceImageProvider m_ReferenceImageService = ServiceRegistry.Services[ServiceType.ReferenceImage] as IReferenceImageProvider;
+        private IReferenceValidationService m_ReferenceValidationService = ServiceRegistry.Services[ServiceType.ReferenceValidation] as IReferenceValidationService;
 
-        private IStatusMessageService m_StatusMessageService = ServiceRegistry.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+        private IStatusMessageService m_StatusMessageService = ServiceRegistry.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
-        private IStatisticsService m_StatisticsService = ServiceRegistry.Services[ServiceType.StatisticsService] as IStatisticsService;
+        private IStatisticsService m_StatisticsService = ServiceRegistry.Services[ServiceType.Statistics] as IStatisticsService;
 
-        private SnapshotLaneService m_SnapshotLaneService = ServiceRegistry.Services[ServiceType.SnapShotLaneService] as SnapshotLaneService;
-        private SettingsLogger m_SettingsLoggerService = ServiceRegistry.Services[ServiceType.SettingsLoggerService] as SettingsLogger;
-        private JalbeNix.ServiceRegistry.ILaneDividerSettings m_LaneDividerSettings = ServiceRegistry.Services.Settings[SettingsType.LaneDividerSettings] as JalbeNix.ServiceRegistry.ILaneDividerSettings;
-        private IQLinkSettings m_QLinkSettings = ServiceRegistry.Services.Settings[SettingsType.QLink] as IQLinkSettings;
+        private SnapshotLaneService m_SnapshotLaneService = ServiceRegistry.Services[ServiceType.SnapshotLane] as SnapshotLaneService;
+        private SettingsLogger m_SettingsLoggerService = ServiceRegistry.Services[ServiceType.SettingsLogger] as SettingsLogger;
+        private JalbeNix.ServiceRegistry.ILaneDividerSettings m_LaneDividerSettings = ServiceRegistry.Settings[SettingsType.LaneDivider] as JalbeNix.ServiceRegistry.ILaneDividerSettings;
+        private IQLinkSettings m_QLinkSettings = ServiceRegistry.Settings[SettingsType.QLink] as IQLinkSettings;
         private ITicketArchiver m_TicketArchiver = ServiceRegistry.Services[ServiceType.TicketArchiver] as ITicketArchiver;
 
         /// <summary>
@@ -284,13 +246,13 @@ namespace TubeScan
         /// parentName values build a tree: Repeat Processing holds Strobe and Overall processing,
         /// and Overall processing holds Fine/Coarse, AutoWaste, BlobInfo and Inspected.
         /// </summary>
-        private IMeasure m_RepeatProcessing = PerfMonService.GetMeasure(MeasureType.Task, "Repeat Processing", "µs", 1e6, parentName: "NormalInspectionTask (Stripes Arrived)");
-        private IMeasure m_StrobeProcessing = PerfMonService.GetMeasure(MeasureType.Task, "Strobe Processing", "µs", 1e6, parentName: "Repeat Processing");
-        private IMeasure m_OverallInspectionProcessing = PerfMonService.GetMeasure(MeasureType.Task, "Inspection Overall Processing", "µs", 1e6, parentName: "Repeat Processing");
-        private IMeasure m_FineCoarseProcessing = PerfMonService.GetMeasure(MeasureType.Task, "Fine/Coarse Processing", "µs", 1e6, parentName: "Inspection Overall Processing");
-        private IMeasure m_AutoWasteProcessing = PerfMonService.GetMeasure(MeasureType.Task, "AutoWaste Processing", "µs", 1e6, parentName: "Inspection Overall Processing");
-        private IMeasure m_BlobInfoExtraction = PerfMonService.GetMeasure(MeasureType.Task, "BlobInfo Extraction", "µs", 1e6, parentName: "Inspection Overall Processing");
-        private IMeasure m_InspectedProcessing = PerfMonService.GetMeasure(MeasureType.Task, "Inspected Processing", "µs", 1e6, parentName: "Inspection Overall Processing");
+        private IMeasure m_RepeatProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Repeat Processing", "µs", 1e6, parent: "NormalInspectionTask (Stripes Arrived)");
+        private IMeasure m_StrobeProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Strobe Processing", "µs", 1e6, parent: "Repeat Processing");
+        private IMeasure m_OverallInspectionProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Inspection Overall Processing", "µs", 1e6, parent: "Repeat Processing");
+        private IMeasure m_FineCoarseProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Fine/Coarse Processing", "µs", 1e6, parent: "Inspection Overall Processing");
+        private IMeasure m_AutoWasteProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "AutoWaste Processing", "µs", 1e6, parent: "Inspection Overall Processing");
+        private IMeasure m_BlobInfoExtraction = PerfMonService.GetMeasure(MeasureType.AverageTimer, "BlobInfo Extraction", "µs", 1e6, parent: "Inspection Overall Processing");
+        private IMeasure m_InspectedProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Inspected Processing", "µs", 1e6, parent: "Inspection Overall Processing");
 
         private PharmaReverseWarner m_ReverseWarner = new PharmaReverseWarner();
 
@@ -344,7 +306,7 @@ namespace TubeScan
                 log.Info("Successfully reset performance counters.");
             }
 
-            ((IStorageService)ServiceRegistry.Services[ServiceType.StorageService]).SystemLoad += OnSystemLoad;
+            ((IStorageService)ServiceRegistry.Services[ServiceType.Storage]).SystemLoad += OnSystemLoad;
 
             appLoader.ReportProgress(Translations.LOADING_GUI);
 

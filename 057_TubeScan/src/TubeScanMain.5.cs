@@ -1,5 +1,6 @@
-using Apitron.PDF.Kit.Parser.Operations.Canvas;
 
+using JalbeNix.ServiceRegistry.ServiceContracts;
+using Brilato.Core.SystemSettings;
 using AuxiliaryFunctions;
 using AuxiliaryFunctions.IO;
 
@@ -7,71 +8,34 @@ using CoarseInspection;
 
 using CsvHelper;
 
-using DefectQueue;
-using DefectQueue.Defect;
-using DefectQueue.Defect.Class;
 
-using EnhancedZoneInspection;
 
-using Lanes;
 
 using Native;
 
 using NLog;
 
-using nqLogSystem;
 
 using Brilato;
-using Brilato.Application;
 using Brilato.Core;
-using Brilato.Enumerations;
-using Brilato.Infrastructure;
 using Brilato.Licensing;
-using Brilato.Operator;
 
 using JalbeNix;
-using JalbeNix.Communication;
-using JalbeNix.Communication.DigitalIoIds;
 using JalbeNix.Controller.Contracts;
-using JalbeNix.Core;
-using JalbeNix.CoreExtensions.Controller;
-using JalbeNix.DistanceMonitoring;
-using JalbeNix.ImageUI;
-using JalbeNix.Infrastructure;
 using JalbeNix.PdfValidation.HorizontalDistortion;
-using JalbeNix.QLink.Communication;
-using JalbeNix.QLink.Components;
 using JalbeNix.QLink.Services;
-using JalbeNix.QLink.Services.Job;
-using JalbeNix.QLink.Services.Production;
 using JalbeNix.RollCounter;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.Traverse;
-using JalbeNix.Utils.Legal;
 using JalbeNix.Vision;
-using JalbeNix.Vision.Acquisition;
-using JalbeNix.Vision.Acquisition.Settings;
 using JalbeNix.Vision.Contracts;
 using JalbeNix.Vision.Enums;
 using JalbeNix.Vision.Services;
-using JalbeNix.Vision.Services.Detectors;
-using JalbeNix.Vision.Services.Discard;
-using JalbeNix.Vision.Services.Strobe;
-using JalbeNix.WaitScreenScreen;
 
-using OtScanApi;
 
-using Rollmap;
 
-using RollmapWpf;
 
-using RollMapWpf.ViewModel;
-using RollMapWpf.ViewModel.Items;
-using RollMapWpf.ViewModel.Items.Base;
 
-using ServiceRegistryBase;
 
-using SZPAuxiliaryInspection;
 
 using System;
 using System.ComponentModel;
@@ -87,7 +51,6 @@ using System.Windows;
 using System.Windows.Forms;
 using System.Windows.Threading;
 
-using TelnetCommandServer;
 
 using TubeContracts;
 using TubeContracts.Configuration;
@@ -98,19 +61,16 @@ using TubeContracts.Inspection;
 using TubeContracts.Inspection.Buffers;
 using TubeContracts.QLink;
 using TubeContracts.QLink.Production;
-using TubeContracts.Services;
 
-using Vision;
-using Vision.Interfaces;
 
 using SZP = TubeSpeedAdvancedAlgorithms.SideToneRectification.SZPProcessing;
 using Microsoft.Win32;
 
 using JalbeNix.Utils;
-
-using Brilato.Logging;
-
 using static TubeScan.TubeScanConfiguration;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
+
+
 
 namespace TubeScan {
   public partial class TubeScanMain : Form, TubeForms.ITSDebug {
@@ -126,15 +86,15 @@ namespace TubeScan {
         case StrobeOverlay.Reference:
           maskImage = reference;
           break;
-        case StrobeOverlay.Averaging:
+        case StrobeOverlay.Average:
           // The three flags pick the overlay content: Averaging draws both min and max, Min draws
           // only the third argument off, and Max draws only the second argument off.
           maskImage = AveragingMinMaxCreator.Instance.DrawAveragingOverlay(true, true, true, effectiveRegion);
           break;
-        case StrobeOverlay.Min:
+        case StrobeOverlay.AverageMin:
           maskImage = AveragingMinMaxCreator.Instance.DrawAveragingOverlay(true, true, false, effectiveRegion);
           break;
-        case StrobeOverlay.Max:
+        case StrobeOverlay.AverageMax:
           maskImage = AveragingMinMaxCreator.Instance.DrawAveragingOverlay(true, false, true, effectiveRegion);
           break;
         case StrobeOverlay.FeatureMap:
@@ -442,7 +402,7 @@ namespace TubeScan {
     }
 
     private void OnAutoMatrixChanged(AutoMatrixState obj) {
-      if (obj == AutoMatrixState.Enable) {
+      if (obj == AutoMatrixState.Done) {
         try {
           Task.Run(() => {
             // This call runs on a worker thread; showing the reference needs the UI thread, hence
@@ -506,7 +466,7 @@ namespace TubeScan {
     private void OnClearLabelInspectionSettingsPropertyChanged(object sender, PropertyChangedEventArgs e) {
       if (e.PropertyName == nameof(m_ClearLabelInspectionSettings.IsEnabled) && m_ClearLabelInspectionSettings.IsEnabled) {
         ZoneSettings.ClearMatrixAndSecondaryZones();
-        m_AutoMatrixDetectionSettings.ZoneType = ZoneType.NoType;
+        m_AutoMatrixDetectionSettings.ZoneType = ZoneType.None;
         m_InspectionService.InvalidateMinMaxImages();
         m_ReferenceImageService.RefreshReferenceImage();
       }
@@ -515,7 +475,7 @@ namespace TubeScan {
     private void OnWebViewingSettingsChanged(object sender, PropertyChangedEventArgs e) {
       // Changes made while a job is being loaded are ignored so that loading does not wipe zone
       // data; rotation clears more data than mirroring.
-      if (m_StorageService.IsDeserializing == TubeContracts.IO.SerializationState.None) {
+      if (m_StorageService.IsDeserializing == TubeContracts.IO.SerializationState.No) {
         switch (e.PropertyName) {
           case nameof(WebViewingSetting.RotateLiveImage):
             ClearAllZoneData(true);
@@ -599,15 +559,15 @@ namespace TubeScan {
     internal void OnSystemStateChangeRequested(SystemStates requestedState) {
       // Live view is toggled only when the requested camera state differs from the current one,
       // because the click handler flips the state.
-      if (requestedState.Camera != SystemState.Unchanged && (requestedState.Camera == SystemState.Active) != tsProductionData.Instance.CameraAcquisitionEnabled) {
+      if (requestedState.Camera != SystemState.DontChange && (requestedState.Camera == SystemState.On) != tsProductionData.Instance.CameraAcquisitionEnabled) {
         butLiveView_Click(null, null);
       }
 
-      if (requestedState.Reference != SystemState.Unchanged) {
-        if (requestedState.Reference == SystemState.Active || requestedState.Reference == SystemState.ForceNew) {
+      if (requestedState.Reference != SystemState.DontChange) {
+        if (requestedState.Reference == SystemState.On || requestedState.Reference == SystemState.ForceReference) {
           // Active grabs a reference only when none is present, while ForceNew always grabs a new
           // one.
-          if (!m_ReferenceImageService.ReferenceImagePresent || requestedState.Reference == SystemState.ForceNew) {
+          if (!m_ReferenceImageService.ReferenceImagePresent || requestedState.Reference == SystemState.ForceReference) {
             GrabNewReferenceImage();
           }
         }
@@ -616,7 +576,7 @@ namespace TubeScan {
         }
       }
 
-      if (requestedState.Inspection != SystemState.Unchanged && (requestedState.Inspection == SystemState.Active) != m_InspectionService.InspectionEnabled) {
+      if (requestedState.Inspection != SystemState.DontChange && (requestedState.Inspection == SystemState.On) != m_InspectionService.InspectionEnabled) {
         // The inspection click is posted from a worker thread, so this request does not wait for
         // the toggle to finish.
         _ = Task.Run(() => {
@@ -626,8 +586,8 @@ namespace TubeScan {
         });
       }
 
-      if (requestedState.Production != SystemState.Unchanged) {
-        var val = requestedState.Production == SystemState.Active;
+      if (requestedState.Production != SystemState.DontChange) {
+        var val = requestedState.Production == SystemState.On;
 
         // A production state that does not match the request raises the change event and stops
         // here, so the reset below runs only when production already matches an inactive request.
@@ -671,7 +631,7 @@ namespace TubeScan {
     }
 
     private void AttachServiceUIHandler() {
-      (ServiceExtensions.Services[ServiceType.HorizontalDistanceMeasurement] as DistortionUIService).NewCalibrationImageRequested += (JalbeNix.Utils.Invoker)(() => {
+      (ServiceExtensions.Services[ServiceType.DistortionUI] as DistortionUIService).NewCalibrationImageRequested += (JalbeNix.Utils.Invoker)(() => {
         GrabNewReferenceImage();
       });
     }
@@ -758,7 +718,7 @@ namespace TubeScan {
               ServiceExtensions.Settings.Validate();
 
               exitWindow_CloseProgram();
-            }, null, MessageButtons.YesNoCancel);
+            }, null, MessageButtons.OkCancel);
             
             // The close is cancelled while the save question is open; both the Yes and No
             // callbacks close the program themselves, and Cancel leaves the window open.
@@ -815,12 +775,12 @@ namespace TubeScan {
             QLinkManager.Instance.ShutDownQLinkNAS();
           });
           disp.Invoke(() => {
-            (ServiceExtensions.Services[ServiceType.AsyncEventQueueService] as IAsyncEventQueueService)?.Stop();
+            (ServiceExtensions.Services[ServiceType.AsyncEventQueue] as IAsyncEventQueueService)?.Stop();
           });
           disp.Invoke(() => {
-            (ServiceExtensions.Services[ServiceType.QLinkArchiver] as ITicketArchiver)?.Stop();
+            (ServiceExtensions.Services[ServiceType.TicketArchiver] as ITicketArchiver)?.Stop();
           });
-          disp.Invoke(ff);
+          disp.Invoke(UninitializeExtensionsAndServices);
 
           if (tsProductionData.Instance.PCShutdownAllowed && !tsProductionData.Instance.GotoOSOnExit && !Debugger.IsAttached) {
             ShouldShutdownSystem = true;

@@ -18,7 +18,6 @@ using TubeContracts.Inspection;
 using TubeContracts.Inspection.ReferenceImage;
 using Brilato.Licensing;
 using Brilato.Core;
-using Brilato.Core.SequentialTasks;
 
 using TubeHardware;
 using TubeTraverse;
@@ -28,6 +27,7 @@ using Native;
 using TubeSpeedAlgorithms;
 using TubeContracts.IO;
 using TubeContracts.Infrastructure;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace TubeScan
 {
@@ -92,7 +92,7 @@ namespace TubeScan
             if (CommandLineParser.Arguments.Instance["usesim *(\\S+) *(\\d*) *(\\d*)"].IsSet)
             {
                 SimulationSettings simulationSettings = ServiceExtensions.Settings[SettingsType.Simulation] as SimulationSettings;
-                IStorageService storageService = ServiceExtensions.Services[ServiceType.StorageService] as IStorageService;
+                IStorageService storageService = ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
 
                 simulationSettings.FileName = CommandLineParser.UseSimArg.FileName;
                 // Metadata is applied only once per file, and only when the repeat length is
@@ -392,7 +392,7 @@ namespace TubeScan
                     m_RepeatCounterForDefectAlreadyTrigged == false)
                 {
                     m_RepeatCounterForDefectAlreadyTrigged = true;
-                    ISignal emergencySignal = m_SignalQueue.CreateSignal(repeatNumber, m_RollSettings.ImagesPerLane, SignalTypes.CommandEvaluateEmergencyZoneOnRewinder);
+                    ISignal emergencySignal = m_SignalQueue.CreateSignal(repeatNumber, m_RollSettings.ImagesPerLane, SignalTypes.RepeatCounter);
                     emergencySignal.LaneMask = LaneType.MaxValue;
                     m_SignalQueue.Add(emergencySignal);
 
@@ -426,7 +426,7 @@ namespace TubeScan
                     m_RepeatCounterForFinalStopAlreadyTrigged == false)
                 {
                     m_RepeatCounterForFinalStopAlreadyTrigged = true;
-                    ISignal emergencySignal = m_SignalQueue.CreateSignal(repeatNumber, m_RollSettings.ImagesPerLane, SignalTypes.CommandEvaluateEmergencyZoneOnRewinder);
+                    ISignal emergencySignal = m_SignalQueue.CreateSignal(repeatNumber, m_RollSettings.ImagesPerLane, SignalTypes.RepeatCounter);
                     emergencySignal.LaneMask = LaneType.MaxValue;
                     m_SignalQueue.Add(emergencySignal);
                 }
@@ -529,14 +529,14 @@ namespace TubeScan
         {
             if (Vision.Instance != null)
             {
-                MyVision.ChangeStripeCameraStateSync(uEyeThreadState.Acquire, false);
+                MyVision.ChangeStripeCameraStateSync(uEyeThreadState.STARTED, false);
             }
         }
         private void tf_uEyeRequestPause()
         {
             if (Vision.Instance != null)
             {
-                MyVision.ChangeStripeCameraStateSync(uEyeThreadState.Pause, false);
+                MyVision.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED, false);
             }
         }
         private void tf_uEyeInitStripeAOI()
@@ -578,7 +578,7 @@ namespace TubeScan
             {
                 if (Vision.Instance != null)
                 {
-                    MyVision.ChangeTraversingCameraStateSync(uEyeThreadState.Pause);
+                    MyVision.ChangeTraversingCameraStateSync(uEyeThreadState.PAUSED);
                 }
             }
             return resumeNeeded;
@@ -597,7 +597,7 @@ namespace TubeScan
             MyVision.SetUpDownMirrorForTraversingCameras(m_WebViewingSetting.TraversingCameraMirrorUpDown);
             if (resumeNeeded)
             {
-                MyVision.ChangeTraversingCameraStateSync(uEyeThreadState.Acquire);
+                MyVision.ChangeTraversingCameraStateSync(uEyeThreadState.STARTED);
             }
             if (traversingCameraControlWindow != null)
             {

@@ -18,7 +18,6 @@ using TubeSystem;
 using TubeSystem.Workflow;
 using TubeSystem.Workflow.NetCounters;
 
-using Brilato.Hardware;
 using System.Windows.Threading;
 
 using Apitron.PDF.Rasterizer;
@@ -28,28 +27,21 @@ using CoarseInspection;
 using Brilato.Core;
 using TubeHardware;
 using TubeForms;
-using PDFValidation;
 using TubeWpfControls;
-using TubeWpfControls.MultiMonitor;
 using TubeStorage;
-using QLink;
 using JalbeNix.QLink.Services;
 using JalbeNix.ServiceRegistry;
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 using TubeUpdate;
 using System.Windows.Controls;
-using Brilato.Imaging.Extensions;
-using Brilato.TubeUtilities.Converters;
 using Brilato.Licensing;
 using TubeContracts.IO;
 using TubeContracts.Configuration;
 using TubeContracts.Inspection;
 using TubeRecorder.DefectFile;
 using TubeResources;
-using TeleTrace;
-using Brilato.Core.Utilities;
-using TubeSystem.Evdario;
 using CsvHelper.Configuration;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 
 namespace TubeScan
@@ -259,7 +251,7 @@ namespace TubeScan
                     }
 
                     // handle asterisk
-                    if (Settings.IsModified)
+                    if (ServiceExtensions.Settings.IsModified)
                     {
                         name += "*";
                     }
@@ -275,7 +267,7 @@ namespace TubeScan
         private void Production_CurrentlyLoadedJobNameChangedEvent(IStorage old, IStorage @new)
         {
             // the user can manually change the job name / report file name by entering a new one which results in an asterisk (*) besides the name.
-            Settings.Invalidate(StoreIn.Job);
+            ServiceExtensions.Settings.Invalidate(StoreIn.Job);
         }
 
         private void OnOrderManagement_OrderChange(IOrder order)
@@ -317,7 +309,7 @@ namespace TubeScan
                 positionItemDescription=m_StorageService.CurrentReportJobName; 
             }
 
-            string modifiedIndicator = Settings.IsModified ? "*" : string.Empty;
+            string modifiedIndicator = ServiceExtensions.Settings.IsModified ? "*" : string.Empty;
 
             orderDescription = orderDescription + " (" + positionItemDescription + modifiedIndicator + ")";
             label_CurrentlyLoadedJobName.Text = orderDescription;
@@ -477,7 +469,7 @@ namespace TubeScan
             // The watchdog runs on a background thread, so it never keeps the process alive by
             // itself, and it gets the highest priority so it still runs while the other threads
             // are busy shutting down.
-            Thread tExitWatchdog = new Thread(new ThreadStart(fm));
+            Thread tExitWatchdog = new Thread(new ThreadStart(ExitWatchdog));
             tExitWatchdog.Priority = ThreadPriority.Highest;
             tExitWatchdog.IsBackground = true;
             tExitWatchdog.Name = "ExitWatchdog";
@@ -562,7 +554,7 @@ namespace TubeScan
             // ignored and no bookmark is written.
             if (!m_ReferenceImageService.ReferenceImageInfo.IsEmpty)
             {
-                m_DefectFileService.AddBookmark(TubeSystem.Objects.Bookmarks.CustomizableBookmarkFactory.Create(TubeSystem.Objects.Bookmarks.CustomizableBookmarkType.TeachCustomizableBookmark, (int)entry.CurrentRepeatNumber));
+                m_DefectFileService.AddBookmark(TubeSystem.Objects.Bookmarks.CustomizableBookmarkFactory.Create(TubeSystem.Objects.Bookmarks.CustomizableBookmarkType.Teached, (int)entry.CurrentRepeatNumber));
                 DefectTeaching.Teach(entry);
                 // Teaching can be raised from the roll-map processing thread. The reference image
                 // display and the job settings are updated on the UI thread, and Invoke blocks
@@ -570,7 +562,7 @@ namespace TubeScan
                 this.Invoke(new Action(() =>
                 {
                     UpdateReferenceImage(m_ReferenceImageService.ReferenceImageInfo);
-                    Settings.Invalidate(StoreIn.Job);
+                    ServiceExtensions.Settings.Invalidate(StoreIn.Job);
                 }));
             }
         }
@@ -582,13 +574,13 @@ namespace TubeScan
         {
             if (!m_ReferenceImageService.ReferenceImageInfo.IsEmpty)
             {
-                m_DefectFileService.AddBookmark(TubeSystem.Objects.Bookmarks.CustomizableBookmarkFactory.Create(TubeSystem.Objects.Bookmarks.CustomizableBookmarkType.TeachCustomizableBookmark, repeatIndex));
+                m_DefectFileService.AddBookmark(TubeSystem.Objects.Bookmarks.CustomizableBookmarkFactory.Create(TubeSystem.Objects.Bookmarks.CustomizableBookmarkType.Teached, repeatIndex));
                 DefectTeaching.Teach(defects, repeatIndex);
                 // Same as above: the UI update is marshalled and waited for.
                 this.Invoke(new Action(() =>
                 {
                     UpdateReferenceImage(m_ReferenceImageService.ReferenceImageInfo);
-                    Settings.Invalidate(StoreIn.Job);
+                    ServiceExtensions.Settings.Invalidate(StoreIn.Job);
                 }));
             }
         }
@@ -653,8 +645,8 @@ namespace TubeScan
         {
             // The stepper motor settings are read through the EagleView interface and passed on as
             // the motor configuration.
-            var motorOptions = (IStepperMotorConfiguration)(Settings[SettingsType.StepperMotor] as TubeContracts.Configuration.EagleView.IStepperMotor);
-            return new Brilato.Evdario.uEyeScanThreadClass(motorOptions);
+            var motorOptions = (IStepperMotorConfiguration)(ServiceExtensions.Settings[SettingsType.EagleViewStepperMotor] as TubeContracts.Configuration.EagleView.IStepperMotor);
+            return new uEyeScanThreadClass(motorOptions);
         }
 
         /// <summary>
@@ -666,6 +658,7 @@ namespace TubeScan
             if (aEyeThreadClassObject != null)
             {
                 log.Info("TubeScanMain.StartCameraThreadClassObject: Initializing controller board. (Sending initial I2C instructions.)");
+                Brilato.Core.Vision.SetThreadClassObject(aEyeThreadClassObject);
                 // The controller's encoder direction is the negation of the InvertEncoderDirection
                 // setting.
                 m_IOControlService.SetEncoderDirection(!m_WebViewingSetting.InvertEncoderDirection);
@@ -679,7 +672,7 @@ namespace TubeScan
                 if (m_HardwareSettings.TraversingCameraExpected || CommandLineParser.Arguments.Instance["TcGuiSimulation"].IsSet)
                 {
                     //Uebertragen der Strippenhoehe an die I2C-Karte
-                    aEyeThreadClassObject.Controller.SendDistanceBetweenImages_FullEncoderPulses(this.m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses, ResetTriggerOffsetControl.ResetPeakTiming);
+                    aEyeThreadClassObject.Controller.SendDistanceBetweenImages_FullEncoderPulses(this.m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses, ResetTriggerOffsetControl.tocResetToZero);
                 }
                 log.Info("TubeScanMain.StartCameraThreadClassObject: Controller board initialized.");
                 SystemProvider.Instance.RaiseUpdateInfosEvent();
@@ -875,7 +868,7 @@ namespace TubeScan
 
             MyVision.Controller.UpdateFrontLightIlluminationForStripeCameras();
             MyVision.ApplyUpdatedIlluminationData();
-            mEyeThreadClassObject.ChangeStripeCameraStateSync(uEyeThreadState.uehtsGrabbingNewImages);
+            mEyeThreadClassObject.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
         }
 
         private void StopLiveView(bool aFromOtherThread = false)
@@ -903,7 +896,7 @@ namespace TubeScan
             // Otherwise only the flags and the button are reset.
             if (tsThreadWatchDog.IsStripeCameraThreadRunning)
             {
-                mEyeThreadClassObject.ChangeStripeCameraStateSync(uEyeThreadState.uehtsPause, aFromOtherThread);
+                mEyeThreadClassObject.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED, aFromOtherThread);
             }
         }
 
@@ -1026,7 +1019,7 @@ namespace TubeScan
 
             // Live view is started only when the distortion UI service exists and the camera is
             // currently stopped.
-            if ((IDistortionUIService)Services[TubeContracts.Infrastructure.ServiceType.DistortionUI] != null && butLiveViewIsStartButton)
+            if ((IDistortionUIService)ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.DistortionUI] != null && butLiveViewIsStartButton)
             {
                 StartLiveView();
             }

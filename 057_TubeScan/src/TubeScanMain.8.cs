@@ -1,3 +1,4 @@
+using TubeUtilities;
 using System;
 using System.Drawing;
 using System.IO.Compression;
@@ -6,96 +7,39 @@ using System.Windows.Forms;
 using System.Windows.Threading;
 using System.Xml.Serialization;
 using AuxiliaryFunctions;
-using AuxiliaryFunctions.IconUtilities;
 using CameraLogic;
-using CameraStatus;
-using CameraStatus.CameraStatusService;
-using Controller.ADC;
-using Controller.RepeatReference;
-using Controller.UnexpectedDefects;
-using DeltaE;
-using Licensing;
-using LibraryLoader;
-using Lanes;
 using Brilato.Core;
-using Brilato.Core.ExtensionMethods;
-using Brilato.Core.Exposure;
 using Brilato.Core.Inspection;
-using Brilato.Core.Inspection.ReferenceImage;
-using Brilato.Core.PerfTime;
-using Brilato.Core.Services.ConfigProof;
-using Brilato.Core.Services.KeyboardManager;
-using Brilato.Core.Services.QLinkConnect;
 using Brilato.Core.SystemSettings;
 using Brilato.Licensing;
 using JalbeNix.Barcode;
-using JalbeNix.CoarseInspection.Utilities;
-using JalbeNix.CoarseInspection.Verify;
-using JalbeNix.Communication;
-using JalbeNix.DeltaE.Service;
 using JalbeNix.RollMap;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.Services;
-using JalbeNix.Services.CoinProvider;
-using JalbeNix.Services.LaneDividers;
-using JalbeNix.Services.QLinkConnect;
-using JalbeNix.Services.RollOffsetCalculator;
-using JalbeNix.Services.Speeds;
-using JalbeNix.Services.Speeds.LineSpeed;
-using JalbeNix.Services.Speeds.RotationSpeed;
-using JalbeNix.TubeControls;
-using JalbeNix.TubeForms;
-using JalbeNix.TubeHardware;
-using JalbeNix.TubeStorage;
-using JalbeNix.TubeStorage.Storage.Service;
-using JalbeNix.TubeUpdate;
-using JalbeNix.TubeUtilities;
-using PdfReport;
-using QLink;
-using QLinkEditor;
 using ImageUI;
-using PdfReport.Settings;
 using PerformanceMonitoring;
-using ServiceRegistry;
-using Signaling;
-using TelnetCommandServer;
 using TubeContracts;
 using TubeContracts.Configuration;
-using TubeContracts.Exposure;
 using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 using TubeContracts.MVVM;
 using TubeContracts.QLink;
-using TubeContracts.QLink.EventLog;
-using TubeContracts.QLink.Material;
-using TubeContracts.QLink.Orders;
 using TubeContracts.QLink.Production;
-using TubeContracts.Utilities;
 using TubeControls;
-using TubeControls.EaxisScaleBottomWindow;
-using TubeControls.EaxisScaleFullWindow;
-using TubeControls.RepeatInfoBottomWindow;
-using TubeControls.RepeatInfoFullWindow;
 using TubeForms;
 using TubeHardware;
 using TubeInterop;
 using TubeLog;
 using TubeRecorder;
-using TubeRecorder.Communication;
 using TubeResources;
-using TubeSpeedAdvancedAlgorithms;
 using TubeStorage;
 using TubeSystem;
 using TubeSystem.Objects;
-using TubeSystem.RaiseEvents;
 using TubeSystem.Workflow;
 using TubeTraverse;
 using TubeUpdate;
-using TubeUtilities.RollMap.Snapshot;
 using TubeWpfControls.Utilities;
-using VdpDatabase;
-using WaitScreen;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace TubeScan
 {
@@ -254,7 +198,7 @@ namespace TubeScan
             // reference.
             if (e.Button.HasFlag(MouseButtons.Right) && (m_InspectionSettings.UseFineInspection))
             {
-                var laneDividerSettings = ServiceExtensions.Settings[SettingsType.LaneDividers] 
+                var laneDividerSettings = ServiceExtensions.Settings[SettingsType.LaneDivider] 
                     as ILaneDividerSettings;
 
                 if (laneDividerSettings.UseEnhancedLaneSettings)
@@ -293,7 +237,7 @@ namespace TubeScan
 
         private void butSetNoOfLanes_Click(object sender, EventArgs e)
         {
-            var laneDividerSettings = ServiceExtensions.Settings[SettingsType.LaneDividers] 
+            var laneDividerSettings = ServiceExtensions.Settings[SettingsType.LaneDivider] 
                 as ILaneDividerSettings;
 
             if (laneDividerSettings.UseEnhancedLaneSettings)
@@ -426,7 +370,7 @@ namespace TubeScan
                     // The traversing camera is given the repeat length in encoder steps. For
                     // example, 300 mm at 0.5 mm per step gives 600.
                     int repeatSubdivisions = (int)Math.Round(m_RollSettings.PhysicalRepeatHeight_mm / m_HardwareSettings.TraversingCamera_EncoderResolution_mm);
-                    SendCylinderHeightToController(repeatSubdivisions, ResetTriggerOffsetControl.HomePosition);
+                    SendCylinderHeightToController(repeatSubdivisions, ResetTriggerOffsetControl.tocResetToZero);
                 }
             }
             else
@@ -617,10 +561,10 @@ namespace TubeScan
             // The counters of the roll being finished are added to the factory totals before the
             // roll counter is swapped further down. After that point these values are no longer
             // the current roll's.
-            m_FactoryService[FactoryData.RepeatsSinceLastRollReset] += m_RollCounter.RepeatCount;
-            m_FactoryService[FactoryData.DefectalrepeatsSinceLastRollReset] += m_RollCounter.DefectiveRepeatCount;
-            m_FactoryService[FactoryData.NotInspectedRepeats] += m_RollCounter.NotInspectedRepeats;
-            m_FactoryService[FactoryData.NumberOfRollResets] += 1;
+            m_FactoryService[FactoryData.RepeatCount] += m_RollCounter.RepeatCount;
+            m_FactoryService[FactoryData.DefectiveRepeatCount] += m_RollCounter.DefectiveRepeatCount;
+            m_FactoryService[FactoryData.NotInspectedRepeatCount] += m_RollCounter.NotInspectedRepeats;
+            m_FactoryService[FactoryData.RollResets] += 1;
 
             // The repeat index is captured before the swap. It is used to rewind the sequence
             // counter, to decide whether a report is worth creating (only when it is greater than
@@ -652,7 +596,7 @@ namespace TubeScan
                     if (isStateChangeRequested)
                     {
                         var notification = new ConnectNotification(ConnectNotificationType.ProductionStop, rollTicket, m_OrderService.Current);
-                        var ansync = ServiceExtensions.Services[ServiceType.AsyncQueue] as IAsyncEventQueueService;
+                        var ansync = ServiceExtensions.Services[ServiceType.AsyncEventQueue] as IAsyncEventQueueService;
                         // The job system is notified through the async queue so the UI thread does
                         // not wait on it. When the queue service is missing or refuses the item,
                         // the ProductionStop event is only logged, not retried.
@@ -705,7 +649,7 @@ namespace TubeScan
                     if (isStateChangeRequested)
                     {
                         var notification = new ConnectNotification(ConnectNotificationType.ProductionStart, rollTicket, m_OrderService.Current);
-                        var ansync = ServiceExtensions.Services[ServiceType.AsyncQueue] as IAsyncEventQueueService;
+                        var ansync = ServiceExtensions.Services[ServiceType.AsyncEventQueue] as IAsyncEventQueueService;
                         bool queuedSuccessfully = ansync != null && ansync.Enqueue(() => { m_JobManagementClient.Notify(notification); });
                         if (!queuedSuccessfully)
                             log.Info("Couldn't enqueue ProductionStart Event.");

@@ -1,5 +1,8 @@
 #define OPTIMIZATION
 
+using Brilato.Core.InspectionConfig;
+using TubeForms;
+using TubeRecorder;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -14,141 +17,58 @@ using System.Management;
 using NLog;
 
 using JalbeNix.Vision.Contracts;
-using JalbeNix.TubeRecorder;
 
 using Brilato.Core;
 
-using JalbeNix.Calculation;
-using JalbeNix.Video;
 using JalbeNix.Lanes;
 using JalbeNix.RollMap;
-using JalbeNix.TubeForms;
 using Brilato.Licensing;
-using JalbeNix.Performance;
-using JalbeNix.WebServices;
 
-using JalbeNix.RebootSystem;
 using JalbeNix.Serialization;
 using JalbeNix.Barcode;
 using JalbeNix.NumberRecognition;
 using JalbeNix.DeltaE;
 
-using AuxiliaryFunctions.ProgressWindows;
 
-using TubeScan.BusinessLogic;
-using TubeScan.Calculation;
 using TubeScan.Zooming;
 
-using InspectionFeatureLogic.Infrastructure;
-using InspectionFeatureLogic.Language;
 using AuxiliaryFunctions;
 using AuxiliaryFunctions.IO;
-using TubeWorkflowEditor.Hosting;
 
 using TubeResources;
 
-using JalbeNix.Communication.Telnet;
 
-using JalbeNix.TubeStorage.Barcodes;
-using TubeScan.Area_Scan;
-using TubeScan.Visions;
-using JalbeNix.NumberRecognition.NumberRecognitionSeed;
 
 using AuxiliaryFunctions.CommandLineParser;
 
-using JalbeNix.DeltaE.DeltaESeed;
-using InspectionFeatureLogic.Infrastructure.SystemProvider;
-using InspectionFeatureLogic.Language.Options;
 
 using nqCrossSplineResult = System.Collections.Generic.List<long>;
 using TubeScan.Services;
-using JalbeNix.Utilities;
 using System.ServiceModel;
 using System.Net.NetworkInformation;
-using JalbeNix.Hardware;
-using JalbeNix.TubeHardware.Contracts;
-using JalbeNix.CameraLogic.Contracts;
 using JalbeNix.CameraLogic;
 using System.Windows;
 using System.Windows.Interop;
-using AuxiliaryInspection.Interop;
-using JalbeNix.Security.Utility;
 using System.Text.RegularExpressions;
-using JalbeNix.Online_Lane;
-using TubeScan.Cameras.WPF;
 
 using JalbeNix.ServiceRegistry;
-using JalbeNix.Zoning;
 
-using SurfaceInspection.Contracts.Interfaces;
-using SacLogic;
 using JalbeNix.RollCounter;
-using Brilato.Modbus;
-using PDFValidation;
 using System.Diagnostics.CodeAnalysis;
 using TubeContracts.Enums;
-using Brilato.Advertisement;
-using JalbeNix.Printing;
-using JalbeNix.Evaluation.Torn_Seam;
-using JalbeNix.Calendar;
-using JalbeNix.Data.Jobs;
-using TubeContracts.Contracts.Vision;
-using JalbeNix.Web;
-using JalbeNix.Vision.Implementation.Servers;
-using TubeContracts.Contracts.Configuration;
 using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
-using JalbeNix.Vision.Communication.Exceptions;
-using TubeContracts.Inspection.Qlink;
-using TubeScan.InspectionFeature;
-using InspectionFeatureLogic.Presentation.View.Shapes.Perimeter;
-using TubeScript.Enums;
-using SKF.Collector;
-using SKF.EddyCurrent;
-using TubeContracts.Utilities;
-using JalbeNix.DataCollection;
-using TubeContracts.Enums.DataSnaphot;
-using TubeContracts.Inspection.Area;
-using TubeContracts.Interfaces;
-using TubeScan.Adapter;
-using JalbeNix.QSDServer.Main;
 using System.Security.Cryptography;
 using TubeUpdate;
-using QuotationPlugIn;
-using System.Device.Location;
-using JalbeNix.AssetManagement.Main;
-using JalbeNix.ProcessAutomation;
 using System.CodeDom.Compiler;
-using JalbeNix.Security.Certificates;
-using JalbeNix.Security.Certificates.Contracts;
-using TubeContracts.Enums.Options.GeneralSettings.Security;
 using TubeStorage;
-using TubeControls.MaterialDetection;
 using TubeContracts.Inspection.ReferenceImage;
 using TubeContracts.Attributes;
 
 using nqLaneDividerHits = JalbeNix.TubeContracts.Inspection.Defect.nqLaneDividerHits;
 using QLinkType = JalbeNix.Enums.QLinkType;
-using Culture = AuxiliaryFunctions.Culture;
 using System.ServiceModel.Description;
-using JalbeNix.Vision.Processing.QsEngineMessages;
-using JalbeNix.Vision.Processing.QsEngineMessages.Contracts;
-using JalbeNix.ProjectManagement.Contracts;
-using JalbeNix.ProjectManagement;
-using InspectionFeatureLogic.Presentation.Windows.LaneConfiguration;
-using InspectionFeatureLogic.Presentation.ViewModel.LaneConfiguration;
-using TubeResources.Event_Handler_Registry;
 using System.Windows.Controls;
-using TubeResources.DependencyInjection.Contracts;
-using JalbeNix.Security.Utility.Contracts;
-using QsEngineMain.ImageProcessing.Recipe;
-using JalbeNix.Vision.Contracts.Enums;
-using JalbeNix.ServiceRegistry.Extensions;
-using Castle.Windsor;
-using JalbeNix.Modbus;
-using JalbeNix.Vision.Communication.Interface.Contracts;
-using JalbeNix.ServiceRegistry.Vision;
-using Brilato.Modbus.Contracts;
 
 namespace TubeScan {
 	public partial class TubeScanMain : Form, ITSDebug {
@@ -467,7 +387,7 @@ namespace TubeScan {
 							catch (Exception ex) {
 								log.Warn(ex, "Could not shutdown qlink editor process.");
 							}
-						}, TubeContracts.Enums.InteractionWindowStatus.Open);
+						}, TubeContracts.Enums.InteractionWindowStatus.Active);
 						w.Show();
 						break;
 					}
@@ -846,7 +766,7 @@ namespace TubeScan {
 		}
 
 		private ZoneSettings ZoneSettings {
-			get { return ServiceExtensions.Settings[SettingsType.Zones] as ZoneSettings; }
+			get { return ServiceExtensions.Settings[SettingsType.Zone] as ZoneSettings; }
 		}
 
 		private static ILicenseService s_licenseService {
@@ -854,11 +774,11 @@ namespace TubeScan {
 		}
 
 		private static IDeviceLoader CameraService {
-			get { return ServiceExtensions.Services[ServiceType.Camera] as IDeviceLoader; }
+			get { return ServiceExtensions.Services[ServiceType.DeviceLoader] as IDeviceLoader; }
 		}
 
 		private static ICameraStatusService CameraStatusService {
-			get { return ServiceExtensions.Services[ServiceType.CameraErrors] as ICameraStatusService; }
+			get { return ServiceExtensions.Services[ServiceType.CameraStatus] as ICameraStatusService; }
 		}
 
 		public static IEnhancedZoneInspectionService TextInspectionService {
@@ -878,7 +798,7 @@ namespace TubeScan {
 		}
 
 		private static PerformanceMonitoring.IPerformanceMonitoringService PerfMonService {
-			get { return ServiceExtensions.Services[ServiceType.PerformaceMonitoring] as PerformanceMonitoring.IPerformanceMonitoringService; }
+			get { return ServiceExtensions.Services[ServiceType.PerformanceMonitoring] as PerformanceMonitoring.IPerformanceMonitoringService; }
 		}
 
 		/// <summary>

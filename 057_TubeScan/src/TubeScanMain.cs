@@ -15,20 +15,12 @@ using TubeRecorder;
 using TubeContracts;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
-using TubeContracts.Enums.ResultContract;
-using TubeContracts.FilteringLogic;
 using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.RollCounter;
-using TubeContracts.Inspection.RollCounter.NetCounters;
-using TubeContracts.Material;
-using TubeContracts.Misc;
 using TubeContracts.MVVM;
-using TubeContracts.ObjectExchange;
 using TubeContracts.QLink;
-using TubeContracts.RollMap;
-using TubeContracts.Workflow;
 using TubeControls;
 using TubeHardware;
 using TubeScan.Inspection;
@@ -36,24 +28,19 @@ using TubeScan.Zooming;
 using TubeSystem.Workflow.NetCounters;
 using Brilato.Licensing;
 using Brilato.Core;
-using Brilato.Core.Extensions;
 using JalbeNix.CameraLogic.CameraControl;
-using JalbeNix.CameraLogic.CameraControl.StripeCameras;
 using JalbeNix.Lanes;
 using JalbeNix.QLink;
-using JalbeNix.QLink.Production.Winder;
 using JalbeNix.QLink.UI;
 using JalbeNix.QLink.UI.NetCounter;
 using JalbeNix.RollMap;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Signaling.Interface;
 using JalbeNix.Vision.Contracts;
-using JalbeNix.Vision.Contracts.StripeCameraStream;
 using Color = System.Drawing.Color;
 using FlatButton = TubeControls.FlatButton;
 using Int16 = System.Int16;
 using Size = System.Drawing.Size;
-using static TubeLog.NLogHelper;
 namespace TubeScan
 {
     public partial class TubeScanMain : Form, ITSDebug
@@ -587,7 +574,7 @@ namespace TubeScan
             double num10 = m_UserIOSettings.Metric ? num9 : AuxiliaryFunctions.Convert.Length.From_m_To_ft(num9);
             this.lblSpeedValue.Text = num10.ToString("0.0");
 
-            (JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.StatusMessageService] as JalbeNix.ServiceRegistry.IStatusMessageService).Reset(false);
+            (JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.StatusMessage] as JalbeNix.ServiceRegistry.IStatusMessageService).Reset(false);
 
             // Strobe reminder: over an interval of at least longSpeedMesurementIntervalInTicks, it
             // counts ticks above and below 291.5 m/min. If more than 10 % were above, it asks once
@@ -725,10 +712,10 @@ namespace TubeScan
                     if (saveTemperature)
                     {
                         if (sensorTemp.HasValue)
-                            m_FactoryService[FactoryData.CameraTemperatureSensor] = (long)Math.Round(sensorTemp.Value * speedAboveZeroSpeedThreshold);
+                            m_FactoryService[FactoryData.SensorTemp] = (long)Math.Round(sensorTemp.Value * speedAboveZeroSpeedThreshold);
 
                         if (boardTemp.HasValue)
-                            m_FactoryService[FactoryData.CameraTemperatureBoard] = (long)Math.Round(boardTemp.Value * speedAboveZeroSpeedThreshold);
+                            m_FactoryService[FactoryData.BoardTemp] = (long)Math.Round(boardTemp.Value * speedAboveZeroSpeedThreshold);
 
                         foreach (IAcquisitionDevice cameras in StripeCameraControl.Instance.Cameras)
                             m_FactoryService["MissedFrames_" + cameras.SerialNumber.ToUpperInvariant()] = cameras.MissedFrames;

@@ -3,14 +3,12 @@ namespace TubeScan
     using System;
     using System.Windows.Forms;
     using Brilato.Core;
-    using Brilato.Core.SystemSettings.TubeScanLogic;
     using JalbeNix.ServiceRegistry;
     using System.Windows.Threading;
     using System.Threading;
     using System.Windows;
     using System.ComponentModel;
     using LC = TubeIcons.LabelControl.ValueConverter;
-    using JalbeNix.Core;
     using JalbeNix.QLink.UI;
     using System.Diagnostics;
     using TubeContracts.Inspection;
@@ -18,35 +16,22 @@ namespace TubeScan
     using TubeContracts.Enums.QLink;
     using TubeResources;
     using TubeForms;
-    using JalbeNix.IO;
     using Control = System.Windows.Forms.Control;
     using TubeSystem.Workflow.NetCounters;
     using TubeSystem.Workflow;
     using AuxiliaryFunctions;
     using AuxiliaryFunctions.Convert;
     using TubeContracts.Enums;
-    using TubeIcons;
     using System.Drawing;
     using TubeContracts;
     using System.Linq;
-    using TubeScan.RollMap;
     using JalbeNix.RollMap;
-    using TubeContracts.Inspection.InspectionParameterObjects;
-    using Enums;
     using JalbeNix.Utils;
-    using TubeContracts.Enums.Job;
-    using TubeContracts.LiveView;
-    using TubeContracts.JobManagement;
     using Brilato.Core.DistanceMonitoring;
     using TubeContracts.Configuration;
-    using TubeContracts.Log;
     using TubeContracts.IO;
-    using TubeContracts.Models;
-    using JalbeNix.QLink.UI.NetCounter.Logic;
-    using JalbeNix.Core.NetCounter;
-    using JalbeNix.ChartAndMath;
-    using RollInfo;
     using TubeContracts.QLink;
+    using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
     using static Brilato.Core.SequentialTasks;
 
     partial class TubeScanMain
@@ -60,7 +45,7 @@ namespace TubeScan
                 TubeScanServer.DefectPresentersRegistrarInstance.Presenter = null;
                 // Setting CloseAction.None first makes the closing handler take the branch that
                 // releases the window, rather than only hiding or collapsing it.
-                dynamicRollMapWindow.Window.CloseAction = CloseAction.None;
+                dynamicRollMapWindow.Window.CloseAction = CloseAction.ReallyClose;
                 dynamicRollMapWindow.Close();
                 // Pump Windows Forms messages until the closing handler runs its CloseAction.None
                 // branch, which sets dynamicRollMapWindow to null and so ends this wait.
@@ -156,7 +141,7 @@ namespace TubeScan
                 // presenter.
                 default:
                     return;
-                case CloseAction.Hide:
+                case CloseAction.OnlyHide:
                     e.Cancel = true;
                     // Dieses Fenster kann nicht ausgeblendet werden, wenn es modal ist.
                     // Daher die Ausblendung asynchron im Dispatcher anstossen.
@@ -167,11 +152,11 @@ namespace TubeScan
                     }),
                     null);
                     break;
-                case CloseAction.Collapse:
+                case CloseAction.DrawIconized:
                     // Collapse only cancels the close; the window stays as it is.
                     e.Cancel = true;
                     break;
-                case CloseAction.None:
+                case CloseAction.ReallyClose:
                     // A real close must also detach the presenter, because this path can be
                     // reached without DestroyDynamicRollMapWindow.
                     TubeScanServer.DefectPresentersRegistrarInstance.Presenter = null;
@@ -225,7 +210,7 @@ namespace TubeScan
                 this.dynamicRollMapProcessingClassObject.SelectStorageIndicies(selected, m_DefectFileService.GetWasteMask(selected.DefectPosition));
                 // Foreign is passed so that the NoDefect guard never skips the offline display for
                 // a roll map selection.
-                this.SetOfflineInspectionResults(InspectionDefectType.Foreign, (int)selected.DefectPosition);
+                this.SetOfflineInspectionResults(InspectionDefectType.InspectionDefect, (int)selected.DefectPosition);
                 this.lastDefectSelectedDefectStorageIndex = selected.DefectStorageIndex;
                 this.lastDefectSelectedEventStorageIndex = selected.EventStorageIndex;
             }));
@@ -279,7 +264,7 @@ namespace TubeScan
             MinimizeMeasurementResults();
             MinimizeDynamicRollMapWindow();
             m_DefectQueueService?.Minimize();
-            m_featureControl.SetResultWindowState(ResultWindowState.Minimized);
+            m_featureControl.SetResultWindowState(ResultWindowState.Icon);
         }
 
         private void OnRepeatLengthChanged()
@@ -300,7 +285,7 @@ namespace TubeScan
 
             // Zone data is kept while a job is being deserialized, so restored zones are not
             // wiped.
-            if (m_StorageService.IsDeserializing == SerializationState.None)
+            if (m_StorageService.IsDeserializing == SerializationState.No)
             {
                 ClearAllZoneData(false);
             }
@@ -518,7 +503,7 @@ namespace TubeScan
             try
             {
                 // Produced with default job name? Use invariant name "_DefaultJob" so that file names do not change with language
-                TubeScanLanguages.SetCurrentThreadLanguage(Language.English);
+                TubeScanLanguages.SetCurrentThreadLanguage(Language.nqEnglish);
                 if (isDefaultJobName)
                     reportName = UserMessages.DEFAULT_JOB;
 

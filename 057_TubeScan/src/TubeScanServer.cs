@@ -1,20 +1,9 @@
-using AuxiliaryInspection.NumberRecognition;
-using CameraLogic.Settings.GD;
-using Controller.Control.Labeling;
 using CoarseInspection;
 using Brilato.Core;
-using Brilato.Workflow.Signaling;
-using JalbeNix.ImageCoreServiceResult;
 using JalbeNix.PdfReport.Settings;
 using JalbeNix.QLink;
 using JalbeNix.RollMap;
-using JalbeNix.RollMap.Defect;
 using JalbeNix.ServiceRegistry;
-using RollMap.Reports;
-using RollMap.Reports.Defect;
-using RollMap.Reports.Image;
-using RollMap.Reports.Workflow;
-using RollMap.Reports.XMLExport;
 using System;
 using System.IO;
 using System.Linq;
@@ -25,24 +14,11 @@ using TubeContracts.Configuration;
 using TubeContracts.Enums.QLink;
 using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
-using TubeContracts.Inspection.MapRelated;
-using TubeContracts.Inspection.Storage;
-using TubeContracts.Inspection.Storage.Flags.Enums;
-using TubeContracts.Inspection.Storage.Images;
 using TubeContracts.QLink;
-using TubeContracts.QLink.PLC.PLCAddresses;
-using TubeContracts.Workflow;
 using TubeRecorder.DefectFile;
-using TubeShared.Interop;
-using TubeShared.Interop.Callback;
-using TubeShared.Interop.ServerServiceContracts;
 using TubeStorage.Binary;
-using TubeSystem.Inspection.Storage;
-using TubeSystem.Inspection.Storage.Images;
 using TubeSystem.Objects;
 using TubeSystem.Objects.RollMap;
-using TubeSystem.Storage;
-using TubeSystem.Traversing;
 using TubeSystem.Workflow.NetCounters;
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
@@ -141,8 +117,8 @@ public class TubeScanServer
             }
             else
             {
-                var rollCounter               = Services[ServiceType.InspectionRollCounter] as IRollCounterReadService;
-                var rollCounterSettingsReader = Settings[SettingsType.RollCounter] as IRollCounterSettings;
+                var rollCounter               = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
+                var rollCounterSettingsReader = ServiceExtensions.Settings[SettingsType.RollCounter] as IRollCounterSettings;
                 repeatCounterTotal          = rollCounter.RepeatCount;
 
                 defectiveRepeatCounterTotal = rollCounter.GetDefectiveRepeatCount(
@@ -179,10 +155,10 @@ public class TubeScanServer
                                                            out LaneProcessingState[]      laneStates)
     {
         aCurrentProductionState = m_QLinkProductionService.CurrentState.Id;
-        var rollCounter = Services[ServiceType.InspectionRollCounter] as IRollCounterReadService;
+        var rollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
         aRepeatCounterTotal = rollCounter.RepeatCount;
         aLabelCounterTotal  = rollCounter.ImageCount;
-        var rollCounterSettingsReader = Settings[SettingsType.RollCounter] as IRollCounterSettings;
+        var rollCounterSettingsReader = ServiceExtensions.Settings[SettingsType.RollCounter] as IRollCounterSettings;
         // This path uses CountNotInspectedAsDefect from the settings, while the job data path uses
         // CountNotInsepctedAsBad from the ticket.
         var countNotInspectedAsBad    = rollCounterSettingsReader.CountNotInspectedAsDefect;
@@ -203,19 +179,19 @@ public class TubeScanServer
     /// These accessors look the entry up in the registry on every access. A missing or differently
     /// typed entry yields null.
     /// </summary>
-    private static TubeContracts.Configuration.IRollSettings RollSettings => Settings[SettingsType.RollSettings] as TubeContracts.Configuration.IRollSettings;
+    private static TubeContracts.Configuration.IRollSettings RollSettings => ServiceExtensions.Settings[SettingsType.Roll] as TubeContracts.Configuration.IRollSettings;
 
-    private static Brilato.Licensing.ILicenseService LicenseService => Services[ServiceType.LicenseServiceIdentifier] as Brilato.Licensing.ILicenseService;
+    private static Brilato.Licensing.ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.License] as Brilato.Licensing.ILicenseService;
 
-    private static JalbeNix.PdfReport.Settings.PdfReportSettings PdfReportSettings => Settings[SettingsType.PdfReport] as JalbeNix.PdfReport.Settings.PdfReportSettings;
+    private static JalbeNix.PdfReport.Settings.PdfReportSettings PdfReportSettings => ServiceExtensions.Settings[SettingsType.PdfReport] as JalbeNix.PdfReport.Settings.PdfReportSettings;
 
-    private static TubeRecorder.DefectFileService DefectFileService => Services[ServiceType.TF_DefectFileService] as TubeRecorder.DefectFileService;
+    private static TubeRecorder.DefectFileService DefectFileService => ServiceExtensions.Services[ServiceType.DefectFile] as TubeRecorder.DefectFileService;
 
-    private static IQLinkProductionService m_QLinkProductionService => Services[ServiceType.TF_QLinkProductionService] as IQLinkProductionService;
+    private static IQLinkProductionService m_QLinkProductionService => ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
-    private static TubeContracts.IO.IStorageService StorageService => Services[ServiceType.StorageService] as TubeContracts.IO.IStorageService;
+    private static TubeContracts.IO.IStorageService StorageService => ServiceExtensions.Services[ServiceType.Storage] as TubeContracts.IO.IStorageService;
 
-    private static OrderService OrderService => Services[ServiceType.OrderService] as OrderService;
+    private static OrderService OrderService => ServiceExtensions.Services[ServiceType.Order] as OrderService;
 
     #endregion
 }

@@ -1,6 +1,6 @@
+using Brilato.Core.Services;
 using AuxiliaryFunctions;
 using Brilato.Core;
-using Brilato.Core.Services;
 using JalbeNix.ServiceRegistry;
 using NLog;
 using System;

@@ -20,7 +20,7 @@ namespace TubeScan
 
         public UserControlScaleService() => ServiceExtensions.Register(this);
 
-        public ServiceType ServiceType => ServiceType.UserControlScaleService;
+        public ServiceType ServiceType => ServiceType.UserControlScale;
 
         /// <summary>
         /// Same value as UserControlWindowScaleWidth; both names are raised together so bindings to
@@ -106,7 +106,7 @@ namespace TubeScan
                 return;
             }
 
-            m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanMode_Inspection] as IScanModeInspectionSetting;
+            m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
             m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
 
             // Handlers are attached only when both settings were found; Initialize can be called

@@ -5,21 +5,15 @@
 // algorithms shall be used in here.
 using AuxiliaryFunctions;
 using AuxiliaryFunctions.IO;
-using CameraLogic.CameraControl;
 using Brilato.Core;
 using Brilato.Core.ImageProcessing;
 using Brilato.Core.ImageTransfer;
-using Brilato.Core.Interfaces;
-using Brilato.Core.SequentialTasks;
 using Brilato.Core.SystemSettings;
-using Brilato.Core.SystemSettings.EagleView;
 using JalbeNix.AuxiliaryInspection;
 using JalbeNix.CameraLogic;
 using JalbeNix.CameraLogic.CameraControl;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Vision;
-using nqEdgeDetect;
-using nqSystems.ReportLogging.TubeStatistics;
 using PerformanceMonitoring;
 using System;
 using System.ComponentModel;
@@ -32,11 +26,11 @@ using TubeContracts.Enums;
 using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeHardware;
-using TubeHardware.ServiceRegistry;
 using TubeSystem;
 using TubeSystem.CameraLiveStream;
-using TubeSystem.Light;
 using TubeTraverse;
+using ServiceRegistry = JalbeNix.ServiceRegistry.ServiceExtensions;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 #endregion
 
@@ -49,10 +43,10 @@ namespace TubeScan
     {
         private static readonly NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
         private static readonly IEagleViewCameraImage m_EagleViewSettings =
-            ServiceRegistry.Settings[SettingsType.ImageAcquisition_EagleView_Image] as IEagleViewCameraImage;
+            ServiceRegistry.Settings[SettingsType.EagleViewCameraImage] as IEagleViewCameraImage;
 
         private static readonly ISyncLeds m_EagleViewSyncLedsSettings =
-            ServiceRegistry.Settings[SettingsType.ImageAcquisition_EagleView_SyncLeds] as ISyncLeds;
+            ServiceRegistry.Settings[SettingsType.EagleViewSyncLeds] as ISyncLeds;
 
         private readonly AsyncOperation asyncOp = AsyncOperationManager.CreateOperation(null);
         private volatile bool stepperMotorStarted;
@@ -83,19 +77,19 @@ namespace TubeScan
         private readonly IMeasure m_PostProcessStripeTimeMeasure;
         private readonly IMeasure m_ProcessCameraFrameTimeMeasure;
         private readonly IMeasure m_CameraStripeCount;
-        private readonly ICameraInfoService m_inspectionService = ServiceRegistry.Services[ServiceType.CameraEventService] as ICameraInfoService;
+        private readonly ICameraInfoService m_inspectionService = ServiceRegistry.Services[ServiceType.CameraInfo] as ICameraInfoService;
 
         private readonly HardwareSettings m_HardwareSettings =
-            ServiceRegistry.Settings[SettingsType.HardwareSettings] as HardwareSettings;
+            ServiceRegistry.Settings[SettingsType.Hardware] as HardwareSettings;
 
         private readonly StripeCameraSettings m_StripeCameraSettings =
-            ServiceRegistry.Settings[SettingsType.StripeCameraSettings] as StripeCameraSettings;
+            ServiceRegistry.Settings[SettingsType.StripeCamera] as StripeCameraSettings;
 
         private readonly IImageAcquisitionSettings m_ImageAcquisitionSettings =
-            ServiceRegistry.Settings[SettingsType.ImageAcquisitionSettings] as IImageAcquisitionSettings;
+            ServiceRegistry.Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
 
         private readonly IScanModeInspectionSetting m_ScanModeInspectionSettings =
-            ServiceRegistry.Settings[SettingsType.ScanModeInspectionSettings] as IScanModeInspectionSetting;
+            ServiceRegistry.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
         /// <summary>
         ///     The copy stripe context which keeps track of which strategy to use when copying stripes.
@@ -104,10 +98,10 @@ namespace TubeScan
             new CopyStripeContext(() => StripeCameraControl.Instance.MasterSaturation);
 
         private readonly IInspectionSettings m_InspectionSettings =
-            ServiceRegistry.Settings[SettingsType.InspectionSettings] as IInspectionSettings;
+            ServiceRegistry.Settings[SettingsType.Inspection] as IInspectionSettings;
 
         private readonly IStatisticsInputService m_StatisticsService =
-            ServiceRegistry.Services[ServiceType.StatisticsInputService] as IStatisticsInputService;
+            ServiceRegistry.Services[ServiceType.Statistics] as IStatisticsInputService;
 
         private uEyeScanThreadClass()
         {
@@ -133,14 +127,14 @@ namespace TubeScan
                 x => ConcurrentTasks.Add(x),
                 PostProcessStripes);
 
-            var performanceMonitoringService = ServiceRegistry.Services[ServiceType.PerformanceMonitoringService] as IPerformanceMonitoringService;
+            var performanceMonitoringService = ServiceRegistry.Services[ServiceType.PerformanceMonitoring] as IPerformanceMonitoringService;
             if (performanceMonitoringService != null)
             {
-                m_ProcessCameraFrameTimeMeasure = performanceMonitoringService.GetMeasure(MeasureType.Time, "Process Camera Frame Time", "µs", 1000000);
-                m_StoreStripeTimeMeasure = performanceMonitoringService.GetMeasure(MeasureType.Time, "Store Stripe Time", "µs", 1000000, parent: "Process Camera Frame Time");
-                m_CameraStripeCount = performanceMonitoringService.GetMeasure(MeasureType.Count, "Camera Stripe Count", "Stripes/s", 1, parent: "Store Stripe Time");
-                m_StoreEVStripeTimeMeasure = performanceMonitoringService.GetMeasure(MeasureType.Time, "Store EagleView Stripe Time", "µs", 1000000, parent: "Process Camera Frame Time");
-                m_PostProcessStripeTimeMeasure = performanceMonitoringService.GetMeasure(MeasureType.Time, "Post Process Stripe Time", "µs", 1000000, parent: "Process Camera Frame Time");
+                m_ProcessCameraFrameTimeMeasure = performanceMonitoringService.GetMeasure(MeasureType.AverageTimer, "Process Camera Frame Time", "µs", 1000000);
+                m_StoreStripeTimeMeasure = performanceMonitoringService.GetMeasure(MeasureType.AverageTimer, "Store Stripe Time", "µs", 1000000, parent: "Process Camera Frame Time");
+                m_CameraStripeCount = performanceMonitoringService.GetMeasure(MeasureType.RateOfCountsPerSecond, "Camera Stripe Count", "Stripes/s", 1, parent: "Store Stripe Time");
+                m_StoreEVStripeTimeMeasure = performanceMonitoringService.GetMeasure(MeasureType.AverageTimer, "Store EagleView Stripe Time", "µs", 1000000, parent: "Process Camera Frame Time");
+                m_PostProcessStripeTimeMeasure = performanceMonitoringService.GetMeasure(MeasureType.AverageTimer, "Post Process Stripe Time", "µs", 1000000, parent: "Process Camera Frame Time");
             }
 
             WeakEventManager<INotifyPropertyChanged, PropertyChangedEventArgs>.AddHandler(WebViewingSetting, "PropertyChanged", OnWebViewChanged);
@@ -623,7 +617,7 @@ namespace TubeScan
                         m_EagleViewSettings.Stabilization.PartialLineAverageThreshold,
                         ref tsTCProductionData.Instance.LiveImagePartialLineAverage, doImageStabilization,
                         doTakeReferenceImage, ref tsTCProductionData.Instance.ReferenceImagePartialLineAverage,
-                        ref tsTCProductionData.Instance.LiveImagePartialLineAverage_Length, ref h1))
+                        ref tsTCProductionData.Instance.LiveImagePartialLineAverage_Length, out h1))
                 {
                     // The motor flags are reset only after a frame was computed with the stop
                     // seen. This stopped frame is the one that took the reference image, because
@@ -700,7 +694,7 @@ namespace TubeScan
                                 tsTCProductionData.Instance.LiveImagePartialLineAverage,
                                 m_EagleViewSettings.Stabilization.ReferencePatternHeight,
                                 m_EagleViewSettings.Stabilization.SearchWindowHeight,
-                                ref misreg);
+                                out misreg);
                         // When dynamic Y and averaging-based X are both on, the similarity check
                         // decides the image quality. Otherwise the registration score decides it.
                         if (!(allowDynamicYCalculation && dynamicCalculationInXDirectionUsingAveraging))
@@ -902,12 +896,12 @@ namespace TubeScan
                                 lastLog = now;
                                 if (!m_WarningLEDCalibShown && m_WrongLEDCodeCounter > 10)
                                 {
-                                    var msgSrv = ServiceRegistry.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+                                    var msgSrv = ServiceRegistry.Services[ServiceType.StatusMessage] as IStatusMessageService;
                                     if (msgSrv != null)
                                     {
                                         m_WarningLEDCalibShown = true;
                                         msgSrv.PopupMessage("Please check Eagle View Sync LED calibration. There seems something to be wrong with the calibration.", null, null, null, MessageButtons.Ok, 
-                                            InteractionWindowStatus.GreenNotification, null, false);
+                                            InteractionWindowStatus.Info, null, false);
                                     }
                                 }
                                 m_WrongLEDCodeCounter = 0;
@@ -999,6 +993,6 @@ namespace TubeScan
         }
 
         private static IWebViewingSettings WebViewingSetting =>
-            ServiceRegistry.Settings[SettingsType.WebViewing_Settings] as IWebViewingSettings;
+            ServiceRegistry.Settings[SettingsType.WebViewing] as IWebViewingSettings;
     }
 }

@@ -11,7 +11,9 @@ namespace TubeWpfControls
 		AutoWasteScale,
 		DisabledLane,
 		Outside,
-		Zoom
+		Zoom,
+		Outline,
+		Solid,
 	}
 
 	/// <summary>

@@ -1,4 +1,8 @@
 using System.Collections.Generic;
+using System.ComponentModel;
+using JalbeNix.ServiceRegistry;
+using TubeContracts.Configuration;
+using TubeContracts.IO;
 
 namespace Brilato.Core.InspectionConfig
 {
@@ -66,16 +70,50 @@ namespace Brilato.Core.InspectionConfig
     {
     }
 
+    /// <summary>
+    /// Sharpening of the strobe view: strength and filter width.
+    /// </summary>
     public class nqSharpenVisualSetting
     {
+        public double Amount { get; set; }
+
+        public double Width { get; set; }
     }
 
-    public class SharpenVisualSettings : Dictionary<string, nqSharpenVisualSetting>
+    /// <summary>
+    /// The sharpening sets by name; Amount and Width are those of the selected set.
+    /// </summary>
+    [StoreIn(StoreIn.System)]
+    public class SharpenVisualSettings : Dictionary<string, nqSharpenVisualSetting>, ISettings
     {
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.SharpenVisual };
+
+        private string m_SelectedSettingsKey = "NORMAL";
+
+        public string SelectedSettingsKey
+        {
+            get { return m_SelectedSettingsKey; }
+            set
+            {
+                m_SelectedSettingsKey = value;
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(SelectedSettingsKey)));
+            }
+        }
+
+        public double Amount => this[SelectedSettingsKey].Amount;
+
+        public double Width => this[SelectedSettingsKey].Width;
     }
 
     public class nqIlluminationSetting
     {
         public System.TimeSpan FrontLightFlashDuration { get; set; }
+
+        /// <summary>
+        /// The longest flash the front light may be given.
+        /// </summary>
+        public System.TimeSpan FrontLightMaxDuration { get; set; }
     }
 }

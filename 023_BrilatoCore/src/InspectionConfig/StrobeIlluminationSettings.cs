@@ -15,5 +15,10 @@ namespace Brilato.Core.InspectionConfig
         public event PropertyChangedEventHandler PropertyChanged;
 
         public IEnumerable<SettingsType> Types => new[] { SettingsType.StrobeIllumination };
+
+        /// <summary>
+        /// Name of the strobe mode of the stripe cameras (nqStrobeMode); empty for the default.
+        /// </summary>
+        public string StrobeMode { get; set; }
     }
 }

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
+using TubeContracts.Hardware;
 using TubeContracts.IO;
 using TubeContracts.Pattern;
 
@@ -42,6 +43,28 @@ namespace Brilato.Core.SystemSettings
         public bool IsoGnd { get { return m_IsoGnd; } set { SetProperty(ref m_IsoGnd, value); } }
         public bool IsoV24 { get { return m_IsoV24; } set { SetProperty(ref m_IsoV24, value); } }
         public int MasterIndex { get { return m_MasterIndex; } set { SetProperty(ref m_MasterIndex, value); } }
+
+        private bool m_TraversingCameraExpected;
+        private RewinderType m_RewinderType;
+        private string m_RewinderToolPath = string.Empty;
+        private bool m_ShowNumPadForRewinderTool;
+        private double m_TraversingCamera_EncoderResolution_mm;
+        private double m_TraversingCameraSyncLedsResolution_mm;
+
+        public bool TraversingCameraExpected { get { return m_TraversingCameraExpected; } set { SetProperty(ref m_TraversingCameraExpected, value); } }
+        public RewinderType RewinderType { get { return m_RewinderType; } set { SetProperty(ref m_RewinderType, value); } }
+        public string RewinderToolPath { get { return m_RewinderToolPath; } set { SetProperty(ref m_RewinderToolPath, value); } }
+        public bool ShowNumPadForRewinderTool { get { return m_ShowNumPadForRewinderTool; } set { SetProperty(ref m_ShowNumPadForRewinderTool, value); } }
+        public double TraversingCamera_EncoderResolution_mm { get { return m_TraversingCamera_EncoderResolution_mm; } set { SetProperty(ref m_TraversingCamera_EncoderResolution_mm, value); } }
+        public double TraversingCameraSyncLedsResolution_mm { get { return m_TraversingCameraSyncLedsResolution_mm; } set { SetProperty(ref m_TraversingCameraSyncLedsResolution_mm, value); } }
+
+        private int m_FirmwareRevision;
+
+        /// <summary>
+        /// Revision of the controller firmware; from revision 3 on the controller runs the
+        /// software trigger.
+        /// </summary>
+        public int FirmwareRevision { get { return m_FirmwareRevision; } set { SetProperty(ref m_FirmwareRevision, value); } }
 
         public IEnumerable<SettingsType> Types => new[] { SettingsType.Hardware };
     }

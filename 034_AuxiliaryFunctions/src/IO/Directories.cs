@@ -75,11 +75,16 @@ namespace AuxiliaryFunctions.IO
             }
         }
 
+        /// <summary>
+        /// The Q-LINK share the orders folder is linked to. A "qlinkip" argument replaces the
+        /// default address.
+        /// </summary>
         public static string DefaultSymlinkTargetOrders
         {
             get
             {
-                return @"\\" + DEFAULT_Q_LINK_IP_ADDRESS + @"\QLink";
+                var address = Arguments.Instance["qlinkip"].IsSet ? Arguments.Instance["qlinkip"].Values[0] : DEFAULT_Q_LINK_IP_ADDRESS;
+                return @"\\" + address + @"\QLink";
             }
         }
 

@@ -30,6 +30,20 @@ namespace TubeHardware
         /// IS_CAPTURE_STATUS returns, by capture status flag.
         /// </summary>
         public tsCaptureStatusErrorCounters IS_CAP_STATUS_Errors = new tsCaptureStatusErrorCounters();
+
+        /// <summary>
+        /// All errors besides the USB transfer failures and device timeouts counted by capture
+        /// status.
+        /// </summary>
+        public long OtherErrors =>
+            IS_NO_SUCCESS_Errors + IS_TIMED_OUT_Errors + IS_IO_REQUEST_FAILED_Errors + IS_INVALID_PARAMETER_Errors + IS_INVALID_MEMORY_POINTER_Errors
+            + IS_CANT_COMMUNICATE_WITH_DRIVER_Errors + UNKNOWN_Errors + TIMING_Errors
+            + IS_CAP_STATUS_Errors.Total - IS_CAP_STATUS_Errors.IS_CAP_STATUS_USB_TRANSFER_FAILED_Errors - IS_CAP_STATUS_Errors.IS_CAP_STATUS_DEV_TIMEOUT_Errors;
+
+        /// <summary>
+        /// Any error was counted.
+        /// </summary>
+        public bool ErrorOccured => OtherErrors + IS_CAP_STATUS_Errors.IS_CAP_STATUS_USB_TRANSFER_FAILED_Errors + IS_CAP_STATUS_Errors.IS_CAP_STATUS_DEV_TIMEOUT_Errors > 0;
     }
 
     public class tsCaptureStatusErrorCounters

@@ -22,7 +22,7 @@ namespace TubeScan.Commands
         public override string Execute(ICommandClient cli, string command, string args)
         {
             Match match = COMMAND_REGEX.Match(args);
-            IHardwareSettings hwSettings = Settings[SettingsType.Hardware] as IHardwareSettings;
+            IHardwareSettings hwSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IHardwareSettings;
 
             string subcommand = match.Groups["subcmd"].Value;
             switch (subcommand)

@@ -59,7 +59,7 @@ namespace TubeScan.Commands
                          "       bayerfilter <bayer_mode> # sets the bayer mode" + System.Environment.NewLine;
     }
 
-        private ICameraSettings      CameraSettings      => Settings[SettingsType.Camera] as ICameraSettings;
-        private static IReferenceImageProvider ReferenceImageService => Services[ServiceType.ReferenceImageProvider] as IReferenceImageProvider;
+        private ICameraSettings      CameraSettings      => ServiceExtensions.Settings[SettingsType.Camera] as ICameraSettings;
+        private static IReferenceImageProvider ReferenceImageService => ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageProvider;
     }
 }

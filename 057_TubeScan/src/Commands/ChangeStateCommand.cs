@@ -1,3 +1,4 @@
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using JalbeNix.TelnetCommandServer;
 using JalbeNix.ServiceRegistry;
 using System;
@@ -36,10 +37,36 @@ namespace TubeScan.Commands
             return false;
         }
 
+        /// <summary>
+        /// The state of camera, inspection, production or reference as On or Off.
+        /// </summary>
+        public string Get(string stateName)
+        {
+            bool on;
+            switch (stateName)
+            {
+                case "camera":
+                    on = Brilato.Core.tsProductionData.Instance.CameraAcquisitionEnabled;
+                    break;
+                case "inspection":
+                    on = (ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Inspection] as IInspectionService)?.InspectionEnabled ?? false;
+                    break;
+                case "production":
+                    on = (ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.QLinkProduction] as IQLinkProductionService)?.IsInProduction ?? false;
+                    break;
+                case "reference":
+                    on = (ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.ReferenceImage] as IReferenceImageService)?.ReferenceImagePresent ?? false;
+                    break;
+                default:
+                    return GetHelp();
+            }
+            return $"result: {stateName} {(on ? SystemState.On : SystemState.Off)}";
+        }
+
         public string Set(string statename, SystemState request)
         {
             var requests = new SystemStates();
-            requests.Camera = requests.Inspection = requests.Production = requests.Reference = SystemState.Unchanged;
+            requests.Camera = requests.Inspection = requests.Production = requests.Reference = SystemState.DontChange;
             switch (statename)
             {
                 case "camera":

@@ -16,7 +16,7 @@ namespace TubeScan.Commands
         {
         }
 
-        private readonly IReferenceImageService m_ReferenceImageService = Services[ServiceType.ReferenceImageProvider] as IReferenceImageService;
+        private readonly IReferenceImageService m_ReferenceImageService = ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService;
 
         public override string Execute(ICommandClient client, string command, string args)
         {

@@ -1,3 +1,4 @@
+using JalbeNix.ServiceRegistry;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -47,7 +48,7 @@ namespace TubeScan.Commands
                                                                         CMD_SW_TRIGGER
         ));
 
-        private IIOControlService IOControlService => Services[ServiceType.IOControlService] as IIOControlService;
+        private IIOControlService IOControlService => ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
 
         public ControllerCommand() : base(COMMAND, COMMAND_EXPRESSION)
         {

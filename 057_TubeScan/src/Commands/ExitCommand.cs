@@ -45,6 +45,6 @@ namespace TubeScan.Commands
             return "Usage: exit #exits TubeScan and returns the PID of TubeScan";
         }
 
-        private IStorageService StorageService => Services[ServiceType.Storage] as IStorageService;
+        private IStorageService StorageService => ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
     }
 }

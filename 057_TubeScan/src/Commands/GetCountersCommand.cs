@@ -20,7 +20,7 @@ namespace TubeScan.Commands {
         }
 
         public override string Execute(ICommandClient client, string command, string args) {
-            var rollCounterReadService = ServiceExtensions.Services[ServiceType.RollCounterRead] as IRollCounterReadService;
+            var rollCounterReadService = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
             var laneService = ServiceExtensions.Services[ServiceType.Lane] as ILaneService;
             var rollCounterSettings = ServiceExtensions.Settings[SettingsType.RollCounter] as IRollCounterSettings;
 

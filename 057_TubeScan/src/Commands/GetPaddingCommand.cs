@@ -48,6 +48,6 @@ namespace TubeScan.Commands {
         }
 
         static private ScanModeInspectionSettings ScanModeInspectionSetting => ServiceExtensions.Settings[SettingsType.ScanModeInspection] as ScanModeInspectionSettings;
-        static private IStripeCameraSettings StripeCameraSettings => ServiceExtensions.Settings[SettingsType.StripeCameraAcquisition] as IStripeCameraSettings;
+        static private IStripeCameraSettings StripeCameraSettings => ServiceExtensions.Settings[SettingsType.StripeCamera] as IStripeCameraSettings;
     }
 }

@@ -18,7 +18,7 @@ namespace TubeScan.Inspection
 
         private readonly DistanceMonitoring                 m_distanceMonitoring = DistanceMonitoring.Instance;
         private readonly MeasurementSettings                m_MeasurementSettings =
-                                                                ServiceExtensions.Settings[SettingsType.MeasurementSettings] as MeasurementSettings;
+                                                                ServiceExtensions.Settings[SettingsType.Measurement] as MeasurementSettings;
         private readonly IRollCounterWriteService           m_RollCounter;
         private readonly TubeScanMain                       m_tubeScan;
 
@@ -27,7 +27,7 @@ namespace TubeScan.Inspection
         public DistanceMonitoringHandler(TubeScanMain tubeScan)
         {
             m_tubeScan = tubeScan;
-            m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounterWriteService] as IRollCounterWriteService;
+            m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterWriteService;
         }
 
         // ################# Properties ##########################################

@@ -1,9 +1,6 @@
 using JalbeNix.Barcode;
-using JalbeNix.CameraWorkflow;
-using JalbeNix.CoarseInspection;
 using JalbeNix.DeltaE;
 using JalbeNix.InspectionFeatureLogic;
-using JalbeNix.LaneProcessing;
 using JalbeNix.NumberRecognition;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Signaling;
@@ -23,7 +20,6 @@ using TubeContracts.Inspection.Features.Barcode;
 using TubeContracts.Inspection.Features.DeltaE;
 using TubeContracts.Inspection.Features.Measurement;
 using TubeContracts.Inspection.Features.OCR;
-using TubeContracts.Inspection.MetalMagic;
 using TubeContracts.Inspection.VariableData;
 using TubeContracts.IO;
 using TubeContracts.QLink;
@@ -33,10 +29,10 @@ namespace TubeScan.Inspection
 {
     internal class FeatureControl
     {
-        private readonly IGlobalInspectionFeatureSettings m_GlobalSettings = ServiceExtensions.Settings[SettingsType.IGlobalInspectionFeatureSettings] as IGlobalInspectionFeatureSettings;
-        private readonly IStorageService m_StorageService = ServiceExtensions.Services[ServiceType.IStorageService] as IStorageService;
+        private readonly IGlobalInspectionFeatureSettings m_GlobalSettings = ServiceExtensions.Settings[SettingsType.GlobalInspectionFeature] as IGlobalInspectionFeatureSettings;
+        private readonly IStorageService m_StorageService = ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
         private readonly ISignalQueue m_SignalQueue = ServiceExtensions.Services[ServiceType.SignalQueue] as ISignalQueue;
-        private readonly IOrderService m_OrderService = ServiceExtensions.Services[ServiceType.IOrderService] as IOrderService;
+        private readonly IOrderService m_OrderService = ServiceExtensions.Services[ServiceType.Order] as IOrderService;
         private readonly IQLinkProductionService m_QLinkProduction = ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
         private readonly IMeasure m_distanceProcessing;
@@ -50,7 +46,7 @@ namespace TubeScan.Inspection
 
         private readonly List<InspectionFeatureService> m_services;
 
-        private static IPerformanceMonitoringService PerfMonService => ServiceExtensions.Services[ServiceType.PerformanceMonitoringService]
+        private static IPerformanceMonitoringService PerfMonService => ServiceExtensions.Services[ServiceType.PerformanceMonitoring]
             as IPerformanceMonitoringService;
 
         /// <summary>
@@ -77,16 +73,16 @@ namespace TubeScan.Inspection
             get;
             private set;
         }
-        private static JalbeNix.ServiceRegistry.ServiceContracts.IJobService JobService => ServiceExtensions.Services[ServiceType.IJobService] as JalbeNix.ServiceRegistry.ServiceContracts.IJobService;
+        private static JalbeNix.ServiceRegistry.ServiceContracts.IJobService JobService => ServiceExtensions.Services[ServiceType.Job] as JalbeNix.ServiceRegistry.ServiceContracts.IJobService;
         
         public FeatureControl(TubeScanMain tubeScan)
         {
             // Each timer reports in microseconds under the overall inspection measure; the tick
             // count is divided by 1e6.
-            m_distanceProcessing = PerfMonService.GetMeasure(MeasureType.TimerTick, "Distance Processing", "µs", division: 1e6, parentId: "Inspection Overall Processing");
-            m_deltaEProcessing = PerfMonService.GetMeasure(MeasureType.TimerTick, "DeltaE Processing", "µs", division: 1e6, parentId: "Inspection Overall Processing");
-            m_barcodeProcessing = PerfMonService.GetMeasure(MeasureType.TimerTick, "Barcode Processing", "µs",  division: 1e6, parentId: "Inspection Overall Processing");
-            m_numberingProcessing = PerfMonService.GetMeasure(MeasureType.TimerTick, "Numbering Processing", "µs", division: 1e6, parentId: "Inspection Overall Processing");
+            m_distanceProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Distance Processing", "µs", division: 1e6, parent: "Inspection Overall Processing");
+            m_deltaEProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "DeltaE Processing", "µs", division: 1e6, parent: "Inspection Overall Processing");
+            m_barcodeProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Barcode Processing", "µs",  division: 1e6, parent: "Inspection Overall Processing");
+            m_numberingProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Numbering Processing", "µs", division: 1e6, parent: "Inspection Overall Processing");
 
             m_deltaEService = ServiceAccess.DeltaEService as DeltaEService;
             m_barcodeService = ServiceAccess.BarcodeService as BarcodeService;
@@ -108,10 +104,10 @@ namespace TubeScan.Inspection
         {
             // Resets every service to no defects first; when the window state is kept, the keep
             // state is applied on top of that reset.
-            SetResultWindowState(ResultWindowState.NoDefects);
+            SetResultWindowState(ResultWindowState.Icon);
             if (keepWindowState)
             {
-                SetResultWindowState(ResultWindowState.KeepWindow);
+                SetResultWindowState(ResultWindowState.Visible);
             }
 
             DistanceMonitoring.OnActivateInspection(owner, refreshMeasurementDataAction, keepWindowState);
@@ -129,7 +125,7 @@ namespace TubeScan.Inspection
         public void OnDeactivateInspection()
         {
             // Result windows are suppressed before offline processing is stopped.
-            SetResultWindowState(ResultWindowState.SupressShowResults);
+            SetResultWindowState(ResultWindowState.Hidden);
             DistanceMonitoring.OnDeactivateInspection();
             StopOffline();
         }
@@ -207,8 +203,8 @@ namespace TubeScan.Inspection
                && !m_barcodeService.IsActive
                && !m_numberRecognitionEService.IsActive) return;
 
-            var webViewingUserSettings = settings[SettingsType.IWebViewingUserSettings] as IWebViewingSettings;
-            var scanModeSettings = settings[SettingsType.IScanModeInspectionSetting] as IScanModeInspectionSetting;
+            var webViewingUserSettings = settings[SettingsType.WebViewing] as IWebViewingSettings;
+            var scanModeSettings = settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
 
             FeatureInspectionResults results = new FeatureInspectionResults();
             // Pixels unused across the stripe width; passed to each image check so zone positions
@@ -273,18 +269,18 @@ namespace TubeScan.Inspection
             signalTypes = 0;
             // A measurement failure suppresses every signal, even when barcode, numbering or
             // colour-difference flags are also set, so no other flag is looked at.
-            if (types.HasFlag(InspectionDefectType.MeasurementFailure))
+            if (types.HasFlag(InspectionDefectType.MeasurementDefect))
                 return false;
 
-            if (types.HasFlag(InspectionDefectType.Barcode))
+            if (types.HasFlag(InspectionDefectType.BarcodeDefect))
             {
-                signalTypes |= SignalTypes.BarcodeError;
+                signalTypes |= SignalTypes.Barcode;
             }
-            if (types.HasFlag(InspectionDefectType.NumberRecognition))
+            if (types.HasFlag(InspectionDefectType.OCRDefect))
             {
-                signalTypes |= SignalTypes.NumberingError;
+                signalTypes |= SignalTypes.Numbering;
             }
-            if (types.HasFlag(InspectionDefectType.DeltaE))
+            if (types.HasFlag(InspectionDefectType.DeltaEDefect))
             {
                 signalTypes |= SignalTypes.DeltaE;
             }
@@ -320,7 +316,7 @@ namespace TubeScan.Inspection
                     Barcode.Results = result as IBarcodeInspectionResult[];
                     Barcode.ActiveZones = zoneCount;
                     Barcode.DefectMask = defectMask as FlagedMasks<BarcodeDetectionErrorId>;
-                    DefectTypes |= InspectionDefectType.Barcode;
+                    DefectTypes |= InspectionDefectType.BarcodeDefect;
                     // Assumes the caller passed an array of the matching result type; a mismatched
                     // object becomes null through "as" and this loop throws.
                     foreach (var r in Barcode.Results)
@@ -334,7 +330,7 @@ namespace TubeScan.Inspection
                     }
                     break;
                 case "DeltaEDefectType":
-                    DefectTypes |= InspectionDefectType.DeltaE;
+                    DefectTypes |= InspectionDefectType.DeltaEDefect;
                     DeltaE.Results = result as IDeltaEInspectionResult[];
                     DeltaE.DefectMask = defectMask as FlagedMasks<DeltaEDefectType>;
                     DeltaE.ActiveZones = zoneCount;
@@ -350,7 +346,7 @@ namespace TubeScan.Inspection
                     OCR.Results = result as INumberRecognitionResult[];
                     OCR.ActiveZones = zoneCount;
                     OCR.DefectMask = defectMask as FlagedMasks<NumberRecognitionErrorId>;
-                    DefectTypes |= InspectionDefectType.NumberRecognition;
+                    DefectTypes |= InspectionDefectType.OCRDefect;
                     foreach (var r in OCR.Results)
                     {
                         if (r is IViewableVariableDataInspectionResult vdr && vdr.IsDefect)
@@ -363,7 +359,7 @@ namespace TubeScan.Inspection
                     Measurement.Results = result as IMeasurementResult[];
                     Measurement.ActiveZones = zoneCount;
                     Measurement.DefectMask = defectMask as FlagedMasks<MeasurementFailure>;
-                    DefectTypes |= InspectionDefectType.MeasurementFailure;
+                    DefectTypes |= InspectionDefectType.MeasurementDefect;
                     foreach (var r in Measurement.Results)
                     {
                         // Measurement results are not filtered through the viewable interface;

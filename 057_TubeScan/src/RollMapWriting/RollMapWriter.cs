@@ -10,11 +10,9 @@ using TubeContracts;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
 using TubeContracts.Infrastructure;
-using TubeContracts.Infrastructure.Core;
 using TubeContracts.Inspection;
 using TubeRecorder;
 using TubeRecorder.DefectFile;
-using TubeRecorder.DefectFile.Controller;
 using System.IO;
 using System.Collections.Generic;
 
@@ -71,7 +69,7 @@ namespace TubeScan.RollMapWriting
                 // WriteReference writes it only once.
                 WriteReference(registeredRepeat);
 
-                if (defectType > InspectionDefectType.None)
+                if (defectType > InspectionDefectType.NoDefect)
                 {
                     // A missing X registration adds 2 and a missing Y registration adds 4. For
                     // example, precision 1 with neither axis registered becomes 7.
@@ -111,7 +109,7 @@ namespace TubeScan.RollMapWriting
                     this.m_RollmapBookmarkProcessing.StartMeasure();
                     // Lane bookmarks are written only for line defects; feature defects are
                     // handled below.
-                    if (defectType.HasFlag(InspectionDefectType.Line))
+                    if (defectType.HasFlag(InspectionDefectType.InspectionDefect))
                     {
                         foreach (ILane lane in registeredRepeat.RepeatSettings.Lanes)
                         {
@@ -125,7 +123,7 @@ namespace TubeScan.RollMapWriting
                             if (autoWasteSettings.AutoWasteMode.IsWebMode())
                             {
                                 wasteState = inspectionResults.WebWasteState;
-                                isDefect |= wasteState.HasFlag(WasteState.WebWaste);
+                                isDefect |= wasteState.HasFlag(WasteState.Waste);
                             }
                             if (isDefect)
                             {
@@ -151,8 +149,8 @@ namespace TubeScan.RollMapWriting
                     // Web waste is recorded for every defective repeat, even when no lane was
                     // written.
                     m_DefectFileService.AddWebWaste(inspectionResults.WebWasteState);
-                    if ((defectType & (InspectionDefectType.Blob | InspectionDefectType.Surface | InspectionDefectType.Special |
-                                      InspectionDefectType.CornerDefect | InspectionDefectType.Pitting)) != 0)
+                    if ((defectType & (InspectionDefectType.InspectionDefect | InspectionDefectType.InspectionDefect | InspectionDefectType.InspectionDefect |
+                                      InspectionDefectType.InspectionDefect | InspectionDefectType.InspectionDefect)) != 0)
                     {
                         m_DefectFileService.AddFeatureDefectsOnCurrentPosition(defectType, inspectionResults.DefectMatrix);
                     }
@@ -216,16 +214,16 @@ namespace TubeScan.RollMapWriting
         }
 
         //References
-        private TubeRecorder.DefectFileService m_DefectFileService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.RollMapService] as TubeRecorder.DefectFileService;
-        private IReferenceImageProvider m_ReferenceImageService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.ReferenceImageProvider] as IReferenceImageProvider;
+        private TubeRecorder.DefectFileService m_DefectFileService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.DefectFile] as TubeRecorder.DefectFileService;
+        private IReferenceImageProvider m_ReferenceImageService = JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageProvider;
 
         //Performance measurement
-        private static IPerformanceMonitoringService PerfMonService => JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.PerformanceMonitoringService] as IPerformanceMonitoringService;
+        private static IPerformanceMonitoringService PerfMonService => JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.PerformanceMonitoring] as IPerformanceMonitoringService;
         /// <summary>
         /// Per-repeat time in microseconds, reported under Repeat Processing; the bookmark measure
         /// is nested under this one.
         /// </summary>
-        private IMeasure m_RollmapProcessing = PerfMonService.GetMeasure(MeasureType.Controller, "Rollmap Processing", "µs", 1_000_000, null, "Repeat Processing");
-        private IMeasure m_RollmapBookmarkProcessing = PerfMonService.GetMeasure(MeasureType.Controller, "Rollmap Bookmark Processing", "µs", 1_000_000, null, "Rollmap Processing");
+        private IMeasure m_RollmapProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Rollmap Processing", "µs", 1_000_000, null, "Repeat Processing");
+        private IMeasure m_RollmapBookmarkProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Rollmap Bookmark Processing", "µs", 1_000_000, null, "Rollmap Processing");
     }
 }

@@ -17,7 +17,7 @@ using TubeContracts.Inspection;
 using TubeContracts.IO;
 using TubeHardware;
 using TubeResources;
-using TubeScan.Json.Messages;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace TubeScan.Services
 {
@@ -32,14 +32,14 @@ namespace TubeScan.Services
 
         public bool CommandServerRunning { get; private set; }
 
-        public ServiceType ServiceType => ServiceType.ApplicationService;
+        public ServiceType ServiceType => ServiceType.Application;
 
-        private static IStorageService StorageService => ServiceExtensions.Services[ServiceType.StorageService] as IStorageService;
+        private static IStorageService StorageService => ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
         private static ICameraSettings CameraSettings => ServiceExtensions.Settings[SettingsType.Camera] as ICameraSettings;
-        private static ScanModeInspectionSettings ScanModeInspectionSettings => ServiceExtensions.Settings[SettingsType.ScanMode] as ScanModeInspectionSettings;
-        private static IInspectionService InspectionService => ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService;
-        private static IJobService JobService => ServiceExtensions.Services[ServiceType.JobService] as IJobService;
-        private static IStatusMessageService StatusMessageService => ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+        private static ScanModeInspectionSettings ScanModeInspectionSettings => ServiceExtensions.Settings[SettingsType.ScanModeInspection] as ScanModeInspectionSettings;
+        private static IInspectionService InspectionService => ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
+        private static IJobService JobService => ServiceExtensions.Services[ServiceType.Job] as IJobService;
+        private static IStatusMessageService StatusMessageService => ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
         private static uEyeThreadClass MyVision => (uEyeThreadClass)Vision.Instance;
 
 
@@ -212,7 +212,7 @@ namespace TubeScan.Services
 
                 if (!string.IsNullOrEmpty(target))
                 {
-                    argument = argument.Append($" -s '{target}'");
+                    argument = argument.Append($" -t '{target}'");
                 }
 
                 // With int.MaxValue no wait option is added at all.

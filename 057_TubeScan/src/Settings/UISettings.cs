@@ -12,7 +12,7 @@ namespace TubeScan.Settings
     /// <summary>
     /// Per-user interface settings; each setter raises a change only when the value really differs.
     /// </summary>
-    [StoreIn(StoreIn.User)]
+    [StoreIn(StoreIn.Job)]
     internal class UISettings : NotifyPropertyChanged, ISettings, IUISettings
     {
         private string m_SettingsDlgCode = "N27T";
@@ -33,7 +33,7 @@ namespace TubeScan.Settings
 
         public System.Collections.Generic.IEnumerable<SettingsType> Types => new SettingsType[]
         {
-            SettingsType.AdvancedMain,
+            SettingsType.UI,
         };
 
         public bool AdvancedPermissions

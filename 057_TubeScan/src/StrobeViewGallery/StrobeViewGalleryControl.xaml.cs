@@ -23,7 +23,7 @@ namespace TubeScan.StrobeViewGallery
         /// </summary>
         private int m_NextTopChildIndex;
         private System.Windows.Size m_LastSize;
-        private GalleryDisplay m_LastOrientation = GalleryDisplay.Column;
+        private GalleryDisplay m_LastOrientation = GalleryDisplay.Vertical;
         private IDefectViewSettings m_DefectViewSettings = ServiceExtensions.Settings[SettingsType.DefectView] as IDefectViewSettings;
 
         public StrobeViewGalleryControl()
@@ -59,7 +59,7 @@ namespace TubeScan.StrobeViewGallery
                     VerticalAlignment = VerticalAlignment.Stretch,
                     Margin = new Thickness(3),
                 };
-                if (galleryOrientation == GalleryDisplay.Column)
+                if (galleryOrientation == GalleryDisplay.Vertical)
                 {
                     Grid.SetColumn(control, AddColumn());
                 }
@@ -153,7 +153,7 @@ namespace TubeScan.StrobeViewGallery
                 int nextIndex = 0;
                 foreach (StrobeControl control in GetNextChildRound())
                 {
-                    if (m_LastOrientation == GalleryDisplay.Column)
+                    if (m_LastOrientation == GalleryDisplay.Vertical)
                     {
                         Grid.SetColumn(control, nextIndex);
                     }
@@ -184,7 +184,7 @@ namespace TubeScan.StrobeViewGallery
                 if (v?.DefectInfo?.RepeatIndex != null)
                 {
                     c.Title = v.DefectInfo.RepeatIndex.ToString();
-                    c.TitleAlignement = m_LastOrientation == GalleryDisplay.Column ? TitleAlignement.Left : TitleAlignement.Top;
+                    c.TitleAlignement = m_LastOrientation == GalleryDisplay.Vertical ? TitleAlignement.Left : TitleAlignement.Top;
                 }
                 else
                 {
@@ -195,7 +195,7 @@ namespace TubeScan.StrobeViewGallery
             // Example: with 3 cells they are at 0, 2 and 4, and 4 wraps back to 0.
             int GetNextIndex(UIElement c)
             {
-                int currentIndex = m_LastOrientation == GalleryDisplay.Column ? Grid.GetColumn(c) : Grid.GetRow(c);
+                int currentIndex = m_LastOrientation == GalleryDisplay.Vertical ? Grid.GetColumn(c) : Grid.GetRow(c);
                 int nextIndex = 0;
                 if (Spacing > 0.0)
                 {

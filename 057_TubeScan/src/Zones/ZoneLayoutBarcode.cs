@@ -25,6 +25,6 @@ namespace TubeScan.Zones
         /// </summary>
         public override Brush BrushSuccess => new SolidBrush(AuxiliaryFunctions.Convert.Color.ToGdiColor(Settings.BarcodeZoneColor));
 
-        private BarcodeSystemSettings Settings => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.BarcodeReader] as BarcodeSystemSettings;
+        private BarcodeSystemSettings Settings => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Barcode] as BarcodeSystemSettings;
     }
 }

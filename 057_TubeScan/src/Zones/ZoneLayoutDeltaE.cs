@@ -23,6 +23,6 @@ namespace TubeScan.Zones
         /// </summary>
         public override Brush BrushSuccess => new SolidBrush(AuxiliaryFunctions.Convert.Color.ToGdiColor(Settings.DeltaEZoneColor));
 
-        private DeltaESystemSettings Settings => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaESystemSettings] as DeltaESystemSettings;
+        private DeltaESystemSettings Settings => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.DeltaE] as DeltaESystemSettings;
     }
 }

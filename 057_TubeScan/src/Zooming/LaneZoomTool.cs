@@ -17,8 +17,8 @@ namespace TubeScan.Zooming
     internal class LaneZoomTool
     {
         private readonly LaneZoomToolWindow laneZoomWindow = new LaneZoomToolWindow();
-        private readonly IDistortionService distortionService = ServiceExtensions.Services[ServiceType.DistortionService] as IDistortionService;
-        private readonly IUserIOConversionService conversionService = ServiceExtensions.Services[ServiceType.UserIOConversionService] as IUserIOConversionService;
+        private readonly IDistortionService distortionService = ServiceExtensions.Services[ServiceType.Distortion] as IDistortionService;
+        private readonly IUserIOConversionService conversionService = ServiceExtensions.Services[ServiceType.UserIOConversion] as IUserIOConversionService;
         private ILaneDivider currentDivider;
         private int lastButtonLeft;
 

@@ -1,5 +1,9 @@
 namespace Brilato.Core
 {
+    using System;
+    using JalbeNix.ServiceRegistry;
+    using TubeContracts.Configuration;
+
     /// <summary>
     /// Run-time state of the production shared between the threads.
     /// </summary>
@@ -8,9 +12,47 @@ namespace Brilato.Core
         public static tsProductionData Instance { get; } = new tsProductionData();
 
         /// <summary>
+        /// Set once the cameras opened without error.
+        /// </summary>
+        public static bool CameraInitializedOK { get; set; }
+
+        /// <summary>
+        /// Requests to the camera thread: skip stripes per camera, shift the simulated image, and
+        /// the number of missed triggers that counts as an emergency error.
+        /// </summary>
+        public static event Action<int[]> EvtSetSkipStripe = delegate { };
+
+        public static event Action<int> EvtSetSimulationXOffset = delegate { };
+
+        public static event Action<int> EvtSetMissedTriggerAsEmergencyError = delegate { };
+
+        /// <summary>
+        /// Whether the last repeat was inspected changed (with the repeat number).
+        /// </summary>
+        public static event Action<bool, ulong> InspectionHasRunOnLastRepeatChanged = delegate { };
+
+        /// <summary>
+        /// The machine stopped (true) or runs again (false).
+        /// </summary>
+        public static event Action<bool> MachineStoppedStateChanged = delegate { };
+
+        private volatile bool m_MachineStopped;
+
+        /// <summary>
         /// Set while the machine stands; the grab threads read it when a camera times out.
         /// </summary>
-        public volatile bool MachineStopped;
+        public bool MachineStopped
+        {
+            get { return m_MachineStopped; }
+            set
+            {
+                if (m_MachineStopped != value)
+                {
+                    m_MachineStopped = value;
+                    MachineStoppedStateChanged(value);
+                }
+            }
+        }
 
         /// <summary>
         /// When set, stopping the cameras leaves the controller and its trigger running.
@@ -22,5 +64,76 @@ namespace Brilato.Core
         /// false for the shadow buffer.
         /// </summary>
         public bool[] UseWhiteBalanceShadowBuffer;
+
+        /// <summary>
+        /// The repeat processing is asked to pause, and confirms it paused.
+        /// </summary>
+        public volatile bool PauseNormalDataProcessing;
+        public volatile bool NormalDataProcessingPaused;
+
+        public volatile bool CameraAcquisitionEnabled;
+        public volatile bool InspectionHasRunOnLastRepeat;
+        public volatile bool RunDynamicRollMap;
+        public volatile bool RunSnapshotRecording;
+        public volatile bool MakeFilm;
+        public volatile bool ShowLiveImages = true;
+        public bool ShowDebugButtons;
+        public bool ShowCameraTemperature;
+        public bool UpdateJobBeforeLoad;
+        public bool RaiseNewTraversingCameraImageEvent;
+
+        /// <summary>
+        /// Shut the PC down when the program exits, unless going to the operating system only.
+        /// </summary>
+        public bool PCShutdownAllowed;
+        public bool GotoOSOnExit;
+
+        /// <summary>
+        /// Defect file the roll map writes to.
+        /// </summary>
+        public string DefectFilm;
+
+        private int m_SimulationXOffset;
+
+        /// <summary>
+        /// Horizontal shift of the simulated camera image; a change is passed to the camera thread.
+        /// </summary>
+        public int SimulationXOffset
+        {
+            get { return m_SimulationXOffset; }
+            set
+            {
+                m_SimulationXOffset = value;
+                EvtSetSimulationXOffset(value);
+            }
+        }
+
+        /// <summary>
+        /// Per stripe camera, the lines read above the stripe (the AOI expansion) that copying the
+        /// stripe skips.
+        /// </summary>
+        public int[] NumberOfLinesToSkipFromTopDuringCopyStripe = new int[1];
+
+        public void UpdateNumberOfLinesToSkipFromTopDuringCopyStripe()
+        {
+            var stripeCamera = (IStripeCameraSettings)ServiceExtensions.Settings[SettingsType.StripeCamera];
+            var lines = new int[Math.Max(1, stripeCamera.StripeOffsets?.Length ?? 0)];
+            for (var i = 0; i < lines.Length; i++)
+            {
+                lines[i] = stripeCamera.AoiExpansionSize;
+            }
+            NumberOfLinesToSkipFromTopDuringCopyStripe = lines;
+        }
+
+        /// <summary>
+        /// A stripe of the master camera arrived (pointer to its first line), for the traversing
+        /// camera's sync LED reading.
+        /// </summary>
+        public event Action<IntPtr> NewMasterCameraStripeOnEagleView = delegate { };
+
+        public void RaiseNewMasterCameraStripeOnEagleViewEvent(IntPtr stripe)
+        {
+            NewMasterCameraStripeOnEagleView(stripe);
+        }
     }
 }

@@ -11,5 +11,6 @@ namespace TubeContracts.Configuration
         Simple,
         Roiwitdh,
         SimpleWithOptimalRatio,
+        AdjustZoomSize,
     }
 }

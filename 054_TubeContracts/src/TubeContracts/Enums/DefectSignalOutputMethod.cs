@@ -24,8 +24,6 @@ namespace TubeContracts.Enums
         /// <summary>
         /// Each lane signal is sent twice, the second signal has output level 10
         /// </summary>
-        LaneOutput10,
-        ForLanesZeroAndTwo0xFF,
-        DualSignalsInLanesZeroAndTwo,
+        LaneOutput10
     }
 }

@@ -7,7 +7,7 @@ namespace TubeContracts.Enums
     /// This enum is a bitfield to allow combinations of different defect categories.
     /// </summary>
     [Flags]
-    public enum InspectionDefectType : Int16
+    public enum InspectionDefectType : Int32
     {
         /// <summary>
         /// No defect found during inspection.
@@ -69,6 +69,11 @@ namespace TubeContracts.Enums
         Overload = 1 << 12,
         InspectionError = 1 << 13,
         FastAutoWasteSkippedInspection = 1 << 14,
-        Registration = short.MinValue,
+        Registration = 1 << 15,
+        WebBreak = 1 << 16,
+        SplicePlus = 1 << 17,
+        SpliceMinus = 1 << 18,
+        TemporarySplice = 1 << 19,
+        EndOfWeb = 1 << 20,
     }
 }

@@ -7,6 +7,11 @@ namespace TubeContracts.Enums
     {
         Editor,
         Rewinder,
-        Viewer
+        Viewer,
+        Both,
+        Cutter,
+        Normal,
+        NormalBarcodes,
+        RollReel
     }
 }

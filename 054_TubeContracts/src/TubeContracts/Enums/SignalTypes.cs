@@ -67,5 +67,13 @@ namespace TubeContracts.Enums
         ImmediatelyRewind = 0x1000,
         DualMarkerDoNotMonitor = 0x2000,
         UserAndInspectionRequestToggle = 0x4000,
+
+        // QLink signal suffixes (second byte)
+        Break = 0x00010000,
+        IgnoreOneSignalAfterWasteEnds = 0x00020000,
+        SplicePlus = 0x00040000,
+        SpliceMinus = 0x00080000,
+        TemporarySplice = 0x00100000,
+        EndOfWeb = 0x00200000,
     }
 }

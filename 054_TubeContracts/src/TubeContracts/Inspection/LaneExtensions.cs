@@ -64,6 +64,14 @@ namespace TubeContracts.Inspection
             }
         }
 
+        /// <summary>
+        /// The lane whose Index is the given index, or null when there is none.
+        /// </summary>
+        public static ILane GetIndexLane(this ILane[] lanes, int index)
+        {
+            return lanes.FirstOrDefault(l => l.Index == index);
+        }
+
         public static string GetText(this ILane[] lanes)
         {
             return string.Join(", ", lanes.Select(l => $"{l.Index}:{l.LeftCam}-{l.RightCam}{(l.Enabled ? "" : " off")}"));

@@ -53,6 +53,9 @@ namespace TubeContracts.QLink
         MarkedForArchiving,
         Overwritten,
         SimulatedMachined,
-        Paused
+        Paused,
+        Repaired,
+        Recovery,
+        Delivered
     }
 }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using NLog;
-using Brilato.Core.Native;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
@@ -14,12 +13,10 @@ using TubeContracts.Inspection.Features.Barcode;
 using TubeContracts.Inspection.Features.DeltaE;
 using TubeContracts.Inspection.Features.Measurement;
 using TubeContracts.Inspection.Features.OCR;
-using TubeContracts.Locked.Inspection;
 using TubeContracts.Pharma;
 using TubeRecorder;
 using TubeRecorder.DefectFile;
-using TubeSpeedAdvancedAlgorithms.Inspection.NativeBuffers;
-using ExclusiveNativeBuffer = Brilato.Core.Native.ExclusiveNativeBuffer;
+using ExclusiveNativeBuffer = Native.ExclusiveNativeBuffer;
 
 namespace Brilato.Core
 {
@@ -146,7 +143,7 @@ namespace Brilato.Core
         {
             // Includes defects reported by the feature results as well as types added through
             // AddInspectionDefectType.
-            get { return DefectType != InspectionDefectType.None; }
+            get { return DefectType != InspectionDefectType.NoDefect; }
         }
 
         public void AddInspectionDefectType(InspectionDefectType type)
@@ -179,7 +176,7 @@ namespace Brilato.Core
                         yield return new TypedInspectionRect()
                         {
                             Rect = defect.EnhancedRect,
-                            DefectType = InspectionDefectType.BlobsInspection
+                            DefectType = InspectionDefectType.InspectionDefect
                                          | (defect.HasData == false ? InspectionDefectType.InspectionError : 0),
                             SubType =
                                 (uint) defect.Header.DefectFlags,
@@ -194,12 +191,12 @@ namespace Brilato.Core
                     {
                         // Entries with DefectCode None are passed results and are skipped; the
                         // same applies to OCR and DeltaE below.
-                        if (barcodeDefect.DefectCode == BarcodeDetectionErrorId.None)
+                        if (barcodeDefect.DefectCode == BarcodeDetectionErrorId.NoError)
                             continue;
                         yield return new TypedInspectionRect()
                         {
                             Rect = barcodeDefect.InspectedRect,
-                            DefectType = InspectionDefectType.BarcodeInspection,
+                            DefectType = InspectionDefectType.BarcodeDefect,
                             SubType = (uint) barcodeDefect.DefectCode,
                             LaneImageMask = barcodeDefect.LaneMask
                         };
@@ -210,12 +207,12 @@ namespace Brilato.Core
                 {
                     foreach (var ocrDefect in Features.OCR.Results)
                     {
-                        if (ocrDefect.DefectCode == NumberRecognitionErrorId.None)
+                        if (ocrDefect.DefectCode == NumberRecognitionErrorId.NoError)
                             continue;
                         yield return new TypedInspectionRect()
                         {
                             Rect = ocrDefect.InspectedRect,
-                            DefectType = InspectionDefectType.OcrInspection,
+                            DefectType = InspectionDefectType.OCRDefect,
                             SubType = (uint) ocrDefect.DefectCode,
                             LaneImageMask = ocrDefect.LaneMask
                         };
@@ -226,12 +223,12 @@ namespace Brilato.Core
                 {
                     foreach (var deltaEDefect in Features.DeltaE.Results)
                     {
-                        if (deltaEDefect.DefectCode == DeltaEDefectType.None)
+                        if (deltaEDefect.DefectCode == DeltaEDefectType.Success)
                             continue;
                         yield return new TypedInspectionRect()
                         {
                             Rect = deltaEDefect.InspectedRect,
-                            DefectType = InspectionDefectType.DeltaEInspection,
+                            DefectType = InspectionDefectType.DeltaEDefect,
                             SubType = (uint) deltaEDefect.DefectCode,
                             LaneImageMask = deltaEDefect.LaneMask
                         };
@@ -251,7 +248,7 @@ namespace Brilato.Core
                             yield return new TypedInspectionRect()
                             {
                                 Rect = rect,
-                                DefectType = InspectionDefectType.MeasurementInspection,
+                                DefectType = InspectionDefectType.MeasurementDefect,
                                 SubType = (uint) measurementDefect.MeasurementError,
                                 LaneImageMask = measurementDefect.LaneMask
                             };

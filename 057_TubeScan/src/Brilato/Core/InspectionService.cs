@@ -1,3 +1,4 @@
+using Brilato.Core.SystemSettings;
 using JalbeNix.ServiceRegistry;
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 using System;
@@ -17,7 +18,7 @@ using Native;
 
 namespace Brilato.Core
 {
-    public class InspectionService : IInspectionServiceExclNB
+    public class InspectionService : IInspectionService, IInitializableService
 
     {
         public event System.Action<IRegisteredRepeat> RepeatRegistered = delegate { };
@@ -278,7 +279,7 @@ namespace Brilato.Core
             static LRLightInspectionSettings LRLightInspectionSettings { get { return Settings[SettingsType.LRLightInspection] as LRLightInspectionSettings; } }
             static LRColorInspectionSettings LRColorInspectionSettings { get { return Settings[SettingsType.LRColorInspection] as LRColorInspectionSettings; } }
             static LRDefectInspectionSettings LRDefectInspectionSettings { get { return Settings[SettingsType.LRDefectInspection] as LRDefectInspectionSettings; } }
-            static WebViewingSettings WebViewingSettings { get { return Settings[SettingsType.WebViewingSettings] as WebViewingSettings; } }
+            static WebViewingSettings WebViewingSettings { get { return Settings[SettingsType.WebViewing] as WebViewingSettings; } }
             static ITextInspectionSettings TextInspectionSettings { get { return Settings[SettingsType.TextInspection] as ITextInspectionSettings; } }
             static ITextureInspectionSettings TextureInspectionSettings { get { return Settings[SettingsType.TextureInspection] as ITextureInspectionSettings; } }
 
@@ -309,7 +310,7 @@ namespace Brilato.Core
             if (Initialized)
                 return;
             m_InspectionSettings = Settings[SettingsType.Inspection] as IInspectionSettings;            
-            m_ScanModeInspectionSettings = Settings[SettingsType.ScanModeInspectionSetting] as IScanModeInspectionSetting;                        
+            m_ScanModeInspectionSettings = Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;                        
             m_RollSettings = Settings[SettingsType.Roll] as IRollSettings;
             m_ImageAcquisitionSettings = Settings[SettingsType.ImageAcquisition] as IImageAcquisitionSettings;
             m_ClearLabelInspectionSettings = Settings[SettingsType.ClearLabelInspection] as IClearLabelInspectionSettings;
@@ -498,7 +499,7 @@ namespace Brilato.Core
             }
         }        
 
-        public ServiceType ServiceType { get { return ServiceType.InspectionService; } }
+        public ServiceType ServiceType { get { return ServiceType.Inspection; } }
 
         public bool Initialized
         {

@@ -41,7 +41,7 @@ namespace TubeScan.Services.UI
             // last stored.
             if (JalbeNix.ServiceRegistry.ServiceExtensions.Settings.IsModified)
             {
-                var service = JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.StatusMessageService] as JalbeNix.ServiceRegistry.IStatusMessageService;
+                var service = JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.StatusMessage] as JalbeNix.ServiceRegistry.IStatusMessageService;
                 service.PopupMessage("Settings are modified. Do you want to save them before creating the backup?", () =>
                 {
                     this.SaveAndBackup();
@@ -113,7 +113,7 @@ namespace TubeScan.Services.UI
 
         private void SaveAndBackup()
         {
-            (JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.StorageService] as TubeContracts.IO.IStorageService).Save();
+            (JalbeNix.ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Storage] as TubeContracts.IO.IStorageService).Save();
             this.DoBackup();
         }
 

@@ -231,17 +231,17 @@ namespace TubeScan.Settings.Logging
         /// </summary>
         private IRollCounterReadService m_RollCounterService
         {
-            get { return ServiceExtensions.Services[ServiceType.ROLL_COUNTER] as IRollCounterReadService; }
+            get { return ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService; }
         }
 
         private IQLinkProductionService m_QLinkProductionService
         {
-            get { return ServiceExtensions.Services[ServiceType.QLINK_PRODUCTION_SERVICE] as IQLinkProductionService; }
+            get { return ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService; }
         }
 
         private IOrderService m_OrderService
         {
-            get { return ServiceExtensions.Services[ServiceType.ORDER_SERVICE] as IOrderService; }
+            get { return ServiceExtensions.Services[ServiceType.Order] as IOrderService; }
         }
     }
 }

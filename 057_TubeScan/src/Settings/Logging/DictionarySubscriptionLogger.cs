@@ -27,7 +27,7 @@ namespace TubeScan.Settings.Logging
         /// Resolved once when the instance is built, unlike the roll counter and production
         /// services below, which are looked up on every access.
         /// </summary>
-        private IOrderService m_OrderService = Services[ServiceType.OrderService] as IOrderService;
+        private IOrderService m_OrderService = Services[ServiceType.Order] as IOrderService;
 
         #endregion Fields
 
@@ -106,7 +106,7 @@ namespace TubeScan.Settings.Logging
 
                     break;
 
-                case NotifyDictionaryChangedAction.Replace:
+                case NotifyDictionaryChangedAction.ValueChanged:
                 {
                     // New and old pairs are matched by position, so both lists must have the same
                     // count and order; a shorter old list throws.
@@ -186,7 +186,7 @@ namespace TubeScan.Settings.Logging
                     }
 
                     break;
-                case NotifyDictionaryChangedAction.Replace:
+                case NotifyDictionaryChangedAction.ValueChanged:
                     foreach (dynamic pair in e.NewKeyValuePairs)
                     {
                         dynamic key = pair.Key;

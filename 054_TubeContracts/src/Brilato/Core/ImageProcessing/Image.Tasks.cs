@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Linq;
 using TubeContracts.Imaging;
 
 namespace Brilato.Core.ImageProcessing
@@ -35,6 +37,7 @@ namespace Brilato.Core.ImageProcessing
             {
                 m_bitmap = Copy(part);
             }
+            Name = name;
         }
 
         private static bool IsGrayPalette(Bitmap bitmap)
@@ -216,18 +219,33 @@ namespace Brilato.Core.ImageProcessing
         /// Runs <paramref name="task"/> over the area <paramref name="width"/> x
         /// <paramref name="height"/> from the top left (or the task's Roi, when set). The result is
         /// a new image; with <paramref name="clone"/> it is copied back into this image, which is
-        /// then the result.
+        /// then the result. A task that fails gives its exception in the result and no image.
         /// </summary>
-        public ImageTaskResult RunImageTask(ImageTask task, string name, int width, int height, bool targetIsColorImage, bool clone)
+        public ImageProcessingResult RunImageTask(ImageTask task, string name, int width, int height, bool targetIsColorImage, bool clone)
         {
-            var result = task.Process(this, width, height, targetIsColorImage);
-            if (clone && result != this)
+            var taskResult = new ImageTaskResult(task.GetType().Name);
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            Image result = null;
+            try
             {
-                CopyPixelsFrom(result);
-                result.Dispose();
-                result = this;
+                result = task.Process(this, width, height, targetIsColorImage);
+                if (clone && result != this)
+                {
+                    CopyPixelsFrom(result);
+                    result.Dispose();
+                    result = this;
+                }
+                else
+                {
+                    result.Name = name;
+                }
             }
-            return new ImageTaskResult(result);
+            catch (Exception ex)
+            {
+                taskResult.Exception = ex;
+            }
+            taskResult.ProcessingTimes.Add(watch.Elapsed);
+            return new ImageProcessingResult { ProcessingResult = taskResult, ResultImage = result };
         }
 
         private unsafe void CopyPixelsFrom(Image other)
@@ -296,14 +314,35 @@ namespace Brilato.Core.ImageProcessing
         }
     }
 
+    /// <summary>
+    /// Name, duration and failure of one run of a task.
+    /// </summary>
     public class ImageTaskResult
     {
-        public ImageTaskResult(Image resultImage)
+        public ImageTaskResult(string taskName)
         {
-            ResultImage = resultImage;
+            TaskName = taskName;
         }
 
-        public Image ResultImage { get; }
+        public string TaskName { get; }
+
+        public List<TimeSpan> ProcessingTimes { get; set; } = new List<TimeSpan>();
+
+        public TimeSpan ProcessingTime => TimeSpan.FromTicks(ProcessingTimes.Sum(t => t.Ticks));
+
+        public Exception Exception { get; set; }
+
+        public bool Succeeded => Exception == null;
+    }
+
+    /// <summary>
+    /// The outcome of a task run on an image and the image it gave.
+    /// </summary>
+    public class ImageProcessingResult
+    {
+        public ImageTaskResult ProcessingResult { get; set; }
+
+        public Image ResultImage { get; set; }
     }
 
     public struct MatchingResult
@@ -311,6 +350,11 @@ namespace Brilato.Core.ImageProcessing
         public int OffsetX { get; set; }
 
         public int OffsetY { get; set; }
+
+        /// <summary>
+        /// 1 for a perfect match.
+        /// </summary>
+        public double Quality { get; set; }
     }
 
     /// <summary>

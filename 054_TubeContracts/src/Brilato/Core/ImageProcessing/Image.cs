@@ -25,6 +25,8 @@ namespace Brilato.Core.ImageProcessing
             {
                 m_bitmap = Copy(file);
             }
+            FileName = fileName;
+            Name = System.IO.Path.GetFileNameWithoutExtension(fileName);
         }
 
         /// <summary>
@@ -37,6 +39,7 @@ namespace Brilato.Core.ImageProcessing
                 || bitmap.PixelFormat == PixelFormat.Format8bppIndexed && bitmap.Palette.Entries.All(c => c.R == c.G && c.G == c.B);
             m_bitmap = shareable ? bitmap : Copy(bitmap);
             m_shared = shareable;
+            Name = name;
         }
 
         private static Bitmap Copy(Bitmap source)
@@ -57,10 +60,11 @@ namespace Brilato.Core.ImageProcessing
 
         /// <summary>
         /// Creates a black image; a color one is fully transparent until <see cref="SetAlpha"/>.
-        /// The conversion flags concern images assigned later, which no caller does yet.
+        /// The conversion and editing flags concern images assigned later, which no caller does yet.
         /// </summary>
-        public Image(int width, int height, bool isGray, string name, bool convertToGrayAutomatically, bool convertToColorAutomatically = false)
+        public Image(int width, int height, bool isGray, string name, bool convertToGrayAutomatically = false, bool convertToColorAutomatically = false, bool editingEnabled = false)
         {
+            Name = name;
             m_bitmap = new Bitmap(width, height, isGray ? PixelFormat.Format8bppIndexed : PixelFormat.Format32bppArgb);
             if (isGray)
             {

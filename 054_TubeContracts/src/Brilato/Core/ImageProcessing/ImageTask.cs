@@ -19,7 +19,35 @@ namespace Brilato.Core.ImageProcessing
             ByMaxima,
 
             /// <summary>255 less the distance of the colour from white.</summary>
-            ColorDistance
+            ColorDistance,
+
+            /// <summary>The mean of red, green and blue.</summary>
+            Average,
+
+            /// <summary>The middle one of red, green and blue.</summary>
+            Median,
+
+            /// <summary>The darkest of red, green and blue.</summary>
+            Minimum,
+
+            Red,
+
+            Green,
+
+            Blue,
+
+            /// <summary>Luminance 0.2126 R + 0.7152 G + 0.0722 B.</summary>
+            LuminanceLinear
+        }
+
+        /// <summary>
+        /// Sets <paramref name="length"/> bytes from <paramref name="destination"/> on to <paramref name="value"/>.
+        /// </summary>
+        public static unsafe void FillImageData(IntPtr destination, byte value, int length)
+        {
+            var p = (byte*)destination;
+            for (var i = 0; i < length; i++)
+                p[i] = value;
         }
 
         /// <summary>
@@ -168,6 +196,23 @@ namespace Brilato.Core.ImageProcessing
     /// </summary>
     public class ColorToGrayConversion : ImageTask
     {
+        internal static double Level(ColorToGrayConversionMode mode, Color c)
+        {
+            int max = Math.Max(c.R, Math.Max(c.G, c.B)), min = Math.Min(c.R, Math.Min(c.G, c.B));
+            switch (mode)
+            {
+                case ColorToGrayConversionMode.ByMaxima: return max;
+                case ColorToGrayConversionMode.Average: return (c.R + c.G + c.B) / 3;
+                case ColorToGrayConversionMode.Median: return c.R + c.G + c.B - max - min;
+                case ColorToGrayConversionMode.Minimum: return min;
+                case ColorToGrayConversionMode.Red: return c.R;
+                case ColorToGrayConversionMode.Green: return c.G;
+                case ColorToGrayConversionMode.Blue: return c.B;
+                case ColorToGrayConversionMode.LuminanceLinear: return 0.2126 * c.R + 0.7152 * c.G + 0.0722 * c.B;
+                default: return 255 - Math.Sqrt(((255 - c.R) * (255 - c.R) + (255 - c.G) * (255 - c.G) + (255 - c.B) * (255 - c.B)) / 3.0);
+            }
+        }
+
         public ColorToGrayConversionMode Mode { get; set; }
 
         public byte Foreground { get; set; } = 0;
@@ -185,9 +230,7 @@ namespace Brilato.Core.ImageProcessing
             {
                 ForEachColorPixel(source, new Rectangle(Point.Empty, source.Size), (x, y, c, p) =>
                 {
-                    var level = Mode == ColorToGrayConversionMode.ByMaxima
-                        ? Math.Max(c.R, Math.Max(c.G, c.B))
-                        : 255 - Math.Sqrt(((255 - c.R) * (255 - c.R) + (255 - c.G) * (255 - c.G) + (255 - c.B) * (255 - c.B)) / 3.0);
+                    var level = Level(Mode, c);
                     var value = (byte)Math.Round(Foreground + (Background - Foreground) * level / 255.0);
                     var t = (byte*)data.Scan0 + (long)y * data.Stride + x * bpp;
                     t[0] = value;
@@ -419,7 +462,7 @@ namespace Brilato.Core.ImageProcessing
     /// <summary>
     /// Gray-level morphology on 32 bit bitmaps, per channel with a rectangular kernel.
     /// </summary>
-    public static class OCV
+    public static partial class OCV
     {
         /// <summary>
         /// Each pixel in <paramref name="roi"/> of <paramref name="destination"/> gets the darkest

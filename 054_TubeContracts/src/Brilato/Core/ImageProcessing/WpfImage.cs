@@ -77,6 +77,27 @@ namespace Brilato.Core.ImageProcessing
             return copy;
         }
 
+        /// <summary>
+        /// A Bgra32 image filled with <paramref name="color"/>.
+        /// </summary>
+        public unsafe WpfImage(int width, int height, System.Drawing.Color color) : this(width, height)
+        {
+            Writeable.Lock();
+            for (var y = 0; y < height; y++)
+            {
+                var line = (int*)((byte*)Writeable.BackBuffer + (long)y * Writeable.BackBufferStride);
+                for (var x = 0; x < width; x++)
+                    line[x] = color.ToArgb();
+            }
+            Writeable.AddDirtyRect(new Int32Rect(0, 0, width, height));
+            Writeable.Unlock();
+        }
+
+        /// <summary>
+        /// A System.Drawing bitmap copy of the pixels.
+        /// </summary>
+        public System.Drawing.Bitmap Bitmap => ((Image)Clone()).Bitmap;
+
         public int Width => Writeable.PixelWidth;
 
         public int Height => Writeable.PixelHeight;
@@ -127,6 +148,67 @@ namespace Brilato.Core.ImageProcessing
             }
             Writeable.AddDirtyRect(new Int32Rect(0, 0, Width, Height));
             Writeable.Unlock();
+        }
+
+        /// <summary>
+        /// Saves the pixels as .bmp, .jpg or (any other extension) .png.
+        /// </summary>
+        public void Save(string fileName)
+        {
+            using (var copy = (Image)Clone())
+            {
+                copy.Save(fileName);
+            }
+        }
+
+        /// <summary>
+        /// Copies height lines of width pixels into <paramref name="destination"/> (both Bgra32 or
+        /// Bgr32), starting at (destinationX, destinationY), from the source lines starting at
+        /// sourceY. Along x the source is read from sourceX on, shifted by sourceXOffset and
+        /// stretched by scaling (source pixels per destination pixel); reverse walks both images
+        /// to the left. Source columns outside the stripe of stripeWidth pixels that sourceX
+        /// starts (reverse: ends) are left black.
+        /// </summary>
+        public unsafe void CopyPartScaledFixedX(WpfImage destination, int sourceX, int sourceY, int destinationX, int destinationY, int width, int height,
+            double scaling, bool reverse, int sourceXOffset, int stripeWidth)
+        {
+            int direction = reverse ? -1 : 1;
+            int stripeStart = reverse ? sourceX - stripeWidth + 1 : sourceX;
+            destination.Writeable.Lock();
+            Writeable.Lock();
+            try
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    int sy = sourceY + y, dy = destinationY + y;
+                    if (sy < 0 || sy >= Height || dy < 0 || dy >= destination.Height)
+                    {
+                        continue;
+                    }
+
+                    var sourceLine = (int*)((byte*)Writeable.BackBuffer + (long)sy * Writeable.BackBufferStride);
+                    var destinationLine = (int*)((byte*)destination.Writeable.BackBuffer + (long)dy * destination.Writeable.BackBufferStride);
+                    for (int x = 0; x < width; x++)
+                    {
+                        int dx = destinationX + direction * x;
+                        if (dx < 0 || dx >= destination.Width)
+                        {
+                            continue;
+                        }
+
+                        int sx = sourceX + direction * (sourceXOffset + (int)(x * scaling));
+                        bool inStripe = sx >= stripeStart && sx < stripeStart + stripeWidth && sx >= 0 && sx < Width;
+                        destinationLine[dx] = inStripe ? sourceLine[sx] : unchecked((int)0xFF000000);
+                    }
+                }
+
+                destination.Writeable.AddDirtyRect(new Int32Rect(0, 0, destination.Width, destination.Height));
+            }
+            finally
+            {
+                Writeable.Unlock();
+                destination.Writeable.Unlock();
+            }
         }
     }
 }
