@@ -104,6 +104,22 @@ namespace AuxiliaryFunctions
             }
         }
 
+        /// <summary>
+        /// Removes the items at the head ordered up to <paramref name="to"/> (inclusive) and
+        /// returns them in order.
+        /// </summary>
+        public List<T> RemoveTruncHead(T to)
+        {
+            var removed = new List<T>();
+            while (m_list.First != null && Comparer.Compare(m_list.First.Value, to) <= 0)
+            {
+                removed.Add(m_list.First.Value);
+                m_list.RemoveFirst();
+            }
+
+            return removed;
+        }
+
         public IEnumerator<T> GetEnumerator()
         {
             return m_list.GetEnumerator();

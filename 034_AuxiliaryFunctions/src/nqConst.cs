@@ -29,5 +29,12 @@ namespace AuxiliaryFunctions
         public const string KeyName_OrderID = "OrderID";
         public const string KeyName_ArticleID = "ArticleID";
         public const string KeyName_Lane = "Lane";
+
+        /// <summary>
+        /// Colours (zone bits) of secondary and matrix zones in the 32 bit inspection zone buffer;
+        /// lane zones are 0xFF.
+        /// </summary>
+        public const int BitMaskColorInspectionZoneSecondary = 0x00FF00;
+        public const int BitMaskColorInspectionZoneMatrix = 0xFF0000;
     }
 }

@@ -2,8 +2,6 @@ using System.Linq;
 using System.IO;
 using System.Text.RegularExpressions;
 
-using Brilato.Core.Extensions;
-
 using JalbeNix.ServiceRegistry;
 using JalbeNix.QLink.Services;
 
@@ -15,6 +13,7 @@ using TubeContracts.Infrastructure;
 using TubeContracts.Configuration;
 
 using Brilato.Licensing;
+using Brilato.Core.SystemSettings;
 
 using AuxiliaryFunctions.IO;
 
@@ -22,7 +21,7 @@ using TubeSystem.Workflow;
 using TubeSystem.Objects.Orders;
 using TubeSystem.Workflow.NetCounters;
 
-using TubeSystem.Utilities.Serialization;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 
 using static JalbeNix.ServiceRegistry.ServiceExtensions;
 
@@ -51,7 +50,7 @@ namespace JalbeNix.QLink
         #endregion Properties
 
         #region IService ====================================================================
-        public ServiceType ServiceType => ServiceType.RollLabelService;
+        public ServiceType ServiceType => ServiceType.NextRollTicket;
         public bool Initialized { get; private set; }
         #endregion IService
 
@@ -151,7 +150,7 @@ namespace JalbeNix.QLink
             {
                 // The number is incremented and the prefix kept: "LINE-07" gives "LINE-8", because
                 // D0 drops leading zeros.
-                RollID = $"{rollInfo.prefix}{(rollInfo.rollNumber + 1):D0}";
+                RollID = $"{rollInfo.Letter}{(rollInfo.counter + 1):D0}";
                 return true;
             }
             return false;
@@ -162,7 +161,7 @@ namespace JalbeNix.QLink
             RollID = rollID;
         }
 
-        public bool TryParseRollInfoFromRollID(string rollID, out (string prefix, int rollNumber) rollInfo)
+        public bool TryParseRollInfoFromRollID(string rollID, out (string Letter, int counter) rollInfo)
         {
             rollInfo = (null, -1);
 
@@ -190,11 +189,11 @@ namespace JalbeNix.QLink
         {
             if (Initialized) return;
 
-            m_QLinkProductionService = Services[ServiceType.QLinkProduction] as IQLinkProductionService;
+            m_QLinkProductionService = ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
             // The service is active only when extension settings and the production service are
             // both present; otherwise Initialize can be retried later.
-            if (Settings[SettingsType.QLinkExtensionSettings] is ExtensionSettings && m_QLinkProductionService != null)
+            if (ServiceExtensions.Settings[SettingsType.Extension] is ExtensionSettings && m_QLinkProductionService != null)
             {
                 Reset();
 
@@ -223,7 +222,7 @@ namespace JalbeNix.QLink
         private void OnProductionStateChanged(IProductionState arg1, IRollTicketInfo arg2)
         {
             // Entering make-ready clears the pending next-roll data.
-            if (ReferenceEquals(arg1, ProductionState.ProductionStates.MakeReady))
+            if (ReferenceEquals(arg1, Services.ProductionState.ProductionStates.MakeReady))
             {
                 Reset();
             }
@@ -231,11 +230,11 @@ namespace JalbeNix.QLink
         #endregion
 
         #region Private static helpers =========================
-        private static IQLinkSettings QLinkSettings => Settings[SettingsType.QLinkSettings] as IQLinkSettings;
-        private static IRollCounterSettings RollCounterSettings => Settings[SettingsType.NotInspectedIsDefect] as IRollCounterSettings;
-        private static IPdfReportSettings PdfReportSettings => Settings[SettingsType.PdfReport] as IPdfReportSettings;
-        private static ILicenseService LicenseService => Services[ServiceType.License] as ILicenseService;
-        private static IStorageService StorageService => Services[ServiceType.StorageService] as IStorageService;
+        private static IQLinkSettings QLinkSettings => ServiceExtensions.Settings[SettingsType.QLink] as IQLinkSettings;
+        private static IRollCounterSettings RollCounterSettings => ServiceExtensions.Settings[SettingsType.RollCounter] as IRollCounterSettings;
+        private static IPdfReportSettings PdfReportSettings => ServiceExtensions.Settings[SettingsType.PdfReport] as IPdfReportSettings;
+        private static ILicenseService LicenseService => ServiceExtensions.Services[ServiceType.License] as ILicenseService;
+        private static IStorageService StorageService => ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
         #endregion
 
         #region Fields

@@ -7,13 +7,16 @@ using NLog;
 using Brilato.Core.Services;
 using Brilato.Licensing;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using JalbeNix.QLink.RollManagement;
 using JalbeNix.QLink.Services;
 using AuxiliaryFunctions.IO;
 using System.Threading.Tasks;
 using TubeContracts;
 using TubeContracts.Configuration;
+using TubeContracts.Enums;
 using TubeContracts.Infrastructure;
+using TubeContracts.IO;
 using TubeContracts.QLink;
 using TubeRecorder.DefectFile;
 using TubeSystem.Objects.Orders;
@@ -60,7 +63,7 @@ namespace JalbeNix.QLink
 
         public bool Initialized {get; private set;}
 
-        public ServiceType ServiceType => ServiceType.OrderService;
+        public ServiceType ServiceType => ServiceType.Order;
 
         public OrderService()
         {
@@ -78,13 +81,13 @@ namespace JalbeNix.QLink
             if (Initialized)
                 return;
 
-            m_StorageService = ServiceRegistry.ServiceExtensions.Services[ServiceType.StorageService] as StorageService;
-            m_LicenseService = ServiceRegistry.ServiceExtensions.Services[ServiceType.LicenseService] as ILicenseService;
-            m_FactoryService = ServiceRegistry.ServiceExtensions.Services[ServiceType.FactoryService] as IFactoryService;
+            m_StorageService = ServiceRegistry.ServiceExtensions.Services[ServiceType.Storage] as StorageService;
+            m_LicenseService = ServiceRegistry.ServiceExtensions.Services[ServiceType.License] as ILicenseService;
+            m_FactoryService = ServiceRegistry.ServiceExtensions.Services[ServiceType.Factory] as IFactoryService;
 
             if ((m_StorageService != null)
                 && (m_LicenseService != null)
-                && (this.GetRegistry()[ServiceType.CMOS] != null)
+                && (this.GetRegistry()[ServiceType.RollCounter] != null)
                 && (m_FactoryService != null))
             {
                 // The RollCounter license decides the mode of the production queues.
@@ -92,8 +95,8 @@ namespace JalbeNix.QLink
                     && m_LicenseService.IsLicenseFeatureEnabled(Licenses.RollCounter));
 
                 m_RollTicketProductionQueues.RestoreProduction(
-                    licenseNotHaveRollInfo: m_LicenseService.IsLicenseFeatureEnabled(Licenses.QLinkGFMUI),
-                    checkRepeatCount: this.CheckRepeatCount);
+                    archiveOnly: m_LicenseService.IsLicenseFeatureEnabled(Licenses.QLinkGFMUI),
+                    CanFinish: this.CheckRepeatCount);
 
                 // The placeholder order is added and made current before loading starts, so
                 // Current is never null while the orders are read from disk.
@@ -143,13 +146,13 @@ namespace JalbeNix.QLink
         {
             var repeats = RollCounter.RepeatCount;
             var defects = RollCounter.GetDefectiveRepeatCount(
-                includeNotInspected: false,
-                minimumSize: LaneDefectSize.x0,
+                inspectionOffAsDefect: false,
+                filter: LaneDefectSize.None,
                 repeatCount: repeats);
             CurrentRollTicket.UpdateCounter(
-                repeatCount: repeats,
-                defectCount: defects,
-                inspectionOffCount: RollCounter.NotInspectedRepeats);
+                repeats: repeats,
+                defects: defects,
+                notInspected: RollCounter.NotInspectedRepeats);
 
             var rollId = CurrentRollTicket.RollID;
             if (string.IsNullOrWhiteSpace(rollId))
@@ -167,6 +170,11 @@ namespace JalbeNix.QLink
         }
 
         #endregion
+
+        public void NameProductionRoll(NameRollRequest request)
+        {
+            m_NextRollService.Set(request);
+        }
 
         public void UpdateRepeatConfig(bool settingsChanged)
         {
@@ -465,7 +473,7 @@ namespace JalbeNix.QLink
 
         private IRollCounterWriteService RollCounter
         {
-            get { return ServiceRegistry.ServiceExtensions.Services[ServiceType.CMOS] as IRollCounterWriteService; }
+            get { return ServiceRegistry.ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterWriteService; }
         }
 
         private IQLinkProductionService QLinkProductionService
@@ -475,7 +483,7 @@ namespace JalbeNix.QLink
 
         private INextRollService m_NextRollService
         {
-            get { return ServiceExtensions.Services[ServiceType.NextRollService] as INextRollService; }
+            get { return ServiceExtensions.Services[ServiceType.NextRollTicket] as INextRollService; }
         }
 
 		/// <summary>

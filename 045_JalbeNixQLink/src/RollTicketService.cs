@@ -29,13 +29,13 @@ namespace JalbeNix.QLink
 		/// </summary>
 		public bool Initialized => m_StorageService != null;
 
-		public ServiceType ServiceType => ServiceType.RollTicketService;
+		public ServiceType ServiceType => ServiceType.RollTicket;
 
 		public void Initialize()
 		{
 			if (Initialized)
 				return;
-			m_StorageService = ServiceExtensions.Services[ServiceType.StorageService] as IStorageService;
+			m_StorageService = ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
 
 			if (Initialized)
 			{

@@ -9,6 +9,9 @@ using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
 using TubeContracts.IO;
+using TubeContracts.QLink;
+using TubeSystem.Objects.Storage;
+using TubeSystem.Workflow.NetCounters;
 
 namespace Brilato.Core.Services
 {
@@ -59,9 +62,33 @@ namespace Brilato.Core.Services
 
         public IStorage JobStorage => new XmlStorage(CurrentJobDirectory, StoreIn.Job);
 
-        public IStorage OrderStorage => new XmlStorage(Directories.PathDefaultOrder, StoreIn.Order);
+        public IStorage OrderStorage => m_OrderStorage ?? new XmlStorage(Directories.PathDefaultOrder, StoreIn.Order);
 
-        public IStorage RollStorage => new XmlStorage(Directories.PathDefaultOrder, StoreIn.Roll);
+        public IStorage RollStorage => m_RollStorage ?? new XmlStorage(Directories.PathDefaultOrder, StoreIn.Roll);
+
+        private IStorage m_OrderStorage;
+
+        private IStorage m_RollStorage;
+
+        /// <summary>
+        /// The roll storage follows the current roll's folder; its Info carries the ticket.
+        /// </summary>
+        public void RollChanged(IRollTicket roll)
+        {
+            var info = new RollStorageEventArgs(roll);
+            m_RollStorage = new XmlStorage(info.Directory, StoreIn.Roll, info);
+            RollLoad(m_RollStorage);
+        }
+
+        /// <summary>
+        /// The order storage follows the current order's folder; its Info carries the order.
+        /// </summary>
+        public void OrderChanged(IOrder order)
+        {
+            var info = new OrderStorageEventArgs(order.Directory, order);
+            m_OrderStorage = new XmlStorage(info.Directory, StoreIn.Order, info);
+            OrderLoad(m_OrderStorage);
+        }
 
         /// <summary>
         /// True once system settings files exist in the configuration folder.
@@ -177,10 +204,13 @@ namespace Brilato.Core.Services
     {
         private static readonly MethodInfo s_LoadMethod = typeof(XmlStorage).GetMethods().First(m => m.Name == nameof(Load) && m.IsGenericMethod);
 
-        public XmlStorage(string directory, StoreIn storageType)
+        private readonly IStorageEventArgs m_Info;
+
+        public XmlStorage(string directory, StoreIn storageType, IStorageEventArgs info = null)
         {
             Directory = directory;
             StorageType = storageType;
+            m_Info = info;
         }
 
         public string Directory { get; }
@@ -189,7 +219,7 @@ namespace Brilato.Core.Services
 
         public bool IsValid => System.IO.Directory.Exists(Directory);
 
-        public IStorageEventArgs Info => this;
+        public IStorageEventArgs Info => m_Info ?? this;
 
         public void Save(object toStore)
         {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using TubeContracts.QLink;
-using TubeContracts.Queue;
 using TubeSystem.Workflow.DirectoryQueues;
 using TubeContracts.IO;
 using TubeContracts.Enums;
@@ -39,7 +38,7 @@ namespace JalbeNix.QLink.RollManagement
         {
             Pending = new WatchingDirectoryQueue(root, Directories.PathTicketQueuePending, RollState.Pending);
             Skipped = new WatchingDirectoryQueue(root, Directories.PathTicketQueueSkipped, RollState.Skipped);
-            Production = new WatchingDirectoryQueue(root, Directories.PathTicketQueueProduction, RollState.Production);
+            Production = new WatchingDirectoryQueue(root, Directories.PathTicketQueueProduction, RollState.InProduction);
 
             // Production is not browsable; Deleted, Sealed and Finished come from the base class.
             BrowsableQueues = new[] { Pending, Skipped, Deleted, Sealed, Finished };
@@ -54,7 +53,7 @@ namespace JalbeNix.QLink.RollManagement
 
             switch (state)
             {
-                case RollState.Production:
+                case RollState.InProduction:
                     return Production;
                 case RollState.Pending:
                     return Pending;

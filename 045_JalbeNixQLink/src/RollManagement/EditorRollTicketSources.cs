@@ -24,7 +24,7 @@ namespace JalbeNix.QLink.RollManagement
 
         public EditorRollTicketSources() : base()
         {
-            ServiceRegistry.IQLinkRollTicketSourceService service = ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.QLinkRollTicketSourceInfoService] as ServiceRegistry.IQLinkRollTicketSourceService;
+            ServiceRegistry.IQLinkRollTicketSourceService service = ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.QLinkRollTicketSource] as ServiceRegistry.IQLinkRollTicketSourceService;
             Brilato.Licensing.ILicenseService licenseService = ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.License] as Brilato.Licensing.ILicenseService;
 
             // Seeds a default source only when none are configured. Printing takes precedence over
@@ -35,7 +35,7 @@ namespace JalbeNix.QLink.RollManagement
                 // Add a local press or archive depending on the license
                 if (licenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.QLinkPrinting))
                 {
-                    service.Add(new RollTicketSourceInfo("Local Press", AuxiliaryFunctions.IO.Directories.PathOrders, SourceKind.PressQueue, true));
+                    service.Add(new RollTicketSourceInfo("Local Press", AuxiliaryFunctions.IO.Directories.PathOrders, SourceKind.Press, true));
                 }
                 else if (licenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.QLinkArchive))
                 {

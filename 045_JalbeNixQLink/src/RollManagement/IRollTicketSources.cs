@@ -1,14 +1,8 @@
 using System.Collections.ObjectModel;
 using NLog;
-using Brilato.BusinessLogic.Repositories;
 using JalbeNix.QLink.UI;
-using QIPCustomControls.Dialogs;
-using Serialization.Roll_Ticket;
 using TubeContracts.Enums;
 using TubeContracts.QLink;
-using TubeResources.Dialogs;
-using xmlClasses.JobXmlClass;
-using xmlClasses.LaneXmlClass;
 
 namespace JalbeNix.QLink.RollManagement
 {

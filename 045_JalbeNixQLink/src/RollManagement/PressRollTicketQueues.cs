@@ -57,7 +57,7 @@ namespace JalbeNix.QLink.RollManagement
             // symbolic link normally needs administrator rights on Windows. A nonzero exit code is
             // only logged, and construction goes on.
             var exitCode = AF.Processes.RunAndWait("cmd", "/c mklink /d " + AF.IO.Directories.PathOrders + 
-              " " + AF.IO.Directories.DefaultSymlinkTargetOrders, runAsAdministrator: true);
+              " " + AF.IO.Directories.DefaultSymlinkTargetOrders, admin: true);
             if (exitCode != 0)
             {
               log.Warn("Error creating symlink for {0} pointing to {1}. ExitCode={2}", 
@@ -112,14 +112,14 @@ namespace JalbeNix.QLink.RollManagement
       // A negative FlushIntervalSeconds means crashed production tickets are deleted rather than
       // recovered. Missing settings, or settings of another type, leave recovery switched on.
       var rollMapSettings =
-        Settings?[SettingsType.QLink] as IRollMapSettings;
+        Settings?[SettingsType.RollMap] as IRollMapSettings;
       m_deleteCrashedTickets = rollMapSettings != null && rollMapSettings.FlushIntervalSeconds < 0;
 
       // Only the production queue receives the delete flag. Pending and finished tickets are never
       // dropped by this setting.
-      productionQueue = new WatchingDirectoryQueue(rootPath, AF.IO.Directories.PathTicketQueueProduction, RollState.StartProduction, m_deleteCrashedTickets);
+      productionQueue = new WatchingDirectoryQueue(rootPath, AF.IO.Directories.PathTicketQueueProduction, RollState.InProduction, m_deleteCrashedTickets);
       pending = new WatchingDirectoryQueue(rootPath, AF.IO.Directories.PathTicketQueuePending, RollState.Pending, false);
-      finished = new WatchingDirectoryQueue(rootPath, AF.IO.Directories.PathTicketQueueFinished, RollState.Correct, false);
+      finished = new WatchingDirectoryQueue(rootPath, AF.IO.Directories.PathTicketQueueFinished, RollState.Finished, false);
            
     }
 
@@ -130,7 +130,7 @@ namespace JalbeNix.QLink.RollManagement
     {
       // The hash is refreshed before the move, so the ticket leaves production carrying its
       // archive-state hash.
-      roll.TryUpdateHash(RollTicketUsage.Archive);
+      roll.TryUpdateHash(RollTicketUsage.None);
 
       try
       {

@@ -46,10 +46,10 @@ namespace JalbeNix.QLink.RollManagement
       // For any other source kind, Queue stays null.
       switch (info.SourceKind)
       {
-        case SourceKind.Editor:
+        case SourceKind.Press:
           Queue = new EditorRollTicketQueues(info.UNCIPPath, info.Name);
           break;
-        case SourceKind.Cutter:
+        case SourceKind.Archive:
           // Only a cutter source uses a single watching directory queue. The true argument is
           // passed straight to that constructor.
           Queue = new WatchingDirectoryQueue(info.UNCIPPath, true, info.Name);
@@ -99,7 +99,7 @@ namespace JalbeNix.QLink.RollManagement
     /// The field is initialised from the service registry before the constructor body runs, so the
     /// registry must already hold this service.
     /// </summary>
-    private IQLinkRollTicketSourceService m_SourceInfoService = Services[ServiceType.QLinkRollTicketSources] as IQLinkRollTicketSourceService;
+    private IQLinkRollTicketSourceService m_SourceInfoService = ServiceExtensions.Services[ServiceType.QLinkRollTicketSource] as IQLinkRollTicketSourceService;
 
     public RollTicketSources()
     {
@@ -127,17 +127,17 @@ namespace JalbeNix.QLink.RollManagement
       {
         switch (queue.Info.SourceKind)
         {
-          case SourceKind.Cutter:
+          case SourceKind.Archive:
             {
               roll = ((WatchingDirectoryQueue)queue.Queue).Peek();
             }
             break;
 
-          case SourceKind.Editor:
+          case SourceKind.Press:
             {
               foreach (var q in ((EditorRollTicketQueues)queue.Queue).BrowsableQueues)
               {
-                if (q.LinkedState == RollState.Pending || q.LinkedState == RollState.Produced)
+                if (q.LinkedState == RollState.Pending || q.LinkedState == RollState.Finished)
                 {
                   roll = q.Peek();
                   if (roll != null)
@@ -182,7 +182,7 @@ namespace JalbeNix.QLink.RollManagement
       {
         foreach (var src in Sources)
         {
-          if (src.Info.SourceKind == SourceKind.Editor || src.Info.SourceKind == SourceKind.Rewinder)
+          if (src.Info.SourceKind == SourceKind.Press || src.Info.SourceKind == SourceKind.Rewinder)
           {
             IRollTicket roll = GetRTicket(src);
             if (roll != null)
@@ -214,7 +214,7 @@ namespace JalbeNix.QLink.RollManagement
             {
               foreach (var queue in watcherQueues.BrowsableQueues)
               {
-                if (queue.LinkedState != RollState.Old)
+                if (queue.LinkedState != RollState.Archived)
                 {
                   var roll = queue[rollID];
                   if (roll != null)
@@ -258,7 +258,7 @@ namespace JalbeNix.QLink.RollManagement
       {
         foreach (var src in Sources)
         {
-          if (src.Info.SourceKind == SourceKind.Editor || src.Info.SourceKind == SourceKind.Rewinder)
+          if (src.Info.SourceKind == SourceKind.Press || src.Info.SourceKind == SourceKind.Rewinder)
           {
             IRollTicket roll = GetRTicket(src, out laneIndex);
             if (roll != null)
@@ -288,7 +288,7 @@ namespace JalbeNix.QLink.RollManagement
             {
               foreach (var queue in watcherQueues.BrowsableQueues)
               {
-                if (queue.LinkedState != RollState.Old)
+                if (queue.LinkedState != RollState.Archived)
                 {
                   // The queue is copied to a list first, so a roll arriving during the scan cannot
                   // break the enumeration.

@@ -19,7 +19,7 @@ namespace JalbeNix.QLink.Services
         /// </summary>
         public static void UpdateRepeatConfig(this IRollTicket me)
         {
-            var rollSettings = ServiceExtensions.Settings[SettingsType.Rolls] as IRollSettings;
+            var rollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
             RepeatConfig config = null;
             if (rollSettings != null)
             {
@@ -53,7 +53,7 @@ namespace JalbeNix.QLink.Services
         /// </summary>
         static IStripeCameraSettings StripeCameraSettings
         {
-            get { return ServiceExtensions.Settings[SettingsType.StripeCameraSetting] as IStripeCameraSettings; }
+            get { return ServiceExtensions.Settings[SettingsType.StripeCamera] as IStripeCameraSettings; }
         }
         static IImageAcquisitionSettings ImageAcquisitionSettings
         {
@@ -62,7 +62,7 @@ namespace JalbeNix.QLink.Services
 
         static IWebViewingSettings WebViewingSettings
         {
-            get { return ServiceExtensions.Settings[SettingsType.WebViewingSettings] as IWebViewingSettings; }
+            get { return ServiceExtensions.Settings[SettingsType.WebViewing] as IWebViewingSettings; }
         }
 
         static IHardwareSettings HardwareSettings
@@ -72,22 +72,22 @@ namespace JalbeNix.QLink.Services
 
         static ISnapshotLaneService SnapshotLane
         {
-            get { return ServiceExtensions.Services[ServiceType.SnapshotLaneService] as ISnapshotLaneService; }
+            get { return ServiceExtensions.Services[ServiceType.SnapshotLane] as ISnapshotLaneService; }
         }
 
         static ILaneService LaneService
         {
-            get { return ServiceExtensions.Services[ServiceType.LaneService] as ILaneService; }
+            get { return ServiceExtensions.Services[ServiceType.Lane] as ILaneService; }
         }
 
         static IDistortionService DistortionService
         {
-            get { return ServiceExtensions.Services[ServiceType.DistortionService] as IDistortionService; }
+            get { return ServiceExtensions.Services[ServiceType.Distortion] as IDistortionService; }
         }
 
         static IScanModeInspectionSetting ScanModeInspectionSettings
         {
-            get { return ServiceExtensions.Settings[SettingsType.ScanModeInspectionSetting] as IScanModeInspectionSetting; }
+            get { return ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting; }
         }
     }
 }

@@ -59,7 +59,7 @@ namespace JalbeNix.QLink.Services
                 this.m_InvertMask = !this.m_InvertMask;
             }
 
-            if (RollMapSettings.MirrorLaneNumbers)
+            if ((JalbeNix.RollMap.LaneArrangement)RollMapSettings.LaneArrangement == JalbeNix.RollMap.LaneArrangement.DownUp)
             {
                 // The mirroring from RollMap must be accounted for as well.
                 this.m_InvertMask = !this.m_InvertMask;
@@ -102,7 +102,7 @@ namespace JalbeNix.QLink.Services
         {
             get { return ServiceExtensions.Settings[SettingsType.DistortionOffset] as IDistortionOffsetSettings; }
         }
-        private static ServiceContracts.ISnapshotLaneService SnapshotLaneService => ServiceExtensions.Services[ServiceType.SnapshotLaneService] as ServiceContracts.ISnapshotLaneService;
+        private static ServiceContracts.ISnapshotLaneService SnapshotLaneService => ServiceExtensions.Services[ServiceType.SnapshotLane] as ServiceContracts.ISnapshotLaneService;
         private static IWebViewingSettings WebViewingSettings
         {
             get { return ServiceExtensions.Settings[SettingsType.WebViewing] as IWebViewingSettings; }

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
-using TubeContracts.Commands;
 using TubeContracts.Enums;
 using TubeContracts.Infrastructure;
 using TubeContracts.Pattern;
@@ -87,7 +86,7 @@ namespace JalbeNix.QLink.Services
                 // second search while one is running.
                 m_SeachTimer.Stop();
                 m_IsRunning = true;
-                var ticket = m_Sources.GetDaugtherRollTicket(input, string.Empty, QLinkOperationMode.LaneEntry, out int laneIndex);
+                var ticket = m_Sources.GetDaugtherRollTicket(input, string.Empty, QLinkOperationMode.Rewinder, out int laneIndex);
                 AddToResults(ticket, laneIndex);
                 m_WaitScreenService.CloseWaitScreen(hourGlass);
                 // Lets OK re-check its CanExecute now that SelectedRoll may be set.

@@ -41,7 +41,7 @@ namespace JalbeNix.QLink.Services
         {
             get
             {
-                return ServiceExtensions.Settings[SettingsType.QLinkRewinderConfiguration] as TubeContracts.Configuration.IQLinkRewinderSettings;
+                return ServiceExtensions.Settings[SettingsType.QLinkRewinder] as TubeContracts.Configuration.IQLinkRewinderSettings;
             }
         }
     }

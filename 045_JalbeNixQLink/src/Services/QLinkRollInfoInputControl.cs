@@ -15,8 +15,6 @@ using TubeContracts.Infrastructure;
 using TubeContracts.Pattern;
 using TubeContracts.QLink;
 
-using TubeContracts.Workflow;
-
 using TubeSystem.Workflow;
 using TubeSystem.Workflow.NetCounters;
 
@@ -557,9 +555,9 @@ namespace JalbeNix.QLink.Services
             ListViewModel.AddKeyValue(key, value, isValid);
         }
 
-        private static INextRollService NextRollService => ServiceExtensions.Services[ServiceType.NextRoll] as INextRollService;
+        private static INextRollService NextRollService => ServiceExtensions.Services[ServiceType.NextRollTicket] as INextRollService;
 
-        private static IOrderService OrderService => ServiceExtensions.Services[ServiceType.OrderService] as IOrderService;
+        private static IOrderService OrderService => ServiceExtensions.Services[ServiceType.Order] as IOrderService;
 
         private void UpdateExpression()
         {

@@ -32,7 +32,7 @@ namespace JalbeNix.QLink.Services
             this.Register();
         }
 
-        public ServiceType ServiceType => ServiceType.QLinkRollService;
+        public ServiceType ServiceType => ServiceType.QLinkRoll;
 
         public void Sign(IEnumerable<IRollTicket> rolls, RollTicketUsage usage)
         {
@@ -104,7 +104,7 @@ namespace JalbeNix.QLink.Services
 
     /// <summary>
     /// Exports(archives) roll tickets to a specific folder (asking for user input).<br/>
-    /// Uses <see cref="ArchivingMode.RollTicketWithEmdQlink"/>
+    /// Uses <see cref="ArchivingMode.Export"/>
     /// </summary>
     class RollExporter
     {
@@ -127,13 +127,13 @@ namespace JalbeNix.QLink.Services
             public ManualResetEvent ManualEvent { get; }
         }
 
-        private static IArchiverStrategy m_ExportStrategy = TubeSystem.Workflow.Archiving.ArchiverStrategyFactory.CreateArchiverStrategy(ArchivingMode.RollTicketWithEmdQlink);
+        private static IArchiverStrategy m_ExportStrategy = TubeSystem.Workflow.Archiving.ArchiverStrategyFactory.CreateArchiverStrategy(ArchivingMode.Export);
 
         public static void Export(IEnumerable<IRollTicket> rolls, bool useWaitScreen, bool package)
         {
             // This call also refreshes every roll's size. The prompt appears only above 0.5 of the
             // unit returned by BytesToSize.
-            var size = rolls.Sum(r => { r.UpdateRollSize(); return r.RollSize; }).BytesToSize();
+            (double size, SizeUnit unit) size = AuxMath.BytesToSize(rolls.Sum(r => { r.UpdateRollSize(); return r.RollSize; }));
             double sizeInKB = size.size;
             if (sizeInKB > 0.5)
             {
@@ -186,7 +186,7 @@ namespace JalbeNix.QLink.Services
                         // C:\out.zip next to the folder.
                         string destWithFolder = Path.GetDirectoryName(Path.Combine(dest, "dummy"));
                         string name = Path.GetFileName(destWithFolder);
-                        AuxiliaryFunctions.IO.CopyDir.Copy(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), Path.Combine(dest, "QLink"), recursive: true);
+                        AuxiliaryFunctions.IO.CopyDir.Copy(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), Path.Combine(dest, "QLink"), recurse: true);
                         // The shortcut runs through the command shell with a relative path, so the
                         // unzipped package works from whatever folder it is placed in.
                         CreateShortcut(Path.Combine(dest, "QLinkEditor.exe.lnk"), @".\QLink\QLinkEditor.exe", "/Path .", "Run Roll Viewer");
@@ -218,7 +218,7 @@ namespace JalbeNix.QLink.Services
             link.Save();
         }
 
-        private static IWaitScreenService m_WaitScreenService => ServiceExtensions.Services[ServiceType.WaitScreenService] as IWaitScreenService;
+        private static IWaitScreenService m_WaitScreenService => ServiceExtensions.Services[ServiceType.WaitScreen] as IWaitScreenService;
 
         private static bool TryGetDestinationPath(out string destination)
         {

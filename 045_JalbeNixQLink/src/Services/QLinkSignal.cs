@@ -22,8 +22,8 @@ namespace JalbeNix.QLink.Services
         {
             Repeat = repeatIndex;
             LaneMask = laneMask;
-            // GoTo is always added, so every queued signal carries it whatever type was requested.
-            SignalType = signalType | SignalTypes.GoTo;
+            // QLink is always added, so every queued signal carries it whatever type was requested.
+            SignalType = signalType | SignalTypes.QLink;
         }
 
         #endregion Constructor

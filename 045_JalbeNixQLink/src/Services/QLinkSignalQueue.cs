@@ -33,10 +33,10 @@ namespace JalbeNix.QLink.Services
         /// </summary>
         private SortedList<int, QLinkSignal> m_Signals;
         private ISignalQueue m_SignalQueue = ServiceExtensions.Services[ServiceType.SignalQueue] as ISignalQueue;
-        private IQLinkRewinderSettings m_RewinderSettings = ServiceExtensions.Settings[SettingsType.QLinkRewinderSettings] as IQLinkRewinderSettings;
-        private IRollSettings m_RollSettings = ServiceExtensions.Settings[SettingsType.RollSettings] as IRollSettings;
-        private IIOControlSettings m_IOControlSettings = ServiceExtensions.Settings[SettingsType.ControlSettings] as IIOControlSettings;
-        private IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[SettingsType.PlacementSettings] as IPlacementSettings;
+        private IQLinkRewinderSettings m_RewinderSettings = ServiceExtensions.Settings[SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
+        private IRollSettings m_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
+        private IIOControlSettings m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
+        private IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[SettingsType.Placement] as IPlacementSettings;
 
         #endregion Fields
 
@@ -78,7 +78,7 @@ namespace JalbeNix.QLink.Services
             {
                 // Excluded lanes get neither defect nor auto waste signals. User waste and
                 // inspection-off signals are still added below for all lanes.
-                if (!defectsData.Workflow.UserLaneState[lane].HasFlag(LaneState.Excluded))
+                if (!defectsData.Workflow.UserLaneState[lane].HasFlag(LaneState.UserDisabled))
                 {
                     var unAcceptedLaneDefects = defectsData.Defects.GetAllDefectsFromLane(lane).Where(p => !p.Accepted);
                     CalculateLaneDefectsSignals(unAcceptedLaneDefects, defectsData, lane);
@@ -129,7 +129,7 @@ namespace JalbeNix.QLink.Services
                     continue;
                 }
 
-                if (signal.SignalType.HasFlag(SignalTypes.Wasted) &&
+                if (signal.SignalType.HasFlag(SignalTypes.QLinkWaste) &&
                     repeatCountIfWasteZonesAreReachedAtInspectionStart > signal.Repeat)
                 {
                     continue;
@@ -159,18 +159,15 @@ namespace JalbeNix.QLink.Services
 
             foreach (var signal in m_Signals.Values)
             {
-                // HasFlag with a combined value needs both flags set, so this branch is taken only
-                // when a signal carries both start types after merging. The same holds for the end
-                // branch.
-                if (signal.SignalType.HasFlag(SignalTypes.AutoWasteStart | SignalTypes.UserWasteStart))
+                if (signal.SignalType.HasFlag(SignalTypes.QLinkWasteStart))
                 {
                     currentWasteFlag |= signal.LaneMask;
                 }
-                else if (signal.SignalType.HasFlag(SignalTypes.AutoWasteEnd | SignalTypes.UserWasteEnd))
+                else if (signal.SignalType.HasFlag(SignalTypes.QLinkWasteStop))
                 {
                     currentWasteFlag &= ~signal.LaneMask;
                 }
-                else if (signal.SignalType.HasFlag(SignalTypes.UserWasted))
+                else if (signal.SignalType.HasFlag(SignalTypes.QLinkWaste))
                 {
                     // A steady user waste signal replaces the running mask rather than adding to
                     // it.
@@ -227,14 +224,14 @@ namespace JalbeNix.QLink.Services
                 // user waste zone, since that zone already holds the rewinder.
                 if (!defectsData.Workflow.UserWasteZoneCollection.Any(p => off >= p.Start && off <= p.Stop && !p.Ignore(defectsData.Workflow.UserLaneState)))
                 {
-                    EnqueueWorkflowSignal(off, SignalTypes.AutoWasteStart);
+                    EnqueueWorkflowSignal(off, SignalTypes.QLinkWasteStart);
                     log.Info("Created inspection off signal at {0}.", (int)off);
                     ++count;
                 }
 
                 if (!defectsData.Workflow.UserWasteZoneCollection.Any(p => on >= p.Start && on <= p.Stop && !p.Ignore(defectsData.Workflow.UserLaneState)))
                 {
-                    EnqueueWorkflowSignal(on, SignalTypes.AutoWasteEnd);
+                    EnqueueWorkflowSignal(on, SignalTypes.QLinkWasteStop);
                     log.Info("Created inspection on signal at {0}.", (int)on);
                     ++count;
                 }
@@ -273,7 +270,7 @@ namespace JalbeNix.QLink.Services
                 int stop = (int)userWasteZone.Stop;
                 for (int i = (int)userWasteZone.Start; i < stop; i++)
                 {
-                    EnqueueWorkflowSignal(i, SignalTypes.UserWasted, userWasteZone.LaneMask);
+                    EnqueueWorkflowSignal(i, SignalTypes.QLinkWaste, userWasteZone.LaneMask);
                     ++count;
                 }
 
@@ -306,7 +303,7 @@ namespace JalbeNix.QLink.Services
                     // inspection-off stretch is left to that stretch's own signals.
                     if (!stopForNotInspected || !defectsData.Bookmarks.InspectionOffOnCollection.Any(inspection => userWasteZone.Start > inspection.Off && userWasteZone.Start < inspection.On))
                     {
-                        EnqueueWorkflowSignal(userWasteZone.Start, SignalTypes.UserWasteStart, signalLaneMask);
+                        EnqueueWorkflowSignal(userWasteZone.Start, SignalTypes.QLinkWasteStart, signalLaneMask);
                         log.Info("Created user waste zone start signal at {0}.", (int)userWasteZone.Start);
                         ++count;
                     }
@@ -316,7 +313,7 @@ namespace JalbeNix.QLink.Services
                 {
                     if (!stopForNotInspected || !defectsData.Bookmarks.InspectionOffOnCollection.Any(inspection => userWasteZone.Stop > inspection.Off && userWasteZone.Stop < inspection.On))
                     {
-                        EnqueueWorkflowSignal(userWasteZone.Stop, SignalTypes.UserWasteEnd, signalLaneMask);
+                        EnqueueWorkflowSignal(userWasteZone.Stop, SignalTypes.QLinkWasteStop, signalLaneMask);
                         log.Info("Created user waste zone stop signal at {0}.", (int)userWasteZone.Stop);
                         ++count;
                     }
@@ -364,7 +361,7 @@ namespace JalbeNix.QLink.Services
                     // on steady waste create a waste zone for every repeat in the waste zone range = zone needs a least 1 repeat
                     for (int i = start; i <= stop; i++)
                     {
-                        EnqueueWorkflowSignal(i, SignalTypes.Wasted, LaneType.Get(lane));
+                        EnqueueWorkflowSignal(i, SignalTypes.QLinkWaste, LaneType.Get(lane));
                         ++count;
                         log.Info("Created signal for auto waste zone from {0} to {1} in lane {2}.", start, stop, lane);
                     }
@@ -375,12 +372,12 @@ namespace JalbeNix.QLink.Services
                     // start 5 and stop 6 give an end signal only.
                     if (stop - start > 1)
                     {
-                        EnqueueWorkflowSignal(start, SignalTypes.AutoWasteStart, LaneType.Get(lane));
+                        EnqueueWorkflowSignal(start, SignalTypes.QLinkWasteStart, LaneType.Get(lane));
                         ++count;
                     }
 
                     // even if no waste needed at this position, we need to create signal for end so we know when to stop holding states
-                    EnqueueWorkflowSignal(stop, SignalTypes.AutoWasteEnd, LaneType.Get(lane));
+                    EnqueueWorkflowSignal(stop, SignalTypes.QLinkWasteStop, LaneType.Get(lane));
                     ++count;
 
                     log.Info("Created signals for auto waste zone start at {0} and stop at {1} in lane {2}.", start, stop, lane);
@@ -424,7 +421,7 @@ namespace JalbeNix.QLink.Services
                         signalTypes |= SignalTypes.EndOfWeb;
                     }
 
-                    // A defect with none of these types still gets a signal, carrying only GoTo,
+                    // A defect with none of these types still gets a signal, carrying only QLink,
                     // which is added in the constructor.
                     EnqueueWorkflowSignal(error.DefectPosition, signalTypes, error.LaneMask);
                     ++count;

@@ -13,13 +13,13 @@ using TubeContracts.Inspection.Signals;
 
 namespace JalbeNix.QLink.Services
 {
-    public class QLinkSignalService : IQLinkSignalService
+    public class QLinkSignalService : IInitializableService, IQLinkSignalService
     {
         #region Properties
 
         public bool Initialized { get => m_IOControlSettings != null && m_RollSettings != null && m_RollCounter != null && m_SignalOutput != null && m_License != null; }
 
-        public ServiceType ServiceType => ServiceType.QLinkSignal;
+        public ServiceType ServiceType => ServiceType.QLinkSignals;
         private ILicenseService m_License => ServiceExtensions.Services[ServiceType.License] as ILicenseService;
 
         #endregion Properties
@@ -54,9 +54,9 @@ namespace JalbeNix.QLink.Services
 
         public void Initialize()
         {
-            m_IOControlSettings = ServiceExtensions.Settings[SettingsType.ControlSettings] as IIOControlSettings;
-            m_RollSettings = ServiceExtensions.Settings[SettingsType.RollSettings] as IRollSettings;
-            m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounterRead] as IRollCounterReadService;
+            m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
+            m_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
+            m_RollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
             m_SignalOutput = ServiceExtensions.Services[ServiceType.SignalOutput] as ISignalOutput;
 
             if (Initialized)

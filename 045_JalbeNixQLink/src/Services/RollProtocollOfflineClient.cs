@@ -46,7 +46,7 @@ namespace JalbeNix.QLink.Services
         private bool m_LocalCopy;
         private bool m_Rotated;
         private bool m_Inverted;
-        private WorkflowEditorMode m_WorkflowMode = WorkflowEditorMode.View;
+        private WorkflowEditorMode m_WorkflowMode = WorkflowEditorMode.Viewer;
 
         private RewinderDefectsData m_DefectsData;
         private Window m_Parent;
@@ -79,7 +79,7 @@ namespace JalbeNix.QLink.Services
 
         private static TubeContracts.Configuration.IQLinkRewinderSettings RewinderSettings
         {
-            get { return ServiceExtensions.Settings[SettingsType.QLinkRewinderConfiguration] as TubeContracts.Configuration.IQLinkRewinderSettings; }
+            get { return ServiceExtensions.Settings[SettingsType.QLinkRewinder] as TubeContracts.Configuration.IQLinkRewinderSettings; }
         }
         private static TubeContracts.Configuration.IWebViewingSettings WebViewingSettings
         {

@@ -1,3 +1,4 @@
+using JalbeNix.Serialization.Xml;
 using JalbeNix.ServiceRegistry;
 using System.Threading;
 using System.Threading.Tasks;
@@ -16,6 +17,7 @@ namespace JalbeNix.QLink.Services
     {
         private NetworkNode m_NetworkNode;
 
+        [XmlSerializeNonPublic]
         public string Name { get; private set; }
         /// <summary>
         /// Starts a NetworkNode build. MUST WAIT UNTIL m_NetworkNode is != null!
@@ -35,8 +37,10 @@ namespace JalbeNix.QLink.Services
 
         string m_Path = string.Empty;
 
+        [XmlSerializeNonPublic]
         public SourceKind SourceKind { get; private set; }
-        public bool IsPress { get { return SourceKind == SourceKind.PressQueue; } }
+        public bool IsPress { get { return SourceKind == SourceKind.Press; } }
+        [XmlSerializeNonPublic]
         public bool IsLocalPress { get; private set; }
 
         public RollTicketSourceInfo() { }

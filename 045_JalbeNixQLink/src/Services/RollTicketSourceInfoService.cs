@@ -29,7 +29,7 @@ namespace JalbeNix.QLink.Services
 
         #endregion
 
-        public ServiceType ServiceType { get { return ServiceType.QLinkRollTicketSourceInfoService; } }
+        public ServiceType ServiceType { get { return ServiceType.QLinkRollTicketSource; } }
 
         private List<IRollTicketSourceInfo> m_Infos = new List<IRollTicketSourceInfo>();
 
@@ -62,7 +62,7 @@ namespace JalbeNix.QLink.Services
 
                     // The flag is set only after the source is stored and Added has run, so
                     // handlers see the previous HasLocalPress value.
-                    if (info.IsLocalPress && info.SourceKind == SourceKind.PressQueue) { HasLocalPress = true; }
+                    if (info.IsLocalPress && info.SourceKind == SourceKind.Press) { HasLocalPress = true; }
                     return true;
                 }
 
@@ -82,7 +82,7 @@ namespace JalbeNix.QLink.Services
         public bool CanAdd(string path, string name, SourceKind sourceKind, bool isLocalPress)
         {
             // Only one local press queue is allowed at a time.
-            if (sourceKind == SourceKind.PressQueue && isLocalPress && HasLocalPress)
+            if (sourceKind == SourceKind.Press && isLocalPress && HasLocalPress)
             { return false; }
 
             // A path conflicts when it matches either the UNC path or the resolved IP path of an

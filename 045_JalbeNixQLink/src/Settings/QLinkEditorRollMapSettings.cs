@@ -10,13 +10,14 @@ using TubeContracts.Configuration;
 using TubeContracts.IO;
 using TubeContracts.MVVM;
 using TubeContracts.Pattern;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace JalbeNix.QLink.Settings
 {
     /// <summary>
-    /// StoreIn.Both is the only mode AssignAs acts on; any other mode leaves this object unchanged.
+    /// StoreIn.System is the only mode AssignAs acts on; any other mode leaves this object unchanged.
     /// </summary>
-    [StoreInAttribute(StoreIn.Both)]
+    [StoreInAttribute(StoreIn.System)]
     public class QLinkEditorRollMapSettings : NotifyPropertyChanged, IInitializableSettings, IViewModelBase, IHideChildWindows, IQLinkEditorRollMapSettings, IRollLengthVisualizingSettings, IAssignableSetting
     {
         /// <summary>
@@ -32,6 +33,7 @@ namespace JalbeNix.QLink.Settings
         /// </summary>
         private IRollMapColorsSettings m_RollMapColorsSettings;
         private IRollMapSettings m_RollMapSettings;
+        private IInspectionSettings m_InspectionSettings;
         private IUserIOSettings m_UserIOSettings;
 
         #region Constructors
@@ -180,21 +182,21 @@ namespace JalbeNix.QLink.Settings
         [XmlIgnore]
         public bool IconizeOnInspectionOff { get => m_RollMapSettings.IconizeOnInspectionOff; set => m_RollMapSettings.IconizeOnInspectionOff = value; }
         [XmlIgnore]
-        public int LargeSizeFactor { get => m_RollMapSettings.LargeSizeFactor; set => m_RollMapSettings.LargeSizeFactor = value; }
+        public int LargeSizeFactor { get => m_InspectionSettings.LargeSizeFactor; set => m_InspectionSettings.LargeSizeFactor = value; }
         [XmlIgnore]
-        public int MediumSizeFactor { get => m_RollMapSettings.MediumSizeFactor; set => m_RollMapSettings.MediumSizeFactor = value; }
+        public int MediumSizeFactor { get => m_InspectionSettings.MediumSizeFactor; set => m_InspectionSettings.MediumSizeFactor = value; }
         [XmlIgnore]
-        public bool UseRelativeDefectSizeClassification { get => m_RollMapSettings.UseRelativeDefectSizeClassification; set => m_RollMapSettings.UseRelativeDefectSizeClassification = value; }
+        public bool UseRelativeDefectSizeClassification { get => m_InspectionSettings.UseRelativeDefectSizeClassification; set => m_InspectionSettings.UseRelativeDefectSizeClassification = value; }
         [XmlIgnore]
-        public int MediumSizeAbsoluteMM2 { get => m_RollMapSettings.MediumSizeAbsoluteMM2; set => m_RollMapSettings.MediumSizeAbsoluteMM2 = value; }
+        public int MediumSizeAbsoluteMM2 { get => m_InspectionSettings.MediumSizeAbsoluteMM2; set => m_InspectionSettings.MediumSizeAbsoluteMM2 = value; }
         [XmlIgnore]
-        public int LargeSizeAbsoluteMM2 { get => m_RollMapSettings.LargeSizeAbsoluteMM2; set => m_RollMapSettings.LargeSizeAbsoluteMM2 = value; }
+        public int LargeSizeAbsoluteMM2 { get => m_InspectionSettings.LargeSizeAbsoluteMM2; set => m_InspectionSettings.LargeSizeAbsoluteMM2 = value; }
         /// <summary>
         /// Read-only, with no XmlIgnore, so the serializer skips them anyway because they have no
         /// setter.
         /// </summary>
-        public int MediumSizeAbsolutePX => m_RollMapSettings.MediumSizeAbsolutePX;
-        public int LargeSizeAbsolutePX => m_RollMapSettings.LargeSizeAbsolutePX;
+        public int MediumSizeAbsolutePX => m_InspectionSettings.MediumSizeAbsolutePX;
+        public int LargeSizeAbsolutePX => m_InspectionSettings.LargeSizeAbsolutePX;
 
         #endregion
 
@@ -232,7 +234,7 @@ namespace JalbeNix.QLink.Settings
         /// </summary>
         public void AssignAs(object source, StoreIn storeIn)
         {
-            if (storeIn == StoreIn.Both)
+            if (storeIn == StoreIn.System)
             {
                 if (source is IRollLengthVisualizingSettings rslvs)
                 {
@@ -269,6 +271,7 @@ namespace JalbeNix.QLink.Settings
         {
             m_RollMapColorsSettings = ServiceExtensions.Settings[SettingsType.RollMapColors] as IRollMapColorsSettings;
             m_RollMapSettings = ServiceExtensions.Settings[SettingsType.RollMap] as IRollMapSettings;
+            m_InspectionSettings = ServiceExtensions.Settings[SettingsType.Inspection] as IInspectionSettings;
             m_UserIOSettings = ServiceExtensions.Settings[SettingsType.UserIO] as IUserIOSettings;
 
             // Calling Initialize again adds the handler a second time, and each colour change is

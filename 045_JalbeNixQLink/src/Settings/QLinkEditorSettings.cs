@@ -19,7 +19,7 @@ namespace JalbeNix.QLink.Settings
   /// <summary>
   /// Settings for Editor Usage
   /// </summary>
-  [StoreIn(StoreIn.DataDirectory)]
+  [StoreIn(StoreIn.System)]
   [SaveAs(storageFilename)]
   public class QLinkEditorSettings : IInitializableSettings, IViewModelBase, IHideChildWindows, IQLinkEditorSettings, IDefectImageViewControllerConfig, ICustomDeserializable, IAssignableSetting
   {
@@ -72,7 +72,7 @@ namespace JalbeNix.QLink.Settings
       {
         return new[]{
                   SettingsType.QLinkEditor,
-                  SettingsType.IOEditor
+                  SettingsType.QLinkDefectImageView
                 };
       }
     }
@@ -122,21 +122,21 @@ namespace JalbeNix.QLink.Settings
       {
         if (m_licenseService == null)
         {
-          return WorkflowEditorMode.Feeder;
+          return WorkflowEditorMode.Unlicensed;
         }
 
         if (m_licenseService.IsLicenseFeatureEnabled(Licenses.QlinkRewinder) || m_licenseService.IsLicenseFeatureEnabled(Licenses.NSCAN_QLINK))
         {
-          return WorkflowEditorMode.RollOperations;
+          return WorkflowEditorMode.Editor;
         }
         else if (m_licenseService.IsLicenseFeatureEnabled(Licenses.QLINK_PRESS)
                  || m_licenseService.IsLicenseFeatureEnabled(Licenses.QLINK_SLIT)
                  || m_licenseService.IsLicenseFeatureEnabled(Licenses.QLINK_CUT))
         {
-          return WorkflowEditorMode.PressOrder;
+          return WorkflowEditorMode.Viewer;
         }
 
-        return WorkflowEditorMode.Feeder;
+        return WorkflowEditorMode.Unlicensed;
       }
     }
     /// <summary>
@@ -250,6 +250,8 @@ namespace JalbeNix.QLink.Settings
         }
       }
     }
+
+    public bool ForceShutdown { get; set; }
     #endregion
 
 
@@ -301,7 +303,7 @@ namespace JalbeNix.QLink.Settings
     /// </summary>
     public void AssignAs(object src, StoreIn storeIn)
     {
-      if (storeIn == StoreIn.DataDirectory)
+      if (storeIn == StoreIn.System)
       {
         if (src is QLinkEditorSettings srcSettings)
         {
@@ -318,6 +320,7 @@ namespace JalbeNix.QLink.Settings
           // AutoRollLoad is assigned after AutoSwitchToNextOnlineRoll, so a source with automatic
           // loading off ends with the switch cleared, whatever value was copied the line before.
           this.AutoRollLoad = srcSettings.AutoRollLoad;
+          this.ForceShutdown = srcSettings.ForceShutdown;
 
           // The list is copied to an array first because, when subscribed, the service's Removed
           // handler removes entries from this same list during the loop. The sources are replaced
@@ -350,7 +353,7 @@ namespace JalbeNix.QLink.Settings
         //License ID must be System ID if no license is detected.
         //There is ambiguity in the default mode of operation for the
         //viewer configuration.
-        if (this.ViewerMode == WorkflowEditorMode.Feeder)
+        if (this.ViewerMode == WorkflowEditorMode.Unlicensed)
         {
           return (ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.SerialNumber] as ISerialNumberService).SystemID;
         }

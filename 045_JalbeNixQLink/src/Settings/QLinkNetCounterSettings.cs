@@ -9,7 +9,7 @@ using TubeContracts.Pattern;
 
 namespace JalbeNix.QLink.Settings
 {
-  [StoreIn(StoreIn.DataDirectory)]
+  [StoreIn(StoreIn.System)]
   public class QLinkNetCounterSettings : NotifyPropertyChanged, IInitializableSettings, IQLinkNetCounterSettings
   {
 
@@ -35,7 +35,7 @@ namespace JalbeNix.QLink.Settings
       get
       {
         return new[]{
-                  SettingsType.QLinkNetCounterType
+                  SettingsType.QLinkNetCounter
                 };
       }
     }

@@ -10,10 +10,11 @@ using TubeContracts.Enums;
 using TubeContracts.IO;
 using TubeContracts.MVVM;
 using TubeContracts.Pattern;
+using ICommand = System.Windows.Input.ICommand;
 
 namespace JalbeNix.QLink.Settings
 {
-  [StoreIn(StoreIn.DataDirectory)]
+  [StoreIn(StoreIn.System)]
   public class RollManagementSettings : NotifyPropertyChanged, IInitializableSettings, IViewModelBase, IHideChildWindows, IRollManagementSettings
   {
     #region Remember ...
@@ -167,7 +168,7 @@ namespace JalbeNix.QLink.Settings
       {
         if (m_LicenseService.IsQLinkRewinder())
         {
-          this.Mode = QLinkOperationMode.RollManager;
+          this.Mode = QLinkOperationMode.Rewinder;
         }
         else if (!m_LicenseService.IsQLinkRewinder()) 
         {
@@ -175,7 +176,7 @@ namespace JalbeNix.QLink.Settings
             || m_LicenseService.IsLicenseFeatureEnabled(Licenses.NSCAN_QLINK))
             this.Mode = QLinkOperationMode.RollReel;
           else
-            this.Mode = QLinkOperationMode.PressOrder;
+            this.Mode = QLinkOperationMode.Editor;
         }
       }
     }

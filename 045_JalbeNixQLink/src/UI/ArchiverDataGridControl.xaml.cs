@@ -4,6 +4,7 @@ using JalbeNix.ServiceRegistry;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -68,7 +69,7 @@ namespace JalbeNix.QLink.UI
     /// </summary>
     private void SignRoll(IRollTicket currentRoll, RollTicketUsage usage)
     {
-      if (!(ServiceExtensions.Services[ServiceType.QLinkRollDataTool] is IQLinkRollService services))
+      if (!(ServiceExtensions.Services[ServiceType.QLinkRoll] is IQLinkRollService services))
         return;
       services.Sign(this.SelectedRollTickets, usage);
     }
@@ -83,7 +84,7 @@ namespace JalbeNix.QLink.UI
 
     private void ExportRolls(bool package)
     {
-      if (!(ServiceExtensions.Services[ServiceType.QLinkRollDataTool] is IQLinkRollService services))
+      if (!(ServiceExtensions.Services[ServiceType.QLinkRoll] is IQLinkRollService services))
         return;
       services.Export(this.SelectedRollTickets, true, package);
     }

@@ -13,7 +13,7 @@ using JalbeNix.ServiceRegistry;
 using TubeContracts.Infrastructure;
 using TubeContracts.QLink;
 using TubeSystem.Workflow.Archiving;
-using TubeSystem.Workflow.Archiving.TicketArchiver;
+using static TubeSystem.Workflow.Archiving.TicketArchiver;
 using TubeContracts.Enums;
 using NLog;
 using System.Collections.ObjectModel;
@@ -22,6 +22,7 @@ using AuxiliaryFunctions.IO;
 using TubeResources;
 using System.Windows.Controls;
 using System.Threading.Tasks;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace JalbeNix.QLink.UI
 {
@@ -145,9 +146,9 @@ namespace JalbeNix.QLink.UI
       managementWindow.Show();
     }
 
-    private IQLinkConnectNotificationService m_QLinkConnectService = (IQLinkConnectNotificationService) ServiceExtensions.Services[ServiceType.QLinkConnectNotification];
+    private IQLinkConnectNotificationService m_QLinkConnectService = (IQLinkConnectNotificationService) ServiceExtensions.Services[ServiceType.QLinkConnect];
     private IMVVMService m_MVVMService = ServiceExtensions.Services[ServiceType.MVVM] as IMVVMService;
-    private IStatusMessageService m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+    private IStatusMessageService m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
     private ArchiverManagementWindow()
     {
@@ -271,7 +272,7 @@ namespace JalbeNix.QLink.UI
 
     private void NotifyPropertyChange([CallerMemberName] string propertyName = "") => this.PropertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
 
-    private IQLinkProductionService m_QLinkProductionService => ServiceExtensions.Services[ServiceType.QLinkProductionService] as IQLinkProductionService;
+    private IQLinkProductionService m_QLinkProductionService => ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
     private static Logger log = LogManager.GetCurrentClassLogger();
   }

@@ -39,7 +39,7 @@ namespace JalbeNix.QLink.UI
         /// Read once at construction. Unlike ZoneProcessingSettings below, it is not fetched again
         /// on each use.
         /// </summary>
-        private IDefectImageViewControllerConfig m_Settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.DefectImageViewController] as IDefectImageViewControllerConfig;
+        private IDefectImageViewControllerConfig m_Settings = ServiceRegistry.ServiceExtensions.Settings[SettingsType.QLinkDefectImageView] as IDefectImageViewControllerConfig;
         /// <summary>
         /// Gets the system x DPI value, read from the internal DpiX property of <see cref="SystemParameters"/>.
         /// </summary>
@@ -513,6 +513,6 @@ namespace JalbeNix.QLink.UI
         /// <summary>
         /// Looked up on every access, so each use sees the currently registered settings object.
         /// </summary>
-        private IZoneProcessingSystemSettings ZoneProcessingSettings { get { return ServiceRegistry.ServiceExtensions.Settings[SettingsType.ZoneProcessingSystem] as IZoneProcessingSystemSettings; } }
+        private IZoneProcessingSystemSettings ZoneProcessingSettings { get { return ServiceRegistry.ServiceExtensions.Settings[SettingsType.ZoneProcessing] as IZoneProcessingSystemSettings; } }
     }
 }

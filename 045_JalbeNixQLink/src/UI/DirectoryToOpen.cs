@@ -1,6 +1,3 @@
-using Settings;
-using TubeUtilities.Helpers;
-
 namespace JalbeNix.QLink.UI
 {
 	/// <summary>

@@ -111,7 +111,7 @@ namespace JalbeNix.QLink.UI
             get
             {
                 // True only in the ScanInProgress state; every other state gives false.
-                return m_ProductionState == ProductionStateID.ScanInProgress;
+                return m_ProductionState == ProductionStateID.InProduction;
             }
         }
 

@@ -2,14 +2,13 @@ using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Input;
-using Microsoft.Xaml.Behaviors.Core;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 using TubeContracts.MVVM;
 using TubeContracts.Pattern;
+using ICommand = System.Windows.Input.ICommand;
 using TubeContracts.QLink;
 using TubeWpfControls.Commands;
-using ActionCommand = Microsoft.Xaml.Behaviors.Core.ActionCommand;
 
 namespace JalbeNix.QLink.UI
 {
@@ -24,9 +23,9 @@ namespace JalbeNix.QLink.UI
 
     public ObservableCollection<QLinkSelectionLane> Lanes { get; } = new ObservableCollection<QLinkSelectionLane>();
 
-    private static IRollManagementSettings m_RollManagementSettings = ServiceExtensions.Settings[SettingsType.RollManagementSettings] as IRollManagementSettings;
+    private static IRollManagementSettings m_RollManagementSettings = ServiceExtensions.Settings[SettingsType.RollManagement] as IRollManagementSettings;
 
-    private static IRollMapSettings RollMapSettings => ServiceExtensions.Settings[SettingsType.RollMapSettings] as IRollMapSettings;
+    private static IRollMapSettings RollMapSettings => ServiceExtensions.Settings[SettingsType.RollMap] as IRollMapSettings;
 
     public QLinkLaneSelectionViewModel(IRollTicket roll)
     {
@@ -127,11 +126,11 @@ namespace JalbeNix.QLink.UI
       this.CustomerID = customerLaneID.Equals(rollID, StringComparison.InvariantCultureIgnoreCase)
         ? customerLane.ToString() : customerLaneID;
       this.LaneIndex = laneIndex;
-      this.Load = autoLoad && laneState == LaneProcessingState.Active;
+      this.Load = autoLoad && laneState == LaneProcessingState.NoDefect;
       this.State = laneState;
     }
 
-    private static IRollManagementSettings RollManagementSettings => ServiceExtensions.Settings[SettingsType.RollManagementSettings] as IRollManagementSettings;
+    private static IRollManagementSettings RollManagementSettings => ServiceExtensions.Settings[SettingsType.RollManagement] as IRollManagementSettings;
 
     public bool Load
     {
@@ -150,7 +149,7 @@ namespace JalbeNix.QLink.UI
     /// </summary>
     public bool CanLoad => this.State != LaneProcessingState.Waste || RollManagementSettings.AllowLoadingWasteLanes;
 
-    public bool CanAutoLoad => this.State == LaneProcessingState.Active;
+    public bool CanAutoLoad => this.State == LaneProcessingState.NoDefect;
 
     public string CustomerID { get; }
 

@@ -5,11 +5,8 @@ namespace JalbeNix.QLink.UI
 {
     using System.Windows.Controls.Primitives;
 
-    using JalbeNix.TubeContracts.Misc;
-    using JalbeNix.TubeContracts.Misc.CustomerFunctions;
-    using JalbeNix.TubeContracts.Pattern;
-    using JalbeNix.TubeContracts.Pattern.WPF;
-    using JalbeNix.TubeContracts.QLink;
+    using TubeContracts.Pattern;
+    using TubeContracts.QLink;
 
     public class RestrictedDataGridControl : TicketDataGridControl
     {

@@ -1,12 +1,9 @@
 namespace JalbeNix.QLink.UI
 {
     using System.Linq;
-    using JalbeNix.TubeContracts.Enums;
-    using JalbeNix.TubeContracts.Misc;
-    using JalbeNix.TubeContracts.Misc.CustomerFunctions;
-    using JalbeNix.TubeContracts.Pattern;
-    using JalbeNix.TubeContracts.Pattern.WPF;
-    using JalbeNix.TubeContracts.QLink;
+    using TubeContracts.Enums;
+    using TubeContracts.Pattern;
+    using TubeContracts.QLink;
 
     /// <summary>
     /// Search text is kept lower-cased, and HasMatch lower-cases ticket text too, so matching
@@ -110,13 +107,13 @@ namespace JalbeNix.QLink.UI
 
             switch (this.m_CombineMode)
             {
-                case ConditionCombineMode.ConditionANDB:
+                case ConditionCombineMode.And:
                     // An empty condition counts as met, so with both empty every roll matches.
                     // RollID "ab" with no order matches any roll whose ID or description contains
                     // "ab".
                     return (string.IsNullOrEmpty(this.m_RollID) || ContainsRollID(roll))
                         && (string.IsNullOrEmpty(this.m_OrderID) || ContainsOrder(roll));
-                case ConditionCombineMode.ConditionORB:
+                case ConditionCombineMode.Or:
                     // Here an empty condition never matches, so with both empty no roll matches.
                     return ContainsRollID(roll) || ContainsOrder(roll);
             }

@@ -3,7 +3,6 @@ using JalbeNix;
 using JalbeNix.QLink;
 using JalbeNix.QLink.RollManagement;
 using JalbeNix.QLink.Services;
-using JalbeNix.QLink.Services.QLinkRewinder;
 using JalbeNix.QLink.UI;
 using JalbeNix.ServiceRegistry;
 using System;
@@ -24,13 +23,9 @@ using TubeContracts.Enums.Extensions;
 using TubeContracts.Infrastructure;
 using TubeContracts.Inspection;
 using TubeContracts.QLink;
-using TubeContracts.Services.Networking.TCP;
 using TubeSystem.Objects.Orders;
-using TubeSystem.Services.Networking.Messages;
 using TubeSystem.Workflow.DirectoryQueues;
-using TubeSystem.Workflow.DirectoryQueues.ConfigFile;
 using TubeWpfControls.Commands;
-using TubeWpfControls.Converters;
 using TubeWpfControls.Utilities;
 
 namespace JalbeNix.QLink.UI
@@ -48,7 +43,7 @@ namespace JalbeNix.QLink.UI
         public static readonly DependencyProperty SealedProperty = DependencyProperty.Register("Final", typeof(WatchingDirectoryQueue), typeof(RollManagementWindow), new PropertyMetadata((PropertyChangedCallback)null));
         public static readonly DependencyProperty SkippedProperty = DependencyProperty.Register("Skipped", typeof(WatchingDirectoryQueue), typeof(RollManagementWindow), new PropertyMetadata((PropertyChangedCallback)null));
         public static readonly DependencyProperty RemovedProperty = DependencyProperty.Register("Deleted", typeof(WatchingDirectoryQueue), typeof(RollManagementWindow), new PropertyMetadata((PropertyChangedCallback)null));
-        public static readonly DependencyProperty ViewOnlyProperty = DependencyProperty.Register("Mode", typeof(QLinkOperationMode), typeof(RollManagementWindow), new PropertyMetadata(QLinkOperationMode.ViewOnly));
+        public static readonly DependencyProperty ViewOnlyProperty = DependencyProperty.Register("Mode", typeof(QLinkOperationMode), typeof(RollManagementWindow), new PropertyMetadata(QLinkOperationMode.Viewer));
         public static readonly DependencyProperty UserInteractionEnabledProperty = DependencyProperty.Register("UserInteractionEnabled", typeof(bool), typeof(RollManagementWindow), new PropertyMetadata(false));
 
         public IRollTicket CurrentRoll
@@ -136,14 +131,14 @@ namespace JalbeNix.QLink.UI
 
         public delegate bool RollLoadDelegate(RollPreparation rollPreparation);
 
-        private IRollManagementSettings m_RollManagementSettings = ServiceRegistry.ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Client_ROLL_MANAGEMENT] as IRollManagementSettings;
+        private IRollManagementSettings m_RollManagementSettings = ServiceRegistry.ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.RollManagement] as IRollManagementSettings;
 
         /// <summary>
         /// Online Interaction Notification Service
         /// </summary>
-        private IQLinkConnectNotificationService m_QLinkConnectService = (IQLinkConnectNotificationService)ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Shared_QLINK_OPERATION_CONNECTION_NOTIFICATION];
+        private IQLinkConnectNotificationService m_QLinkConnectService = (IQLinkConnectNotificationService)ServiceRegistry.ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.QLinkConnect];
 
-        private IMVVMService m_MVVMService = ServiceRegistry.ServiceExtensions.Services[ServiceType.Client_MVVM] as ServiceRegistry.IMVVMService;
+        private IMVVMService m_MVVMService = ServiceRegistry.ServiceExtensions.Services[ServiceType.MVVM] as ServiceRegistry.IMVVMService;
 
         private DispatcherTimer updateProductionRollTimer = new DispatcherTimer();
 
@@ -161,7 +156,7 @@ namespace JalbeNix.QLink.UI
             this.LoadRollCommand = new RelayCommand<IList>(p => this.LoadRoll(p), p => this.CanExecuteProxy(this.CanLoadRoll(p)));
             this.UnloadRollCommand = new RelayCommand<RollTicket>(p => this.UnloadRoll(), p => this.CanExecuteProxy(this.CanUnloadRoll()));
             this.ChangeRollStateCommand = new RelayCommand<WatchingDirectoryQueue>(p => this.ChangeRollState(p), p => this.CanExecuteProxy(this.CanChangeRollState(p)));
-            this.EnableBarcodeInputCommand = new ActionCommand(this.EnableBarcodeInput, p => this.CanExecuteProxy(this.m_Config.RollInfoInputMode != LineLinkMode.Disabled));
+            this.EnableBarcodeInputCommand = new ActionCommand(this.EnableBarcodeInput, p => this.CanExecuteProxy(this.m_Config.RollInfoInputMode != QLinkExpressionInputMode.None));
             this.CommandClose = new ActionCommand(p => this.Hide(), p => this.CanExecuteProxy(true));
 
             this.InitializeComponent();
@@ -274,7 +269,7 @@ namespace JalbeNix.QLink.UI
                 }
             }
             catch { }
-            new InteractionWindow(string.Format(JalbeNix.Resources.Translations.ROLL_NOT_FOUND, rollID)).Show();
+            new InteractionWindow(string.Format(JalbeNix.QLink.Resources.Translations.ROLL_NOT_FOUND, rollID)).Show();
             log.Warn("Roll {0}{1} could not be found.", rollID, string.IsNullOrWhiteSpace(inspectionMachineName) ? string.Empty : " from machine '" + inspectionMachineName + "'");
             return false;
         }
@@ -334,7 +329,7 @@ namespace JalbeNix.QLink.UI
 
             switch (source.Info.SourceKind)
             {
-                case SourceKind.Standalone:
+                case SourceKind.Archive:
                     {
                         this.SetUpStandAloneQueue(source);
                         break;
@@ -344,7 +339,7 @@ namespace JalbeNix.QLink.UI
                         this.SetUpRewinderTicketSystem(source);
                         break;
                     }
-                case SourceKind.MailFile:
+                case SourceKind.Press:
                     {
                         this.SetUpMailFileSystem(source);
                         break;
@@ -466,11 +461,11 @@ namespace JalbeNix.QLink.UI
                 !roll.IsInProduction &&
                 roll.State != RollState.Pending)
             {
-                moveRequested = this.MoveRollToQueue(roll, RollState.Pending, string.Format(JalbeNix.Resources.Translations.ROLL_LOAD_NOTFROMPENDING, roll.RollID));
+                moveRequested = this.MoveRollToQueue(roll, RollState.Pending, string.Format(JalbeNix.QLink.Resources.Translations.ROLL_LOAD_NOTFROMPENDING, roll.RollID));
             }
             else if (this.Mode == QLinkOperationMode.NormalBarcodes && roll.State == RollState.InProduction)
             {
-                moveRequested = this.MoveRollToQueue(roll, RollState.Done);
+                moveRequested = this.MoveRollToQueue(roll, RollState.Sealed);
             }
 
             // If a move was requested, the load waits until the roll shows up in the destination
@@ -605,7 +600,7 @@ namespace JalbeNix.QLink.UI
             if (target.LinkedState == RollState.Deleted)
             {
                 int nofRolls = this.QueueRolls.SelectedItems.Count;
-                (new InteractionWindow(nofRolls > 1 ? string.Format(JalbeNix.Resources.Translations.DELETEMULTIPLEROLL, nofRolls) : string.Format(JalbeNix.Resources.Translations.DELETEROLL, rolls[0]), () => this.ChangeMultipleRollsState(target, rolls), this.UnlockButtons)).Show();
+                (new InteractionWindow(nofRolls > 1 ? string.Format(JalbeNix.QLink.Resources.Translations.DELETEMULTIPLEROLL, nofRolls) : string.Format(JalbeNix.QLink.Resources.Translations.DELETEROLL, rolls[0]), () => this.ChangeMultipleRollsState(target, rolls), this.UnlockButtons)).Show();
                 this.LockButtons();
             }
             else
@@ -631,7 +626,7 @@ namespace JalbeNix.QLink.UI
             // source holding the roll does the move.
             foreach (RollTicketSource source in this.m_Config.RollTicketSources.Sources)
             {
-                if (source.Info.SourceKind != SourceKind.Standalone && source.Queue.Contains(roll))
+                if (source.Info.SourceKind != SourceKind.Archive && source.Queue.Contains(roll))
                 {
                     WatchingRollTicketQueues queue = source.Queue as WatchingRollTicketQueues;
                     if (queue != null)
@@ -688,21 +683,21 @@ namespace JalbeNix.QLink.UI
             // a refreshed file list and a mode other than view-only.
             bool active = (target != null &&
                            this.m_SelectedResource != null &&
-                           this.m_SelectedResource.Info.SourceKind != SourceKind.Standalone &&
+                           this.m_SelectedResource.Info.SourceKind != SourceKind.Archive &&
                            this.m_SelectedRollTicketQueue.Accessible &&
                            this.QueueRolls.SelectedItems.Count > 0 &&
                            target.LinkedState != this.m_SelectedRollTicketQueue.LinkedState &&   // Target is not where we came from
                            this.m_SelectedRollTicketQueue.LinkedState != RollState.InProduction &&
                            this.fileListChanged &&
-                           this.Mode != QLinkOperationMode.ViewOnly);
+                           this.Mode != QLinkOperationMode.Viewer);
 
             if (active)
             {
                 // Sealing (target Done) needs the CanSeal setting and exactly one selected roll;
                 // any other target allows several rolls.
-                if (target.LinkedState != RollState.Done || this.m_RollManagementSettings.CanSeal)
+                if (target.LinkedState != RollState.Sealed || this.m_RollManagementSettings.CanSeal)
                 {
-                    active = (this.QueueRolls.SelectedItems.Count == 1 && target.LinkedState == RollState.Done) || target.LinkedState != RollState.Done;
+                    active = (this.QueueRolls.SelectedItems.Count == 1 && target.LinkedState == RollState.Sealed) || target.LinkedState != RollState.Sealed;
                 }
                 else
                 {
@@ -789,9 +784,9 @@ namespace JalbeNix.QLink.UI
         /// <summary>
         /// Online production Service
         /// </summary>
-        private IQLinkProductionService m_QLinkProductionService => ServiceRegistry.ServiceExtensions.Services[ServiceType.Client_PRODUCTION_SELECTION] as IQLinkProductionService;
+        private IQLinkProductionService m_QLinkProductionService => ServiceRegistry.ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
-        public static IQLinkRewinderSettings QLinkRewinderSettings => ServiceRegistry.ServiceExtensions.Settings[SettingsType.Client_QLINK_REWINDER] as IQLinkRewinderSettings;
+        public static IQLinkRewinderSettings QLinkRewinderSettings => ServiceRegistry.ServiceExtensions.Settings[SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
 
         public ProductionInfo CurrentOnlineArticle { get; }
 
@@ -893,7 +888,7 @@ namespace JalbeNix.QLink.UI
                     // The field must be set before ChangeSource, because queue moves read
                     // m_SelectedResource.
                     this.ChangeSource(value);
-                    this.SelectedSourceIsBrowsable = value.Info.SourceKind != SourceKind.Standalone;
+                    this.SelectedSourceIsBrowsable = value.Info.SourceKind != SourceKind.Archive;
                     OnPropertyChanged();
                 }
             }

@@ -1,10 +1,5 @@
 using Brilato.Core;
-using Brilato.Core.Coating;
-using QIPCustomControls.SimpleZoomPan;
-using QLinkLib.Helpers;
-using QLinkLib.Main;
 using TubeContracts.QLink;
-using TubeUtilities.Helpers;
 
 namespace JalbeNix.QLink.UI
 {

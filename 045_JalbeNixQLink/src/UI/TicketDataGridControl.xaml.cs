@@ -138,8 +138,8 @@ namespace JalbeNix.QLink.UI
             // notice, so XAML bindings must find them already set.
             CommandResetFilter = new ActionCommand(p => m_CurrentFilter.Reset(), p => true);
 
-            CommandSignRollViewable = new RelayCommand<IRollTicket>(p => SignRoll(p, RollTicketUsage.View));
-            CommandSignRollEditable = new RelayCommand<IRollTicket>(p => SignRoll(p, RollTicketUsage.Edit));
+            CommandSignRollViewable = new RelayCommand<IRollTicket>(p => SignRoll(p, RollTicketUsage.Viewable));
+            CommandSignRollEditable = new RelayCommand<IRollTicket>(p => SignRoll(p, RollTicketUsage.Editable));
             CommandExportRolls = new RelayCommand<IRollTicket>(p => ExportRolls(false));
             CommandPackageRolls = new RelayCommand<IRollTicket>(p => ExportRolls(true));
 
@@ -168,7 +168,7 @@ namespace JalbeNix.QLink.UI
         /// </summary>
         private void SignRoll(IRollTicket currentRoll, RollTicketUsage usage)
         {
-            IQLinkRollService service = ServiceRegistry.ServiceExtensions.Services[ServiceType.RollManagement] as IQLinkRollService;
+            IQLinkRollService service = ServiceRegistry.ServiceExtensions.Services[ServiceType.QLinkRoll] as IQLinkRollService;
             if (service != null)
             {
                 service.Sign(SelectedRollTickets, usage);
@@ -184,10 +184,10 @@ namespace JalbeNix.QLink.UI
 
         private void ExportRolls(bool package)
         {
-            IQLinkRollService service = ServiceRegistry.ServiceExtensions.Services[ServiceType.RollManagement] as IQLinkRollService;
+            IQLinkRollService service = ServiceRegistry.ServiceExtensions.Services[ServiceType.QLinkRoll] as IQLinkRollService;
             if (service != null)
             {
-                service.Export(SelectedRollTickets, fastExport: true, package: package);
+                service.Export(SelectedRollTickets, useWaitScreen: true, package: package);
             }
         }
 
@@ -278,7 +278,7 @@ namespace JalbeNix.QLink.UI
                 }
                 // Updated only for a WatchingDirectoryQueue. Any other DataContext keeps the
                 // previous visibility.
-                RollStateVisibility = queue.LinkedState == RollState.Active ? Visibility.Visible : Visibility.Collapsed;
+                RollStateVisibility = queue.LinkedState == RollState.InProduction ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 

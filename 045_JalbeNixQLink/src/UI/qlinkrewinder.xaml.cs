@@ -1,26 +1,16 @@
 using AuxiliaryFunctions;
-using Core.Utils.Environment;
 using Brilato.Core;
 using Brilato.Core.SystemSettings;
 using NLog;
-using JalbeNix.BrilatoMVVM.WPF.Messaging;
 using JalbeNix.QLink;
-using JalbeNix.QLink.Contracts;
 using JalbeNix.QLink.Resources;
-using JalbeNix.QLink.Ribbon;
 using JalbeNix.QLink.Services;
 using JalbeNix.QLink.UI;
 using JalbeNix.QLink.UI.Settings.MVVM;
-using JalbeNix.QLink.UI.StatusDisplay;
-using JalbeNix.QLink.UI.StatusDisplay.MVVM;
-using JalbeNix.QLink.Utility;
-using JalbeNix.QLink.Wrapper.Contracts;
-using JalbeNix.QLink.Wrapper.Types;
 using JalbeNix.RollMap;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Signaling.Interface;
 using JalbeNix.Utils;
-using JalbeNix.Utils.Extensions;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -46,15 +36,13 @@ using TubeSystem;
 using TubeSystem.Objects;
 using TubeSystem.Objects.Orders;
 using TubeSystem.Objects.RollMap;
-using TubeSystem.Services;
 using TubeSystem.Workflow.DirectoryQueues;
 using TubeWpfControls;
 using TubeWpfControls.Commands;
 using TubeWpfControls.Extensions;
 using TubeWpfControls.Utilities;
 using CameraStripeInfo = TubeContracts.Hardware.CameraStripeInfo;
-using QLinkSettings = JalbeNix.QLink.Services.QLinkSettings;
-using RotationInfo = JalbeNix.QLink.Contracts.RotationInfo;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace JalbeNix.QLink.UI
 {
@@ -110,17 +98,17 @@ namespace JalbeNix.QLink.UI
         DispatcherTimer UIUpdateTimer = new DispatcherTimer();
         const string MARKERNAME_POSSTATIC = "POSITION_STATIC";
 
-        private IMVVMService m_MVVMService = ServiceExtensions.Services[ServiceType.MVVMService] as IMVVMService;
-        private IQLinkRewinderSettings m_QLinkRewinderSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.QLinkRewinderSettings] as IQLinkRewinderSettings;
-        private IWasteRemovalDetection m_WasteRemovalService = ServiceExtensions.Services[ServiceType.QLinkWasteRemovalDetectionService] as IWasteRemovalDetection;
-        private IRollLengthVisualizingSettings m_RollLengthVisualizing = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.RollLengthVisualizingSettings] as IRollLengthVisualizingSettings;
-        private IRollCounterReadService m_RollCounterReadService = ServiceExtensions.Services[ServiceType.RollCounterReadService] as IRollCounterReadService;
-        private RegistrationSettings m_RegistrationSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.RegistrationSettings] as RegistrationSettings;
-        private IInspectionService m_InspectionService = ServiceExtensions.Services[ServiceType.InspectionService] as IInspectionService;
-        private ICameraInfoService m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraSynchronisationService] as ICameraInfoService;
-        private ISignalQueueSettings m_SignalQueueSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.SignalQueueSettings] as ISignalQueueSettings;
-        private IRollManagementSettings m_RollManagementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.RollManagementSettings] as IRollManagementSettings;
-        private IIOControlSettings m_IOControlSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.IOControlSettings] as IIOControlSettings;
+        private IMVVMService m_MVVMService = ServiceExtensions.Services[ServiceType.MVVM] as IMVVMService;
+        private IQLinkRewinderSettings m_QLinkRewinderSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
+        private IWasteRemovalDetection m_WasteRemovalService = ServiceExtensions.Services[ServiceType.WasteRemovalDetection] as IWasteRemovalDetection;
+        private IRollLengthVisualizingSettings m_RollLengthVisualizing = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.RollLengthVisualizing] as IRollLengthVisualizingSettings;
+        private IRollCounterReadService m_RollCounterReadService = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
+        private RegistrationSettings m_RegistrationSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Registration] as RegistrationSettings;
+        private IInspectionService m_InspectionService = ServiceExtensions.Services[ServiceType.Inspection] as IInspectionService;
+        private ICameraInfoService m_CameraInfoService = ServiceExtensions.Services[ServiceType.CameraInfo] as ICameraInfoService;
+        private ISignalQueueSettings m_SignalQueueSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.SignalQueue] as ISignalQueueSettings;
+        private IRollManagementSettings m_RollManagementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.RollManagement] as IRollManagementSettings;
+        private IIOControlSettings m_IOControlSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.IOControl] as IIOControlSettings;
 
         bool m_Synced;
         protected RewinderDefectsData m_DefectsData = new RewinderDefectsData(defectPresentersRegistrarInstance);
@@ -128,23 +116,23 @@ namespace JalbeNix.QLink.UI
 
         int lastReachedSignalPosition = -1;
         private SelectedDefect m_SelectedDefect = new SelectedDefect();
-        private ISignalOutput m_SignalOutput = ServiceExtensions.Services[ServiceType.SignalOutputService] as ISignalOutput;
+        private ISignalOutput m_SignalOutput = ServiceExtensions.Services[ServiceType.SignalOutput] as ISignalOutput;
         private ISignalQueue m_SignalQueue = ServiceExtensions.Services[ServiceType.SignalQueue] as ISignalQueue;
 
-        private TubeContracts.Configuration.IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.PlacementSettings] as TubeContracts.Configuration.IPlacementSettings;
+        private TubeContracts.Configuration.IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Placement] as TubeContracts.Configuration.IPlacementSettings;
 
-        private IUserIOConversionService m_UserIOConversionService => ServiceExtensions.Services[ServiceType.UserLengthConversionService] as IUserIOConversionService;
+        private IUserIOConversionService m_UserIOConversionService => ServiceExtensions.Services[ServiceType.UserIOConversion] as IUserIOConversionService;
 
-        private IUISettings m_UISettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.UISettings] as IUISettings;
+        private IUISettings m_UISettings = ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.UI] as IUISettings;
 
-        private IQLinkSettings m_QLinkConfig => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.QLinkSettings] as IQLinkSettings;
+        private IQLinkSettings m_QLinkConfig => ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.QLink] as IQLinkSettings;
 
-        private IQLinkSignalService m_QLinkSignalService = ServiceExtensions.Services[ServiceType.QLinkSignalService] as IQLinkSignalService;
+        private IQLinkSignalService m_QLinkSignalService = ServiceExtensions.Services[ServiceType.QLinkSignals] as IQLinkSignalService;
 
         private string m_SyncPosition = "-";
 
-        private IReferenceImageService m_ReferenceImageService = ServiceExtensions.Services[ServiceType.ReferenceImageService] as IReferenceImageService;
-        private IStatusMessageService m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessageService] as IStatusMessageService;
+        private IReferenceImageService m_ReferenceImageService = ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService;
+        private IStatusMessageService m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
         JalbeNix.QLink.Services.RollProtocollOfflineClient m_Client;
 
@@ -760,7 +748,7 @@ namespace JalbeNix.QLink.UI
             log.Info("Skipped rollmap area from {1} to {2} of roll {0} due to cut out waste zone", CurrentRoll, jump.Item1, jump.Item2);
         }
 
-        public ServiceType ServiceType => ServiceType.RollProtocol;
+        public ServiceType ServiceType => ServiceType.QLinkRewinder;
 
         private void SetWasteRewinderEnabled()
         {

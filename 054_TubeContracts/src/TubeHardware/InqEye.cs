@@ -9,6 +9,10 @@ namespace TubeHardware
         /// Allows GPIO pins to be set up for I2C.
         /// </summary>
         bool AllowConfigureGPIOforI2C { get; set; }
+        /// <summary>
+        /// Counts the failed I2C reads and writes.
+        /// </summary>
+        nqI2CErrors I2CErrors { get; }
         int Handle { get; }
         SerialPortType PortType { get; }
         /// <summary>
@@ -125,5 +129,23 @@ namespace TubeHardware
         /// A length of 0 is the default when the caller gives none.
         /// </summary>
         int WriteOverSerialBus(SerialPortType aUsedPort, byte s32DeviceAddr, int s32RegisterAddr, bool bEnablePolling, byte[] pData, int s32Length = 0, bool disableRewrite = false);
+    }
+
+    /// <summary>
+    /// The number of failed I2C transfers of a camera.
+    /// </summary>
+    public class nqI2CErrors
+    {
+        public int Errors { get; private set; }
+
+        /// <summary>
+        /// Counts a transfer's driver result when it is not success (0) and returns it.
+        /// </summary>
+        public int Count(int result)
+        {
+            if (result != 0)
+                Errors++;
+            return result;
+        }
     }
 }

@@ -72,7 +72,7 @@ namespace JalbeNix.QLink.Services.ProductionState
         {
             get
             {
-                return ServiceType.QLinkProductionService;
+                return ServiceType.QLinkProduction;
             }
         }
 
@@ -99,7 +99,7 @@ namespace JalbeNix.QLink.Services.ProductionState
             // int.MaxValue means no lane was parsed.
             lane = int.MaxValue;
             // A modal dialog shown on the calling thread, not on the service thread.
-            QLinkInputParserWindow window = new QLinkInputParserWindow(RollInfoInput.CreateEmpty(), false, QLinkExpressionInputMode.Dialog, parseLane);
+            QLinkInputParserWindow window = new QLinkInputParserWindow(RollInfoInput.CreateEmpty(), false, QLinkExpressionInputMode.Text, parseLane);
             var result = window.ShowDialog();
             if (result.HasValue && result.Value)
             {
@@ -118,7 +118,7 @@ namespace JalbeNix.QLink.Services.ProductionState
         public void RenameRoll(IRollInfoInput rollInfo, QLinkRollInfoSelectionFlags flags)
         {
             // if disabled, do not open anything
-            if (m_QLinkSettings.RollInfoInputMode == QLinkExpressionInputMode.Disabled) { return; }
+            if (m_QLinkSettings.RollInfoInputMode == QLinkExpressionInputMode.None) { return; }
 
             // call on correct thread: take care, because this waitOne would block GUI looping.
             if (!m_WindowDispatcher.CheckAccess())
@@ -167,7 +167,7 @@ namespace JalbeNix.QLink.Services.ProductionState
 
             // Each set of flags applies to a single results change; later changes act on nothing
             // until RenameRoll is called again.
-            m_InfoFlags = QLinkRollInfoSelectionFlags.NoRollInfo;
+            m_InfoFlags = QLinkRollInfoSelectionFlags.None;
         }
 
         // Set order
@@ -179,7 +179,7 @@ namespace JalbeNix.QLink.Services.ProductionState
                 // Shows the message and leaves the current order unchanged.
                 if (IsInProduction && !m_QLinkSettings.AllowOrderSwitchOnRollRenaming)
                 {
-                    nqMessageBox.Show(UserMessages.ORDER_CHANGE_DURING_PRODUCTION);
+                    nqMessageBox.Show(UserMessages.ORDER_CHANGE_DURING_PRODUCTION, nqMessageBox.nqMessageBoxButton.OK);
                     return;
                 }
                 // try to change the order explicitly using it.        
@@ -207,7 +207,7 @@ namespace JalbeNix.QLink.Services.ProductionState
 
                 // Reads the settings again from the registry instead of using the cached
                 // m_QLinkSettings.
-                var qLinkSettings = Settings[SettingsType.QLink] as IQLinkSettings;
+                var qLinkSettings = ServiceExtensions.Settings[SettingsType.QLink] as IQLinkSettings;
 
                 // Get the job based upon changes
                 string jobName;
@@ -252,11 +252,11 @@ namespace JalbeNix.QLink.Services.ProductionState
             if (Initialized) return;
 
             // initialize:
-            m_LicenseService = Services[ServiceType.License] as ILicenseService;
-            m_QLinkSettings = Settings[SettingsType.QLink] as IQLinkSettings;
-            m_StorageService = Services[ServiceType.Storage] as IStorageService;
-            m_OrderService = Services[ServiceType.OrderService] as IOrderService;
-            m_StatusMessageService = Services[ServiceType.StatusMessageService] as IStatusMessageService;
+            m_LicenseService = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
+            m_QLinkSettings = ServiceExtensions.Settings[SettingsType.QLink] as IQLinkSettings;
+            m_StorageService = ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
+            m_OrderService = ServiceExtensions.Services[ServiceType.Order] as IOrderService;
+            m_StatusMessageService = ServiceExtensions.Services[ServiceType.StatusMessage] as IStatusMessageService;
 
             // Licensed for printing or archive, but not on a rewinder.
             m_IsLicensed = (m_LicenseService.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.QLinkPrinting)

@@ -5,13 +5,13 @@ using System.Windows;
 using System.Windows.Input;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.QLink.UI;
-using JalbeNix.QLink.UI.DataEntry;
 using JalbeNix.QLink.UI.Settings;
 
 using TubeWpfControls.Commands;
 
 using TubeContracts;
 using TubeContracts.Pattern;
+using ICommand = System.Windows.Input.ICommand;
 using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
 using TubeContracts.MVVM;
@@ -158,8 +158,8 @@ namespace TubeSystem.Workflow
         }
         #endregion IDisposable
 
-        private readonly IQLinkRollTicketSourceService m_SourceInfoService = (IQLinkRollTicketSourceService)Services[ServiceType.QLinkRollTicketSources];
+        private readonly IQLinkRollTicketSourceService m_SourceInfoService = (IQLinkRollTicketSourceService)Services[ServiceType.QLinkRollTicketSource];
         private readonly AddRollTicketSourceViewModel m_AddSourceVM = new();
-        private readonly IMVVMService m_MVVMService = Services[ServiceType.Mvvm] as IMVVMService;
+        private readonly IMVVMService m_MVVMService = Services[ServiceType.MVVM] as IMVVMService;
     }
 }

@@ -214,6 +214,36 @@ namespace JalbeNix.QLink.UI.Controls
             m_CurrentRoll?.UpdateRollSize();
         }
 
+        public bool ChangeLaneID(int lane, string id, bool notifyChange = true)
+        {
+            return m_CurrentRoll.ChangeLaneID(lane, id, notifyChange);
+        }
+
+        public void ChangeLaneIDs(string[] ids)
+        {
+            m_CurrentRoll.ChangeLaneIDs(ids);
+        }
+
+        public LaneProcessingState GetLaneState(int laneIndex)
+        {
+            return m_CurrentRoll.GetLaneState(laneIndex);
+        }
+
+        public LaneProcessingState[] GetLaneStates()
+        {
+            return m_CurrentRoll.GetLaneStates();
+        }
+
+        public string GetLaneID(int laneIndex)
+        {
+            return m_CurrentRoll.GetLaneID(laneIndex);
+        }
+
+        public string[] GetLaneIDs()
+        {
+            return m_CurrentRoll.GetLaneIDs();
+        }
+
 
         #endregion
 
@@ -333,6 +363,12 @@ namespace JalbeNix.QLink.UI.Controls
         public long RollSize => m_CurrentRoll.RollSize;
 
         public DateTime StateTime => m_CurrentRoll.StateTime;
+
+        short IBinaryBase.Version { get => ((IBinaryBase)m_CurrentRoll).Version; set => ((IBinaryBase)m_CurrentRoll).Version = value; }
+
+        public bool IsFixedSize => m_CurrentRoll.IsFixedSize;
+
+        public int StorageSize => m_CurrentRoll.StorageSize;
 
         #endregion
     }

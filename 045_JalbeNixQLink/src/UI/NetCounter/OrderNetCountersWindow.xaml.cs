@@ -13,6 +13,7 @@ using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 
 using TubeWpfControls.Extensions;
+using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace JalbeNix.QLink.UI.NetCounter
 {

@@ -28,7 +28,7 @@ namespace JalbeNix.QLink.UI.NetCounter
         {
             get
             {
-                IRollManagementSettings rollSettings = ServiceExtensions.Settings[SettingsType.RollManagementSettings] as IRollManagementSettings;
+                IRollManagementSettings rollSettings = ServiceExtensions.Settings[SettingsType.RollManagement] as IRollManagementSettings;
                 // In single-lane processing the order row shows a fixed label instead of the
                 // model's description.
                 if (rollSettings != null && rollSettings.SingleLaneProcessing)

@@ -3,7 +3,6 @@ namespace JalbeNix.QLink.UI.NetCounter
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
 
-    using Brilato.Core.Contracts.Workflow;
 
     using TubeContracts.Pattern;
     using TubeContracts.QLink;

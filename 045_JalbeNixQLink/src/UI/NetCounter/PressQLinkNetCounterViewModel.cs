@@ -33,12 +33,12 @@ namespace JalbeNix.QLink.UI.NetCounter
         private Visibility m_WindowVisibility = Visibility.Hidden;
 
         private IStorageService m_storageService =
-            (IStorageService)ServiceExtensions.Services[ServiceType.StorageService];
+            (IStorageService)ServiceExtensions.Services[ServiceType.Storage];
 
         private OrderService m_OrderService = ServiceExtensions.Services[ServiceType.Order] as OrderService;
 
         private IQLinkProductionService m_QLinkProductionService =
-            ServiceExtensions.Services[ServiceType.QLinkProductionService] as IQLinkProductionService;
+            ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
         private IPressNetCounterSettings m_PressNetCounterSettings =
             (ServiceExtensions.Settings[SettingsType.QLinkNetCounter] as IQLinkNetCounterSettings).Press;

@@ -9,7 +9,6 @@ using JalbeNix.Utils;
 
 using TubeContracts.Configuration;
 using TubeContracts.Configuration.QLink;
-using TubeContracts.Core;
 using TubeContracts.Infrastructure;
 using TubeContracts.IO;
 using TubeContracts.Pattern;
@@ -35,9 +34,9 @@ namespace JalbeNix.QLink.UI.NetCounter
         private DispatcherTimer m_UpdateViewTimer;
         private Visibility m_WindowVisibility = Visibility.Hidden;
 
-        private readonly IStorageService m_storageService = ServiceExtensions.Services[ServiceType.QLinkStorage] as IStorageService;
+        private readonly IStorageService m_storageService = ServiceExtensions.Services[ServiceType.Storage] as IStorageService;
         private readonly OrderService m_OrderService = ServiceExtensions.Services[ServiceType.Order] as OrderService;
-        private readonly IQLinkProductionService m_QLinkProductionService = ServiceExtensions.Services[ServiceType.ProductionState] as IQLinkProductionService;
+        private readonly IQLinkProductionService m_QLinkProductionService = ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
         private readonly IRollSettings m_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
         private readonly ISlitterNetCounterSettings m_QLinkNetCounterSettings = (ServiceExtensions.Settings[SettingsType.QLinkNetCounter] as IQLinkNetCounterSettings).Slitter;

@@ -13,6 +13,7 @@ namespace JalbeNix.QLink.UI.Settings
     using TubeContracts.Infrastructure;
     using TubeContracts.MVVM;
     using TubeContracts.Pattern;
+    using ICommand = System.Windows.Input.ICommand;
     using TubeWpfControls.Commands;
     using TubeWpfControls.Utilities;
     using AuxiliaryFunctions.IO;
@@ -31,7 +32,7 @@ namespace JalbeNix.QLink.UI.Settings
         /// Resolved once, when the view model is created. Every validation, add and edit call goes
         /// through it.
         /// </summary>
-        private IQLinkRollTicketSourceService m_SourceInfoService = (IQLinkRollTicketSourceService)ServiceRegistry.ServiceExtensions.Services[ServiceType.QLinkTicketSourceService];
+        private IQLinkRollTicketSourceService m_SourceInfoService = (IQLinkRollTicketSourceService)ServiceRegistry.ServiceExtensions.Services[ServiceType.QLinkRollTicketSource];
         private bool m_ArchiveOnly;
         private DispatcherTimer m_ValidationTimer;
 
@@ -43,16 +44,16 @@ namespace JalbeNix.QLink.UI.Settings
 
             // A rewinder license wins over press or directory queue licenses. Without either,
             // m_SourceKind keeps its default value.
-            ILicenseService service = (ILicenseService)ServiceRegistry.ServiceExtensions.Services[ServiceType.LicenseService];
+            ILicenseService service = (ILicenseService)ServiceRegistry.ServiceExtensions.Services[ServiceType.License];
             if (service != null && service.IsQLinkRewinder())
             {
-                m_SourceKind = SourceKind.QLinkRewinderFolder;
+                m_SourceKind = SourceKind.Rewinder;
             }
             else if (service != null)
             {
                 if (service.IsLicenseFeatureEnabled(Licenses.Press) || service.IsLicenseFeatureEnabled(Licenses.DirectoryQueue))
                 {
-                    m_SourceKind = SourceKind.QLinkPressFolder;
+                    m_SourceKind = SourceKind.Press;
                 }
             }
             // Debounce: each edit restarts this timer, so validation runs once, 1.5 s after the
@@ -223,7 +224,7 @@ namespace JalbeNix.QLink.UI.Settings
         {
             this.PathInputAllowed = true;
             // Only one source may be the local press, and only for press folders.
-            this.LocalPressAvailable = !m_SourceInfoService.HasLocalPress && m_SourceKind == SourceKind.QLinkPressFolder;
+            this.LocalPressAvailable = !m_SourceInfoService.HasLocalPress && m_SourceKind == SourceKind.Press;
             this.ArchiveOnlyAvailable = true;
         }
 
@@ -236,7 +237,7 @@ namespace JalbeNix.QLink.UI.Settings
             m_OldInfo = info;
             UNCPath = info.UNCPath;
             Name = info.Name;
-            ArchiveOnly = info.SourceKind == SourceKind.QLinkArchive;
+            ArchiveOnly = info.SourceKind == SourceKind.Archive;
             // False marks edit mode. Confirm uses it to choose Edit over Add.
             PathInputAllowed = false;
             LocalPress = info.IsLocalPress;
@@ -254,7 +255,7 @@ namespace JalbeNix.QLink.UI.Settings
         private void Confirm()
         {
             // ArchiveOnly overrides the licensed kind with QLinkArchive.
-            RollTicketSourceInfo info = new RollTicketSourceInfo(m_Name, m_UNCPath, m_ArchiveOnly ? SourceKind.QLinkArchive : m_SourceKind, this.m_LocalPress);
+            RollTicketSourceInfo info = new RollTicketSourceInfo(m_Name, m_UNCPath, m_ArchiveOnly ? SourceKind.Archive : m_SourceKind, this.m_LocalPress);
             bool result = this.PathInputAllowed ? m_SourceInfoService.Add(info) : m_SourceInfoService.Edit(m_OldInfo, info);
             // On failure the entered values stay, so the user can correct them.
             if (result)
@@ -308,7 +309,7 @@ namespace JalbeNix.QLink.UI.Settings
             bool localPressAvailable = false;
             // Local press needs a non-blank path, no archive flag, no existing local-press source
             // and a press-folder kind.
-            if (!string.IsNullOrWhiteSpace(m_UNCPath) && !this.m_ArchiveOnly && !m_SourceInfoService.HasLocalPress && m_SourceKind == SourceKind.QLinkPressFolder)
+            if (!string.IsNullOrWhiteSpace(m_UNCPath) && !this.m_ArchiveOnly && !m_SourceInfoService.HasLocalPress && m_SourceKind == SourceKind.Press)
             {
                 // Exists touches the file system. This runs on every path change, including each
                 // keystroke.

@@ -59,7 +59,7 @@ namespace JalbeNix.QLink.UI.Settings
         /// <summary>
         /// Looked up once, when the field is initialised, before the constructor body runs.
         /// </summary>
-        private ISettingsService m_SettingService = (ISettingsService)Services[ServiceType.SettingsService];
+        private ISettingsService m_SettingService = (ISettingsService)ServiceExtensions.Services[ServiceType.Settings];
 
         public QLinkArchiverSettingsView()
         {
@@ -69,7 +69,7 @@ namespace JalbeNix.QLink.UI.Settings
 
             InitializeComponent();
 
-            var service = Services[ServiceType.LicenseService] as ILicenseService;
+            var service = ServiceExtensions.Services[ServiceType.License] as ILicenseService;
             // When either service is missing, ArchiverSettings stays null and the grid shows no
             // rows.
             if (m_SettingService == null || service == null)
@@ -85,7 +85,7 @@ namespace JalbeNix.QLink.UI.Settings
             if (service.IsLicenseFeatureEnabled(Brilato.Licensing.Licenses.ArchivingEnabled))
             {
                 // only enabled archiving is allowed - rest not supported - See EditorSystem
-                states = Enum.GetValues(typeof(RollState)).Cast<RollState>().Where((state) => state == RollState.Trash);
+                states = Enum.GetValues(typeof(RollState)).Cast<RollState>().Where((state) => state == RollState.Deleted);
             }
             else
             {
@@ -95,7 +95,7 @@ namespace JalbeNix.QLink.UI.Settings
 
             // The adapters write into this settings object directly, so grid edits change the live
             // settings.
-            m_Settings = (ArchivingSettings)m_SettingService[SettingsType.ArchiverListSettings];
+            m_Settings = (ArchivingSettings)m_SettingService[SettingsType.QLinkArchiver];
 
             ArchiverSettings = ArchivingSettingAdapter.GetList(m_Settings, states);
         }

@@ -57,7 +57,7 @@ namespace JalbeNix.QLink.UI.Settings
                 try
                 {
                     Clipboard.SetText(licenseIdTextBox.Text);
-                    InteractionWindow message = new InteractionWindow($"License ID '{licenseIdTextBox.Text}' copied to clipboard.", TubeContracts.Enums.InteractionWindowStatus.Ok);
+                    InteractionWindow message = new InteractionWindow($"License ID '{licenseIdTextBox.Text}' copied to clipboard.", TubeContracts.Enums.InteractionWindowStatus.Info);
                     message.Show();
                 }
                 catch

@@ -17,9 +17,9 @@ namespace JalbeNix.QLink.UI.Settings
         /// Both settings objects are fetched when the view model is created; the constructor
         /// subscribes to them without a null check.
         /// </summary>
-        TubeContracts.Configuration.IDefectViewSettings m_DefectViewSettings = ServiceExtensions.Settings[SettingsType.DefectViewSettings] as TubeContracts.Configuration.IDefectViewSettings;
+        TubeContracts.Configuration.IDefectViewSettings m_DefectViewSettings = ServiceExtensions.Settings[SettingsType.DefectView] as TubeContracts.Configuration.IDefectViewSettings;
 
-        IZoneProcessingSystemSettings m_ZoneProcessingSettings = ServiceExtensions.Settings[SettingsType.ZoneProcessingSystem] as IZoneProcessingSystemSettings;
+        IZoneProcessingSystemSettings m_ZoneProcessingSettings = ServiceExtensions.Settings[SettingsType.ZoneProcessing] as IZoneProcessingSystemSettings;
 
         #endregion
 
@@ -115,13 +115,13 @@ namespace JalbeNix.QLink.UI.Settings
             get
             {
                 // Any mode other than None counts as auto zoom being on.
-                return m_DefectViewSettings.AutoZoomMode != AutoZoomMode.None;
+                return m_DefectViewSettings.AutoZoomMode != AutoZoomMode.Off;
             }
             set
             {
                 // Turning auto zoom on always selects AdjustZoomSize, so any other stored mode is
                 // replaced.
-                m_DefectViewSettings.AutoZoomMode = value ? AutoZoomMode.AdjustZoomSize : AutoZoomMode.None;
+                m_DefectViewSettings.AutoZoomMode = value ? AutoZoomMode.AdjustZoomSize : AutoZoomMode.Off;
             }
         }
 

@@ -13,7 +13,6 @@ namespace JalbeNix.QLink.UI.Settings
     using MVVM;
     using JalbeNix.ServiceRegistry;
     using TubeContracts.IO;
-    using TubeContracts.Logging;
     using TubeWpfControls;
 
     /// <summary>
@@ -24,8 +23,8 @@ namespace JalbeNix.QLink.UI.Settings
     {
         public ObservableCollection<IQLinkSettingViewModel> Tabs { get; } = new ObservableCollection<IQLinkSettingViewModel>();
 
-        private IMVVMService m_MVVMService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.MVVMService] as IMVVMService;
-        private IStorageService m_StorageService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.StorageService] as IStorageService;
+        private IMVVMService m_MVVMService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.MVVM] as IMVVMService;
+        private IStorageService m_StorageService = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Storage] as IStorageService;
 
         private bool m_SaveOnClose;
 

@@ -75,5 +75,13 @@ namespace TubeContracts.Enums
         SpliceMinus = 1 << 18,
         TemporarySplice = 1 << 19,
         EndOfWeb = 1 << 20,
+
+        /// <summary>
+        /// Defects inside user ignore zones, and the licensed one-row and edge-indent defect
+        /// types: the roll map shows them when their licence feature is enabled.
+        /// </summary>
+        Ignore = 1 << 21,
+        Onerow = 1 << 22,
+        Indent = 1 << 23,
     }
 }

@@ -85,6 +85,72 @@ namespace TubeContracts.Inspection
             return Rectangle.FromLTRB(Math.Min(lane.LeftCam, lane.RightCam), top, Math.Max(lane.LeftCam, lane.RightCam), bottom);
         }
 
+        public static int GetLeftEnabledInspectionLaneBoundary(this ILane[] lanes)
+        {
+            return lanes.Where(l => l.Enabled).ToArray().GetLeftInspectionLaneBoundary();
+        }
+
+        public static int GetRightEnabledInspectionLaneBoundary(this ILane[] lanes)
+        {
+            return lanes.Where(l => l.Enabled).ToArray().GetRightInspectionLaneBoundary();
+        }
+
+        /// <summary>
+        /// Bit n is set for lane index n when that lane is disabled.
+        /// </summary>
+        public static uint GetDisabledLanesMask(this ILane[] lanes)
+        {
+            return lanes.Where(l => l.Index >= 0 && !l.Enabled).Aggregate(0u, (mask, l) => mask | 1u << l.Index);
+        }
+
+        /// <summary>
+        /// The width shared by all lanes in millimetres; NaN when there are none or their widths
+        /// differ.
+        /// </summary>
+        public static double GetLaneWidth(this IWebLane[] lanes)
+        {
+            if (lanes.Length == 0 || lanes.Any(l => Math.Abs(l.WidthMM - lanes[0].WidthMM) > 0.001))
+                return double.NaN;
+            return lanes[0].WidthMM;
+        }
+
+        /// <summary>
+        /// True when the lanes differ in number or in their place on the web.
+        /// </summary>
+        public static bool Moved(this IWebLane[] lanes, IWebLane[] other)
+        {
+            return lanes.Length != other.Length || lanes.Zip(other, (a, b) => Math.Abs(a.LeftMM - b.LeftMM) > 0.001 || Math.Abs(a.RightMM - b.RightMM) > 0.001).Any(m => m);
+        }
+
+        /// <summary>
+        /// True when the outer camera columns of the enabled lanes differ.
+        /// </summary>
+        public static bool InspectionBoundariesChanged(this ILane[] lanes, ILane[] other)
+        {
+            return lanes.Any(l => l.Enabled) != other.Any(l => l.Enabled)
+                || lanes.Any(l => l.Enabled) && (lanes.GetLeftEnabledInspectionLaneBoundary() != other.GetLeftEnabledInspectionLaneBoundary()
+                                                || lanes.GetRightEnabledInspectionLaneBoundary() != other.GetRightEnabledInspectionLaneBoundary());
+        }
+
+        /// <summary>
+        /// True when the lanes differ in number or in their camera columns.
+        /// </summary>
+        public static bool InspectionMoved(this ILane[] lanes, ILane[] other)
+        {
+            return lanes.Length != other.Length || lanes.Zip(other, (a, b) => a.LeftCam != b.LeftCam || a.RightCam != b.RightCam).Any(m => m);
+        }
+
+        /// <summary>
+        /// True when all lanes moved by the same number of camera columns (and at all).
+        /// </summary>
+        public static bool InspectionMovedTogether(this ILane[] lanes, ILane[] other)
+        {
+            if (lanes.Length == 0 || lanes.Length != other.Length)
+                return false;
+            var shift = lanes[0].LeftCam - other[0].LeftCam;
+            return shift != 0 && lanes.Zip(other, (a, b) => a.LeftCam - b.LeftCam == shift && a.RightCam - b.RightCam == shift).All(m => m);
+        }
+
         private static int GetLaneAt(ILane[] lanes, int column)
         {
             var sorted = lanes.Where(l => l.Index >= 0).OrderBy(l => Math.Min(l.LeftCam, l.RightCam)).ToArray();

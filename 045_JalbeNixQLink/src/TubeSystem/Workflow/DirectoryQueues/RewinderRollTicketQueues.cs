@@ -18,9 +18,9 @@ namespace TubeSystem.Workflow.DirectoryQueues
         {
             // The prefix filter is off, so every file in these folders is taken as a ticket
             // whatever its name.
-            Sealed = new WatchingDirectoryQueue(  root, Directories.PathTicketQueueSealed, RollState.Sealed, useRollPrefixFilter: false);
-            Deleted = new WatchingDirectoryQueue( root, Directories.PathTicketQueueDeleted, RollState.Removed, useRollPrefixFilter: false);
-            Finished = new WatchingDirectoryQueue(root, Directories.PathTicketQueueFinished, RollState.Finished, useRollPrefixFilter: false);
+            Sealed = new WatchingDirectoryQueue(  root, Directories.PathTicketQueueSealed, RollState.Sealed);
+            Deleted = new WatchingDirectoryQueue( root, Directories.PathTicketQueueDeleted, RollState.Deleted);
+            Finished = new WatchingDirectoryQueue(root, Directories.PathTicketQueueFinished, RollState.Finished);
 
             // Subscribe only after all three queues exist, because the handler is hooked on each
             // one.
@@ -43,7 +43,7 @@ namespace TubeSystem.Workflow.DirectoryQueues
             return state switch
                         {
                             RollState.Sealed => Sealed,
-                            RollState.Removed => Deleted,
+                            RollState.Deleted => Deleted,
                             RollState.Finished => Finished,
                             _ => null,
                         };

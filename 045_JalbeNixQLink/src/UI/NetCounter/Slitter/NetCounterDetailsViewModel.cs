@@ -102,20 +102,20 @@ namespace JalbeNix.QLink.UI.NetCounter.Slitter
                 // values strictly between the limits are Warning.
                 if (valueToCheck >= wasteLimit)
                 {
-                    newState = LaneProcessingState.Failed; //reached defect counter limit,  setting to failed
+                    newState = LaneProcessingState.Waste; //reached defect counter limit,  setting to failed
                 }
                 else if (valueToCheck <= goodLimit)
                 {
-                    newState = LaneProcessingState.Ok;
+                    newState = LaneProcessingState.OK;
                 }
                 else
                 {
-                    newState = LaneProcessingState.Warning;
+                    newState = LaneProcessingState.Defective;
                 }
                 return newState;
             }
             //Check mode
-            var counterState = LaneProcessingState.Warning;
+            var counterState = LaneProcessingState.Defective;
             switch (settings.CountMode)
             {
                 case NetCounterMode.Absolute:
@@ -147,7 +147,7 @@ namespace JalbeNix.QLink.UI.NetCounter.Slitter
         private void NextState()
         {
             // The ChangedByUser flag marks states stepped by the operator.
-            var next = State.GetNextState() | LaneProcessingState.ChangedByUser;
+            var next = State.GetNextState() | LaneProcessingState.Overriden;
             ChangeState(next);
         }
 
@@ -189,7 +189,7 @@ namespace JalbeNix.QLink.UI.NetCounter.Slitter
         {
             // Lane counters must match the roll's lane count one to one; lane indices are taken
             // from list order.
-            Debug.Assert(lanes.Count == roll.NumberOfLanes);
+            Debug.Assert(lanes.Count == roll.RepeatConfig.LaneCount);
             for (int i = 0, c = lanes.Count; i < c; ++i) //Create label lanes
             {
                 Lanes.Add(new LaneNetCounterViewModel(lanes[i], i, roll));

@@ -13,6 +13,7 @@ namespace JalbeNix.QLink.UI.Settings.MVVM
     using TubeContracts.Infrastructure;
     using TubeContracts.MVVM;
     using TubeContracts.Pattern;
+    using ICommand = System.Windows.Input.ICommand;
     using TubeContracts.QLink;
 
     using TubeSystem.Objects.Orders;
@@ -201,7 +202,7 @@ namespace JalbeNix.QLink.UI.Settings.MVVM
         /// <summary>
         /// The settings and service are looked up on every access rather than cached.
         /// </summary>
-        private IRollLengthVisualizingSettings m_RollLengthSettings => ServiceExtensions.Settings[SettingsType.RollLengthSettings] as IRollLengthVisualizingSettings;
-        private IUserIOConversionService m_UserIOConversionService => ServiceExtensions.Services[ServiceType.UserIOConversionService] as IUserIOConversionService;
+        private IRollLengthVisualizingSettings m_RollLengthSettings => ServiceExtensions.Settings[SettingsType.RollLengthVisualizing] as IRollLengthVisualizingSettings;
+        private IUserIOConversionService m_UserIOConversionService => ServiceExtensions.Services[ServiceType.UserIOConversion] as IUserIOConversionService;
     }
 }

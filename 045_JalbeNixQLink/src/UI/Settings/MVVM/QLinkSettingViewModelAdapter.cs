@@ -6,6 +6,7 @@ namespace JalbeNix.QLink.UI.Settings.MVVM
 
     using TubeContracts.MVVM;
     using TubeContracts.Pattern;
+    using ICommand = System.Windows.Input.ICommand;
 
     /// <summary>
     /// Adapter from <see cref="IViewModelBase"/> to <see cref="IQLinkSettingViewModel"/> used in settings window.

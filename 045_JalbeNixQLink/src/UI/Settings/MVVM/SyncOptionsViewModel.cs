@@ -9,6 +9,7 @@ namespace JalbeNix.QLink.UI.Settings.MVVM
     using TubeContracts.Configuration;
     using TubeContracts.MVVM;
     using TubeContracts.Pattern;
+    using ICommand = System.Windows.Input.ICommand;
 
     /// <summary>
     /// View model for the synchronization options.
@@ -18,7 +19,7 @@ namespace JalbeNix.QLink.UI.Settings.MVVM
         /// <summary>
         /// The ersap settings.
         /// </summary>
-        private IQLinkRewinderSettings m_RewinderSettings = ServiceExtensions.Settings[SettingsType.ERSAPRewinderSettings] as IQLinkRewinderSettings;
+        private IQLinkRewinderSettings m_RewinderSettings = ServiceExtensions.Settings[SettingsType.QLinkRewinder] as IQLinkRewinderSettings;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="SyncOptionsViewModel"/> class.
