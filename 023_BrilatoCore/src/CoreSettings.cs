@@ -135,6 +135,41 @@ namespace Brilato.Core
                 PolygonPoints = PolygonPoints.Select(p => new System.Drawing.Point(width - p.X, height - p.Y)).ToList()
             };
         }
+
+        /// <summary>
+        /// The pixels of the shape in the subsampled inspection buffer.
+        /// </summary>
+        public nqMaskBuffer GetMaskDownsampled(IInspectionSettings inspection)
+        {
+            int sx = inspection.SubsamplingHorizontal, sy = inspection.SubsamplingVertical;
+            var pixels = new bool[Math.Max(1, Size.Width / sx), Math.Max(1, Size.Height / sy)];
+            for (var y = 0; y < pixels.GetLength(1); y++)
+                for (var x = 0; x < pixels.GetLength(0); x++)
+                    pixels[x, y] = Contains(Location.X + x * sx, Location.Y + y * sy);
+            return new nqMaskBuffer(new System.Drawing.Point(Location.X / sx, Location.Y / sy), pixels);
+        }
+
+        private bool Contains(int x, int y)
+        {
+            switch (ShapeType)
+            {
+                case nqShapeType.ELLIPSE:
+                    double rx = Size.Width / 2.0, ry = Size.Height / 2.0;
+                    double dx = (x - Location.X - rx) / rx, dy = (y - Location.Y - ry) / ry;
+                    return dx * dx + dy * dy <= 1;
+                case nqShapeType.POLYGON:
+                    var inside = false;
+                    for (int i = 0, j = PolygonPoints.Count - 1; i < PolygonPoints.Count; j = i++)
+                    {
+                        System.Drawing.Point a = PolygonPoints[i], b = PolygonPoints[j];
+                        if ((a.Y > y) != (b.Y > y) && x < (double)(b.X - a.X) * (y - a.Y) / (b.Y - a.Y) + a.X)
+                            inside = !inside;
+                    }
+                    return inside;
+                default:
+                    return true;
+            }
+        }
     }
 
     /// <summary>

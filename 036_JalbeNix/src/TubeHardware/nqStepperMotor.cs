@@ -48,6 +48,14 @@ namespace TubeHardware
         /// Searches the reference position by stall detection, with up to maxTries tries.
         /// </summary>
         StallDetectionResult WaitForCalibrate(int maxTries, ActualisationToken progress);
+
+        short GetActualPositionInSteps();
+
+        /// <summary>
+        /// Drives to the position, reporting the position on the way and when it stands (with the
+        /// given try counter); a cancel stops the motor.
+        /// </summary>
+        void SetTargetPositionInSteps(int tryCounter, double positionInSteps, CancellationToken cancellationToken, ActualisationToken progress);
     }
 
     /// <summary>
@@ -128,10 +136,37 @@ namespace TubeHardware
             return result;
         }
 
-        private short GetActualPositionInSteps()
+        public short GetActualPositionInSteps()
         {
             byte[] status = ReadStatus(CmdGetFullStatus2);
             return (short)((status[1] << 8) | status[2]);
+        }
+
+        public void SetTargetPositionInSteps(int tryCounter, double positionInSteps, CancellationToken cancellationToken, ActualisationToken progress)
+        {
+            short target = (short)Math.Max(short.MinValue, Math.Min(short.MaxValue, Math.Round(positionInSteps)));
+            var reverse = target < GetActualPositionInSteps();
+            if (m_MotorParams[reverse ? 1 : 0] != null)
+            {
+                Send(CmdSetMotorParam, m_MotorParams[reverse ? 1 : 0]);
+            }
+            Send(CmdSetPosition, 0xFF, 0xFF, (byte)(target >> 8), (byte)target);
+            var watch = Stopwatch.StartNew();
+            while (watch.Elapsed < DriveTimeout)
+            {
+                Thread.Sleep(50);
+                if (cancellationToken.IsCancellationRequested)
+                {
+                    Send(CmdSoftStop);
+                    break;
+                }
+                if ((ReadStatus(CmdGetFullStatus1)[5] >> 5) == 0)
+                {
+                    break;
+                }
+                progress?.Invoke(GetActualPositionInSteps() * ResolutionInMM, false, tryCounter);
+            }
+            progress?.Invoke(GetActualPositionInSteps() * ResolutionInMM, true, tryCounter);
         }
 
         /// <summary>
@@ -180,7 +215,8 @@ namespace TubeHardware
     }
 
     /// <summary>
-    /// Stepper motor of a simulated traversing camera: always at the reference position.
+    /// Stepper motor of a simulated traversing camera: calibrated at once, and at once where it is
+    /// sent.
     /// </summary>
     public class nqStepperMotorSimulator : nqIStepperMotor
     {
@@ -210,6 +246,19 @@ namespace TubeHardware
         {
             progress?.Invoke(0, true, 1);
             return new StallDetectionResult { stallMinPositionFound = true };
+        }
+
+        private short m_Position;
+
+        public short GetActualPositionInSteps()
+        {
+            return m_Position;
+        }
+
+        public void SetTargetPositionInSteps(int tryCounter, double positionInSteps, CancellationToken cancellationToken, ActualisationToken progress)
+        {
+            m_Position = (short)Math.Round(positionInSteps);
+            progress?.Invoke(m_Position * ResolutionInMM, true, tryCounter);
         }
     }
 }

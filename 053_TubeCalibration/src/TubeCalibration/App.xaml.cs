@@ -11,35 +11,28 @@ namespace TubeCalibration
     using System.Windows;
     using Brilato.Core;
     using Brilato.Core.Services;
-    using Brilato.Core.Services.SerialNumbers;
     using Brilato.Core.SystemSettings;
-    using Brilato.Core.SystemSettings.QLink;
     using JalbeNix.CameraLogic;
     using JalbeNix.CameraLogic.I2c;
     using JalbeNix.CameraStatus;
-    using JalbeNix.CameraStatus.Configuration;
     using JalbeNix.Controller.V4;
     using JalbeNix.EagleView.Settings;
     using JalbeNix.EagleView.Settings.CameraImage;
-    using JalbeNix.EagleView.Settings.CameraImage.Contracts;
     using JalbeNix.EagleView.Settings.StepperMotor;
-    using JalbeNix.Licensing;
     using JalbeNix.ServiceRegistry;
     using JalbeNix.ServiceRegistry.NullServices;
-    using JalbeNix.Signaling.Contracts;
-    using JalbeNix.Signaling.SystemSettings;
     using JalbeNix.Vision.Contracts;
     using JalbeNix.Vision.Services;
     using JalbeNix.Vision.Settings;
     using Brilato.Core.InspectionConfig;
     using JalbeNix.CameraLogic.CameraControl;
     using JalbeNix.Vision;
-    using JalbeNix.Vision.CameraControl;
     using TubeContracts.Configuration;
     using TubeHardware;
     using PerformanceMonitoring;
     using AuxiliaryFunctions;
     using AuxiliaryFunctions.CommandLineParser;
+    using TubeCalibration.Services;
 
     public partial class App : Application
     {
@@ -155,7 +148,7 @@ namespace TubeCalibration
             new ImageAcquisitionSettings().Register();
             new InspectionSettings().Register();
 
-            new JalbeNix.CameraStatus.Configuration.CameraStatusSettings().Register();
+            new CameraStatusSettings().Register();
             new CalibrationToolOverloadHandlerSettings().Register();
 
             new JalbeNix.EagleView.Settings.EagleViewViewWindowSettings().Register();
@@ -209,7 +202,7 @@ namespace TubeCalibration
             byte[] buffer = null;
             while (true)
             {
-                LinkLayerSocket socket = this.controller.Receive(ref buffer);
+                LinkLayerSocket socket = this.controller.Receive(out buffer);
 
                 if (socket != null)
                 {
@@ -285,7 +278,7 @@ namespace TubeCalibration
             byte[] buffer = null;
             while (true)
             {
-                LinkLayerSocket rcvd = this.pc.Receive(ref buffer);
+                LinkLayerSocket rcvd = this.pc.Receive(out buffer);
 
                 if (rcvd != null)
                 {
@@ -356,7 +349,7 @@ namespace TubeCalibration
         {
             get
             {
-                return new[] { SettingsType.MVC };
+                return new[] { SettingsType.CameraBufferOverloadHandler };
             }
         }
         public event PropertyChangedEventHandler PropertyChanged = (x, y) => { };

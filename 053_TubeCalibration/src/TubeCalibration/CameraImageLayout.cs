@@ -156,7 +156,7 @@ namespace TubeCalibration
                 // With 3 cameras of width 1024, the width is 3072.
                 if (SingleCameraView)
                     return GetCameraBufferInfo(0).Aoi.Width;
-                return HardwareConfig.NumberOfStripeCamerasExpected * GetCameraBufferInfo(0).Aoi.Width;
+                return HardwareConfig.ExpectedCameraCount * GetCameraBufferInfo(0).Aoi.Width;
             }
         }
 
@@ -176,7 +176,7 @@ namespace TubeCalibration
         {
             get
             {
-                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.HW] as Brilato.Core.SystemSettings.HardwareSettings;
+                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Hardware] as Brilato.Core.SystemSettings.HardwareSettings;
             }
         }
 
@@ -326,12 +326,11 @@ namespace TubeCalibration
         /// <param name="desiredOffset">The desired offset.</param>
         public int GetValidStripeOffset(Int32 desiredOffset)
         {
-            // The offset is moved back so the stripe stays on the sensor. The top edge is clamped
-            // to 0; the bottom check adds a whole stripe height to the center, but the correction
-            // subtracts only half of it.
+            // The offset is moved back so the stripe stays on the sensor: its top edge at 0 at
+            // least, its bottom edge at the last sensor line at most.
             int subStripeHeightHalf = InitParams.StripeHeight / 2;
             int offsetTop = SensorCenterY - subStripeHeightHalf + desiredOffset;
-            int offsetBottom = SensorCenterY + desiredOffset + (int)InitParams.StripeHeight;
+            int offsetBottom = SensorCenterY + desiredOffset + subStripeHeightHalf;
 
             int returnValue = desiredOffset;
 
@@ -339,9 +338,9 @@ namespace TubeCalibration
                 returnValue -= offsetTop;
 
             // With a sensor height of 1000, a stripe height of 40 and a desired offset of 490,
-            // offsetBottom is 1030, so the offset returned is 490 - (1030 - 1019) = 479.
+            // offsetBottom is 1010, so the offset returned is 490 - (1010 - 999) = 479.
             if (offsetBottom >= CameraSensorSize.Value.Height)
-                returnValue -= offsetBottom - (subStripeHeightHalf + CameraSensorSize.Value.Height - 1);
+                returnValue -= offsetBottom - (CameraSensorSize.Value.Height - 1);
 
             return returnValue;
         }

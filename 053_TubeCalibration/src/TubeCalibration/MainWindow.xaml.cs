@@ -50,6 +50,7 @@ using Rectangle = System.Drawing.Rectangle;
 using Resolution = System.Windows.Int32Rect;
 using ImageUI.WpfControls;
 using static TubeCalibration.nqCalibrationCode;
+using nqCalibrationCode;
 
 namespace TubeCalibration
 {
@@ -332,11 +333,11 @@ namespace TubeCalibration
             // nearest duration the timing calculator allows.
             TimeSpan flashDuration = ComboBox_FlashDuration.SelectedIndex == 0 ? new TimeSpan(0) : IOControlService.TimingsCalculator.GetNearestFlashDuration(int.Parse(ComboBox_FlashDuration.SelectedValue.ToString()));
 
-            IOControlService.SetDuration(TimeRegister.SLAVE_FLASH_LASER_DURATION, false, flashDuration);
+            IOControlService.SetDuration(TimeRegister.FrontLight, false, flashDuration);
 
             if (VisionInterfaceEnabled)
             {
-                for (int i = 0; i < m_HardwareSettings.NumberOfStripeCamerasExpected; ++i)
+                for (int i = 0; i < m_HardwareSettings.ExpectedCameraCount; ++i)
                 {
                     ((IWriteableCameraDeviceSettings)JalbeNix.CameraLogic.CameraControl.StripeCameraControl.Instance.GetCamera(i).Settings).ExposureTime = flashDuration;
                 }                
@@ -436,9 +437,9 @@ namespace TubeCalibration
                         InitUIOnFirstStart();
                     }
 
-                    cameraThreadClass.ChangeStripeCameraUndefinedStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+                    cameraThreadClass.ChangeStripeCameraUndefinedStateSync(uEyeThreadState.PAUSED);
                     SendI2CCommands();
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
                     SetBlackLevelFromCamera();
                 }
 
@@ -717,7 +718,7 @@ namespace TubeCalibration
                 {
                     aEyeThreadClassObject.Controller.SendDistanceBetweenImages_FullEncoderPulses(
                         m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses,
-                        ResetTriggerOffsetControl.ReachedTransferFifo_Enabled);
+                        ResetTriggerOffsetControl.tocResetToZero);
                 }
 
                 log.Info("TubeScanMain.StartCameraThreadClassObject: Controller board initialized.");
@@ -874,7 +875,7 @@ namespace TubeCalibration
                     ? height / m_imageLayout.NumberOfStripeModeStripesPerImage / 2
                     : m_imageLayout.DisplayStripeBufferInfo.CenterY + m_globalStripeOffset;
 
-                IntPtr location = pointer.GetLocationPointer(new Point(x, y));
+                IntPtr location = (IntPtr)pointer.GetLocationPointer(new Point(x, y));
                 var color = (int*)location;
                 DisplayData.CenterPixelColor = Color.FromArgb(*color);
             }
@@ -1021,7 +1022,7 @@ namespace TubeCalibration
 
             // In single-camera view only the selected camera is copied, and it goes to column 0 of
             // the display.
-            for (int cameraID = 0; cameraID < m_HardwareSettings.NumberOfStripeCamerasExpected; cameraID++)
+            for (int cameraID = 0; cameraID < m_HardwareSettings.ExpectedCameraCount; cameraID++)
             {
                 if (!m_imageLayout.SingleCameraView || cameraID == CurrentDeviceID)
                 {
@@ -1260,15 +1261,15 @@ namespace TubeCalibration
                 // and back to Capturing afterwards.
                 if (Checkbox_HardwareTrigger.IsChecked.Value)
                 {
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED);
                     SetSoftwareTrigger(false, ref fps);
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
                 }
                 else
                 {
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED);
                     SetSoftwareTrigger(true, ref fps);
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
                     // The fps box is rewritten with the rate actually applied, which may be
                     // clamped or recalculated.
                     textBoxFps.Text = Math.Round(fps, 2).ToString();
@@ -1287,7 +1288,7 @@ namespace TubeCalibration
             if (enabled)
             {
                 Rectangle aoi = cameraThreadClass.GetMasterAoi();
-                double imageSize = aoi.Size.Width * aoi.Size.Height * /*bytes per pixel*/ 4 * m_HardwareSettings.NumberOfStripeCamerasExpected;
+                double imageSize = aoi.Size.Width * aoi.Size.Height * /*bytes per pixel*/ 4 * m_HardwareSettings.ExpectedCameraCount;
                 // A negative fps means use the maximum rate the configured throughput allows.
                 // Example: 4 MB per frame at 40 MB/s gives 10 fps.
                 fps = fps > -1 ? fps : AppSettings.SoftwareTriggerMaxThroughputInMBPerSecond * 1000 * 1000 / imageSize;
@@ -1394,7 +1395,7 @@ namespace TubeCalibration
             nqI2CTestForm i2CTestForm = new nqI2CTestForm();
             if (VisionInterfaceEnabled)
             {
-                if (StripeCameraControl.Instance.Master.DeviceType != DeviceType.UEye)
+                if (StripeCameraControl.Instance.Master.DeviceType != DeviceType.Ueye)
                 {
                     i2CTestForm.HideUeyeSpecificControls();
                 }
@@ -1404,10 +1405,10 @@ namespace TubeCalibration
             {
                 i2CTestForm.I2COperation += i2CTestForm_I2COperation;
             }
-            cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+            cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED);
             i2CTestForm.ShowDialog();
             m_KeepControllerAlive = i2CTestForm.KeepControllerAlive;
-            cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+            cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
         }
 
         // ReSharper disable once UnusedParameter.Local
@@ -1474,7 +1475,7 @@ namespace TubeCalibration
             switch (operationType)
             {
                 case I2COperationType.i2cWrite:
-                    Result = cameraThreadClass.MasterCamera.WriteOverSerialBus(SerialPortType.Primary,
+                    Result = cameraThreadClass.MasterCamera.WriteOverSerialBus(SerialPortType.sptAuto,
                         slaveDeviceAdress, registerAdress, !WriteDontWait, buffer, 0, disableRewrite);
                     break;
                 case I2COperationType.i2cRegisterRead:
@@ -1497,7 +1498,8 @@ namespace TubeCalibration
             if (cameraThreadClass != null)
             {
                 cameraThreadClass.InitStripeAOIs(false, false, GD_Settings_CameraSensorHeightOfStripeCameras,
-                    GD_Settings_StripeWidthPerCamera, RealCameraStripeHeight_px, m_globalStripeOffset, StripeOffsets16);
+                    GD_Settings_StripeWidthPerCamera, RealCameraStripeHeight_px, m_globalStripeOffset, StripeOffsets16,
+                    m_StripeCameraSettings.AoiStartOffset, m_StripeCameraSettings.AoiExpansionSize);
             }
         }
 
@@ -1612,7 +1614,7 @@ namespace TubeCalibration
         private List<int> GetDeviceIDs()
         {
             List<int> ids = new List<int>();
-            for (int i = 0; i < m_HardwareSettings.NumberOfStripeCamerasExpected; i++) { ids.Add(i); };
+            for (int i = 0; i < m_HardwareSettings.ExpectedCameraCount; i++) { ids.Add(i); };
             return ids;
         }
 
@@ -1687,17 +1689,17 @@ namespace TubeCalibration
 
         private void checkBoxDefectFound_Click(object sender, RoutedEventArgs e)
         {
-            ChangeIO(CameraIO.Defect, !(sender as CheckBox).IsChecked.Value);
+            ChangeIO(CameraIO.DefectFound, !(sender as CheckBox).IsChecked.Value);
         }
 
         private void checkBoxSlowDown_Click(object sender, RoutedEventArgs e)
         {
-            ChangeIO(CameraIO.Slowdown, !(sender as CheckBox).IsChecked.Value);
+            ChangeIO(CameraIO.SlowDown, !(sender as CheckBox).IsChecked.Value);
         }
 
         private void checkBoxFinalStop_Click(object sender, RoutedEventArgs e)
         {
-            ChangeIO(CameraIO.FinalStopOrEmergencyStop, !(sender as CheckBox).IsChecked.Value);
+            ChangeIO(CameraIO.FinalStop, !(sender as CheckBox).IsChecked.Value);
         }
 
         private void ChangeIO(CameraIO cameraIO, bool doReset)
@@ -1705,19 +1707,19 @@ namespace TubeCalibration
             switch (cameraIO)
             {
                 case CameraIO.InspectionActive:
-                    m_IOController.SetIO(IOPins.BUSY, !doReset, true);
+                    m_IOController.SetIO(IOPins.Out2_InspectionActive, !doReset, true);
                     break;
 
-                case CameraIO.Defect:
-                    m_IOController.SetIO(IOPins.GREEN, !doReset, true);
+                case CameraIO.DefectFound:
+                    m_IOController.SetIO(IOPins.Out1_DefectFound, !doReset, true);
                     break;
 
-                case CameraIO.Slowdown:
-                    m_IOController.SetIO(IOPins.RED, !doReset, true);
+                case CameraIO.SlowDown:
+                    m_IOController.SetIO(IOPins.Out3_SlowDown, !doReset, true);
                     break;
 
-                case CameraIO.FinalStopOrEmergencyStop:
-                    m_IOController.SetIO(IOPins.EMERGENCY, !doReset, true);
+                case CameraIO.FinalStop:
+                    m_IOController.SetIO(IOPins.Out4_FinalStop, !doReset, true);
                     break;
             }
         }
@@ -1787,8 +1789,8 @@ namespace TubeCalibration
 
         private int[] GetStripeOffsets()
         {
-            int[] stripeOffsets = new int[m_HardwareSettings.NumberOfStripeCamerasExpected];
-            for(int i = 0; i < m_HardwareSettings.NumberOfStripeCamerasExpected; i++)
+            int[] stripeOffsets = new int[m_HardwareSettings.ExpectedCameraCount];
+            for(int i = 0; i < m_HardwareSettings.ExpectedCameraCount; i++)
             {
                 stripeOffsets[i] = 0;
             }
@@ -1819,7 +1821,7 @@ namespace TubeCalibration
 
             if (IsMultiCam)
             {
-                for (int i = 0; i < m_HardwareSettings.NumberOfStripeCamerasExpected; i++)
+                for (int i = 0; i < m_HardwareSettings.ExpectedCameraCount; i++)
                 {
                     int val = int.Parse(TextboxFromCamID(i).Text);
                     if (val != 0)
@@ -1887,11 +1889,11 @@ namespace TubeCalibration
         {
             ctl.Visibility = condition ? Visibility.Visible : falseConditionState;
         }
-        private bool IsMultiCam => m_HardwareSettings.NumberOfStripeCamerasExpected > 1;
+        private bool IsMultiCam => m_HardwareSettings.ExpectedCameraCount > 1;
 
-        private bool IsThreeCameraSystem => m_HardwareSettings.NumberOfStripeCamerasExpected == 3;
+        private bool IsThreeCameraSystem => m_HardwareSettings.ExpectedCameraCount == 3;
 
-        private bool IsSingleCamSelected => m_HardwareSettings.NumberOfStripeCamerasExpected == 1 || ComboBox_DeviceID.SelectedIndex > 0;
+        private bool IsSingleCamSelected => m_HardwareSettings.ExpectedCameraCount == 1 || ComboBox_DeviceID.SelectedIndex > 0;
 
         private bool RearrangeAoi(int camID, CameraInitializationParams p)
         {
@@ -1907,7 +1909,7 @@ namespace TubeCalibration
                     // Frames are skipped while the AOIs change. If ChangeAoi throws, the catch
                     // returns false and the flag stays set.
                     m_skipFrames = true;
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED);
                     camIDs.ForEach((camID) =>
                     {
                         // Each camera's AOI starts at the global offset plus its own offset. The
@@ -1916,7 +1918,7 @@ namespace TubeCalibration
                         var aoi = ((IWriteableCameraDeviceSettings)JalbeNix.CameraLogic.CameraControl.StripeCameraControl.Instance.GetCamera(camID).Settings).Aoi;
                         m_imageLayout.SetCameraBufferInfo(camID, new ImageBufferInfo(aoi));
                     });
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
                     m_skipFrames = false;
                 }
             }
@@ -1963,7 +1965,7 @@ namespace TubeCalibration
             if (m_splitScreen == null)
             {
                 currentSplitScreenPosition = CalculateSplitScreenInitialPosition();
-                m_splitScreen = new SplitScreen(m_imageLayout.SingleCameraView ? 1 : m_HardwareSettings.NumberOfStripeCamerasExpected, currentSplitScreenPosition.Value) { Owner = this };
+                m_splitScreen = new SplitScreen(m_imageLayout.SingleCameraView ? 1 : m_HardwareSettings.ExpectedCameraCount, currentSplitScreenPosition.Value) { Owner = this };
                 m_splitScreen.IsVisibleChanged += OnSplitScreenIsVisibleChanged;
                 m_splitScreen.LocationChanged += OnSplitScreenLocationChanged;
                 Rect bounds = currentSplitScreenPosition.Value;
@@ -2023,7 +2025,7 @@ namespace TubeCalibration
             // is resumed afterwards.
             if (c.IsSCRunning && !cam.CanSaveSettingsWhenCameraIsRunning())
             {
-                c.ChangeStripeCameraStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+                c.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED);
                 isRunningBeforeBackup = true;
             }
 
@@ -2031,7 +2033,7 @@ namespace TubeCalibration
             
             if (isRunningBeforeBackup)
             {
-                c.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+                c.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
             }
         }
 
@@ -2112,7 +2114,7 @@ namespace TubeCalibration
 
             EdgeDetectionConfig edgeConfig = new EdgeDetectionConfig();
 
-            edge.Process(displayImage.Bitmap, edgeConfig, GrayValueProfileEvaluationMode.All, 10, null);
+            edge.Process(displayImage.Bitmap, edgeConfig, GrayValueProfileEvaluationMode.AverageOfAll, 10, null);
             calibrationImage = displayImage;
 
             return CalculateDistortionOffsets(roiGdi.X, edge.GetEdges(), out resolution, out offsets, out absolutePos, out measuredFromLeft);
@@ -2238,15 +2240,15 @@ namespace TubeCalibration
 
             // If the camera was already in ChangingCameraParameters, it is left paused after the
             // action.
-            bool wasRunning = cameraThreadClass.GetCurrentStripeCameraState() == uEyeThreadState.UTS_ChangingCameraParameters;
+            bool wasRunning = cameraThreadClass.GetCurrentStripeCameraState() == uEyeThreadState.PAUSED;
 
-            cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+            cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED);
 
             a.Invoke();
 
             if (!wasRunning)
             {
-                cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+                cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
             }
         }
 
@@ -2259,11 +2261,11 @@ namespace TubeCalibration
         {
             if (checkBoxCamerasStopped.IsChecked.Value)
             {
-                cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+                cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED);
             }
             else
             {
-                cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+                cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
             }
         }
 
@@ -2288,11 +2290,11 @@ namespace TubeCalibration
             {
                 if (!cameraThreadClass.IsSimuCam)
                 {
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_ChangingCameraParameters);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.PAUSED);
                     string bayerDefinitionString = ((ComboBoxItem)comboBoxDebayer.Items[comboBoxDebayer.SelectedIndex]).Content.ToString();
                     cameraThreadClass.SetCurrentBayerDefinition(bayerDefinitionString);
                     cameraThreadClass.SetCurrentColorProcessingMode("");
-                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.UTS_Capturing);
+                    cameraThreadClass.ChangeStripeCameraStateSync(uEyeThreadState.STARTED);
                 }
             }
         }
@@ -2337,7 +2339,7 @@ namespace TubeCalibration
             ICameraInfoProvider cameraInfo = ServiceExtensions.Services[ServiceType.CameraInfo] as CameraInfoService;
             ((ICameraInfoService)cameraInfo).PauseCamera();
 
-            for (int i = 0; i < m_HardwareSettings.NumberOfStripeCamerasExpected; i++)
+            for (int i = 0; i < m_HardwareSettings.ExpectedCameraCount; i++)
             {
                 IAcquisitionDevice camera = StripeCameraControl.Instance.GetCamera(i);
                 

@@ -20,7 +20,7 @@ namespace TubeForms
 
         public void StartDownload()
         {
-            if (this.Socket.State == SocketState.Closed)
+            if (this.Socket.State == SocketState.CLOSED)
                 this.Socket.Open();
             // Resetting ImageSize to 0 lets the next 4-byte message be read as the size.
             Data = null;

@@ -52,7 +52,7 @@ namespace TubeForms
         {
             // The socket is reopened here so an upload can be started again after Received closed
             // it on a 0x02 reply.
-            if (this.Socket.State == SocketState.Closed)
+            if (this.Socket.State == SocketState.CLOSED)
             {
                 this.Socket.Open();
             }
@@ -73,19 +73,19 @@ namespace TubeForms
         {
             // A socket in any state other than Established or Closed is closed first, so the Open
             // below starts from a known state.
-            if (Socket.State != SocketState.Established && Socket.State != SocketState.Closed)
+            if (Socket.State != SocketState.ESTABLISHED && Socket.State != SocketState.CLOSED)
             {
                 Socket.Close();
             }
 
-            if (Socket.State != SocketState.Established)
+            if (Socket.State != SocketState.ESTABLISHED)
             {
                 Socket.Open();
             }
 
             int counter = 0;
 
-            while (Socket.State != SocketState.Established)
+            while (Socket.State != SocketState.ESTABLISHED)
             {
                 System.Threading.Thread.Sleep(100);
                 counter++;

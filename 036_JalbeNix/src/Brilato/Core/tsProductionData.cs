@@ -12,6 +12,13 @@ namespace Brilato.Core
         public static tsProductionData Instance { get; } = new tsProductionData();
 
         /// <summary>
+        /// The zone pixel map and auto matrix, and the feature map edge detection.
+        /// </summary>
+        public nqZoneProcessing ZoneProcessing { get; } = new nqZoneProcessing();
+
+        public CannyFeatureDetector CannyFeatureDetector { get; } = new CannyFeatureDetector();
+
+        /// <summary>
         /// Set once the cameras opened without error.
         /// </summary>
         public static bool CameraInitializedOK { get; set; }

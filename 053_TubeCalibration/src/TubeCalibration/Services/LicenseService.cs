@@ -24,7 +24,7 @@ namespace TubeCalibration.Services
 
         public bool Initialized => true;
 
-        public ServiceType ServiceType => ServiceType.LicenseService;
+        public ServiceType ServiceType => ServiceType.License;
 
         public string LicenseCustomer => throw new NotImplementedException();
 

@@ -21,7 +21,7 @@ namespace TubeCalibration.UI
         /// Read on every access from the hardware settings; UpdateSplit divides the canvas width by
         /// it, so a value of zero there gives an infinite or NaN camera width.
         /// </summary>
-        public static int NumCameras => m_HardwareSettings.NumberOfStripeCamerasExpected;
+        public static int NumCameras => m_HardwareSettings.ExpectedCameraCount;
 
         /// <summary>
         /// A press and release more than 3 pixels apart on either axis counts as a drag, and a drag
@@ -52,7 +52,7 @@ namespace TubeCalibration.UI
         /// Resolved once in the static initializer; if the registered settings object is not
         /// HardwareSettings, the field is null and NumCameras throws.
         /// </summary>
-        private static readonly Brilato.Core.SystemSettings.HardwareSettings m_HardwareSettings = JalbeNix.ServiceRegistry.ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.HardwareSettings] as Brilato.Core.SystemSettings.HardwareSettings;
+        private static readonly Brilato.Core.SystemSettings.HardwareSettings m_HardwareSettings = JalbeNix.ServiceRegistry.ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.Hardware] as Brilato.Core.SystemSettings.HardwareSettings;
 
         /// <summary>
         /// Every yellow, red and cross line this control adds goes here, so ClearEdgeLines can

@@ -3,9 +3,9 @@ using System.Windows;
 using System.Windows.Controls;
 using ImageUI.WpfControls;
 using Brilato.Core.ImageProcessing;
+using Image = System.Windows.Controls.Image;
 using System.ComponentModel;
 using TubeContracts.Infrastructure;
-using TubeContracts.Logging;
 
 namespace TubeCalibration.UI
 {

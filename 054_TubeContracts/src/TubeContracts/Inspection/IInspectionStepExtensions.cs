@@ -35,6 +35,14 @@ namespace TubeContracts.Inspection
             return result;
         }
         /// <summary>
+        /// The rect of the largest defect area, to zoom in on; null when there is none.
+        /// </summary>
+        public static Rectangle? GetSingleZoomRect(this IEnumerable<TypedInspectionRect> rects)
+        {
+            return rects.Select(r => (Rectangle?)r.Rect).OrderByDescending(r => r.Value.Width * r.Value.Height).FirstOrDefault();
+        }
+
+        /// <summary>
         /// Keeps areas whose lane/image mask includes the lane, on any image.
         /// </summary>
         public static IEnumerable<TypedInspectionRect> GetTypedDefectAreas(this IInspectionStep me, int lane)

@@ -331,6 +331,31 @@ namespace Brilato.Core.ImageProcessing
         }
 
         /// <summary>
+        /// The mean gray value of each colour channel (one value for a gray image).
+        /// </summary>
+        public unsafe double[] CalculateAverageGrayValue()
+        {
+            var channels = Math.Min(3, BytesPerPixel);
+            var sums = new double[channels];
+            var data = Lock();
+            try
+            {
+                for (var y = 0; y < Height; y++)
+                {
+                    var line = (byte*)data.Scan0 + (long)y * data.Stride;
+                    for (var x = 0; x < Width; x++)
+                        for (var c = 0; c < channels; c++)
+                            sums[c] += line[x * BytesPerPixel + c];
+                }
+            }
+            finally
+            {
+                Unlock(data);
+            }
+            return sums.Select(s => s / ((double)Width * Height)).ToArray();
+        }
+
+        /// <summary>
         /// Turns signed bytes (-128..127) into unsigned ones (0..255) in place; alpha stays.
         /// </summary>
         public unsafe void ToUnsigned()
