@@ -51,6 +51,33 @@ namespace ImageUI.WpfControls
             return new Size(me.Width, me.Height);
         }
 
+        /// <summary>
+        /// Width divided by height.
+        /// </summary>
+        public static double Ratio(this Size me)
+        {
+            return me.Width / me.Height;
+        }
+
+        /// <summary>
+        /// A frozen 32 bit BGRA copy of the bitmap.
+        /// </summary>
+        public static System.Windows.Media.Imaging.BitmapSource ToBitmapSource(this System.Drawing.Bitmap me)
+        {
+            var data = me.LockBits(new System.Drawing.Rectangle(0, 0, me.Width, me.Height), System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+            try
+            {
+                var source = System.Windows.Media.Imaging.BitmapSource.Create(me.Width, me.Height, 96, 96, System.Windows.Media.PixelFormats.Bgra32, null,
+                                                                              data.Scan0, data.Stride * me.Height, data.Stride);
+                source.Freeze();
+                return source;
+            }
+            finally
+            {
+                me.UnlockBits(data);
+            }
+        }
+
         public static Vector ToVector(this System.Drawing.Point me)
         {
             return new Vector(me.X, me.Y);

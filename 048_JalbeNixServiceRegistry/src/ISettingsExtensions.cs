@@ -230,6 +230,20 @@ namespace JalbeNix.ServiceRegistry
             );
         }
 
+        /// <summary>
+        /// Copies the public settable properties of src into me (for settings that
+        /// IsClonableUsingItself): values as they are, ICloneable values as their clones.
+        /// </summary>
+        public static void FillClone(this ISettings me, ISettings src)
+        {
+            foreach (var property in src.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                                        .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
+            {
+                var value = property.GetValue(src);
+                property.SetValue(me, value is ICloneable cloneable && !(value is string) ? cloneable.Clone() : value);
+            }
+        }
+
         public static bool AssignCollection<T>(this ISettings me, ICollection<T> dest, ICollection<T> src)
         {
             // A null or empty source clears dest; the result reports whether anything changed.

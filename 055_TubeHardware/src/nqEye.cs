@@ -122,6 +122,8 @@ namespace TubeHardware
 
         public bool AllowConfigureGPIOforI2C { get; set; }
 
+        public nqI2CErrors I2CErrors { get; } = new nqI2CErrors();
+
         public int Handle => m_hCam;
 
         public SerialPortType PortType { get; }
@@ -491,7 +493,7 @@ namespace TubeHardware
             {
                 return IS_SUCCESS;
             }
-            return is_ReadI2C(m_hCam, s32DeviceAddr, s32RegisterAddr, pData, pData.Length);
+            return I2CErrors.Count(is_ReadI2C(m_hCam, s32DeviceAddr, s32RegisterAddr, pData, pData.Length));
         }
 
         public void SaveIniFile()
@@ -690,7 +692,7 @@ namespace TubeHardware
             {
                 return IS_SUCCESS;
             }
-            return is_WriteI2C(m_hCam, s32DeviceAddr, s32RegisterAddr, pData, s32Length > 0 ? s32Length : pData.Length);
+            return I2CErrors.Count(is_WriteI2C(m_hCam, s32DeviceAddr, s32RegisterAddr, pData, s32Length > 0 ? s32Length : pData.Length));
         }
 
         #region Black level, frame rate and white balance

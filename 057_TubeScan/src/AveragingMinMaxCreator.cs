@@ -1,6 +1,8 @@
 namespace TubeScan
 {
 	using Brilato.Core;
+	using Brilato.Core.TextInspection;
+	using Brilato.Core.TextureInspection;
 	using System;
 	using System.ComponentModel;
 	using System.Diagnostics;
@@ -194,7 +196,7 @@ namespace TubeScan
 			}
         }
 
-        public void Reset(bool force)
+        public void Reset(bool force = false)
 		{
                        // A non-forced reset does nothing once averaging has finished, so a
                        // finished reference survives routine reset requests.

@@ -34,7 +34,7 @@ public class DataProcessing
     private readonly IScanModeInspectionSetting m_ScanModeInspectionSettings = ServiceExtensions.Settings[SettingsType.ScanModeInspection] as IScanModeInspectionSetting;
     private readonly IRollSettings m_RollSettings = ServiceExtensions.Settings[SettingsType.Roll] as IRollSettings;
     private ICameraSettings m_CameraSettings = ServiceExtensions.Settings[SettingsType.Camera] as ICameraSettings;
-    private readonly IMeasure m_NormalInspectionTaskMeasure = PerfMonService.GetMeasure(MeasureType.AverageTimer, "NormalInspectionTask (Stripes Arrived)", "µs");
+    private readonly IMeasure m_NormalInspectionTaskMeasure = PerfMonService.GetMeasure(MeasureType.AverageTimer, "NormalInspectionTask (Stripes Arrived)", "µs", 1e6);
     private readonly IDefectQueueService m_DefectQueueService = ServiceExtensions.Services[ServiceType.DefectQueue] as IDefectQueueService;
 	private bool m_defectQueueWindowIsShown;
     private static DataProcessing s_dataProcessingClassObject;
@@ -267,7 +267,7 @@ public class DataProcessing
                             this.m_DefectQueueService.CanSelectDefect = true;
                         }
                     }
-                    else if (mt.TaskType == SequentialTaskType.ShowRollmapDefectImage)
+                    else if (mt.TaskType == SequentialTaskType.ShowDefectImageTask)
                     {
                         if (mt is ShowDefectImageTask ssd)
                         {

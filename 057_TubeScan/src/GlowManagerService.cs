@@ -15,7 +15,7 @@ using TubeContracts.Pattern;
 using TubeContracts.Pharma;
 
 namespace TubeScan {
-	internal class GlowManagerService : IGlowManagerService {
+	internal class GlowManagerService : IGlowManagerService, IService {
 		#region Fields
 
 		private bool m_WaitForManualDefectConfirmation;

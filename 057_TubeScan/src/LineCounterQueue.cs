@@ -1,4 +1,5 @@
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using AuxiliaryFunctions;
 using NLog;
@@ -136,7 +137,7 @@ namespace TubeScan
       {
          try
          {
-            StoreStripes(lineInfo.GetCopyLines(), lineInfo.GetStripes());
+            StoreStripes(lineInfo.GetCopyLines(), lineInfo.Counters.Select(c => c.Stripe.Data).ToArray());
          }
          catch (Exception ex)
          {

@@ -18,6 +18,7 @@ using JalbeNix.Barcode;
 using JalbeNix.Barcode.Configuration;
 using JalbeNix.CameraLogic;
 using JalbeNix.CameraLogic.I2c;
+using JalbeNix.CameraStatus;
 using JalbeNix.DefectQueue;
 using JalbeNix.DeltaE;
 using JalbeNix.DeltaE.Configuration;

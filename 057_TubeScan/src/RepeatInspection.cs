@@ -375,13 +375,12 @@ namespace TubeScan
 
                                 m_BlobInfoExtraction.StopMeasure();
 
-                                FlagedMasks<nqDefectBlobFlags> blobDefectFlags = default;
+                                FlagedMasks<nqDefectBlobFlags> blobDefectFlags;
                                 inspectionResult.m_BlobData = blobFilters.WriteDefectsToMemoryStream(blobInfos, registeredRepeat.RegistrationInfo.RegX, registeredRepeat.Snapshot, registeredRepeat.FeatureMap,
                                                                                     m_InspectionService.BlobResultsBuffer, m_WasteOperationControl,
                                                                                     inspectionLanes, autoWasteSettings.AutoWasteEnabled, registeredRepeat.RepeatIndex,
-                                                                                    ref blobDefectFlags);
-                                // This check only has an effect if the writer can set the ref
-                                // argument to null.
+                                                                                    out blobDefectFlags);
+                                // The writer sets the flags to null when it wrote none.
                                 if (blobDefectFlags != null)
                                 {
                                     inspectionResult.BlobDefectFlags = blobDefectFlags;
@@ -626,7 +625,7 @@ namespace TubeScan
                 EmergencySaveImages--;
                 var backupPath = nqUtilities.EmergencySaveImages(repeatCounterTotal, aPosIndex, false, aRegX, aRegY, defectInspectionSetting.GridX * defectInspectionSetting.GridY, refImage, resultMask,
                     buffer, tsMemory.Instance.mAvgLiveGrRGB, minRefGrRGB, maxRefGrRGB, ZoneInfo.InspectionZones, null, inspectionSettings.UseCoarseInspection, inspectionSettings.UseFineInspection);
-                m_StorageService.Backup(backupPath);
+                m_StorageService.Backup(backupPath, m_StorageService.CurrentJobName);
             }
             OutputInspectionResults(inspectionResult, aDefectDetected, repeatCounterTotal);
             return aDefectDetected;
@@ -698,7 +697,7 @@ namespace TubeScan
                     EmergencySaveImages--;
                     var backupPath = nqUtilities.EmergencySaveImages(repeatCounterTotal, line, true, regX, regY, 1, registeredRepeat.RepeatSettings.ReferenceImageInfo.CurrentSelection, aResultMask,
                          snapshot, tsMemory.Instance.mAvgLiveGrRGB, minRefGrRGB, maxRefGrRGB, ZoneInfo.InspectionZones, featureMapDWordPixelDownsampled, inspectionSettings.UseCoarseInspection, inspectionSettings.UseFineInspection);
-                    m_StorageService.Backup(backupPath);
+                    m_StorageService.Backup(backupPath, m_StorageService.CurrentJobName);
                 }
 
             }

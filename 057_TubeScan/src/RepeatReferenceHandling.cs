@@ -6,6 +6,9 @@ using Brilato.Core;
 using Brilato.Core.DistanceMonitoring;
 using Brilato.Core.ImageProcessing;
 using static Brilato.Core.nqZoneProcessing;
+using Brilato.Core.InspectionConfig;
+using Brilato.Core.TextInspection;
+using Brilato.Core.TextureInspection;
 using JalbeNix.AuxiliaryInspection;
 using JalbeNix.Lanes;
 using JalbeNix.ServiceRegistry;
@@ -181,12 +184,13 @@ namespace TubeScan
                 if (executeWebsReferenceDetection)
                 {
                     int leftWebBoundary = 0, rightWebBoundary = 0;
-                    OCV.FindWebBoundary(referenceImage: stripedBitmapRingBufferSnapshot,
-                                        image: null,
-                                        referenceRegion: new Rectangle(0, 0, sm.StripeWidthTotalNumberOfUsedPixels, stripedBitmapRingBufferSnapshot.RowsInUse),
-                                        leftWebBoundary: ref leftWebBoundary,
-                                        rightWebBoundary: ref rightWebBoundary,
-                                        displayResults: null);
+                    using (var snapshotImage = new Brilato.Core.ImageProcessing.Image(stripedBitmapRingBufferSnapshot))
+                        OCV.FindWebBoundary(trace: null,
+                                            image: snapshotImage,
+                                            roi: new Rectangle(0, 0, sm.StripeWidthTotalNumberOfUsedPixels, stripedBitmapRingBufferSnapshot.RowsInUse),
+                                            left: out leftWebBoundary,
+                                            right: out rightWebBoundary,
+                                            drawInto: null);
                     // A boundary at 0 or at the last used pixel is taken to mean "not found", and
                     // the inspection lane boundary is kept on that side.
                     roi = Rectangle.FromLTRB(leftWebBoundary == 0 ? roi.Left : leftWebBoundary,
@@ -288,6 +292,23 @@ namespace TubeScan
         {
             using (var leftBitmap = stripedBitmapRingBufferSnapshot.ToBitmap())
                 img.FromBitmap(leftBitmap);
+        }
+
+        /// <summary>
+        /// Takes the current repeat as the new reference, at the registration and precision the
+        /// registration found for it. A failed take leaves the repeat unprocessed and returns an
+        /// empty info. The web bounds are logged with the new reference.
+        /// </summary>
+        private IReferenceRepeatInfo TakeReferenceImage(RepeatSettings repeatSettings, int repeatCounterTotal, long processedLines, ExclusiveNativeSnapshotBuffer snapshot, ref bool processThisRepeat, int webLeft, int webRight)
+        {
+            if (!m_ReferenceImageService.TakeNewReferenceImage(repeatSettings, m_RepeatRegistration.Registration, m_RepeatRegistration.CurrentFineRegistrationPrecision, repeatCounterTotal, snapshot))
+            {
+                processThisRepeat = false;
+                return ReferenceRepeatInfo.Empty;
+            }
+
+            log.Info("New reference image taken from repeat {0} at line {1} (web {2} to {3}).", repeatCounterTotal, processedLines, webLeft, webRight);
+            return m_ReferenceImageService.ReferenceImageInfo;
         }
 
         public void ReInitReferenceLanes()
@@ -572,18 +593,18 @@ namespace TubeScan
                 // Coarse mode uses only the light tolerances. The results go into temporary
                 // buffers first and are then morphed into the shadow buffers.
                 MinMaxCalculation.CalculateMinMaxOnCurrentBufferChannels(
-                    input: tsMemory.Instance.mReferenceClone,
-                    minimumReferenceEnlarged: tsMemory.Instance.mMinRefGrRGBTmp,
-                    maximumReferenceEnlarged: tsMemory.Instance.mMaxRefGrRGBTmp,
-                    offsetX: defect.GridX,
-                    offsetY: defect.GridY,
-                    lightToleranceRed: light.LightToleranceRed,
-                    lightToleranceGreen: light.LightToleranceGreen,
-                    lightToleranceBlue: light.LightToleranceBlue,
-                    useLightToleranceOnly: true,//coarse inspection
-                    colorToleranceRed: color.ColorToleranceRed,
-                    colorToleranceGreen: color.ColorToleranceGreen,
-                    colorToleranceBlue: color.ColorToleranceBlue);
+                    aBuffer: tsMemory.Instance.mReferenceClone,
+                    aMinReferenceBuffer: tsMemory.Instance.mMinRefGrRGBTmp,
+                    aMaxReferenceBuffer: tsMemory.Instance.mMaxRefGrRGBTmp,
+                    aGridSizeX: defect.GridX,
+                    aGridSizeY: defect.GridY,
+                    aLightToleranceRed: light.LightToleranceRed,
+                    aLightToleranceGreen: light.LightToleranceGreen,
+                    aLightToleranceBlue: light.LightToleranceBlue,
+                    aUniformLightToleranceScale: true,//coarse inspection
+                    aColorToleranceRed: color.ColorToleranceRed,
+                    aColorToleranceGreen: color.ColorToleranceGreen,
+                    aColorToleranceBlue: color.ColorToleranceBlue);
 
                 //Surpress film
                 nqMorph.ErodeRawRGBChannels(tsMemory.Instance.mMinRefGrRGBTmp, minReferenceGrR);
@@ -1285,7 +1306,7 @@ namespace TubeScan
         #endregion
 
         #region Performance monitoring
-        private IMeasure m_GenerateMinMaxImagesReference = PerfMonService.GetMeasure(NormalInspectionTask.IDType, "GenerateMinMaxImagesRefernce", "µs", 1000000f, null, "NormalInspectionTask (Stripes Arrived)");
+        private IMeasure m_GenerateMinMaxImagesReference = PerfMonService.GetMeasure(MeasureType.AverageTimer, "GenerateMinMaxImagesRefernce", "µs", 1000000f, null, "NormalInspectionTask (Stripes Arrived)");
         #endregion
 
         /// <summary>

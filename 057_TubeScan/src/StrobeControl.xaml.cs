@@ -947,7 +947,7 @@ namespace TubeScan
             // Reverse ordering of lanes if not left to right
             if (lanes[0].LeftCam > lanes[lanes.Length - 1].LeftCam)
             {
-                orderedLanes = orderedLanes.Reverse().ToArray();
+                orderedLanes = Enumerable.Reverse(orderedLanes).ToArray();
             }
 
 

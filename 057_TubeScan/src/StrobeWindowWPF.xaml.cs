@@ -190,7 +190,7 @@ namespace TubeScan
 
                     // While the held frame has no defect, it is replaced by each newer frame, so
                     // the latest clean image is the one shown.
-                    if (view.InspectionWithMask.DefectType == DefectType.NoDefect)
+                    if (view.InspectionWithMask.DefectType == InspectionDefectType.NoDefect)
                     {
                         view = peekView;
                         missed++;
@@ -207,7 +207,7 @@ namespace TubeScan
 
                     // With dropping on, a newer defective frame replaces the held one. Newer clean
                     // frames never replace a held defect.
-                    if (peekView.InspectionWithMask.DefectType != DefectType.NoDefect)
+                    if (peekView.InspectionWithMask.DefectType != InspectionDefectType.NoDefect)
                     {
                         view = peekView;
                         missed++;
@@ -561,16 +561,16 @@ namespace TubeScan
             var reference = m_LastViewInfo?.Reference ?? m_ReferenceImageService.ReferenceImage;
             var overlays = TubeScanMain.Instance.GetOverlays(reference);
 
-            MasterView.BackgroundOverlay = overlays.background;
-            MasterView.ForegroundOverlay = overlays.foreground;
+            MasterView.BackgroundOverlay = overlays.toLeft;
+            MasterView.ForegroundOverlay = overlays.toRight;
 
             // In master-only mode the reference view is not shown, so its overlays are left as
             // they are.
             if (m_DefectViewSettings.ScreenSplitting != ScreenSplitting.Off)
             {
-                ReferenceView.BackgroundOverlay = overlays.background;
-                ReferenceView.ForegroundOverlay = overlays.foreground;
-                ReferenceView.IsForegroundVisible = overlays.foreground != null;
+                ReferenceView.BackgroundOverlay = overlays.toLeft;
+                ReferenceView.ForegroundOverlay = overlays.toRight;
+                ReferenceView.IsForegroundVisible = overlays.toRight != null;
             }
         }
 

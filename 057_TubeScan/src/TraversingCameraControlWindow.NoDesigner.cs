@@ -2000,7 +2000,7 @@ namespace TubeScan
 			     referenceSequenceImageUpdateStopWatch.Elapsed.TotalSeconds < secondsToWaitForSequenceUpdate )
 			{
 				progressBarSequenceUpdate.Value = progressBarSequenceUpdate.Maximum;
-				progressBarValue = progressBarSequenceUpdate.Maximum;
+				this.progressBarValue = progressBarSequenceUpdate.Maximum;
 				return;
 			}
 			int progressBarValue = this.progressBarValue;

@@ -7,6 +7,7 @@ using ImageUI.WpfControls;
 using Microsoft.Win32;
 using JalbeNix.Barcode.Configuration;
 using Brilato.Core;
+using static Brilato.Core.SequentialTasks;
 using Brilato.Licensing;
 using TubeSystem.Objects.Bookmarks;
 using TubeSystem.Objects.Orders;
@@ -749,7 +750,7 @@ namespace TubeScan
             log.Info("All threads will be now terminated.");
             NLog.LogManager.Flush();
             // order is important! first tell producer to stop
-            StopCameraThread(waitForThreadToTerminate: true);
+            StopCameraThread(true);
             // the tell the consumer to stop
             DataProcessing.StopDataProcessingThread();
             // The roll map window is closed only after both threads have stopped, so no more

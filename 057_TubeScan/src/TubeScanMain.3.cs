@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using Brilato.Core.ImageProcessing;
 using Brilato.Core;
+using static Brilato.Core.SequentialTasks;
 using Brilato.Core.Inspection;
 using JalbeNix.Lanes;
 using JalbeNix.Vision;
@@ -215,7 +216,7 @@ namespace TubeScan
                 // Labels are 1-based positions in the list, not stored ids, so they renumber when
                 // zones are removed.
                 var label = (++id).ToString();
-                var rect = GetLabelRectangle(zone.Center.FromWpfPoint(), yShift, label.Length == 1 ? 20 : 28);
+                var rect = GetLabelRectangle(zone.Center.ToGdiPoint(), yShift, label.Length == 1 ? 20 : 28);
 
                 zoneTuples.Add(new(rect, false, label, null));
             }
@@ -272,7 +273,7 @@ namespace TubeScan
                 var label = (++id).ToString();
                 Rectangle? source = null;
                 source = GetZoneRectangle(kz.ZoneRectangle.ToGdiRectangle(), yShift);
-                var rect = GetLabelRectangle(kz.ZoneRectangle.Location.FromWpfPoint(), yShift, label.Length == 1 ? 20 : 28);
+                var rect = GetLabelRectangle(kz.ZoneRectangle.Location.ToGdiPoint(), yShift, label.Length == 1 ? 20 : 28);
                 // Labels at the top edge are clamped so they are not drawn above the panel. The
                 // zone rectangle itself is not clamped.
                 if (rect.Y < 0)

@@ -50,6 +50,8 @@ using MessageBox = System.Windows.MessageBox;
 using Panel = System.Windows.Controls.Panel;
 
 using Brilato.Core.InspectionConfig;
+using Brilato.Core.TextInspection;
+using Brilato.Core.TextureInspection;
 using TubeSystem.Workflow;
 using System.Collections.Concurrent;
 using TubeSystem;

@@ -715,7 +715,7 @@ namespace TubeScan {
 
               exitWindow_CloseProgram();
             },   () => {
-              ServiceExtensions.Settings.Validate();
+              ServiceExtensions.Settings.Validate(TubeContracts.IO.StoreIn.Job);
 
               exitWindow_CloseProgram();
             }, null, MessageButtons.OkCancel);

@@ -18,6 +18,7 @@ using TubeContracts.Inspection;
 using TubeContracts.Inspection.ReferenceImage;
 using Brilato.Licensing;
 using Brilato.Core;
+using static Brilato.Core.SequentialTasks;
 
 using TubeHardware;
 using TubeTraverse;
@@ -368,7 +369,7 @@ namespace TubeScan
                 totalRegistrationY += m_RepeatRegistration.Registration.RegY;
                 m_RepeatRegistration.MissedTriggerList.Remove(m_StatisticsService.ProcessedLines);
 
-                m_StatisticsService.RepeatProcessed(RepeatLines);
+                m_StatisticsService.RepeatProcessed((int)RepeatLines);
 
                 long total = 0;
                 var countFilter = m_RollCounterSettings.TubeScanCounterFilter;

@@ -850,7 +850,7 @@ namespace TubeScan
 
             if (m_DefectQueueService is not null)
             {
-                m_DefectQueueService.Show(false);
+                m_DefectQueueService.Show(Brilato.Core.tsProductionData.Instance.MachineStopped, false);
             }
         }
 

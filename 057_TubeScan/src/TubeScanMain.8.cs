@@ -512,7 +512,7 @@ namespace TubeScan
         /// <param name="isStateChangeRequested">True if QLink is stating whether or not the roll changes is o be allowed</param>
         /// <param name="askForConfirmation">True if message box is to be displayed before executing the reset</param>
         /// <returns>True if the CreateAndShowPdfReport was requested because the pdf is not automatically produced at this reset</returns>
-        internal bool RepeatCountResetEventHandler(bool isStateChangeRequested, bool askForConfirmation)
+        internal bool RepeatCountResetEventHandler(bool isStateChangeRequested = false, bool askForConfirmation = false)
         {
             // The reset must run on the UI thread because it shows message boxes and touches
             // window state. Calls from other threads are marshalled with Invoke, and the PDF flag
@@ -600,7 +600,7 @@ namespace TubeScan
                         // The job system is notified through the async queue so the UI thread does
                         // not wait on it. When the queue service is missing or refuses the item,
                         // the ProductionStop event is only logged, not retried.
-                        bool queuedSuccessfully = ansync != null && ansync.Enqueue(() => { m_JobManagementClient.Notify(notification); });
+                        bool queuedSuccessfully = ansync != null && ansync.Enqueue(() => { (ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectNotificationService)?.RaiseInspectionEvent(notification); });
                         if (!queuedSuccessfully)
                             log.Info("Couldn't enqueue ProductionStop Event.");
                     }
@@ -650,7 +650,7 @@ namespace TubeScan
                     {
                         var notification = new ConnectNotification(ConnectNotificationType.ProductionStart, rollTicket, m_OrderService.Current);
                         var ansync = ServiceExtensions.Services[ServiceType.AsyncEventQueue] as IAsyncEventQueueService;
-                        bool queuedSuccessfully = ansync != null && ansync.Enqueue(() => { m_JobManagementClient.Notify(notification); });
+                        bool queuedSuccessfully = ansync != null && ansync.Enqueue(() => { (ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectNotificationService)?.RaiseInspectionEvent(notification); });
                         if (!queuedSuccessfully)
                             log.Info("Couldn't enqueue ProductionStart Event.");
                     }

@@ -85,7 +85,7 @@ namespace TubeScan {
 				OnLaneDividerMouseMove(dividerIndex, e);
 				laneMouseDownOwner.Capture = false;
 				laneMouseDownOwner = null;
-				OnLanesChanged(null);
+				OnLanesChanged(null, false);
 				// If the button actually moved, this was a drag rather than a click, so no zoom
 				// preview is opened.
 				if (laneZoomTool.LaneButtonDidMove(laneButton))

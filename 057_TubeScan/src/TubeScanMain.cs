@@ -139,7 +139,7 @@ namespace TubeScan
         private long lastLongSpeedMesurementSnapshotTicks;
         private long measurementsBelowSpeedStrobeThreshold;
         private long measurementsAboveSpeedStrobeThreshold;
-        private bool isInShowShowSpeedStrobeRequired;
+        private static bool isInShowShowSpeedStrobeRequired;
 
         #endregion
 

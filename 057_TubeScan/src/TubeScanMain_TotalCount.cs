@@ -8,7 +8,6 @@ namespace TubeScan
     using System.Threading;
     using System.Windows;
     using System.ComponentModel;
-    using LC = TubeIcons.LabelControl.ValueConverter;
     using JalbeNix.QLink.UI;
     using System.Diagnostics;
     using TubeContracts.Inspection;

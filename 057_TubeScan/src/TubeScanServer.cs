@@ -56,6 +56,17 @@ public class TubeScanServer
 
     #region Connect/Disconnect
 
+    /// <summary>
+    /// The data services read the defects from this (open) file; the file exposed before is
+    /// disposed only now, as the services held it without a copy.
+    /// </summary>
+    public static void ExposeDefectFileToService(nqDefectFile defectFile)
+    {
+        if (s_defectFileOnService != null && s_defectFileOnService != defectFile)
+            s_defectFileOnService.Dispose();
+        s_defectFileOnService = defectFile;
+    }
+
     private static Stream ConfigServer_GetStaticSizesEvt()
     {
         var result_stream    = new MemoryStream();

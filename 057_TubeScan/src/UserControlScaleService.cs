@@ -11,7 +11,7 @@ namespace TubeScan
     /// after Initialize has found both settings objects; before that the derived properties
     /// dereference null.
     /// </summary>
-    public class UserControlScaleService : NotifyPropertyChanged, IUserControlScaleService
+    public class UserControlScaleService : NotifyPropertyChanged, IUserControlScaleService, IService
     {
         private IScanModeInspectionSetting m_ScanModeInspectionSettings;
         private IImageAcquisitionSettings m_ImageAcquisitionSettings;

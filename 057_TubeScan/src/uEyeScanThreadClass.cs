@@ -6,6 +6,7 @@
 using AuxiliaryFunctions;
 using AuxiliaryFunctions.IO;
 using Brilato.Core;
+using static Brilato.Core.SequentialTasks;
 using Brilato.Core.ImageProcessing;
 using Brilato.Core.ImageTransfer;
 using Brilato.Core.SystemSettings;
@@ -31,6 +32,7 @@ using TubeSystem.CameraLiveStream;
 using TubeTraverse;
 using ServiceRegistry = JalbeNix.ServiceRegistry.ServiceExtensions;
 using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
+using nqEdgeDetect;
 
 #endregion
 
@@ -569,7 +571,7 @@ namespace TubeScan
                                     // The first column is the middle of the best matching area
                                     // minus half the column count, so the columns are centred on
                                     // it. It is clamped at 0 so it never goes left of the image.
-                                    resultOnPosHalf = Math.Max(0, averagingTask.Result.BestMatchingArea.MidX() - m_EagleViewSettings.Stabilization.NumberOfColumns/2);
+                                    resultOnPosHalf = Math.Max(0, ImageUI.WpfControls.GraphicExtensions.GetCenter(averagingTask.Result.BestMatchingArea).X - m_EagleViewSettings.Stabilization.NumberOfColumns/2);
                                 }
                                 else
                                 {

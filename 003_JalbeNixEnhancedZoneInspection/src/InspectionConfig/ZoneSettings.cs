@@ -13,5 +13,23 @@ namespace Brilato.Core.InspectionConfig
     public class ZoneSettings : NotifyPropertyChanged, ISettings
     {
         public IEnumerable<SettingsType> Types => new[] { SettingsType.Zone };
+
+        public List<nqShape> NoInspectionZones { get; set; } = new List<nqShape>();
+
+        public List<nqShape> MatrixZones { get; set; } = new List<nqShape>();
+
+        public List<nqShape> SecondaryZones { get; set; } = new List<nqShape>();
+
+        public void ClearZones()
+        {
+            NoInspectionZones.Clear();
+            ClearMatrixAndSecondaryZones();
+        }
+
+        public void ClearMatrixAndSecondaryZones()
+        {
+            MatrixZones.Clear();
+            SecondaryZones.Clear();
+        }
     }
 }

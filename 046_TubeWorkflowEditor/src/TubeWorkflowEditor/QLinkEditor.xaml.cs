@@ -11,7 +11,6 @@ using Brilato.Core.InspectionConfig;
 using Brilato.Core.Services;
 using Brilato.Core.Services.SerialNumbers;
 using Brilato.Core.SystemSettings;
-using Brilato.Core.SystemSettings.QLink;
 using Brilato.Licensing;
 using NLog;
 using JalbeNix.QLink.Services;
@@ -191,11 +190,13 @@ namespace TubeWorkflowEditor
                 configPath = Directories.PathAssembly;
             }
 
-            // Each tuple names a settings file and element holding the language; both files come
-            // from the SaveAs attribute and throw if it is missing.
-            TubeScanLanguages.InitLanguageFromXml(
-                (configPath, typeof(QLinkEditorSettings).GetCustomAttribute<SaveAsAttribute>(false)!.FileName, "settings", "Language"),
-                (configPath, typeof(UserIOSettings).GetCustomAttribute<SaveAsAttribute>(false)!.FileName, "settings", "CurrentLanguage"));
+            // Each tuple names a settings file and element holding the language; the editor's own
+            // setting comes first, the UserIO setting only when that one cannot be read. Both
+            // files come from the SaveAs attribute and throw if it is missing.
+            if (!TubeScanLanguages.InitLanguageFromXml(
+                (configPath, typeof(QLinkEditorSettings).GetCustomAttribute<SaveAsAttribute>(false)!.FileName, "settings", "Language")))
+                TubeScanLanguages.InitLanguageFromXml(
+                    (configPath, typeof(UserIOSettings).GetCustomAttribute<SaveAsAttribute>(false)!.FileName, "settings", "CurrentLanguage"));
         }
 
         private void ShowMainWindow(WorkflowEditorMainWindow mw)
@@ -317,10 +318,10 @@ namespace TubeWorkflowEditor
 
         private void RegisterViews()
         {
-            (ServiceExtensions.Settings[SettingsType.QLinkEditorSettings] as IViewModelBase).RegisterViewModel<QLinkEditorSettingsView>();
-            (ServiceExtensions.Settings[SettingsType.QLinkRollMapSettings] as IViewModelBase).RegisterViewModel<QLinkRollMapSettingsView>();
+            (ServiceExtensions.Settings[SettingsType.QLinkEditor] as IViewModelBase).RegisterViewModel<QLinkEditorSettingsView>();
+            (ServiceExtensions.Settings[SettingsType.QLinkEditorRollMap] as IViewModelBase).RegisterViewModel<QLinkRollMapSettingsView>();
 
-            (ServiceExtensions.Settings[SettingsType.QLink_Roll] as IViewModelBase).RegisterViewModel<RollManagementSettingsView>();
+            (ServiceExtensions.Settings[SettingsType.RollManagement] as IViewModelBase).RegisterViewModel<RollManagementSettingsView>();
             
             ((IViewModelBase)new QlinkDefectViewSettinsViewModel()).RegisterViewModel<QLinkDefectViewSettingsView>();
         }

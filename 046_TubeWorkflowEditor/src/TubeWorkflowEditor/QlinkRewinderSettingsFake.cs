@@ -6,7 +6,7 @@ using TubeContracts.Configuration;
 
 namespace TubeWorkflowEditor
 {
-    internal class QlinkRewinderSettingsFake : IQLinkRewinderSettings
+    internal class QlinkRewinderSettingsFake : IQLinkRewinderSettings, ISettings
     {
         /// <inheritdoc />
         public bool LoadRollInverted
@@ -122,7 +122,7 @@ namespace TubeWorkflowEditor
         }
 
         /// <inheritdoc />
-        public IEnumerable<SettingsType> Types { get; } = new[] { SettingsType.QLinkRewinderSettings };
+        public IEnumerable<SettingsType> Types { get; } = new[] { SettingsType.QLinkRewinder };
 
         /// <inheritdoc />
         public event PropertyChangedEventHandler PropertyChanged = (d, e) => { };

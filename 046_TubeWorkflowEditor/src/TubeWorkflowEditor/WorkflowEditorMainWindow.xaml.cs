@@ -1,14 +1,9 @@
 using AuxiliaryFunctions;
 using Brilato.Core;
-using Brilato.Core.Extensions;
-using Brilato.Core.Map;
 using Brilato.Licensing;
 using JalbeNix.QLink;
-using JalbeNix.QLink.Preparation;
-using JalbeNix.QLink.Production;
 using JalbeNix.QLink.Resources;
 using JalbeNix.QLink.RollManagement;
-using JalbeNix.QLink.Serialization;
 using JalbeNix.QLink.Services;
 using JalbeNix.QLink.UI;
 using JalbeNix.QLink.UI.Settings;
@@ -48,7 +43,6 @@ using TubeWorkflowXAMLExtension;
 using TubeWpfControls.Commands;
 using TubeWpfControls.Extensions;
 using TubeWpfControls.Utilities;
-using WPFRollMapControl;
 
 namespace TubeWorkflowEditor
 {
@@ -280,11 +274,11 @@ namespace TubeWorkflowEditor
 			var mode = m_EditorSettings.ViewerMode;
 			if (mode != WorkflowEditorMode.Editor)
 			{
-				if (m_currentRollUsage == TubeContracts.QLink.RollTicketUsage.Viewer)
+				if (m_currentRollUsage == TubeContracts.QLink.RollTicketUsage.Viewable)
 				{
 					mode = WorkflowEditorMode.Viewer;
 				}
-				else if (m_currentRollUsage == TubeContracts.QLink.RollTicketUsage.Editor)
+				else if (m_currentRollUsage == TubeContracts.QLink.RollTicketUsage.Editable)
 				{
 					mode = WorkflowEditorMode.Editor;
 				}
@@ -338,13 +332,13 @@ namespace TubeWorkflowEditor
 		private ProductionInfo m_CurrentProductionInfo = new ProductionInfo();
 
 		private IQLinkEditorSettings m_EditorSettings =
-			ServiceExtensions.Settings[SettingsType.QLINK_EDITOR] as IQLinkEditorSettings;
+			ServiceExtensions.Settings[SettingsType.QLinkEditor] as IQLinkEditorSettings;
 
 		/// <summary>
 		/// The storage service.
 		/// </summary>
 		private TubeContracts.IO.IStorageService m_StorageService =
-			ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.IO_STORAGE] as TubeContracts.IO.IStorageService;
+			ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.Storage] as TubeContracts.IO.IStorageService;
 
 		private bool TimerExecuting = false;
 
@@ -396,7 +390,7 @@ namespace TubeWorkflowEditor
 		private DefectImageViewController imageViewController = null;
 		TubeContracts.QLink.IRollTicket m_CurrentRoll = RollTicket.Empty;
 		TubeContracts.QLink.RollTicketUsage
-			m_currentRollUsage = RollTicketUsage.Undetermined;
+			m_currentRollUsage = RollTicketUsage.None;
 
 		#endregion
 
@@ -502,8 +496,8 @@ namespace TubeWorkflowEditor
 				WcfSessionConfiguration.TcpReliableSessionEnabled, WcfSessionConfiguration.PipeSecurityMode,
 				RegisterKnownBinaryTubeScanTypes.Instance);
 			wcfConfigInfo = new nqWcfConfigInfo(wcfConfigChannel);
-			wcfConfigInfo.GetStaticSizes(ref MaxNumberOfReferenceImagesPerRoll, ref MaxNumberOfImagesPerLane,
-				ref MaximumNumberOfRepeatsPerRoll, ref CurrentImagesPerLane);
+			wcfConfigInfo.GetStaticSizes(out MaxNumberOfReferenceImagesPerRoll, out MaxNumberOfImagesPerLane,
+				out MaximumNumberOfRepeatsPerRoll, out CurrentImagesPerLane);
 			wcfFileChannel = Client.MakeWcfFileChannel(WcfSessionConfiguration.DataContractType, WcfSessionConfiguration.UseTcp,
 				WcfSessionConfiguration.TransferMode, WcfSessionConfiguration.TcpSecurityMode,
 				WcfSessionConfiguration.TcpReliableSessionEnabled, WcfSessionConfiguration.PipeSecurityMode,
@@ -541,14 +535,14 @@ namespace TubeWorkflowEditor
             // WindowSetup hooks the Loaded and Activated events. Online mode needs both a local
             // press queue and a reachable data service; otherwise the editor stays offline for its
             // whole lifetime, because m_ConnectionMode is readonly.
-            var splash = (ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.WAITSCREEN] as IWaitScreenService).Splash;
+            var splash = (ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.WaitScreen] as IWaitScreenService).Splash;
 
 
             m_EditorQueues = new EditorRollTicketSources();
 			localPressQueues = m_EditorQueues.LocalPress;
 
 
-            CurrentRollUsage = TubeContracts.QLink.RollTicketUsage.Undetermined;
+            CurrentRollUsage = TubeContracts.QLink.RollTicketUsage.None;
 
             DataContext = this;
 			InitializeCommands();
@@ -626,7 +620,7 @@ namespace TubeWorkflowEditor
 
 		private void WindowSetup(TubeContracts.Configuration.IQLinkEditorSettings settings)
 		{
-			if (CommandLineParser.Arguments.Instance["StartFullScreen"].IsSet && !Debugger.IsAttached)
+			if (AuxiliaryFunctions.CommandLineParser.Arguments.Instance["StartFullScreen"].IsSet && !Debugger.IsAttached)
 			{
 				WindowStyle = WindowStyle.None;
 				WindowState = WindowState.Maximized;
@@ -654,7 +648,7 @@ namespace TubeWorkflowEditor
 
 		private void SettingsWindowSetup()
 		{
-			m_SettingsWindow = new SettingsWindow(ViewerMode != WorkflowEditorMode.None);
+			m_SettingsWindow = new SettingsWindow(ViewerMode != WorkflowEditorMode.Unlicensed);
 		}
 
 		private void ShowSettingsWindow(bool force = false)
@@ -711,7 +705,7 @@ namespace TubeWorkflowEditor
 			//returning from hidden state does not need defect image view if no roll is completely unloaded
 			if (!CurrentRoll.IsEmpty)
 			{
-				imageViewController.ShowImageView(forceShow: true);
+				imageViewController.ShowImageView(isParentVisible: true);
 			}
 			Activate();
 		}
@@ -745,7 +739,7 @@ namespace TubeWorkflowEditor
 			// shutdown, or when forced. Otherwise the windows are only hidden.
 			if (!IsTubeScanProcessRunning || tubeScanShutdown || m_EditorSettings.ForceShutdown)
 			{
-				var mode = ViewerMode != WorkflowEditorMode.None ? ViewerMode : WorkflowEditorMode.Viewer;
+				var mode = ViewerMode != WorkflowEditorMode.Unlicensed ? ViewerMode : WorkflowEditorMode.Viewer;
 				var editorShutdownMessage = String.Format(Translations.QUERY_CAN_CLOSE_EDITOR, mode);
 
 				// A TubeScan shutdown exits without a confirmation prompt and without saving
@@ -754,7 +748,7 @@ namespace TubeWorkflowEditor
 				{
 					if (!tubeScanShutdown)
 					{
-						if (ViewerMode != WorkflowEditorMode.None)
+						if (ViewerMode != WorkflowEditorMode.Unlicensed)
 						{
 							m_StorageService.Save();
 						}
@@ -786,7 +780,7 @@ namespace TubeWorkflowEditor
 		private void MainWindow_Activated(object sender, EventArgs e)
         {
             ControlGrid.Focus();
-            Topmost = (!Debugger.IsAttached && CommandLineParser.Arguments.Instance["StartFullScreen"].IsSet) || CommandLineParser.Arguments.Instance["Topmost"].IsSet;
+            Topmost = (!Debugger.IsAttached && AuxiliaryFunctions.CommandLineParser.Arguments.Instance["StartFullScreen"].IsSet) || AuxiliaryFunctions.CommandLineParser.Arguments.Instance["Topmost"].IsSet;
 
             // An automatic load of the first pending roll happens only on the first activation,
             // and only when no roll is loaded.
@@ -900,7 +894,7 @@ namespace TubeWorkflowEditor
 					foreach (Brilato.Core.SequentialTask task in Brilato.Core.SequentialTasks.ConcurrentTasksQLink.GetConsumingEnumerable())
 					{
 						if (finishDataViewingThread) { break; }
-						if (task?.TaskType == Brilato.Core.SequentialTaskType.ShowDefectImage)
+						if (task?.TaskType == Brilato.Core.SequentialTaskType.ShowDefectImageTask)
 						{
 							var command = task as Brilato.Core.ShowDefectImageTask;
 
@@ -1007,8 +1001,8 @@ namespace TubeWorkflowEditor
 		private void OnlineSetupRollmap(TubeContracts.QLink.IRollTicket roll)
 		{
 			JalbeNix.ServiceRegistry.CrashDiagnostic.Add("OnlineSetupRollmap", roll.ToString());
-			CurrentRollUsage = TubeContracts.QLink.RollTicketUsage.Undetermined;
-			webNetCounters?.SetRollDescription(roll, aRecalculateNetCounters: true);
+			CurrentRollUsage = TubeContracts.QLink.RollTicketUsage.None;
+			webNetCounters?.SetRollDescription(roll, true);
 			OnlineDefectPresentersRegistrarInstance.Presenter = rollMap;
 
 			resetZoomView();
@@ -1033,10 +1027,10 @@ namespace TubeWorkflowEditor
 			// extra tracks.
 			var roadMapTracks = default(InspectionDefectType);
 
-			var monitoring = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.LICENSE_SERVICE] as ILicenseService;
+			var monitoring = ServiceExtensions.Services[TubeContracts.Infrastructure.ServiceType.License] as ILicenseService;
 			if (monitoring.IsDistanceMonitoringEnabled()) // Feature: Distance monitoring license
 			{
-				roadMapTracks |= InspectionDefectType.Distance;
+				roadMapTracks |= InspectionDefectType.MeasurementDefect;
 			}
 			if (monitoring.IsLicenseFeatureEnabled(Licenses.FEATURE_DTM_IGNORE_ZONES)) // Feature: Ignore zones analysis
 			{
@@ -1078,7 +1072,7 @@ namespace TubeWorkflowEditor
 				{
 					var interactionWindow = new InteractionWindow(
 						string.Format(Translations.ROLL_WARN_LOCKED+Environment.NewLine+rollUsers.GetUsersString(), roll),
-						InteractionWindowStatus.OK);
+						InteractionWindowStatus.Info);
 
 					interactionWindow.ShowDialog();
 				}
@@ -1097,19 +1091,19 @@ namespace TubeWorkflowEditor
 			}
 			else
 			{
-				CurrentRollUsage = TubeContracts.QLink.RollTicketUsage.Undetermined;
+				CurrentRollUsage = TubeContracts.QLink.RollTicketUsage.None;
 			}
 			// The roll directory is relative to the folder the ticket was deserialized from.
 			var fullPath = Path.GetFullPath(Path.Combine(roll.DeserializedFrom, roll.RelativeDirectory));
-			if (ViewerMode == WorkflowEditorMode.None)
+			if (ViewerMode == WorkflowEditorMode.Unlicensed)
 			{
-				new InteractionWindow(string.Format(Translations.EDITOR_NOT_LICENSED, ViewerMode, roll.RollID, fullPath), InteractionWindowStatus.OK).Show();
+				new InteractionWindow(string.Format(Translations.EDITOR_NOT_LICENSED, ViewerMode, roll.RollID, fullPath), InteractionWindowStatus.Info).Show();
 				return false;
 			}
 
 			if (!Directory.Exists(fullPath))
 			{
-				new InteractionWindow(string.Format(Translations.ROLL_DATABASE_NOT_FOUND, fullPath), InteractionWindowStatus.OK).Show();
+				new InteractionWindow(string.Format(Translations.ROLL_DATABASE_NOT_FOUND, fullPath), InteractionWindowStatus.Info).Show();
 				return false;
 			}
 
@@ -1153,7 +1147,7 @@ namespace TubeWorkflowEditor
 			{
 				InteractionWindow warningWindow =
 					new InteractionWindow(string.Format(Translations.ROLL_LOAD_NOT_SUCCESSFUL, roll),
-						InteractionWindowStatus.OK);
+						InteractionWindowStatus.Info);
 				warningWindow.ShowDialog();
 				logger.Error(aEx, "Could not initialize defect file from \"{0}\"", fullPath);
 				return false;
@@ -1207,7 +1201,7 @@ namespace TubeWorkflowEditor
 			// Only allow user interaction if roll has "in production" state
 			CanEdit = isLocked;
 
-			webNetCounters?.SetRollDescription(roll, aRecalculateNetCounters: true);
+			webNetCounters?.SetRollDescription(roll, true);
 
 			TryRestartAutoSaveTimer();
 
@@ -1487,17 +1481,17 @@ namespace TubeWorkflowEditor
 				uint macroMask = 0;
 				uint dtmMask = 0;
 				LaneProcessingState[] laneProcessingStates = null;
-				aDefectsData.GetAllMachineCountersAndMasks(ref IfCountersChanged,
-                    ref ProductionState, ref NumberOfActiveLanes,
-                    ref Position, ref RepeatCounterTotal,
-                    ref LabelCounterTotal, ref GoodLabelCounterTotal, ref DefectiveLabelCounterTotal,
-                    ref GoodRepeatCounterTotal, ref DefectiveRepeatCounterTotal,
-                    ref inspectionMasks,
-                    ref analysisMasks,
-                    ref rollUniqueId,
-                    ref macroMask,
-                    ref dtmMask,
-                    ref laneProcessingStates);
+				aDefectsData.GetAllMachineCountersAndMasks(out IfCountersChanged,
+                    out ProductionState, out NumberOfActiveLanes,
+                    out Position, out RepeatCounterTotal,
+                    out LabelCounterTotal, out GoodLabelCounterTotal, out DefectiveLabelCounterTotal,
+                    out GoodRepeatCounterTotal, out DefectiveRepeatCounterTotal,
+                    out inspectionMasks,
+                    out analysisMasks,
+                    out rollUniqueId,
+                    out macroMask,
+                    out dtmMask,
+                    out laneProcessingStates);
 
                 UpdateJobAndProductData();
 
@@ -1554,17 +1548,17 @@ namespace TubeWorkflowEditor
 			uint macroMask = 0;
 			uint dtmMask = 0;
 			LaneProcessingState[] laneProcessingStates = null;
-			aDefectsData.GetAllMachineCountersAndMasks(ref IfCountersChanged,
-                ref ProductionState, ref NumberOfActiveLanes,
-                ref Position, ref RepeatCounterTotal,
-                ref LabelCounterTotal, ref GoodLabelCounterTotal, ref DefectiveLabelCounterTotal,
-                ref GoodRepeatCounterTotal, ref DefectiveRepeatCounterTotal,
-                ref inspectionMasks,
-                ref analysisMasks,
-                ref rollUniqueId,
-                ref macroMask,
-                ref dtmMask,
-                ref laneProcessingStates);
+			aDefectsData.GetAllMachineCountersAndMasks(out IfCountersChanged,
+                out ProductionState, out NumberOfActiveLanes,
+                out Position, out RepeatCounterTotal,
+                out LabelCounterTotal, out GoodLabelCounterTotal, out DefectiveLabelCounterTotal,
+                out GoodRepeatCounterTotal, out DefectiveRepeatCounterTotal,
+                out inspectionMasks,
+                out analysisMasks,
+                out rollUniqueId,
+                out macroMask,
+                out dtmMask,
+                out laneProcessingStates);
 
 			// Leaving production, or a change in the lane count compared with the previous poll,
 			// ends the live roll. The editor then switches to the next pending roll or unloads.
@@ -1588,7 +1582,7 @@ namespace TubeWorkflowEditor
 				// 120 repeats give a Maximum of 119.
 				aDefectsData.Maximum = RepeatCounterTotal - 1;
 
-				aDefectsData.UpdateAllDataOpt(inspectionMasks, analysisMasks, macroMask, dtmMask, rollUniqueId, IfCountersChanged || forceUpdate);
+				aDefectsData.UpdateAllDataOpt(inspectionMasks, analysisMasks, rollUniqueId, macroMask, dtmMask, IfCountersChanged || forceUpdate);
 
 				aDefectsData.LivePositionSetToMaximum(Position);
 				aDefectsData.RefreshRepeatErrors();
@@ -1814,14 +1808,14 @@ namespace TubeWorkflowEditor
 		private void RollManagementWindowSetup()
 		{
 			logger.Info($"ViewerMode: {ViewerMode}");
-			m_RollManagementConfig = new RollManagementConfiguration(m_EditorQueues, m_CurrentProductionInfo, CurrentRoll, (ServiceExtensions.Settings[SettingsType.QLINK] as IQLinkSettings));
+			m_RollManagementConfig = new RollManagementConfiguration(m_EditorQueues, m_CurrentProductionInfo, CurrentRoll, (ServiceExtensions.Settings[SettingsType.QLink] as IQLinkSettings));
 
 			m_RollManagementWindow = new RollManagementWindow(m_RollManagementConfig)
 			{
 				Title = ViewerMode == WorkflowEditorMode.Editor
 						? "Roll Management"
 						: "Roll Selection",
-				Topmost = !Debugger.IsAttached || CommandLineParser.Arguments.Instance["Topmost"].IsSet
+				Topmost = !Debugger.IsAttached || AuxiliaryFunctions.CommandLineParser.Arguments.Instance["Topmost"].IsSet
 			};
 
 			m_RollManagementWindow.RollLoadRequested += OnRollLoadRequested;
@@ -2319,9 +2313,9 @@ namespace TubeWorkflowEditor
             try
             {
                 wcfJob.GetAllData(
-                ref productionState, ref machineSerialNumber, ref activeLanes, ref operatorName,
-                ref rollID, ref sapOrderNr, ref uniqueRollID, ref articleID, ref docuNr,
-                ref rollNumber, ref RepeatCounterTotal, ref DefectiveRepeatCounterTotal);
+                out productionState, out machineSerialNumber, out activeLanes, out operatorName,
+                out rollID, out sapOrderNr, out uniqueRollID, out articleID, out docuNr,
+                out rollNumber, out RepeatCounterTotal, out DefectiveRepeatCounterTotal);
                 ActiveLanes = activeLanes;
                 m_CurrentProductionInfo.Operator = operatorName;
                 m_CurrentProductionInfo.ArticleID = articleID;
@@ -2353,9 +2347,9 @@ namespace TubeWorkflowEditor
             try
             {
                 wcfJob.GetAllData(
-                ref productionState, ref machineSerialNumber, ref activeLanes, ref operatorName,
-                ref rollID, ref sapOrderNr, ref uniqueRollID, ref articleID, ref docuNr,
-                ref rollNumber, ref RepeatCounterTotal, ref DefectiveRepeatCounterTotal);
+                out productionState, out machineSerialNumber, out activeLanes, out operatorName,
+                out rollID, out sapOrderNr, out uniqueRollID, out articleID, out docuNr,
+                out rollNumber, out RepeatCounterTotal, out DefectiveRepeatCounterTotal);
                 // Only a renamed roll ID for the same unique roll is taken over; other fields stay
                 // unchanged.
                 if (uniqueRollID == m_CurrentProductionInfo.UniqueRollID && !string.Equals(m_CurrentProductionInfo.RollID, rollID))
@@ -2386,9 +2380,9 @@ namespace TubeWorkflowEditor
                     string articleID = null;
                     int rollNumber = 0;
                     wcfJob.GetAllData(
-                        ref productionState, ref machineSerialNumber, ref activeLanes,
-                        ref operatorName, ref rollID, ref sapOrderNr, ref uniqueRollID, ref articleID, ref docuNr,
-                        ref rollNumber, ref RepeatCounterTotal, ref DefectiveRepeatCounterTotal);
+                        out productionState, out machineSerialNumber, out activeLanes,
+                        out operatorName, out rollID, out sapOrderNr, out uniqueRollID, out articleID, out docuNr,
+                        out rollNumber, out RepeatCounterTotal, out DefectiveRepeatCounterTotal);
 
                     m_CurrentProductionInfo.Operator = operatorName;
                     m_CurrentProductionInfo.ArticleID = articleID;
@@ -2479,11 +2473,11 @@ namespace TubeWorkflowEditor
 		{
 			switch (state)
 			{
-				case DefectWorkflowData.ToggleBool.True_Disabled:
+				case DefectWorkflowData.ToggleBool.True:
 					defectsData.Workflow.EnableSelectedLanes();
 					logger.Info("Toggle: enabled selected Lane");
 					break;
-				case DefectWorkflowData.ToggleBool.False_Enabled:
+				case DefectWorkflowData.ToggleBool.False:
 					defectsData.Workflow.DisableSelectedLanes();
 					logger.Info("Toggle: disable selected lane");
 					break;

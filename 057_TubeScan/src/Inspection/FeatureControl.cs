@@ -79,10 +79,10 @@ namespace TubeScan.Inspection
         {
             // Each timer reports in microseconds under the overall inspection measure; the tick
             // count is divided by 1e6.
-            m_distanceProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Distance Processing", "µs", division: 1e6, parent: "Inspection Overall Processing");
-            m_deltaEProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "DeltaE Processing", "µs", division: 1e6, parent: "Inspection Overall Processing");
-            m_barcodeProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Barcode Processing", "µs",  division: 1e6, parent: "Inspection Overall Processing");
-            m_numberingProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Numbering Processing", "µs", division: 1e6, parent: "Inspection Overall Processing");
+            m_distanceProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Distance Processing", "µs", scaling: 1e6, parent: "Inspection Overall Processing");
+            m_deltaEProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "DeltaE Processing", "µs", scaling: 1e6, parent: "Inspection Overall Processing");
+            m_barcodeProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Barcode Processing", "µs",  scaling: 1e6, parent: "Inspection Overall Processing");
+            m_numberingProcessing = PerfMonService.GetMeasure(MeasureType.AverageTimer, "Numbering Processing", "µs", scaling: 1e6, parent: "Inspection Overall Processing");
 
             m_deltaEService = ServiceAccess.DeltaEService as DeltaEService;
             m_barcodeService = ServiceAccess.BarcodeService as BarcodeService;

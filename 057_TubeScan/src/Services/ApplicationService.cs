@@ -21,7 +21,7 @@ using CommandLineParser = AuxiliaryFunctions.CommandLineParser;
 
 namespace TubeScan.Services
 {
-    internal class ApplicationService : IApplicationService
+    internal class ApplicationService : IApplicationService, IService
     {
         public ApplicationService()
         {

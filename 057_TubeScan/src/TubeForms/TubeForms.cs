@@ -452,7 +452,7 @@ namespace TubeForms
 
         public TubeContracts.Configuration.ITraversingCameraConfiguration TraverseSettings { get; set; }
 
-        public Panel ZoomPanel { get; } = new Panel { Dock = DockStyle.Fill };
+        public ImageUI.WpfControls.ZoomPanel ZoomPanel { get; } = new ImageUI.WpfControls.ZoomPanel { Dock = DockStyle.Fill };
 
         public Label label_RotationDegrees = new Label { Dock = DockStyle.Bottom };
 

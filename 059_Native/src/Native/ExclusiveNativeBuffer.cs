@@ -255,6 +255,16 @@ namespace Native
             Fill(0);
         }
 
+        /// <summary>
+        /// Zeroes the pixels of rect (cut to the buffer).
+        /// </summary>
+        public void Clear(Rectangle rect)
+        {
+            rect.Intersect(new Rectangle(0, 0, mWidth, mHeight));
+            for (int y = rect.Top; y < rect.Bottom; y++)
+                Memory.memset(GetRowPtr(y) + rect.Left * BytesPerPixel, 0, rect.Width * BytesPerPixel);
+        }
+
         public void ClearUsedLines()
         {
             for (int y = 0; y < RowsInUse; y++)
@@ -272,6 +282,16 @@ namespace Native
                 Memory.memcpy(GetRowPtr((int)(yOffset + y)), aSource.GetRowPtr(y), lineLength);
             ColumnsInUse = aSource.ColumnsInUse;
             RowsInUse = (int)yOffset + aSource.RowsInUse;
+        }
+
+        /// <summary>
+        /// Copies an image of this buffer's size with packed rows (e.g. a camera frame) into it.
+        /// </summary>
+        public void FromIntPtr(IntPtr aSource)
+        {
+            var lineLength = (long)mWidth * BytesPerPixel;
+            for (int y = 0; y < mHeight; y++)
+                Memory.memcpy(GetRowPtr(y), aSource + (int)(y * lineLength), (ulong)lineLength);
         }
 
         public void CopyContent(ExclusiveNativeBuffer aSource)

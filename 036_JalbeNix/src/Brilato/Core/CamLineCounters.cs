@@ -109,7 +109,7 @@ namespace Brilato.Core
 
         public long TimeStamp { get; }
 
-        public bool HasMissedTriggers => m_Missing != null;
+        public bool HasMissedTriggers => IntersectMissing(Start, Stop);
 
         /// <summary>
         /// A cycle that carries pause, stop or error records is stored and inspected at once, so
