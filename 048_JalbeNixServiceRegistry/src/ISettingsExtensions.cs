@@ -83,7 +83,7 @@ namespace JalbeNix.ServiceRegistry
             }
         }
 
-        public static void FillClone(object dst, ISettings src)
+        public static void FillClone(this object dst, ISettings src)
         {
             if (src == null || dst == null) throw new NullReferenceException("can't fill clone");
 
@@ -228,20 +228,6 @@ namespace JalbeNix.ServiceRegistry
                 && xFact.Name != "Types"
                 && xFact.Name != "Item"
             );
-        }
-
-        /// <summary>
-        /// Copies the public settable properties of src into me (for settings that
-        /// IsClonableUsingItself): values as they are, ICloneable values as their clones.
-        /// </summary>
-        public static void FillClone(this ISettings me, ISettings src)
-        {
-            foreach (var property in src.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance)
-                                        .Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0))
-            {
-                var value = property.GetValue(src);
-                property.SetValue(me, value is ICloneable cloneable && !(value is string) ? cloneable.Clone() : value);
-            }
         }
 
         public static bool AssignCollection<T>(this ISettings me, ICollection<T> dest, ICollection<T> src)
