@@ -15,10 +15,10 @@ namespace Brilato.Core
             CroppedReferenceImage = croppedReferenceImage;
         }
 
-        public ExclusiveNativeBuffer CroppedDefectMask { get; }
+        public ExclusiveNativeBuffer CroppedDefectMask { get; protected set; }
 
-        public ExclusiveNativeBuffer CroppedDefectImage { get; }
+        public ExclusiveNativeBuffer CroppedDefectImage { get; protected set; }
 
-        public ExclusiveNativeBuffer CroppedReferenceImage { get; }
+        public ExclusiveNativeBuffer CroppedReferenceImage { get; protected set; }
     }
 }

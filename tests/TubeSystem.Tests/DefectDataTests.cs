@@ -77,5 +77,12 @@ namespace TubeSystem.Tests
                 Assert.Null(FileStream<ListLaneError>.ReadFile(file + ".missing"));
             });
         }
+
+        [Fact]
+        public void OfflineRollTracks_ShowTheMeasurementTrackOnlyForMeasurementDefects()
+        {
+            Assert.False(new TubeSystem.Objects.RollMap.RollMapTracks.RollmapTracksSettings(InspectionDefectType.InspectionDefect).Measurement);
+            Assert.True(new TubeSystem.Objects.RollMap.RollMapTracks.RollmapTracksSettings(InspectionDefectType.MeasurementDefect).Measurement);
+        }
     }
 }

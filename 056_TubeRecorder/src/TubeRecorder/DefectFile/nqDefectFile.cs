@@ -32,7 +32,8 @@ namespace TubeRecorder.DefectFile
             fmRead,
             fmWrite,
             fmShared,
-            fmService
+            fmService,
+            EXCEPTION
         }
         public readonly nqDefectFileMode Mode;
         private bool disposed = false;
@@ -953,6 +954,35 @@ namespace TubeRecorder.DefectFile
             defectFileEntries.MoveNext();
 
             return true;
+        }
+
+        /// <summary>
+        /// Reads every entry of the file from the start into the roll map data: each defect entry
+        /// adds its defects at its repeat. Returns the defect types of all entries combined and
+        /// the number of distinct defective repeats.
+        /// </summary>
+        public InspectionDefectType ParseRollMap(TubeSystem.Objects.DefectsData d, out int defectiveRepeats)
+        {
+            var types = InspectionDefectType.NoDefect;
+            var repeats = new HashSet<ulong>();
+            Rewind();
+            while (ReadHeadersAndNext())
+            {
+                if (CurrentEntry.IsReference)
+                {
+                    continue;
+                }
+                d.Position = CurrentEntry.CurrentRepeatNumber;
+                if (d.Position > d.Maximum)
+                {
+                    d.Maximum = d.Position;
+                }
+                d.AddDefects(CurrentEntry.DefectMatrix, CurrentEntry.CurrentEntryNumber);
+                repeats.Add(CurrentEntry.CurrentRepeatNumber);
+                types |= CurrentEntry.InspectionDefectType;
+            }
+            defectiveRepeats = repeats.Count;
+            return types;
         }
 
         private static bool IsWaste(WasteOperationControl wasteStates, ILane[] lanes, bool wasteProcessingEnabled, nqBlobFilter blobFilter, int blobNumber)

@@ -107,8 +107,7 @@ namespace TubeSystem.Objects.RollMap
 
             public RollmapTracksSettings(InspectionDefectType typesToShow)
             {
-                // Measurement is driven by the Flaw flag, not by a separate measurement flag.
-                Measurement = typesToShow.HasFlag(InspectionDefectType.InspectionDefect);
+                Measurement = typesToShow.HasFlag(InspectionDefectType.MeasurementDefect);
                 DeltaE = typesToShow.HasFlag(InspectionDefectType.DeltaEDefect);
                 Barcode = typesToShow.HasFlag(InspectionDefectType.BarcodeDefect);
                 OCR = typesToShow.HasFlag(InspectionDefectType.OCRDefect);
