@@ -18,7 +18,6 @@ namespace ImageProcessingTool
     using TubeContracts.Infrastructure;
 
     using TubeHardware;
-    using TubeHardware.Parameters;
 
     #endregion
 
@@ -243,7 +242,7 @@ namespace ImageProcessingTool
         {
             get
             {
-                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.CAMERA_IMAGE] as IEagleViewCameraImage;
+                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.EagleViewCameraImage] as IEagleViewCameraImage;
             }
         }
 
@@ -251,7 +250,7 @@ namespace ImageProcessingTool
         {
             get
             {
-                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.IDS_CAMERA] as IDSCameraSettings;
+                return ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.IDSCamera] as IDSCameraSettings;
             }
         }
 
@@ -259,7 +258,7 @@ namespace ImageProcessingTool
         {
             get
             {
-                return ServiceExtensions.Services[ServiceType.INPUT_OUTPUT_SERVICE] as IIOControlService;
+                return ServiceExtensions.Services[ServiceType.IOControl] as IIOControlService;
             }
         }
 

@@ -56,7 +56,7 @@ namespace ImageProcessingTool
         /// <summary>
         /// It reports itself as the null serial number service type.
         /// </summary>
-        public ServiceType ServiceType => ServiceType.NullSerialNumberService;
+        public ServiceType ServiceType => ServiceType.SerialNumber;
 
         public string TeamViewerID => string.Empty;
     }

@@ -9,9 +9,9 @@ using TubeContracts.Enums;
 using ImageUI;
 using Brilato.Core.ImageProcessing;
 using Native;
-using TubeContracts.Diagnostics;
 using TubeContracts.Inspection.Buffers;
 using TubeUtilities;
+using Image = Brilato.Core.ImageProcessing.Image;
 
 namespace ImageProcessingTool
 {
@@ -24,9 +24,9 @@ namespace ImageProcessingTool
          Rotation4 rotationType)
       {
          var sourceImageBitmap = sourceImage.Bitmap;
-         // Odd Rotation4 values (Ninety, TwoSeventy) swap width and height; for a 200x100 ROI
-         // turned 90 degrees the target is 100x200. This relies on the enum being ordered Zero,
-         // Ninety, OneEighty, TwoSeventy.
+         // Odd Rotation4 values (Rotation90, Rotation270) swap width and height; for a 200x100 ROI
+         // turned 90 degrees the target is 100x200. This relies on the enum being ordered RotationNone,
+         // Rotation90, Rotation180, Rotation270.
          var targetRoi = ((int)rotationType & 1) == 0 ?
             new Rectangle(0, 0, roi.Width, roi.Height) :
             new Rectangle(0, 0, roi.Height, roi.Width);
@@ -61,7 +61,7 @@ namespace ImageProcessingTool
 
          // Each branch visits the source in row order and writes the gray value to the rotated
          // position, so reads stay sequential and writes jump by targetStride.
-         if (rotationType == Rotation4.Zero)
+         if (rotationType == Rotation4.RotationNone)
          {
             for (var row = 0; row < roi.Height; row++)
             {
@@ -74,7 +74,7 @@ namespace ImageProcessingTool
                }
             }
          }
-         else if (rotationType == Rotation4.Ninety)
+         else if (rotationType == Rotation4.Rotation90)
          {
             for (var row = 0; row < roi.Height; row++)
             {
@@ -87,7 +87,7 @@ namespace ImageProcessingTool
                }
             }
          }
-         else if (rotationType == Rotation4.OneEighty)
+         else if (rotationType == Rotation4.Rotation180)
          {
             for (var row = 0; row < roi.Height; row++)
             {
@@ -100,7 +100,7 @@ namespace ImageProcessingTool
                }
             }
          }
-         else if (rotationType == Rotation4.TwoSeventy)
+         else if (rotationType == Rotation4.Rotation270)
          {
             for (var row = 0; row < roi.Height; row++)
             {
@@ -151,7 +151,7 @@ namespace ImageProcessingTool
          // exactly roi.Height lines, because row drives the target offset.
          var rowIterator = new RowIterator(roi, sourceImage);
 
-         if (rotationType == Rotation4.Zero)
+         if (rotationType == Rotation4.RotationNone)
          {
             var row = 0;
             while (rowIterator.HasLine)
@@ -169,7 +169,7 @@ namespace ImageProcessingTool
                rowIterator.NextLine();
             }
          }
-         else if (rotationType == Rotation4.Ninety)
+         else if (rotationType == Rotation4.Rotation90)
          {
             var row = 0;
             while (rowIterator.HasLine)
@@ -185,7 +185,7 @@ namespace ImageProcessingTool
                rowIterator.NextLine();
             }
          }
-         else if (rotationType == Rotation4.OneEighty)
+         else if (rotationType == Rotation4.Rotation180)
          {
             var row = 0;
             while (rowIterator.HasLine)
@@ -201,7 +201,7 @@ namespace ImageProcessingTool
                rowIterator.NextLine();
             }
          }
-         else if (rotationType == Rotation4.TwoSeventy)
+         else if (rotationType == Rotation4.Rotation270)
          {
             var row = 0;
             while (rowIterator.HasLine)
@@ -277,25 +277,25 @@ namespace ImageProcessingTool
          // An 8bpp indexed image needs its own rotation path; every other pixel format is treated
          // as 32bpp.
          if (CurrentImage.Bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
-            RotateImage8bpp(Rotation4.Ninety);
+            RotateImage8bpp(Rotation4.Rotation90);
          else
-            RotateImage32bpp(Rotation4.Ninety);
+            RotateImage32bpp(Rotation4.Rotation90);
       }
 
       private void toolStripMenuRotate32bpp180_Click(object sender, EventArgs e)
       {
          if (CurrentImage.Bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
-            RotateImage8bpp(Rotation4.OneEighty);
+            RotateImage8bpp(Rotation4.Rotation180);
          else
-            RotateImage32bpp(Rotation4.OneEighty);
+            RotateImage32bpp(Rotation4.Rotation180);
       }
 
       private void toolStripMenuRotate32bpp270_Click(object sender, EventArgs e)
       {
          if (CurrentImage.Bitmap.PixelFormat == System.Drawing.Imaging.PixelFormat.Format8bppIndexed)
-            RotateImage8bpp(Rotation4.TwoSeventy);
+            RotateImage8bpp(Rotation4.Rotation270);
          else
-            RotateImage32bpp(Rotation4.TwoSeventy);
+            RotateImage32bpp(Rotation4.Rotation270);
       }
 
       private void averageToolStripMenuItem_Click(object sender, EventArgs e)
@@ -315,7 +315,7 @@ namespace ImageProcessingTool
 
       private void maximumToolStripMenuItem1_Click(object sender, EventArgs e)
       {
-         AddImage(CurrentImage.ToGray(ImageTask.ColorToGrayConversionMode.Maximum, false));
+         AddImage(CurrentImage.ToGray(ImageTask.ColorToGrayConversionMode.ByMaxima, false));
       }
 
       private void redChannelToolStripMenuItem_Click(object sender, EventArgs e)
@@ -652,7 +652,7 @@ namespace ImageProcessingTool
          // in any one channel survives thresholding.
          if (!isGray)
          {
-            processedImage = processedImage.ToGray(ImageTask.ColorToGrayConversionMode.Maximum, false);
+            processedImage = processedImage.ToGray(ImageTask.ColorToGrayConversionMode.ByMaxima, false);
             ReleaseImage(newImage);
             newImage = AddImage(processedImage, addIntermediateSteps);
          }

@@ -604,9 +604,9 @@ namespace ImageProcessingTool
       {
         // FastNcc uses the current image as the template and the previous image as the live search
         // image.
-        beforeCurrentImageBuffer = ImageBeforeCurrent.ToBuffer(0);
+        beforeCurrentImageBuffer = ImageBeforeCurrent.ToBuffer();
         nqFastNccSearch.SetupTemplateImage(
-            (TubeContracts.Inspection.Buffers.IExclusiveNativeBuffer)CurrentImage.ToBuffer(0), Roi.X, Roi.Y, Roi.Width, Roi.Height, false);
+            (TubeContracts.Inspection.Buffers.IExclusiveNativeBuffer)CurrentImage.ToBuffer(), Roi.X, Roi.Y, Roi.Width, Roi.Height, false);
       }
       else
       {

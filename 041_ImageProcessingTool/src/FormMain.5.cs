@@ -10,10 +10,10 @@ using System.Diagnostics;
 
 using Native;
 using Brilato.Core.ImageProcessing;
+using JalbeNix.Barcode.Data;
 using JalbeNix.MxLib;
-using JalbeNix.Utilities;
+using JalbeNix.NumberRecognition.Data;
 using ImagingCore;
-using ImageProcessingTool.Features;
 using TubeContracts.Enums;
 using TubeSpeedAlgorithms;
 using Image = Brilato.Core.ImageProcessing.Image;
@@ -245,13 +245,13 @@ namespace ImageProcessingTool
             int searchAngleTolerance = int.Parse(obrSearchAngleTolerancetoolStripTextBox5.Text);
 
             BarcodeGradingResultsReportingMethod gradeReportMethod;
-            // Any text other than the two named methods selects GradesNone.
+            // Any text other than the two named methods selects LOWEST, the decoder's default.
             if (obrGradesReprotingMethod.Text == "GradesLowest")
-                gradeReportMethod = BarcodeGradingResultsReportingMethod.GradesLowest;
+                gradeReportMethod = BarcodeGradingResultsReportingMethod.LOWEST;
             else if (obrGradesReprotingMethod.Text == "GradesMedian")
-                gradeReportMethod = BarcodeGradingResultsReportingMethod.GradesMedian;
+                gradeReportMethod = BarcodeGradingResultsReportingMethod.MEDIAN;
             else
-                gradeReportMethod = BarcodeGradingResultsReportingMethod.GradesNone;
+                gradeReportMethod = BarcodeGradingResultsReportingMethod.LOWEST;
 
             string indgrd1D = OBREnableIndividualGrade1D.Text;
             string indgrd2D = OBREnableIndividualGrade2D.Text;
@@ -270,7 +270,7 @@ namespace ImageProcessingTool
                     grayImage = new Image(Roi.Width, Roi.Height, true, "GrayImage", false, true);
 
                 var decoder = new JalbeNix.MxLib.OBR(timeout, blackForeground, (BarcodeDetectionSpeed)readSpeed,
-                    waitToGrade, checkQuietZone, barcodeType, rotateDegrees, BarcodeGradingAcceptanceLevel.GradingNone,
+                    waitToGrade, checkQuietZone, barcodeType, rotateDegrees, BarcodeGradingAcceptanceLevel.NONE,
                     gradeReportMethod, searchAngleTolerance, indgrd1D, indgrd2D, checkPosition, positionAccuayHigh);
 
                 BitmapData grayImageData = grayImage.Lock();

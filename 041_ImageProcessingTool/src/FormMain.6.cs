@@ -1,12 +1,4 @@
-using Brilato.Core.CameraAbstraction;
-using Brilato.Core.DataClasses;
-using Brilato.Core.Hardware;
 using Brilato.Core.ImageProcessing;
-using Brilato.Core.TestProcedure;
-using Brilato.Core.UI.Core;
-using Brilato.Core.UI.Wpf.CameraSelection;
-using Brilato.Core.UI.Wpf.ProcessingTask.Imaging;
-using Brilato.Core.Utilities;
 using System;
 using System.Collections.Concurrent;
 using System.ComponentModel;
@@ -19,30 +11,19 @@ using Bitmap = System.Drawing.Bitmap;
 using Rectangle = System.Drawing.Rectangle;
 using Image = Brilato.Core.ImageProcessing.Image;
 using Size = TubeContracts.DataClasses.Size;
-using Brilato.Core.DataClasses.Image;
-using Brilato.Core.HoughGeometryLite;
 using ImagingCore;
 using Native;
 using System.Drawing.Imaging;
 using Brilato.Core.Inspection;
-using Brilato.Core.Interfaces;
 using Brilato.Core.TextInspection;
-using Brilato.Core.ProcessingEvent;
-using Brilato.Core.Configuration;
 using System.Collections.Generic;
-using Brilato.Core.Communication;
 using ImageProcessingTool.Settings;
 using static Brilato.Core.TextInspection.PerspectiveRegistration;
-using Brilato.Core.TestProcedure.Internal;
 using TubeContracts.DataClasses;
-using TubeContracts.Inspection.Events;
-using Brilato.Core.ImageProcessing.Image_Processing;
 using TubeContracts.Inspection;
 using TubeContracts.Configuration.Inspection;
 using Brilato.Core.TextureInspection;
 using TubeContracts.Inspection.Buffers;
-using Brilato.Core.CameraGrab;
-using Brilato.Core.DataClasses;
 using TubeWpfControls;
 using System.Diagnostics;
 
@@ -180,9 +161,9 @@ namespace ImageProcessingTool
             // a decimal point is expected whatever the system locale.
             var settings = new OverallInspectionZoneSettings
             {
-                GridSize = Size.GetSize(int.Parse(textDetectionGridSizeWidth.Text), int.Parse(textDetectionGridSizeHeight.Text)),
-                RegistrationBoxSize = Size.GetSize(int.Parse(textDetectionRegBoxWidthtoolStripTextBox5.Text), int.Parse(textDetectionRegBoxHeighttoolStripTextBox6.Text)),
-                RegistrationSearchRadius = Size.GetSize(int.Parse(textDetectionRegBoxSearchtoolStripTextBox5.Text), int.Parse(textDetectionRegBoxSearchtoolStripTextBox5.Text)),
+                GridSize = TubeContracts.DataClasses.Size.GetSize(int.Parse(textDetectionGridSizeWidth.Text), int.Parse(textDetectionGridSizeHeight.Text)),
+                RegistrationBoxSize = TubeContracts.DataClasses.Size.GetSize(int.Parse(textDetectionRegBoxWidthtoolStripTextBox5.Text), int.Parse(textDetectionRegBoxHeighttoolStripTextBox6.Text)),
+                RegistrationSearchRadius = TubeContracts.DataClasses.Size.GetSize(int.Parse(textDetectionRegBoxSearchtoolStripTextBox5.Text), int.Parse(textDetectionRegBoxSearchtoolStripTextBox5.Text)),
                 CornersMaxNumber = int.Parse(textDetectionCornersMaxNotoolStripTextBox5.Text),
                 CornersQualityLevel = double.Parse(textDetectionCornersQualityLeveltoolStripMenuItem28.Text, System.Globalization.CultureInfo.InvariantCulture),
                 CornersMinDistance = double.Parse(textDetectionCornersDistancetoolStripTextBox5.Text, System.Globalization.CultureInfo.InvariantCulture),
@@ -279,9 +260,9 @@ namespace ImageProcessingTool
 
             var settings = new OverallInspectionZoneSettings
             {
-                GridSize = Size.GetSize(int.Parse(TextureInspectionGridSizeWidth.Text), int.Parse(TextureInspectionGridSizeHeight.Text)),
-                RegistrationBoxSize = Size.GetSize(int.Parse(TextureInspectionRegistrationBoxWidth.Text), int.Parse(TextureInspectionRegistrationBoxHeight.Text)),
-                RegistrationSearchRadius = Size.GetSize(int.Parse(TextureInspectionRegistrationSearch.Text), int.Parse(TextureInspectionRegistrationSearch.Text)),
+                GridSize = TubeContracts.DataClasses.Size.GetSize(int.Parse(TextureInspectionGridSizeWidth.Text), int.Parse(TextureInspectionGridSizeHeight.Text)),
+                RegistrationBoxSize = TubeContracts.DataClasses.Size.GetSize(int.Parse(TextureInspectionRegistrationBoxWidth.Text), int.Parse(TextureInspectionRegistrationBoxHeight.Text)),
+                RegistrationSearchRadius = TubeContracts.DataClasses.Size.GetSize(int.Parse(TextureInspectionRegistrationSearch.Text), int.Parse(TextureInspectionRegistrationSearch.Text)),
                 CornersMaxNumber = int.Parse(TextureInspectionCornersMaxNo.Text),
                 CornersQualityLevel = double.Parse(TextureInspectionCornersQualityLevel.Text, System.Globalization.CultureInfo.InvariantCulture),
                 CornersMinDistance = double.Parse(TextureInspectionCornersDistance.Text, System.Globalization.CultureInfo.InvariantCulture),
@@ -291,7 +272,7 @@ namespace ImageProcessingTool
                 UseSSD = TextureInspectionUseSSD.Text == "useSSD" ? true : false,
                 EnableBadRegistrationSuppressionVoting = true,
                 EnableBadRegistrationSuppressionExtreme = true,
-                VotingWindowRadiusSize = Size.GetSize(1, 1),
+                VotingWindowRadiusSize = TubeContracts.DataClasses.Size.GetSize(1, 1),
                 MinimumVotesAcceptanceThreshold = 1,
                 MaximumAcceptableRegOffsetDifferenceForGrids = 1,
                 EnableDownSamplingRegistration = false,

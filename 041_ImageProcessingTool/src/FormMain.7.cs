@@ -1,18 +1,12 @@
 using System;
 using System.Windows.Forms;
-using ImageSupportProcedures;
 using Native;
-using JalbeNix.Contracts.Utilities.Exceptions;
-using JalbeNix.Contracts.Utilities.Images;
-using JalbeNix.Contracts.Utilities.Wrappers;
 using JalbeNix.ServiceRegistry;
 using PerformanceMonitoring;
-using PerformanceMonitoring.TimeIt;
 using System.Drawing;
 using System.Diagnostics;
 using System.Drawing.Imaging;
 using TubeContracts.Inspection.Buffers;
-using TubeUtilities.Tubes.Spatial;
 using TubeSpeedAlgorithms;
 using Brilato.Core.ImageProcessing;
 using Image = Brilato.Core.ImageProcessing.Image;
@@ -183,11 +177,11 @@ namespace ImageProcessingTool
             System.Drawing.Bitmap result;
             if (doUndistort)
             {
-                result = DistortionService.Undistort(image.Bitmap, isXCorrection: true, isYCorrection: true);
+                result = DistortionService.Undistort(image.Bitmap, true, true);
             }
             else
             {
-                result = DistortionService.Distort(image.Bitmap, isXCorrection: true, isYCorrection: true);
+                result = DistortionService.Distort(image.Bitmap, true, true);
             }
 
             if (result != null)

@@ -528,5 +528,535 @@ namespace ImageProcessingTool {
         private System.Windows.Forms.ToolStripMenuItem maximumPixelToolStripMenuItem2;
         private System.Windows.Forms.ToolStripTextBox morphologyRadusX;
         private System.Windows.Forms.ToolStripTextBox morphologyRadusY;
+    
+        private System.Windows.Forms.ToolStripMenuItem algorithmsToolStripMenuItem;
+
+        #region Windows Form Designer generated code
+
+        /// <summary>
+        /// Builds the menus, the status bar and the panels, and wires the handlers.
+        /// </summary>
+        private void InitializeComponent()
+        {
+            System.Windows.Forms.ToolStripMenuItem M(string text, System.EventHandler click = null)
+            {
+                var item = new System.Windows.Forms.ToolStripMenuItem(text);
+                if (click != null)
+                    item.Click += click;
+                return item;
+            }
+
+            System.Windows.Forms.ToolStripMenuItem P(string text, params System.Windows.Forms.ToolStripItem[] items)
+            {
+                var item = new System.Windows.Forms.ToolStripMenuItem(text);
+                item.DropDownItems.AddRange(items);
+                return item;
+            }
+
+            System.Windows.Forms.ToolStripComboBox C(string text, params string[] items)
+            {
+                var combo = new System.Windows.Forms.ToolStripComboBox();
+                combo.Items.AddRange(items);
+                combo.Text = text;
+                return combo;
+            }
+
+            System.Windows.Forms.ToolStripTextBox T(string text)
+            {
+                return new System.Windows.Forms.ToolStripTextBox { Text = text };
+            }
+
+            System.Windows.Forms.ToolStripSeparator S()
+            {
+                return new System.Windows.Forms.ToolStripSeparator();
+            }
+
+            System.Windows.Forms.ToolStripStatusLabel L(string text)
+            {
+                return new System.Windows.Forms.ToolStripStatusLabel(text);
+            }
+
+            var kernelSizes = new[] { "3", "5", "7", "9", "11" };
+            var foregrounds = new[] { "ForegroundBlack", "ForegroundWhite" };
+            var grayConversions = new[] { "BlueChannel", "GreenChannel", "RedChannel", "Average" };
+            var corners = new[] { "100", "0.01", "10", "3", "0", "0.04" };
+
+            this.components = new System.ComponentModel.Container();
+            this.menuStrip1 = new System.Windows.Forms.MenuStrip();
+            this.statusStrip1 = new System.Windows.Forms.StatusStrip();
+            this.pictureBoxMain = new System.Windows.Forms.PictureBox();
+            this.panelThumbs = new System.Windows.Forms.Panel();
+            this.panelInfo = new System.Windows.Forms.Panel();
+            this.comboBoxAlgorithms = new System.Windows.Forms.ComboBox();
+            this.panel1 = new System.Windows.Forms.Panel();
+            this.labelIterations = new System.Windows.Forms.Label();
+            this.comboBoxIterations = new System.Windows.Forms.ComboBox();
+            this.buttonRun = new System.Windows.Forms.Button();
+            this.panelMethods = new System.Windows.Forms.Panel();
+            this.textBoxLog = new System.Windows.Forms.TextBox();
+            this.SuspendLayout();
+
+            // Image
+            this.imageToolStripMenuItem = P("Image",
+                this.loadToolStripMenuItem = M("Load...", this.loadToolStripMenuItem_Click),
+                this.saveToolStripMenuItem = M("Save...", this.saveToolStripMenuItem_Click),
+                this.saveAllToolStripMenuItem = M("Save all...", this.saveAllToolStripMenuItem_Click),
+                this.fromCameraToolStripMenuItem = M("From camera", this.fromCameraToolStripMenuItem_Click),
+                this.concatenateToolStripMenuItem = M("Concatenate", this.concatenateToolStripMenuItem_Click),
+                this.compareToolStripMenuItem = M("Compare with previous", this.compareToolStripMenuItem_Click),
+                this.combineImagesToolStripMenuItem = M("Combine with previous", this.combineImagesToolStripMenuItem_Click),
+                this.fromGrayToolStripMenuItem = M("Gray to color", this.fromGrayToolStripMenuItem_Click),
+                this.deleteToolStripMenuItem = M("Delete", this.deleteToolStripMenuItem_Click));
+
+            // Edit
+            this.editToolStripMenuItem = P("Edit",
+                this.cropToolStripMenuItem = M("Crop", this.cropToolStripMenuItem_Click),
+                this.cropToEndToolStripMenuItem = M("Crop to end", this.cropToEndToolStripMenuItem_Click),
+                this.cloneToolStripMenuItem = M("Clone", this.cloneToolStripMenuItem_Click),
+                this.copyRectangleToolStripMenuItem = M("Copy rectangle", this.copyRectangleToolStripMenuItem_Click),
+                this.mirrorToolStripMenuItem = P("Mirror",
+                    this.horizontalToolStripMenuItem1 = M("Horizontal", this.horizontalToolStripMenuItem1_Click),
+                    this.verticalToolStripMenuItem1 = M("Vertical", this.verticalToolStripMenuItem1_Click)));
+
+            // Tools
+            this.toolsToolStripMenuItem = P("Tools",
+                this.histogramToolStripMenuItem = M("Histogram", this.histogramToolStripMenuItem_Click),
+                this.grayValueProfileToolStripMenuItem = M("Gray value profile", this.grayValueProfileToolStripMenuItem_Click),
+                this.zoomToolStripMenuItem = P("Zoom",
+                    this.zoomInToolStripMenuItem = M("Zoom in", this.zoomInToolStripMenuItem_Click),
+                    this.zoomOutToolStripMenuItem = M("Zoom out", this.zoomOutToolStripMenuItem_Click),
+                    this.fullViewToolStripMenuItem = M("Full view", this.fullViewToolStripMenuItem_Click)),
+                this.roiToolStripMenuItem = P("ROI",
+                    this.applyToolStripMenuItem = M("Apply", this.applyToolStripMenuItem_Click),
+                    this.toolStripSeparator15 = S(),
+                    this.toolStripMenuItem7 = P("X", this.toolStripTextBoxRoiX = T("0")),
+                    this.toolStripMenuItem8 = P("Y", this.toolStripTextBoxRoiY = T("0")),
+                    this.toolStripMenuItem9 = P("Width", this.toolStripTextBoxRoiWidth = T("100")),
+                    this.toolStripMenuItem10 = P("Height", this.toolStripTextBoxRoiHeight = T("100"))),
+                this.algorithmsToolStripMenuItem = M("Algorithms panel", this.algorithmsToolStripMenuItem_Click),
+                this.presentationToolStripMenuItem = P("Presentation",
+                    this.contourEditorToolStripMenuItem = M("Contour editor", this.contourEditorToolStripMenuItem_Click)));
+
+            // Transform
+            this.transformToolStripMenuItem = P("Transform",
+                this.rotateToolStripMenuItem = P("Rotate",
+                    this.toolStripMenuRotate32bpp90 = M("90°", this.toolStripMenuRotate32bpp90_Click),
+                    this.toolStripMenuRotate32bpp180 = M("180°", this.toolStripMenuRotate32bpp180_Click),
+                    this.toolStripMenuRotate32bpp270 = M("270°", this.toolStripMenuRotate32bpp270_Click)),
+                this.transformToolStripMenuItem1 = P("Scale",
+                    this.downscaleToolStripMenuItem = M("Downscale", this.downscaleToolStripMenuItem_Click),
+                    this.toolStripSeparator10 = S(),
+                    this.downScaleDividerTtoolStripMenuItem2 = P("Divider", this.downScaleDividerTtoolStripComboBox1 = C("2", "2", "4", "8"))),
+                this.upsampleToolStripMenuItem = P("Upsample",
+                    this.toolStripMenuItem11 = M("Process", this.toolStripMenuItem11_Click),
+                    this.toolStripSeparator16 = S(),
+                    this.toolStripMenuItem12 = P("Scale X", this.toolStripTextBox3 = T("8")),
+                    this.toolStripMenuItem13 = P("Scale Y", this.toolStripTextBox4 = T("8"))),
+                this.downSampleToolStripMenuItem = P("Downsample",
+                    this.downSampleProcessToolStripMenuItem2 = M("Process", this.downSampleProcessToolStripMenuItem2_Click),
+                    this.toolStripSeparator35 = S(),
+                    this.toolStripMenuItem41 = P("Size X", this.downSamplingSizeX = T("2")),
+                    this.toolStripMenuItem42 = P("Size Y", this.downSamplingSizeY = T("2")),
+                    this.downSamplingFormat = C("BGRA", "BGRA", "BGRA2BGRA")));
+
+            // Image processing
+            this.imageProcessingToolStripMenuItem = P("Image processing",
+                this.edgesToolStripMenuItem = P("Edges",
+                    this.sobelToolStripMenuItem = M("Sobel", this.sobelToolStripMenuItem_Click)),
+                this.smoothToolStripMenuItem = P("Smooth",
+                    this.meanToolStripMenuItem = M("Mean", this.meanToolStripMenuItem_Click),
+                    this.toolStripSeparator2 = S(),
+                    this.kernelSizeToolStripMenuItem = P("Kernel size", this.toolStripComboBoxSmoothKernelSize = C("3", kernelSizes))),
+                this.rankToolStripMenuItem = P("Rank",
+                    this.medianToolStripMenuItem = M("Median", this.medianToolStripMenuItem_Click),
+                    this.minimumToolStripMenuItem = M("Minimum", this.minimumToolStripMenuItem_Click),
+                    this.maximumToolStripMenuItem = M("Maximum", this.maximumToolStripMenuItem_Click),
+                    this.adaptiveLogToolStripMenuItem = M("Adaptive (log)", this.adaptiveLogToolStripMenuItem_Click),
+                    this.adaptiveComplexToolStripMenuItem = M("Adaptive (complex)", this.adaptiveComplexToolStripMenuItem_Click),
+                    this.toolStripSeparator1 = S(),
+                    this.toolStripMenuItem1 = P("Kernel size", this.toolStripComboBoxRankKernelSize = C("3", kernelSizes))),
+                this.colorToolStripMenuItem = P("Color",
+                    this.toGrayToolStripMenuItem = P("To gray",
+                        this.averageToolStripMenuItem = M("Average", this.averageToolStripMenuItem_Click),
+                        this.medianToolStripMenuItem1 = M("Median", this.medianToolStripMenuItem1_Click),
+                        this.minimumToolStripMenuItem1 = M("Minimum", this.minimumToolStripMenuItem1_Click),
+                        this.maximumToolStripMenuItem1 = M("Maximum", this.maximumToolStripMenuItem1_Click),
+                        this.perceptiveToolStripMenuItem = M("Perceptive", this.perceptiveToolStripMenuItem_Click),
+                        this.redChannelToolStripMenuItem = M("Red channel", this.redChannelToolStripMenuItem_Click),
+                        this.greenChannelToolStripMenuItem = M("Green channel", this.greenChannelToolStripMenuItem_Click),
+                        this.blueChannelToolStripMenuItem = M("Blue channel", this.blueChannelToolStripMenuItem_Click))),
+                this.binaryToolStripMenuItem = P("Binary",
+                    this.boundaryTracingToolStripMenuItem = M("Boundary tracing", this.boundaryTracingToolStripMenuItem_Click),
+                    this.contourizeToolStripMenuItem = P("Contour",
+                        this.simpleToolStripMenuItem = M("Simple", this.simpleToolStripMenuItem_Click),
+                        this.kernelToolStripMenuItem = M("Kernel", this.kernelToolStripMenuItem_Click)),
+                    this.thinningToolStripMenuItem = P("Thinning",
+                        this.stentifordToolStripMenuItem = M("Stentiford", this.stentifordToolStripMenuItem_Click),
+                        this.structuringElementsToolStripMenuItem = M("Structuring elements", this.structuringElementsToolStripMenuItem_Click)),
+                    this.fillToolStripMenuItem = P("Fill",
+                        this.fillOuterToolStripMenuItem = M("Outer", this.fillOuterToolStripMenuItem_Click),
+                        this.floodFillToolStripMenuItem = M("Flood fill (click)", this.floodFillToolStripMenuItem_Click),
+                        this.byMouseFillToolStripMenuItem = M("Fill (click)", this.byMouseFillToolStripMenuItem_Click)),
+                    this.invertToolStripMenuItem = M("Invert", this.invertToolStripMenuItem_Click),
+                    this.morphologyToolStripMenuItem = P("Morphology",
+                        this.erosionToolStripMenuItem = M("Erosion", this.erosionToolStripMenuItem_Click),
+                        this.dilationToolStripMenuItem = M("Dilation", this.dilationToolStripMenuItem_Click),
+                        this.openingToolStripMenuItem = M("Opening", this.openingToolStripMenuItem_Click),
+                        this.closingToolStripMenuItem = M("Closing", this.closingToolStripMenuItem_Click),
+                        this.toolStripSeparator6 = S(),
+                        this.kernelSizeMorphologyToolStripMenuItem = P("Kernel size", this.kernelSizeValueMorphologyToolStripMenuItem = C("3", kernelSizes)),
+                        this.comboBoxSEMorphologyToolStripMenuItem = C("Square", "Square", "Circular")),
+                    this.briviViaToolStripMenuItem = P("Components",
+                        this.getBiggestToolStripMenuItem = M("Biggest", this.getBiggestToolStripMenuItem_Click),
+                        this.getBoundaryToolStripMenuItem = M("Boundary", this.getBoundaryToolStripMenuItem_Click),
+                        this.getSeparatedToolStripMenuItem = M("Separated", this.getSeparatedToolStripMenuItem_Click))),
+                this.commandToolStripMenuItem = P("Command",
+                    this.labelExtractionToolStripMenuItem = P("Label extraction",
+                        this.runLabelExtractionToolStripMenuItem = M("Run", this.runLabelExtractionToolStripMenuItem_Click),
+                        this.toolStripSeparator3 = S(),
+                        this.intermediateImagesLabelExtractionToolStripMenuItem = M("Intermediate images", this.ToggleCheckedState)),
+                    this.edgeExtractionToolStripMenuItem = P("Edge extraction",
+                        this.runEdgeExtractionToolStripMenuItem = M("Run", this.runEdgeExtractionToolStripMenuItem_Click),
+                        this.toolStripSeparator4 = S(),
+                        this.intermediateImagesEdgeExtractionToolStripMenuItem = M("Intermediate images", this.ToggleCheckedState),
+                        this.toolStripSeparator5 = S(),
+                        this.thresholdEdgeExtractionToolStripMenuItem = P("Threshold", this.thresholdValueEdgeExtractionToolStripMenuItem = C("64", "32", "64", "128"))),
+                    this.matrixExtractionToolStripMenuItem = P("Matrix extraction",
+                        this.runMatrixExtractionToolStripMenuItem = M("Run", this.runMatrixExtractionToolStripMenuItem_Click),
+                        this.toolStripSeparator7 = S(),
+                        this.intermediateImagesMatrixExtractionToolStripMenuItem = M("Intermediate images", this.ToggleCheckedState),
+                        this.toolStripSeparator8 = S(),
+                        this.thresholdMatrixExtractionToolStripMenuItem = P("Threshold", this.thresholdValueMatrixExtractionToolStripMenuItem = C("128", "64", "128", "192")))),
+                this.areaDetectionToolStripMenuItem = P("Area detection",
+                    this.averagingRunToolStripMenuItem = M("Averaging", this.averagingRunToolStripMenuItem_Click),
+                    this.toolStripSeparator9 = S(),
+                    this.averagingGridSizeXToolStripMenuItem = P("Grid size X", this.toolStripComboBoxAveragingGridSizeX = C("16", "8", "16", "32", "64")),
+                    this.gridSizeYToolStripMenuItem = P("Grid size Y", this.toolStripComboBoxAveragingGridSizeY = C("16", "8", "16", "32", "64")),
+                    this.averagingMarginToolStripMenuItem = P("Margin (left;top;right;bottom)", this.toolStripTextBoxAveragingMargin = T("0;0;0;0")),
+                    this.averagingImproveXPositionToolStripMenuItem = M("Improve x position", this.ToggleCheckedState),
+                    this.qualityLossPercentageToolStripMenuItem = P("Quality loss %", this.qualityLossPercentageToolStripComboBox = C("5", "0", "5", "10", "20")),
+                    this.similarityThresholdToolStripMenuItem = P("Similarity threshold %", this.similarityThresholdToolStripComboBox = C("None", "None", "50", "80", "90"))),
+                this.lineDetectionToolStripMenuItem = P("Line detection",
+                    this.eigenValueToolStripMenuItem = M("Eigenvalue", this.eigenValueToolStripMenuItem_Click)),
+                this.miscToolStripMenuItem = P("Misc",
+                    this.squarePatternCornersToolStripMenuItem = M("Square pattern corners", this.squarePatternCornersToolStripMenuItem_Click),
+                    this.subtractToolStripMenuItem = M("Subtract previous", this.subtractToolStripMenuItem_Click)),
+                this.arithmeticalToolStripMenuItem = P("Arithmetical",
+                    this.toolStripMenuItem_Add = M("Add", this.toolStripMenuItem_Add_Click),
+                    this.toolStripMenuItem_Subtract = M("Subtract", this.toolStripMenuItem_Subtract_Click),
+                    this.toolStripMenuItem_Multiply = M("Multiply", this.toolStripMenuItem_Multiply_Click),
+                    this.toolStripMenuItem_Divide = M("Divide", this.toolStripMenuItem_Divide_Click),
+                    this.toolStripMenuItem_And = M("And", this.toolStripMenuItem_And_Click),
+                    this.toolStripMenuItem_Or = M("Or", this.toolStripMenuItem_Or_Click),
+                    this.toolStripMenuItem_Xor = M("Xor", this.toolStripMenuItem_Xor_Click),
+                    this.toolStripMenuItem_Complement = M("Complement", this.toolStripMenuItem_Complement_Click),
+                    this.absoluteDifferenceToolStripMenuItem = M("Absolute difference", this.absoluteDifferenceToolStripMenuItem_Click),
+                    this.absoluteDifference128ToolStripMenuItem = M("Difference around 128", this.absoluteDifference128ToolStripMenuItem_Click),
+                    this.toolStripSeparator11 = S(),
+                    this.toolStripTextBox_ArithmeticalBias = T("0")),
+                this.segmentationToolStripMenuItem = P("Segmentation",
+                    this.floodFillToolStripMenuItem1 = P("Flood fill",
+                        this.floodFillRunToolStripMenuItem = M("Run", this.floodFillRunToolStripMenuItem_Click),
+                        this.toolStripSeparator12 = S(),
+                        this.toolStripMenuItem_FloodFillThreshold = P("Threshold", this.toolStripTextBoxFloodFillThreshold = T("10")))),
+                this.matchingToolStripMenuItem = P("Matching",
+                    this.MatchingToolStripMenuItem7 = M("Process", this.MatchingToolStripMenuItem7_Click),
+                    this.SearchMethodtoolStripComboBox3 = C("SAD", "FastNcc64x64", "SSD", "SSD_AVX2", "SAD", "SAD_AVX2"),
+                    this.matchingEnableDownSamplingToolStripMenuItem = C("Disable DownSampling", "ConvertRGB2Gray_and_DownSampling", "ConvertRGB2Gray_and_no_DownSampling", "Disable DownSampling"),
+                    this.toolStripSeparator13 = S(),
+                    this.toolStripMenuItem2 = P("Search width", this.matchingSADSearchWidthTtoolStripTextBox = T("10")),
+                    this.toolStripMenuItem3 = P("Search height", this.matchingSADSearchHeightToolStripTextBox = T("10")),
+                    this.SubPixelParametersToolStripMenuItem = P("Subpixel",
+                        this.SubPixelDisabletoolStripComboBox4 = C("Disable", "Disable", "Enable 1 Step", "Enable 2 Steps"),
+                        this.toolStripMenuItem16 = P("Search width", this.SubPixelRegSearchWidthtoolStripTextBox7 = T("2")),
+                        this.toolStripMenuItem17 = P("Search height", this.SubPixelRegSearchHeighttoolStripTextBox8 = T("2")),
+                        this.toolStripMenuItem14 = P("Upsample X", this.SubPixelXtoolStripTextBox5 = T("8")),
+                        this.toolStripMenuItem15 = P("Upsample Y", this.SubPixelYtoolStripTextBox6 = T("8")))));
+
+            // Unmanaged (ImagingCore and speed algorithm benchmarks)
+            this.unmanagedToolStripMenuItem = P("Unmanaged",
+                this.blurToolStripMenuItem = P("Blur",
+                    this.fastBlur3x3BGRAToolStripMenuItem = M("Fast blur 3x3 BGRA", this.fastBlur3x3BGRAToolStripMenuItem_Click),
+                    this.gaussianBlurUnmanagedToolStripMenuItem = M("Gaussian", this.gaussianBlurUnmanagedToolStripMenuItem_Click)),
+                this.toolStripMenuItem4 = P("Measure",
+                    this.centroidToolStripMenuItem = P("Centroid",
+                        this.horizontalToolStripMenuItem = M("Horizontal", this.horizontalToolStripMenuItem_Click),
+                        this.verticalToolStripMenuItem = M("Vertical", this.verticalToolStripMenuItem_Click))),
+                this.edgesToolStripMenuItem1 = P("Edges",
+                    this.sobelEdgesUnmanagedToolStripMenuItem1 = M("Sobel", this.sobelEdgesUnmanagedToolStripMenuItem1_Click)),
+                this.thresholdToolStripMenuItem = P("Threshold",
+                    this.otsuThresholdUnmanagedToolStripMenuItem = M("Otsu", this.otsuThresholdUnmanagedToolStripMenuItem_Click),
+                    this.toolStripSeparator18 = S(),
+                    this.biasToolStripMenuItem = P("Bias", this.BiasOtsuThresholdUnmannagedtoolStripTextBox5 = T("0"))),
+                this.featureMapToolStripMenuItem = P("Feature map",
+                    this.cannyToolStripMenuItem = P("Canny",
+                        this.featureMapCannyPprocessToolStripMenuItem1 = M("Process", this.featureMapCannyPprocessToolStripMenuItem1_Click),
+                        this.toolStripSeparator17 = S(),
+                        this.maxHysteresisThresholdtoolStripMenuItem18 = P("Max. hysteresis", this.maxHysteresisThresholdtoolStripTextBox5 = T("100")),
+                        this.minHysteresisThresholdtoolStripMenuItem19 = P("Min. hysteresis", this.minHysteresisThresholdtoolStripTextBox6 = T("50")),
+                        this.toolStripMenuItem18 = P("Gaussian mask size", this.gaussianMaskSizetoolStripTextBox6 = T("5")),
+                        this.toolStripMenuItem19 = P("Gaussian sigma", this.sigmaForGaussianKerneltoolStripTextBox5 = T("1")),
+                        this.toolStripMenuItem20 = P("Edge dilation twice (1/0)", this.performEdgeDilationTwicetoolStripTextBox5 = T("0"))),
+                    this.gaussianSobelOtsuToolStripMenuItem = P("Gaussian Sobel Otsu",
+                        this.GaussianSobelOtsuProcessToolStripMenuItem1 = M("Process", this.GaussianSobelOtsuProcessToolStripMenuItem1_Click),
+                        this.toolStripSeparator20 = S(),
+                        this.thresholdBiasToolStripMenuItem = P("Threshold bias", this.ThresholdBiasGSOUnmanagedtoolStripTextBox5 = T("0")),
+                        this.edgeDilationToolStripMenuItem = P("Edge dilation", this.EdgeDilationGSOUnmanagedtoolStripTextBox5 = T("1")))),
+                this.unmanagedToolStripMenuItem1 = P("Native",
+                    this.cannyUnmanagedtoolStripMenuItem21 = P("Canny",
+                        this.featureMapCannyUnmanagedProcesstoolStripMenuItem22 = M("Process"),
+                        this.toolStripSeparator19 = S(),
+                        this.toolStripMenuItem23 = P("Max. hysteresis", this.maxHysteresisThresholdCannyUnmanagedtoolStripTextBox5 = T("100")),
+                        this.toolStripMenuItem24 = P("Min. hysteresis", this.minHysteresisThresholdCannyUnmanagedtoolStripTextBox6 = T("50")),
+                        this.toolStripMenuItem25 = P("Gaussian mask size", this.gaussianMaskSizeCannyUnmanagedtoolStripTextBox7 = T("5")),
+                        this.toolStripMenuItem26 = P("Gaussian sigma", this.sigmaCannyUnmanagedtoolStripTextBox8 = T("1")),
+                        this.toolStripMenuItem27 = P("Edge dilation twice (1/0)", this.performEdgeDilationTwiceCannyUnmanagedtoolStripTextBox9 = T("0")))),
+                this.processToolStripMenuItem1 = M("DeltaE", this.deltaEprocessToolStripMenuItem1_Click),
+                this.toolStripSeparator21 = S(),
+                this.deltaEtoolStripComboBox3 = C("CPU", "CPU", "AVX2"),
+                this.colorToolStripMenuItem1 = P("Color",
+                    this.toGrayToolStripMenuItem1 = P("To gray",
+                        this.UnmanagedColorToGrayAaverageToolStripMenuItem1 = P("Average",
+                            this.UnmanagedColorToGrayAaverageprocessToolStripMenuItem2 = M("Process", this.UnmanagedColorToGrayAaverageprocessToolStripMenuItem2_Click),
+                            this.toolStripSeparator24 = S(),
+                            this.rotationToolStripMenuItem = P("Rotation degree", this.UnmanagedColorToGrayAaverageRotationDegreetoolStripTextBox5 = T("0"))))),
+                this.demosaicingToolStripMenuItem = P("Demosaicing",
+                    this.DemosaicingPprocessToolStripMenuItem3 = M("Process", this.DemosaicingPprocessToolStripMenuItem3_Click),
+                    this.toolStripSeparator29 = S(),
+                    this.DemosaicingMethodtoolStripComboBox3 = C("BilinearCross_CPU", "BilinearCross_AVX2", "BilinearCross_SSE", "BilinearCross_CPU", "BilinearDiagonal_CPU", "Label_CPU"),
+                    this.firstRedToolStripMenuItem = P("First red X/Y", this.DemosaicingFristRedXtoolStripTextBox5 = T("0"), this.DemosaicingFristRedYtoolStripTextBox5 = T("0")),
+                    this.numberOfThreadsToolStripMenuItem1 = P("Threads", this.DemosaicingNumThreadstoolStripTextBox5 = T("1")),
+                    this.gainToolStripMenuItem = P("Gain", this.DemosaicingGaintoolStripTextBox5 = T("0")),
+                    this.colorCorrectionToolStripMenuItem = P("Color correction B/G/R", this.ColorCorrectionBtoolStripTextBox5 = T("1"), this.ColorCorrectionGtoolStripTextBox5 = T("1"), this.ColorCorrectionRtoolStripTextBox5 = T("1")),
+                    this.kToolStripMenuItem = P("Saturation k", this.DemosaicingSaturationMatixKtoolStripTextBox5 = T("1")),
+                    this.toolStripSeparator31 = S(),
+                    this.DemosaicingEnableMODEtoolStripComboBox3 = C("DISABLE_MODE_MV", "ENABLE_MODE_MV", "DISABLE_MODE_MV"),
+                    this.toolStripSeparator30 = S()),
+                this.toBGRAToolStripMenuItem = P("Gray to BGRA",
+                    this.toolStripMenuItem30 = M("Process", this.ToBGRAtoolStripMenuItem30_Click),
+                    this.toolStripSeparator33 = S(),
+                    this.toolStripMenuItem29 = P("Threads", this.toBGRAnoThreadstoolStripTextBox5 = T("1")),
+                    this.whiteBalanceToolStripMenuItem = P("White balance", this.ToBgraWbEnabletoolStripComboBox3 = C("Disable", "Enable", "Disable"), this.ToBgraWbShiftDividertoolStripComboBox3 = T("8"))),
+                this.maximumPixelToolStripMenuItem2 = M("BGRA maximum pixel", this.maximumPixelToolStripMenuItem2_Click),
+                this.eNBToolStripMenuItem = P("ENB",
+                    this.grRGBToolStripMenuItem = P("GrRGB",
+                        this.minMaxToolStripMenuItem = P("Min/max",
+                            this.processToolStripMenuItem2 = M("Process", this.processToolStripMenuItem2_Click),
+                            this.toolStripSeparator28 = S(),
+                            this.toolStripMenuItemMinMaxErosion = P("Erosion (0..2)", this.toolStripComboBoxMinMaxErosion = C("1", "0", "1", "2")),
+                            this.toolStripMenuItemMinMaxDilation = P("Dilation (0..2)", this.toolStripComboBoxMinMaxDilation = C("1", "0", "1", "2")),
+                            this.toolStripMenuItemLightToleranceGray = P("Light tolerance gray %", this.toolStripTextBoxLightToleranceGray = T("10")),
+                            this.toolStripMenuItemLightToleranceGreen = P("Light tolerance green %", this.toolStripTextBoxLightToleranceGreen = T("10")),
+                            this.toolStripMenuItemColorToleranceGray = P("Color tolerance gray %", this.toolStripTextBoxColorToleranceGray = T("10")),
+                            this.toolStripMenuItemColorToleranceGreen = P("Color tolerance green %", this.toolStripTextBoxColorToleranceGreen = T("10"))))),
+                this.morphologyToolStripMenuItem1 = P("Morphology",
+                    this.morphologyPprocessToolStripMenuItem2 = M("Process", this.morphologyPprocessToolStripMenuItem2_Click),
+                    this.toolStripSeparator26 = S(),
+                    this.morphologyToolStripComboBox3 = C("Erode", "Erode", "Dilate", "Open", "Close"),
+                    this.radiusToolStripMenuItem1 = P("Radius X/Y", this.morphologyRadusX = T("1"), this.morphologyRadusY = T("1")),
+                    this.toolStripSeparator27 = S()));
+
+            // Features
+            this.featuresToolStripMenuItem = P("Features",
+                this.distanceMonitoringToolStripMenuItem = P("Distance monitoring",
+                    this.processToolStripMenuItem = M("Process", this.processToolStripMenuItem_Click),
+                    this.toolStripSeparator14 = S(),
+                    this.toolStripComboBox1 = C("Icon Based SAD", "Icon Based SSD", "Icon Based SSD_AVX2", "Icon Based SAD", "Icon Based SAD_AVX2", "1DProfile"),
+                    this.toolStripMenuItem5 = P("Search window X", this.toolStripTextBox1 = T("10")),
+                    this.toolStripMenuItem6 = P("Search window Y", this.toolStripTextBox2 = T("10")),
+                    this.toolStripComboBox2 = C("Horizontal", "Horizontal", "Vertical")),
+                this.barcodeDecoderToolStripMenuItem = P("Barcode decoder",
+                    this.BarcodeDecoderPprocessToolStripMenuItem2 = M("Process", this.BarcodeDecoderPprocessToolStripMenuItem2_Click),
+                    this.toolStripSeparator22 = S(),
+                    this.BarcodeDecoderMethodtoolStripComboBox3 = C("MIL", "MIL"),
+                    this.enableDetectBarcodeToolStripMenuItem = C("Disable Detect Barcode", "Enable Detect Barcode", "Disable Detect Barcode"),
+                    this.obrForegroundtoolStripComboBox3 = C("ForegroundBlack", foregrounds),
+                    this.obrTypetoolStripComboBox3 = C("Code 128", "Code 128", "Code 39", "Code 93", "EAN 13", "EAN 8", "Codabar", "GS1-128"),
+                    this.obrGradingtoolStripComboBox3 = C("Disable Grading", "Enable Grading", "Disable Grading"),
+                    this.obrGradesReprotingMethod = C("GradesLowest", "GradesLowest", "GradesMedian", "GradesNone"),
+                    this.checkQuietZoneToolStripMenuItem = C("Ignore Quiet Zone", "Check Quiet Zone", "Ignore Quiet Zone"),
+                    this.checkPositiontoolStripComboBox3 = C("Ignore Position", "Check Position", "Ignore Position"),
+                    this.positionAccurayLowToolStripMenuItem = C("PositionAccurayLow", "PositionAccurayLow", "PositionAccurayHigh"),
+                    this.obrGrayConversionTypetoolStripComboBox3 = C("Average", grayConversions),
+                    this.speedToolStripMenuItem = P("Speed (0..4)", this.obrSpeedtoolStripComboBox3 = T("2")),
+                    this.obrtimeoutToolStripMenuItem = P("Timeout ms", this.obrTimeouttoolStripTextBox5 = T("1000")),
+                    this.rotationdegreesToolStripMenuItem = P("Rotation degrees", this.obrRotationtoolStripTextBox5 = T("0")),
+                    this.obrSearchAngleTolerancedToolStripMenuItem = P("Search angle tolerance", this.obrSearchAngleTolerancetoolStripTextBox5 = T("5")),
+                    this.enableIndividualGrade1DToolStripMenuItem = P("Individual grades 1D", this.OBREnableIndividualGrade1D = T("11111111")),
+                    this.enableIndividualGrade2DToolStripMenuItem = P("Individual grades 2D", this.OBREnableIndividualGrade2D = T("111111111"))),
+                this.ocrToolStripMenuItem = P("OCR",
+                    this.OCRprocessToolStripMenuItem2 = M("Process", this.OCRprocessToolStripMenuItem2_Click),
+                    this.toolStripSeparator23 = S(),
+                    this.OCRtoolStripComboBox3 = C("MIL", "MIL"),
+                    this.ocrAutoDetecttoolStripComboBox3 = C("Disable Auto Detect", "Enable Auto Detect", "Disable Auto Detect"),
+                    this.ocrForegroundtoolStripComboBox3 = C("ForegroundBlack", foregrounds),
+                    this.ocrGrayConversionTypetoolStripComboBox3 = C("Average", grayConversions),
+                    this.speedToolStripMenuItem1 = P("Speed (2..3)", this.ocrSpeedtoolStripComboBox3 = T("2")),
+                    this.fontToolStripMenuItem = P("Font",
+                        this.fontNametoolStripMenuItem21 = P("Name", this.fontNametoolStripTextBox5 = T("Arial")),
+                        this.fontSizeToolStripMenuItem = P("Size", this.fontSizetoolStripTextBox5 = T("12")),
+                        this.fontCharsToolStripMenuItem = P("Characters", this.fontCharstoolStripTextBox5 = T("0123456789"))),
+                    this.toolStripMenuItem21 = P("Rotation degrees", this.ocrRotationtoolStripTextBox5 = T("0")),
+                    this.ocrTimeouttoolStripMenuItem22 = P("Timeout ms", this.ocrTimeouttoolStripTextBox5 = T("1000")),
+                    this.aspectRatioToolStripMenuItem = P("Aspect ratio min/max", this.ocrAspectRatioMintoolStripTextBox5 = T("0.9"), this.ocrAspectRatioMaxtoolStripTextBox6 = T("1.1")),
+                    this.numberOfCharactersToolStripMenuItem = P("Characters min/max", this.ocrNumberOfCharactersMintoolStripTextBox6 = T("-1"), this.ocrNumberOfCharactersMaxtoolStripTextBox6 = T("-1")),
+                    this.minimumQualityScoreToolStripMenuItem = P("Minimum quality score", this.ocrMinimumQualityScoretoolStripTextBox5 = T("50"))),
+                this.ocrReaderToolStripMenuItem = P("OCR reader",
+                    this.OcrReaderprocessToolStripMenuItem3 = M("Process", this.OcrReaderprocessToolStripMenuItem3_Click),
+                    this.toolStripSeparator32 = S(),
+                    this.OcrReaderForeground = C("ForegroundBlack", foregrounds),
+                    this.OcrReaderGrayConversiontoolStripComboBox3 = C("Average", grayConversions),
+                    this.toolStripMenuItem22 = P("Rotation degrees", this.OcrReaderRotationtoolStripTextBox5 = T("0")),
+                    this.configurationFileToolStripMenuItem = P("Configuration file", this.OcrReaderConfigFile = T("")),
+                    this.toolStripMenuItem28 = P("Speed (2..3)", this.OcrReaderSpeed = T("2"))),
+                this.briviViaToolStripMenuItem1 = P("Blob filter",
+                    this.briviviaProcessToolStripMenuItem2 = M("Process", this.briviviaProcessToolStripMenuItem2_Click),
+                    this.toolStripSeparator25 = S(),
+                    this.numberOfThreadsToolStripMenuItem = P("Threads", this.briviviaNoThreadstoolStripTextBox5 = T("1"))),
+                this.performanceMeasuresToolStripMenuItem = M("Performance measures", this.performanceMeasuresToolStripMenuItem_Click),
+                this.textDetectionGridSizeHeighttextDetectionToolStripMenuItem = P("Text detection",
+                    this.textDetectionprocessToolStripMenuItem2P = M("Process", this.textDetectionprocessToolStripMenuItem2P_Click),
+                    this.gridSizeWidthToolStripMenuItem = P("Grid width", this.textDetectionGridSizeWidth = T("64")),
+                    this.gridSizeHeightToolStripMenuItem = P("Grid height", this.textDetectionGridSizeHeight = T("64")),
+                    this.frameHeightToolStripMenuItem = P("Frame height", this.textDetectionFrameHeight = T("1000")),
+                    this.textZoneToolStripMenuItem = P("Zone X/Y/W/H (X -1: whole image)", this.textDetectionZoneRoiX = T("-1"), this.textDetectionZoneRoiY = T("0"), this.textDetectionZoneRoiWidth = T("0"), this.textDetectionZoneRoiHeight = T("0")),
+                    this.reigstrationBoxSizeToolStripMenuItem = P("Registration box",
+                        this.sizeToolStripMenuItem = P("Size W/H", this.textDetectionRegBoxWidthtoolStripTextBox5 = T("32"), this.textDetectionRegBoxHeighttoolStripTextBox6 = T("32")),
+                        this.searchToolStripMenuItem = P("Search radius", this.textDetectionRegBoxSearchtoolStripTextBox5 = T("8")),
+                        this.textDetectionUseSSDToolStripMenuItem = C("useSAD", "useSSD", "useSAD")),
+                    this.cornersToolStripMenuItem = P("Corners: number, quality, distance, block, Harris (1/0), k",
+                        this.textDetectionCornersMaxNotoolStripTextBox5 = T(corners[0]),
+                        this.textDetectionCornersQualityLeveltoolStripMenuItem28 = T(corners[1]),
+                        this.textDetectionCornersDistancetoolStripTextBox5 = T(corners[2]),
+                        this.textDetectionCornersBlockSizetoolStripTextBox5 = T(corners[3]),
+                        this.textDetectionCornersUseHarristoolStripTextBox5 = T(corners[4]),
+                        this.textDetectionCornersHarrisParamtoolStripTextBox5 = T(corners[5]))),
+                this.toolStripMenuItem31 = P("Texture inspection",
+                    this.TextureInspectiontoolStripMenuItem32 = M("Process", this.TextureInspectiontoolStripMenuItem32_Click),
+                    this.toolStripSeparator34 = S(),
+                    this.TextureInspectionMethod = C("Blob Detection", "Blob Detection", "Text Detection"),
+                    this.toolStripMenuItem33 = P("Grid width", this.TextureInspectionGridSizeWidth = T("64")),
+                    this.toolStripMenuItem34 = P("Grid height", this.TextureInspectionGridSizeHeight = T("64")),
+                    this.toolStripMenuItem35 = P("Frame height", this.TextureInspectionFrameHeight = T("1000")),
+                    this.toolStripMenuItem36 = P("Zone X/Y/W/H (X -1: whole image)", this.TextureInspectionZoneRoiX = T("-1"), this.TextureInspectionZoneRoiY = T("0"), this.TextureInspectionZoneRoiWidth = T("0"), this.TextureInspectionZoneRoiHeight = T("0")),
+                    this.toolStripMenuItem37 = P("Registration box",
+                        this.toolStripMenuItem38 = P("Size W/H", this.TextureInspectionRegistrationBoxWidth = T("32"), this.TextureInspectionRegistrationBoxHeight = T("32")),
+                        this.toolStripMenuItem39 = P("Search radius", this.TextureInspectionRegistrationSearch = T("8")),
+                        this.TextureInspectionUseSSD = C("useSAD", "useSSD", "useSAD")),
+                    this.toolStripMenuItem40 = P("Corners: number, quality, distance, block, Harris (1/0), k",
+                        this.TextureInspectionCornersMaxNo = T(corners[0]),
+                        this.TextureInspectionCornersQualityLevel = T(corners[1]),
+                        this.TextureInspectionCornersDistance = T(corners[2]),
+                        this.TextureInspectionCornersBlockSize = T(corners[3]),
+                        this.TextureInspectionCornersUseHarris = T(corners[4]),
+                        this.TextureInspectionCornersHarrisParam = T(corners[5])),
+                    this.TextureInspectionBblobs = P("Blobs",
+                        this.TextureInspectionBlobsForegourndBlack = C("ForegroundBlack", foregrounds),
+                        this.lightToleranceToolStripMenuItem = P("Light tolerance", this.TextureInspectionBlobsLionLightTolerance = T("30")),
+                        this.TextureInspectionBlobsMenu = P("Erosion/dilation radius", this.TextureInspectionBlobsErosionDilationRadius = T("1")),
+                        this.blurRadiusToolStripMenuItem = P("Blur radius", this.TextureInspectionBlurRadius = T("1")),
+                        this.minimumSizeToolStripMenuItem = P("Minimum W/H, pixel %", this.TextureInspectionBlobsMinSizeWidth = T("3"), this.TextureInspectionBlobsMinSizeHeight = T("3"), this.TextureInspectionBlobsMinPixelPercentage = T("10")),
+                        this.toolStripMenuItem32 = P("Maximum W/H, pixel %", this.TextureInspectionBlobsMaxSizeWidth = T("1000"), this.TextureInspectionBlobsMaxSizeHeight = T("1000"), this.TextureInspectionBlobsMaxPixelPercentage = T("100")),
+                        this.TextureInspectionApplyRegistrationAfterPreprocessing = C("ApplyRegistrationAfterPreprocessing", "ApplyRegistrationAfterPreprocessing", "ApplyRegistrationBeforePreprocessing"),
+                        this.TextureInspectionSuppressBackgroundDefects = C("KeepBackgroundDefects", "SuppressBackgroundDefects", "KeepBackgroundDefects")),
+                    this.subsamplingToolStripMenuItem = P("Subsampling H/V", this.TextureInspectionSubsamplingHorizontal = T("1"), this.TextureInspectionSubsamplingVertical = T("1"))),
+                this.perspectiveRegisterToolStripMenuItem = P("Perspective registration",
+                    this.perspectiveRegistrationPprocessToolStripMenuItem2 = M("Process", this.perspectiveRegistrationPprocessToolStripMenuItem2_Click)),
+                this.findRegistrationCornerToolStripMenuItem = M("Find registration corner", this.findRegistrationCornerToolStripMenuItem_Click),
+                this.fiindWebBoundaryToolStripMenuItem = M("Find web boundary", this.fiindWebBoundaryToolStripMenuItem_Click));
+
+            // Calibration
+            this.calibrationToolStripMenuItem = P("Calibration",
+                this.distortToolStripMenuItem = M("Distort", this.distortToolStripMenuItem_Click),
+                this.undistortToolStripMenuItem = M("Undistort", this.undistortToolStripMenuItem_Click));
+
+            this.menuStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[]
+            {
+                this.imageToolStripMenuItem, this.editToolStripMenuItem, this.toolsToolStripMenuItem, this.transformToolStripMenuItem,
+                this.imageProcessingToolStripMenuItem, this.unmanagedToolStripMenuItem, this.featuresToolStripMenuItem, this.calibrationToolStripMenuItem
+            });
+
+            this.toolStripTextBoxRoiX.TextChanged += this.toolStripTextBoxRoiX_TextChanged;
+            this.toolStripTextBoxRoiY.TextChanged += this.toolStripTextBoxRoiY_TextChanged;
+            this.toolStripTextBoxRoiWidth.TextChanged += this.toolStripTextBoxRoiWidth_TextChanged;
+            this.toolStripTextBoxRoiHeight.TextChanged += this.toolStripTextBoxRoiHeight_TextChanged;
+            this.toolStripTextBox_ArithmeticalBias.TextChanged += this.toolStripTextBox_ArithmeticalBias_TextChanged;
+            this.toolStripTextBoxFloodFillThreshold.TextChanged += this.toolStripTextBoxFloodFillThreshold_TextChanged;
+
+            // Status bar
+            this.statusStrip1.Items.AddRange(new System.Windows.Forms.ToolStripItem[]
+            {
+                this.toolStripStatusLabelSelected = L(string.Empty),
+                this.toolStripStatusLabel2 = L("W:"), this.toolStripStatusLabelWidth = L("0"),
+                this.toolStripStatusLabel1 = L("H:"), this.toolStripStatusLabelHeight = L("0"),
+                this.toolStripStatusLabel10 = L("X:"), this.toolStripStatusLabelX = L("0"),
+                this.toolStripStatusLabel12 = L("Y:"), this.toolStripStatusLabelY = L("0"),
+                this.toolStripStatusLabel4 = L("R:"), this.toolStripStatusLabelR = L("0"),
+                this.toolStripStatusLabel6 = L("G:"), this.toolStripStatusLabelG = L("0"),
+                this.toolStripStatusLabel8 = L("B:"), this.toolStripStatusLabelB = L("0"),
+                this.toolStripStatusLabel3 = L("|"), this.toolStripStatusLabelRoi = L("ROI:"), this.toolStripStatusLabelRoiValue = L(string.Empty),
+                this.toolStripStatusLabelElapsed = L(string.Empty),
+                this.toolStripStatusLabelProcessingTime = L(string.Empty)
+            });
+
+            // Algorithm panel
+            this.comboBoxAlgorithms.Dock = System.Windows.Forms.DockStyle.Top;
+            this.comboBoxAlgorithms.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.comboBoxAlgorithms.DisplayMember = "DisplayName";
+            this.comboBoxAlgorithms.SelectedIndexChanged += this.comboBoxAlgorithms_SelectedIndexChanged;
+            this.labelIterations.Text = "Iterations";
+            this.labelIterations.Location = new System.Drawing.Point(6, 9);
+            this.labelIterations.AutoSize = true;
+            this.comboBoxIterations.Items.AddRange(new object[] { "1", "10", "100", "1000" });
+            this.comboBoxIterations.Location = new System.Drawing.Point(70, 6);
+            this.comboBoxIterations.Width = 80;
+            this.comboBoxIterations.Text = "1";
+            this.comboBoxIterations.TextChanged += this.comboBoxIterations_TextChanged;
+            this.buttonRun.Text = "Run";
+            this.buttonRun.Location = new System.Drawing.Point(170, 4);
+            this.buttonRun.Enabled = false;
+            this.buttonRun.Click += this.buttonRun_Click;
+            this.panel1.Controls.AddRange(new System.Windows.Forms.Control[] { this.labelIterations, this.comboBoxIterations, this.buttonRun });
+            this.panel1.Dock = System.Windows.Forms.DockStyle.Top;
+            this.panel1.Height = 34;
+            this.textBoxLog.Multiline = true;
+            this.textBoxLog.ScrollBars = System.Windows.Forms.ScrollBars.Vertical;
+            this.textBoxLog.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.textBoxLog.Height = 200;
+            this.textBoxLog.ReadOnly = true;
+            this.panelMethods.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.panelMethods.AutoScroll = true;
+            this.panelMethods.Paint += this.panelMethods_Paint;
+            this.panelInfo.Controls.AddRange(new System.Windows.Forms.Control[] { this.panelMethods, this.textBoxLog, this.panel1, this.comboBoxAlgorithms });
+            this.panelInfo.Dock = System.Windows.Forms.DockStyle.Right;
+            this.panelInfo.Width = 360;
+            this.panelInfo.Visible = false;
+
+            this.panelThumbs.Dock = System.Windows.Forms.DockStyle.Bottom;
+            this.panelThumbs.Height = 96;
+            this.pictureBoxMain.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.pictureBoxMain.BackColor = System.Drawing.Color.DimGray;
+
+            // Form
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(1280, 800);
+            this.Controls.Add(this.pictureBoxMain);
+            this.Controls.Add(this.panelInfo);
+            this.Controls.Add(this.panelThumbs);
+            this.Controls.Add(this.statusStrip1);
+            this.Controls.Add(this.menuStrip1);
+            this.MainMenuStrip = this.menuStrip1;
+            this.KeyPreview = true;
+            this.Name = "FormMain";
+            this.Text = "Image Processing Tool";
+            this.FormClosing += this.FormMain_FormClosing;
+            this.KeyDown += this.FormMain_KeyDown;
+            this.Shown += this.FormMain_Shown;
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+
+        #endregion
     }
 }

@@ -2,7 +2,6 @@ using AuxiliaryFunctions;
 using ImageProcessingTool.Algorithms;
 using ImageUI;
 using ImageUI.Shapes;
-using MxLib;
 using Brilato.Core.ImageProcessing;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using TubeContracts.Enums;
-using TubeUtilities.ImageProcessing.Contracts;
 using Image = Brilato.Core.ImageProcessing.Image;
 using Rectangle = System.Drawing.Rectangle;
 
@@ -735,7 +733,7 @@ namespace ImageProcessingTool
             int hm1 = height - 1;
             int wm1 = width - 1;
 
-            if (rotationType == Rotation4.Rotate90)
+            if (rotationType == Rotation4.Rotation90)
             {
                 for (int i = 0; i < height; i++)
                 {
@@ -748,7 +746,7 @@ namespace ImageProcessingTool
                     }
                 }                                              // src 0,1 -> target 1,h-1  src n-1,1 -> target 1,n-1
             }
-            else if (rotationType == Rotation4.Rotate180)
+            else if (rotationType == Rotation4.Rotation180)
             {
                 for (int i = 0; i < height; i++)
                 {
@@ -760,7 +758,7 @@ namespace ImageProcessingTool
                     }
                 }
             }
-            else if (rotationType == Rotation4.Rotate270)
+            else if (rotationType == Rotation4.Rotation270)
             {
                 for (int i = 0; i < height; i++)
                 {
@@ -816,7 +814,7 @@ namespace ImageProcessingTool
             int hm1 = height - 1;
             int wm1 = width - 1;
 
-            if (rotationType == Rotation4.Rotate90)
+            if (rotationType == Rotation4.Rotation90)
             {
                 for (int i = 0; i < height; i++)
                 {
@@ -829,7 +827,7 @@ namespace ImageProcessingTool
                     }
                 }                                              // src 0,1 -> target 1,h-1  src n-1,1 -> target 1,n-1
             }
-            else if (rotationType == Rotation4.Rotate180)
+            else if (rotationType == Rotation4.Rotation180)
             {
                 for (int i = 0; i < height; i++)
                 {
@@ -841,7 +839,7 @@ namespace ImageProcessingTool
                     }
                 }
             }
-            else if (rotationType == Rotation4.Rotate270)
+            else if (rotationType == Rotation4.Rotation270)
             {
                 for (int i = 0; i < height; i++)
                 {

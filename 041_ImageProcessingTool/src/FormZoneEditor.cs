@@ -1,13 +1,7 @@
-using AuxiliaryFunctions.WPF;
-using ImageProcessingTool.ColorMapping;
-using ImageProcessingTool.ThresholdFinding;
 using ImageUI;
 using ImageUI.Common;
 using ImageUI.WpfControls;
-using Brilato.Core.Addons.Wpf;
 using Brilato.Core.Commands;
-using Brilato.Core.Common;
-using Brilato.Core.Extensions;
 using Brilato.Core.ImageProcessing;
 using System;
 using System.Collections.Generic;
@@ -139,7 +133,7 @@ namespace ImageProcessingTool
 
 			if (ShowGrayImage)
 			{
-				sourceImage = image.ToGray(convertMode: Brilato.Core.ImageProcessing.ImageTask.ColorToGrayConversionMode.USMethod1);
+				sourceImage = image.ToGray(convertMode: Brilato.Core.ImageProcessing.ImageTask.ColorToGrayConversionMode.LuminanceLinear);
 			}
 			else
 			{
@@ -186,7 +180,7 @@ namespace ImageProcessingTool
 			this.edgeImage = edgeImage;
 			if (!edgeImage.IsGray)
 			{
-				this.edgeImage = edgeImage.ToGray(convertMode: Brilato.Core.ImageProcessing.ImageTask.ColorToGrayConversionMode.USMethod3);
+				this.edgeImage = edgeImage.ToGray(convertMode: Brilato.Core.ImageProcessing.ImageTask.ColorToGrayConversionMode.ByMaxima);
 				edgeImage.Dispose();
 			}
 		}
@@ -864,7 +858,7 @@ namespace ImageProcessingTool
 
 		private void buttonToolContour_Click(object sender, EventArgs e)
 		{
-			zoneEditingControl1.SetDrawingMode(TubeContracts.Enums.ZoneEditorDrawingMode.Contour);
+			zoneEditingControl1.SetDrawingMode(TubeContracts.Enums.ZoneEditorDrawingMode.ContourLines);
 		}
 
 		private void buttonToolPen_Click(object sender, EventArgs e)
@@ -913,7 +907,7 @@ namespace ImageProcessingTool
 
 		private void InitializeButtons()
 		{
-			buttonZoneTypeSecondary.Tag = TubeContracts.Enums.ZoneType.SecondaryZone;
+			buttonZoneTypeSecondary.Tag = TubeContracts.Enums.ZoneType.Secondary;
 			buttonZoneTypeMask.Tag = TubeContracts.Enums.ZoneType.Mask;
 			buttonZoneTypeMatrix.Tag = TubeContracts.Enums.ZoneType.Matrix;
 		}

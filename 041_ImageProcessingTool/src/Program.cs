@@ -6,7 +6,6 @@ using Brilato.Core;
 using PerformanceMonitoring;
 using Brilato.Core.InspectionConfig;
 using Brilato.Core.Services;
-using ImageProcessingTool.Services;
 using JalbeNix.LibraryLoader;
 using JalbeNix.PdfValidation.HorizontalDistortion;
 using AuxiliaryFunctions.CommandLineParser;

@@ -52,11 +52,13 @@ namespace ImageProcessingTool
         protected override void doEventCameraFrame(CamLineCounters lineInfo)
         {
             // This throws when no handler is subscribed, and then Unlock below is skipped.
-            CameraFrameEvent(lineInfo.Counters.Select(c => c.Stripe.Data).ToArray());
+            var stripes = lineInfo.GetStripes();
+            CameraFrameEvent(stripes.Select(c => c.Data).ToArray());
 
-            // The frame's line counters stay locked until handlers have returned, so they must not
+            // The frame's stripes stay locked until handlers have returned, so they must not
             // keep the stripe pointers afterwards.
-            lineInfo.Unlock(nameof(doEventCameraFrame));
+            foreach (var stripe in stripes)
+                stripe.Unlock(nameof(doEventCameraFrame));
         }
     }
 }
