@@ -20,6 +20,20 @@ namespace TubeControls
     /// </summary>
     public class nqIntButton : Button
     {
+        private int m_Value;
+
+        /// <summary>
+        /// The count shown as the button text.
+        /// </summary>
+        public int Value
+        {
+            get { return m_Value; }
+            set
+            {
+                m_Value = value;
+                Text = value.ToString(CultureInfo.InvariantCulture);
+            }
+        }
     }
 
     /// <summary>

@@ -614,7 +614,7 @@ namespace TubeScan
         /// </summary>
         void OnRepeatInspected(IRegisteredRepeat repeat, IInspectionResult result)
         {
-            if (result.DefectType != TubeContracts.Base.Defect.DefectType.None && PharmaState == PharmaState.NotYetStarted)
+            if (result.DefectType != TubeContracts.Enums.InspectionDefectType.NoDefect && PharmaState == PharmaState.NotYetStarted)
             {
                 PharmaState = PharmaState.Scanning;
                 m_StopInspectionAfterRepeat = m_RewindHandling == RewindHandling.WithSynchronization ? m_RollSettings.MaxRepeatsPerRoll : repeat.RepeatIndex + m_MaxInspectionDistanceRepeats;

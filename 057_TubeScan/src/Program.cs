@@ -1,4 +1,5 @@
 using Brilato.Core.Services;
+using Brilato.Core.Services.SerialNumbers;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -186,6 +187,7 @@ namespace TubeScan
                 .AddArgument("NoMIL:(.+)")
                 .AddArgument("QuietUpdate")
                 .AddArgument("LogUIInvokes")
+                .AddArgument("qlinkip", 1)
                 .EvaluateArguments(args);
             // Diagnostics start before anything else that could crash. The message returned is
             // kept and shown on the splash once the splash exists.
@@ -212,14 +214,14 @@ namespace TubeScan
             // deserialized, because zone data is stored under interface types.
             InitializeTypeMappings();
 
-            // The language is read straight from the UserIO settings file, located through its
-            // SaveAs attribute, before the settings service exists, so the splash can already show
+            // The language is read straight from the UserIO settings file, located through the
+            // storage file name, before the settings service exists, so the splash can already show
             // translated text. When this fails, initOk stays false and the language is set again
             // once the settings are loaded.
             var initOk = Brilato.Core.TubeScanLanguages.InitLanguageFromXml(
                 (
                     Directories.PathConfig,
-                    typeof(Brilato.Core.SystemSettings.UserIOSettings).GetCustomAttribute<TubeContracts.IO.SaveAsAttribute>(false).FileName,
+                    TubeContracts.IO.SaveAsAttribute.GetFileName(typeof(Brilato.Core.SystemSettings.UserIOSettings), TubeContracts.IO.StoreIn.System),
                     "settings",
                     "CurrentLanguage"
                 )
@@ -272,7 +274,9 @@ namespace TubeScan
 
             // Every method in the referenced non-GAC assemblies is JIT-compiled up front, so that
             // first-use compile delays do not happen later during inspection.
-            PreCompileAssemblies();
+            // Not on Mono: it has no WPF, whose types the referenced assemblies name.
+            if (Environment.OSVersion.Platform == PlatformID.Win32NT)
+                PreCompileAssemblies();
 
             try
             {
@@ -335,17 +339,7 @@ namespace TubeScan
 
                 StartUp();
 
-                // Start UI
-                TubeScanMain tubeScan = new TubeScanMain(m_Splash);
-                // The splash stays up until the main form is actually shown, and is closed from
-                // the Shown handler.
-                tubeScan.Shown += TubeScan_Shown;
-                tubeScan.FormClosed += TubeScan_FormClosed;
-
-                Application.Run(tubeScan);
-                // This is reached only after the message loop ends. An exception thrown during the
-                // run skips shutdown and goes to the catch below.
-                ShutDown(tubeScan);
+                RunMainForm();
             }
             catch (Exception ex)
             {
@@ -356,6 +350,25 @@ namespace TubeScan
                 logger.Error(ex, "TubeScan terminated by an error.");
                 nqLogMessageBox.ShowException(ex, "TubeScan terminated by an error.");
             }
+        }
+
+        /// <summary>
+        /// Runs the main form until it closes. Kept out of Main because the form holds WPF
+        /// windows: where WPF is missing (Mono) only this method fails to load, not Main.
+        /// </summary>
+        private static void RunMainForm()
+        {
+            // Start UI
+            TubeScanMain tubeScan = new TubeScanMain(m_Splash);
+            // The splash stays up until the main form is actually shown, and is closed from
+            // the Shown handler.
+            tubeScan.Shown += TubeScan_Shown;
+            tubeScan.FormClosed += TubeScan_FormClosed;
+
+            Application.Run(tubeScan);
+            // This is reached only after the message loop ends. An exception thrown during the
+            // run skips shutdown and goes to the catch in Main.
+            ShutDown(tubeScan);
         }
 
         private static void TubeScan_FormClosed(object sender, FormClosedEventArgs e)
@@ -518,7 +531,9 @@ namespace TubeScan
             new PdfReportService();
             new DefectFileService();
             new PerformanceMonitoringService();
+#if QLINK_REWINDER
             new QLinkSignalService();
+#endif
             new InspectionService();
             new DeltaEService();
             new BarcodeService();

@@ -136,7 +136,6 @@ namespace TubeScan
                 // A null property name means all properties changed, so the accumulation is reset
                 // in that case as well.
                 case null:
-                case nameof(m_RollSettings.StripeLength):
                 case nameof(m_RollSettings.PhysicalRepeatHeight_mm):
                     ResetAccumulatedValues();
                     break;
@@ -148,7 +147,6 @@ namespace TubeScan
             switch (e.PropertyName)
             {
                 case null:
-                case nameof(m_HardwareSettings.CameraResolutionHorizontal_um):
                 case nameof(m_HardwareSettings.StripeCameraResolutionMM):
                     ResetAccumulatedValues();
                     break;
@@ -366,9 +364,9 @@ namespace TubeScan
                                         // The recurring-defect check is done at the blob centre,
                                         // where >> 1 halves the sums. Example: Left 10 and Right
                                         // 30 give x = 20.
-                                        if (ZoneInfo?.RecurringDefects != null && ZoneInfo.RecurringDefects.IsRecurringDefect((info.Rect.Left + info.Rect.Right) >> 1, (info.Rect.Top + info.Rect.Bottom) >> 1, info.DefectFlags & (int)InspectionDefectTypeToWriteAsBlobFlags.InvalidArea))
+                                        if (ZoneInfo?.RecurringDefects != null && ZoneInfo.RecurringDefects.IsRecurringDefect((info.Rect.Left + info.Rect.Right) >> 1, (info.Rect.Top + info.Rect.Bottom) >> 1, info.DefectFlags & (int)nqDefectBlobFlags.dbfStructure))
                                         {
-                                            info.DefectFlags |= (int)InspectionDefectTypeToWriteAsBlobFlags.RecurringDefect;
+                                            info.DefectFlags |= (int)nqDefectBlobFlags.dbfRepeat;
                                         }
                                     }
                                 }
@@ -387,7 +385,7 @@ namespace TubeScan
                                 }
                                 // The per-image counts are filled from m_InspectionResults, so
                                 // that array must still hold this repeat's results at this point.
-                                m_InspectionResults.FromInspectionResults(out inspectionResult.m_BlobData.m_DefectiveImages, out inspectionResult.m_BlobData.m_DefectivePixelsPerImage);
+                                MaskExtensions.FromInspectionResults(m_InspectionResults, out inspectionResult.m_BlobData.m_DefectiveImages, out inspectionResult.m_BlobData.m_DefectivePixelsPerImage);
                             }
                             else
                             {
@@ -458,7 +456,7 @@ namespace TubeScan
                         var notification = new ConnectNotification(ntype, (TubeSystem.Objects.Orders.RollTicket)registeredRepeat.RepeatSettings.RollTicket, m_OrderManagementService.Current);
                         // The notification is queued asynchronously. If the queue service is
                         // missing or refuses the item, the event is only logged.
-                        if (!(ServiceExtensions.Services[ServiceType.AsyncEventQueue] is IAsyncEventQueueService ae) || !ae.Enqueue(() => m_FeatureControl.DistanceMonitoring.EnqueueSignal(notification)))
+                        if (!(ServiceExtensions.Services[ServiceType.AsyncEventQueue] is IAsyncEventQueueService ae) || !ae.Enqueue(() => (ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectNotificationService)?.RaiseInspectionEvent(notification)))
                         {
                             log.Info("Couldn't enqueue AutoWaste Event.");
                         }

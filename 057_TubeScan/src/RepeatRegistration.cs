@@ -82,7 +82,7 @@ namespace TubeScan
 			ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageProvider;
 
 		private readonly IWasteRemovalDetection m_WasteRemovalService =
-			ServiceExtensions.Services[(ServiceType)ExpertServiceTypeEx.WasteRemovalDetection] as
+			ServiceExtensions.Services[ServiceType.WasteRemovalDetection] as
 				IWasteRemovalDetection;
 
 		private readonly IStorageService m_StorageService =
@@ -143,6 +143,88 @@ namespace TubeScan
 			(flashOff, processThisRepeat, viewThisRepeat) = RegisterRepeat(ref processedLines,
 				stripedBitmapRingBufferSnapshot,
 				repeatSettings, repeatCounterTotal);
+		}
+
+		/// <summary>
+		/// Coarse registration from the projection profiles, refined at the sample zone by NCC when
+		/// fine tuning is on and set up. Until the reference side is ready the repeat is shown but
+		/// not processed. A repeat with missed triggers is not processed; a flash-off is the waste
+		/// state the waste detection reports for the repeat; a possibly wrong registration is not
+		/// shown.
+		/// </summary>
+		private (bool flashOff, bool processThisRepeat, bool viewThisRepeat) RegisterRepeat(ref long processedLines,
+			Native.ExclusiveNativeSnapshotBuffer snapshot, RepeatSettings repeatSettings, int repeatCounterTotal)
+		{
+			if (!m_RegistrationReady || repeatSettings.ReferenceImageInfo.IsEmpty)
+			{
+				m_RegistrationXY = sRegistration.Zero;
+				return (false, false, true);
+			}
+
+			var registrationSettings = (IRegistrationSettings) repeatSettings[SettingsType.Registration];
+			var acquisitionSettings = (IImageAcquisitionSettings) repeatSettings[SettingsType.ImageAcquisition];
+
+			// A good registration sets the top line, which narrows the next Y search.
+			m_CoarseRegistrationProcessing.StartMeasure();
+			var registration = CalculateHistogramForSnapshotLong4(currentTopLine >= 0, snapshot, repeatSettings);
+			m_CoarseRegistrationProcessing.StopMeasure();
+
+			var fineDelta = sRegistration.Zero;
+			double precision = -1;
+			if (registrationSettings.EnableRegistrationFineTuning && m_RegistrationInitialized)
+			{
+				m_FineRegistrationProcessing.StartMeasure();
+				snapshot.Shift(registration.RegY);
+				precision = fastNCCRegistration(snapshot, repeatSettings, registration.RegX, out fineDelta.RegX,
+					out fineDelta.RegY);
+				snapshot.Shift(-registration.RegY);
+				m_FineRegistrationProcessing.StopMeasure();
+				if (double.IsNaN(precision))
+				{
+					precision = -1;
+					fineDelta = sRegistration.Zero;
+				}
+				registration.RegX += fineDelta.RegX;
+				registration.RegY += fineDelta.RegY;
+			}
+
+			LastFineRegistrationPrecision = CurrentFineRegistrationPrecision;
+			CurrentFineRegistrationPrecision = precision;
+			m_RegistrationXY = registration;
+
+			if (!registration.MayBeWrong && (precision < 0 || precision > FINE_REGISTRATION_PRECISION_THRESHOLD))
+			{
+				PreviousGoodRegistration = registration;
+				PreviousTopLine = currentTopLine;
+				currentTopLine = snapshot.TopLine;
+			}
+
+			// The waste detection gets the gray distribution of the row profile: each row's mean
+			// of R, G and B over the histogram width, counted once per column.
+			var repeatHeight = acquisitionSettings.CameraRepeatHeightCorrected_lines;
+			var histogram = new int[256];
+			var rowWidth = 3 * registrationSettings.HistogramWidth;
+			for (var y = 0; y < repeatHeight && y < HistogramActYData.Length && rowWidth > 0; y++)
+			{
+				histogram[Math.Min(255, HistogramActYData[y] / rowWidth)] += registrationSettings.HistogramWidth;
+			}
+			var flashOff = false;
+			if (m_WasteRemovalService != null)
+			{
+				m_WasteRemovalService.DetectWaste(processedLines, precision, histogram, repeatHeight);
+				flashOff = m_WasteRemovalService.InWaste;
+			}
+
+			var processThisRepeat = !m_MissedTriggerList.IntersectMissing(processedLines, snapshot.RowsInUse);
+
+			RegistrationUpdated(this, new RegistrationUpdatedEventArgs
+			{
+				Registration = registration,
+				FineTuningDelta = fineDelta,
+				FineRegistrationPrecision = precision
+			});
+
+			return (flashOff, processThisRepeat, !registration.MayBeWrong);
 		}
 
 		/// <summary>

@@ -1832,11 +1832,6 @@ namespace TubeScan
 		private void ExportCalibrationSettings()
 		{
 			m_TraversingCameraCalibrationPositions.SupportingPoints = calibrationPositionViewer.Export();
-			// Without any supporting points the Y offset goes back to 0.
-			if ( calibrationPositionViewer.BindingList.Count == 0 )
-			{
-				m_TraversingCameraCalibrationPositions.YOffset = 0;
-			}
 		}
 
 		private void buttonAddCalibrationPosition_Click( object sender, EventArgs e )

@@ -30,7 +30,6 @@ using TubeRecorder;
 using TubeResources;
 using TubeSpeedAlgorithms;
 using TubeUtilities;
-using Type = TubeSpeedAlgorithms.Type;
 using TubeContracts;
 using AuxiliaryFunctions.Convert;
 using JalbeNix.Barcode.Configuration;
@@ -49,7 +48,6 @@ using Convert = System.Convert;
 using Native;
 using TubeContracts.Inspection.ReferenceImage;
 using TubeScan.Zooming;
-using Barcode = TubeContracts.Barcode;
 using TubeContracts.Inspection.Buffers;
 
 namespace TubeScan
@@ -445,7 +443,11 @@ namespace TubeScan
 
         internal bool IsDynamicRollMap => dynamicRollMapWindow != null;
         bool IsSnapshotRecording => snapshotRecordingClassObject != null;
+#if QLINK_REWINDER
         bool IsQLinkClient => m_QLinkRewinder != null;
+#else
+        bool IsQLinkClient => false;
+#endif
 
         private void _inv_WPFShowAverageImage(Native.ExclusiveNativeBuffer aBuffer,int aColumnsInUse,int aRowsInUse)
         {

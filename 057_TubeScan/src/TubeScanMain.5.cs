@@ -63,7 +63,6 @@ using TubeContracts.QLink;
 using TubeContracts.QLink.Production;
 
 
-using SZP = TubeSpeedAdvancedAlgorithms.SideToneRectification.SZPProcessing;
 using Microsoft.Win32;
 
 using JalbeNix.Utils;
@@ -639,7 +638,7 @@ namespace TubeScan {
     private void ProductionStateManager_StateChanged(IProductionState state, IRollTicketInfo prev) {
       // Here "active" means the job-editing buttons are enabled; they are locked while in
       // production.
-      bool active = state != ProductionState.ProductionStates.InProduction;
+      bool active = state != JalbeNix.QLink.Services.ProductionState.ProductionStates.InProduction;
 
       butSetRepeatLength.Enabled = active;
       butImagesPerLane.Enabled = active;
@@ -747,10 +746,12 @@ namespace TubeScan {
           disp.Invoke(() => {
             // The roll is unloaded before services stop so the rewinder still has its services
             // while it unloads.
+#if QLINK_REWINDER
             if (m_QLinkRewinder != null) {
               m_QLinkRewinder.UnloadRoll();
               m_QLinkRewinder.ForceClose();
             }
+#endif
           }); // Unload current roll
           disp.Invoke(() => {
             DestroyDynamicRollMapWindow();

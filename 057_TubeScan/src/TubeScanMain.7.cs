@@ -67,7 +67,7 @@ namespace TubeScan
             {
                 // The state changes only out of NoWorkflow, and the settings subscription is added
                 // only on that path.
-                if (m_QLinkProductionService.CurrentState == ProductionState.ProductionStates.NoWorkflow)
+                if (m_QLinkProductionService.CurrentState == JalbeNix.QLink.Services.ProductionState.ProductionStates.NoWorkflow)
                 {
                     m_QLinkProductionService.ChangeState(null);
                     button_Jobs.Visible = m_QLinkConfig.UseJobManagement;

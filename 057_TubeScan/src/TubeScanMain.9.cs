@@ -65,8 +65,6 @@ using TubeStorage;
 using TubeContracts.Inspection.ReferenceImage;
 using TubeContracts.Attributes;
 
-using nqLaneDividerHits = JalbeNix.TubeContracts.Inspection.Defect.nqLaneDividerHits;
-using QLinkType = JalbeNix.Enums.QLinkType;
 using System.ServiceModel.Description;
 using System.Windows.Controls;
 
@@ -227,8 +225,7 @@ namespace TubeScan {
 		private void StartWorkflowApplication(bool visible) {
 			// The editor executable is located by its assembly's module name in this application's
 			// directory, so both files must be deployed side by side.
-			var qLink = typeof(TubeWorkflowEditor.WorkflowEditorMainWindow).Assembly;
-			var workflowEditorAssemblyName = qLink.ManifestModule.Name;
+			var workflowEditorAssemblyName = "QLinkEditor.exe";
 			var workflowEditorPath = Path.Combine(Directories.PathAssembly, workflowEditorAssemblyName);
 			var processStartInfo = new ProcessStartInfo(workflowEditorPath);
 			processStartInfo.Arguments = GetQLinkEditorStartArgumentString(visible);

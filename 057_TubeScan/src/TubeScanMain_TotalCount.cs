@@ -241,7 +241,7 @@ namespace TubeScan
 
             dynamicRollMapWindow?.Window?.Dispatcher.InvokeAsync(new System.Action(() =>
             {
-                dynamicRollMapWindow?.Window?.MinimizeForShow();
+                dynamicRollMapWindow?.Window?.VisualMinimize();
             }));
         }
 
@@ -293,6 +293,7 @@ namespace TubeScan
 
         private void CreateQLinkRewinderWindow()
         {
+#if QLINK_REWINDER
             if (s_licenseService.IsQLinkRewinder() && m_QLinkRewinder == null)
             {
                 m_QLinkRewinder = new QLinkRewinder(Brilato.Core.tsProductionData.Instance.MachineStopped)
@@ -304,6 +305,7 @@ namespace TubeScan
                 m_QLinkRewinder.RollUnloaded += QLinkRewinder_RollUnloaded;
                 m_QLinkSignalService.ClearSignalsRequested += OnClearSignalsRequested;
             }
+#endif
         }
 
         private void OnClearSignalsRequested()
@@ -373,6 +375,7 @@ namespace TubeScan
 
         private void CreateOrStartQLinkRewinder()
         {
+#if QLINK_REWINDER
             if (m_QLinkRewinder == null)
             {
                 CreateQLinkRewinderWindow();
@@ -381,6 +384,7 @@ namespace TubeScan
                 m_QLinkRewinder.Topmost = !Debugger.IsAttached;
             }
             m_QLinkRewinder.Show();
+#endif
         }
 
         private void CreateQLinkNetCounterWindow()
@@ -491,7 +495,7 @@ namespace TubeScan
         {
             this.m_PdfReportService.UseCurrentRoll = currentRoll;
             this.m_PdfReportCreationViewModel.Prepare();     
-            m_MVVMService.ShowView(m_PdfReportCreationViewModel, modal: true, positionCenter: true);
+            m_MVVMService.ShowView(m_PdfReportCreationViewModel, modal: true);
         }
 
         private void CreateReport(string reportName, int rollNumber, bool show, bool isProductionRoll)

@@ -251,7 +251,7 @@ namespace TubeScan.Inspection
             // produce a signal, and the lane mask covers every feature defect in the matrix.
             if (!doMarkTypeOfFlawAsSad && InspectionDefectTypeToSignalTypeBytes(inspectionResult.DefectType, out SignalTypes signalTypeId))
             {
-                var signal = m_SignalQueue.CreateSignal(repeatIndex, SignalFamilyTypes.FeatureDetection, signalTypeId);
+                var signal = m_SignalQueue.CreateSignal(repeatIndex, ((IRollSettings)settings[SettingsType.Roll]).ImagesPerLane, signalTypeId);
                 signal.LaneMask = inspectionResult.DefectMatrix.GetDefectMask(ImageDefectMatrixFilter.ANYFEATURE).LaneMask;
                 m_SignalQueue.Add(signal);
             }

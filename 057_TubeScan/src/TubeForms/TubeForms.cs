@@ -409,17 +409,6 @@ namespace TubeForms
     }
 
     /// <summary>
-    /// Expert settings reached by the debug key Ctrl+Shift+X.
-    /// </summary>
-    public class ExtendedSettingsWindow : Form
-    {
-        public ExtendedSettingsWindow()
-        {
-            Text = "Extended Settings";
-        }
-    }
-
-    /// <summary>
     /// Lets the operator pick the cylinder the repeat length is taken from.
     /// </summary>
     public class nqSelectCylinderWindow : Form
