@@ -111,7 +111,7 @@ namespace TubeCalibration
         private static void InitializeServices()
         {
             new CameraService();
-            new SerialNumberService();
+            new Brilato.Core.Services.SerialNumbers.SerialNumberService();
             new StorageService();
             new IOControlService();
             new CameraStatusService();
