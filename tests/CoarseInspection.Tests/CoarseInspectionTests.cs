@@ -13,6 +13,7 @@ using TubeContracts.Inspection;
 using TubeContracts.Inspection.ReferenceImage;
 using TubeContracts.IO;
 using Xunit;
+using Native.Tests;
 
 namespace CoarseInspection.Tests
 {

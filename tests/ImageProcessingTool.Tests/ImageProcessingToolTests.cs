@@ -11,6 +11,7 @@ using ImageProcessingTool.Algorithms;
 using ImageProcessingTool.Settings;
 using Xunit;
 using Image = Brilato.Core.ImageProcessing.Image;
+using Native.Tests;
 
 namespace ImageProcessingTool.Tests
 {

@@ -7,6 +7,7 @@ using TubeContracts.Configuration.Inspection;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.ReferenceImage;
 using Xunit;
+using Native.Tests;
 
 namespace JalbeNix.AuxiliaryInspection.Tests
 {

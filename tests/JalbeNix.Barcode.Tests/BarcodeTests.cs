@@ -15,6 +15,7 @@ using TubeContracts.Infrastructure;
 using TubeContracts.Inspection.Features.Barcode;
 using TubeContracts.IO;
 using Xunit;
+using JalbeNix.DeltaE.Tests;
 
 namespace JalbeNix.Barcode.Tests
 {

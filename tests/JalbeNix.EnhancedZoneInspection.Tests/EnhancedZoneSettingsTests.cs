@@ -8,6 +8,7 @@ using TubeContracts.Configuration.Inspection;
 using TubeContracts.Infrastructure;
 using TubeContracts.IO;
 using Xunit;
+using JalbeNix.DeltaE.Tests;
 
 namespace JalbeNix.EnhancedZoneInspection.Tests
 {

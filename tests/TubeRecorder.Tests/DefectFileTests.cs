@@ -9,6 +9,7 @@ using TubeContracts.Enums;
 using TubeContracts.Inspection;
 using TubeRecorder.DefectFile;
 using Xunit;
+using Native.Tests;
 
 namespace TubeRecorder.Tests
 {

@@ -6,6 +6,7 @@ using System.Threading;
 using Native;
 using TubeSpeedBaseAlgorithms;
 using Xunit;
+using Native.Tests;
 
 namespace TubeTraverse.Tests
 {
