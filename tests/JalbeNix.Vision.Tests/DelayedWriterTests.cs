@@ -61,13 +61,13 @@ namespace JalbeNix.Vision.Tests
         [Fact]
         public void WritesKeepTheConfiguredMinimumGapAndFollowSettingChanges()
         {
-            var settings = new PlacementSettings { MinSignalLengthMicros = 100000 };
+            var settings = new PlacementSettings { MinSignalLengthMicros = 1000000 };
             settings.Register();
             var written = new List<byte[]>();
             var times = new List<long>();
             var writer = new DelayedWriter(data => { written.Add(data); times.Add(Stopwatch.GetTimestamp()); });
             // The gap is kept between the writer's own counter reads; 1 ms is left for the calls around it.
-            var minGap = 99 * Stopwatch.Frequency / 1000;
+            var minGap = 999 * Stopwatch.Frequency / 1000;
 
             writer.Write(new byte[] { 1 });
             writer.Write(new byte[] { 2 });
