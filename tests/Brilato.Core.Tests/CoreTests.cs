@@ -5,10 +5,13 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using Brilato.Core;
 using Brilato.Core.InspectionConfig;
+using Brilato.Core.SystemSettings;
 using Castle.DynamicProxy;
 using JalbeNix.EagleView.Settings.CameraImage;
 using JalbeNix.Serialization.Xml;
 using JalbeNix.ServiceRegistry;
+using TubeContracts.Configuration;
+using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeContracts.IO;
 using Xunit;
@@ -51,14 +54,7 @@ namespace Brilato.Core.Tests
             {
                 WriteScanModes("NORMAL");
                 var modes = new ScanModeInspectionSettings();
-                ServiceExtensions.NoStorageSystem = false;
-                var storage = ProxyOf<IStorageService>(new Dictionary<string, object>
-                {
-                    { "get_ServiceType", ServiceType.Storage }, { "get_Initialized", true },
-                    { "get_SystemStorage", new DirectoryStorage(m_Dir, StoreIn.System) },
-                    { "get_JobStorage", new DirectoryStorage(Path.Combine(m_Dir, "job"), StoreIn.Job) },
-                });
-                storage.Register();
+                RegisterStorage();
                 modes.Register();
                 SettingsService.Register();
                 Assert.True(ServiceExtensions.Services.Initialize());
@@ -74,6 +70,71 @@ namespace Brilato.Core.Tests
                 Assert.Equal(new[] { "NORMAL", "REFLECTIVE_BRIGHTFIELD" }, modes.Keys);
                 Assert.Same(modes, ServiceExtensions.Settings[TubeContracts.Configuration.SettingsType.ScanModeInspection]);
             });
+        }
+
+        [Fact]
+        public void RegisteredHardwareAndScanModeSettingsAnswerThroughTheContracts()
+        {
+            OnOwnRegistry(() =>
+            {
+                RegisterSettings(0);
+                // Cast as the programs do (ImageProcessingTool Camera.2.cs, TubeScan TubeScanMain.6.cs).
+                var hardware = (IHardwareSettings)ServiceExtensions.Settings[SettingsType.Hardware];
+                var scanMode = (IScanModeInspectionSetting)ServiceExtensions.Settings[SettingsType.ScanModeInspection];
+                scanMode.SetPadding(1, 10, 1000);
+
+                Assert.Equal(2, hardware.NumberOfStripeCamerasExpected);
+                Assert.Equal("TC", hardware.CameraSerialNumberOfTraversingCamera);
+                Assert.Equal(0.1, scanMode.StripeCamera_EncoderResolution_mm, 9);   // 0.05 mm * multiplier 2
+                Assert.Equal(52, scanMode.StripeCamera_EncoderStripeHeightWithOffset_pulses);   // 5 mm / 0.1 mm + 2
+                Assert.Equal(60, scanMode.CameraStripeHeight_lines);   // 5 mm * 1.2 / 0.1 mm
+                Assert.Equal(new[] { 0, 1000 }, scanMode.StripeWidthNumberOfUsedPixels);
+                Assert.Equal(8, scanMode.StripeWidthTotalNumberOfUnusedPixels);   // 1000 aligned to 1008
+            });
+        }
+
+        [Fact]
+        public void EncoderOffsetIsLimitedByTheStripeHeightRegisterOfTheController()
+        {
+            OnOwnRegistry(() =>
+            {
+                var scanMode = RegisterSettings(2);
+                Assert.Equal(255 - 50, scanMode.LimitEncoderOffsetPulses(300));
+                Assert.Equal(1 - 50, scanMode.LimitEncoderOffsetPulses(-60));
+                Assert.Equal(7, scanMode.LimitEncoderOffsetPulses(7));
+                ((HardwareSettings)ServiceExtensions.Settings[SettingsType.Hardware]).FirmwareRevision = 3;
+                Assert.Equal(1023 - 50, scanMode.LimitEncoderOffsetPulses(2000));
+            });
+        }
+
+        void RegisterStorage()
+        {
+            ServiceExtensions.NoStorageSystem = false;
+            var storage = ProxyOf<IStorageService>(new Dictionary<string, object>
+            {
+                { "get_ServiceType", ServiceType.Storage }, { "get_Initialized", true },
+                { "get_SystemStorage", new DirectoryStorage(m_Dir, StoreIn.System) },
+                { "get_JobStorage", new DirectoryStorage(Path.Combine(m_Dir, "job"), StoreIn.Job) },
+            });
+            storage.Register();
+        }
+
+        ScanModeInspectionSettings RegisterSettings(int firmwareRevision)
+        {
+            RegisterStorage();
+            new HardwareSettings
+            {
+                ExpectedCameraCount = 3, TraversingCameraExpected = true, CameraSerialNumbers = new[] { "A", "B", "TC" }, FirmwareRevision = firmwareRevision,
+                StripeCameraResolutionMM = 0.1, EncoderResolution_mm = 0.05, StripeCamera_EncoderResolution_multiplier = 2,
+            }.Register();
+            var modes = new ScanModeInspectionSettings
+            {
+                { "NORMAL", new nqScanModeInspectionSetting { PhysicalStripeHeight_mm = 5, HeightCompensationFactor = 1.2, StripeCamera_EncoderStripeOffset_pulses = 2 } },
+            };
+            modes.Register();
+            SettingsService.Register();
+            Assert.True(ServiceExtensions.Services.Initialize());
+            return modes;
         }
 
         void WriteScanModes(params string[] keys)

@@ -13,7 +13,7 @@ namespace Brilato.Core.SystemSettings
     /// controller, as the factory tool reads and sets them.
     /// </summary>
     [StoreIn(StoreIn.System)]
-    public class HardwareSettings : NotifyPropertyChanged, ISettings
+    public class HardwareSettings : NotifyPropertyChanged, ISettings, IHardwareSettings
     {
         private int m_RelaysCount;
         private double m_StripeCameraResolutionMM;
@@ -65,6 +65,43 @@ namespace Brilato.Core.SystemSettings
         /// software trigger.
         /// </summary>
         public int FirmwareRevision { get { return m_FirmwareRevision; } set { SetProperty(ref m_FirmwareRevision, value); } }
+
+        private int m_I2CFrequencyKHz = 60;
+        private int m_TraversingCameraWaitForNextImageTimeout_ms;
+        private bool m_UseDefaultScreenPixelDensity;
+        private double m_StripeCamera_EncoderResolution_multiplier = 1;
+        private int m_I2CRegisterAddress;
+        private bool m_HasMainFrontLight;
+        private double m_SoftwareTriggerSpeed;
+        private bool m_SoftwareTrigger;
+        private bool m_IsCPCamera;
+        private int m_ControllerMultiplier;
+
+        public int I2CFrequencyKHz { get { return m_I2CFrequencyKHz; } set { SetProperty(ref m_I2CFrequencyKHz, value); } }
+        public int TraversingCameraWaitForNextImageTimeout_ms { get { return m_TraversingCameraWaitForNextImageTimeout_ms; } set { SetProperty(ref m_TraversingCameraWaitForNextImageTimeout_ms, value); } }
+        public bool UseDefaultScreenPixelDensity { get { return m_UseDefaultScreenPixelDensity; } set { SetProperty(ref m_UseDefaultScreenPixelDensity, value); } }
+        public double StripeCamera_EncoderResolution_multiplier { get { return m_StripeCamera_EncoderResolution_multiplier; } set { SetProperty(ref m_StripeCamera_EncoderResolution_multiplier, value); } }
+        public int I2CRegisterAddress { get { return m_I2CRegisterAddress; } set { SetProperty(ref m_I2CRegisterAddress, value); } }
+        public bool HasMainFrontLight { get { return m_HasMainFrontLight; } set { SetProperty(ref m_HasMainFrontLight, value); } }
+        public double SoftwareTriggerSpeed { get { return m_SoftwareTriggerSpeed; } set { SetProperty(ref m_SoftwareTriggerSpeed, value); } }
+        public bool SoftwareTrigger { get { return m_SoftwareTrigger; } set { SetProperty(ref m_SoftwareTrigger, value); } }
+        public bool IsCPCamera { get { return m_IsCPCamera; } set { SetProperty(ref m_IsCPCamera, value); } }
+        public int ControllerMultiplier { get { return m_ControllerMultiplier; } set { SetProperty(ref m_ControllerMultiplier, value); } }
+
+        /// <summary>
+        /// ExpectedCameraCount counts all cameras, the traversing camera included; it has the
+        /// highest camera ID and its serial follows those of the stripe cameras.
+        /// </summary>
+        public int FullNumberOfCamerasExpected => ExpectedCameraCount;
+        public int NumberOfStripeCamerasExpected => ExpectedCameraCount - (TraversingCameraExpected ? 1 : 0);
+        public string CameraSerialNumberOfTraversingCamera => CameraSerialNumbers.ElementAtOrDefault(NumberOfStripeCamerasExpected);
+        public string CameraSerialNumberOfMaster => CameraSerialNumbers[MasterIndex];
+
+        /// <summary>
+        /// The stripe height register holds 10 bits on controllers from firmware revision 3 on
+        /// (FPGA V3), 8 bits before.
+        /// </summary>
+        public int MaxEncoderPulses => FirmwareRevision >= 3 ? 0x3FF : 0xFF;
 
         public IEnumerable<SettingsType> Types => new[] { SettingsType.Hardware };
     }
