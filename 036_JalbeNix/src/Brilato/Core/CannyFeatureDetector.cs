@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Drawing;
 using TubeContracts.Inspection.Buffers;
 
@@ -13,8 +12,8 @@ namespace Brilato.Core
     /// </summary>
     public class CannyFeatureDetector
     {
-        private const double UpperThreshold = 60;
-        private const double LowerThreshold = 30;
+        private const float UpperThreshold = 60;
+        private const float LowerThreshold = 30;
         private static readonly double[] s_Gaussian = { 0.0614, 0.2448, 0.3877, 0.2448, 0.0614 };
 
         /// <summary>
@@ -37,92 +36,11 @@ namespace Brilato.Core
             WriteMaps(edges, magnitude, width, height, byteMap, dwordMap, offset, true);
         }
 
-        private static unsafe bool[] Detect(IExclusiveNativeBuffer source, out double[] magnitude, out int width, out int height)
+        private static bool[] Detect(IExclusiveNativeBuffer source, out double[] magnitude, out int width, out int height)
         {
             width = source.ColumnsInUse > 0 ? source.ColumnsInUse : source.Width;
             height = source.RowsInUse > 0 ? source.RowsInUse : source.Height;
-            int w = width, h = height;
-            var gray = new double[w * h];
-            for (var y = 0; y < h; y++)
-            {
-                var row = (byte*)source.GetRowPtr(y);
-                for (var x = 0; x < w; x++)
-                {
-                    var p = row + x * source.BytesPerPixel;
-                    gray[y * w + x] = source.BytesPerPixel < 3 ? p[0] : (p[0] + p[1] + p[2]) / 3.0;
-                }
-            }
-            var blurred = Convolve(Convolve(gray, w, h, 1, 0), w, h, 0, 1);
-            magnitude = new double[gray.Length];
-            var direction = new int[gray.Length];
-            for (var y = 1; y < h - 1; y++)
-                for (var x = 1; x < w - 1; x++)
-                {
-                    var i = y * w + x;
-                    var gx = blurred[i - w + 1] + 2 * blurred[i + 1] + blurred[i + w + 1] - blurred[i - w - 1] - 2 * blurred[i - 1] - blurred[i + w - 1];
-                    var gy = blurred[i + w - 1] + 2 * blurred[i + w] + blurred[i + w + 1] - blurred[i - w - 1] - 2 * blurred[i - w] - blurred[i - w + 1];
-                    magnitude[i] = Math.Sqrt(gx * gx + gy * gy);
-                    var angle = (Math.Atan2(gy, gx) * 180 / Math.PI + 180) % 180;
-                    direction[i] = angle < 22.5 || angle >= 157.5 ? 0 : angle < 67.5 ? 1 : angle < 112.5 ? 2 : 3;
-                }
-            int[] dx = { 1, 1, 0, -1 }, dy = { 0, 1, 1, 1 };
-            var thin = new bool[gray.Length];
-            var edge = new bool[gray.Length];
-            var open = new Stack<int>();
-            for (var y = 1; y < h - 1; y++)
-                for (var x = 1; x < w - 1; x++)
-                {
-                    var i = y * w + x;
-                    var d = direction[i];
-                    thin[i] = magnitude[i] >= magnitude[i + dy[d] * w + dx[d]] && magnitude[i] >= magnitude[i - dy[d] * w - dx[d]];
-                    if (thin[i] && magnitude[i] >= UpperThreshold)
-                    {
-                        edge[i] = true;
-                        open.Push(i);
-                    }
-                }
-            while (open.Count > 0)
-            {
-                var i = open.Pop();
-                for (var ny = -1; ny <= 1; ny++)
-                    for (var nx = -1; nx <= 1; nx++)
-                    {
-                        var n = i + ny * w + nx;
-                        if (n >= 0 && n < edge.Length && !edge[n] && thin[n] && magnitude[n] >= LowerThreshold)
-                        {
-                            edge[n] = true;
-                            open.Push(n);
-                        }
-                    }
-            }
-            var dilated = new bool[edge.Length];
-            for (var y = 0; y < h; y++)
-                for (var x = 0; x < w; x++)
-                    for (var yy = Math.Max(0, y - 1); yy <= Math.Min(h - 1, y + 1); yy++)
-                        for (var xx = Math.Max(0, x - 1); xx <= Math.Min(w - 1, x + 1); xx++)
-                            dilated[y * w + x] |= edge[yy * w + xx];
-            return dilated;
-        }
-
-        private static double[] Convolve(double[] values, int w, int h, int stepX, int stepY)
-        {
-            var half = s_Gaussian.Length / 2;
-            var result = new double[values.Length];
-            for (var y = 0; y < h; y++)
-                for (var x = 0; x < w; x++)
-                {
-                    double sum = 0, weight = 0;
-                    for (var k = -half; k <= half; k++)
-                    {
-                        int xx = x + k * stepX, yy = y + k * stepY;
-                        if (xx < 0 || yy < 0 || xx >= w || yy >= h)
-                            continue;
-                        sum += s_Gaussian[k + half] * values[yy * w + xx];
-                        weight += s_Gaussian[k + half];
-                    }
-                    result[y * w + x] = sum / weight;
-                }
-            return result;
+            return new nqCanny(width, height, UpperThreshold, LowerThreshold, s_Gaussian, false).DetectEdges(source, out magnitude);
         }
 
         private static unsafe void WriteMaps(bool[] edge, double[] magnitude, int w, int h, IExclusiveNativeBuffer byteMap, IExclusiveNativeBuffer dwordMap, Point offset, bool add)

@@ -21,20 +21,34 @@ namespace Brilato.Core
 
         public nqCanny(int width, int height, float maxHysteresis, float minHysteresis, int gaussianKernelSize, float sigmaForGaussianKernel,
             bool performEdgeDilationTwice, int times)
+            : this(width, height, maxHysteresis, minHysteresis, GaussianKernel(gaussianKernelSize, sigmaForGaussianKernel), performEdgeDilationTwice)
+        {
+        }
+
+        /// <summary>
+        /// With the blur kernel given as its weights.
+        /// </summary>
+        internal nqCanny(int width, int height, float maxHysteresis, float minHysteresis, double[] gaussian, bool performEdgeDilationTwice)
         {
             this.width = width;
             this.height = height;
             this.maxHysteresis = maxHysteresis;
             this.minHysteresis = minHysteresis;
+            this.gaussian = gaussian;
             this.performEdgeDilationTwice = performEdgeDilationTwice;
-            var half = Math.Max(0, gaussianKernelSize / 2);
-            gaussian = new double[2 * half + 1];
+        }
+
+        private static double[] GaussianKernel(int size, float sigma)
+        {
+            var half = Math.Max(0, size / 2);
+            var gaussian = new double[2 * half + 1];
             for (var i = -half; i <= half; i++)
-                gaussian[i + half] = Math.Exp(-i * i / (2.0 * sigmaForGaussianKernel * sigmaForGaussianKernel));
+                gaussian[i + half] = Math.Exp(-i * i / (2.0 * sigma * sigma));
             var sum = 0.0;
             Array.ForEach(gaussian, g => sum += g);
             for (var i = 0; i < gaussian.Length; i++)
                 gaussian[i] /= sum;
+            return gaussian;
         }
 
         /// <summary>
@@ -42,6 +56,26 @@ namespace Brilato.Core
         /// of the edge pixels in every byte, the double word map 0xFFFFFFFF per edge pixel.
         /// </summary>
         public unsafe void DetectCannyEdges(IExclusiveNativeBuffer source, IExclusiveNativeBuffer byteFeatureMap, IExclusiveNativeBuffer dWordFeatureMap)
+        {
+            var edge = DetectEdges(source, out var magnitude);
+            for (var y = 0; y < height; y++)
+            {
+                var b = (byte*)byteFeatureMap.GetRowPtr(y);
+                var d = (uint*)dWordFeatureMap.GetRowPtr(y);
+                for (var x = 0; x < width; x++)
+                {
+                    var value = edge[y * width + x] ? (byte)Math.Max(1, Math.Min(255, magnitude[y * width + x])) : (byte)0;
+                    for (var c = 0; c < byteFeatureMap.BytesPerPixel; c++)
+                        b[x * byteFeatureMap.BytesPerPixel + c] = value;
+                    d[x] = edge[y * width + x] ? 0xFFFFFFFFu : 0u;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The dilated edges of source, and the gradient magnitude of each pixel.
+        /// </summary>
+        internal unsafe bool[] DetectEdges(IExclusiveNativeBuffer source, out double[] magnitude)
         {
             var gray = new double[width * height];
             for (var y = 0; y < height; y++)
@@ -54,7 +88,7 @@ namespace Brilato.Core
                 }
             }
             var blurred = Convolve(Convolve(gray, 1, 0), 0, 1);
-            var magnitude = new double[gray.Length];
+            magnitude = new double[gray.Length];
             var direction = new int[gray.Length];
             for (var y = 1; y < height - 1; y++)
                 for (var x = 1; x < width - 1; x++)
@@ -98,18 +132,7 @@ namespace Brilato.Core
             }
             for (var pass = performEdgeDilationTwice ? 2 : 1; pass > 0; pass--)
                 edge = Dilate(edge);
-            for (var y = 0; y < height; y++)
-            {
-                var b = (byte*)byteFeatureMap.GetRowPtr(y);
-                var d = (uint*)dWordFeatureMap.GetRowPtr(y);
-                for (var x = 0; x < width; x++)
-                {
-                    var value = edge[y * width + x] ? (byte)Math.Max(1, Math.Min(255, magnitude[y * width + x])) : (byte)0;
-                    for (var c = 0; c < byteFeatureMap.BytesPerPixel; c++)
-                        b[x * byteFeatureMap.BytesPerPixel + c] = value;
-                    d[x] = edge[y * width + x] ? 0xFFFFFFFFu : 0u;
-                }
-            }
+            return edge;
         }
 
         private double[] Convolve(double[] values, int stepX, int stepY)
