@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The tests go through the program's internal services, settings and windows directly.
+[assembly: InternalsVisibleTo("TubeScan.Tests")]

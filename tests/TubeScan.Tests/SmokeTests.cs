@@ -1,0 +1,9 @@
+using Xunit;
+namespace TubeScan.Tests
+{
+    public class SmokeTests
+    {
+        [Fact]
+        public void Loads() => Assert.NotNull(typeof(TubeScan.SettingsLogger).Assembly);
+    }
+}
