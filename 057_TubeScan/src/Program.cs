@@ -531,9 +531,7 @@ namespace TubeScan
             new PdfReportService();
             new DefectFileService();
             new PerformanceMonitoringService();
-#if QLINK_REWINDER
             new QLinkSignalService();
-#endif
             new InspectionService();
             new DeltaEService();
             new BarcodeService();
@@ -578,6 +576,9 @@ namespace TubeScan
                 throw new Exception("Couldn't initialize Services: "
                     + ServiceExtensions.Services.UninitializedServices);
             }
+
+            // Stopped again when the main window closes.
+            (ServiceExtensions.Services[ServiceType.TicketArchiver] as ITicketArchiver).Start();
         }
 
         /// <summary>

@@ -33,7 +33,7 @@ namespace TubeScan
 		{
 			if (s_SettingsLoggerService == null)
 			{
-				s_SettingsLoggerService = ServiceExtensions.Services[ServiceType.Settings] as
+				s_SettingsLoggerService = ServiceExtensions.Services[ServiceType.SettingsLogger] as
 					SettingsLogger;
 			}
 		}

@@ -47,6 +47,7 @@ namespace TubeScan
             InitializeAfterGDLoad();
             StartLiveView();
             extensionManager = new Brilato.Core.Extensions.ExtensionManager();
+            m_SettingsLoggerService.Start();
         }
 
         /// <summary>

@@ -62,13 +62,27 @@ namespace Brilato.Core.InspectionConfig
         {
             return StripeOffsets[camIndex];
         }
+
+        /// <summary>
+        /// A copy whose per camera arrays are copies too.
+        /// </summary>
+        public nqScanModeInspectionSetting Clone()
+        {
+            var clone = (nqScanModeInspectionSetting)MemberwiseClone();
+            clone.StripeOffsets = (int[])StripeOffsets.Clone();
+            clone.LeftPaddings = (int[])LeftPaddings.Clone();
+            clone.StripeWidthNumberOfUsedPixels = (int[])StripeWidthNumberOfUsedPixels.Clone();
+            clone.TraversingCameraSyncLedOffsetX = (int[])TraversingCameraSyncLedOffsetX.Clone();
+            clone.TraversingCameraSyncLedOffsetY = (int[])TraversingCameraSyncLedOffsetY.Clone();
+            return clone;
+        }
     }
 
     /// <summary>
     /// The scan modes by name, written as ScanModeInspectionSettings.xml in the system settings.
     /// </summary>
     [StoreIn(StoreIn.System)]
-    public class ScanModeInspectionSettings : Dictionary<string, nqScanModeInspectionSetting>, ISettings, IAssignableSetting, IScanModeInspectionSetting
+    public class ScanModeInspectionSettings : Dictionary<string, nqScanModeInspectionSetting>, ISettings, IAssignableSetting, IScanModeInspectionSetting, ICloneable
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -90,13 +104,17 @@ namespace Brilato.Core.InspectionConfig
             }
         }
 
-        public double HeightCompensationFactor { get { return this[SelectedSettingsKey].HeightCompensationFactor; } set { this[SelectedSettingsKey].HeightCompensationFactor = value; } }
+        public double HeightCompensationFactor { get { return Selected.HeightCompensationFactor; } set { Selected.HeightCompensationFactor = value; } }
 
-        public int StripeCamera_EncoderStripeOffset_pulses { get { return this[SelectedSettingsKey].StripeCamera_EncoderStripeOffset_pulses; } set { this[SelectedSettingsKey].StripeCamera_EncoderStripeOffset_pulses = value; } }
+        public int StripeCamera_EncoderStripeOffset_pulses { get { return Selected.StripeCamera_EncoderStripeOffset_pulses; } set { Selected.StripeCamera_EncoderStripeOffset_pulses = value; } }
 
-        public int GlobalStripeOffset { get { return this[SelectedSettingsKey].GlobalStripeOffset; } set { this[SelectedSettingsKey].GlobalStripeOffset = value; } }
+        public int GlobalStripeOffset { get { return Selected.GlobalStripeOffset; } set { Selected.GlobalStripeOffset = value; } }
 
-        private nqScanModeInspectionSetting Selected => this[SelectedSettingsKey];
+        /// <summary>
+        /// The set of the selected mode; a set of that name is made when missing (no settings file
+        /// yet, or a copy taking the key before the values).
+        /// </summary>
+        private nqScanModeInspectionSetting Selected => TryGetValue(SelectedSettingsKey, out var selected) ? selected : this[SelectedSettingsKey] = new nqScanModeInspectionSetting();
 
         private static IHardwareSettings Hardware => (IHardwareSettings)ServiceExtensions.Settings[SettingsType.Hardware];
 
@@ -244,8 +262,8 @@ namespace Brilato.Core.InspectionConfig
         }
 
         /// <summary>
-        /// The stored content is the set of entries, so a load replaces the entries by those of
-        /// src.
+        /// The stored content is the set of entries and the selected mode, so a load replaces
+        /// them by those of src.
         /// </summary>
         public void AssignAs(object src, StoreIn destinationType)
         {
@@ -254,6 +272,17 @@ namespace Brilato.Core.InspectionConfig
             {
                 Add(entry.Key, entry.Value);
             }
+            SelectedSettingsKey = ((ScanModeInspectionSettings)src).SelectedSettingsKey;
+        }
+
+        public object Clone()
+        {
+            var clone = new ScanModeInspectionSettings { m_SelectedSettingsKey = m_SelectedSettingsKey };
+            foreach (var entry in this)
+            {
+                clone.Add(entry.Key, entry.Value.Clone());
+            }
+            return clone;
         }
     }
 

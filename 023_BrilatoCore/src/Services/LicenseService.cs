@@ -26,8 +26,12 @@ namespace Brilato.Core.Services
 
         public void Initialize()
         {
-            var serialNumbers = (ServiceExtensions.Services[ServiceType.SerialNumber] as ISerialNumberService)?.CameraSerialNumbers ?? new string[0];
-            m_License = LicenseFactory.LoadLicense(serialNumbers);
+            // The licence is read once the serial numbers are known; until then it stays
+            // uninitialized and the registry retries in its next round.
+            if (ServiceExtensions.Services[ServiceType.SerialNumber] is ISerialNumberService serialNumbers)
+            {
+                m_License = LicenseFactory.LoadLicense(serialNumbers.CameraSerialNumbers);
+            }
         }
 
         public ILicense License => m_License.License;

@@ -64,7 +64,9 @@ namespace JalbeNix.QLink.Services
                 // Capacity is sized to the largest repeat count of a roll.
                 m_Queue = new QLinkSignalQueue(m_RollSettings.MaxRepeatsPerRoll);
 
+#if QLINK_REWINDER
                 QLinkRewinder.TargetSynced += OnTargetSynced;
+#endif
                 // Signal-reached tracking is hooked up only for a QLink rewinder licence;
                 // otherwise Set is never marked.
                 if (ServiceRegistry.LicenseServiceExtensions.IsQLinkRewinder(m_License))

@@ -36,7 +36,12 @@ namespace Brilato.Core.Services.SerialNumbers
             }
             else
             {
-                var hardware = (HardwareSettings)ServiceExtensions.Settings[SettingsType.Hardware];
+                // Until the system settings are loaded the service stays uninitialized; the
+                // registry calls it again in its next round.
+                if (!(ServiceExtensions.Settings[SettingsType.Hardware] is HardwareSettings hardware))
+                {
+                    return;
+                }
                 CameraSerialNumbers = hardware.CameraSerialNumbers.Where(s => !string.IsNullOrWhiteSpace(s) && s != UnusedSlot).ToArray();
             }
             SystemID = CameraSerialNumbers.FirstOrDefault() ?? string.Empty;

@@ -19,7 +19,7 @@ namespace TubeSystem.Workflow.Archiving
     /// Enumerates all ticket-files in a headless QLink system (ThroughPut, IRMA etc...).
     /// This class looks for files in <see cref="Directories.PathOrders"/> folder.
     /// </summary>
-    public class TicketArchiver : ITicketArchiver, IService
+    public class TicketArchiver : ITicketArchiver, IInitializableService
     {
         /// <summary>
         /// Commands cancellation (service is being stopped).

@@ -198,12 +198,13 @@ namespace JalbeNix.Serialization.Xml
 				{
 					dictionary.Clear();
 				}
-				foreach (XmlElement item in ChildElements(element))
+				foreach (XmlElement item in ChildElements(element).Where(e => e.Name == CustomXmlSerializer.ItemElement))
 				{
 					XmlElement key = item[CustomXmlSerializer.KeyElement];
 					XmlElement value = item[CustomXmlSerializer.ValueElement];
 					dictionary[ReadValue(key, arguments[0], null, directory)] = value == null ? null : ReadValue(value, arguments[1], null, directory);
 				}
+				ReadMembers(element, obj, directory);
 			}
 			else if (list != null)
 			{
