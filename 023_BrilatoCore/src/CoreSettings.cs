@@ -215,13 +215,19 @@ namespace Brilato.Core
 
         public double UserEnteredLengthMM => ElementFromName(SelectedSettingsKey).UserEnteredLengthMM;
 
+        /// <summary>
+        /// 0 while no cylinder is selected (as after the first start), when setting it does nothing.
+        /// </summary>
         public double TrackingLengthOffsetMM
         {
-            get { return ElementFromName(SelectedSettingsKey).TrackingLengthOffsetMM; }
+            get { return ElementFromName(SelectedSettingsKey)?.TrackingLengthOffsetMM ?? 0; }
             set
             {
-                ElementFromName(SelectedSettingsKey).TrackingLengthOffsetMM = value;
-                NotifyPropertyChange(nameof(TrackingLengthOffsetMM));
+                if (ElementFromName(SelectedSettingsKey) is nqCylinderSetting cylinder)
+                {
+                    cylinder.TrackingLengthOffsetMM = value;
+                    NotifyPropertyChange(nameof(TrackingLengthOffsetMM));
+                }
             }
         }
     }

@@ -18,7 +18,7 @@ using Xunit;
 
 namespace Brilato.Core.Tests
 {
-    public class CoreTests : IDisposable
+    public partial class CoreTests : IDisposable
     {
         readonly string m_Dir = Path.Combine(Path.GetTempPath(), "BrilatoCoreTests_" + Guid.NewGuid().ToString("N"));
 
