@@ -31,18 +31,15 @@ using JalbeNix.PdfValidation.PdfHandling;
 using JalbeNix.PdfValidation.Validation;
 using JalbeNix.QLink;
 using JalbeNix.QLink.Services;
-using JalbeNix.QLink.Services.ProductionState;
 using JalbeNix.QLink.Settings;
 using JalbeNix.RollCounter;
 using JalbeNix.RollMap.Services;
 using JalbeNix.RollMap.Settings;
 using JalbeNix.ServiceRegistry;
-using JalbeNix.Signaling.Interface;
-using JalbeNix.VDPDatabase;
+using JalbeNix.ServiceRegistry.NullServices;
 using JalbeNix.Vision.Services;
 using JalbeNix.Vision.Settings;
 using PerformanceMonitoring;
-using JalbeNix.ServiceRegistry.NullServices;
 using TubeContracts.Configuration;
 using TubeContracts.Enums.QLink;
 using TubeContracts.Infrastructure;
@@ -61,7 +58,7 @@ namespace TubeScan.Tests
     public class StartTests
     {
         [Fact]
-        public void EveryServiceOfTheStartInitializesOnAnEmptyConfigFolder()
+        public void TheStartsServicesInitializeOnAnEmptyConfigFolder()
         {
             OnOwnRegistry(() =>
             {
@@ -76,9 +73,9 @@ namespace TubeScan.Tests
         /// BarcodeSystem and NumberRecognitionSystem settings; DistortionUI, ReferenceValidation, MVVM, DeltaE, Barcode,
         /// NumberRecognition, DefectQueue, EnhancedZoneInspection and QLinkProduction services),
         /// InspectionService (its image buffers) and the services and signal classes waiting on these.
-        /// </summary>
         /// The licence read, without a licence, takes a minute under Mono (4096-bit keys); withLicense
         /// false leaves the LicenseService out for tests that don't need it.
+        /// </summary>
         internal static void StartOnEmptyConfig(bool withLicense = true)
         {
             // The base path is kept for the whole process; each start gets a configuration folder of its own.

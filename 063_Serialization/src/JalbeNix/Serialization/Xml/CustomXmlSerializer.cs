@@ -18,7 +18,8 @@ namespace JalbeNix.Serialization.Xml
 	/// the stored type name ("Ns.Type", "Ns.List`1[[Ns.Item]]", "Ns.Type[]"), so that
 	/// CustomXmlDeserializer can map renamed types. Simple values are the element text, list
 	/// and array entries are "Item" elements, dictionary entries "Item" elements with "Key" and
-	/// "Value" (then the dictionary's own members), other objects one element per member. Null members are not written.
+	/// "Value" (then the dictionary's own members), other objects one element per member. Null
+	/// members are not written.
 	/// </summary>
 	public static class CustomXmlSerializer
 	{
