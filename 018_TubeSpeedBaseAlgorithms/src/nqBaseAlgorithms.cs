@@ -266,11 +266,12 @@ namespace TubeSpeedBaseAlgorithms {
         }
 
         /// <summary>
-        /// dst[s] for each shift s from 0 to size - 1 is the sum, over i from aFrom to aTo - 1, of
-        /// the squared difference of aRef[i] and aAct[i + s]. The arrays are indexed with bounds
-        /// checks, so a window past their ends throws IndexOutOfRangeException.
+        /// dst[s] for each shift s from 0 to size - 1 that keeps the window inside aAct is the sum,
+        /// over i from aFrom to aTo - 1, of the squared difference of aRef[i] and aAct[i + s];
+        /// the entries of the shifts past aAct's end are left as they are.
         /// </summary>
         public static void fastCalculateSumOfSquareDiffFromI32ToI64(int[] aRef, int[] aAct, int size, int aFrom, int aTo, long[] dst) {
+            size = Math.Min(size, aAct.Length - aTo + 1);
             for (int s = 0; s < size; s++) {
                 long sum = 0;
                 for (int i = aFrom; i < aTo; i++) {
@@ -285,6 +286,7 @@ namespace TubeSpeedBaseAlgorithms {
         /// As fastCalculateSumOfSquareDiffFromI32ToI64 with absolute differences.
         /// </summary>
         public static void fastCalculateSumOfAbsDiffFromI32ToI64(int[] aRef, int[] aAct, int size, int aFrom, int aTo, long[] dst) {
+            size = Math.Min(size, aAct.Length - aTo + 1);
             for (int s = 0; s < size; s++) {
                 long sum = 0;
                 for (int i = aFrom; i < aTo; i++)

@@ -664,6 +664,8 @@ namespace TubeScan
             ISettingsExtensions.Register(new HRDefectInspectionClearLabelSettings());
             ISettingsExtensions.Register(new HRDefectInspectionSecondarySettings());
             ISettingsExtensions.Register(new HRDefectInspectionMatrixSettings());
+            ISettingsExtensions.Register(new CoatingQualityInspectionSettings());
+            ISettingsExtensions.Register(new SizeInspectionSettings());
             ISettingsExtensions.Register(new SharpenVisualSettings());
             ISettingsExtensions.Register(new MeasurementSettings());
             ISettingsExtensions.Register(new EagleViewIlluminationSettings());

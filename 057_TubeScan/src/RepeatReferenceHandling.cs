@@ -131,7 +131,7 @@ namespace TubeScan
         private (bool, bool, bool, bool, Rectangle) ExecuteAutoMatrix(ref long processedLines, ExclusiveNativeSnapshotBuffer stripedBitmapRingBufferSnapshot, RepeatSettings repeatSettings)
         {
             var ws = (IWebViewingSettings)repeatSettings[SettingsType.WebViewing];
-            var px = (IZoneProcessingAutoMatrixDetectionSystemSettings)repeatSettings[SettingsType.ZoneProcessing];
+            var px = (IZoneProcessingAutoMatrixDetectionSystemSettings)repeatSettings[SettingsType.AutoMatrixDetection];
             var sm = (IScanModeInspectionSetting)repeatSettings[SettingsType.ScanModeInspection];
             bool laneDetectionSucceeded = false, labelTopCorrectionSucceeded = false, autoMatrixFound = false, websReferenceDetected = false;
 
@@ -951,7 +951,7 @@ namespace TubeScan
             var inspection = (IInspectionSettings)repeatSettings[SettingsType.Inspection];
             var camera = (IStripeCameraSettings)repeatSettings[SettingsType.StripeCamera];
             var scanMode = (IScanModeInspectionSetting)repeatSettings[SettingsType.ScanModeInspection];
-            var autoMatrix = (IZoneProcessingAutoMatrixDetectionSystemSettings)repeatSettings[SettingsType.ZoneProcessing];
+            var autoMatrix = (IZoneProcessingAutoMatrixDetectionSystemSettings)repeatSettings[SettingsType.AutoMatrixDetection];
 
             // This must run before the zones are built, because it fills mReferenceClone's feature
             // maps and min/max.

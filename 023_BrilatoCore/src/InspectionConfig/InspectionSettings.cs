@@ -107,13 +107,25 @@ namespace Brilato.Core.InspectionConfig
         public double Width => this[SelectedSettingsKey].Width;
     }
 
-    public class nqIlluminationSetting
+    public class nqIlluminationSetting : TubeContracts.Hardware.IIlluminationSettings
     {
+        public bool FrontLightEnabled { get; set; }
+        public System.TimeSpan FrontLightFlashDelay { get; set; }
         public System.TimeSpan FrontLightFlashDuration { get; set; }
 
         /// <summary>
         /// The longest flash the front light may be given.
         /// </summary>
         public System.TimeSpan FrontLightMaxDuration { get; set; }
+        public bool UVLightEnabled { get; set; }
+        public System.TimeSpan UVLightFlashDelay { get; set; }
+        public System.TimeSpan UVLightFlashDuration { get; set; }
+        public bool BackLight1Enabled { get; set; }
+        public System.TimeSpan BackLight1FlashDelay { get; set; }
+        public System.TimeSpan BackLight1FlashDuration { get; set; }
+        public bool BackLight2Enabled { get; set; }
+        public System.TimeSpan BackLight2FlashDelay { get; set; }
+        public System.TimeSpan BackLight2FlashDuration { get; set; }
+        public System.TimeSpan ExposureTimeOffset { get; set; }
     }
 }

@@ -136,6 +136,24 @@ namespace Brilato.Core.InspectionConfig
     }
 
     /// <summary>
+    /// The coating quality inspection of a repeat; it holds no values of its own.
+    /// </summary>
+    [StoreIn(StoreIn.Job)]
+    public class CoatingQualityInspectionSettings : NotifyPropertyChanged, ISettings
+    {
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.CoatingQualityInspection };
+    }
+
+    /// <summary>
+    /// The size inspection of a repeat; it holds no values of its own.
+    /// </summary>
+    [StoreIn(StoreIn.Job)]
+    public class SizeInspectionSettings : NotifyPropertyChanged, ISettings
+    {
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.SizeInspection };
+    }
+
+    /// <summary>
     /// The illumination of the traversing camera (EagleView).
     /// </summary>
     [StoreIn(StoreIn.System)]

@@ -72,12 +72,18 @@ namespace Brilato.Core
             StripeInfos = new StripeInfo[0];
             Start = lastSent.Stop;
             Stop = inclusive ? next.Stop : next.Start;
+            // Gathered newest first, then chained from the oldest, so the chain stays newest first.
+            var kept = new List<MissingLines>();
             for (var missing = next.m_Missing; missing != null && missing.Stop > Start; missing = missing.Older)
             {
                 if (missing.Start < Stop)
                 {
-                    m_Missing = new MissingLines(Math.Max(missing.Start, Start), Math.Min(missing.Stop, Stop), m_Missing);
+                    kept.Add(missing);
                 }
+            }
+            for (var i = kept.Count - 1; i >= 0; i--)
+            {
+                m_Missing = new MissingLines(Math.Max(kept[i].Start, Start), Math.Min(kept[i].Stop, Stop), m_Missing);
             }
         }
 
