@@ -62,7 +62,8 @@ namespace CoarseInspection.Tests
                 };
                 var settings = new Dictionary<SettingsType, ISettings>
                 {
-                    [SettingsType.HRDefectInspection] = Fake.Of<ISettings>(new { GridX = 1, GridY = 1, SearchRadius = 0, DefectsInRadius = 1 }),
+                    // The class the program registers under this type.
+                    [SettingsType.HRDefectInspection] = new Brilato.Core.InspectionConfig.HRDefectInspectionSettings { GridX = 1, GridY = 1, SearchRadius = 0, DefectsInRadius = 1 },
                     [SettingsType.DefectView] = Fake.Of<ISettings>(new { ShowLiveAverageImage = true, NumberOfRepeatsToShowInLiveView = repeatsInLiveView }),
                     [SettingsType.Roll] = Fake.Of<ISettings>(new { ImagesPerLane = 2 }),
                     [SettingsType.Inspection] = Fake.Of<ISettings>(new { UseCoarseInspection = true, SubsamplingHorizontal = 1, SubsamplingVertical = 1 }),

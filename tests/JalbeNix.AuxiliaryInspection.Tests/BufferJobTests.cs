@@ -38,7 +38,10 @@ namespace JalbeNix.AuxiliaryInspection.Tests
             };
             var settings = new Dictionary<SettingsType, ISettings>
             {
-                [SettingsType.HRDefectInspection] = Fake.Of<ISettings>(new { GridX = 1 }),
+                // The settings classes the program registers under these types.
+                [SettingsType.HRDefectInspection] = new Brilato.Core.InspectionConfig.HRDefectInspectionSettings { GridX = 1 },
+                [SettingsType.CoatingQualityInspection] = new Brilato.Core.InspectionConfig.CoatingQualityInspectionSettings(),
+                [SettingsType.SizeInspection] = new Brilato.Core.InspectionConfig.SizeInspectionSettings(),
                 [SettingsType.Roll] = Fake.Of<ISettings>(new { ImagesPerLane = 2 }),
                 [SettingsType.Inspection] = Fake.Of<ISettings>(new { UseCoarseInspection = true, SubsamplingHorizontal = 1, SubsamplingVertical = 1, LaneIntersectionExclusionRegionRadius = 1 }),
                 [SettingsType.TextureInspection] = Fake.Of<ISettings>(new { LanesArea = new[] { 16.0, 8.0 }, MaximumNumberOfFilledHolesPerLane = new[] { 3, 1 } }),

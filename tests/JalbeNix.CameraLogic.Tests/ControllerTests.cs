@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Brilato.Core.InspectionConfig;
+using JalbeNix.ServiceRegistry;
 using JalbeNix.CameraLogic.I2c;
 using JalbeNix.Controller;
 using JalbeNix.Controller.Contracts;
@@ -8,6 +10,8 @@ using TubeContracts.Configuration;
 using TubeContracts.Configuration.EagleView;
 using TubeContracts.Enums;
 using TubeContracts.Hardware;
+using TubeContracts.Infrastructure;
+using TubeContracts.IO;
 using TubeHardware;
 using Xunit;
 
@@ -20,13 +24,15 @@ namespace JalbeNix.CameraLogic.Tests
         /// traversing camera's bus, as InitCameras builds them without VISION. The camera fakes
         /// record what goes over their serial bus.
         /// </summary>
-        private static ControllerConfigurator Configure(out Fake master, out Fake traversing, out IOControlService io, Action<Fake> strobe = null)
+        private static ControllerConfigurator Configure(out Fake master, out Fake traversing, out IOControlService io, StrobeIlluminationSettings strobe = null)
         {
             Fake.Settings(SettingsType.Hardware, typeof(IHardwareSettings)).Answer("FirmwareRevision", 2).Answer("ControllerMultiplier", 1)
                 .Answer("TraversingCamera_EncoderResolution_mm", 0.1);
-            var strobeSettings = Fake.Settings(SettingsType.StrobeIllumination, typeof(IIlluminationSettings));
-            strobe?.Invoke(strobeSettings);
-            Fake.Settings(SettingsType.EagleViewIllumination, typeof(IIlluminationSettings));
+            // The illumination settings the programs register, loaded from (empty) system storage.
+            var storage = Fake.Of(typeof(IStorage)).Proxy;
+            Fake.Service(ServiceType.Storage, typeof(IStorageService)).Answer("SystemStorage", storage).Answer("JobStorage", storage);
+            (strobe ?? new StrobeIlluminationSettings()).Register();
+            new EagleViewIlluminationSettings().Register();
             Fake.Settings(SettingsType.ImageAcquisition, typeof(IImageAcquisitionSettings));
             Fake.Settings(SettingsType.EagleViewCameraImage, typeof(IEagleViewCameraImage)).Answer("Stabilization", Fake.Of(typeof(IImageStabilization)).Proxy);
             io = new IOControlService();
@@ -59,9 +65,10 @@ namespace JalbeNix.CameraLogic.Tests
         {
             Isolated.Run(() =>
             {
-                var configurator = Configure(out var master, out _, out _, strobe => strobe
-                    .Answer("FrontLightEnabled", true).Answer("FrontLightFlashDuration", TimeSpan.FromTicks(1000))
-                    .Answer("UVLightFlashDuration", TimeSpan.FromTicks(1000)));
+                var configurator = Configure(out var master, out _, out _, new StrobeIlluminationSettings
+                {
+                    FrontLightEnabled = true, FrontLightFlashDuration = TimeSpan.FromTicks(1000), UVLightFlashDuration = TimeSpan.FromTicks(1000)
+                });
                 master.Calls.Clear();
 
                 configurator.UpdateIllumination(IlluminationDevice.FrontLight, false);

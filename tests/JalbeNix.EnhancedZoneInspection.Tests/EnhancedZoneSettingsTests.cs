@@ -51,6 +51,29 @@ namespace JalbeNix.EnhancedZoneInspection.Tests
         }
 
         [Fact]
+        public void HRDefectSettings_GiveTheReportTheirGridAndRecipe_AndTheRepeatASnapshotOfTheirOwn()
+        {
+            Isolated.Run(() =>
+            {
+                var storage = Fake.Of(typeof(IStorage)).Proxy;
+                Fake.Service(ServiceType.Storage, typeof(IStorageService)).Answer("SystemStorage", storage).Answer("JobStorage", storage);
+                var hrDefect = new HRDefectInspectionSettings { DefectsInRadius = 3, GridX = 4, MinWidth = 5 };
+                hrDefect.AssignHandler();
+                ((ISettings)hrDefect).Register();
+                SettingsService.Register();
+                ServiceExtensions.Services.Initialize();
+
+                var info = Brilato.Core.SystemSettings.PdfReport.PdfReportSetup.Generate(1, true).InspectionInfo;
+                Assert.Equal((3, 5), (info.DefectsInRadius, info.DefectMinWidth));
+
+                // The settings logger snapshots a cloneable setting for each repeat.
+                var snapshot = (HRDefectInspectionSettings)hrDefect.Clone();
+                hrDefect.LightTolerances.Blue = 0.3;
+                Assert.Equal((4, 0.08), (((IDefectInspectionSetting)snapshot).GridX, snapshot.LightTolerances.Blue));
+            });
+        }
+
+        [Fact]
         public void ClearLabelRadii_AreClampedTo0To20_AndAClampToTheSameValueIsNoChange()
         {
             var settings = new ClearLabelInspectionSettings();

@@ -109,7 +109,7 @@ namespace TubeSpeedBaseAlgorithms.Tests
         }
 
         [Fact]
-        public void AbsDiffProfileIsSmallestAtTheAligningShiftAndThrowsPastTheEnd()
+        public void AbsDiffProfileIsSmallestAtTheAligningShift()
         {
             int[] reference = { 5, 9, 2, 7, 0, 0, 0, 0 };
             int[] actual = { 0, 0, 5, 9, 2, 7, 0, 0 };
@@ -118,8 +118,26 @@ namespace TubeSpeedBaseAlgorithms.Tests
             nqBaseAlgorithms.fastCalculateSumOfAbsDiffFromI32ToI64(reference, actual, 4, 0, 4, differences);
 
             Assert.Equal(new long[] { 19, 21, 0, 23 }, differences);
-            Assert.Throws<IndexOutOfRangeException>(() =>
-                nqBaseAlgorithms.fastCalculateSumOfSquareDiffFromI32ToI64(reference, actual, 4, 2, 6, differences));
+        }
+
+        [Fact]
+        public void YProfile_AtTheRegistrationsSizes_FindsTheShiftOfARepeatAtTheMaximumHeight()
+        {
+            // As the coarse Y registration calls it for a 1000-line repeat with a 1000-line
+            // maximum: profiles of (2 * 1000 + 110) * 1.25 + 1 = 2638, 2500 shifts, window 0..1250.
+            var reference = new int[2638];
+            var actual = new int[2638];
+            for (int i = 0; i < 2500; i++)
+                reference[i] = (i * 37) % 101;
+            for (int i = 300; i < 2638; i++)
+                actual[i] = reference[i - 300];
+            var differences = new long[2638];
+
+            nqBaseAlgorithms.fastCalculateSumOfSquareDiffFromI32ToI64(reference, actual, 2500, 0, 1250, differences);
+
+            var first = new long[1100];
+            System.Array.Copy(differences, first, first.Length);
+            Assert.Equal(300, System.Array.IndexOf(first, 0L));
         }
     }
 }

@@ -122,7 +122,7 @@ namespace TubeRecorder.DefectFile
                 set { m_VersionHeader.Version = value; }
             }
 
-            private InspectionDefectType m_InspectionDefectType;
+            private ushort m_InspectionDefectType; // 2 bytes in the file
 
             short headerSize
             {
@@ -263,11 +263,11 @@ namespace TubeRecorder.DefectFile
                         }
                     }
 
-                    return m_InspectionDefectType;
+                    return (InspectionDefectType)m_InspectionDefectType;
                 }
                 set
                 {
-                    m_InspectionDefectType = value;
+                    m_InspectionDefectType = (ushort)value;
                 }
             }
 
@@ -324,7 +324,7 @@ namespace TubeRecorder.DefectFile
         struct MainEntryV1
         {
             internal MainEntryVersionHeader m_VersionHeader;
-            internal InspectionDefectType m_InspectionDefectType;
+            internal ushort m_InspectionDefectType; // 2 bytes in the file
 
             public int NumberOfStoredDefectAreas;
             public int SizeOfStoredDefectAreas;

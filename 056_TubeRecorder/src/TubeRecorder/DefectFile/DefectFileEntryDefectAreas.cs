@@ -113,9 +113,10 @@ namespace TubeRecorder.DefectFile
     public struct DefectAreaHeaderV3
     {
         /// <summary>
-        /// Defect type Save/Show
+        /// Defect type Save/Show, 2 bytes in the file.
         /// </summary>
-        public InspectionDefectType DefectType;
+        private ushort m_DefectType;
+        public InspectionDefectType DefectType { get { return (InspectionDefectType)m_DefectType; } set { m_DefectType = (ushort)value; } }
         public ushort X;
         public ushort Y;
         public ushort Width;
@@ -269,7 +270,7 @@ namespace TubeRecorder.DefectFile
             ImageMask = (ImageType)v2.ImageMask;
             ID = v2.ID;
             ValidationDefectType = v2.ValidationDefectType;
-            DefectType = v2.DefectType;
+            DefectType = (InspectionDefectType)v2.DefectType;
             MeasurementDifferenceMM = v2.MeasurementDifferenceMM;
         }
 

@@ -85,7 +85,7 @@ namespace TubeRecorder.DefectFile
     [Obsolete]
     public struct DefectAreaHeaderV2
     {
-        public InspectionDefectType DefectType;                                             // 2 bytes
+        public UInt16 DefectType;                                                           // 2 bytes, an InspectionDefectType
         public UInt16 X;                                                                    // (X, Y) of top left corner of defect within one image
         public UInt16 Y;
         public UInt16 Width;
