@@ -1,5 +1,6 @@
 using Brilato.Core;
 using Native;
+using TubeContracts.Inspection;
 
 namespace JalbeNix.QLink
 {
@@ -19,6 +20,11 @@ namespace JalbeNix.QLink
         {
             m_Description = aDescription;
         }
+
+        /// <summary>
+        /// The lanes of the loaded roll the images are cut to; null when no roll is loaded.
+        /// </summary>
+        public LaneType? CropLanes { get; set; }
 
         /// <summary>
         /// Reallocates the buffers when the size changes; their contents are dropped.

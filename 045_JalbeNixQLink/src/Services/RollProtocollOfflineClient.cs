@@ -5,24 +5,18 @@ namespace JalbeNix.QLink.Services
     using System.Threading;
     using System.Windows;
     using System.Windows.Threading;
-    using Infrastructure;
-    using Infrastructure.AutoDataSaver;
     using Brilato.Core;
-    using Brilato.Core.EditService;
     using QLink.UI;
     using ServiceRegistry;
     using TubeContracts.Configuration;
     using TubeContracts.Enums;
-    using TubeContracts.Factory;
     using TubeContracts.Inspection;
-    using TubeContracts.Inspection.Factory;
     using TubeContracts.QLink;
-    using TubeContracts.Sources;
     using TubeRecorder.DefectFile;
+    using TubeSystem;
     using TubeSystem.Objects;
     using TubeSystem.Objects.RollMap;
     using TubeSystem.Workflow;
-    using TubeSystem.Workflow.Hosting;
     using TubeWpfControls.Utilities;
 
     /// <summary>
@@ -65,10 +59,10 @@ namespace JalbeNix.QLink.Services
             m_Dispatcher = dispatcher;
             // The buffers start at the current memory size and are resized once a defect file is
             // opened.
-            m_ImageBuffers = new RewinderImageBuffer((int)tsMemory.Instance.CurrentWidth, (int)tsMemory.Instance.CurrentHeight);
+            m_ImageBuffers = new RewinderImageBuffer((int)tsMemory.Instance.CurrentHeight, (int)tsMemory.Instance.CurrentWidth, name);
             m_TicketCopy = new RollTicketTempCopy(AuxiliaryFunctions.IO.Directories.PathTemp);
 
-            m_DefectsData = new RewinderDefectsData();
+            m_DefectsData = new RewinderDefectsData(new DefectPresentersRegistrar());
             m_Parent = parent;
             m_Name = name;
 
@@ -102,7 +96,7 @@ namespace JalbeNix.QLink.Services
             RollUserList users = new RollUserList(roll);
             // we will wait ~500ms for other users to unload the roll;
             // typically the unload of the roll is performed immediately.
-            bool retryRegister = users.TryRegisterRollUser(m_Name, m_WorkflowMode, timeout: TimeSpan.FromMilliseconds(500));
+            bool retryRegister = users.TryRegisterRollUser(m_Name, m_WorkflowMode, timeOut: TimeSpan.FromMilliseconds(500));
             if (retryRegister == false)
             {
                 // The int.MinValue check keeps the decrement from overflowing. A value of 1 or
@@ -119,7 +113,7 @@ namespace JalbeNix.QLink.Services
                 {
                     var mb = new InteractionWindow(
                         string.Format(JalbeNix.QLink.Resources.Translations.ROLL_WARN_LOCKED + Environment.NewLine + users.GetUsersString(), roll),
-                        InteractionWindowStatus.YesNo);
+                        InteractionWindowStatus.Info);
                     mb.ShowDialog();
                 }
                 return false;
@@ -155,7 +149,7 @@ namespace JalbeNix.QLink.Services
 
         internal void ShowDefectViewWindow()
         {
-            m_Controller.ShowImageView(show: true);
+            m_Controller.ShowImageView(isParentVisible: true);
         }
 
         private void ApplyFilterForDestinationDefectsData(RollPreparation lanesFilter, DefectsData target)
@@ -174,12 +168,11 @@ namespace JalbeNix.QLink.Services
 
                 for (int i = 0; i < numberOfLanes; i++)
                 {
-                    // Lane i maps to bit i. For example, lane 3 gives mask 0b1000. Lanes at index
-                    // 32 or above wrap, because the shift is done in int.
-                    LaneType mask = (LaneType)(1 << i);
+                    // Lane i maps to bit i. For example, lane 3 gives mask 0b1000.
+                    LaneType mask = LaneType.Get(i);
                     if ((lanesFilter.LoadedLaneMask & mask) == LaneType.None)
                     {
-                        target.Workflow.SelectLane(i, isSelected: false); // unselect
+                        target.Workflow.SelectLane(i, unselectOthers: false);
                     }
                 }
                 // The lanes still selected at this point are disabled. The second unselect then
@@ -193,12 +186,66 @@ namespace JalbeNix.QLink.Services
                 if (target is TubeSystem.Objects.RewinderDefectsData rewinderData)
                 {
                     // we need to invert the maximum not the current value to assure not to overflow the defects array
-                    rewinderData.InvertEntries(m_DefectsData.Maximum, numberOfLanes);
+                    rewinderData.InvertEntries(m_DefectsData.Maximum, numberOfLanes, reverseAll: false);
                 }
             }
         }
 
         #endregion // IAxisTracking Members
+        /// <summary>
+        /// Loads a roll the way the workflow editor loads one offline: this client registers as a
+        /// user of the roll, opens its defect file and reads it, with the roll's waste, bookmarks
+        /// and workflow, into the master data; the lanes asked for are then copied into the target,
+        /// inverted when asked. A roll stored on another machine is viewed from a local copy.
+        /// </summary>
+        /// <param name="rollPreparation"> The roll to load. </param>
+        /// <param name="target"> Receives the loaded lanes. </param>
+        /// <param name="lanesFilter"> The lanes to load and whether they are inverted. </param>
+        /// <param name="defectType"> The defect types found in the defect file. </param>
+        /// <param name="interactive"> Whether a locked roll is reported to the operator. </param>
+        /// <returns> false if the roll could not be registered. </returns>
+        public bool TryLoadRoll(RollPreparation rollPreparation, DefectsData target, RollPreparation lanesFilter, out InspectionDefectType defectType, bool interactive)
+        {
+            defectType = InspectionDefectType.NoDefect;
+            IRollTicket roll = rollPreparation.Roll;
+            m_LocalCopy = !rollPreparation.StoredLocally;
+            if (m_LocalCopy)
+            {
+                roll = m_TicketCopy.CopyStore(roll);
+            }
+
+            // A second try unregisters first, so a roll loaded again is registered anew.
+            if (!TryRegisterRollUser(roll, 2, interactive))
+            {
+                return false;
+            }
+
+            // The first call closes the defect file of a roll loaded before (unregistering it);
+            // the second opens this roll's.
+            CreateDefectFile(roll);
+            CreateDefectFile(roll);
+            m_CurrentRoll = roll;
+
+            m_DefectsData.Clear();
+            defectType = m_DefectFile.ParseRollMap(m_DefectsData, out int defectiveRepeats);
+            log.Info("A total of {0} defective repeats were identified.", defectiveRepeats);
+            // The repeat counter is a count, so the last index is RepeatCounter - 1.
+            if (roll.RepeatCounter - 1 > m_DefectsData.Maximum)
+            {
+                m_DefectsData.Maximum = roll.RepeatCounter - 1;
+            }
+            m_DefectsData.LoadWasteAndBookmarks(roll);
+            m_DefectsData.LoadWorkflow(roll);
+
+            m_Inverted = lanesFilter.LoadInverted;
+            // The images are turned when the rewinder shows the live image the other way round
+            // than the machine that made the roll.
+            m_Rotated = WebViewingSettings.RotateLiveImage != roll.RepeatConfig.RotateLiveImage;
+            m_ImageBuffers.CropLanes = lanesFilter.LoadedLaneMask;
+            ApplyFilterForDestinationDefectsData(lanesFilter, target);
+            return true;
+        }
+
         /// <summary>
         /// Let master service save.
         /// </summary>
@@ -215,7 +262,7 @@ namespace JalbeNix.QLink.Services
             {
                 // The entries are inverted back so they are stored in machine lane order. The
                 // maximum is used, as on load, so that the index range matches.
-                target.InvertEntries(target.Maximum, roll.RepeatConfig.LaneCount);
+                target.InvertEntries(target.Maximum, roll.RepeatConfig.LaneCount, reverseAll: false);
             }
 
             // During regular single lane processing we do disable lanes between 
@@ -267,10 +314,10 @@ namespace JalbeNix.QLink.Services
             {
                 return;
             }
-            if (roll.State == RollState.Supplied &&
+            if (roll.State == RollState.Delivered &&
                 m_LocalCopy == true)
             {
-                // The temporary ticket copy is finished only for supplied rolls that were opened
+                // The temporary ticket copy is finished only for delivered rolls that were opened
                 // as a local copy.
                 m_TicketCopy.Finish();
             }
@@ -299,10 +346,10 @@ namespace JalbeNix.QLink.Services
         /// </summary>
         public void CloseDefectFile()
         {
-            // A file in BufferWrite mode is left open and kept. Unregistering and resetting the
+            // A file in write mode is left open and kept. Unregistering and resetting the
             // view still happen either way.
             if (m_DefectFile != null &&
-               m_DefectFile.Mode != nqDefectFile.nqDefectFileMode.BufferWrite)
+               m_DefectFile.Mode != nqDefectFile.nqDefectFileMode.fmWrite)
             {
                 m_DefectFile.Dispose();
                 m_DefectFile = null;

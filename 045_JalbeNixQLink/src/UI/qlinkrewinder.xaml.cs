@@ -386,10 +386,10 @@ namespace JalbeNix.QLink.UI
             rollMap.RetrospectRatio = m_QLinkRewinderSettings.RetroSpectRatio;
             defectPresentersRegistrarInstance.Presenter = rollMap;
 
-            rollMap.AddMarker("SyncPosition", -1, Colors.Green, 2, RollMapMarkerRelation.ActiveLane);
-            rollMap.AddMarker("SelectedPosition", -1, Colors.Blue, 2, RollMapMarkerRelation.ActiveLane);
-            rollMap.AddMarker(MARKERNAME_POSSTATIC, -1, Colors.Red, 2, RollMapMarkerRelation.ActiveLane);
-            rollMap.AddMarker("WastePosition", -1, Colors.MediumVioletRed, 2, RollMapMarkerRelation.Maximum, m_QLinkRewinderSettings.ShowWastePosition);
+            rollMap.AddMarker("SyncPosition", -1, Colors.Green, 2, RollMapMarkerRelation.Absolute);
+            rollMap.AddMarker("SelectedPosition", -1, Colors.Blue, 2, RollMapMarkerRelation.Absolute);
+            rollMap.AddMarker(MARKERNAME_POSSTATIC, -1, Colors.Red, 2, RollMapMarkerRelation.Absolute);
+            rollMap.AddMarker("WastePosition", -1, Colors.MediumVioletRed, 2, RollMapMarkerRelation.Relative, m_QLinkRewinderSettings.ShowWastePosition);
         }
 
         private void RollManagementWindowSetup()
@@ -410,7 +410,7 @@ namespace JalbeNix.QLink.UI
         /// </summary>
         void RollMap_PreviewMouseDown(object sender, MouseButtonEventArgs e)
         {
-            rollMap.Freeze();
+            rollMap.Freeze(true);
         }
 
         private void SelectNextDefect()
@@ -495,7 +495,7 @@ namespace JalbeNix.QLink.UI
                 SyncPosition = m_RollLengthVisualizing.ShowLength ?
                     m_UserIOConversionService.MToUser(CurrentRoll.ToLength_m(syncPos.Value)) :
                     syncPos.Value.ToString();
-                TargetSynced(this, new Contracts.TargetSyncedEventArgs
+                TargetSynced(this, new TargetSyncedEventArgs
                 {
                     DefectsData = m_DefectsData,
                     Roll = CurrentRoll,
@@ -505,7 +505,7 @@ namespace JalbeNix.QLink.UI
                     SingleLaneMode = rollMap.SingleLaneMode
                 });
                 Synced = true;
-                rollMap.UnFreeze();
+                rollMap.UnFreeze(false);
                 SetSyncValidVisibility();
                 log.Info("Roll {0} synced at position {1}", CurrentRoll, syncPos);
             }
@@ -520,7 +520,7 @@ namespace JalbeNix.QLink.UI
             bool somethingChanged = false;
             foreach (var signal in m_SignalQueue.GetSignals((int)m_SelectedDefect.DefectPosition, 1))
             {
-                if (signal.Types.HasFlag(SignalTypes.Defect))
+                if (signal.Types.HasFlag(SignalTypes.Inspection))
                 {
                     signal.Skipped = !signal.Skipped;
                     somethingChanged = true;
@@ -535,9 +535,9 @@ namespace JalbeNix.QLink.UI
                 m_QLinkSignalService.Skip(m_SelectedDefect.DefectPosition);
                 if (m_DefectsData.ToggleDefect(m_SelectedDefect, rollMap.ActiveLanes))
                 {
-                    m_DefectsData.ExternalUpdateAllPresenters(NotifyAction.Add);
+                    m_DefectsData.ExternalUpdateAllPresenters(NotifyAction.Invalidate);
                     SelectNextDefect();
-                    rollMap.UnFreeze();
+                    rollMap.UnFreeze(false);
                 }
             }
         }
@@ -630,7 +630,7 @@ namespace JalbeNix.QLink.UI
             log.Info("End of roll {0} reached.", CurrentRoll);
             string message = String.Format(Translations.ROLL_END_REACHED + "{1}" + Translations.ROLL_FINISH,
                 CurrentRoll, Environment.NewLine);
-            m_StatusMessageService.PopupMessage(message, () => FinishRoll(), null, null, MessageButtons.YesNo, InteractionWindowStatus.Warning);
+            m_StatusMessageService.PopupMessage(message, () => FinishRoll(), null, null, MessageButtons.OkCancel, InteractionWindowStatus.Warning);
         }
 
         private void FinishRoll()
@@ -679,7 +679,7 @@ namespace JalbeNix.QLink.UI
 
         private void ButtonFreezeRollMap_Click(object sender, RoutedEventArgs e)
         {
-            rollMap.FreezeToggle();
+            rollMap.FreezeToggle(false);
         }
 
         private void ButtonClose_Click(object sender, RoutedEventArgs e)
@@ -944,7 +944,7 @@ namespace JalbeNix.QLink.UI
             MachineStopped = stopped;
             if (Synced)
             {
-                rollMap.UnFreeze();
+                rollMap.UnFreeze(false);
                 if (stopped)
                 {
                     if (m_IOControlSettings.DefectControlForCurrentModeEnabled)
@@ -972,7 +972,7 @@ namespace JalbeNix.QLink.UI
                 {
                     if (m_IOControlSettings.DefectControlForCurrentModeEnabled)
                     {
-                        rollMap.TryFindAndSelectNextDefect(rollMap.Position, DefectSearchTypes.Defect);
+                        rollMap.TryFindAndSelectNextDefect(rollMap.Position, DefectSearchTypes.NotAccepted);
                     }
                     else
                     {
@@ -981,7 +981,7 @@ namespace JalbeNix.QLink.UI
                         {
                             // HasFlag with a combined mask is true only when every listed flag is
                             // set, so a signal carrying just one of them still selects a defect.
-                            if (!signal.SignalType.HasFlag(SignalTypes.Waste | SignalTypes.InInvalidBlock | SignalTypes.InAdditionalStriper | SignalTypes.InAuxiliaryIgnoreZone))
+                            if (!signal.SignalType.HasFlag(SignalTypes.QLinkWaste | SignalTypes.InInvalidBlock | SignalTypes.InAdditionalStriper | SignalTypes.InAuxiliaryIgnoreZone))
                             {
                                 rollMap.FindAndSelectDefect(signal.Repeat);
                             }
@@ -1021,14 +1021,14 @@ namespace JalbeNix.QLink.UI
             {
                 if (m_IOControlSettings.DefectControlForCurrentModeEnabled)
                 {
-                    rollMap.TryFindAndSelectNextDefect(rollMap.Position, DefectSearchTypes.Defect);
+                    rollMap.TryFindAndSelectNextDefect(rollMap.Position, DefectSearchTypes.NotAccepted);
                 }
                 else
                 {
                     var signal = m_QLinkSignalService.FindNextSignal(defectPosition);
                     if (signal != null)
                     {
-                        if (!signal.SignalType.HasFlag(SignalTypes.Waste | SignalTypes.InInvalidBlock | SignalTypes.InAdditionalStriper | SignalTypes.InAuxiliaryIgnoreZone))
+                        if (!signal.SignalType.HasFlag(SignalTypes.QLinkWaste | SignalTypes.InInvalidBlock | SignalTypes.InAdditionalStriper | SignalTypes.InAuxiliaryIgnoreZone))
                         {
                             rollMap.FindAndSelectDefect(signal.Repeat);
                         }
@@ -1046,7 +1046,7 @@ namespace JalbeNix.QLink.UI
         /// </summary>
         void OnSignalOutput_SignalStarted(ISignal signal, IOStrategies ioPin)
         {
-            if (ioPin.HasFlag(IOStrategies.RewinderSignal))
+            if (ioPin.HasFlag(IOStrategies.FinalStopPin))
             {
                 lastReachedSignalPosition = signal.Repeat;
             }
@@ -1095,7 +1095,7 @@ namespace JalbeNix.QLink.UI
                     RollLoaded(roll.RepeatConfig, rollPreparation.LoadInverted);
                     ShowWasteMarker(false);
 
-                    rollMap.NotifyUpdate(m_DefectsData, NotifyAction.Reset);
+                    rollMap.NotifyUpdate(m_DefectsData, NotifyAction.Invalidate);
 
                     rollMap.Zoom100();
                     m_QLinkRewinderSettings.LoadRollInverted = rollPreparation.LoadInverted;
@@ -1166,7 +1166,7 @@ namespace JalbeNix.QLink.UI
                         if (!CurrentRoll.IsEmpty)
                         {
                             var r = CurrentRoll;
-                            m_StatusMessageService.PopupMessage(string.Format(Translations.ROLL_FINISH, r), () => { rollManagement.Finish(r); }, null, null, MessageButtons.YesNo, InteractionWindowStatus.Warning);
+                            m_StatusMessageService.PopupMessage(string.Format(Translations.ROLL_FINISH, r), () => { rollManagement.Finish(r); }, null, null, MessageButtons.OkCancel, InteractionWindowStatus.Warning);
                         }
                     }
                 }

@@ -75,5 +75,13 @@ namespace TubeContracts.Enums
         SpliceMinus = 0x00080000,
         TemporarySplice = 0x00100000,
         EndOfWeb = 0x00200000,
+
+        /// <summary>
+        /// A QLink signal inside an invalid block, an additional striper or an auxiliary ignore
+        /// zone (the last on the free bit 15).
+        /// </summary>
+        InInvalidBlock = 0x00400000,
+        InAdditionalStriper = 0x00800000,
+        InAuxiliaryIgnoreZone = 0x8000,
     }
 }
