@@ -443,11 +443,7 @@ namespace TubeScan
 
         internal bool IsDynamicRollMap => dynamicRollMapWindow != null;
         bool IsSnapshotRecording => snapshotRecordingClassObject != null;
-#if QLINK_REWINDER
         bool IsQLinkClient => m_QLinkRewinder != null;
-#else
-        bool IsQLinkClient => false;
-#endif
 
         private void _inv_WPFShowAverageImage(Native.ExclusiveNativeBuffer aBuffer,int aColumnsInUse,int aRowsInUse)
         {

@@ -746,12 +746,10 @@ namespace TubeScan {
           disp.Invoke(() => {
             // The roll is unloaded before services stop so the rewinder still has its services
             // while it unloads.
-#if QLINK_REWINDER
             if (m_QLinkRewinder != null) {
               m_QLinkRewinder.UnloadRoll();
               m_QLinkRewinder.ForceClose();
             }
-#endif
           }); // Unload current roll
           disp.Invoke(() => {
             DestroyDynamicRollMapWindow();

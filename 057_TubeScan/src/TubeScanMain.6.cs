@@ -323,12 +323,10 @@ namespace TubeScan
                 // image from stripe ring buffer is processed inside here:
                 ExclusiveNativeSnapshotBuffer aBuffer = ProcessStripedBitmapRingBufferSnapshot(repeatNumber, m_StatisticsService.ProcessedLines, nextUsedLine, aBlobFilters);
 
-#if QLINK_REWINDER
                 if (IsQLinkClient == true)
                 {
                     m_QLinkRewinder.MoveRollMap();
                 }
-#endif
                 if (IsSnapshotRecording)
                 {
                     snapshotRecordingClassObject.AcceptSnapshot(m_StatisticsService.CurrentLastProcessedLines, aBuffer, repeatNumber);

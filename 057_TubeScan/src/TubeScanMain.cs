@@ -75,9 +75,7 @@ namespace TubeScan
         private nqReportManagementWindow reportManagementWindow;
         private nqJobManagementWindow jobManagementWindow;
 
-#if QLINK_REWINDER
         private QLinkRewinder m_QLinkRewinder;
-#endif
         private OrderNetCountersWindow m_QLinkNetCounterWindow;
 
         public bool ShouldShutdownSystem;

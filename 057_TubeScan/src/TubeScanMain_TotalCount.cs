@@ -293,7 +293,6 @@ namespace TubeScan
 
         private void CreateQLinkRewinderWindow()
         {
-#if QLINK_REWINDER
             if (s_licenseService.IsQLinkRewinder() && m_QLinkRewinder == null)
             {
                 m_QLinkRewinder = new QLinkRewinder(Brilato.Core.tsProductionData.Instance.MachineStopped)
@@ -305,7 +304,6 @@ namespace TubeScan
                 m_QLinkRewinder.RollUnloaded += QLinkRewinder_RollUnloaded;
                 m_QLinkSignalService.ClearSignalsRequested += OnClearSignalsRequested;
             }
-#endif
         }
 
         private void OnClearSignalsRequested()
@@ -375,7 +373,6 @@ namespace TubeScan
 
         private void CreateOrStartQLinkRewinder()
         {
-#if QLINK_REWINDER
             if (m_QLinkRewinder == null)
             {
                 CreateQLinkRewinderWindow();
@@ -384,7 +381,6 @@ namespace TubeScan
                 m_QLinkRewinder.Topmost = !Debugger.IsAttached;
             }
             m_QLinkRewinder.Show();
-#endif
         }
 
         private void CreateQLinkNetCounterWindow()

@@ -19,7 +19,7 @@ namespace Brilato.Core.SystemSettings
     [StoreIn(StoreIn.System)]
     public class QLinkRewinderSettings : NotifyPropertyChanged, ISettings, IQLinkRewinderSettings
     {
-        public IEnumerable<SettingsType> Types => new[] { SettingsType.QLinkRewinder };
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.QLinkRewinder, SettingsType.QLinkDefectImageView };
 
         private bool m_LoadRollInverted;
         public bool LoadRollInverted { get { return m_LoadRollInverted; } set { SetProperty(ref m_LoadRollInverted, value); } }

@@ -13,9 +13,9 @@ namespace Brilato.Core.SystemSettings
     /// Roll and repeat counting of the machine.
     /// </summary>
     [StoreIn(StoreIn.System)]
-    public class RollCounterSettings : NotifyPropertyChanged, ISettings, IRollCounterSettings
+    public class RollCounterSettings : NotifyPropertyChanged, ISettings, IRollCounterSettings, IRollLengthVisualizingSettings
     {
-        public IEnumerable<SettingsType> Types => new[] { SettingsType.RollCounter };
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.RollCounter, SettingsType.RollLengthVisualizing };
 
         private bool m_ShowImages;
         public bool ShowImages { get { return m_ShowImages; } set { SetProperty(ref m_ShowImages, value); } }
