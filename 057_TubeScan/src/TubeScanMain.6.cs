@@ -66,6 +66,39 @@ namespace TubeScan
             tsProductionData.EvtSetSimulationXOffset += Production_EvtSetSimulationXOffset;
             tsProductionData.EvtSetMissedTriggerAsEmergencyError += Production_EvtSetMissedTriggerAsEmergencyError;
             tsProductionData.InspectionHasRunOnLastRepeatChanged += Production_InspectionHasRunOnLastRepeatChanged;
+            tsProductionData.MachineStoppedStateChanged += Production_MachineStoppedStateChanged;
+            SystemProvider.Instance.RequestProductionStateChangeEvent += OnProductionStateChangeRequest;
+            m_QLinkProductionService.StateChanged += ProductionStateManager_StateChanged;
+            m_cameraInfoService.MachineStopped += NotifyMachineZeroSpeed;
+            (ServiceExtensions.Services[ServiceType.DeviceLoader] as IDeviceLoader).CameraError += OnCameraError;
+            (ServiceExtensions.Services[ServiceType.MeasureLane] as IMeasuredLanesService).ReferenceImageRequested += LaneService_ReferenceImageRequested;
+            (ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService).AutoMatrixChanged += OnAutoMatrixChanged;
+            m_DefectQueueService.Released += OnDefectQueueServiceReleased;
+            m_PdfReportCreationViewModel.Confirmation += OnCreateReport;
+            m_PdfReportService.ReportGeneratedAsync += OnPdfReportGeneratedAsync;
+            m_DeltaEService.ZonesAccepted += OnVDPZonesAccepted;
+            m_BarcodeService.ZonesAccepted += OnVDPZonesAccepted;
+            m_NumberRecognitionService.ZonesAccepted += OnVDPZonesAccepted;
+            foreach (var featureZones in new[] { SettingsType.DeltaEZones, SettingsType.BarcodeZones, SettingsType.NumberRecognitionZones })
+            {
+                if (ServiceExtensions.Settings[featureZones] is INotifyPropertyChanged zoneSettings)
+                    zoneSettings.PropertyChanged += OnFeatureZoneSettingsChanged;
+            }
+            ((INotifyPropertyChanged)ServiceExtensions.Settings).PropertyChanged += OnSettingsModified;
+            m_ZoneSettings.PropertyChanged += OnZoneSettingsChanged;
+            m_RegistrationSettings.PropertyChanged += OnRegistrationChanged;
+            m_RollSettings.PropertyChanged += OnRollSettingsChanged;
+            m_RollCounterSettings.PropertyChanged += GD_Settings_CountModeChanged;
+            m_RollMapSettings.PropertyChanged += OnRollMapSettingsPropertyChanged;
+            m_DefectQueueSettings.PropertyChanged += OnDefectQueueSettingsPropertyChanged;
+            m_InspectionSettings.PropertyChanged += OnInspectionSettingsChanged;
+            m_ClearLabelInspectionSettings.PropertyChanged += OnClearLabelInspectionSettingsPropertyChanged;
+            m_DefectViewEnhancementSettings.PropertyChanged += OnDefectViewEnhancementSettingsChanged;
+            m_WebViewingSetting.PropertyChanged += OnWebViewingSettingsChanged;
+            m_ImageAcquisitionSettings.PropertyChanged += OnImageAcquisitionSettingsChanged;
+            m_ScanModeInspectionSettings.PropertyChanged += OnScanModeInspectionSettingsChanged;
+            m_HardwareSettings.PropertyChanged += OnHardwareSettingsChanged;
+            m_UISettings.PropertyChanged += OnUISettingsChanged;
             m_ReferenceImageService.ReferenceImagePresentChanged += OnReferenceImagePresentChanged;
             SubscribeForAveragingReset();
             // The handlers are wrapped in Invoker so that order changes from any source reach the

@@ -650,6 +650,51 @@ namespace TubeScan
         }
 
         /// <summary>
+        /// Opens the cameras (simulated ones under /usesim) with the hardware, camera and stripe
+        /// settings and creates the controller; this must precede StartCameraThreadClassObject.
+        /// </summary>
+        private void InitializeCameras(uEyeThreadClass aEyeThreadClassObject)
+        {
+            int numberOfCameras = m_HardwareSettings.NumberOfStripeCamerasExpected;
+            int stripeHeight = m_ScanModeInspectionSettings.CameraStripeHeight_lines;
+            var strobeMode = string.IsNullOrWhiteSpace(m_StrobeIlluminationSettings.StrobeMode) ? nqStrobeMode.Default : (nqStrobeMode)m_StrobeIlluminationSettings.StrobeMode;
+            aEyeThreadClassObject.InitCameras(new Dictionary<byte, SerialPortType>(),
+                m_StripeCameraSettings.ReconnectTimeout_ms,
+                m_CameraSettings,
+                m_HardwareSettings,
+                m_ScanModeInspectionSettings.StripeCamera_EncoderStripeOffset_pulses,
+                m_ScanModeInspectionSettings.StripeCamera_EncoderStripeHeight_pulses,
+                strobeMode.ShutterMode,
+                nqEyeColorConverter.IS_CONV_MODE_SOFTWARE_3X3,
+                nqEyeColorConverter.IS_CONV_MODE_SOFTWARE_3X3,
+                uint.MaxValue,
+                m_StripeCameraSettings.NumberOfStripeBuffers,
+                m_WebViewingSetting.MirrorLeftRight,
+                m_WebViewingSetting.MirrorUpDown,
+                stripeHeight,
+                m_ScanModeInspectionSettings.GlobalStripeOffset,
+                m_ScanModeInspectionSettings.StripeOffsetsToProcess,
+                m_StripeCameraSettings.HiddenCameraAoiExtensionBottom,
+                stripeHeight,
+                out uint _,
+                CommandLineParser.Arguments.Instance["ForceUseRealTraversingCameraDuringSimulation"].IsSet,
+                CommandLineParser.Arguments.Instance["TcGuiSimulation"].IsSet,
+                new int[numberOfCameras],
+                new bool[numberOfCameras],
+                m_EagleViewCameraImageSettings.NumberOfDriverImageBuffers,
+                m_StripeCameraSettings.ColorSaturationU,
+                m_StripeCameraSettings.ColorSaturationV,
+                false,
+                m_WebViewingSetting.TraversingCameraMirrorLeftRight,
+                m_WebViewingSetting.TraversingCameraMirrorUpDown,
+                m_EagleViewCameraImageSettings.MasterGainFactor,
+                m_StripeCameraSettings.CameraHShift,
+                m_StripeCameraSettings.CameraVShift,
+                m_StripeCameraSettings.AoiStartOffset,
+                m_StripeCameraSettings.AoiExpansionSize);
+        }
+
+        /// <summary>
         ///  starts the camera thread and informs the controller board about the threadclass object, if it is no I-CX Cam
         /// </summary>
         /// <param name="aEyeThreadClassObject">an instance of the uEyeThreadClass class</param>

@@ -647,6 +647,7 @@ namespace TubeScan {
 
 			//init LaneZoomTool here to ensure TubeScanMain is realized before Controls are added to parent Window
 			laneZoomTool = new LaneZoomTool(this);
+			registrationZoneZoomTool = new RegistrationZoneZoomTool(OnRegistrationZoneLocationChangedByZoomWindow);
 
 			m_featureControl.OnAfterMainWindowShown();
 

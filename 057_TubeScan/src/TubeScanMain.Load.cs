@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Brilato.Core;
 using JalbeNix.ServiceRegistry;
@@ -36,12 +37,19 @@ namespace TubeScan
                 qLinkConnect.RepeatConfigurationChangeRequest += OnRepeatConfigurationChangeRequest;
                 qLinkConnect.SpliceRequest += OnSpliceRequested;
                 qLinkConnect.SystemStateRequest += OnSystemStateChangeRequested;
+                qLinkConnect.ResetRoll += OnRepeatCountReset;
             }
+            settingsWindow = new TubeForms.nqSettingsWindow();
+            settingsWindow.FormClosed += OnSettingsWindowClosed;
+            settingsWindow.VisibleChanged += OnSettingsVisibilityChanged;
+            settingsWindow.EventLiveAverageImage += settingsWindow_EventLiveAverageImage;
             RegisterGenericMouseDownHandler(Controls);
             CreatePdfComparisonJunction();
+            Task.Run(OnCheckNASSpace).ContinueWith(OnCheckTicketArchiveSpace);
 
             ApplySimulationMetaDataBeforeCameraInit();
             mEyeThreadClassObject = CreateCameraThreadClassObject();
+            InitializeCameras(mEyeThreadClassObject);
             StartCameraThreadClassObject(mEyeThreadClassObject);
             ApplySimulationMetaData();
             InitializeAfterGDLoad();

@@ -247,9 +247,18 @@ namespace Brilato.Core.SystemSettings
     /// Formerly RegistrationZoneZoomToolConfiguration / RegistrationZoneZoomToolSettings.
     /// </summary>
     [StoreIn(StoreIn.Job)]
-    public class RegistrationSettings : NotifyPropertyChanged, ISettings, IRegistrationSettings
+    public class RegistrationSettings : NotifyPropertyChanged, ISettings, IRegistrationSettings, IRegistrationZoomToolSettings
     {
-        public IEnumerable<SettingsType> Types => new[] { SettingsType.Registration };
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.Registration, SettingsType.RegistrationZoomTool };
+
+        private int m_ZoneToBorderDistanceInImagePixel;
+        public int ZoneToBorderDistanceInImagePixel { get { return m_ZoneToBorderDistanceInImagePixel; } set { SetProperty(ref m_ZoneToBorderDistanceInImagePixel, value); } }
+        private int m_WindowSize;
+        public int WindowSize { get { return m_WindowSize; } set { SetProperty(ref m_WindowSize, value); } }
+        /// <summary>
+        /// The registration sample zone: its position with the fine tuning window's size.
+        /// </summary>
+        public System.Windows.Rect RegistrationZoneInImagePixel => new System.Windows.Rect(RegistrationSampleZoneX, RegistrationSampleZoneY, RegistrationFineTuningWindowSizeWidth, RegistrationFineTuningWindowSizeHeight);
 
         private bool m_CoarseRegistrationEnabled;
         public bool CoarseRegistrationEnabled { get { return m_CoarseRegistrationEnabled; } set { SetProperty(ref m_CoarseRegistrationEnabled, value); } }

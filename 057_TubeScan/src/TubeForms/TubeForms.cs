@@ -7,6 +7,8 @@ using System.Linq;
 using System.Windows.Forms;
 using AuxiliaryFunctions.IO;
 using Brilato.Core;
+using JalbeNix.ServiceRegistry;
+using TubeContracts.Infrastructure;
 
 namespace TubeForms
 {
@@ -94,7 +96,13 @@ namespace TubeForms
             }
             m_Tabs.TabPages.Insert(0, diagnosis);
             Controls.Add(m_Tabs);
+            butLiveAverageImage.Click += (s, e) => EventLiveAverageImage();
         }
+
+        /// <summary>
+        /// The button to show or hide the live average image was pressed.
+        /// </summary>
+        public event Action EventLiveAverageImage = delegate { };
 
         public nqUCDebug UCDebug { get; } = new nqUCDebug { Dock = DockStyle.Fill };
 
@@ -346,7 +354,8 @@ namespace TubeForms
     }
 
     /// <summary>
-    /// The exit dialog of the main window.
+    /// The exit dialog of the main window: exit TubeScan, shut the PC down, or cancel. The main
+    /// panel stays disabled while it is shown.
     /// </summary>
     public class ExitWindow : Form
     {
@@ -354,6 +363,21 @@ namespace TubeForms
         {
             Text = "Exit";
             FormBorderStyle = FormBorderStyle.FixedDialog;
+            var cancel = new Button { Text = "Cancel", Dock = DockStyle.Top };
+            cancel.Click += (s, e) => Hide();
+            var shutdown = new Button { Text = "Shut down PC", Dock = DockStyle.Top };
+            shutdown.Click += (s, e) => Exit(true);
+            var exit = new Button { Text = "Exit TubeScan", Dock = DockStyle.Top };
+            exit.Click += (s, e) => Exit(false);
+            Controls.Add(cancel);
+            Controls.Add(shutdown);
+            Controls.Add(exit);
+        }
+
+        private void Exit(bool exitWindows)
+        {
+            Hide();
+            (ServiceExtensions.Services[ServiceType.Application] as IApplicationService).Exit(exitWindows);
         }
     }
 

@@ -3,6 +3,7 @@ namespace Brilato.Core
     using System;
     using JalbeNix.ServiceRegistry;
     using TubeContracts.Configuration;
+    using TubeContracts.Infrastructure;
 
     /// <summary>
     /// Run-time state of the production shared between the threads.
@@ -79,7 +80,27 @@ namespace Brilato.Core
         public volatile bool NormalDataProcessingPaused;
 
         public volatile bool CameraAcquisitionEnabled;
-        public volatile bool InspectionHasRunOnLastRepeat;
+
+        private volatile bool m_InspectionHasRunOnLastRepeat;
+
+        /// <summary>
+        /// Whether the last repeat was inspected; a change is passed on with the repeat count of
+        /// the roll counter.
+        /// </summary>
+        public bool InspectionHasRunOnLastRepeat
+        {
+            get { return m_InspectionHasRunOnLastRepeat; }
+            set
+            {
+                if (m_InspectionHasRunOnLastRepeat != value)
+                {
+                    m_InspectionHasRunOnLastRepeat = value;
+                    var rollCounter = ServiceExtensions.Services[ServiceType.RollCounter] as IRollCounterReadService;
+                    InspectionHasRunOnLastRepeatChanged(value, (ulong)(rollCounter?.RepeatCount ?? 0));
+                }
+            }
+        }
+
         public volatile bool RunDynamicRollMap;
         public volatile bool RunSnapshotRecording;
         public volatile bool MakeFilm;
@@ -112,6 +133,38 @@ namespace Brilato.Core
             {
                 m_SimulationXOffset = value;
                 EvtSetSimulationXOffset(value);
+            }
+        }
+
+        private int[] m_SkipStripes;
+
+        /// <summary>
+        /// Stripes the camera thread is to skip, per stripe camera; a change is passed to the
+        /// camera thread.
+        /// </summary>
+        public int[] SkipStripes
+        {
+            get { return m_SkipStripes; }
+            set
+            {
+                m_SkipStripes = value;
+                EvtSetSkipStripe(value);
+            }
+        }
+
+        private int m_MissedTriggerAsEmergencyError;
+
+        /// <summary>
+        /// Number of missed triggers that counts as an emergency error; a change is passed to the
+        /// camera thread.
+        /// </summary>
+        public int MissedTriggerAsEmergencyError
+        {
+            get { return m_MissedTriggerAsEmergencyError; }
+            set
+            {
+                m_MissedTriggerAsEmergencyError = value;
+                EvtSetMissedTriggerAsEmergencyError(value);
             }
         }
 
