@@ -20,9 +20,9 @@ namespace Brilato.Core
         public CannyFeatureDetector CannyFeatureDetector { get; } = new CannyFeatureDetector();
 
         /// <summary>
-        /// Set once the cameras opened without error.
+        /// True once the program's camera thread opened its cameras without error.
         /// </summary>
-        public static bool CameraInitializedOK { get; set; }
+        public static bool CameraInitializedOK => Vision.Instance != null && Vision.Instance.CameraInitializedOK;
 
         /// <summary>
         /// Requests to the camera thread: skip stripes per camera, shift the simulated image, and
