@@ -50,8 +50,9 @@ namespace TubeControls
     }
 
     /// <summary>
-    /// A text box for numbers between MinimumValue and MaximumValue: an entered value is clamped,
-    /// passed to ValueChanged and the accepted value is shown in FloatingPointFormat.
+    /// A touch box for whole numbers between MinimumValue and MaximumValue: a click opens the
+    /// numeric keyboard, the entered value is clamped, passed to ValueChanged and the accepted
+    /// value is shown as the whole number the callers parse.
     /// </summary>
     public class nqNumericTextBox : TextBox
     {
@@ -63,19 +64,20 @@ namespace TubeControls
 
         public event ValueEventHandler ValueChanged;
 
-        protected override void OnLeave(EventArgs e)
+        protected override void OnClick(EventArgs e)
         {
-            base.OnLeave(e);
-            if (!double.TryParse(Text, NumberStyles.Float, CultureInfo.CurrentCulture, out var entered))
+            base.OnClick(e);
+            var entered = nqNumKeyboard.GetIntFromNumericalKeyboard(Text);
+            if (!entered.HasValue)
             {
                 return;
             }
-            var min = double.Parse(MinimumValue, CultureInfo.InvariantCulture);
-            var max = double.Parse(MaximumValue, CultureInfo.InvariantCulture);
-            object value = (int)Math.Round(Math.Max(min, Math.Min(max, entered)));
+            var min = int.Parse(MinimumValue, CultureInfo.InvariantCulture);
+            var max = int.Parse(MaximumValue, CultureInfo.InvariantCulture);
+            object value = Math.Max(min, Math.Min(max, entered.Value));
             object accepted = value;
             ValueChanged?.Invoke(this, value, out accepted);
-            Text = Convert.ToDouble(accepted, CultureInfo.InvariantCulture).ToString(FloatingPointFormat, CultureInfo.CurrentCulture);
+            Text = Convert.ToInt32(accepted).ToString();
         }
     }
 

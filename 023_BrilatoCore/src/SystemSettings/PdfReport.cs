@@ -5,6 +5,7 @@ using AuxiliaryFunctions.IO;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 using TubeContracts.Hardware;
+using TubeContracts.Infrastructure;
 using TubeContracts.PdfReport;
 
 namespace Brilato.Core.SystemSettings
@@ -33,10 +34,16 @@ namespace Brilato.Core.SystemSettings
             return new Setup
             {
                 CompanyLogoFileName = "Logo.png",
+                IIlluminationSettings = settings[SettingsType.StrobeIllumination] as IIlluminationSettings,
                 InspectionInfo = new InspectionInfo
                 {
                     // No inspection switched on: no inspection type (null).
                     FineInspection = inspection == null || !(inspection.UseFineInspection || inspection.UseCoarseInspection) ? (bool?)null : inspection.UseFineInspection,
+                    // Each setting is named by the type it is registered under.
+                    DefectInspectionSettingName = settings[SettingsType.HRDefectInspection]?.GetMainType().ToString(),
+                    LightInspectionSettingName = settings[SettingsType.HRLightInspection]?.GetMainType().ToString(),
+                    ColorInspectionSettingName = settings[SettingsType.HRColorInspection]?.GetMainType().ToString(),
+                    DefectSize = (int)((settings[SettingsType.IOControl] as IIOControlSettings)?.InspectionDefectSize ?? 0),
                     DefectsInRadius = defect?.DefectsInRadius ?? 0,
                     DefectMinWidth = recipe?.MinWidth ?? 0,
                     DefectMinHeight = recipe?.MinHeight ?? 0,
@@ -50,11 +57,28 @@ namespace Brilato.Core.SystemSettings
                 LogoPath = Directories.PathConfig,
                 MachineName = Environment.MachineName,
                 Operator = (settings[SettingsType.PdfReport] as IPdfReportSettings)?.CurrentOperator,
+                ReferenceImageWithExclusionRegions = ReferenceImageWithExclusionRegions(ServiceExtensions.Services[ServiceType.ReferenceImage] as IReferenceImageService),
                 ReportsPath = Directories.PathReports,
                 RollNumber = rollNumber,
                 TubeScanVersion = Assembly.GetEntryAssembly()?.GetName().Version.ToString(),
                 IsProductionRoll = isProductionRoll,
             };
+        }
+
+        /// <summary>
+        /// The current reference repeat (without the extra lines around it) with the zone pixel map
+        /// drawn over it, as the main window shows it; null while there is no reference.
+        /// </summary>
+        private static Bitmap ReferenceImageWithExclusionRegions(IReferenceImageService references)
+        {
+            if (references == null || !references.ReferenceImagePresent)
+            {
+                return null;
+            }
+            var (buffer, roi) = references.GetReferenceImageWithRect();
+            var image = new ImageProcessing.Image(buffer.ToBitmap(false, roi.Top, roi.Bottom), "Reference");
+            tsProductionData.Instance.ZoneProcessing.DrawMask(image, references.ReferenceImageInfo);
+            return image.Bitmap;
         }
 
         private class Setup : IPdfReportSetup

@@ -43,7 +43,7 @@ namespace Brilato.Core.Services.SerialNumbers
             Initialized = true;
         }
 
-        public string TeamViewerID => string.Empty;
+        public string TeamViewerID => CrashDiagnostic.TeamViewerID;
 
         public string SystemID { get; private set; } = string.Empty;
 

@@ -6,7 +6,7 @@ using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
 
-namespace TubeScan.Services
+namespace Brilato.Core.Services
 {
     /// <summary>
     /// Counts the camera lines the stripe cameras deliver and those the repeat processing has
