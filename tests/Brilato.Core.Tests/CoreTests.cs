@@ -11,6 +11,7 @@ using JalbeNix.EagleView.Settings.CameraImage;
 using JalbeNix.Serialization.Xml;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
+using TubeContracts.Enums;
 using TubeContracts.Hardware;
 using TubeContracts.Infrastructure;
 using TubeContracts.IO;
@@ -104,6 +105,33 @@ namespace Brilato.Core.Tests
                 Assert.Equal(7, scanMode.LimitEncoderOffsetPulses(7));
                 ((HardwareSettings)ServiceExtensions.Settings[SettingsType.Hardware]).FirmwareRevision = 3;
                 Assert.Equal(1023 - 50, scanMode.LimitEncoderOffsetPulses(2000));
+            });
+        }
+
+        [Fact]
+        public void RollReportDataHoldsTheStrobeIlluminationAndTheSettingNames()
+        {
+            OnOwnRegistry(() =>
+            {
+                RegisterStorage();
+                var strobe = new StrobeIlluminationSettings();
+                strobe.Register();
+                new HRDefectInspectionSettings().Register();
+                new HRLightInspectionSettings().Register();
+                new HRColorInspectionSettings().Register();
+                var io = new IOControlSettings();
+                io.Register();
+                SettingsService.Register();
+                Assert.True(ServiceExtensions.Services.Initialize());
+                io.InspectionDefectSize = LaneDefectSize.Medium;
+
+                var setup = PdfReport.PdfReportSetup.Generate(17, true);
+
+                var info = setup.InspectionInfo;
+                Assert.Equal(("HRDefectInspection", "HRLightInspection", "HRColorInspection", (int)LaneDefectSize.Medium),
+                    (info.DefectInspectionSettingName, info.LightInspectionSettingName, info.ColorInspectionSettingName, info.DefectSize));
+                Assert.Null(setup.ReferenceImageWithExclusionRegions);
+                Assert.Same(strobe, setup.IIlluminationSettings);
             });
         }
 

@@ -1,6 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
 
@@ -71,6 +73,22 @@ namespace TubeControls.Tests
                 Assert.Equal(new Rectangle(0, 75, 48, 25), bar.Bounds);
                 fill.FillLevel = 2.0;
                 Assert.Equal(new Rectangle(0, 0, 48, 100), bar.Bounds);
+            }
+        }
+
+        [Fact]
+        public void NumericBoxTakesAKeyboardValueAsTheWholeNumberItsCallerParses()
+        {
+            // Set up as the traversing camera window does; its handler takes the boxed int.
+            using (var box = new nqNumericTextBox { FloatingPointFormat = "0.0", MinimumValue = "-100", MaximumValue = "100", ReadOnly = true, Text = "5" })
+            {
+                object handed = null;
+                box.ValueChanged += (object s, object v, out object accepted) => accepted = handed = (int)v;
+                var click = typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance);
+                Dialogs.Drive<nqNumKeyboard, object>(() => click.Invoke(box, new object[] { EventArgs.Empty }),
+                    f => Dialogs.Press(f, "butLet4", "butLet2", "butLet0", "butOK"));
+                Assert.Equal(100, handed);
+                Assert.Equal(100, int.Parse(box.Text));
             }
         }
     }
