@@ -31,6 +31,7 @@ using JalbeNix.PdfValidation.PdfHandling;
 using JalbeNix.PdfValidation.Validation;
 using JalbeNix.QLink;
 using JalbeNix.QLink.Services;
+using JalbeNix.QLink.Services.ProductionState;
 using JalbeNix.QLink.Settings;
 using JalbeNix.RollCounter;
 using JalbeNix.RollMap.Services;
@@ -134,7 +135,7 @@ namespace TubeScan.Tests
             });
         }
 
-        [Fact]
+        [MainFormTests.WpfFact]
         public void AChangedScanModeValueIsLoggedBySettingsLogger()
         {
             OnOwnRegistry(() =>
@@ -149,7 +150,7 @@ namespace TubeScan.Tests
             });
         }
 
-        [Fact]
+        [MainFormTests.WpfFact]
         public void RepeatSettingsKeepTheValueOfTheirRepeat()
         {
             OnOwnRegistry(() =>
@@ -169,34 +170,16 @@ namespace TubeScan.Tests
         /// <summary>
         /// The start with the SettingsLogger. It waits on the roll counter and Q-Link production: the
         /// RollCounterService runs on the program's NullInspectionService (the InspectionService can't
-        /// run under Mono), and QLinkProductionService, which holds a WPF window, is stood in for.
+        /// run under Mono); QLinkProductionService holds a WPF window, so these tests need WPF.
         /// </summary>
         static SettingsLogger StartSettingsLogger()
         {
             StartOnEmptyConfig(withLicense: false);
-            GC.KeepAlive(new object[] { new NullInspectionService(), new RollCounterService(), new NotInProduction() });
+            GC.KeepAlive(new object[] { new NullInspectionService(), new RollCounterService(), new QLinkProductionService() });
             var logger = new SettingsLogger();
             ServiceExtensions.Services.Initialize();
             Assert.True(logger.Initialized);
             return logger;
-        }
-
-        /// <summary>
-        /// Stands in for QLinkProductionService (a WPF window field keeps it from loading under Mono):
-        /// Q-Link production off.
-        /// </summary>
-        class NotInProduction : IQLinkProductionService, IService
-        {
-            public NotInProduction() => this.Register();
-            public ServiceType ServiceType => ServiceType.QLinkProduction;
-            public event Action<string> PreSetRollID = delegate { };
-            public event Action<IProductionState, IRollTicketInfo> StateChanged = delegate { };
-            public bool IsEnabled => false;
-            public bool IsInProduction => false;
-            public IProductionState CurrentState => null;
-            public bool ChangeState(IRollTicketInfo prev) => false;
-            public void RenameRoll(IRollInfoInput rollInfo, QLinkRollInfoSelectionFlags flags) { }
-            public bool TryGetRollAndLanesByBarcode(out string rollID, out int lane, bool parseLane) { rollID = null; lane = 0; return false; }
         }
 
         /// <summary>
