@@ -650,13 +650,19 @@ namespace TubeScan
         }
 
         /// <summary>
-        /// Opens the cameras (simulated ones under /usesim) with the hardware, camera and stripe
-        /// settings and creates the controller; this must precede StartCameraThreadClassObject.
+        /// Allocates the main memory for a repeat of the widest and longest size the settings allow
+        /// and for the traversing camera images, opens the cameras (simulated ones under /usesim)
+        /// with the hardware, camera and stripe settings and creates the controller; this must
+        /// precede StartCameraThreadClassObject.
         /// </summary>
         private void InitializeCameras(uEyeThreadClass aEyeThreadClassObject)
         {
             int numberOfCameras = m_HardwareSettings.NumberOfStripeCamerasExpected;
             int stripeHeight = m_ScanModeInspectionSettings.CameraStripeHeight_lines;
+            tsMemory.Instance = new tsMemory(m_ScanModeInspectionSettings.AlignedStripeWidthTotalNumberOfUsedPixels, m_RollSettings.MaxCameraRepeatHeight_lines,
+                numberOfCameras, m_StripeCameraSettings.StripeCameraSensorWidthPX, m_StripeCameraSettings.StripeCameraSensorHeightPX,
+                m_ImageAcquisitionSettings.TraversingCamera_MaxDistanceBetweenImages_StripeCameraLines, m_EagleViewCameraImageSettings.NumberOfTubeScanImageBuffers,
+                m_EagleViewCameraImageSettings.ImageWidth, m_EagleViewCameraImageSettings.ImageHeight);
             var strobeMode = string.IsNullOrWhiteSpace(m_StrobeIlluminationSettings.StrobeMode) ? nqStrobeMode.Default : (nqStrobeMode)m_StrobeIlluminationSettings.StrobeMode;
             aEyeThreadClassObject.InitCameras(new Dictionary<byte, SerialPortType>(),
                 m_StripeCameraSettings.ReconnectTimeout_ms,
