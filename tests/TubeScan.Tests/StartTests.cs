@@ -71,7 +71,7 @@ namespace TubeScan.Tests
         /// <summary>
         /// As Main and InitializeServices do, with the settings and services that can run under Mono:
         /// left out are those holding WPF types (DefectQueue, DeltaESystem, RollMapColors, DefectCategoryFilter,
-        /// BarcodeSystem and NumberRecognitionSystem settings; DistortionUI, ReferenceValidation, MVVM, DeltaE, Barcode,
+        /// BarcodeSystem, NumberRecognitionSystem and ZoneProcessing settings; DistortionUI, ReferenceValidation, MVVM, DeltaE, Barcode,
         /// NumberRecognition, DefectQueue, EnhancedZoneInspection and QLinkProduction services),
         /// InspectionService (its image buffers) and the services and signal classes waiting on these.
         /// The licence read, without a licence, takes a minute under Mono (4096-bit keys); withLicense
@@ -105,7 +105,7 @@ namespace TubeScan.Tests
                 new ExtensionSettings(), new StripeCameraSettings(), new InspectionSettings(),
                 new PdfComparisonInspectionSettings(), new PdfValidationSystemSettings(), new PdfValidationArticleSettings(),
                 new PdfValidationSeparationsAndLayersSettings(), new PdfMaskSeparationsAndLayersSettings(),
-                new AutoMatrixMagicWandToolSettings(), new AutoMatrixDetectionSettings(), new ZoneProcessingSettings(),
+                new AutoMatrixMagicWandToolSettings(), new AutoMatrixDetectionSettings(),
                 new PdfConfirmationSettings(), new RollManagementSettings(), new WebViewingSettings(),
                 new GlobalInspectionFeatureSettings(), new MachineSpeedLogger(), new TextInspectionSettings(),
                 new TextureInspectionSettings(), new ClearLabelInspectionSettings(), new LaneDividerSettings(),
