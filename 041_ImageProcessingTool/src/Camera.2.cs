@@ -4,7 +4,10 @@ namespace ImageProcessingTool
 
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading;
+
+    using JalbeNix.CameraLogic.CameraControl;
 
     using JalbeNix.ServiceRegistry;
 
@@ -82,7 +85,8 @@ namespace ImageProcessingTool
                 {
                     Cameras.Add(new Camera
                     {
-                        SerialNumber = cameraThreadClass.StripeCameras[i].GetSerialNumber(),
+                        // Through the vision interface the cameras are the loaded devices, not uEye cameras.
+                        SerialNumber = cameraThreadClass.VISION ? StripeCameraControl.Instance.Cameras.ElementAt(i).SerialNumber : cameraThreadClass.StripeCameras[i].GetSerialNumber(),
                         Width = sensorWidth,
                         Height = sensorHeight,
                         Brightness = defaultCameraBrightness

@@ -1,13 +1,18 @@
 using System;
 using System.Windows.Forms;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.NullServices;
 using Brilato.Core.SystemSettings;
 using Brilato.Core;
 using PerformanceMonitoring;
 using Brilato.Core.InspectionConfig;
 using Brilato.Core.Services;
+using JalbeNix.CameraLogic.I2c;
+using JalbeNix.CameraStatus;
 using JalbeNix.LibraryLoader;
 using JalbeNix.PdfValidation.HorizontalDistortion;
+using JalbeNix.Vision.Services;
+using JalbeNix.Vision.Settings;
 using AuxiliaryFunctions.CommandLineParser;
 using JalbeNix.EagleView.Settings;
 using JalbeNix.EagleView.Settings.CameraImage;
@@ -31,6 +36,19 @@ namespace ImageProcessingTool
 
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            RegisterServices();
+
+            Application.Run(new FormMain());
+
+            // Libraries are unloaded only after the main form has closed.
+            ServiceAccess.LibraryService.UnloadLibraries();
+        }
+
+        /// <summary>
+        /// The settings and services the tool and its cameras read.
+        /// </summary>
+        internal static void RegisterServices()
+        {
             // The settings service is registered before any settings object is added to it.
             SettingsService.Register();
             ISettingsExtensions.Register(new HardwareSettings());
@@ -50,6 +68,7 @@ namespace ImageProcessingTool
             ISettingsExtensions.Register(new PerformanceMonitoringSettings());
             // These services are created only for their side effects, presumably registering
             // themselves as FakeSerialNumberService does in its constructor.
+            new CameraService();
             new StorageService();
             new LicenseService();
             new LibraryService();
@@ -57,6 +76,13 @@ namespace ImageProcessingTool
             new NullStatusMessageService();
             new PerformanceMonitoringService("TubeScan");
             new DistortionService();
+            // The camera thread's services, as TubeScan and TubeCalibration register them; the
+            // Null services fill what this tool does without.
+            new IOControlService();
+            new CameraStatusService();
+            new NullCameraInfoService();
+            new NullEnhancedZoneInspectionService();
+            ISettingsExtensions.Register(new CameraDeviceSettings());
             ISettingsExtensions.Register(new DistortionOffsetSettings());
             ISettingsExtensions.Register(new StripeCameraSettings());
             // HardwareSettings is registered a second time here.
@@ -67,11 +93,6 @@ namespace ImageProcessingTool
             // stops with an exception if it fails.
             ServiceExtensions.Services.Initialize();
             if (!ServiceExtensions.Services.Initialized) { throw new System.Exception("Couldn't initialize Services."); }
-
-            Application.Run(new FormMain());
-
-            // Libraries are unloaded only after the main form has closed.
-            ServiceAccess.LibraryService.UnloadLibraries();
         }
     }
 }

@@ -2,7 +2,11 @@ using System;
 using System.IO;
 using System.Security.Cryptography;
 using System.Windows.Forms;
+using AuxiliaryFunctions.CommandLineParser;
+using Brilato.Core;
 using Brilato.Core.InspectionConfig;
+using Brilato.Core.Services;
+using Brilato.Core.Services.SerialNumbers;
 using Brilato.Core.SystemSettings;
 using Brilato.Licensing;
 using GalveRen;
@@ -20,26 +24,40 @@ namespace TS_Factory_Settings
         public static RSAParameters PrivateKey;
 
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
 
+            // TubeScan's command server port, given to TubeScan as to this tool: /CommandPort:N.
+            Arguments.Instance.AddArgument(TubeScanArguments.CommandPort).EvaluateArguments(args);
+            var commandPort = Arguments.Instance[TubeScanArguments.CommandPort];
+            RegisterServices(commandPort.IsSet ? int.Parse(commandPort.Values[0]) : 0);
+
+            LicenseFactory.FindPrivateKeyFile(out PrivateKey);
+
+            Application.Run(new frmMainForm());
+        }
+
+        /// <summary>
+        /// The services and settings the forms read, the settings loaded from the config folder.
+        /// </summary>
+        internal static void RegisterServices(int commandPort)
+        {
             SettingsService.Register();
-            new NullStorageService().Register();
-            new NullSerialNumberService();
+            new StorageService();
+            new SerialNumberService();
+            new FactoryService(commandPort);
             new NullStatusMessageService();
             new HardwareSettings().Register();
+            new StripeCameraSettings().Register();
+            new InspectionSettings().Register();
             new DistortionOffsetSettings().Register();
             new StrobeIlluminationSettings().Register();
             new ScanModeInspectionSettings().Register();
             new ExtensionSettings().Register();
             new GarroVanSettings().Register();
             ServiceExtensions.Services.Initialize();
-
-            LicenseFactory.FindPrivateKeyFile(out PrivateKey);
-
-            Application.Run(new frmMainForm());
         }
 
         /// <summary>

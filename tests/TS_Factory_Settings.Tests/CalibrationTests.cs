@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Forms;
 using Brilato.Core.InspectionConfig;
 using Brilato.Core.SystemSettings;
@@ -41,6 +42,23 @@ namespace TS_Factory_Settings.Tests
         }
 
         [Fact]
+        public void SavedSettingsAreReadBackFromTheConfigFolder()
+        {
+            Ui.Run(dir =>
+            {
+                var form = SaveToConfig(("TB_RelaisCount", "10"), ("tbCompFactorReflective", "1.5"), ("tbAOINormalX", "8"));
+                Assert.NotEmpty(Directory.GetFiles(AuxiliaryFunctions.IO.Directories.PathConfig, "*.xml"));
+                Hardware.RelaysCount = 3;
+                ScanModes["REFLECTIVE"].HeightCompensationFactor = 0;
+                Ui.Answering(DialogResult.Yes, () => Ui.Click(form, "btn_ReloadEncoderSettings"));
+
+                Assert.Equal("10", Ui.Find<TextBox>(form, "TB_RelaisCount").Text);
+                Assert.Equal("1.5", Ui.Find<TextBox>(form, "tbCompFactorReflective").Text);
+                Assert.Equal("8", Ui.Find<TextBox>(form, "tbAOINormalX").Text);
+            });
+        }
+
+        [Fact]
         public void SaveToConfigStoresTheCameraSerialNumbers()
         {
             Ui.Run(dir =>
@@ -58,12 +76,13 @@ namespace TS_Factory_Settings.Tests
         {
             Ui.Run(dir =>
             {
-                ScanModes["NORMAL"].HeightCompensationFactor = 1.25;
-                foreach (var mode in ScanModes.Values)
+                foreach (var mode in new[] { "REFLECTIVE", "REFLECTIVE_BRIGHTFIELD", "NORMAL" })
                 {
-                    mode.StripeOffsets = new[] { 3 };
-                    mode.LeftPaddings = new[] { 50 };
-                    mode.StripeWidthNumberOfUsedPixels = new[] { 1800 };
+                    ScanModes.SelectedSettingsKey = mode;
+                    ScanModes.HeightCompensationFactor = 1.25;
+                    ScanModes[mode].StripeOffsets = new[] { 3 };
+                    ScanModes[mode].LeftPaddings = new[] { 50 };
+                    ScanModes[mode].StripeWidthNumberOfUsedPixels = new[] { 1800 };
                 }
                 ScanModes["NORMAL"].LeftPaddings = new[] { 100 };
                 Hardware.RelaysCount = 10;
@@ -75,7 +94,7 @@ namespace TS_Factory_Settings.Tests
                 Assert.Equal("100", Ui.Find<TextBox>(form, "tbPaddingLeftCam1").Text);
                 Assert.Equal("10", Ui.Find<TextBox>(form, "TB_RelaisCount").Text);
                 Assert.Equal("F0012345", Ui.Find<TextBox>(form, "tbCamera1SN").Text);
-            }, () => new FakeFactoryService());
+            });
         }
     }
 }

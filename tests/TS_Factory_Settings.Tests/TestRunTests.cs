@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Windows.Forms;
+using JalbeNix.ServiceRegistry;
 using TubeContracts.Infrastructure;
 using Xunit;
 
@@ -15,9 +16,9 @@ namespace TS_Factory_Settings.Tests
         [Fact]
         public void RefreshListsTheFactoryCountersOfTheRun()
         {
-            FakeFactoryService factory = null;
             Ui.Run(dir =>
             {
+                var factory = (IFactoryService)ServiceExtensions.Services[ServiceType.Factory];
                 var form = Ui.ShowMainForm();
                 factory[FactoryData.Speed] = 125;
                 factory[FactoryData.SpeedDrops] = 3;
@@ -29,15 +30,15 @@ namespace TS_Factory_Settings.Tests
                 Assert.Equal("2", Row(lv, "MachineStops"));
                 var speed = lv.Items.Cast<ListViewItem>().First(i => i.Text == "Speed");
                 Assert.Equal("12.5", speed.SubItems[2].Text);
-            }, () => factory = new FakeFactoryService());
+            });
         }
 
         [Fact]
         public void DefectiveAndNotInspectedRepeatsShowTheirOwnCounters()
         {
-            FakeFactoryService factory = null;
             Ui.Run(dir =>
             {
+                var factory = (IFactoryService)ServiceExtensions.Services[ServiceType.Factory];
                 factory[FactoryData.RepeatCount] = 100;
                 factory[FactoryData.DefectiveRepeatCount] = 7;
                 factory[FactoryData.NotInspectedRepeatCount] = 4;
@@ -48,7 +49,7 @@ namespace TS_Factory_Settings.Tests
                 Assert.Equal("100", Row(lv, "RepeatCount"));
                 Assert.Equal("7", Row(lv, "DefectiveRepeatCount"));
                 Assert.Equal("4", Row(lv, "NotInspectedRepeatCount"));
-            }, () => factory = new FakeFactoryService());
+            });
         }
     }
 }

@@ -5,9 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
-using Brilato.Core.InspectionConfig;
-using Brilato.Core.SystemSettings;
-using GalveRen;
 using JalbeNix.ServiceRegistry;
 using TS_Factory_Settings;
 using Xunit;
@@ -30,9 +27,12 @@ namespace TS_Factory_Settings.Tests
             // of C:\.
             AuxiliaryFunctions.CommandLineParser.Arguments.Instance.AddArgument("path", 1);
             AuxiliaryFunctions.CommandLineParser.Arguments.Instance.EvaluateArguments(new[] { "/path", "base" });
+            // The tool runs with its storage: the settings wait for it as in the program, not as in
+            // a test without storage.
+            ServiceExtensions.NoStorageSystem = false;
         }
 
-        public static void Run(Action<string> body, Action registerMore = null)
+        public static void Run(Action<string> body)
         {
             Exception error = null;
             var thread = new Thread(() =>
@@ -43,24 +43,7 @@ namespace TS_Factory_Settings.Tests
                 Environment.CurrentDirectory = dir;
                 try
                 {
-                    SettingsService.Register();
-                    new NullStorageService().Register();
-                    new NullSerialNumberService();
-                    new NullStatusMessageService();
-                    new HardwareSettings().Register();
-                    new DistortionOffsetSettings().Register();
-                    new StrobeIlluminationSettings().Register();
-                    // The scan modes of ScanModeInspectionSettings.xml.
-                    new ScanModeInspectionSettings
-                    {
-                        { "NORMAL", new nqScanModeInspectionSetting() },
-                        { "REFLECTIVE", new nqScanModeInspectionSetting() },
-                        { "REFLECTIVE_BRIGHTFIELD", new nqScanModeInspectionSetting() }
-                    }.Register();
-                    new ExtensionSettings().Register();
-                    new GarroVanSettings().Register();
-                    registerMore?.Invoke();
-                    ServiceExtensions.Services.Initialize();
+                    Program.RegisterServices(0);
                     body(dir);
                 }
                 catch (Exception ex) { error = ex; }
