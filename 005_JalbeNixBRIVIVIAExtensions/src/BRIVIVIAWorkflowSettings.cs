@@ -12,7 +12,7 @@ namespace JalbeNix.BRIVIVIAExtensions
     /// <summary>
     /// Contains settings used by the BRIVIVIAWorkflowExtensions DLL.
     /// </summary>
-    [StoreIn(StoreIn.System)]
+    [StoreIn(StoreIn.Program)]
     public class BRIVIVIAWorkflowSettings : NotifyPropertyChanged, ISettings
     {
         string m_ApiKey = "<API_KEY>";

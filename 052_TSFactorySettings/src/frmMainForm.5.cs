@@ -325,8 +325,10 @@ namespace TS_Factory_Settings
         {
             if (m_CurrentLicense.HasLicense(Licenses.FastcutProcessIntegration))
             {
-                // Store IP address for FastCut connection
-                (ServiceExtensions.Settings[SettingsType.GarroVan] as GalveRen.GarroVanSettings).IPAddress = "10.0.0.77";
+                // Store IP address for FastCut connection in FastCut.dll.json beside TubeScan's FastCut.dll, where GarroVanControl reads it
+                var garroVanSettings = ServiceExtensions.Settings[SettingsType.GarroVan] as GalveRen.GarroVanSettings;
+                garroVanSettings.IPAddress = "10.0.0.77";
+                File.WriteAllText(Path.Combine(Directories.PathProg, "TubeScan", "FastCut.dll.json"), Newtonsoft.Json.JsonConvert.SerializeObject(garroVanSettings));
                 // Enable fastcut extension
                 (ServiceExtensions.Settings[SettingsType.Extension] as ExtensionSettings).EnabledExtensions.Add("FastCut");
                 // Turn on front to back measurement for FastCut

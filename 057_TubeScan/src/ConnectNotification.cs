@@ -36,12 +36,20 @@ namespace TubeScan
                 ImagesPerLane = repeatConfig.ImagesPerLane,
             };
 
+            Roll = ToConnectRoll(rollTicket);
+        }
+
+        /// <summary>
+        /// The roll's counters and state as the QLink connection reports them.
+        /// </summary>
+        internal static ConnectRollBase ToConnectRoll(IRollTicket rollTicket)
+        {
             long total = rollTicket.RepeatCounter;
             long bad = rollTicket.DefectCounter;
             long notInspected = rollTicket.InspectionOffCounter;
             long good = total - bad - notInspected;
             Enum.TryParse(rollTicket.State.ToString(), out ConnectRollState state);
-            Roll = new ConnectRollBase
+            return new ConnectRollBase
             {
                 RollID = rollTicket.RollID,
                 RollDescription = rollTicket.RollDescription,

@@ -62,6 +62,7 @@ namespace JalbeNix.OBLEDEXExtension
             if (s_server == null)
             {
                 StartServer();
+                OBLEDEXWorkflowExtension.Subscribe(ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectService, Settings.ObledexUrl);
             }
         }
 
@@ -600,7 +601,7 @@ namespace JalbeNix.OBLEDEXExtension
             }
         }
 
-        public IEnumerable<SettingsType> Types => new[] { SettingsType.Extension };
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.Devices };
 
         [System.Xml.Serialization.XmlIgnore]
         public bool UseHttps

@@ -72,6 +72,8 @@ namespace TubeScan.Services
             order.AddPosition(request.Article.ArticleID, request.Article.TemplateName);
             var position = order.CurrentPosition;
             position.ArticleDescription = request.Article.ArticleDescription;
+            position.PdfReference = request.Article.PdfReferences;
+            position.DieCut = request.Article.PdfDiecut;
             order.Store();
             return new AddOrderPositionResponse { OrderID = order.OrderID, Pos = order.OrderPositions.IndexOf((OrderPosition)position), ArticleID = position.ArticleID };
         }
@@ -180,7 +182,8 @@ namespace TubeScan.Services
                 Positions = order.OrderPositions.Select((p, i) => new ConnectPosition
                 {
                     Pos = i,
-                    Article = new ConnectArticleBase { ArticleID = p.ArticleID, ArticleDescription = p.ArticleDescription, TemplateName = p.TemplateName },
+                    Article = new ConnectArticleBase { ArticleID = p.ArticleID, ArticleDescription = p.ArticleDescription, TemplateName = p.TemplateName, PdfReferences = p.PdfReference, PdfDiecut = p.DieCut },
+                    Rolls = p.RollCounters.Select(c => ConnectNotification.ToConnectRoll(c.Roll)).ToArray(),
                 }).ToArray(),
             };
         }

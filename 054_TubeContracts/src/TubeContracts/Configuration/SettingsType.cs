@@ -120,6 +120,7 @@ namespace TubeContracts.Configuration
         SizeInspection,
         GarroVan,
         RegistrationZoomTool,
-        JobService
+        JobService,
+        Devices
     }
 }
