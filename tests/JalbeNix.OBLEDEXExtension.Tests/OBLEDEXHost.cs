@@ -14,14 +14,14 @@ namespace JalbeNix.OBLEDEXExtension.Tests
     {
         public QLinkConnectStandIn QLink { get; } = new QLinkConnectStandIn();
 
-        public void Start(int port, string apiKey, string simulationPath)
+        public void Start(int port, string apiKey, string simulationPath, string obledexUrl)
         {
             QLink.Register();
             ServiceExtensions.Services.Initialize();
             OBLEDEXHttpServer.Settings.HostName = "127.0.0.1";
             OBLEDEXHttpServer.Settings.Port = port;
             OBLEDEXHttpServer.Settings.ApiKey = apiKey;
-            OBLEDEXHttpServer.Settings.ObledexUrl = "http://127.0.0.1:" + port;
+            OBLEDEXHttpServer.Settings.ObledexUrl = obledexUrl;
             OBLEDEXHttpServer.Settings.SimulationPath = simulationPath;
             OBLEDEXHttpServer.Settings.SimulationEnabled = true;
             OBLEDEXHttpServer.Initialize();

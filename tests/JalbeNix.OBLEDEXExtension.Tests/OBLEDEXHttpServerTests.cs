@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Threading.Tasks;
 using JalbeNix.ExtensionTests;
 using Xunit;
 
@@ -15,11 +17,12 @@ namespace JalbeNix.OBLEDEXExtension.Tests
             var folder = Path.GetDirectoryName(new Uri(typeof(OBLEDEXHost).Assembly.CodeBase).LocalPath);
             m_domain = AppDomain.CreateDomain("OBLEDEX host", null, new AppDomainSetup { ApplicationBase = folder });
             Host = (OBLEDEXHost)m_domain.CreateInstanceAndUnwrap(typeof(OBLEDEXHost).Assembly.FullName, typeof(OBLEDEXHost).FullName);
-            Host.Start(new Uri(Url).Port, ApiKey, Path.Combine(folder, "Data"));
+            Host.Start(new Uri(Url).Port, ApiKey, Path.Combine(folder, "Data"), MisUrl);
         }
 
         public const string ApiKey = "obledex-key";
         public string Url { get; }
+        public string MisUrl { get; } = $"http://127.0.0.1:{TestKit.FreePort()}/";
         public OBLEDEXHost Host { get; }
 
         public void Dispose()
@@ -81,6 +84,27 @@ namespace JalbeNix.OBLEDEXExtension.Tests
             Assert.Equal(new[] { 100.5, 101.0, 99.25 }, article["Lanes"].ToObject<double[]>());
             Assert.Equal("apple_juice.pdf", (string)article["PdfReferences"][0]);
             Assert.Equal("apple_juice_diecut.pdf", (string)article["PdfDiecut"]);
+        }
+
+        [Fact]
+        public void InspectionStart_IsPostedToTheObledexUrlSubscribedAtStart()
+        {
+            using (var mis = new HttpListener())
+            {
+                mis.Prefixes.Add(m_fixture.MisUrl);
+                mis.Start();
+                var received = mis.GetContextAsync();
+                var raised = Task.Run(() => m_qlink.Raise("{\"NotificationType\":\"InspectionStart\"}"));
+                Assert.True(received.Wait(10000));
+                string body;
+                using (var reader = new StreamReader(received.Result.Request.InputStream))
+                    body = reader.ReadToEnd();
+                received.Result.Response.Close();
+                raised.Wait(10000);
+
+                Assert.Equal("/MIS/2.xml", received.Result.Request.Url.AbsolutePath);
+                Assert.Contains("InspectionStart", body);
+            }
         }
 
         [Fact]
