@@ -774,6 +774,7 @@ namespace TubeScan
             }
 
             TubeScanMain.StopHangingWorkflowEditor();
+            TubeScanServer.Connect();
 
             // CommandServer
             var application = ServiceExtensions.Services[ServiceType.Application] as TubeContracts.Infrastructure.IApplicationService;
@@ -799,6 +800,7 @@ namespace TubeScan
             // the exit reason is on disk.
             NLog.LogManager.Flush();
             TubeScanMain.ShutdownWorkflowApplication();
+            TubeScanServer.Disconnect();
 
             if (tubeScan.ShouldShutdownSystem || tubeScan.PowerLineDown)
             {

@@ -4,10 +4,13 @@ using JalbeNix.PdfReport.Settings;
 using JalbeNix.QLink;
 using JalbeNix.RollMap;
 using JalbeNix.ServiceRegistry;
+using RemotableObjects.WcfService.Implementation;
+using RemotableObjects.WcfService.Interface;
 using System;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using System.ServiceModel.Channels;
 using System.Text;
 using TubeContracts;
 using TubeContracts.Configuration;
@@ -29,6 +32,10 @@ public class TubeScanServer
     #region Fields
 
     private static readonly BinaryTypeIO s_typeIO = new(RegisterKnownBinaryTubeScanTypes.Instance);
+
+    // The addresses QLinkEditor dials (RemoteCore Client): one endpoint per service under these.
+    private const string PipeBaseAddress = "net.pipe://localhost/TubeScan/";
+    private const string TcpBaseAddress = "net.tcp://localhost:8733/TubeScan/";
 
     private static nqDefectFile s_defectFileOnService;
     private static ServiceHost s_dataServiceHost;
@@ -57,6 +64,62 @@ public class TubeScanServer
     #region Connect/Disconnect
 
     /// <summary>
+    /// Opens the services QLinkEditor reads TubeScan through: named pipes as the editor dials by
+    /// default, TCP where Windows' named pipes are missing (Mono).
+    /// </summary>
+    public static void Connect()
+    {
+        var useTcp = Environment.OSVersion.Platform != PlatformID.Win32NT;
+        Connect(useTcp, useTcp ? TcpBaseAddress : PipeBaseAddress);
+    }
+
+    /// <summary>
+    /// Streamed, unsecured and unlimited in size, as the editor's channels are.
+    /// </summary>
+    internal static void Connect(bool useTcp, string baseAddress)
+    {
+        Binding binding = useTcp
+            ? new NetTcpBinding(SecurityMode.None, false) { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = long.MaxValue }
+            : new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = long.MaxValue };
+
+        var defectsData = DefectFileService.DefectsData;
+        defectsData.SetPresenters(DefectPresentersRegistrarInstance);
+        defectsData.ReadAllMachineCounters += DefectsData_ReadAllMachineCounters;
+
+        var dataService = new WcfDataService();
+        ((IBaseWcfService)dataService).SetupParameters(defectsData);
+        var fileService = new WcfFileService();
+        ((IBaseWcfService)fileService).SetupParameters(s_defectFileOnService);
+        var workflowService = new WcfWorkflowService();
+        workflowService.UpdateNetCountersEvt += WorkflowServer_UpdateNetCountersEvt;
+        var jobService = new WcfJobService();
+        jobService.GetAllJobDataEvt += JobServer_GetAllJobDataEvt;
+        var configService = new WcfConfigService();
+        configService.GetStaticSizesEvt += ConfigServer_GetStaticSizesEvt;
+
+        s_dataServiceHost     = OpenHost(dataService, typeof(IWcfDataService), binding, baseAddress + "Data");
+        s_fileServiceHost     = OpenHost(fileService, typeof(IWcfFileService), binding, baseAddress + "File");
+        s_workflowServiceHost = OpenHost(workflowService, typeof(IWcfWorkflowService), binding, baseAddress + "Workflow");
+        s_jobServiceHost      = OpenHost(jobService, typeof(IWcfJobService), binding, baseAddress + "Job");
+        s_configServiceHost   = OpenHost(configService, typeof(IWcfConfigService), binding, baseAddress + "Config");
+    }
+
+    private static ServiceHost OpenHost(object service, Type contract, Binding binding, string address)
+    {
+        var host = new ServiceHost(service);
+        host.AddServiceEndpoint(contract, binding, address);
+        host.Open();
+        return host;
+    }
+
+    public static void Disconnect()
+    {
+        foreach (var host in new[] { s_dataServiceHost, s_fileServiceHost, s_workflowServiceHost, s_jobServiceHost, s_configServiceHost })
+            host?.Close();
+        s_dataServiceHost = s_fileServiceHost = s_workflowServiceHost = s_jobServiceHost = s_configServiceHost = null;
+    }
+
+    /// <summary>
     /// The data services read the defects from this (open) file; the file exposed before is
     /// disposed only now, as the services held it without a copy.
     /// </summary>
@@ -65,6 +128,7 @@ public class TubeScanServer
         if (s_defectFileOnService != null && s_defectFileOnService != defectFile)
             s_defectFileOnService.Dispose();
         s_defectFileOnService = defectFile;
+        (s_fileServiceHost?.SingletonInstance as IBaseWcfService)?.SetupParameters(defectFile);
     }
 
     private static Stream ConfigServer_GetStaticSizesEvt()
