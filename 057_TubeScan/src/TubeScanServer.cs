@@ -33,9 +33,8 @@ public class TubeScanServer
 
     private static readonly BinaryTypeIO s_typeIO = new(RegisterKnownBinaryTubeScanTypes.Instance);
 
-    // The addresses QLinkEditor dials (RemoteCore Client): one endpoint per service under these.
+    // The address QLinkEditor dials (RemoteCore Client): one endpoint per service under it.
     private const string PipeBaseAddress = "net.pipe://localhost/TubeScan/";
-    private const string TcpBaseAddress = "net.tcp://localhost:8733/TubeScan/";
 
     private static nqDefectFile s_defectFileOnService;
     private static ServiceHost s_dataServiceHost;
@@ -64,23 +63,14 @@ public class TubeScanServer
     #region Connect/Disconnect
 
     /// <summary>
-    /// Opens the services QLinkEditor reads TubeScan through: named pipes as the editor dials by
-    /// default, TCP where Windows' named pipes are missing (Mono).
+    /// Opens the services QLinkEditor reads TubeScan through, on named pipes as the editor dials
+    /// them: streamed, unsecured and unlimited in size, as the editor's channels are.
     /// </summary>
-    public static void Connect()
-    {
-        var useTcp = Environment.OSVersion.Platform != PlatformID.Win32NT;
-        Connect(useTcp, useTcp ? TcpBaseAddress : PipeBaseAddress);
-    }
+    public static void Connect() => Connect(PipeBaseAddress);
 
-    /// <summary>
-    /// Streamed, unsecured and unlimited in size, as the editor's channels are.
-    /// </summary>
-    internal static void Connect(bool useTcp, string baseAddress)
+    internal static void Connect(string baseAddress)
     {
-        Binding binding = useTcp
-            ? new NetTcpBinding(SecurityMode.None, false) { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = long.MaxValue }
-            : new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = long.MaxValue };
+        var binding = new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = long.MaxValue };
 
         var defectsData = DefectFileService.DefectsData;
         defectsData.SetPresenters(DefectPresentersRegistrarInstance);
