@@ -5,6 +5,7 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
 using System.ServiceModel;
+using System.Threading.Tasks;
 using AuxiliaryFunctions.CommandLineParser;
 using AuxiliaryFunctions.IO;
 using Brilato.Core.SystemSettings;
@@ -106,17 +107,22 @@ namespace TubeScan.Tests
             {
                 domain.ExecuteAssembly(new Uri(typeof(Station).Assembly.CodeBase).LocalPath, new[] { folder, baseAddress });
 
-                new nqWcfConfigInfo(Channel<IWcfConfigService>(baseAddress + "Config")).GetStaticSizes(out var references, out var imagesPerLane, out var repeats, out var images);
-                new nqWcfJob(Channel<IWcfJobService>(baseAddress + "Job")).GetAllData(out var state, out var serial, out var lanes, out var user, out var rollId,
-                    out var rollDir, out var uniqueId, out var article, out var jobDir, out var rollNumber, out var total, out var defective);
+                var read = Task.Run(() =>
+                {
+                    new nqWcfConfigInfo(Channel<IWcfConfigService>(baseAddress + "Config")).GetStaticSizes(out var references, out var imagesPerLane, out var repeats, out var images);
+                    new nqWcfJob(Channel<IWcfJobService>(baseAddress + "Job")).GetAllData(out var state, out var serial, out var lanes, out var user, out var rollId,
+                        out var rollDir, out var uniqueId, out var article, out var jobDir, out var rollNumber, out var total, out var defective);
 
-                Assert.Equal((1000, 4, 2000, 4), (references, imagesPerLane, repeats, images));
-                Assert.Equal((ProductionStateID.MakeReady, "SN-1", "Anna", "R-7", "A-1", 0, 0), (state, serial, user, rollId, article, total, defective));
-                Assert.Equal(Path.Combine(folder, "RENLATIXJobs"), Path.GetDirectoryName(jobDir));
+                    Assert.Equal((1000, 4, 2000, 4), (references, imagesPerLane, repeats, images));
+                    Assert.Equal((ProductionStateID.MakeReady, "SN-1", "Anna", "R-7", "A-1", 0, 0), (state, serial, user, rollId, article, total, defective));
+                    Assert.Equal(Path.Combine(folder, "RENLATIXJobs"), Path.GetDirectoryName(jobDir));
+                });
+                // Mono's pipe client waits for ever where no host listens.
+                Assert.True(read.Wait(TimeSpan.FromSeconds(60)), "TubeScan's hosts did not answer");
             }
             finally
             {
-                // Mono's pipe client waits for ever on a closed pipe, so no call checks the close.
+                // As a closed pipe isn't answered here either, no call checks the close.
                 domain.DoCallBack(TubeScanServer.Disconnect);
                 AppDomain.Unload(domain);
             }
