@@ -9,20 +9,20 @@ using System.Reflection;
 using System.Reflection.Emit;
 using System.Text;
 using AuxiliaryFunctions.CommandLineParser;
-using AuxiliaryFunctions.IO;
 using Brilato.Core.Extensions;
-using Brilato.Core.Services;
 using Brilato.Core.SystemSettings;
+using JalbeNix.QLink;
+using JalbeNix.RollCounter;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.ServiceRegistry.NullServices;
 using JalbeNix.ServiceRegistry.ServiceContracts;
 using JalbeNix.Vision.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
-using TubeScan.Services;
 using TubeContracts.QLink;
 using TubeSystem.Objects.Orders;
-using TubeSystem.Workflow;
 using TubeSystem.Workflow.NetCounters;
 using Xunit;
 
@@ -34,50 +34,28 @@ namespace TubeScan.Tests
     /// </summary>
     public sealed class TubeScanFolderHost : MarshalByRefObject
     {
-        /// <summary>
-        /// The order service with one order (the program's OrderService starts only once the roll counter, with the
-        /// lanes and the inspection, and the licence run).
-        /// </summary>
-        private sealed class OneOrder : IOrderService, IService
-        {
-            public Order Order { get; } = new Order("O1");
-            public ServiceType ServiceType => ServiceType.Order;
-            public event Action<IOrder> OrderChanged { add { } remove { } }
-            public IOrder Current => Order;
-            public bool HasOrders => true;
-            public bool IsReady => true;
-            public IOrder[] Orders => new IOrder[] { Order };
-            public IRollTicket CurrentRollTicket { get; set; }
-            public void Change(string orderID, bool storeCurrent = true) { }
-            public Order FindOrder(string orderID) => orderID == Order.OrderID ? Order : null;
-            public void FinishRoll() { }
-            public void GenerateNewRollTicket() { }
-            public void Reset() { }
-            public void NameProductionRoll(NameRollRequest request) { }
-            public void UpdateRepeatConfig(bool settingsChanged) { }
-            public bool CanChangeOrder() => true;
-        }
-
         private ExtensionManager m_Extensions;
 
         public string Order { get; private set; }
 
-        public void StartExtensions(string pathBase, int port, string apiKey)
+        /// <summary>
+        /// Called before StartExtensions: Mono runs static initializers that read the base path (RollTicket.Empty's)
+        /// when it compiles a method using them.
+        /// </summary>
+        public void SetPath(string pathBase) => Arguments.Instance.AddArgument("path", 1).AddArgument("ExtensionDir", 1).EvaluateArguments(new[] { "/path", pathBase });
+
+        public void StartExtensions(int port, string apiKey)
         {
-            Arguments.Instance.AddArgument("path", 1).AddArgument("ExtensionDir", 1).EvaluateArguments(new[] { "/path", pathBase });
-            Directory.CreateDirectory(Directories.PathOrders);
-            SettingsService.Register();
-            var extensions = new ExtensionSettings();
-            extensions.EnabledExtensions.Add("JalbeNix.BRIVIVIAExtensions");
-            extensions.Register();
-            var orders = new OneOrder();
-            orders.Register();
-            var connect = new QLinkConnectService();
-            var storage = new StorageService();
-            ServiceExtensions.Services.Initialize();
-            storage.Load();
+            StartTests.StartOnEmptyConfig();
+            var orders = new OrderService();
+            GC.KeepAlive(new object[] { new NullInspectionService(), new RollCounterService() });
+            // A plain exception: xunit's don't cross the AppDomain.
+            if (!ServiceExtensions.Services.Initialize()) throw new Exception("Uninitialized: " + ServiceExtensions.Services.UninitializedServices);
+            ((ExtensionSettings)ServiceExtensions.Settings[SettingsType.Extension]).EnabledExtensions.Add("JalbeNix.BRIVIVIAExtensions");
+            var connect = (IQLinkConnectService)ServiceExtensions.Services[ServiceType.QLinkConnect];
+            connect.AddOrder(new AddOrderRequest { OrderID = "O1" });
             connect.AddOrderPosition(new AddOrderPositionRequest { OrderID = "O1", Article = new ConnectArticleBase { ArticleID = "A1", TemplateName = "T1", Lanes = new double[0], PdfReferences = new[] { "ref.pdf" }, PdfDiecut = "cut.pdf" } });
-            orders.Order.OrderPositions.Single().RollCounters.Add(new RollNetCounter(new RollTicket { RollID = "R1", RepeatConfig = RollTicket.Empty.RepeatConfig }, false));
+            orders.FindOrder("O1").OrderPositions.Single().RollCounters.Add(new RollNetCounter(new RollTicket { RollID = "R1", RepeatConfig = RollTicket.Empty.RepeatConfig }, false));
             Order = JsonConvert.SerializeObject(connect.GetOrder(new GetOrderRequest { OrderID = "O1" }).Order);
 
             // The extension reads its address from JalbeNix.BRIVIVIAExtensions.dll.json beside it; the test takes a free port.
@@ -103,8 +81,26 @@ namespace TubeScan.Tests
         private static readonly string s_TubeScanDir = Path.GetFullPath(Path.Combine(s_TestDir, "..", "..", "..", "..", "..", "057_TubeScan", "bin",
             Path.GetFileName(Path.GetDirectoryName(s_TestDir)), Path.GetFileName(s_TestDir)));
 
-        private static AppDomain CreateDomain(string configFile) =>
-            AppDomain.CreateDomain("TubeScan folder", null, new AppDomainSetup { ApplicationBase = s_TubeScanDir, ConfigurationFile = configFile });
+        /// <summary>
+        /// The services take the program's folder and name from the entry assembly: a program with an empty Main is
+        /// written into TubeScan's folder and run in the AppDomain based there.
+        /// </summary>
+        private static AppDomain CreateDomain(string configFile, out string program)
+        {
+            var name = new AssemblyName("TubeScanFolderProgram" + Guid.NewGuid().ToString("N"));
+            program = Path.Combine(s_TubeScanDir, name.Name + ".exe");
+            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, s_TubeScanDir);
+            var type = assembly.DefineDynamicModule(name.Name, name.Name + ".exe").DefineType("Program", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
+            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
+            main.GetILGenerator().Emit(OpCodes.Ret);
+            type.CreateType();
+            assembly.SetEntryPoint(main, PEFileKinds.ConsoleApplication);
+            assembly.Save(name.Name + ".exe");
+
+            var domain = AppDomain.CreateDomain("TubeScan folder", null, new AppDomainSetup { ApplicationBase = s_TubeScanDir, ConfigurationFile = configFile });
+            domain.ExecuteAssembly(program);
+            return domain;
+        }
 
         private static TubeScanFolderHost CreateHost(AppDomain domain) =>
             (TubeScanFolderHost)domain.CreateInstanceFromAndUnwrap(typeof(TubeScanFolderHost).Assembly.Location, typeof(TubeScanFolderHost).FullName);
@@ -126,12 +122,13 @@ namespace TubeScan.Tests
                 Assert.True(File.Exists(Path.Combine(s_TubeScanDir, file)), file + " beside TubeScan.exe");
 
             var pathBase = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "TubeScanExtensions_" + Guid.NewGuid().ToString("N"))).FullName;
-            var domain = CreateDomain(Path.Combine(s_TubeScanDir, "TubeScan.exe.config"));
+            var domain = CreateDomain(Path.Combine(s_TubeScanDir, "TubeScan.exe.config"), out var program);
             try
             {
                 var host = CreateHost(domain);
                 int port = FreePort();
-                host.StartExtensions(pathBase, port, "key");
+                host.SetPath(pathBase);
+                host.StartExtensions(port, "key");
                 try
                 {
                     var request = (HttpWebRequest)WebRequest.Create($"http://127.0.0.1:{port}/api/v1/get_order_rolls?OrderName=O1");
@@ -156,14 +153,14 @@ namespace TubeScan.Tests
             finally
             {
                 AppDomain.Unload(domain);
+                File.Delete(program);
                 Directory.Delete(pathBase, true);
             }
         }
 
         /// <summary>
-        /// CameraService takes the drivers from the program's folder (the entry assembly's): a program with an empty
-        /// Main is written into TubeScan's folder and run in the AppDomain based there, with TubeScan's configuration
-        /// switched to the simulation camera.
+        /// CameraService takes the drivers from the program's folder, with TubeScan's configuration switched to the
+        /// simulation camera.
         /// </summary>
         [Fact]
         public void CameraServiceInTubeScansFolder_ListsTheSimulationCameraOfAFolderOfImages()
@@ -176,20 +173,9 @@ namespace TubeScan.Tests
             File.WriteAllText(config, text.Replace("<add key=\"SimuCamEnabled\" value=\"false\" />", "<add key=\"SimuCamEnabled\" value=\"true\" />")
                 .Replace("<add key=\"SimuCamDirectory\" value=\"SimuCam\" />", $"<add key=\"SimuCamDirectory\" value=\"{images}\" />"));
 
-            var name = new AssemblyName("TubeScanFolderProgram" + Guid.NewGuid().ToString("N"));
-            var program = Path.Combine(s_TubeScanDir, name.Name + ".exe");
-            var assembly = AppDomain.CurrentDomain.DefineDynamicAssembly(name, AssemblyBuilderAccess.Save, s_TubeScanDir);
-            var type = assembly.DefineDynamicModule(name.Name, name.Name + ".exe").DefineType("Program", TypeAttributes.Public | TypeAttributes.Abstract | TypeAttributes.Sealed);
-            var main = type.DefineMethod("Main", MethodAttributes.Public | MethodAttributes.Static, typeof(void), Type.EmptyTypes);
-            main.GetILGenerator().Emit(OpCodes.Ret);
-            type.CreateType();
-            assembly.SetEntryPoint(main, PEFileKinds.ConsoleApplication);
-            assembly.Save(name.Name + ".exe");
-
-            var domain = CreateDomain(config);
+            var domain = CreateDomain(config, out var program);
             try
             {
-                domain.ExecuteAssembly(program);
                 Assert.Equal(new[] { "SC00000001" }, CreateHost(domain).AttachedCameras());
             }
             finally

@@ -54,7 +54,9 @@ namespace TubeScan.Services
         public AddOrderResponse AddOrder(AddOrderRequest request)
         {
             log.Info(request);
-            var order = Orders.FindOrder(request.OrderID) ?? new Order(request.OrderID);
+            if (Orders.FindOrder(request.OrderID) == null)
+                Orders.Change(request.OrderID);
+            var order = Orders.FindOrder(request.OrderID);
             order.OrderDescription = request.OrderDescription;
             order.Store();
             return new AddOrderResponse { OrderID = order.OrderID };
