@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Runtime.ExceptionServices;
 using System.Runtime.Serialization;
 using System.Threading;
 using System.Windows.Forms;
@@ -15,23 +14,6 @@ namespace TubeScan.Tests
     public class MainFormTests
     {
         /// <summary>
-        /// The service registry is per thread under tests: each body starts with an empty one.
-        /// </summary>
-        private static void OnOwnThread(Action body)
-        {
-            Exception error = null;
-            var thread = new Thread(() =>
-            {
-                try { body(); }
-                catch (Exception e) { error = e; }
-            });
-            thread.SetApartmentState(ApartmentState.STA);
-            thread.Start();
-            thread.Join();
-            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
-        }
-
-        /// <summary>
         /// The main form has WPF fields, so its type only loads where PresentationFramework is
         /// there (not under Mono).
         /// </summary>
@@ -45,7 +27,7 @@ namespace TubeScan.Tests
         }
 
         [WpfFact]
-        public void ExitWindowButtons_CloseTheMainFormWithTheirShutdownFlags() => OnOwnThread(() =>
+        public void ExitWindowButtons_CloseTheMainFormWithTheirShutdownFlags() => StartTests.OnOwnRegistry(() =>
         {
             // A main form that was never built: closing it fails inside exitWindow_CloseProgram,
             // which shows the button got there.
@@ -68,7 +50,7 @@ namespace TubeScan.Tests
         });
 
         [Fact]
-        public void StartMeasure_RequestsAReferenceImage() => OnOwnThread(() =>
+        public void StartMeasure_RequestsAReferenceImage() => StartTests.OnOwnRegistry(() =>
         {
             var lanes = new MeasuredLanesService();
             int requests = 0;

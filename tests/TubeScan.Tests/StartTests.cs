@@ -183,7 +183,7 @@ namespace TubeScan.Tests
         }
 
         /// <summary>
-        /// Under tests, registry and settings service are per thread.
+        /// Under tests, registry and settings service are per thread: each body starts with empty ones (on an STA thread, as the forms need).
         /// </summary>
         internal static void OnOwnRegistry(Action body)
         {
@@ -193,6 +193,7 @@ namespace TubeScan.Tests
                 try { body(); }
                 catch (Exception e) { error = e; }
             });
+            thread.SetApartmentState(ApartmentState.STA);
             thread.Start();
             thread.Join();
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
