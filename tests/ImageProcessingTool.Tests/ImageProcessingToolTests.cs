@@ -329,7 +329,9 @@ namespace ImageProcessingTool.Tests
 
             grids.FindOffsets(live, Point.Empty);
 
-            Assert.Equal(Enumerable.Repeat(new Point(3, -2), 4), grids.GridOffsets);
+            // Registered by the shift found in every cell, the live image matches the reference.
+            var diff = GrayPlane.FromImage(grids.ReferenceToLiveDiff(reference.ToImage("reference"), live.ToImage("live")));
+            Assert.All(diff.Values, d => Assert.Equal(0, d));
         }
     }
 }

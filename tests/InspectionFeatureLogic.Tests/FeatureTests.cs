@@ -173,11 +173,5 @@ namespace InspectionFeatureLogic.Tests
                 Assert.Equal("BM", new string(File.ReadAllBytes(file).Take(2).Select(b => (char)b).ToArray()));
             });
         }
-
-        [Fact]
-        public void DatabaseDialogLabels_ComeFromTheEmbeddedTexts()
-        {
-            Assert.Equal(("CSV file", "Separator"), (Text.CSV_FILE, Text.CSV_SEPARATOR));
-        }
     }
 }

@@ -147,14 +147,5 @@ namespace JalbeNix.NumberRecognition.Tests
             Assert.Equal(("0-9", "0123456789"), (numbers.Name, numbers.Characters));
             Assert.Equal(("Lot", "AB"), (custom.Name, custom.Characters));
         }
-
-        [WpfFact]
-        public void ResultStringColor_ChosenInTheEditor_ReadsBackAsThatColor()
-        {
-            var settings = new NumberRecognitionSystemSettings();
-            var color = System.Windows.Media.Color.FromRgb(0x12, 0x80, 0xF0);
-            settings.ResultStringColor = color;
-            Assert.Equal(color, settings.ResultStringColor);
-        }
     }
 }

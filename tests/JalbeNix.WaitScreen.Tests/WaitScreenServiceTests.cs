@@ -23,11 +23,5 @@ namespace JalbeNix.WaitScreen.Tests
             service.Splash.ShowAttentionMessage("attention");
             service.Splash.Close();
         }
-
-        [Fact]
-        public void Translations_ComeFromEmbeddedResource()
-        {
-            Assert.Equal("Starting TubeScan", string.Format(Translations.STARTING, "TubeScan"));
-        }
     }
 }

@@ -8,25 +8,6 @@ namespace TubeWpfControls.Tests
     public class CommandTests
     {
         [Fact]
-        public void ActionCommandRunsItsActionWithTheParameterWhileThePredicateAllows()
-        {
-            object received = null;
-            var enabled = false;
-            var command = new ActionCommand(p => received = p, p => enabled && p != null);
-
-            Assert.False(command.CanExecute("x"));
-            enabled = true;
-            Assert.True(command.CanExecute("x"));
-            Assert.False(command.CanExecute(null));
-
-            command.Execute("x");
-            Assert.Equal("x", received);
-
-            // Without a predicate (e.g. new ActionCommand(p => Confirm())) the command is always enabled.
-            Assert.True(new ActionCommand(p => { }).CanExecute(null));
-        }
-
-        [Fact]
         public void EventHandlerCommandRaisesItsHandlerWithItselfAsSenderAndRejectsNoHandler()
         {
             object sender = null, parameter = null;

@@ -179,11 +179,6 @@ namespace Brilato.Core.Inspection
             offsets = new Point[cells.Count];
         }
 
-        /// <summary>
-        /// The offset found for each cell, in registration plane pixels.
-        /// </summary>
-        public IReadOnlyList<Point> GridOffsets => offsets;
-
         public void FindOffsets(GrayPlane live, Point offset)
         {
             int halfW = Math.Max(1, settings.RegistrationBoxSize.Width / subsamplingX) / 2, halfH = Math.Max(1, settings.RegistrationBoxSize.Height / subsamplingY) / 2;
