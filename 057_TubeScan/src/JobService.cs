@@ -41,6 +41,7 @@ namespace TubeScan
         public JobService()
         {
             this.Register();
+            (ServiceExtensions.Services[ServiceType.QLinkConnect] as IQLinkConnectNotificationService).LoadTemplateRequest += OnLoadTemplateRequest;
         }
 
         internal TubeScanMain TubeScanMainForm { get; set; }

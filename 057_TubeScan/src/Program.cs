@@ -576,9 +576,6 @@ namespace TubeScan
                 throw new Exception("Couldn't initialize Services: "
                     + ServiceExtensions.Services.UninitializedServices);
             }
-
-            // Stopped again when the main window closes.
-            (ServiceExtensions.Services[ServiceType.TicketArchiver] as ITicketArchiver).Start();
         }
 
         /// <summary>
@@ -784,6 +781,9 @@ namespace TubeScan
             // A port of -1 for both arguments is passed on as given. Any CommandPort or TelnetPort
             // options are handled by the service.
             application.StartCommandServer(-1, -1);
+
+            // Stopped again when the main window closes.
+            (ServiceExtensions.Services[ServiceType.TicketArchiver] as ITicketArchiver).Start();
         }
 
         private static void ShutDown(TubeScanMain tubeScan)

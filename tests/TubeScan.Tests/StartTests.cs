@@ -3,11 +3,14 @@ using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using AuxiliaryFunctions.IO;
+using JalbeNix.QLink;
 using JalbeNix.QLink.Services.ProductionState;
 using JalbeNix.RollCounter;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.ServiceRegistry.NullServices;
+using JalbeNix.ServiceRegistry.ServiceContracts;
 using TubeContracts.Configuration;
+using TubeContracts.Infrastructure;
 using Xunit;
 
 namespace TubeScan.Tests
@@ -53,6 +56,20 @@ namespace TubeScan.Tests
 
                 Assert.Equal(7, snapshot.PlacementOffset_mm);
                 Assert.Same(snapshot, repeat[SettingsType.ScanModeInspection]);
+            });
+        }
+
+        [MainFormTests.WpfFact]
+        public void AJobLoadRequestThroughQLinkConnectReachesTheJobService()
+        {
+            OnOwnRegistry(() =>
+            {
+                StartOnEmptyConfig();
+                GC.KeepAlive(new object[] { new OrderService(), new QLinkProductionService(), new JobService() });
+                ServiceExtensions.Services.Initialize();
+                // Without a main form the load fails inside the job service, which shows the request got there.
+                var error = Assert.ThrowsAny<Exception>(() => ((IQLinkConnectService)ServiceExtensions.Services[ServiceType.QLinkConnect]).LoadJob(new JobLoadRequest { JobName = "J1" }));
+                Assert.Contains(nameof(JobService.OnLoadTemplateRequest), error.StackTrace);
             });
         }
 
