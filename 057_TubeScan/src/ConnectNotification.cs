@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.ServiceRegistry.ServiceContracts;
+using TubeContracts.Inspection;
 using TubeContracts.QLink;
 using TubeSystem.Workflow.NetCounters;
 
@@ -21,22 +22,33 @@ namespace TubeScan
             OrderDescription = order?.OrderDescription;
             Pos = rollTicket.OrderPosition;
 
-            var repeatConfig = rollTicket.RepeatConfig;
             var position = order?.CurrentPosition;
-            Article = new ConnectArticleBase
+            Article = WithRepeat(new ConnectArticleBase
             {
                 ArticleID = position?.ArticleID,
                 ArticleDescription = position?.ArticleDescription,
                 TemplateName = position?.TemplateName,
-                WebWidth = repeatConfig.WebWidthMM,
-                LaneOffset = repeatConfig.RepeatLeftMM,
-                Lanes = repeatConfig.WebLanes.Select(l => l.WidthMM).ToArray(),
-                RepeatHeight = repeatConfig.RepeatHeightMM,
-                RepeatWidth = repeatConfig.RepeatWidthMM,
-                ImagesPerLane = repeatConfig.ImagesPerLane,
-            };
+            }, rollTicket.RepeatConfig);
 
             Roll = ToConnectRoll(rollTicket);
+        }
+
+        /// <summary>
+        /// The article's web, lanes and repeat from a roll's repeat configuration; without a roll
+        /// (no repeat configuration) they stay 0.
+        /// </summary>
+        internal static ConnectArticleBase WithRepeat(ConnectArticleBase article, IRepeatConfig repeatConfig)
+        {
+            if (repeatConfig != null)
+            {
+                article.WebWidth = repeatConfig.WebWidthMM;
+                article.LaneOffset = repeatConfig.RepeatLeftMM;
+                article.Lanes = repeatConfig.WebLanes.Select(l => l.WidthMM).ToArray();
+                article.RepeatHeight = repeatConfig.RepeatHeightMM;
+                article.RepeatWidth = repeatConfig.RepeatWidthMM;
+                article.ImagesPerLane = repeatConfig.ImagesPerLane;
+            }
+            return article;
         }
 
         /// <summary>

@@ -21,6 +21,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using TubeContracts.Configuration;
 using TubeContracts.Infrastructure;
+using TubeContracts.Inspection;
 using TubeContracts.QLink;
 using TubeSystem.Objects.Orders;
 using TubeSystem.Workflow.NetCounters;
@@ -55,7 +56,8 @@ namespace TubeScan.Tests
             var connect = (IQLinkConnectService)ServiceExtensions.Services[ServiceType.QLinkConnect];
             connect.AddOrder(new AddOrderRequest { OrderID = "O1" });
             connect.AddOrderPosition(new AddOrderPositionRequest { OrderID = "O1", Article = new ConnectArticleBase { ArticleID = "A1", TemplateName = "T1", Lanes = new double[0], PdfReferences = new[] { "ref.pdf" }, PdfDiecut = "cut.pdf" } });
-            orders.FindOrder("O1").OrderPositions.Single().RollCounters.Add(new RollNetCounter(new RollTicket { RollID = "R1", RepeatConfig = RollTicket.Empty.RepeatConfig }, false));
+            orders.FindOrder("O1").OrderPositions.Single().RollCounters.Add(new RollNetCounter(new RollTicket { RollID = "R1", RepeatCounter = 1000, DefectCounter = 100, InspectionOffCounter = 200,
+                RepeatConfig = new RepeatConfig(250, 0, 0, 0, 0, 0, 0, 0, false, new IWebLane[0], 0, 0, true) }, false));
             Order = JsonConvert.SerializeObject(connect.GetOrder(new GetOrderRequest { OrderID = "O1" }).Order);
 
             // The extension reads its address from JalbeNix.BRIVIVIAExtensions.dll.json beside it; the test takes a free port.
@@ -139,7 +141,10 @@ namespace TubeScan.Tests
                     {
                         var info = JObject.Parse(reader.ReadToEnd());
                         Assert.Equal("A1", (string)info["ArticleNumber"]);
-                        Assert.Equal("R1", (string)info["OrderRollList"].Single()["RollID"]);
+                        var roll = info["OrderRollList"].Single();
+                        Assert.Equal("R1", (string)roll["RollID"]);
+                        // 1000 repeats of 250 mm, 100 of them bad and 200 not inspected.
+                        Assert.Equal(new[] { 250.0, 175, 25, 50 }, new[] { "TotalLength", "GoodLength", "BadLength", "NotInspectedLength" }.Select(n => (double)roll[n]));
                     }
                     var article = JObject.Parse(host.Order)["Positions"].Single()["Article"];
                     Assert.Equal("ref.pdf", (string)article["PdfReferences"].Single());

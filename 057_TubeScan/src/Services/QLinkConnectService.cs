@@ -184,7 +184,7 @@ namespace TubeScan.Services
                 Positions = order.OrderPositions.Select((p, i) => new ConnectPosition
                 {
                     Pos = i,
-                    Article = new ConnectArticleBase { ArticleID = p.ArticleID, ArticleDescription = p.ArticleDescription, TemplateName = p.TemplateName, PdfReferences = p.PdfReference, PdfDiecut = p.DieCut },
+                    Article = ConnectNotification.WithRepeat(new ConnectArticleBase { ArticleID = p.ArticleID, ArticleDescription = p.ArticleDescription, TemplateName = p.TemplateName, PdfReferences = p.PdfReference, PdfDiecut = p.DieCut }, p.CurrentRollCounter?.Roll.RepeatConfig),
                     Rolls = p.RollCounters.Select(c => ConnectNotification.ToConnectRoll(c.Roll)).ToArray(),
                 }).ToArray(),
             };
