@@ -737,7 +737,7 @@ namespace TS_Factory_Settings
                 camList.Insert(0, item);
             }
             m_HardwareSettings.CameraSerialNumbers = camList.ToArray();
-            // Taken from the serial number service, not from the camList just built.
+            // The serial number service answers the numbers just stored, unused slots left out.
             m_HardwareSettings.ExpectedCameraCount = m_SerialNumberService.CameraSerialNumbers.Length;
             if (_Methods.Start_DELL_BIOS_TOOL())
             {

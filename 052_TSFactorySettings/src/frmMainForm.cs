@@ -114,7 +114,11 @@ namespace TS_Factory_Settings
                     if (m_FactoryService.Running)
                         m_FactoryService.ExecuteCommand("restart");
                     else
-                        AuxiliaryFunctions.Processes.Run(Path.Combine(AuxiliaryFunctions.IO.Directories.PathProg, "TubeScan", "TubeScan.exe"), Array.Empty<string>(), false);
+                    {
+                        // TubeScan opens its command server only with the /CommandPort:N this tool was given.
+                        var commandPort = AuxiliaryFunctions.CommandLineParser.Arguments.Instance[AuxiliaryFunctions.CommandLineParser.TubeScanArguments.CommandPort];
+                        AuxiliaryFunctions.Processes.Run(Path.Combine(AuxiliaryFunctions.IO.Directories.PathProg, "TubeScan", "TubeScan.exe"), commandPort.IsSet ? new[] { "/CommandPort:" + commandPort.Values[0] } : Array.Empty<string>(), false);
+                    }
 
                     // Fixed 20 s wait for TubeScan to come up before polling; the loop after it
                     // then blocks until the factory service reports it is running.

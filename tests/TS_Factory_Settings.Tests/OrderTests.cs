@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using Brilato.Core.SystemSettings;
 using Brilato.Licensing;
+using JalbeNix.ServiceRegistry;
+using TubeContracts.Configuration;
 using TubeContracts.Enums.Extensions;
 using Xunit;
 
@@ -80,6 +85,27 @@ namespace TS_Factory_Settings.Tests
                 Assert.True(form.SaveNextSerialNumber("07.042"));
                 Assert.Equal("07.042", File.ReadAllText(Path.Combine(frmMainForm.ConfigurationFolder, "LastSerialNumber.txt")));
                 Assert.False(form.SaveNextSerialNumber("07.042"));
+            });
+        }
+
+        [Fact]
+        public void CreatedProjectCountsAndLicensesTheCamerasEntered()
+        {
+            Ui.Run(dir =>
+            {
+                string publicKey = LicenseTests.NewKeyPair(dir);
+                var form = Ui.ShowMainForm();
+                var dlg = new frmCreateProject();
+                Ui.Call(form, "FillFormCreateProject", dlg);
+                dlg.SerialNumber = "07.042";
+                dlg.TubeScanWidth = dlg.MasterCamera = "0";
+                dlg.Resolution = "0.0555";
+                dlg.CameraList = "4103000002" + Environment.NewLine + "4103000001";
+                Ui.Answering(DialogResult.OK, () => Ui.Call(form, "GetDataFromFormCreateProject", dlg));
+                Ui.Answering(DialogResult.Yes, () => Ui.Call(form, "UpdateLicense", new Dictionary<Licenses, DateTime>(), null));
+
+                Assert.Equal(2, ((HardwareSettings)ServiceExtensions.Settings[SettingsType.Hardware]).ExpectedCameraCount);
+                Assert.Equal(new[] { "4103000001", "4103000002" }, LicenseFactory.ReadLicense(LicenseTests.FILE, publicKey).LicenseIDs.OrderBy(i => i));
             });
         }
     }

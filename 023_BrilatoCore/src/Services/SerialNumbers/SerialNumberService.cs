@@ -29,30 +29,36 @@ namespace Brilato.Core.Services.SerialNumbers
 
         public void Initialize()
         {
-            var simulated = Arguments.Instance[TubeScanArguments.SimSer];
-            if (simulated.IsSet)
+            // Until the system settings are loaded the service stays uninitialized; the
+            // registry calls it again in its next round.
+            if (!Arguments.Instance[TubeScanArguments.SimSer].IsSet && !(ServiceExtensions.Settings[SettingsType.Hardware] is HardwareSettings))
             {
-                CameraSerialNumbers = new[] { simulated.Values[0] };
+                return;
             }
-            else
-            {
-                // Until the system settings are loaded the service stays uninitialized; the
-                // registry calls it again in its next round.
-                if (!(ServiceExtensions.Settings[SettingsType.Hardware] is HardwareSettings hardware))
-                {
-                    return;
-                }
-                CameraSerialNumbers = hardware.CameraSerialNumbers.Where(s => !string.IsNullOrWhiteSpace(s) && s != UnusedSlot).ToArray();
-            }
-            SystemID = CameraSerialNumbers.FirstOrDefault() ?? string.Empty;
             Initialized = true;
         }
 
         public string TeamViewerID => CrashDiagnostic.TeamViewerID;
 
-        public string SystemID { get; private set; } = string.Empty;
+        public string SystemID => CameraSerialNumbers.FirstOrDefault() ?? string.Empty;
 
-        public string[] CameraSerialNumbers { get; private set; } = new string[0];
+        /// <summary>The numbers the hardware settings hold at the time of the call.</summary>
+        public string[] CameraSerialNumbers
+        {
+            get
+            {
+                var simulated = Arguments.Instance[TubeScanArguments.SimSer];
+                if (simulated.IsSet)
+                {
+                    return new[] { simulated.Values[0] };
+                }
+                if (!(ServiceExtensions.Settings[SettingsType.Hardware] is HardwareSettings hardware))
+                {
+                    return new string[0];
+                }
+                return hardware.CameraSerialNumbers.Where(s => !string.IsNullOrWhiteSpace(s) && s != UnusedSlot).ToArray();
+            }
+        }
 
         public string GetCameraModel(string serialNumber) => string.Empty;
 
