@@ -2,6 +2,8 @@ using System;
 using System.Drawing;
 using System.Runtime.Remoting.Messaging;
 using System.Runtime.Remoting.Proxies;
+using Brilato.Core;
+using Brilato.Core.SystemSettings;
 using JalbeNix.IDS.Ueye;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Vision.Contracts;
@@ -9,6 +11,7 @@ using JalbeNix.Vision.Data;
 using JalbeNix.Vision.Enums;
 using JalbeNix.Vision.Services;
 using JalbeNix.Vision.Settings;
+using TubeContracts.Configuration;
 using Xunit;
 
 namespace JalbeNix.IDS.Ueye.Tests
@@ -94,6 +97,25 @@ namespace JalbeNix.IDS.Ueye.Tests
             Assert.Equal(1, fake.AoiSettings.ExpansionSize);
             Assert.Equal(new Rectangle(0, top, 1600, height), aoi);
             Assert.Equal(linesToSkip, skipped);
+        }
+
+        [Fact]
+        public void OnAStripeCameraTheAoiExpandsByTheImageAcquisitionSettingsExpansion()
+        {
+            SettingsService.Register();
+            new NullStorageService().Register();
+            var stripeCamera = new StripeCameraSettings();
+            stripeCamera.Register();
+            new ImageAcquisitionSettings().Register();
+            Assert.True(ServiceExtensions.Services.Initialize(), ServiceExtensions.Services.UninitializedServices);
+            stripeCamera.AoiExpansionSize = 3;
+            var fake = new SettingsProxy();
+            var calculator = (AoiCalculator)Activator.CreateInstance(typeof(DeviceLoader).Assembly.GetType("JalbeNix.IDS.Ueye.UeyeAoiCalculator"), fake.GetTransparentProxy());
+            // As StripeCameraControl.LoadCamera sets it on a loaded stripe camera.
+            fake.AoiSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as IAoiSettings;
+
+            // Top 549 rounded to 548 (shift 1): 101 + 3 + 1 lines, made even.
+            Assert.Equal(new Rectangle(0, 548, 1600, 106), calculator.Calculate(101, 0, out _));
         }
     }
 }

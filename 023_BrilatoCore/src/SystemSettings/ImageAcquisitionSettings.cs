@@ -1,5 +1,6 @@
 using System;
 using JalbeNix.ServiceRegistry;
+using JalbeNix.Vision.Contracts;
 using System.Collections.Generic;
 using System.ComponentModel;
 using TubeContracts.Configuration;
@@ -13,7 +14,7 @@ namespace Brilato.Core.SystemSettings
     /// the repeat height of the roll and the camera and encoder resolutions of the hardware.
     /// </summary>
     [StoreIn(StoreIn.System)]
-    public class ImageAcquisitionSettings : NotifyPropertyChanged, ISettings, IImageAcquisitionSettings
+    public class ImageAcquisitionSettings : NotifyPropertyChanged, ISettings, IImageAcquisitionSettings, IAoiSettings
     {
         public IEnumerable<SettingsType> Types => new[] { SettingsType.ImageAcquisition };
 
@@ -33,6 +34,12 @@ namespace Brilato.Core.SystemSettings
         public bool AllowBacklog { get { return m_AllowBacklog; } set { SetProperty(ref m_AllowBacklog, value); } }
         private bool m_WriteImagesInSeparateThread;
         public bool WriteImagesInSeparateThread { get { return m_WriteImagesInSeparateThread; } set { SetProperty(ref m_WriteImagesInSeparateThread, value); } }
+
+        /// <summary>
+        /// The stripe cameras' AOI start offset and expansion, as set in the stripe camera settings.
+        /// </summary>
+        public int StartOffset => ((IStripeCameraSettings)ServiceExtensions.Settings[SettingsType.StripeCamera]).AoiStartOffset;
+        public int ExpansionSize => ((IStripeCameraSettings)ServiceExtensions.Settings[SettingsType.StripeCamera]).AoiExpansionSize;
 
         private static HardwareSettings Hardware => (HardwareSettings)ServiceExtensions.Settings[SettingsType.Hardware];
     }

@@ -228,7 +228,7 @@ namespace Brilato.Core.SystemSettings
     /// Formerly TubeBase.SystemSettings.PdfComparisonConfiguration.
     /// </summary>
     [StoreIn(StoreIn.System)]
-    public class PdfComparisonSettings : NotifyPropertyChanged, ISettings
+    public class PdfComparisonSettings : NotifyPropertyChanged, ISettings, IPdfComparisonConfiguration
     {
         public IEnumerable<SettingsType> Types => new[] { SettingsType.PdfComparison };
 
@@ -241,6 +241,24 @@ namespace Brilato.Core.SystemSettings
         public bool InspectionWithoutComparison { get { return m_InspectionWithoutComparison; } set { SetProperty(ref m_InspectionWithoutComparison, value); } }
         public bool MultipleValidationsAllowed { get { return m_MultipleValidationsAllowed; } set { SetProperty(ref m_MultipleValidationsAllowed, value); } }
         public bool OpenComparisonAutomatically { get { return m_OpenComparisonAutomatically; } set { SetProperty(ref m_OpenComparisonAutomatically, value); } }
+
+        private string m_BarcodeFormat;
+        public string BarcodeFormat { get { return m_BarcodeFormat; } set { SetProperty(ref m_BarcodeFormat, value); } }
+        private string m_BarcodeSample;
+        public string BarcodeSample { get { return m_BarcodeSample; } set { SetProperty(ref m_BarcodeSample, value); } }
+        private string m_BarcodeSubstitution;
+        public string BarcodeSubstitution { get { return m_BarcodeSubstitution; } set { SetProperty(ref m_BarcodeSubstitution, value); } }
+        private bool m_BarcodeReaderAvailable;
+        public bool BarcodeReaderAvailable { get { return m_BarcodeReaderAvailable; } set { SetProperty(ref m_BarcodeReaderAvailable, value); } }
+        private bool m_LoadFromBarcode;
+        public bool LoadFromBarcode { get { return m_LoadFromBarcode; } set { SetProperty(ref m_LoadFromBarcode, value); } }
+        public bool CanLoadFromBarcode => LoadFromBarcode;
+        private string m_PdfDirectory;
+        public string PdfDirectory { get { return m_PdfDirectory; } set { SetProperty(ref m_PdfDirectory, value); } }
+        private string m_ReportDirectory;
+        public string ReportDirectory { get { return m_ReportDirectory; } set { SetProperty(ref m_ReportDirectory, value); } }
+        private bool m_ShowConfirmationMessage;
+        public bool ShowConfirmationMessage { get { return m_ShowConfirmationMessage; } set { SetProperty(ref m_ShowConfirmationMessage, value); } }
     }
 
     /// <summary>

@@ -89,7 +89,7 @@ namespace TubeRecorder
             get
             {
                 return s_DefectViewEnhancementSettings
-                    ?? (s_DefectViewEnhancementSettings = ServiceExtensions.Settings[SettingsType.DefectView]
+                    ?? (s_DefectViewEnhancementSettings = ServiceExtensions.Settings[SettingsType.DefectViewEnhancement]
                                                               as IDefectViewEnhancementSettings);
             }
         }
