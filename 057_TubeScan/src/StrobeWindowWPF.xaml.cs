@@ -47,7 +47,7 @@ namespace TubeScan
             ServiceRegistry.Settings[SettingsType.UI] as IUISettings;
 
         private IRollMapSettings m_RollMapSettings =>
-            ServiceRegistry.Settings[SettingsType.Registration] as IRollMapSettings;
+            ServiceRegistry.Settings[SettingsType.RollMap] as IRollMapSettings;
 
         private static IPerformanceMonitoringService PerfMonService =>
             ServiceRegistry.Services[ServiceType.PerformanceMonitoring] as IPerformanceMonitoringService;

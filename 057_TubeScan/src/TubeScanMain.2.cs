@@ -76,19 +76,19 @@ namespace TubeScan
         /// This method retrieves the zone settings.
         /// </summary>
         /// <value> Zone DeltaE settings.</value>
-        private DeltaEZoneSettings DeltaEZoneSettings => ServiceExtensions.Settings[SettingsType.DeltaE] as DeltaEZoneSettings;
+        private DeltaEZoneSettings DeltaEZoneSettings => ServiceExtensions.Settings[SettingsType.DeltaEZones] as DeltaEZoneSettings;
 
         /// <summary>
         /// This method retrieves the barcode zone settings.
         /// </summary>
         /// <value> Barcode zone settings.</value>
-        private BarcodeZoneSettings BarcodeZoneSettings => ServiceExtensions.Settings[SettingsType.Barcode] as BarcodeZoneSettings;
+        private BarcodeZoneSettings BarcodeZoneSettings => ServiceExtensions.Settings[SettingsType.BarcodeZones] as BarcodeZoneSettings;
 
         /// <summary>
         /// This method retrieves the number recognition zone settings.
         /// </summary>
         /// <value> Number recognition zone settings.</value>
-        private NumberRecognitionZoneSettings NumberRecognitionZoneSettings => ServiceExtensions.Settings[SettingsType.NumberRecognition] as NumberRecognitionZoneSettings;
+        private NumberRecognitionZoneSettings NumberRecognitionZoneSettings => ServiceExtensions.Settings[SettingsType.NumberRecognitionZones] as NumberRecognitionZoneSettings;
 
         /// <summary>
         /// This method is used to process a striped bitmap ring buffer snapshot.

@@ -17,7 +17,7 @@ namespace JalbeNix.Vision
         private readonly Action<byte[]> m_DoWrite;
         private long m_PreviousCallTicks;
         private long m_MinDelay;
-        private readonly IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[SettingsType.Hardware] as IPlacementSettings;
+        private readonly IPlacementSettings m_PlacementSettings = ServiceExtensions.Settings[SettingsType.Placement] as IPlacementSettings;
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Unicode)]
         private static extern bool QueryPerformanceCounter(ref long ticks);

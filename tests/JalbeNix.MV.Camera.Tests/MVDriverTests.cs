@@ -49,7 +49,7 @@ namespace JalbeNix.MV.Camera.Tests
 
         static MVDriverTests()
         {
-            hardware.Values["Types"] = new[] { SettingsType.Hardware };
+            hardware.Values["Types"] = new[] { SettingsType.Placement };
             mvCamera.Values["Types"] = new[] { SettingsType.MVCameraSettings };
             mvCamera.Values["RS232BaudRate"] = 57600;
             mvCamera.Values["TestBaudRateOnRS232"] = false;

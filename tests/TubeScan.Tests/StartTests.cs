@@ -3,11 +3,17 @@ using System.IO;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using AuxiliaryFunctions.IO;
+using Brilato.Core;
+using Brilato.Core.InspectionConfig;
+using JalbeNix.Barcode.Configuration;
+using JalbeNix.DeltaE.Configuration;
+using JalbeNix.NumberRecognition.Configuration;
 using JalbeNix.QLink.Services.ProductionState;
 using JalbeNix.RollCounter;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.ServiceRegistry.NullServices;
 using TubeContracts.Configuration;
+using TubeContracts.Hardware;
 using Xunit;
 
 namespace TubeScan.Tests
@@ -53,6 +59,51 @@ namespace TubeScan.Tests
 
                 Assert.Equal(7, snapshot.PlacementOffset_mm);
                 Assert.Same(snapshot, repeat[SettingsType.ScanModeInspection]);
+                Assert.All(new[] { SettingsType.WebViewing, SettingsType.Zone, SettingsType.Hardware }, t => Assert.NotNull(repeat[t]));
+            });
+        }
+
+        [Fact]
+        public void TheLookupsFindTheirCastAndTheRepeatSnapshotsKeepWebViewingZonesAndHardware()
+        {
+            OnOwnRegistry(() =>
+            {
+                StartOnEmptyConfig(withLicense: false);
+                // RepeatSettings reads these snapshots; it finds the logger only once that is initialized (Q-Link production: WPF).
+                var logger = new SettingsLogger();
+                ServiceExtensions.Services.Initialize();
+                var settings = ServiceExtensions.Settings;
+                Assert.IsType<DeltaEZoneSettings>(settings[SettingsType.DeltaEZones]);
+                Assert.IsAssignableFrom<IRollMapSettings>(settings[SettingsType.RollMap]);
+                Assert.IsAssignableFrom<IPlacementSettings>(settings[SettingsType.Placement]);
+
+                var webViewing = (IWebViewingSettings)logger.GetSnapshot(SettingsType.WebViewing);
+                var zones = (ZoneSettings)logger.GetSnapshot(SettingsType.Zone);
+                var hardware = (IHardwareSettings)logger.GetSnapshot(SettingsType.Hardware);
+                ((IWebViewingSettings)settings[SettingsType.WebViewing]).MirrorLeftRight = true;
+                ((ZoneSettings)settings[SettingsType.Zone]).MatrixZones.Add(new nqShape());
+                ((IHardwareSettings)settings[SettingsType.Hardware]).CameraSerialNumbers[0] = "1234567890";
+
+                Assert.False(webViewing.MirrorLeftRight);
+                Assert.Empty(zones.MatrixZones);
+                Assert.Equal("0000000000", hardware.CameraSerialNumbers[0]);
+            });
+        }
+
+        /// <summary>
+        /// The barcode and number recognition zone settings answer once their system settings (WPF types) are registered.
+        /// </summary>
+        [MainFormTests.WpfFact]
+        public void TheZoneLookupsFindTheirZoneSettings()
+        {
+            OnOwnRegistry(() =>
+            {
+                StartOnEmptyConfig(withLicense: false);
+                new BarcodeSystemSettings().Register();
+                new NumberRecognitionSystemSettings().Register();
+                ServiceExtensions.Services.Initialize();
+                Assert.IsType<BarcodeZoneSettings>(ServiceExtensions.Settings[SettingsType.BarcodeZones]);
+                Assert.IsType<NumberRecognitionZoneSettings>(ServiceExtensions.Settings[SettingsType.NumberRecognitionZones]);
             });
         }
 

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
@@ -10,7 +11,7 @@ namespace Brilato.Core.InspectionConfig
     /// The inspection zones of a job.
     /// </summary>
     [StoreIn(StoreIn.Job)]
-    public class ZoneSettings : NotifyPropertyChanged, ISettings
+    public class ZoneSettings : NotifyPropertyChanged, ISettings, ICloneable
     {
         public IEnumerable<SettingsType> Types => new[] { SettingsType.Zone };
 
@@ -30,6 +31,11 @@ namespace Brilato.Core.InspectionConfig
         {
             MatrixZones.Clear();
             SecondaryZones.Clear();
+        }
+
+        public object Clone()
+        {
+            return new ZoneSettings { NoInspectionZones = new List<nqShape>(NoInspectionZones), MatrixZones = new List<nqShape>(MatrixZones), SecondaryZones = new List<nqShape>(SecondaryZones) };
         }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using AuxiliaryFunctions;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 using TubeContracts.Hardware;
@@ -13,7 +15,7 @@ namespace Brilato.Core.SystemSettings
     /// controller, as the factory tool reads and sets them.
     /// </summary>
     [StoreIn(StoreIn.System)]
-    public class HardwareSettings : NotifyPropertyChanged, ISettings, IHardwareSettings
+    public class HardwareSettings : NotifyPropertyChanged, ISettings, IHardwareSettings, ICloneable
     {
         private int m_RelaysCount;
         private double m_StripeCameraResolutionMM;
@@ -104,5 +106,13 @@ namespace Brilato.Core.SystemSettings
         public int MaxEncoderPulses => FirmwareRevision >= 3 ? 0x3FF : 0xFF;
 
         public IEnumerable<SettingsType> Types => new[] { SettingsType.Hardware };
+
+        public object Clone()
+        {
+            var clone = new HardwareSettings();
+            Reflection.AssignFromOther(this, clone);
+            clone.CameraSerialNumbers = (string[])CameraSerialNumbers.Clone();
+            return clone;
+        }
     }
 }

@@ -42,7 +42,8 @@ namespace Brilato.Core.SystemSettings
         private int m_AlarmSignalDuration_s;
         public int AlarmSignalDuration_s { get { return m_AlarmSignalDuration_s; } set { SetProperty(ref m_AlarmSignalDuration_s, value); } }
         public int SignalDurationLines => DefectSignalDuration_stripes * ((StripeCameraSettings)ServiceExtensions.Settings[SettingsType.StripeCamera]).CameraStripeHeight_lines;
-        public int MinSignalLengthMicros { get; set; }
+        private int m_MinSignalLengthMicros;
+        public int MinSignalLengthMicros { get { return m_MinSignalLengthMicros; } set { SetProperty(ref m_MinSignalLengthMicros, value); } }
         private int m_MaxSpeed_mpmin;
         public int MaxSpeed_mpmin { get { return m_MaxSpeed_mpmin; } set { SetProperty(ref m_MaxSpeed_mpmin, value); } }
         private int m_DecelTime_s;

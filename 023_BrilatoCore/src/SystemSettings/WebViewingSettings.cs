@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using AuxiliaryFunctions;
 using JalbeNix.ServiceRegistry;
 using TubeContracts.Configuration;
 using TubeContracts.IO;
@@ -38,7 +40,7 @@ namespace Brilato.Core.SystemSettings
     /// named by <see cref="SelectedSettingsKey"/> (a set of that name is made when missing).
     /// </summary>
     [StoreIn(StoreIn.System)]
-    public class WebViewingSettings : NotifyPropertyChanged, ISettings, IWebViewingSettings
+    public class WebViewingSettings : NotifyPropertyChanged, ISettings, IWebViewingSettings, ICloneable
     {
         public IEnumerable<SettingsType> Types => new[] { SettingsType.WebViewing };
 
@@ -87,6 +89,13 @@ namespace Brilato.Core.SystemSettings
         private void NotifyAllFlags()
         {
             NotifyPropertyChange(string.Empty);
+        }
+
+        public object Clone()
+        {
+            var clone = new WebViewingSettings { m_SelectedSettingsKey = m_SelectedSettingsKey, m_AllowAlt1WebViewing = m_AllowAlt1WebViewing };
+            clone.Settings = Settings.Select(s => { var c = new WebViewingUserSetting(); Reflection.AssignFromOther(s, c); return c; }).ToList();
+            return clone;
         }
     }
 }
