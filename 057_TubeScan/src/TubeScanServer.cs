@@ -42,6 +42,7 @@ public class TubeScanServer
     private static ServiceHost s_workflowServiceHost;
     private static ServiceHost s_jobServiceHost;
     private static ServiceHost s_configServiceHost;
+    private static ServiceHost s_rollTicketChangeServiceHost;
 
     private static DefectPresentersRegistrar s_DefectPresentersRegistrarInstance;
 
@@ -86,12 +87,14 @@ public class TubeScanServer
         jobService.GetAllJobDataEvt += JobServer_GetAllJobDataEvt;
         var configService = new WcfConfigService();
         configService.GetStaticSizesEvt += ConfigServer_GetStaticSizesEvt;
+        WcfRollTicketChangeService.ChangeRollTicket += OrderService.OnRemoteRollTicketChanged;
 
         s_dataServiceHost     = OpenHost(dataService, typeof(IWcfDataService), binding, baseAddress + "Data");
         s_fileServiceHost     = OpenHost(fileService, typeof(IWcfFileService), binding, baseAddress + "File");
         s_workflowServiceHost = OpenHost(workflowService, typeof(IWcfWorkflowService), binding, baseAddress + "Workflow");
         s_jobServiceHost      = OpenHost(jobService, typeof(IWcfJobService), binding, baseAddress + "Job");
         s_configServiceHost   = OpenHost(configService, typeof(IWcfConfigService), binding, baseAddress + "Config");
+        s_rollTicketChangeServiceHost = OpenHost(new WcfRollTicketChangeService(), typeof(IWcfRollTicketChangeService), binding, baseAddress + "RollTicketChange");
     }
 
     private static ServiceHost OpenHost(object service, Type contract, Binding binding, string address)
@@ -104,9 +107,10 @@ public class TubeScanServer
 
     public static void Disconnect()
     {
-        foreach (var host in new[] { s_dataServiceHost, s_fileServiceHost, s_workflowServiceHost, s_jobServiceHost, s_configServiceHost })
+        foreach (var host in new[] { s_dataServiceHost, s_fileServiceHost, s_workflowServiceHost, s_jobServiceHost, s_configServiceHost, s_rollTicketChangeServiceHost })
             host?.Close();
-        s_dataServiceHost = s_fileServiceHost = s_workflowServiceHost = s_jobServiceHost = s_configServiceHost = null;
+        s_dataServiceHost = s_fileServiceHost = s_workflowServiceHost = s_jobServiceHost = s_configServiceHost = s_rollTicketChangeServiceHost = null;
+        WcfRollTicketChangeService.ChangeRollTicket -= OrderService.OnRemoteRollTicketChanged;
     }
 
     /// <summary>

@@ -17,6 +17,7 @@ using RemotableObjects.WcfService.Interface;
 using TubeContracts.Configuration;
 using TubeContracts.Enums.QLink;
 using TubeContracts.Infrastructure;
+using TubeContracts.QLink;
 using TubeRecorder;
 using TubeSystem.Objects.Orders;
 using Xunit;
@@ -44,12 +45,20 @@ namespace TubeScan.Tests
             var roll = (RollSettings)ServiceExtensions.Settings[SettingsType.Roll];
             (roll.ImagesPerLane, roll.MaxRepeatsPerRoll) = (4, 500);
             ((PdfReportSettings)ServiceExtensions.Settings[SettingsType.PdfReport]).RecentOperators.Add("Anna");
-            ((OrderService)ServiceExtensions.Services[ServiceType.Order]).CurrentRollTicket = new RollTicket { RollID = "R-7", ArticleID = "A-1" };
+            var orders = (OrderService)ServiceExtensions.Services[ServiceType.Order];
+            orders.CurrentRollTicket = new RollTicket { RollID = "R-7", ArticleID = "A-1" };
+            // A roll of another order in work, as another station sees it.
+            orders.Change("O-2");
+            orders.FindOrder("O-2").AddPosition("A-2", "");
+            orders.FindOrder("O-2").CurrentPosition.AddRoll(new RollTicket { RollID = "R-8", OrderID = "O-2", ArticleID = "A-2", RollUniqueID = "SN1_R-8" }, false);
 
             TubeScanServer.Connect(args[1]);
         }
 
         private static void StartProduction() => new QLinkProductionService();
+
+        internal static void ReadRollState() => AppDomain.CurrentDomain.SetData("state",
+            ((OrderService)ServiceExtensions.Services[ServiceType.Order]).FindOrder("O-2").OrderPositions[0].RollCounters[0].Roll.State);
     }
 
     public class ServerTests
@@ -58,7 +67,7 @@ namespace TubeScan.Tests
             new NetNamedPipeBinding(NetNamedPipeSecurityMode.None) { TransferMode = TransferMode.Streamed, MaxReceivedMessageSize = long.MaxValue },
             new EndpointAddress(address)).CreateChannel();
 
-        private static void OnStation(bool production, Action<string, string> read)
+        private static void OnStation(bool production, Action<string, string> read, Action<AppDomain> check = null)
         {
             var id = Guid.NewGuid().ToString("N");
             var baseAddress = $"net.pipe://localhost/TubeScan{id}/";
@@ -69,12 +78,13 @@ namespace TubeScan.Tests
                 domain.ExecuteAssembly(new Uri(typeof(Station).Assembly.CodeBase).LocalPath, production ? new[] { folder, baseAddress, "production" } : new[] { folder, baseAddress });
                 // Mono's pipe client waits for ever where no host listens.
                 Assert.True(Task.Run(() => read(folder, baseAddress)).Wait(TimeSpan.FromSeconds(60)), "TubeScan's hosts did not answer");
+                check?.Invoke(domain);
             }
             finally
             {
                 // As a closed pipe isn't answered here either, no call checks the close.
                 domain.DoCallBack(TubeScanServer.Disconnect);
-                AppDomain.Unload(domain);
+                // Not unloaded: after an unload Mono crashed (SIGSEGV) in the next station's domain.
             }
         }
 
@@ -84,6 +94,18 @@ namespace TubeScan.Tests
             new nqWcfConfigInfo(Channel<IWcfConfigService>(baseAddress + "Config")).GetStaticSizes(out var references, out var imagesPerLane, out var repeats, out var images);
 
             Assert.Equal((1000, 4, 2000, 4), (references, imagesPerLane, repeats, images));
+        });
+
+        [Fact]
+        public void RollTicketSentByTheEditorReachesTheStationsRoll() => OnStation(false, (folder, baseAddress) =>
+        {
+            var ticket = new RollTicket { RollID = "R-8", OrderID = "O-2", ArticleID = "A-2", RollUniqueID = "SN1_R-8" };
+            ticket.ChangeState(RollState.Sealed);
+            new nqWcfRollTicketChange(Channel<IWcfRollTicketChangeService>(baseAddress + "RollTicketChange")).UpdateRollTicket(ticket);
+        }, domain =>
+        {
+            domain.DoCallBack(Station.ReadRollState);
+            Assert.Equal(RollState.Sealed, domain.GetData("state"));
         });
 
         /// <summary>The job data start with Q-Link production's state, so they need WPF.</summary>
