@@ -3,7 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
+using AuxiliaryFunctions.IO;
+using Brilato.Core.Services;
+using Brilato.Core.SystemSettings;
 using Castle.DynamicProxy;
+using JalbeNix.CameraLogic.I2c;
 using JalbeNix.MV;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Vision.Contracts;
@@ -43,27 +47,23 @@ namespace JalbeNix.MV.Camera.Tests
         private static T Fake<T>(PropertyBag bag, params Type[] more) =>
             (T)new ProxyGenerator().CreateInterfaceProxyWithoutTarget(typeof(T), more, bag);
 
-        private static readonly PropertyBag controller = new PropertyBag();
-        private static readonly PropertyBag hardware = new PropertyBag();
-        private static readonly PropertyBag mvCamera = new PropertyBag();
-
-        static MVDriverTests()
-        {
-            hardware.Values["Types"] = new[] { SettingsType.Placement };
-            mvCamera.Values["Types"] = new[] { SettingsType.MVCameraSettings };
-            mvCamera.Values["RS232BaudRate"] = 57600;
-            mvCamera.Values["TestBaudRateOnRS232"] = false;
-            controller.Values["ServiceType"] = ServiceType.IOControl;
-        }
-
         /// <summary>
         /// Under tests the registries are per thread; a second registration on a thread is ignored.
         /// </summary>
         public MVDriverTests()
         {
-            Fake<ISettings>(hardware, typeof(IPlacementSettings)).Register();
-            Fake<ISettings>(mvCamera, typeof(IMVCameraSettings)).Register();
-            Fake<IService>(controller, typeof(IIOControlService)).Register();
+            // The driver's settings and controller service as the program registers them, loaded from an empty config folder.
+            Directories.SetConfigPath(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName);
+            new PlacementSettings().Register();
+            new HardwareSettings().Register();
+            new MVCameraSettings().Register();
+            new StorageService();
+            SettingsService.Register();
+            new IOControlService();
+            ServiceExtensions.Services.Initialize();
+            var mvCamera = (MVCameraSettings)ServiceExtensions.Settings[SettingsType.MVCameraSettings];
+            mvCamera.RS232BaudRate = 57600;
+            mvCamera.TestBaudRateOnRS232 = false;
         }
 
         private static T Uninitialized<T>(params (string name, object value)[] members)
@@ -134,7 +134,7 @@ namespace JalbeNix.MV.Camera.Tests
 
             Assert.Equal(new byte[] { (byte)'S', 0x40, 5, 1, 2, 3, 4, 5, (byte)'P', 0, 0, 0 }, serial.mvSerialInterfaceBinaryBuffer.readBinary());
             Assert.Equal(9, serial.mvSerialInterfaceBytesToWrite.read());
-            Assert.Equal(TubeContracts.Enums.I2cStatus.I2C_OK, controller.Values["LastI2CStatus"]);
+            Assert.Equal(TubeContracts.Enums.I2cStatus.I2C_OK, ((IIOControlService)ServiceExtensions.Services[ServiceType.IOControl]).LastI2CStatus);
 
             // Nothing comes back through the stand-in, so the read fails after its polls.
             Assert.False(bridge.Read(out byte[] response, 3));
