@@ -43,6 +43,7 @@ namespace TubeScan
             settingsWindow.FormClosed += OnSettingsWindowClosed;
             settingsWindow.VisibleChanged += OnSettingsVisibilityChanged;
             settingsWindow.EventLiveAverageImage += settingsWindow_EventLiveAverageImage;
+            settingsWindow.EventCatchLiveAverageImage += settingsWindow_EventCatchLiveAverageImage;
             RegisterGenericMouseDownHandler(Controls);
             CreatePdfComparisonJunction();
             Task.Run(OnCheckNASSpace).ContinueWith(OnCheckTicketArchiveSpace);

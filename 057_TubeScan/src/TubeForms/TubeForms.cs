@@ -83,7 +83,7 @@ namespace TubeForms
             Text = "Settings";
             var diagnosis = new TabPage("Diagnosis");
             var layout = new FlowLayoutPanel { Dock = DockStyle.Fill };
-            layout.Controls.AddRange(new Control[] { tbxRegistrationX, tbxRegistrationY, textBox_RegistrationFineTuningX, textBox_RegistrationFineTuningY, textBox_FineRegistrationPrecision, butLiveAverageImage });
+            layout.Controls.AddRange(new Control[] { tbxRegistrationX, tbxRegistrationY, textBox_RegistrationFineTuningX, textBox_RegistrationFineTuningY, textBox_FineRegistrationPrecision, butLiveAverageImage, butCatchLiveAverageImage });
             diagnosis.Controls.Add(layout);
             foreach (var tab in Enum.GetNames(typeof(PreSelectableTab)))
             {
@@ -97,12 +97,18 @@ namespace TubeForms
             m_Tabs.TabPages.Insert(0, diagnosis);
             Controls.Add(m_Tabs);
             butLiveAverageImage.Click += (s, e) => EventLiveAverageImage();
+            butCatchLiveAverageImage.Click += (s, e) => EventCatchLiveAverageImage();
         }
 
         /// <summary>
         /// The button to show or hide the live average image was pressed.
         /// </summary>
         public event Action EventLiveAverageImage = delegate { };
+
+        /// <summary>
+        /// The next live average image is to be saved to the debug folder.
+        /// </summary>
+        public event Action EventCatchLiveAverageImage = delegate { };
 
         public nqUCDebug UCDebug { get; } = new nqUCDebug { Dock = DockStyle.Fill };
 
@@ -112,6 +118,7 @@ namespace TubeForms
         public TextBox textBox_RegistrationFineTuningY = new TextBox { ReadOnly = true };
         public TextBox textBox_FineRegistrationPrecision = new TextBox { ReadOnly = true };
         public Button butLiveAverageImage = new Button { Text = "Show Average Image", AutoSize = true };
+        public Button butCatchLiveAverageImage = new Button { Text = "Catch Average Image", AutoSize = true };
 
         /// <summary>
         /// The registration values are shown while the window is open.
