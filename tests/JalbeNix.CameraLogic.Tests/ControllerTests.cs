@@ -76,7 +76,7 @@ namespace JalbeNix.CameraLogic.Tests
 
                 // V2 duration frames (device << 1, duration * 1.25 | normal-mode bit), unstrobed
                 // then strobed: the front light with 100 µs, the disabled UV light with 0 µs.
-                Assert.Equal(new[] { "00-7E", "00-7F", "02-02", "02-03" }, MasterFrames(master).Where(f => !f.StartsWith("2C")));
+                Assert.Equal(new[] { "00-7A", "00-7B", "02-02", "02-03" }, MasterFrames(master).Where(f => !f.StartsWith("2C")));
             });
         }
 

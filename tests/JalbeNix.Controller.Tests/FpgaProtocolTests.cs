@@ -22,7 +22,7 @@ namespace JalbeNix.Controller.Tests
             fpga.SetDuration(TimeRegister.BackLight1, false, TimeSpan.FromTicks(1000)); // device 2, 100 µs
             fpga.SetGlobalTrigger(false);                                   // trigger disable 0x20
 
-            Assert.Equal(new[] { F(44, 0), F(44, 0x11), F(4, 0x7E), F(4, 0x7F), F(44, 0x11), F(44, 0x31) }, bus.Written);
+            Assert.Equal(new[] { F(44, 0), F(44, 0x11), F(4, 0x7A), F(4, 0x7B), F(44, 0x11), F(44, 0x31) }, bus.Written);
             Assert.False(fpga.ReadSupported);
             Assert.Equal(-1, fpga.ReadRegister(AddressNames.Revision));
         }

@@ -129,11 +129,11 @@ namespace JalbeNix.Controller.V2
 
 		public void SendFlashDuration(IlluminationDevice device, TimeSpan duration, bool isEagleView)
 		{
-			// E.g. 100 µs gives 125, masked to 0x7C. Bits 0-2 are left for the strobe and the mode
+			// E.g. 100 µs gives 125, masked to 0x78. Bits 0-2 are left for the strobe and the mode
 			// flag: bit 1 for normal, bit 2 for EagleView.
 			uint flashDurationMicros = (uint)(duration.ToMicrons() * 1.25);
 			byte special1 = isEagleView ? (byte)(1 << 2) : (byte)(1 << 1);
-			special1 |= (byte)(flashDurationMicros & 0xFC);
+			special1 |= (byte)(flashDurationMicros & 0xF8);
 			
 			RefreshIOSpecialStrobed_5M570(device, special1);
 		}
