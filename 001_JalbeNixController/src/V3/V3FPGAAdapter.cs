@@ -174,6 +174,7 @@ namespace JalbeNix.Controller.V3
 
         public bool FlashData(byte[] data, out int value)
         {
+            m_FlashMode = true;
             return m_Fpga.FlashData(data, out value);
         }
 
