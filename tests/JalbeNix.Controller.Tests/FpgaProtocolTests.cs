@@ -144,6 +144,14 @@ namespace JalbeNix.Controller.Tests
         }
 
         [Fact]
+        public void V3_FlashWithoutRegisterReadsReportsFailure()
+        {
+            var (_, fpga) = V3(false);
+
+            Assert.False(fpga.FlashData(new byte[] { 1, 2, 3 }, out _));
+        }
+
+        [Fact]
         public void Simulation_NeedsNoBusAndReportsFlushedPinChanges()
         {
             var fpga = ControllerFactory.CreateInstance(null, FPGAVersion.Simulation);

@@ -420,7 +420,7 @@ namespace JalbeNix.Controller.V3
             }
             // WriteData 0 returns the controller to encoder mode.
             WriteRegister(Addresses.WriteData, 0, false);
-            return true;
+            return m_CanRead;
         }
 
         private static byte[] ToData(int val)
