@@ -190,8 +190,8 @@ namespace JalbeNix.Controller.V4
                 {
                     this.Send(PackageType.NONE);
                 }
-                // Retransmission is timed from the last received package, not the last send.
-                if (this.WaitState.HasFlag(WaitState.WAITING_FOR_ACK) && GetTicks() - this.ReceivedAt > this.m_Owner.TimeOut)
+                // Retransmission waits one timeout after both the last received package and the last send.
+                if (this.WaitState.HasFlag(WaitState.WAITING_FOR_ACK) && GetTicks() - this.ReceivedAt > this.m_Owner.TimeOut && GetTicks() - this.SentAt > this.m_Owner.TimeOut)
                 {
                     this.SendBuffer();
                 }
