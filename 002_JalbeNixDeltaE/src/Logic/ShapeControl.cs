@@ -302,9 +302,9 @@ namespace JalbeNix.DeltaE.Logic
             // Integer division: a ZoneSize_pixel of 25 gives a halfSize of 12.
             double halfSize = Settings.ZoneSize_pixel / 2;
             // The top-left corner is clamped to the canvas, so a centre near the edge moves the
-            // zone inward. The clamp does not keep the far edge inside the canvas.
-            return (left: Math.Max(0, Math.Min(imageControl.Canvas.ActualWidth, center.X - halfSize)),
-                top: Math.Max(0, Math.Min(imageControl.Canvas.ActualHeight, center.Y - halfSize)));
+            // zone inward. The clamp also keeps the far edge inside the canvas.
+            return (left: Math.Max(0, Math.Min(imageControl.Canvas.ActualWidth - Settings.ZoneSize_pixel, center.X - halfSize)),
+                top: Math.Max(0, Math.Min(imageControl.Canvas.ActualHeight - Settings.ZoneSize_pixel, center.Y - halfSize)));
         }
 
         private void AddZone(ZoneObject zone)
