@@ -116,7 +116,7 @@ namespace JalbeNix.DeltaE.UI
       }
 
       // Return whether there exists even one edgeZone that is selected
-      e.CanExecute = ShapeControl.Instance.Zones.Count( z => ( z.UIZone.IsSelected ) ) > 0 && !IsAddingZone;
+      e.CanExecute = ShapeControl.Instance.Zones.Count( z => ( z.UIZone != null && z.UIZone.IsSelected ) ) > 0 && !IsAddingZone;
     }
 
     void HandleRemoveExecuted( object sender, ExecutedRoutedEventArgs e )
