@@ -82,11 +82,12 @@ namespace JalbeNix.EnhancedZoneInspection
 
             m_ReferenceImageService = (Services[ServiceType.ReferenceImage] as IReferenceImageService);
 
-            // The HR defect settings are not part of this check. If they are missing, the
-            // AssignHandler call below throws even though Initialized is already true.
+            // The HR defect settings are part of this check, so the AssignHandler calls below
+            // only run when every settings object is present.
             Initialized = (m_TextInspectionSettings != null)
                           && (m_TextureInspectionSettings != null)
                           && (m_ZoneSettings != null)
+                          && (m_HRDefectInspectionSettings != null)
                           && (m_ReferenceImageService != null);
 
             if (Initialized)
@@ -115,9 +116,9 @@ namespace JalbeNix.EnhancedZoneInspection
         {
             if (m_settingsWindow == null)
             {
-                // This window does not get the Closed handler, unlike the one created in
-                // Initialize.
+                // This window gets the same Closed handler as the one created in Initialize.
                 m_settingsWindow = new EnhancedZoneInspectionSettingsWindow();
+                m_settingsWindow.Closed += OnSettingsWindowClosed;
             }
             if (handle != IntPtr.Zero)
             {
