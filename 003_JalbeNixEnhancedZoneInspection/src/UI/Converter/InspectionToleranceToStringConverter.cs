@@ -10,7 +10,7 @@ namespace JalbeNix.EnhancedZoneInspection.UI.Converter
             CultureInfo culture)
         {
             // Shows a fraction as a whole percent, truncated. For example, 0.085 displays as "8".
-            return ((int)((double)value * 100)).ToString();
+            return ((int)((decimal)(double)value * 100)).ToString();
         }
 
         public object ConvertBack(object value, Type targetType,
