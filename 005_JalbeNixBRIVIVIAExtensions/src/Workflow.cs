@@ -326,7 +326,7 @@ namespace JalbeNix.BRIVIVIAExtensions
                     ContentType = ContentType.JSON,
                     HttpMethod = HttpMethod.POST,
                     RequestUri = uri,
-                    Resource = "/" + uri.AbsolutePath
+                    Resource = uri.AbsolutePath
                 };
                 try
                 {
@@ -343,9 +343,8 @@ namespace JalbeNix.BRIVIVIAExtensions
                     // The payload is already serialized when Execute fails, so it is available to
                     // log here.
                     logger.Warn(e, "Error sending {0} notification to {1}: {2}", notification.NotificationType, uri, postRequest.Payload);
-                    // Rethrowing passes the failure to whoever raised InspectionEvent, and that
-                    // can affect the handlers invoked after this one.
-                    throw;
+                    // The failure is only logged so that whoever raised InspectionEvent and the
+                    // handlers invoked after this one are not affected.
                 }
             }
 

@@ -80,7 +80,7 @@ namespace HotFolderExtension
 						ContentType = ContentType.TEXT_JSON,
 						HttpMethod = HttpMethod.POST,
 						RequestUri = Uri,
-						Resource = "/" + Uri.AbsolutePath
+						Resource = Uri.AbsolutePath
 					};
 					log.Info( "Sending {0} notification to {1}", notification.NotificationType, Uri ) ;
 					request.Payload = JsonConvert.SerializeObject(notification) ;

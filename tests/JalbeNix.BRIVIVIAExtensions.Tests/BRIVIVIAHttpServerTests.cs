@@ -135,6 +135,14 @@ namespace JalbeNix.BRIVIVIAExtensions.Tests
             }
         }
 
+        [Fact]
+        public void WebHookToAListenerThatIsDown_DoesNotFailTheRaisedEvent()
+        {
+            Assert.Equal(200, Send("POST", "set_webhooks", $"{{'url':['http://127.0.0.1:{TestKit.FreePort()}/hook'],'event_types':['inspection.stop']}}").Status);
+
+            m_qlink.Raise("{'NotificationType':'InspectionStop','Roll':{'TotalLabelCount':1}}".Replace('\'', '"'));
+        }
+
         [Theory]
         [InlineData(null)]
         [InlineData("wrong-key")]
