@@ -16,7 +16,7 @@ namespace TubeUpdate
         public bool CheckRequired(Version version)
         {
             // The result is kept in IsRequired so it can be read later without the version.
-            IsRequired = version <= RequiredBy;
+            IsRequired = version < RequiredBy;
             return IsRequired;
         }
         internal abstract void Prepare(CompatibilityInfo info);
