@@ -70,7 +70,10 @@ namespace JalbeNix.TelnetCommandServer
         
         private void messageReceived(Client c, string message)
         {
-            logger.Info("MESSAGE: {0}", message);
+            if (c.getCurrentStatus() == EClientStatus.LoggedIn)
+            {
+                logger.Info("MESSAGE: {0}", message);
+            }
             if (this.IsAuthenticated(c, message))
             {
                 string resp = CommandRegistry.Instance.Execute(c.CommandClient, message);
