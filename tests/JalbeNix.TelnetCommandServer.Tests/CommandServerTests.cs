@@ -131,6 +131,16 @@ namespace JalbeNix.TelnetCommandServer.Tests
         }
 
         [Fact]
+        public void Settings_StringProperty_ReadsEmptyWhileUnsetAndKeepsTheValueWithoutTheSeparator()
+        {
+            using (var t = CommandPort())
+            {
+                Assert.Equal("\r\nresult:\r\n>", Ask(t, "settings get Camera.Label"));
+                Assert.Equal("\r\nresult: front\r\n>", Ask(t, "settings set Camera.Label front"));
+            }
+        }
+
+        [Fact]
         public void Settings_SetWithAValueOfTheWrongType_AnswersTheErrorAndKeepsTheValue()
         {
             using (var t = CommandPort())

@@ -72,6 +72,8 @@ namespace JalbeNix.TelnetCommandServer.Tests
         public IEnumerable<SettingsType> Types { get; } = new[] { SettingsType.Camera };
 
         public int Exposure { get => m_Exposure; set => SetProperty(ref m_Exposure, value); }
+
+        public string Label { get; set; }
     }
 
     /// <summary>

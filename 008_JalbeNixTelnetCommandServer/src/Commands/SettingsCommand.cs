@@ -19,7 +19,7 @@ namespace JalbeNix.TelnetCommandServer.Commands
         /// The first alternative matches "sub Type.Property value"; the second matches "sub" or
         /// "sub Type", so "list Scanner" has no property group.
         /// </summary>
-        private static readonly Regex COMMAND_REGEX = new Regex(@"^(?<subcommand>\w+)\W+(?<settingstype>\w+)\.(?<property>\w+)\W*?(?<value>.*?)$|" +
+        private static readonly Regex COMMAND_REGEX = new Regex(@"^(?<subcommand>\w+)\W+(?<settingstype>\w+)\.(?<property>\w+)\s*(?<value>.*?)$|" +
                                                                  "^(?<subcommand>\\w+)\\W*(?<settingstype>\\w*)$");
 
         /// <summary>
@@ -132,9 +132,9 @@ namespace JalbeNix.TelnetCommandServer.Commands
                             }
                         }
 
-                        // Also reached when the property does not exist, e.g. "list Type" where
-                        // the property group is empty.
-                        return true;
+                        // Also reached when the property does not exist; only "list Type", where
+                        // the property group is empty, is valid then.
+                        return prop != null || subcommand == "list";
                     }
                 }
                 else
@@ -186,11 +186,11 @@ namespace JalbeNix.TelnetCommandServer.Commands
         }
 
         /// <summary>
-        /// Arrays print as "{ a, b }", recursing for nested arrays; a null value throws on GetType.
+        /// Arrays print as "{ a, b }", recursing for nested arrays; a null value prints as empty.
         /// </summary>
         private string ObjectToString(object value)
         {
-            if (value.GetType().IsArray)
+            if (value != null && value.GetType().IsArray)
             {
                 List<string> aa = new List<string>();
 
