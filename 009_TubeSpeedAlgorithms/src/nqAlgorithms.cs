@@ -1619,10 +1619,10 @@ namespace TubeSpeedAlgorithms
 
 		public static void fastCloseByESNof8(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBuffer dst, Native.ExclusiveNativeBuffer tmp1, Native.ExclusiveNativeBuffer tmp2, int n, int loops)
 		{
-			// The shrink with 8 - n goes first, into tmp1. The expand follows with a fixed count
-			// of 1. Both runs use loops passes and share tmp2 as scratch.
+			// The shrink with 8 - n goes first, into tmp1. The expand follows with a count
+			// of n. Both runs use loops passes and share tmp2 as scratch.
 			fastShrinkNof8(src, tmp1, tmp2, 8 - n, loops);
-			fastExpandNof8(tmp1, dst, tmp2, 1, loops);
+			fastExpandNof8(tmp1, dst, tmp2, n, loops);
 		}
 	}
 }
