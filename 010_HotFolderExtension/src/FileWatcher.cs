@@ -100,7 +100,14 @@ namespace HotFolderExtension
 					UpdateFileList();
 					foreach (var file in m_fileList)
 					{
-						Created(this, new FileSystemEventArgs(WatcherChangeTypes.Created, file.DirectoryName, file.Name));
+						try
+						{
+							Created(this, new FileSystemEventArgs(WatcherChangeTypes.Created, file.DirectoryName, file.Name));
+						}
+						catch (Exception e)
+						{
+							log.Error(e, $"Created handler failed for '{file.FullName}'.");
+						}
 					}
 					return;
 				}
@@ -122,6 +129,10 @@ namespace HotFolderExtension
 					try
 					{
 						Created(this, new FileSystemEventArgs(WatcherChangeTypes.Created, file.DirectoryName, file.Name));
+					}
+					catch (Exception e)
+					{
+						log.Error(e, $"Created handler failed for '{file.FullName}'.");
 					}
 					finally
 					{
