@@ -64,7 +64,7 @@ namespace HotFolderExtension
 				using ( var reader = File.OpenText( fileName ) )
 					requestString = reader.ReadToEnd() ;
 
-				responseFile = fileName.Replace( "Request" , "Response" ) ;
+				responseFile = Path.Combine( Path.GetDirectoryName( fileName ) , Path.GetFileName( fileName ).Replace( "Request" , "Response" ) ) ;
 				try
 				{
 					var requestObject = JsonConvert.DeserializeObject( requestString , state.GetRequestType() ) ;
