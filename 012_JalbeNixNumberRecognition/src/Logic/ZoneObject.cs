@@ -150,7 +150,7 @@ namespace JalbeNix.NumberRecognition.Logic
         /// </summary>
         public void CreateImageProcessingObject()
         {
-            // The old reader is released before a new one is created; m_reader still points at it
+            // The old reader is released before a new one is created; m_reader stays null
             // until the final assignment below.
             ReleaseReader();
 
@@ -549,6 +549,7 @@ namespace JalbeNix.NumberRecognition.Logic
         {
             if (m_reader != null)
                 m_reader.Release();
+            m_reader = null;
         }   // ReleaseReader
 
 
