@@ -437,6 +437,7 @@ namespace JalbeNix.Barcode.Logic {
 		private void ReleaseReader() {
 			if (m_reader != null) {
 				m_reader.Release();
+				m_reader = null;
 			}
 		}
 	}
