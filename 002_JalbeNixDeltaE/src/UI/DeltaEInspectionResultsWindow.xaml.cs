@@ -74,7 +74,7 @@ namespace JalbeNix.DeltaE.UI
             {
                 return;
             }
-            for (var i = 0; i < m_offlineData.Count; i++)
+            for (var i = 0; i < m_offlineData.Count && i < offlineResults.Length; i++)
             {
                 var (deltaE, status) = offlineResults[i];
                 m_offlineData[i] = new ViewableInspectionResult()
@@ -95,7 +95,7 @@ namespace JalbeNix.DeltaE.UI
                 return;
             }
             int i = 0;
-            foreach (var r in res.Features.DeltaE.Results.Select(r => r as IViewableVariableDataInspectionResult))
+            foreach (var r in res.Features.DeltaE.Results.Select(r => r as IViewableVariableDataInspectionResult).Take(m_offlineData.Count))
             {
                 m_offlineData[i++].Assign(r);
             }

@@ -73,9 +73,9 @@ namespace JalbeNix.NumberRecognition.UI
             {
                 return;
             }
-            // Loops over the zone count, not the input length: offlineResults must hold at least
-            // one entry per zone or indexing throws. Extra entries are ignored.
-            for (int i = 0, count = m_offlineData.Count; i < count; i++)
+            // Stops at the shorter of the zone count and the input: zones beyond the input keep
+            // their previous data, and extra entries are ignored.
+            for (int i = 0, count = Math.Min(m_offlineData.Count, offlineResults.Length); i < count; i++)
             {
                 (string data, int errorCode) r = offlineResults[i];
                 // Each slot gets a new object. ID and Repeat are 1-based, so repeatIndex 0 shows
@@ -115,9 +115,8 @@ namespace JalbeNix.NumberRecognition.UI
             }
             int i = 0;
             // Results that do not implement IViewableVariableDataInspectionResult arrive here as
-            // null and are passed to Assign as null. More results than zones overruns
-            // m_offlineData.
-            foreach (var newResult in res.Features.OCR.Results.Select(r => r as IViewableVariableDataInspectionResult))
+            // null and are passed to Assign as null. Results beyond the zone count are ignored.
+            foreach (var newResult in res.Features.OCR.Results.Select(r => r as IViewableVariableDataInspectionResult).Take(m_offlineData.Count))
             {
                 m_offlineData[i++].Assign(newResult);
             }

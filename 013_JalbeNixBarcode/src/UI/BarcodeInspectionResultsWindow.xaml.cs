@@ -75,9 +75,9 @@ namespace JalbeNix.Barcode.UI
             {
                 return;
             }
-            // The loop follows the zone count, not the array: an array shorter than the zone count
-            // throws, and extra entries are ignored.
-            for (var i = 0; i < m_offlineData.Count; i++)
+            // The loop stops at the shorter of the zone count and the array: zones beyond the array
+            // keep their previous data, and extra entries are ignored.
+            for (var i = 0; i < m_offlineData.Count && i < offlineResults.Length; i++)
             {
                 var (data, result, status) = offlineResults[i];
                 m_offlineData[i] = new ViewableInspectionResult()
@@ -114,9 +114,13 @@ namespace JalbeNix.Barcode.UI
             }
             int i = 0;
             // Entries that are not IViewableVariableDataInspectionResult arrive as null in Assign.
-            // More results than zones overflow m_offlineData.
+            // Results beyond the zone count are ignored.
             foreach (var r in res.Features.Barcode.Results.Select(r => r as IViewableVariableDataInspectionResult))
             {
+                if (i >= m_offlineData.Count)
+                {
+                    break;
+                }
                 m_offlineData[i++].Assign(r);
             }
             m_isOffline = true;
