@@ -14,6 +14,10 @@ namespace JalbeNix.NumberRecognition.UI {
       }
 
       private void Window_LostFocus(object sender, RoutedEventArgs e) {
+         if (!ReferenceEquals(e.OriginalSource, sender)) {
+            return;
+         }
+
          TryToHide();
       }
 

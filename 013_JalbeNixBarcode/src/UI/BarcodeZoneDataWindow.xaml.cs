@@ -19,6 +19,11 @@ namespace JalbeNix.Barcode.UI
 
         private void Window_LostFocus(object sender, RoutedEventArgs e)
         {
+            if (!ReferenceEquals(e.OriginalSource, sender))
+            {
+                return;
+            }
+
             TryToHide();
         }
 
