@@ -93,8 +93,7 @@ namespace JalbeNix.NumberRecognition.UI
                 return;
             }
 
-            // Every zone here is expected to have a UI shape; a zone without one would throw.
-            e.CanExecute = ShapeControl.Instance.Zones.Count(z => z.UIZone.IsSelected) > 0 && !IsAddingZone;
+            e.CanExecute = ShapeControl.Instance.Zones.Count(z => z.UIZone != null && z.UIZone.IsSelected) > 0 && !IsAddingZone;
         }
 
         private void HandleRemoveExecuted(object sender, ExecutedRoutedEventArgs e)

@@ -70,7 +70,7 @@ namespace JalbeNix.Barcode.UI
                 e.CanExecute = false;
                 return;
             }
-            e.CanExecute = ShapeControl.Instance.Zones.Count(z => z.UIZone.IsSelected) > 0 && !IsAddingZone;
+            e.CanExecute = ShapeControl.Instance.Zones.Count(z => z.UIZone != null && z.UIZone.IsSelected) > 0 && !IsAddingZone;
         }
 
         private void HandleRemoveExecuted(object sender, ExecutedRoutedEventArgs e)
