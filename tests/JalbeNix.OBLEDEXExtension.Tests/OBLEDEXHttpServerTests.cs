@@ -108,6 +108,30 @@ namespace JalbeNix.OBLEDEXExtension.Tests
         }
 
         [Fact]
+        public void EmptySettingsFile_StartsTheServerWithDefaultSettings()
+        {
+            var bin = Path.GetDirectoryName(new Uri(typeof(OBLEDEXHost).Assembly.CodeBase).LocalPath);
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "OBLEDEX_" + Guid.NewGuid().ToString("N"))).FullName;
+            foreach (var dll in Directory.GetFiles(bin, "*.dll"))
+                File.Copy(dll, Path.Combine(folder, Path.GetFileName(dll)));
+            File.WriteAllText(Path.Combine(folder, "JalbeNix.OBLEDEXExtension.dll.json"), "");
+            var domain = AppDomain.CreateDomain("OBLEDEX empty settings", null, new AppDomainSetup { ApplicationBase = folder });
+            try
+            {
+                var host = (OBLEDEXHost)domain.CreateInstanceAndUnwrap(typeof(OBLEDEXHost).Assembly.FullName, typeof(OBLEDEXHost).FullName);
+                var url = $"http://127.0.0.1:{TestKit.FreePort()}/MIS/";
+                host.Start(new Uri(url).Port, OBLEDEXFixture.ApiKey, folder, $"http://127.0.0.1:{TestKit.FreePort()}/");
+                Assert.Equal(200, TestKit.Send("POST", url + "1.xml", SetJob, OBLEDEXFixture.ApiKey).Status);
+                host.Stop();
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void SimulatingAJobWithoutJdf_ReportsTheMissingFile()
         {
             var (found, error) = m_fixture.Host.Simulate("NoSuchJob");

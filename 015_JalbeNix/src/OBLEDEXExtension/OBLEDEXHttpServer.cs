@@ -123,7 +123,7 @@ namespace JalbeNix.OBLEDEXExtension
                     using (var reader = new StreamReader(File.Open(ConfigFileName, FileMode.Open, FileAccess.Read)))
                     {
                         string content = reader.ReadToEnd();
-                        return JsonConvert.DeserializeObject<OBLEDEXWorkflowSettings>(content);
+                        return JsonConvert.DeserializeObject<OBLEDEXWorkflowSettings>(content) ?? new OBLEDEXWorkflowSettings();
                     }
                 }
                 else
