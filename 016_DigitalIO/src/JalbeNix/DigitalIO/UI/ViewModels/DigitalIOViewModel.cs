@@ -51,9 +51,11 @@ namespace JalbeNix.DigitalIO.UI.ViewModels
 
         private void OnPinConfigsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Any add, remove or replace rebuilds every pin view model, but PinConfigs raises no
-            // change notification, so bindings keep the old collection.
+            // Any add, remove or replace rebuilds every pin view model and raises the change
+            // notification for PinConfigs, then recomputes the column visibility.
             PinConfigs = GetViewModelCollection();
+            NotifyPropertyChange(nameof(PinConfigs));
+            ShowAdditionalSettingsColumn = PinConfigs.Any(p => p.View != null);
         }
 
         public bool ShowAdditionalSettingsColumn
