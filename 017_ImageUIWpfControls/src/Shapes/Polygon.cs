@@ -139,6 +139,8 @@ namespace ImageUI.WpfControls.Shapes
             PointCollection points = (element as System.Windows.Shapes.Polygon).Points;
             List<Point> pointList = points.ToList();
             AddPointToList(p, pointList);
+            if (pointList.Count == points.Count)
+                return;
             points.Clear();
             pointList.ForEach(x => points.Add(x));
             // The new grip gets the next index, but the point may have been inserted in the
@@ -150,8 +152,7 @@ namespace ImageUI.WpfControls.Shapes
 
         protected void AddPointToList(Point p, List<Point> pointList)
         {
-            // Exact duplicates are dropped. In that case a grip is still added, so grips can
-            // outnumber points.
+            // Exact duplicates are dropped. In that case AddPoint adds no grip.
             if (pointList.Where(x => x == p).Any())
                 return;
 
