@@ -37,13 +37,12 @@ namespace ImageUI.WpfControls.Shapes
         public override Vector Move(Vector shapeOffset)
         {
             var line = Line;
-            // The clamped offset is returned, but the endpoints are shifted by the raw requested
-            // offset.
+            // The endpoints are shifted by the clamped offset, which is also returned.
             var validOffset = GetValidOffset(shapeOffset);
-            line.X1 += shapeOffset.X;
-            line.X2 += shapeOffset.X;
-            line.Y1 += shapeOffset.Y;
-            line.Y2 += shapeOffset.Y;
+            line.X1 += validOffset.X;
+            line.X2 += validOffset.X;
+            line.Y1 += validOffset.Y;
+            line.Y2 += validOffset.Y;
             return validOffset;
         }
 
