@@ -623,7 +623,10 @@ namespace ImageUI.WpfControls
 
       this.HideDrawingObjects();
       // The contour line is added after the base load so it sits on top of the canvas children.
-      this.canvas.Children.Add(contourLine);
+      if (!this.canvas.Children.Contains(contourLine))
+      {
+        this.canvas.Children.Add(contourLine);
+      }
     }
 
     protected override void ResizeImage(double newZoom, System.Windows.Point? center, IShape shape)
