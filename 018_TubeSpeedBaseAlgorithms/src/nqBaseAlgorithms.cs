@@ -140,7 +140,7 @@ namespace TubeSpeedBaseAlgorithms {
             NativeMethods.SafeFastConvertBgra32ToGray8ByLuminocity(
                 aSrc.MemoryPtr.ToPointer(),
                 xOffset, yOffset,
-                aDst.MemoryPtr.ToPointer(), xWindow, yWindow, aSrc.Width, aDst.Width * sizeof(UInt32));
+                aDst.MemoryPtr.ToPointer(), xWindow, yWindow, aSrc.Width, aDst.Width * sizeof(byte));
         }
 
         // fastCalculateRunningHSumFromI16ToI32
