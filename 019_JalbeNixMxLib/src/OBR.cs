@@ -196,6 +196,10 @@ namespace JalbeNix.MxLib
 				MIL.McodeControl(MilCodeContext, MIL.M_STRING_SIZE_MAX, (barcodeTypeId != BarcodeTypeValues.M_PLANET && barcodeTypeId != BarcodeTypeValues.M_PHARMACODE ? STRING_MAX_SIZE : (int)MIL.M_ANY));
 				MIL.McodeControl(MilCodeContext, MIL.M_CODE_LINE_MAX, noScanlines);
 				CheckQuietZone = IsCheckQuietZoneEnabled;
+				if (m_isPositionAccuracyHigh)
+				{
+					IsPositionAccuracyHigh = true;
+				}
 
 			}
 			else
