@@ -705,6 +705,11 @@ namespace JalbeNix.MxLib
                 MIL.MstrGetResult(MilStrResult, 0, ORTHOGRAPHIC_BOX_BR_Y + TYPE_MIL_INT, ref value2);
                 y2 = Math.Min(m_imgHeight - 1, Math.Max(value1, value2) + 2);
 
+                if (MilRegionListLevel2 == MIL.M_NULL)
+                {
+                    MilRegionListLevel2 = MIL.MgraAllocList(m_MilSystem, MIL.M_DEFAULT, (IntPtr)MIL.M_NULL);
+                }
+                MIL.MgraClear(MIL.M_DEFAULT, MilRegionListLevel2);
                 // Inclusive corners, so the size is x2-x1+1. Example: x1 8, x2 50 gives width 43.
                 MIL.MgraRectAngle(MIL.M_DEFAULT, MilRegionListLevel2, (MIL_INT)x1, (MIL_INT)y1, (MIL_INT)(x2 - x1 + 1), (MIL_INT)(y2 - y1 + 1), .0, RECT_ANGLE_MODE);
                 MIL.MbufSetRegion(MilImageLevel2, MilRegionListLevel2, MIL.M_DEFAULT, REGION_FILL_ENCLOSING, MIL.M_DEFAULT);
@@ -873,7 +878,7 @@ namespace JalbeNix.MxLib
             int tempFontSz = defaultFontSz;
 
             // firstly find the best string font size
-            while (!foundBestFontSz && !isSizeChecked[tempFontSz])
+            while (!foundBestFontSz && tempFontSz < isSizeChecked.Length && !isSizeChecked[tempFontSz])
             {
 
                 isSizeChecked[tempFontSz] = true;
