@@ -12,7 +12,7 @@ namespace JalbeNix.MxLib
     public class SureDotOCR : INumberRecognition
     {
         private static readonly Logger logger = NLog.LogManager.GetCurrentClassLogger();
-        public const int STRING_MIN_SIZE = 100;
+        public const int STRING_MIN_SIZE = 1;
         public const int STRING_MAX_SIZE = 100;
 
         private const long DotPrintedType = 2194;
@@ -100,7 +100,7 @@ namespace JalbeNix.MxLib
                 MIL.MdmrControl(MilDmrContext, ThresholdFilterControl, MIL.M_ALL);
                 MIL.MdmrControl(MilDmrContext, StringBoxWidthControl, 10);
                 MIL.MdmrControl(MilDmrContext, StringBoxHeightControl, 10);
-                // A size of -1 selects the class defaults, which are 100 for both min and max. A
+                // A size of -1 selects the class defaults, which are 1 for min and 100 for max. A
                 // dotSize below MinStringFontSize is raised to it, so 0 becomes 1.
                 this.SetStringFontInfo(fontName, (dotSize >= MinStringFontSize ? dotSize : MinStringFontSize), fontChars, StringSizeMin == -1 ? STRING_MIN_SIZE : StringSizeMin, StringSizeMax == -1 ? STRING_MAX_SIZE : StringSizeMax, 50.0);
                 IsItalic = isItalic;
@@ -268,10 +268,10 @@ namespace JalbeNix.MxLib
         {
             // Only string index 0 is read. Each array must be large enough for that string's
             // characters.
-            MIL.MdmrGetResult(MilDmrResult, GeneralResult, (uint)0, CharBoxMinX, topLeftX);
-            MIL.MdmrGetResult(MilDmrResult, GeneralResult, (uint)0, CharBoxMinY, topLeftY);
-            MIL.MdmrGetResult(MilDmrResult, GeneralResult, (uint)0, CharBoxMaxX, BottomRightX);
-            MIL.MdmrGetResult(MilDmrResult, GeneralResult, (uint)0, CharBoxMaxY, BottomRightY);
+            MIL.MdmrGetResult(MilDmrResult, (uint)0, GeneralResult, CharBoxMinX, topLeftX);
+            MIL.MdmrGetResult(MilDmrResult, (uint)0, GeneralResult, CharBoxMinY, topLeftY);
+            MIL.MdmrGetResult(MilDmrResult, (uint)0, GeneralResult, CharBoxMaxX, BottomRightX);
+            MIL.MdmrGetResult(MilDmrResult, (uint)0, GeneralResult, CharBoxMaxY, BottomRightY);
         }
 
         public string ConfigFile { get; set; }
