@@ -447,7 +447,7 @@ namespace TubeStorage.Binary
                             writer.Write(false); //this is not fixed size
                         }
 
-                        ((IBinaryListTypeIO)this).TypedBinaryWriteSimpleListElements<T>(lda, writer);
+                        this.TypedBinaryWriteSimpleListElements(lda, writer);
 
                     }
                     return;
