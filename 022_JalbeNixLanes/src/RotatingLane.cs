@@ -199,7 +199,7 @@ namespace JalbeNix.Lanes
         {
             // Rotation and the distortion service's orientation combine by XOR: one flip swaps the
             // mm sides, while two flips cancel out.
-            get => m_Rotate ^ !DistortionService.EquallyOriented;
+            get => !(m_Rotate ^ !DistortionService.EquallyOriented);
 
             // Orientation is derived from rotation and the service, so it cannot be set here.
             set => throw new NotSupportedException();
