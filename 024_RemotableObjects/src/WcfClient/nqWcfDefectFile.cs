@@ -23,7 +23,8 @@ public  class nqWcfDefectFile : nqDefectFile
     {
         var stream = knownIndexData > 0 ? (_remoteProvider.GetNewIndexData()) : (_remoteProvider.GetAllIndexData());
 
-        var reader  =  new BinaryReader(stream);
+        using (var reader  =  new BinaryReader(stream))
+        {
         // The stream starts with the new entry count; the entry size follows only when that count
         // is positive.
         int newNumber = reader.ReadInt32();
@@ -47,6 +48,7 @@ public  class nqWcfDefectFile : nqDefectFile
             indexFile.TotalNumberOfEntries = knownIndexData;
 
         }        
+        }
     }
 }
 }
