@@ -182,6 +182,8 @@ namespace PerformanceMonitoring
                         System.Threading.Thread.Sleep(20000);
                         // Blocks the calling thread for 20 s before rebuilding.
                         Recreate();
+                        m_settings.Recreate = false;
+                        Storage.SystemStorage.Save(m_settings);
                     }
                     else
                     {
