@@ -103,7 +103,7 @@ namespace JalbeNix.WaitScreen
                 return;
             }
 
-            m_SplashDispatcher.InvokeAsync(new System.Action(() => WaitForVisibility_impl()));
+            m_SplashDispatcher.InvokeAsync(new System.Action(() => WaitForVisibility_impl()), DispatcherPriority.Background);
         }
 
         internal void SetProgressMessage(string message)
