@@ -47,6 +47,7 @@ namespace JalbeNix.WaitScreen
                 tbSerialNumber.Visibility = Visibility.Collapsed;
 
             ServiceRegistry.ServiceExtensions.Services.ServiceInitialized += OnServiceInitialized;
+            Closed += (s, e) => ServiceRegistry.ServiceExtensions.Services.ServiceInitialized -= OnServiceInitialized;
         }
 
         /// <summary>
