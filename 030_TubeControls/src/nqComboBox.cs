@@ -177,7 +177,7 @@ namespace TubeControls
                 int? rightEdgeOfParentLayoutContainer = GetMaximumWidth(this);
                 if (rightEdgeOfParentLayoutContainer != null)
                 {
-                    maximumWidth = (int)(rightEdgeOfParentLayoutContainer - this.Left);
+                    maximumWidth = (int)rightEdgeOfParentLayoutContainer;
                 }
             }
 
