@@ -30,7 +30,7 @@ namespace TubeControls
             get { return maxSize; }
             set
             {
-                if (maxSize != value && maxSize.Width != value.Width && maxSize.Height != value.Height)
+                if (maxSize != value)
                 {
                     maxSize = value;
                     ForceCreateBrush();
