@@ -80,7 +80,7 @@ namespace AuxiliaryFunctions
 				if (Next == m_currentNode)
 					return false;
 				var nextNode = Next;
-				m_currentNode = nextNode;
+				m_currentNode.Next = nextNode.Next;
 			}
 			return true;
 		}
