@@ -280,8 +280,8 @@ namespace AuxiliaryFunctions.CommandLineParser
             // log original arguments
             if (args == null || args.Length == 0)
             {
-                // Throws when the parser was built without logging, because logger is then null.
-                logger.Info("Started without command line arguments.");
+                // Nothing is logged when the parser was built without logging, because logger is then null.
+                logger?.Info("Started without command line arguments.");
             }
             else
             {
@@ -292,7 +292,7 @@ namespace AuxiliaryFunctions.CommandLineParser
                     sb.Append(s + " ");
                 }
 
-                logger.Info("Start arguments:\n{0}", sb.ToString());
+                logger?.Info("Start arguments:\n{0}", sb.ToString());
 
                 // log successfull evaluated arguments
                 sb.Clear();
@@ -324,7 +324,7 @@ namespace AuxiliaryFunctions.CommandLineParser
                     sb.Remove(sb.Length - 2, 2);
                 }
 
-                logger.Info("Successful evaluated start arguments:\n{0}", sb.ToString());
+                logger?.Info("Successful evaluated start arguments:\n{0}", sb.ToString());
             }
         }
 
