@@ -52,6 +52,22 @@ namespace AuxiliaryFunctionsTests
         }
 
         [Fact]
+        public void VersionFromSettingsFilesSkipsABrokenNewestFile()
+        {
+            using (var root = new TempDir())
+            {
+                var older = Path.Combine(root.Path, "CameraSettings.xml");
+                File.WriteAllText(older, "<settings SoftwareVersion=\"3.1\"/>");
+                // Mono takes the creation time from the last write time.
+                File.SetCreationTime(older, DateTime.Now.AddHours(-1));
+                File.SetLastWriteTime(older, DateTime.Now.AddHours(-1));
+                File.WriteAllText(Path.Combine(root.Path, "SystemSettings.xml"), "<settings SoftwareVersion=\"3.2\"");
+
+                Assert.Equal(new Version(3, 1), SettingsChecker.VersionFromSettingsFiles(root.Path));
+            }
+        }
+
+        [Fact]
         public void AssemblyResolverLoadsRequestedAssemblyFromProbedFolder()
         {
             using (var root = new TempDir())

@@ -34,7 +34,15 @@ namespace AuxiliaryFunctions.Configuration
             foreach (var file in latestfiles)
             {
                 // get version
-                var t = CheckSettingsFile(file);
+                Version t;
+                try
+                {
+                    t = CheckSettingsFile(file);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
 
                 // if the version fetching worked, return
                 if (t != null)
