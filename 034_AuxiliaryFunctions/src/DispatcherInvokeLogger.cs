@@ -58,6 +58,7 @@ namespace AuxiliaryFunctions
         {
           if (m_StackTraceExclusion.IsMatch(line))
             continue;
+          lock (m_Invokes)
           if (m_Invokes.ContainsKey(line))
           {
             var count = ++m_Invokes[line];
