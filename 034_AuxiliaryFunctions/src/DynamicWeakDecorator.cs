@@ -138,15 +138,19 @@ namespace AuxiliaryFunctions
       case TypeCode.DBNull:
         return DBNull.Value;
       case TypeCode.DateTime:
-        // Accepts times with or without milliseconds; any other format throws from the second
-        // parse.
+        // Accepts DateTime values, or text times with or without milliseconds; any other format
+        // throws from the second parse.
+        if (value is DateTime dateTime)
+        {
+          return dateTime;
+        }
         try
         {
-          return DateTime.ParseExact(value.ToString(), "yyyy-MM-dd HH:mm:ss.fff", null);
+          return DateTime.ParseExact(value.ToString(), "yyyy-MM-dd HH:mm:ss.fff", CultureInfo.InvariantCulture);
         }
         catch
         {
-          return DateTime.ParseExact(value.ToString(), "yyyy-MM-dd HH:mm:ss", null);
+          return DateTime.ParseExact(value.ToString(), "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
         }
       case TypeCode.Decimal:
         return System.Convert.ToDecimal(value, CultureInfo.InvariantCulture);
