@@ -50,15 +50,19 @@ namespace AuxiliaryFunctions.Extensions
 			for (int i = 0, n = other.Count; i < n; ++i)
 			{
 				var o = other[i];   // We need to figure out what to do with this item
-				var j = me.IndexOf(o);  // Do we already have it?
+				var j = me.Skip(i).ToList().IndexOf(o);  // Do we already have it?
 				if (j >= 0)
 				{
-					me.Move(j, i);      // Yes -- move it
+					me.Move(j + i, i);      // Yes -- move it
 				}
 				else
 				{
 					me.Insert(i, o);    // No -- insert it
 				}
+			}
+			while (me.Count > other.Count)
+			{
+				me.RemoveAt(me.Count - 1);
 			}
 		}
 
@@ -68,7 +72,7 @@ namespace AuxiliaryFunctions.Extensions
 			{
 				for (int i = 0, n = me.Count; i < n; ++i)
 				{
-					if (!me[i].Equals(other[i]))
+					if (!object.Equals(me[i], other[i]))
 					{
 						return true;
 					}
