@@ -23,6 +23,10 @@ namespace AuxiliaryFunctions.Hardware
 
         private const int _S_OK = 0;
 		private const int _MONITOR_DEFAULTTONEAREST = 2;
+		private const int _SM_XVIRTUALSCREEN = 76;
+		private const int _SM_YVIRTUALSCREEN = 77;
+		private const int _SM_CXVIRTUALSCREEN = 78;
+		private const int _SM_CYVIRTUALSCREEN = 79;
 
 		[DllImport("User32.dll")]
 		static extern IntPtr MonitorFromPoint([In] System.Drawing.Point pt, [In] uint dwFlags);
@@ -91,10 +95,10 @@ namespace AuxiliaryFunctions.Hardware
 		{
 			get
 			{
-				// This can be wrong in multiple window layouts
-				var size = new System.Windows.Size(ScreenNativeMethods.GetSystemMetrics((int)SystemMetric.SM_CXSCREEN), ScreenNativeMethods.GetSystemMetrics((int)SystemMetric.SM_CYSCREEN));
+				// Bounds of the virtual screen spanning all monitors
+				var size = new System.Windows.Size(ScreenNativeMethods.GetSystemMetrics(_SM_CXVIRTUALSCREEN), ScreenNativeMethods.GetSystemMetrics(_SM_CYVIRTUALSCREEN));
 
-				return new System.Windows.Rect(0, 0, size.Width, size.Height);
+				return new System.Windows.Rect(ScreenNativeMethods.GetSystemMetrics(_SM_XVIRTUALSCREEN), ScreenNativeMethods.GetSystemMetrics(_SM_YVIRTUALSCREEN), size.Width, size.Height);
 			}
 		}
 
