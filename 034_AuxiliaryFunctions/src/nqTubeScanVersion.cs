@@ -106,9 +106,10 @@ namespace AuxiliaryFunctions
             // Counts device groups, one per key, not the driver versions within them.
             numberOfAttachedCameras = deviceList.Count();
             // Each group's elements are flattened and de-duplicated, so two cameras on the same
-            // driver yield one Version entry.
+            // driver yield one Version entry. Unread driver versions (null) are left out.
             attachedCameraDrivers = deviceList.ToDictionary(x => x.Key, x => x.ToArray())
                                 .SelectMany(x => x.Value)
+                                .Where(v => v != null)
                                 .Distinct()
                                 .ToArray();
 

@@ -94,10 +94,11 @@ namespace AuxiliaryFunctions.Hardware
                         // last error.
                         int lastError = Marshal.GetLastWin32Error();
 
-                        // The Version constructor throws on text not shaped like "a.b[.c[.d]]".
+                        // A failed read gives a null version. The Version constructor throws
+                        // on text not shaped like "a.b[.c[.d]]".
                         // That exception is wrapped at the catch below and ends the whole
                         // enumeration.
-                        Version version = new Version(Marshal.PtrToStringAuto(pPropertyBuffer));
+                        Version version = res ? new Version(Marshal.PtrToStringAuto(pPropertyBuffer)) : null;
 
                         if (pPropertyBuffer != IntPtr.Zero)
                         {
@@ -333,6 +334,8 @@ namespace AuxiliaryFunctions.Hardware
                 // the scan.
                 while (rc != ERROR_NO_MORE_ITEMS)
                 {
+                    valueMaxByteSize = NAME_SIZE;
+                    EDIDdataSize = (uint)EDID_LENGTH;
                     rc = Native.RegEnumValue(hDevRegKey, index, name, ref valueMaxByteSize, IntPtr.Zero, ref nameSize, pEDIDdata, ref EDIDdataSize);
                     if (rc == ERROR_SUCCESS)
                     {
@@ -379,7 +382,7 @@ namespace AuxiliaryFunctions.Hardware
                 // Only present monitors are enumerated.
                 IntPtr devInfo = Native.SetupDiGetClassDevs(ref Class_Monitor, 0, IntPtr.Zero, Native.DIGCF_PRESENT);
 
-                if (IntPtr.Zero == devInfo)
+                if (IntPtr.Zero == devInfo || devInfo.ToInt64() == -1L)
                     return false;
 
                 bRes = false;
