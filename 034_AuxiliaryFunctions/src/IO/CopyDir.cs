@@ -26,7 +26,7 @@ namespace AuxiliaryFunctions.IO
             foreach (FileInfo fi in source.GetFiles())
             {
                 var destFile = new FileInfo(Path.Combine(target.FullName, fi.Name));
-                if (overwrite || !destFile.Exists || !destFile.Equals(fi))
+                if (overwrite || !destFile.Exists)
                 {
                     fi.CopyTo(destFile.FullName, true);
                 }
@@ -40,7 +40,7 @@ namespace AuxiliaryFunctions.IO
                     // Returns the existing subfolder if it is already there, so repeated copies
                     // merge at every level.
                     DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(diSourceSubDir.Name);
-                    Copy(diSourceSubDir, nextTargetSubDir, recurse);
+                    Copy(diSourceSubDir, nextTargetSubDir, recurse, overwrite);
                 }
             }
         }
