@@ -28,5 +28,12 @@ namespace AuxiliaryFunctionsTests
                 Assert.Equal("new", File.ReadAllText(Path.Combine(target, "sub", "c.txt")));
             }
         }
+
+        [Fact]
+        public void SafePathKeepsTheLeadingSeparatorsOfANetworkPath()
+        {
+            var s = Path.DirectorySeparatorChar;
+            Assert.Equal($"{s}{s}server{s}share{s}x.db", Files.MakeSafePath($"{s}{s}server{s}share{s}x.db"));
+        }
     }
 }

@@ -83,8 +83,12 @@ namespace AuxiliaryFunctions.IO
         else
           directories[i] = MakeSafeFileName(directories[i]);
       }
-      // Empty segments, such as those from doubled separators, are skipped by Path.Combine.
-      return Path.Combine(directories);
+      // Empty segments, such as those from doubled separators, are skipped by Path.Combine, so
+      // the leading ones of a rooted or network path are put back in front.
+      int leading = 0;
+      while (leading < directories.Length - 1 && directories[leading].Length == 0)
+        leading++;
+      return new string(Path.DirectorySeparatorChar, leading) + Path.Combine(directories);
     }
 
     public static String TubeCalibrationIniFileName = "TubeCalibration.ini";
