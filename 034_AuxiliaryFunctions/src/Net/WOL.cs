@@ -18,8 +18,8 @@ namespace AuxiliaryFunctions.Net
 
             using (UdpClient client = new UdpClient())
             {
+                client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 1);
                 client.Connect(IPAddress.Parse(address), 12287);
-                client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Broadcast, 0);
                 client.Send(packet, packet.Length);
             }
         }
