@@ -143,6 +143,10 @@ namespace WindowsFormsApp1
         [DllImport("Shell32.dll", SetLastError = false)]
         public static extern int SHGetStockIconInfo(SHSTOCKICONID siid, SHGSI uFlags, ref SHSTOCKICONINFO psii);
 
+        [DllImport("User32.dll", SetLastError = true)]
+        [return: MarshalAs(UnmanagedType.Bool)]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
         #region Easy access functions
         public static Bitmap GetIcon(SHSTOCKICONID iconID, bool isSmallIcon = false)
         {
@@ -155,7 +159,17 @@ namespace WindowsFormsApp1
             Marshal.ThrowExceptionForHR(SHGetStockIconInfo(iconID, SHGSI.SHGSI_ICON | (isSmallIcon ? SHGSI.SHGSI_SMALLICON : SHGSI.SHGSI_LARGEICON), ref icon));
             // Icon.FromHandle wraps hIcon without taking ownership of it. ToBitmap returns a
             // separate Bitmap, and the caller disposes that Bitmap.
-            return Icon.FromHandle(icon.hIcon).ToBitmap();
+            try
+            {
+                using (Icon ico = Icon.FromHandle(icon.hIcon))
+                {
+                    return ico.ToBitmap();
+                }
+            }
+            finally
+            {
+                DestroyIcon(icon.hIcon);
+            }
         }
         #endregion
     }
