@@ -151,8 +151,10 @@ namespace AuxiliaryFunctions
                     IdsDllVersion = GetIdsDllVersion();
                     IdsDllVersionString = IdsDllVersion.ToString();
                 }
-                catch
+                catch (Exception e)
                 {
+                    log.Error(e, @"Error reading ueye_api_64.dll version.");
+                    IdsDllVersion = new Version(0, 0, 0, 0);
                 }
 
                 // The revision field is ignored; only major, minor and build must match. With no
