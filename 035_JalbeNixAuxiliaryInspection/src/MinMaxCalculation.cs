@@ -217,7 +217,7 @@ namespace JalbeNix.AuxiliaryInspection
                                            (skewCoefficientRight - skewCoefficientLeft) + skewCoefficientLeft));
 
                     // Shifts that would take a column outside 0..aWidth-1 are set to 0.
-                    if (x - skewLUT[y, x] < 0) skewLUT[y, x] = 0;
+                    if (x + skewLUT[y, x] < 0) skewLUT[y, x] = 0;
                     if (x + skewLUT[y, x] > aWidth - 1) skewLUT[y, x] = 0;
                 }
             }
