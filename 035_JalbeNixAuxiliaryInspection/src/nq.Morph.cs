@@ -1154,22 +1154,22 @@ namespace JalbeNix.AuxiliaryInspection
 				// lineOffset counts pixels, so it is scaled by 4 to get a byte offset from the
 				// buffer start.
 				uint* linePtr = (uint*)((byte*)src + lineOffset * 4);
+				uint* upLinePtr = (uint*)((byte*)src + ((long)stride * ((topLine + row - 1) & (long)rowsMask) + (long)aRegX) * 4);
+				uint* downLinePtr = (uint*)((byte*)src + ((long)stride * ((topLine + row + 1) & (long)rowsMask) + (long)aRegX) * 4);
 				for (int column = 1; column < columnsInUse - 1; column++)
 				{
 					uint* pixelPtr = linePtr + column;
 					uint center = *pixelPtr;
-					// Neighbours above and below are read at plus or minus one stride from the
-					// wrapped line, not from a re-wrapped row, so at the wrap point of the ring
-					// these reads land on the physically adjacent row rather than the logically
-					// adjacent one.
-					uint upLeft = pixelPtr[-stride - 1];
-					uint up = pixelPtr[-stride];
-					uint upRight = pixelPtr[-stride + 1];
+					// Neighbours above and below are read from their own wrapped rows, so the
+					// logically adjacent rows are used also at the wrap point of the ring.
+					uint upLeft = upLinePtr[column - 1];
+					uint up = upLinePtr[column];
+					uint upRight = upLinePtr[column + 1];
 					uint left = pixelPtr[-1];
 					uint right = pixelPtr[1];
-					uint downLeft = pixelPtr[stride - 1];
-					uint down = pixelPtr[stride];
-					uint downRight = pixelPtr[stride + 1];
+					uint downLeft = downLinePtr[column - 1];
+					uint down = downLinePtr[column];
+					uint downRight = downLinePtr[column + 1];
 					uint result = SeparatedAverage9u(center, upLeft, up, upRight, left, right, downLeft, downRight, down);
 					// The output is addressed linearly by logical row using the input stride and
 					// without aRegX, so the output buffer must be laid out with at least the same
@@ -1177,31 +1177,33 @@ namespace JalbeNix.AuxiliaryInspection
 					dst[stride * row + column] = result;
 				}
 			}
-			// The top edge uses the wrapped position of logical row 0; the row below it is then
-			// read at plus one stride.
+			// The top edge uses the wrapped position of logical row 0; the row below it is
+			// wrapped on its own too, as is every neighbour row below.
 			long offset = (long)stride * (topLine & rowsMask) + (long)aRegX;
 			uint* rowPtr = (uint*)((byte*)src + offset * 4);
+			uint* downRowPtr = (uint*)((byte*)src + ((long)stride * ((topLine + 1) & rowsMask) + (long)aRegX) * 4);
 			for (int column = 1; column < columnsInUse - 1; column++)
 			{
 				uint center = rowPtr[column];
 				uint left = rowPtr[column - 1];
 				uint right = rowPtr[column + 1];
-				uint downLeft = rowPtr[stride + column - 1];
-				uint down = rowPtr[stride + column];
-				uint downRight = rowPtr[stride + column + 1];
+				uint downLeft = downRowPtr[column - 1];
+				uint down = downRowPtr[column];
+				uint downRight = downRowPtr[column + 1];
 				uint result = SeparatedAverage6u(center, left, right, downLeft, down, downRight);
 				dst[column] = result;
 			}
 			// The bottom edge uses the wrapped position of logical row rowsInUse - 1; the row
-			// above it is then read at minus one stride.
+			// above it is wrapped on its own too.
 			offset = (long)stride * ((rowsInUse - 1 + topLine) & rowsMask) + (long)aRegX;
 			rowPtr = (uint*)((byte*)src + offset * 4);
+			uint* upRowPtr = (uint*)((byte*)src + ((long)stride * ((rowsInUse - 2 + topLine) & rowsMask) + (long)aRegX) * 4);
 			for (int column = 1; column < columnsInUse - 1; column++)
 			{
 				uint center = rowPtr[column];
-				uint upLeft = rowPtr[-stride + column - 1];
-				uint up = rowPtr[-stride + column];
-				uint upRight = rowPtr[-stride + column + 1];
+				uint upLeft = upRowPtr[column - 1];
+				uint up = upRowPtr[column];
+				uint upRight = upRowPtr[column + 1];
 				uint left = rowPtr[column - 1];
 				uint right = rowPtr[column + 1];
 				uint result = SeparatedAverage6u(center, upLeft, up, upRight, left, right);
@@ -1211,13 +1213,15 @@ namespace JalbeNix.AuxiliaryInspection
 			{
 				offset = (long)stride * ((row + topLine) & rowsMask) + (long)aRegX;
 				rowPtr = (uint*)((byte*)src + offset * 4);
+				upRowPtr = (uint*)((byte*)src + ((long)stride * ((row - 1 + topLine) & rowsMask) + (long)aRegX) * 4);
+				downRowPtr = (uint*)((byte*)src + ((long)stride * ((row + 1 + topLine) & rowsMask) + (long)aRegX) * 4);
 				uint* edgePtr = rowPtr;
 				uint center = edgePtr[0];
-				uint up = edgePtr[-stride];
-				uint upRight = edgePtr[-stride + 1];
+				uint up = upRowPtr[0];
+				uint upRight = upRowPtr[1];
 				uint right = edgePtr[1];
-				uint down = edgePtr[stride];
-				uint downRight = edgePtr[stride + 1];
+				uint down = downRowPtr[0];
+				uint downRight = downRowPtr[1];
 				uint result = SeparatedAverage6u(center, up, upRight, right, down, downRight);
 				dst[stride * row] = result;
 			}
@@ -1225,31 +1229,35 @@ namespace JalbeNix.AuxiliaryInspection
 			{
 				offset = (long)stride * ((row + topLine) & rowsMask) + (long)aRegX;
 				rowPtr = (uint*)((byte*)src + offset * 4);
+				upRowPtr = (uint*)((byte*)src + ((long)stride * ((row - 1 + topLine) & rowsMask) + (long)aRegX) * 4);
+				downRowPtr = (uint*)((byte*)src + ((long)stride * ((row + 1 + topLine) & rowsMask) + (long)aRegX) * 4);
 				uint* edgePtr = rowPtr + (columnsInUse - 1);
 				uint center = edgePtr[0];
-				uint upLeft = edgePtr[-stride - 1];
-				uint up = edgePtr[-stride];
+				uint upLeft = upRowPtr[columnsInUse - 2];
+				uint up = upRowPtr[columnsInUse - 1];
 				uint left = edgePtr[-1];
-				uint downLeft = edgePtr[stride - 1];
-				uint down = edgePtr[stride];
+				uint downLeft = downRowPtr[columnsInUse - 2];
+				uint down = downRowPtr[columnsInUse - 1];
 				uint result = SeparatedAverage6u(center, upLeft, up, left, downLeft, down);
 				dst[stride * row + (columnsInUse - 1)] = result;
 			}
 			offset = (long)stride * (topLine & rowsMask) + (long)aRegX;
 			rowPtr = (uint*)((byte*)src + offset * 4);
+			downRowPtr = (uint*)((byte*)src + ((long)stride * ((topLine + 1) & rowsMask) + (long)aRegX) * 4);
+			upRowPtr = (uint*)((byte*)src + ((long)stride * ((rowsInUse - 2 + topLine) & rowsMask) + (long)aRegX) * 4);
 			uint* topLeftPtr = rowPtr;
 			uint topLeft = topLeftPtr[0];
 			uint topLeftRight = topLeftPtr[1];
-			uint topLeftDown = topLeftPtr[stride];
-			uint topLeftDownRight = topLeftPtr[stride + 1];
+			uint topLeftDown = downRowPtr[0];
+			uint topLeftDownRight = downRowPtr[1];
 			uint topLeftResult = SeparatedAverage4u(topLeft, topLeftRight, topLeftDown, topLeftDownRight);
 			*dst = topLeftResult;
 			offset = (long)stride * ((rowsInUse - 1 + topLine) & rowsMask) + (long)aRegX;
 			rowPtr = (uint*)((byte*)src + offset * 4);
 			uint* bottomLeftPtr = rowPtr;
 			uint bottomLeft = bottomLeftPtr[0];
-			uint bottomLeftUp = bottomLeftPtr[-stride];
-			uint bottomLeftUpRight = bottomLeftPtr[-stride + 1];
+			uint bottomLeftUp = upRowPtr[0];
+			uint bottomLeftUpRight = upRowPtr[1];
 			uint bottomLeftRight = bottomLeftPtr[1];
 			uint bottomLeftResult = SeparatedAverage4u(bottomLeft, bottomLeftUp, bottomLeftUpRight, bottomLeftRight);
 			dst[stride * (rowsInUse - 1)] = bottomLeftResult;
@@ -1258,16 +1266,16 @@ namespace JalbeNix.AuxiliaryInspection
 			uint* topRightPtr = rowPtr + columnsInUse - 1;
 			uint topRight = topRightPtr[0];
 			uint topRightLeft = topRightPtr[-1];
-			uint topRightDownLeft = topRightPtr[stride - 1];
-			uint topRightDown = topRightPtr[stride];
+			uint topRightDownLeft = downRowPtr[columnsInUse - 2];
+			uint topRightDown = downRowPtr[columnsInUse - 1];
 			uint topRightResult = SeparatedAverage4u(topRight, topRightLeft, topRightDownLeft, topRightDown);
 			dst[columnsInUse - 1] = topRightResult;
 			offset = (long)stride * ((rowsInUse - 1 + topLine) & rowsMask) + (long)aRegX;
 			rowPtr = (uint*)((byte*)src + offset * 4);
 			uint* bottomRightPtr = rowPtr + columnsInUse - 1;
 			uint bottomRight = bottomRightPtr[0];
-			uint bottomRightUpLeft = bottomRightPtr[-stride - 1];
-			uint bottomRightUp = bottomRightPtr[-stride];
+			uint bottomRightUpLeft = upRowPtr[columnsInUse - 2];
+			uint bottomRightUp = upRowPtr[columnsInUse - 1];
 			uint bottomRightLeft = bottomRightPtr[-1];
 			uint bottomRightResult = SeparatedAverage4u(bottomRight, bottomRightUpLeft, bottomRightUp, bottomRightLeft);
 			dst[stride * (rowsInUse - 1) + (columnsInUse - 1)] = bottomRightResult;
