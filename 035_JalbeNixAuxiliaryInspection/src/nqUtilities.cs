@@ -492,9 +492,9 @@ namespace JalbeNix.AuxiliaryInspection
             int dstFirstLine = aIsFirstPart ? 0 : aDstBuffer.RowsInUse;
             // For the last part, aNumberOfLinesOfPartOrWhole is the target total, so only the
             // remainder is copied; e.g. total 1000 with 700 rows already in use copies 300. If the
-            // part is both first and last, the current RowsInUse is still subtracted. A result of
+            // part is both first and last, the whole count is copied. A result of
             // zero or less copies nothing.
-            int numberOfLinesToCopy = aIsLastPart ? aNumberOfLinesOfPartOrWhole - aDstBuffer.RowsInUse : aNumberOfLinesOfPartOrWhole;
+            int numberOfLinesToCopy = aIsLastPart && !aIsFirstPart ? aNumberOfLinesOfPartOrWhole - aDstBuffer.RowsInUse : aNumberOfLinesOfPartOrWhole;
 
             long dstWidth = aSrcBuffer.Width;
 
@@ -556,7 +556,7 @@ namespace JalbeNix.AuxiliaryInspection
         public static long AppendBufferContinuousSkipFull(bool aIsFirstPart, bool aIsLastPart, ExclusiveNativeSnapshotBuffer aSrcBuffer, long aSourceTopLine, int aSourceOffset, int aNumberOfLinesOfPartOrWhole, ref int aDstBuffer_RowsInUse)
         {
             int dstFirstLine = aIsFirstPart ? 0 : aDstBuffer_RowsInUse;
-            int numberOfLinesToCopy = aIsLastPart ? aNumberOfLinesOfPartOrWhole - aDstBuffer_RowsInUse : aNumberOfLinesOfPartOrWhole;
+            int numberOfLinesToCopy = aIsLastPart && !aIsFirstPart ? aNumberOfLinesOfPartOrWhole - aDstBuffer_RowsInUse : aNumberOfLinesOfPartOrWhole;
 
             long offsetTopLn = aSrcBuffer.ApplyOffset(aSourceTopLine, aSourceOffset);
             long mask = aSrcBuffer.CircularRowsMask;
@@ -576,7 +576,7 @@ namespace JalbeNix.AuxiliaryInspection
         public static void AppendBufferContinuousSkip(bool aIsFirstPart, bool aIsLastPart, int aNumberOfLinesOfPartOrWhole, ref int aDstBuffer_RowsInUse)
         {
             int dstFirstLine = aIsFirstPart ? 0 : aDstBuffer_RowsInUse;
-            // Unlike AppendBufferContinuousSkipFull, a call that is both first and last uses the
+            // Like AppendBufferContinuousSkipFull, a call that is both first and last uses the
             // whole count and does not subtract the current rows; only a last part that is not
             // first subtracts them.
             int numberOfLinesToCopy = !aIsLastPart | aIsFirstPart ? aNumberOfLinesOfPartOrWhole : aNumberOfLinesOfPartOrWhole - aDstBuffer_RowsInUse;
