@@ -612,6 +612,7 @@ namespace TubeHardware
                 if (!tsThreadWatchDog.IsStripeCameraThreadRunning)
                 {
                     log.Warn("Stripe camera thread with sequency ID {0} is already unexpected terminated.", threadID);
+                    stripeCameraThread = null;
                 }
                 else
                 {
@@ -2133,10 +2134,9 @@ namespace TubeHardware
                                             }
                                         }
 
-                                        restart = true;
-
                                         if (i == 0)
                                         {
+                                            restart = true;
                                             // The counter is cleared only when more than five
                                             // triggers have arrived since the last stop, so short
                                             // bursts between stops keep counting.
@@ -2242,13 +2242,13 @@ namespace TubeHardware
             {
                 // ERROR ends any waiting in the state-change methods, which skip ERROR and return
                 // at once on their next call. The exception is posted to the synchronization
-                // context captured on this thread.
+                // context installed on this thread at its start, or to the thread pool without one.
                 CurrentStripeCameraState = uEyeThreadState.ERROR;
                 log.Error(ex, "StripeCameraThreadFunction error");
 
                 string threadName = Thread.CurrentThread.Name;
 
-                SynchronizationContext.Current.Post(
+                (SynchronizationContext.Current ?? new SynchronizationContext()).Post(
                     new SendOrPostCallback(delegate (object state)
                     {
                         nqExceptionHandler.HandleExceptionWithID(threadName, ex, threadID);
@@ -2825,8 +2825,7 @@ namespace TubeHardware
                             }
 
                             // While skip stripes are pending outside simulation, the frames are
-                            // released unread and the skip counter of camera 0 is decremented.
-                            // Only camera 0's counter counts down here.
+                            // released unread and each pending skip counter is decremented.
                             if (TotalSkipStripes <= 0 || UseSimulation)
                             {
                                 if (takeNextPicture)
@@ -2966,7 +2965,17 @@ namespace TubeHardware
                                 // In simulation the skips were already turned into simulated
                                 // missing triggers at the top of the cycle, so nothing is
                                 // decremented.
-                                if (!UseSimulation) SkipStripes[0]--;
+                                if (!UseSimulation)
+                                {
+                                    for (int i = 0; i < m_uEyes.Length; i++)
+                                    {
+                                        if (SkipStripes[i] > 0)
+                                        {
+                                            SkipStripes[i]--;
+                                        }
+                                    }
+                                    TotalSkipStripes = SkipStripes.Sum();
+                                }
                             }
                         }
 
@@ -2992,7 +3001,7 @@ namespace TubeHardware
 
                 string threadName = Thread.CurrentThread.Name;
 
-                SynchronizationContext.Current.Post(
+                (SynchronizationContext.Current ?? new SynchronizationContext()).Post(
                     new SendOrPostCallback(delegate (object state)
                     {
                         nqExceptionHandler.HandleExceptionWithID(threadName, ex, threadID);
@@ -3236,7 +3245,7 @@ namespace TubeHardware
 
                 string threadName = Thread.CurrentThread.Name;
 
-                SynchronizationContext.Current.Post(
+                (SynchronizationContext.Current ?? new SynchronizationContext()).Post(
                     new SendOrPostCallback(delegate (object state)
                     {
                         nqExceptionHandler.HandleExceptionWithID(threadName, ex, threadID);
