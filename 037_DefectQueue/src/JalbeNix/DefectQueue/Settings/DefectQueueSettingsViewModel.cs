@@ -50,9 +50,8 @@ namespace JalbeNix.DefectQueue.Settings
         /// </summary>
         public DefectQueueSettingsViewModel()
         {
-            // Each lookup must resolve to the expected type. Five of them are used directly below,
-            // so a missing registration throws here; m_scanModeSettings is first read in
-            // CurrentCameraToTarget.
+            // Each lookup must resolve to the expected type. All six are used directly below,
+            // so a missing registration throws here.
             m_IOControlSettings = ServiceExtensions.Settings[SettingsType.IOControl] as IIOControlSettings;
             m_WasteService = ServiceExtensions.Services[ServiceType.WasteRemovalDetection] as IWasteRemovalDetection;
             m_FlashOffSettings = ServiceExtensions.Settings[SettingsType.FlashOffDetection] as IFlashOffDetectionSettings;
@@ -75,6 +74,7 @@ namespace JalbeNix.DefectQueue.Settings
             m_PlacementSettings.PropertyChanged += PlacementSettingsChanged;
             m_FlashOffSettings.PropertyChanged += OnFlashOffSettingsChanged;
             m_defectQueueSettings.PropertyChanged += OnDefectQueueSettingsChanged;
+            m_scanModeSettings.PropertyChanged += OnScanModeSettingsChanged;
 
             // WasteDetectionEnabled only reads through to the service, so its binding needs this
             // notification to see a change.
@@ -94,6 +94,18 @@ namespace JalbeNix.DefectQueue.Settings
         private void PlacementSettingsChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             NotifyPropertyChange(e.PropertyName);
+            if (e.PropertyName == "CameraToTarget")
+            {
+                NotifyPropertyChange("CurrentCameraToTarget");
+            }
+        }
+
+        private void OnScanModeSettingsChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == "PlacementOffset_mm")
+            {
+                NotifyPropertyChange("CurrentCameraToTarget");
+            }
         }
         #endregion
         
