@@ -126,6 +126,36 @@ namespace JalbeNix.EagleView.Settings.Tests
             if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
         }
 
+        [Fact]
+        public void SyncLeds_InitializedBeforeTheStripeCameraSettingsExist_TakeASearchRangeUnclamped()
+        {
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    ServiceExtensions.NoStorageSystem = false;
+                    ((IService)Fake.Of(typeof(IStorageService), typeof(IService), ("ServiceType", ServiceType.Storage), ("Initialized", true),
+                        ("SystemStorage", new XmlStorage(m_Dir, StoreIn.System)), ("JobStorage", new XmlStorage(m_Dir, StoreIn.Job)))).Register();
+                    ((IService)Fake.Of(typeof(ISerialNumberService), typeof(IService), ("ServiceType", ServiceType.SerialNumber), ("Initialized", true))).Register();
+                    ((ISettings)Fake.Of(typeof(IHardwareSettings), typeof(ISettings), ("Types", new[] { SettingsType.Hardware }))).Register();
+                    SettingsService.Register();
+                    Assert.True(ServiceExtensions.Services.Initialize());
+                    var leds = new EagleViewSyncLedsSettings();
+                    leds.Initialize();
+
+                    leds.SearchStart_mm = 5;
+                    leds.SearchWidth_mm = 20;
+
+                    Assert.Equal((5d, 20d), (leds.SearchStart_mm, leds.SearchWidth_mm));
+                }
+                catch (Exception e) { error = e; }
+            });
+            thread.Start();
+            thread.Join();
+            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+        }
+
         private static void RegisterAndFind(XmlStorage system, XmlStorage job)
         {
             ServiceExtensions.NoStorageSystem = false;

@@ -147,10 +147,10 @@ namespace JalbeNix.EagleView.Settings
             get { return m_SearchStart_mm; }
             set
             {
-                // The start is clamped only once the hardware settings are present, so values read
+                // The start is clamped only once the hardware and camera settings are present, so values read
                 // during deserialization before Initialize are kept unchecked. The upper bound
                 // keeps start plus the current width within one camera's stripe.
-                if (m_HardwareSettings != null) value = value.LimitValue(0, StripeWidthPerCamera_mm - SearchWidth_mm);
+                if (m_HardwareSettings != null && m_StripeCameraSettings != null) value = value.LimitValue(0, StripeWidthPerCamera_mm - SearchWidth_mm);
                 if (value != m_SearchStart_mm)
                 {
                     m_SearchStart_mm = value;
@@ -175,7 +175,7 @@ namespace JalbeNix.EagleView.Settings
             {
                 // Mirrors the clamp in SearchStart_mm. The width may be at most what remains of
                 // the stripe after the current start.
-                if (m_HardwareSettings != null) value = value.LimitValue(0, StripeWidthPerCamera_mm - SearchStart_mm);
+                if (m_HardwareSettings != null && m_StripeCameraSettings != null) value = value.LimitValue(0, StripeWidthPerCamera_mm - SearchStart_mm);
                 if (value != m_SearchWidth_mm)
                 {
                     m_SearchWidth_mm = value;
