@@ -70,8 +70,10 @@ namespace HardwareInfo.Models
 
         private static DiskDriveStatus GetDiskStatus(string statusString)
         {
-            // Parsing is case-sensitive, so the text must match a member name exactly.
-            if (Enum.TryParse(statusString, out DiskDriveStatus status))
+            // Spaces are removed and case is ignored, so "Pred Fail" matches a member named PredFail;
+            // WMI's short "NonRecover" is the member NonRecoverable.
+            if (statusString == "NonRecover") return DiskDriveStatus.NonRecoverable;
+            if (Enum.TryParse(statusString.Replace(" ", ""), true, out DiskDriveStatus status))
             {
                 return status;
             }
