@@ -158,18 +158,17 @@ namespace JalbeNix.IDS.Ueye
                     throw new UeyeCameraException(status, camera.SerialNumber, "Failed to get exposure time!");
                 }
 
-                // Treats the SDK value as milliseconds but divides by 10 rather than multiplying
-                // by 10,000. For example, 2.5 gives 25 ticks (2.5 µs). The setter below applies
+                // Treats the SDK value as milliseconds and multiplies by 10,000 to get ticks.
+                // For example, 2.5 gives 25,000 ticks (2.5 ms). The setter below applies
                 // the inverse scaling, so a value written and read back round-trips apart from
                 // truncation.
-                return System.TimeSpan.FromTicks((long)(milliseconds * 10d));
+                return System.TimeSpan.FromTicks((long)(milliseconds * 10000d));
             }
             set
             {
-                // Integer division truncates before the value is converted to double. Ticks below
-                // 10 become 0, and 25 ticks becomes 2. This is the inverse of the getter's
-                // scaling.
-                Status status = camera.NativeCameraObject.Timing.Exposure.Set((double)(value.Ticks / 10L));
+                // The exposure is passed to the SDK in milliseconds. This is the inverse of the
+                // getter's scaling.
+                Status status = camera.NativeCameraObject.Timing.Exposure.Set(value.TotalMilliseconds);
                 if (status != Status.Success)
                 {
                     throw new UeyeCameraException(status, camera.SerialNumber, "Failed to set exposure time!");
