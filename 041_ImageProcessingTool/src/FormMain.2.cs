@@ -483,7 +483,7 @@ namespace ImageProcessingTool
 
       /// <summary>
       /// A failed task shows its exception and returns null. Callers pass that null on to AddImage,
-      /// and pipelines pass it to the next step.
+      /// and pipelines stop at it.
       /// </summary>
       private Image ResolveImageTaskResult(ImageProcessingResult result)
       {
@@ -579,6 +579,8 @@ namespace ImageProcessingTool
          var addIntermediateSteps = intermediateImagesLabelExtractionToolStripMenuItem.Checked;
 
          var processedImage = RunBriviviaTask(CurrentImage, BriviviaTaskType.Biggest);
+         if (processedImage == null)
+            return;
          var newImage = AddImage(processedImage, addIntermediateSteps);
 
          processedImage = RunBinaryTask(processedImage, new BinaryContourSimple(), "contour");
@@ -586,18 +588,26 @@ namespace ImageProcessingTool
          // because the image now belongs to the list. When they are hidden, the previous
          // intermediate is disposed once the next step has been computed from it.
          ReleaseImage(newImage);
+         if (processedImage == null)
+            return;
          newImage = AddImage(processedImage, addIntermediateSteps);
 
          processedImage = RunBinaryTask(processedImage, new BinaryDilate(3), "dilated");
          ReleaseImage(newImage);
+         if (processedImage == null)
+            return;
          newImage = AddImage(processedImage, addIntermediateSteps);
 
          processedImage = RunBinaryTask(processedImage, new BinaryDilate(3), "dilated");
          ReleaseImage(newImage);
+         if (processedImage == null)
+            return;
          newImage = AddImage(processedImage, addIntermediateSteps);
 
          processedImage = FillOuter(processedImage);
          ReleaseImage(newImage);
+         if (processedImage == null)
+            return;
          newImage = AddImage(processedImage, addIntermediateSteps);
 
          processedImage = RunBinaryTask(processedImage, new BinaryInvert(), "inverted");
