@@ -103,23 +103,29 @@ namespace ImageProcessingTool
                 double quality = 0;
                 var bdRefImage = referenceImage.Lock();
                 var bdLiveImage = liveleImage.Lock();
-                // Grayscale images take the stride-aware 8-bit path. Colour images use the
-                // overload without strides, which passes only the reference size, so both images
-                // are expected to have the same dimensions.
-                if (referenceImage.IsGray)
-                    nqRegistration.ProcessGray8(bdRefImage.Scan0, bdRefImage.Stride, new Size(bdRefImage.Width, bdRefImage.Height), Roi,
-             bdLiveImage.Scan0, bdLiveImage.Stride, new Size(bdLiveImage.Width, bdLiveImage.Height),
-             new Point(Roi.X, Roi.Y),
-                        searchSize,
-                        0, -1, out searchRegion, out quality);
-                else
-                    nqRegistration.Process(bdRefImage.Scan0, bdLiveImage.Scan0, new Size(bdRefImage.Width, bdRefImage.Height), Roi,
-                        searchSize,
-                        0, -1, out searchRegion, out quality);
-                // The unlocks are skipped if the native call throws, so a failed match leaves both
-                // images locked.
-                referenceImage.Unlock(bdRefImage);
-                liveleImage.Unlock(bdLiveImage);
+                try
+                {
+                    // Grayscale images take the stride-aware 8-bit path. Colour images use the
+                    // overload without strides, which passes only the reference size, so both images
+                    // are expected to have the same dimensions.
+                    if (referenceImage.IsGray)
+                        nqRegistration.ProcessGray8(bdRefImage.Scan0, bdRefImage.Stride, new Size(bdRefImage.Width, bdRefImage.Height), Roi,
+                 bdLiveImage.Scan0, bdLiveImage.Stride, new Size(bdLiveImage.Width, bdLiveImage.Height),
+                 new Point(Roi.X, Roi.Y),
+                            searchSize,
+                            0, -1, out searchRegion, out quality);
+                    else
+                        nqRegistration.Process(bdRefImage.Scan0, bdLiveImage.Scan0, new Size(bdRefImage.Width, bdRefImage.Height), Roi,
+                            searchSize,
+                            0, -1, out searchRegion, out quality);
+                }
+                finally
+                {
+                    // The unlocks also run if the native call throws, so a failed match leaves
+                    // neither image locked.
+                    referenceImage.Unlock(bdRefImage);
+                    liveleImage.Unlock(bdLiveImage);
+                }
                 return new MatchingResult() { OffsetX = searchRegion.X, OffsetY = searchRegion.Y, Quality = quality };
             }
             catch (Exception ex)
@@ -467,11 +473,11 @@ namespace ImageProcessingTool
 
             Stopwatch sw1 = new Stopwatch();
             sw1.Start();
-            // Runs once only, yet the time is still divided by timeMeasurementLoop.
+            // Runs once only, so the time of that single run is reported.
             var upSampleImage = CurrentImage.Upsample(Roi, new Size(scaleX, scaleY));
             sw1.Stop();
             MessageBox.Show(String.Format("scaleX=[{0}]\nscaleY=[{1}]\n", scaleX, scaleY)
-                + string.Format("Time={0} ms", sw1.Elapsed.TotalMilliseconds / timeMeasurementLoop)
+                + string.Format("Time={0} ms", sw1.Elapsed.TotalMilliseconds)
                 , "Upsampling", MessageBoxButtons.OK, MessageBoxIcon.Information);
             AddImage(upSampleImage, AddImageType.KeepRoi);
         }
@@ -503,7 +509,7 @@ namespace ImageProcessingTool
         }
         /// <summary>
         /// Downsamples Roi of img into downsampleImage. Any exception is shown in a message box and
-        /// then swallowed. In that case the unlocks are skipped.
+        /// then swallowed. The images are unlocked in either case.
         /// </summary>
         void ProcessDownsampling(Brilato.Core.ImageProcessing.Image img, Rectangle Roi, Brilato.Core.ImageProcessing.Image downsampleImage, Size downSampleSize, bool toGray)
         {
@@ -512,16 +518,22 @@ namespace ImageProcessingTool
                 ImagingCore.DownSampling downSampling = new ImagingCore.DownSampling();
                 var lockImage = img.Lock();
                 var lockDownsampleImage = downsampleImage.Lock();
-                if (toGray)
+                try
                 {
-                    downSampling.Process(lockImage.Scan0, lockImage.Stride, new Size(lockImage.Width, lockImage.Height), Roi, img.IsGray, lockDownsampleImage.Scan0, lockDownsampleImage.Stride, new Size(lockDownsampleImage.Width, lockDownsampleImage.Height), 0, -1);
+                    if (toGray)
+                    {
+                        downSampling.Process(lockImage.Scan0, lockImage.Stride, new Size(lockImage.Width, lockImage.Height), Roi, img.IsGray, lockDownsampleImage.Scan0, lockDownsampleImage.Stride, new Size(lockDownsampleImage.Width, lockDownsampleImage.Height), 0, -1);
+                    }
+                    else
+                    {
+                        downSampling.BGRA2BGRA(lockImage.Scan0, lockImage.Stride, new Size(lockImage.Width, lockImage.Height), Roi, lockDownsampleImage.Scan0, lockDownsampleImage.Stride, new Size(lockDownsampleImage.Width, lockDownsampleImage.Height), 0, -1, downSampleSize.Width, downSampleSize.Height);
+                    }
                 }
-                else
+                finally
                 {
-                    downSampling.BGRA2BGRA(lockImage.Scan0, lockImage.Stride, new Size(lockImage.Width, lockImage.Height), Roi, lockDownsampleImage.Scan0, lockDownsampleImage.Stride, new Size(lockDownsampleImage.Width, lockDownsampleImage.Height), 0, -1, downSampleSize.Width, downSampleSize.Height);
+                    img.Unlock(lockImage);
+                    downsampleImage.Unlock(lockDownsampleImage);
                 }
-                img.Unlock(lockImage);
-                downsampleImage.Unlock(lockDownsampleImage);
             }
             catch (Exception ex)
             {
@@ -693,16 +705,24 @@ namespace ImageProcessingTool
                 var lockImage = grayImage.Lock();
                 var lockEdgeImage = edgedImage.Lock();
                 Stopwatch sw1 = new Stopwatch();
-                sw1.Start();
-                for (int i = 0; i < timeMeasurementLoop; i++)
+                try
                 {
-                    // Only the ROI is processed, and the output is written with the source stride
-                    // layout, into a destination of the same size as the gray image.
-                    edgeSobel.Process(lockImage.Scan0, lockImage.Stride, new Size(lockImage.Width, lockImage.Height), Roi, lockEdgeImage.Scan0);
+                    sw1.Start();
+                    for (int i = 0; i < timeMeasurementLoop; i++)
+                    {
+                        // Only the ROI is processed, and the output is written with the source stride
+                        // layout, into a destination of the same size as the gray image.
+                        edgeSobel.Process(lockImage.Scan0, lockImage.Stride, new Size(lockImage.Width, lockImage.Height), Roi, lockEdgeImage.Scan0);
+                    }
+                    sw1.Stop();
                 }
-                sw1.Stop();
-                grayImage.Unlock(lockImage);
-                edgedImage.Unlock(lockEdgeImage);
+                finally
+                {
+                    grayImage.Unlock(lockImage);
+                    edgedImage.Unlock(lockEdgeImage);
+                    if (grayImage != CurrentImage)
+                        grayImage.Dispose();
+                }
 
                 AddImage(edgedImage, AddImageType.Simple);
                 MessageBox.Show(String.Format("Time={0} ms", sw1.Elapsed.TotalMilliseconds / timeMeasurementLoop),
