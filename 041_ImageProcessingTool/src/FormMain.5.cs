@@ -211,6 +211,9 @@ namespace ImageProcessingTool
                     int x = roi.X + (i * roi.Width);
                     int y = roi.Y + (j * roi.Height);
 
+                    if (x >= current.Width || y >= current.Height)
+                        continue;
+
                     // Edges are clamped to the image, so tiles at the far side can be smaller than
                     // the ROI. For example, with a width of 100, an ROI width of 30 and X=20,
                     // there are 3 tiles at x=20, 50 and 80, and the last one is 20 wide.
@@ -326,9 +329,6 @@ namespace ImageProcessingTool
 
                 stopwatch.Stop();
 
-                // The decoder is released before its properties are read for the message below.
-                decoder.Release();
-
                 MessageBox.Show(
                     $"Detection result: {result.DefectCode}\n" +
                     $"Text=[{decoder.BarcodeString}]\n" +
@@ -357,6 +357,9 @@ namespace ImageProcessingTool
                 + $"\tBottom Right=[{result.BottomRightX:F2}, {result.BottomRightY:F2}]\n"
                 + $"Time={stopwatch.Elapsed.TotalMilliseconds / 10} ms"
                     , "OBR " + method, MessageBoxButtons.OK, MessageBoxIcon.Information);
+
+                // The decoder is released after its properties have been read for the message.
+                decoder.Release();
                 return;
             }
 
@@ -491,7 +494,7 @@ namespace ImageProcessingTool
                     + $"Time={stopwatch.Elapsed.TotalMilliseconds / 10} ms"
                     , "OCR " + method, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
-                // Unlike the barcode path, the OCR decoder is released only after its properties
+                // As in the barcode path, the OCR decoder is released only after its properties
                 // have been read for the message.
                 decoder.Release();
 
