@@ -55,9 +55,9 @@ namespace ImageProcessingTool
             int rects = dataSource.Width;
             int height = dataSource.Height;
            
-            for (int row = roi.Y; row < roi.Height; row++)
+            for (int row = 0; row < height; row++)
             {
-                for (int col = roi.X; col < roi.Width; col++)
+                for (int col = 0; col < rects; col++)
                 {
                     // Example with width 100, row 2, col 5: the source index is (200 + 5) * 4 =
                     // 820. The target indices are 805, 905 and 1005 for blue, green and red.
@@ -96,16 +96,17 @@ namespace ImageProcessingTool
             const uint alpha = 0xff000000;
            
             int rects = dataSource.Width;
-            // The gray source rows may be padded, so reads use Stride. Writes use the width,
-            // because 32-bit rows need no padding.
+            // The gray source rows may be padded, so reads use Stride. Writes use the target
+            // Stride in whole pixels, since a locked roi keeps the full bitmap row length.
             int stride = dataSource.Stride;
+            int targetRects = dataTarget.Stride / 4;
            
-            for (int row = roi.Y; row < roi.Height; row++)
+            for (int row = 0; row < dataSource.Height; row++)
             {
-                for (int col = roi.X; col < roi.Width; col++)
+                for (int col = 0; col < rects; col++)
                 {
                     byte gray = toPtr[row * stride + col];
-                    int to_index = row * rects + col;
+                    int to_index = row * targetRects + col;
                     // Example: gray 0x80 gives 0xFF808080. That is blue, green and red all 0x80,
                     // plus alpha 0xFF.
                     fromPtr[to_index] = (uint)(gray + (gray << 8) + (gray << 16) + alpha);
@@ -391,6 +392,7 @@ namespace ImageProcessingTool
                         // division truncates toward zero. Example: 12/2 = 6 and -5/2 = -2.
                         var offUnscaled = new Point(mResult.OffsetX/subsamplH, mResult.OffsetY/subsamplV);
 
+                        nativeBufref = deSampeledImageProcessingbeforeCurr.ToBuffer();
                         // Illumination correction and segmentation change the reference buffer in
                         // place. This must happen before it is copied into nativeBuf.
                         textureInspectionZone.CorrectIlluminationAndSegmentLive(nativeBufref.MemoryPtr, nativeBufref.Stride, nativeBufref.Width, nativeBufref.Height, nativeBufref.BytesPerPixel);
@@ -429,8 +431,8 @@ namespace ImageProcessingTool
                     else if (TextureInspectionMethod.Text == "Text Detection")
                     {
                         // This branch only copies the corner settings again and runs no
-                        // inspection. textureInspectionZone then stays null for the result
-                        // display.
+                        // inspection. textureInspectionZone then stays null, so no result is
+                        // displayed.
                         settings.CornersMaxNumber = int.Parse(TextureInspectionCornersMaxNo.Text);
                         settings.CornersQualityLevel = double.Parse(TextureInspectionCornersQualityLevel.Text, System.Globalization.CultureInfo.InvariantCulture);
                         settings.CornersMinDistance = double.Parse(TextureInspectionCornersDistance.Text, System.Globalization.CultureInfo.InvariantCulture);
@@ -450,6 +452,8 @@ namespace ImageProcessingTool
                     AddImage(new Brilato.Core.ImageProcessing.Image(overLivePreprocessedTextureZone.Bitmap, "temp"), AddImageType.Simple);
                     AddImage(new Brilato.Core.ImageProcessing.Image(overDefectImage.Bitmap, "temp"), AddImageType.Simple);
                 }
+                if (textureInspectionZone == null)
+                    continue;
                 // The subsampled preprocessed image is shown only when subsampling is on.
                 AddImage(textureInspectionZone.TextureZoneImagePreprocessed, AddImageType.Simple);
                 if (inspectionSettings.SubsamplingIsEnabled)
