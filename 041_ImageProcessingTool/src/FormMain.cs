@@ -309,10 +309,16 @@ namespace ImageProcessingTool
         // defaultValue will hold the whole rectangle string information, thus we need to compose an equivalent string for property
         string ResolveValue(ParameterInfo parameter, PropertyInfo property, string value)
         {
-            if (parameter.ParameterType == typeof(Rectangle))
+            if (parameter.ParameterType == typeof(Rectangle) && !string.IsNullOrEmpty(value))
             {
                 var rectangle = RectangleFromInvariantString(value);
                 return property.GetValue(rectangle).ToString();
+            }
+
+            if (parameter.ParameterType == typeof(Point) && property != null && !string.IsNullOrEmpty(value))
+            {
+                var point = (Point)new PointConverter().ConvertFromInvariantString(value);
+                return property.GetValue(point).ToString();
             }
 
             return value;
@@ -504,12 +510,12 @@ namespace ImageProcessingTool
         private Dictionary<string, object> ResolveTagObjects()
         {
             var returnVal = new Dictionary<string, Object>();
-            foreach (var parameterName in tagObjects.Select(x => x.Parameter.Name).Distinct().ToList())
+            foreach (var parameterName in tagObjects.Select(x => $"{x.Parameter.Member.Name}.{x.Parameter.Name}").Distinct().ToList())
             {
-                // Only the first TagObject for each parameter name is used. The rectangle and
+                // Only the first TagObject for each parameter of each method is used. The rectangle and
                 // point parameters create several text boxes that share one parameter, and this
                 // collapses them to a single entry keyed "Member.Parameter".
-                var groupableTagObjects = tagObjects.Where(x => x.Parameter.Name == parameterName).First();
+                var groupableTagObjects = tagObjects.Where(x => $"{x.Parameter.Member.Name}.{x.Parameter.Name}" == parameterName).First();
                 returnVal.Add($"{groupableTagObjects.Parameter.Member.Name}.{groupableTagObjects.Parameter.Name}", groupableTagObjects.Value);
             }
             return returnVal;

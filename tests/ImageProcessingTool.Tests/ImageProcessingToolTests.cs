@@ -28,6 +28,24 @@ namespace ImageProcessingTool.Tests
         }
     }
 
+    /// <summary>
+    /// Two steps whose parameters share one name.
+    /// </summary>
+    public class TwoStepAlgorithm : AlgorithmsBase
+    {
+        public static int Result;
+
+        public void Start(int value = 2)
+        {
+            Result = value;
+        }
+
+        public void Add(int value = 3)
+        {
+            Result += value;
+        }
+    }
+
     public class FailingAlgorithm : AlgorithmsBase
     {
         public void Divide(int divisor = 0)
@@ -91,6 +109,24 @@ namespace ImageProcessingTool.Tests
 
                 Assert.Equal(7, SumAlgorithm.Result);
                 Assert.Contains("Sum:", Ui.Get<TextBox>(form, "textBoxLog").Text);
+            });
+        }
+
+        [Fact]
+        public void AlgorithmPanelPassesEachStepItsOwnValueOfASharedParameterName()
+        {
+            Ui.Run((form, dir) =>
+            {
+                Ui.Click(form, "algorithmsToolStripMenuItem");
+                var combo = Ui.Get<ComboBox>(form, "comboBoxAlgorithms");
+                combo.SelectedItem = combo.Items.OfType<TwoStepAlgorithm>().Single();
+                var boxes = Ui.Get<Panel>(form, "panelMethods").Controls.OfType<TextBox>().ToList();
+
+                boxes[0].Text = "4";
+                boxes[1].Text = "5";
+                Ui.Get<Button>(form, "buttonRun").PerformClick();
+
+                Assert.Equal(9, TwoStepAlgorithm.Result);
             });
         }
 
