@@ -578,13 +578,21 @@ namespace ImageProcessingTool
 
 		private void PostProcess()
 		{
+			int kernelSize;
+			try
+			{
+				kernelSize = GetKernelSize();
+			}
+			catch (FormatException)
+			{
+				return;
+			}
 			hideDrawnEdges = true;
 			TraceMethodName(MethodInfo.GetCurrentMethod().Name);
 			int stride = extractedLabel8bppImageData.Stride;
 			int imageWidth = extractedLabel8bppImageData.Width;
 			int imageHeight = extractedLabel8bppImageData.Height;
 
-			int kernelSize = GetKernelSize();
 			openingTask.SetNewKernel(kernelSize);
 			erosionTask.SetNewKernel(kernelSize);
 
