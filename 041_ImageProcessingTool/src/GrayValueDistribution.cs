@@ -53,7 +53,7 @@ namespace ImageProcessingTool
             // Create buffer for gray value frequency of rows and columns
             elements = new List<Dictionary<int, int>>() { CreateElementBuffer(roi.Width), CreateElementBuffer(roi.Height) };
             
-            int yStart = roi.Top;
+            int yStart = 0;
             int yLength = roi.Height;
             switch (mode)
             {
@@ -65,9 +65,9 @@ namespace ImageProcessingTool
                     break;
                 case EvaluationMode.CenterWithAverageOfNeighbors:
                 case EvaluationMode.CenterWithMedianOfNeighbors:
-                    // The three rows are the centre row and one neighbour above and below it.
-                    yStart = (roi.Bottom - roi.Top) / 2 - 1;
-                    yLength = 3;
+                    // Up to three rows: the centre row and one neighbour above and below it, as far as the ROI allows.
+                    yStart = Math.Max(0, (roi.Bottom - roi.Top) / 2 - 1);
+                    yLength = Math.Min(3, roi.Height);
                     break;
                 default:
                     break;
@@ -79,9 +79,8 @@ namespace ImageProcessingTool
             // After a row of columns words, pixelSkip moves the pointer to the start of the next
             // row.
             int pixelSkip = stride - columns;
-            // Scan0 already points at the ROI's top-left pixel, so adding roi.Left also offsets in
-            // words, not pixels.
-            int* scanptr = (int*)data.Scan0 + roi.Left + yStart * stride;
+            // Scan0 already points at the ROI's top-left pixel, so only the row offset is added.
+            int* scanptr = (int*)data.Scan0 + yStart * stride;
 
             // Column sums are indexed by pixel, four per word, so this needs the full ROI width.
             List<int> buffer = CreateGrayValueList(roi.Width);
