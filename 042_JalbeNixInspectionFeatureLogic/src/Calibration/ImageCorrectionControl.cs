@@ -59,8 +59,8 @@ namespace JalbeNix.InspectionFeatureLogic.Calibration
                 return calibrated;
             }
             var distortionService = DistortionService;
-            // Both axes go through the same one-dimensional Distort call used for X.
-            return new Point(distortionService.Distort(calibrated.X), distortionService.Distort(calibrated.Y));
+            // Only X goes through the one-dimensional Distort call; Y is kept, as in the Rect overload.
+            return new Point(distortionService.Distort(calibrated.X), calibrated.Y);
         }
 
         public Rect ToCalibrated(Rect unCalibrated)
@@ -94,7 +94,7 @@ namespace JalbeNix.InspectionFeatureLogic.Calibration
                 return unCalibrated;
             }
             var distortionService = DistortionService;
-            return new Point(distortionService.Undistort(unCalibrated.X), distortionService.Undistort(unCalibrated.Y));
+            return new Point(distortionService.Undistort(unCalibrated.X), unCalibrated.Y);
         }
 
         /// <summary>
