@@ -188,10 +188,10 @@ namespace JalbeNix.InspectionFeatureLogic.UI
                     {
                         using(CsvReader csv = new CsvReader(sr, config))
                         {
-                            // The header record is filled in only after the first record has been
-                            // read, so a file with headers but no data rows yields no columns.
+                            // The first line is read and parsed as the header record, so a file
+                            // with headers but no data rows still yields its columns.
                             csv.Read();
-                            csv.GetRecord<dynamic>();
+                            csv.ReadHeader();
                             // Headers are added in alphabetical order, not in file order.
                             foreach (string header in csv.Context.Reader.HeaderRecord.OrderBy(x => x))
                             {
