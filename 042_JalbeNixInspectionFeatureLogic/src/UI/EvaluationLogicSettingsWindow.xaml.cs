@@ -23,7 +23,8 @@ namespace JalbeNix.InspectionFeatureLogic.UI
         /// </summary>
         private void Window_LostFocus(object sender, RoutedEventArgs e)
         {
-            Hide();
+            if (ReferenceEquals(e.OriginalSource, this))
+                Hide();
         }
 
         private void Window_Deactivated(object sender, EventArgs e)
