@@ -37,13 +37,16 @@ namespace JalbeNix.InspectionFeatureLogic.UI
         private void OnZoneDataChanged(object sender, PropertyChangedEventArgs e)
         {
             // Changes to either step or to the logic affect the derived StepSize, so all three
-            // re-raise it. Alphabet changes from the zone are not forwarded.
+            // re-raise it. Alphabet changes from the zone are forwarded as well.
             switch (e.PropertyName)
             {
                 case nameof(IVariableDataZoneData.IncrementStep):
                 case nameof(IVariableDataZoneData.DecrementStep):
                 case nameof(IVariableDataZoneData.EvaluationLogic):
                     this.NotifyPropertyChange(nameof(StepSize));
+                    break;
+                case nameof(IVariableDataZoneData.Alphabet):
+                    this.NotifyPropertyChange(nameof(Alphabet));
                     break;
             }
         }
