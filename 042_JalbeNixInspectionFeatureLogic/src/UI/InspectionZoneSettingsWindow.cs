@@ -23,14 +23,14 @@ namespace JalbeNix.InspectionFeatureLogic.UI
 			
 			// Reposition the displayed window and guard against usually 
 			// untested edge cases that move the new window off the screen
-			double xcenter = Left + buttonXY.X + buttonToStartFrom.Width;
+			double xcenter = Left + buttonXY.X + buttonToStartFrom.ActualWidth;
 			double left = xcenter;
 			double right = xcenter + w.Width;
 			xcenter -= Math.Max(right - nqConst.PrimaryMonitorRectangle.Width, 0);
 			w.Left = Math.Max(nqConst.PrimaryMonitorRectangle.Left, xcenter);
 
 			// Do the same for the vertical:  We need the button to be exposed...
-			double ycenter = Top + buttonXY.Y + buttonToStartFrom.Height
+			double ycenter = Top + buttonXY.Y + buttonToStartFrom.ActualHeight
 				+ SystemParameters.CaptionHeight + 8;
 
 			double top = ycenter;
