@@ -156,6 +156,7 @@ namespace JalbeNix.MV.Camera.Tests
 
             Assert.True(HasFlatField(Write("mv_ff_filled.xml", head + "<Value>0 12 34</Value></Property></PropList></PropList>")));
             Assert.False(HasFlatField(Write("mv_ff_empty.xml", head + "<Value></Value></Property></PropList></PropList>")));
+            Assert.False(HasFlatField(Write("mv_ff_empty_then_other.xml", head + "<Value></Value></Property><Property name=\"Gain\"><Value>6</Value></Property></PropList></PropList>")));
             Assert.False(HasFlatField(Write("mv_ff_other.xml", "<PropList name=\"Setting\"><Property name=\"FlatFieldFilterParameter\"><Value>1</Value></Property></PropList>")));
             Assert.False(HasFlatField(Path.Combine(Path.GetTempPath(), "mv_ff_missing.xml")));
         }

@@ -547,7 +547,7 @@ namespace JalbeNix.MV.BlueFox
       #endregion
 
       /// <summary>
-      /// Flat-field data is present when a non-empty Value follows the FlatFieldFilterParameter
+      /// Flat-field data is present when a non-empty Value lies within the FlatFieldFilterParameter
       /// property inside the DeviceSpecificData PropList. The method returns true on the first such
       /// value. A missing file, unreadable XML or any other exception yields false.
       /// </summary>
@@ -571,16 +571,19 @@ namespace JalbeNix.MV.BlueFox
                            if (xmlReader.Name == "Property" &&
                                         xmlReader["name"] == "FlatFieldFilterParameter")
                            {
-                              // Reading continues past the property's own end until a Value
-                              // element or the end of the document is found.
-                              while (xmlReader.Read())
+                              // Only the property's own content is searched for a Value
+                              // element.
+                              using (XmlReader propertyReader = xmlReader.ReadSubtree())
                               {
-                                 if (xmlReader.IsStartElement() && xmlReader.Name == "Value")
+                                 while (propertyReader.Read())
                                  {
-                                    hasFlatFieldData = !string.IsNullOrEmpty(xmlReader.ReadElementContentAsString());
-                                    if (hasFlatFieldData)
+                                    if (propertyReader.IsStartElement() && propertyReader.Name == "Value")
                                     {
-                                       return true;
+                                       hasFlatFieldData = !string.IsNullOrEmpty(propertyReader.ReadElementContentAsString());
+                                       if (hasFlatFieldData)
+                                       {
+                                          return true;
+                                       }
                                     }
                                  }
                               }
