@@ -45,6 +45,24 @@ namespace JalbeNix.PdfValidation.Tests
         }
 
         [Fact]
+        public void Blend_OfImagesThatDoNotOverlap_DoesNotThrow()
+        {
+            var merge = new BitmapMergeMask();
+            typeof(BitmapMergeMask).GetField("settings", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(merge, new PdfComparisonInspectionSettings());
+
+            using (var reference = Pixels(Color.Gray))
+            using (var composite = Pixels(Color.White))
+            using (var destination = Pixels(Color.Black))
+            using (var r = new ImagePointer(reference))
+            using (var c = new ImagePointer(composite))
+            using (var d = new ImagePointer(destination))
+            {
+                Assert.Null(Record.Exception(() => merge.ApplyDiffMask8bppWithoutDefects(r, c, d, Rectangle.Empty, new Size(1, 1), false)));
+                Assert.Null(Record.Exception(() => merge.ApplyDiffMask8bppWithoutDefects(r, c, d, Rectangle.Empty, new Size(1, 1), true)));
+            }
+        }
+
+        [Fact]
         public void SystemSettings_TakeTheOverlayPlacement_WithTheOffsetInMillimetres()
         {
             var location = new LocationSettings(0.25, 90, true, 1.1, 0.9) { RelativeOffset = new Point(40, -8) };

@@ -109,7 +109,7 @@ namespace JalbeNix.PdfValidation.BitmapMerge
 
 			// On-white mode lightens the reference toward white: out = 255*alpha + ref*(1-alpha).
 			// Example: alpha 0.5 and ref 100 give 177.
-			if (onWhite)
+			if (onWhite && lineCount > 0)
 			{
 				double Alphax255 = 255 * alpha;
 				Parallel.ForEach(
@@ -143,7 +143,7 @@ namespace JalbeNix.PdfValidation.BitmapMerge
 						}
 					});
 			}
-			else
+			else if (lineCount > 0)
 			{
 				Parallel.ForEach(
 					Partitioner.Create(0, lineCount), (range, loopState) =>
