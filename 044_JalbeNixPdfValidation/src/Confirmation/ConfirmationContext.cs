@@ -318,7 +318,7 @@ namespace JalbeNix.PdfValidation.Confirmation
       defectMask = null;
 
       // Calculate initial index to be checked
-      int idxItr = upwards ? CurrentListIndex + 1 : CurrentListIndex - 1;
+      int idxItr = upwards ? CurrentListIndex + 1 : Math.Max(CurrentListIndex - 1, -1);
 
       // Calculate index corresponding to one of the ends depending on the passed parameter
       int idxEnd = upwards ? ElementCount : -1;
