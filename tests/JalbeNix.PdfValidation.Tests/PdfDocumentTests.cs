@@ -80,6 +80,29 @@ namespace JalbeNix.PdfValidation.Tests
         }
 
         [Fact]
+        public void Layers_UnderAHiddenList_StayHiddenTwoListsFurtherDown()
+        {
+            string file = TestPdf.Write(
+                "<< /Type /Catalog /Pages 2 0 R /OCProperties << /OCGs [4 0 R] /D << /Order [[(Top) [(Middle) [(Inner) 4 0 R]]]] /ON [4 0 R] >> >> >>",
+                "<< /Type /Pages /Kids [3 0 R] /Count 1 /MediaBox [0 0 200 100] >>",
+                "<< /Type /Page /Parent 2 0 R >>",
+                "<< /Type /OCG /Name (Die) >>");
+            using (var doc = new PdfDocument(file, new PdfTransformationSettings(0.1, 0, false, 1, 1, 0)))
+            {
+                doc.Loading = true;
+                var top = Assert.Single(doc.Layers.GetChildren());
+                var inner = Assert.Single(Assert.Single(top.GetChildren()).GetChildren());
+
+                top.Enabled = false;
+
+                Assert.True(inner.Enabled);
+                Assert.False(inner.Visible);
+                Assert.False(Assert.Single(inner.GetChildren()).Visible);
+            }
+            File.Delete(file);
+        }
+
+        [Fact]
         public void LabelRect_IsMirroredOnFlip_AndTurnedWithTheRotation()
         {
             string file = Artwork();

@@ -148,9 +148,8 @@ namespace JalbeNix.PdfValidation.PdfHandling
         {
             get
             {
-                // Checks the parent's Enabled, not its Visible, so this node looks one level up
-                // only.
-                return enabled && (parent == null || parent.Enabled);
+                // Checks the parent's Visible, so a hidden ancestor at any level hides this node.
+                return enabled && (parent == null || parent.Visible);
             }
         }
 
