@@ -155,13 +155,14 @@ namespace JalbeNix.PdfValidation.PdfHandling
                 logger.Warn("Ignored wrong vertical stretch {0}. Set to 1 instead.", vert);
             }
 
-            // When both values change, both fields are written, but only one HorizontalStretch
-            // event is raised. Listeners must reread both stretches on that event.
+            // When both values change, both fields are written before the HorizontalStretch and
+            // VerticalStretch events are raised, so listeners see both new values.
             if (horz != horizontalStretch && vert != verticalStretch)
             {
                 verticalStretch = vert;
                 horizontalStretch = horz;
                 PropertyChanged(this, new PropertyChangedEventArgs("HorizontalStretch"));
+                PropertyChanged(this, new PropertyChangedEventArgs("VerticalStretch"));
             }
             else
             {
