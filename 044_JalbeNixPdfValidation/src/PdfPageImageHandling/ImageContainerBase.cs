@@ -238,7 +238,7 @@ namespace JalbeNix.PdfValidation.PdfPageImageHandling
 
         /// <summary>
         /// Places the label area in the middle of the target, e.g. a 400x300 label in a 1000x800
-        /// target gets offset (300, 250).
+        /// target is drawn at (300, 250).
         /// </summary>
         public void Center(Size targetSize)
         {
@@ -249,7 +249,7 @@ namespace JalbeNix.PdfValidation.PdfPageImageHandling
 
             var image_size = DestRect.Size;
             Point anchor = new Point(targetSize.Width / 2, targetSize.Height / 2);
-            PageOffset = new Point(anchor.X - image_size.Width / 2, anchor.Y - image_size.Height / 2);
+            PageOffset = new Point(anchor.X - image_size.Width / 2 - LabelOffset.X, anchor.Y - image_size.Height / 2 - LabelOffset.Y);
         }
 
         /// <remarks>
@@ -321,9 +321,9 @@ namespace JalbeNix.PdfValidation.PdfPageImageHandling
             // its label lands at the target origin.
             if (m_VisibilityCheckRequired && sourceImage != null)
             {
+                m_VisibilityCheckRequired = false;
                 if (!DestRect.IntersectsWith(new Rectangle(new Point(), target.Size)))
                 {
-                    m_VisibilityCheckRequired = false;
                     MoveOffset(-AbsoluteOffset.X, -AbsoluteOffset.Y);
                 }
             }
