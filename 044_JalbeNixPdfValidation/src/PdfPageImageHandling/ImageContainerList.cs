@@ -159,33 +159,39 @@ namespace JalbeNix.PdfValidation.PdfPageImageHandling
         {
             var page = m_Selected?.Page;
             var document = page?.Document;
+            var selected = m_Selected;
             ImageContainerBase newSelection = null;
-            if (page != null && page.Enabled && page.CopyCount > 0)
+            bool pageValid = page != null && page.Enabled && page.CopyCount > 0;
+            foreach (var conts in images.Values)
             {
-                foreach (var conts in images.Values)
+                foreach (ImageContainerBase image in conts)
                 {
-                    foreach (ImageContainerBase image in conts)
+                    if (image.Page.Enabled && image.Page.CopyCount > 0)
                     {
-                        if (image.Page.Enabled && image.Page.CopyCount > 0)
+                        if (newSelection == null || newSelection.SelectionIndex < image.SelectionIndex)
                         {
-                            if (newSelection == null || newSelection.SelectionIndex < image.SelectionIndex)
-                            {
-                                newSelection = image;
-                            }
-                        }
-                        // The selected container is still stored, so nothing changes.
-                        if (image == m_Selected)
-                        {
-                            return;
+                            newSelection = image;
                         }
                     }
+                    // The selected container is still stored, so nothing changes.
+                    if (pageValid && image == m_Selected)
+                    {
+                        return;
+                    }
                 }
-                SelectPage(page);
             }
-            if (m_Selected?.Page != page && document != null)
+            if (pageValid)
+            {
+                SelectPage(page);
+                if (m_Selected != selected)
+                {
+                    return;
+                }
+            }
+            if (document != null)
             {
                 SelectDocument(document);
-                if (m_Selected?.Page?.Document == document)
+                if (m_Selected != selected)
                 {
                     return;
                 }
