@@ -43,7 +43,7 @@ namespace JalbeNix.PdfValidation.UI
 				bool wasPaused = m_story.GetIsPaused(m_fadeInImage);
 				m_story.Stop(m_fadeInImage);
 				m_story.Children[0].AutoReverse = value;
-				m_story.Begin(m_fadeInImage);
+				m_story.Begin(m_fadeInImage, true);
 
 				if (wasPaused)
 					m_story.Pause(m_fadeInImage);
