@@ -114,10 +114,9 @@ namespace JalbeNix.PdfValidation.UI.ViewControl
         {
             get
             {
-                // This returns the top-left corner of the marker, not its centre. The setter
-                // subtracts half the size, so a value read back equals the value written only when
-                // the size is zero.
-                return new Point((double)anchorPointControl.GetValue(Canvas.LeftProperty), (double)anchorPointControl.GetValue(Canvas.TopProperty));
+                // This returns the centre of the marker. The setter subtracts half the size, so
+                // half the size is added back here.
+                return new Point((double)anchorPointControl.GetValue(Canvas.LeftProperty) + anchorPointControl.Width / 2, (double)anchorPointControl.GetValue(Canvas.TopProperty) + anchorPointControl.Height / 2);
             }
 
             set
