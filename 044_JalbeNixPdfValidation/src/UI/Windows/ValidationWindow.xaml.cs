@@ -446,6 +446,8 @@ namespace JalbeNix.PdfValidation.UI.Windows
             treeViewPDF.Items.Clear();
             brokenPdfFiles.Clear();
             images.Clear();
+            m_DieCutPdf?.Dispose();
+            m_DieCutPdf = null;
             m_DieCut = string.Empty;
             groupBoxMove.Visibility = Visibility.Collapsed;
             groupBoxStretch.Visibility = Visibility.Collapsed;
@@ -783,10 +785,10 @@ namespace JalbeNix.PdfValidation.UI.Windows
                             // The stretch factor is the docked distance divided by the mouse
                             // distance on each axis. For example, a mouse move of 200 px with a
                             // dock correction of +4 gives 204 / 200 = 1.02. If either mouse
-                            // component is 0, the division yields infinity or NaN.
+                            // component is 0, that axis keeps its current stretch.
                             var stretch = new Vector(
-                                dockedMove.X / mouseMove.X,
-                                dockedMove.Y / mouseMove.Y);
+                                mouseMove.X != 0 ? dockedMove.X / mouseMove.X : 1,
+                                mouseMove.Y != 0 ? dockedMove.Y / mouseMove.Y : 1);
                             OverlaySettings.TransformationSettings.SetStretching(
                                 OverlaySettings.TransformationSettings.HorizontalStretch * stretch.X,
                                 OverlaySettings.TransformationSettings.VerticalStretch * stretch.Y);
@@ -2255,12 +2257,17 @@ namespace JalbeNix.PdfValidation.UI.Windows
                 dither.AddColors(ZoneToColorMapping.Values);
                 dither.AddColor(Color.White);
                 dither.Roi = rect;
+                var expanded = withExpansion;
                 withExpansion = withExpansion.RunImageTask(
                     dither,
                     "mask",
                     pdfComposite.Width,
                     pdfComposite.Height,
                     targetIsColorImage: false, clone:false).ResultImage;
+                if (expanded != pdfComposite && expanded != withExpansion)
+                {
+                    expanded.Dispose();
+                }
                 // The dither result is cloned because withExpansion is disposed at the end while
                 // the mask is returned.
                 mask = (Image)withExpansion.Clone();
@@ -2272,8 +2279,11 @@ namespace JalbeNix.PdfValidation.UI.Windows
                     var OCVInput = pdfComposite.ToBuffer(PdfBackground.BlackBackground);
                     var OCVOutput = pdfComposite.ToBuffer(PdfBackground.BlackBackground);
                     OCV.Erode(OCVInput, OCVOutput, MagicWandSettings.ExpansionSizeInPixel, MagicWandSettings.ExpansionSizeInPixel, rect, false);
-                    withExpansion = new Image(OCVOutput, false).ToGray(
-                        ImageTask.ColorToGrayConversionMode.ByMaxima, targetIsColorImage: false);
+                    using (var expanded = new Image(OCVOutput, false))
+                    {
+                        withExpansion = expanded.ToGray(
+                            ImageTask.ColorToGrayConversionMode.ByMaxima, targetIsColorImage: false);
+                    }
                 }
                 else
                 {
@@ -2300,9 +2310,14 @@ namespace JalbeNix.PdfValidation.UI.Windows
                 {
                     withExpansion = pdfComposite;
                 }
+                var expanded = withExpansion;
                 withExpansion = withExpansion.ToGray(new ColorToGrayConversion() {
                     Mode = ImageTask.ColorToGrayConversionMode.ByMaxima, Background = 0, Foreground = 255, TargetIsColorImage = false
                 });
+                if (expanded != pdfComposite)
+                {
+                    expanded.Dispose();
+                }
                 var converter = new GrayToColor();
                 converter.ColorsToSet = new List<Color> { ZoneToColorMapping[CurrentZoneType], Color.Transparent };
                 converter.GrayValuesToCheck = new List<byte> { 0, 255 };
