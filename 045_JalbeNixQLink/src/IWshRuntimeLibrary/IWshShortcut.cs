@@ -13,6 +13,7 @@ namespace IWshRuntimeLibrary
   /// have to match the COM type library, or the calls fail at runtime.
   /// </summary>
   [ComImport, TypeLibType((short)0x1040), DefaultMember("FullName"), Guid("F935DC23-1CF0-11D0-ADB9-00C04FD58A0B")]
+  [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
   public interface IWshShortcut
   {
     /// <summary>
