@@ -122,13 +122,17 @@ namespace JalbeNix.QLink
         /// </summary>
         public void UpdateRollWorkflowCounters(WebNetCountersSupport workflowCounters)
         {
-            var order = m_Orders
-                .FirstOrDefault(o => o.OrderID == workflowCounters.RollInfo.OrderID);
+            Order order;
+            lock (m_lock)
+            {
+                order = m_Orders
+                    .FirstOrDefault(o => o.OrderID == workflowCounters.RollInfo.OrderID);
+            }
             if (order != null)
             {
                 order.UpdateWorkflowCounters(workflowCounters);
                 var rollTicketSent = workflowCounters.RollInfo as IRollTicket;
-                if (rollTicketSent != null && CurrentRollTicket.IsSameRollAs(rollTicketSent))
+                if (rollTicketSent != null && CurrentRollTicket != null && CurrentRollTicket.IsSameRollAs(rollTicketSent))
                 {
 					CurrentRollTicket.ChangeLaneStates(rollTicketSent.GetLaneStates());
                 }
