@@ -198,11 +198,18 @@ namespace JalbeNix.QLink.RollManagement
 
             // The directory name is always corrected during recovery, whatever the caller uses
             // when finishing rolls normally.
-            FinishRoll(roll, correctDirectoryName: true, archiveOnly);
+            try
+            {
+              FinishRoll(roll, correctDirectoryName: true, archiveOnly);
+            }
+            catch (Exception ex)
+            {
+              log.Error(ex, "Error finishing unfinished production roll on startup {0}", roll);
+            }
           }
         }
-        // Cleaned is set only after every accepted roll has been moved. An exception above ends
-        // the task without setting it, so IsReady then stays false.
+        // Cleaned is set after every accepted roll has been handled. A roll that fails to finish is
+        // logged and skipped; any other exception above ends the task without setting it.
         cleaned = true;
       });
         
