@@ -123,11 +123,10 @@ namespace JalbeNix.QLink.Services.ProductionState
             // call on correct thread: take care, because this waitOne would block GUI looping.
             if (!m_WindowDispatcher.CheckAccess())
             {
-                // Hops onto the window thread and waits for the event, which is set once the
-                // window is shown there. The calling thread stays blocked until then, so calling
+                // Hops onto the window thread and waits until the window is shown there.
+                // The calling thread stays blocked until then, so calling
                 // this from a thread that the window thread waits on would deadlock.
-                m_WindowDispatcher.InvokeAsync(() => RenameRoll(rollInfo, flags));
-                m_DispatcherReadyEvent.WaitOne();
+                m_WindowDispatcher.Invoke(() => RenameRoll(rollInfo, flags));
                 return;
             }
 
@@ -143,8 +142,7 @@ namespace JalbeNix.QLink.Services.ProductionState
             // argument.
             m_QLinkInputParserWindow.Topmost = !Debugger.IsAttached || argTopMost.IsSet;
             m_QLinkInputParserWindow.Show();
-            // Set followed by Reset releases the thread waiting in the branch above and rearms the
-            // event for the next call.
+            // Set followed by Reset pulses the event and leaves it unset.
             m_DispatcherReadyEvent.Set();
             m_DispatcherReadyEvent.Reset();
         }
