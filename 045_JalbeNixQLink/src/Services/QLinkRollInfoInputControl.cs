@@ -451,6 +451,9 @@ namespace JalbeNix.QLink.Services
                         AddExpressionResult(key, match.Groups[key].Value);
                         return true;
                     }
+
+                    Results.Clear();
+                    ListViewModel.Clear();
                 }
 
                 return EvaluateRollID(input);
@@ -458,6 +461,8 @@ namespace JalbeNix.QLink.Services
             catch (ArgumentException)
             {
                 // invalid pattern results in failed evaluation; all named tags must be part of them
+                Results.Clear();
+                ListViewModel.Clear();
                 AddMissingTags(new string[] { });
             }
 
