@@ -165,6 +165,8 @@ namespace JalbeNix.QLink.Services
                         s_FinishedworkItemCount = 0;
                     }
 
+                    try
+                    {
                     // Rolls are archived in batches of 8, with each batch run in parallel. The
                     // counter and progress report share one lock.
                     foreach (var vrolls in rolls.Batch(8))
@@ -200,9 +202,17 @@ namespace JalbeNix.QLink.Services
                             Directory.Delete(dest, recursive: true);
                         }
                    }
-                    // This runs after packaging has finished. An exception earlier in the task
-                    // skips it.
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error(ex, "Could not export the roll(s).");
+                    }
+                    finally
+                    {
+                    // This runs after packaging has finished, and also when an earlier step in the
+                    // task throws.
                     m_WaitScreenService.CloseWaitScreen(waitScreenHandle);
+                    }
                 });
             }
         }
