@@ -15,7 +15,8 @@ namespace JalbeNix.QLink.Services
     /// </summary>
     public class RollTicketSourceInfo : IRollTicketSourceInfo
     {
-        private NetworkNode m_NetworkNode;
+        private volatile NetworkNode m_NetworkNode;
+        private volatile Task<NetworkNode> m_NodeTask;
 
         [XmlSerializeNonPublic]
         public string Name { get; private set; }
@@ -28,12 +29,12 @@ namespace JalbeNix.QLink.Services
             set { if (m_Path != value) { m_Path = value;
                     // The node is built off the calling thread, so UNCIPPath blocks until this
                     // task has assigned m_NetworkNode.
-                    Task.Run(() => m_NetworkNode = new NetworkNode(value)); } }
+                    m_NodeTask = Task.Run(() => m_NetworkNode = new NetworkNode(value)); } }
         }
         /// <summary>
         /// Not initialized NetworkNode will block until it is ready returning UNCIPPath.
         /// </summary>
-        public string UNCIPPath { get { while (m_NetworkNode == null) Thread.Sleep(20); return m_NetworkNode.UNCIPPath; } }
+        public string UNCIPPath { get { var task = m_NodeTask; if (task == null) return string.Empty; return task.GetAwaiter().GetResult().UNCIPPath; } }
 
         string m_Path = string.Empty;
 
