@@ -97,6 +97,9 @@ namespace JalbeNix.QLink.Tests
                 Assert.False(sources.Add(new RollTicketSourceInfo("LOCAL PRESS", c, SourceKind.Rewinder, false)));
                 Assert.False(sources.CanAdd(a.ToUpperInvariant(), "Other", SourceKind.Archive, false));
                 Assert.True(sources.Add(new RollTicketSourceInfo("Rewinder", c, SourceKind.Rewinder, false)));
+                // An edit may keep the name, path and local press of the source it replaces, not take another's.
+                Assert.True(sources.Edit(press, new RollTicketSourceInfo("Local Press", a, SourceKind.Press, true)));
+                Assert.False(sources.Edit(press, new RollTicketSourceInfo("Rewinder", a, SourceKind.Press, true)));
 
                 sources.Remove(press);
                 Assert.False(sources.HasLocalPress);

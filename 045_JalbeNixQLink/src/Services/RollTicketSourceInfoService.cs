@@ -33,6 +33,8 @@ namespace JalbeNix.QLink.Services
 
         private List<IRollTicketSourceInfo> m_Infos = new List<IRollTicketSourceInfo>();
 
+        private readonly Dispatcher m_Dispatcher = Dispatcher.CurrentDispatcher;
+
         public RollTicketSourceInfoService()
         {
             // Lets the XML deserializer create RollTicketSourceInfo wherever the interface type is
@@ -48,9 +50,9 @@ namespace JalbeNix.QLink.Services
 
         public bool Add(IRollTicketSourceInfo info)
         {
-            // The list is only changed on the thread that owns the current dispatcher; a call from
-            // any other thread is refused and returns false.
-            if (!Dispatcher.CurrentDispatcher.CheckAccess()) { logger.Warn("RollTicketSourceInfoService: Prevented adding a source from another thread."); return false; }
+            // The list is only changed on the thread that owns the dispatcher the service was
+            // created on; a call from any other thread is refused and returns false.
+            if (!m_Dispatcher.CheckAccess()) { logger.Warn("RollTicketSourceInfoService: Prevented adding a source from another thread."); return false; }
 
             try
             {
@@ -96,15 +98,27 @@ namespace JalbeNix.QLink.Services
         public bool Edit(IRollTicketSourceInfo oldInfo, IRollTicketSourceInfo newInfo)
         {
             // The list is not changed here; handlers of Edited apply the change. newInfo is
-            // checked against all sources, oldInfo included, so keeping the same name or path
-            // fails.
-            if (CanAdd(newInfo))
+            // checked against all sources except oldInfo, so keeping the same name or path
+            // is allowed.
+            if (CanReplace(oldInfo, newInfo))
             {
                 Edited?.Invoke(oldInfo, newInfo);
                 return true;
             }
 
             return false;
+        }
+
+        private bool CanReplace(IRollTicketSourceInfo oldInfo, IRollTicketSourceInfo newInfo)
+        {
+            bool oldIsLocalPress = oldInfo != null && oldInfo.IsLocalPress && oldInfo.SourceKind == SourceKind.Press;
+            if (newInfo.SourceKind == SourceKind.Press && newInfo.IsLocalPress && HasLocalPress && !oldIsLocalPress)
+            { return false; }
+
+            return !m_Infos.Any(p => !Equals(p, oldInfo)
+                && (p.UNCPath.Equals(newInfo.UNCPath, StringComparison.InvariantCultureIgnoreCase)
+                || p.UNCIPPath.Equals(newInfo.UNCPath, StringComparison.InvariantCultureIgnoreCase)
+                || p.Name.Equals(newInfo.Name, StringComparison.InvariantCultureIgnoreCase)));
         }
 
         public void Remove(IRollTicketSourceInfo info)

@@ -247,7 +247,9 @@ namespace JalbeNix.QLink.UI.Settings
 
         private void ValidateInput(object sender, EventArgs e)
         {
-            IsValid = m_SourceInfoService.Validate(m_UNCPath, m_Name, m_SourceKind, this.m_LocalPress);
+            // An edit keeps its path, which the source it replaces holds; Edit checks it against
+            // the other sources on confirm.
+            IsValid = this.PathInputAllowed ? m_SourceInfoService.Validate(m_UNCPath, m_Name, m_SourceKind, this.m_LocalPress) : !string.IsNullOrWhiteSpace(m_Name);
             CommandManager.InvalidateRequerySuggested();
             m_ValidationTimer.Stop();
         }
