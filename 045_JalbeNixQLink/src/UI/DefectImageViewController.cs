@@ -277,6 +277,10 @@ namespace JalbeNix.QLink.UI
             // Resets the shared rotation for all instances as well as clearing this instance's
             // images.
             rotateByDegrees = 180;
+            referenceSource = null;
+            defectMaskSource = null;
+            defectImageSource = null;
+            lastWasteInfo = null;
             mini.Bitmap = null;
             mini.BitmapOverlay = null;
             mini.WasteInfo = null;
@@ -424,6 +428,7 @@ namespace JalbeNix.QLink.UI
             referenceSource = GetBitmap(useReference, rotate, referenceImage);
             defectMaskSource = GetBitmap(useDefectMask, rotate, defectMaskImage);
             defectImageSource = GetBitmap(useDefectImage, rotate, defectImage);
+            lastWasteInfo = wasteInfo;
 
             mini.Bitmap = referenceSource;
             mini.BitmapOverlay = defectMaskSource;
@@ -489,22 +494,24 @@ namespace JalbeNix.QLink.UI
             // lifted comparison with null gives false.
             bool useDefectMask = defectMaskSource?.PixelWidth > 0
                                  && defectMaskSource?.PixelHeight > 0;
-            bool useDefectImage = defectImage?.PixelWidth > 0
-                                  && defectImage?.PixelHeight > 0;
+            bool useDefectImage = defectImageSource?.PixelWidth > 0
+                                  && defectImageSource?.PixelHeight > 0;
             bool useReference = referenceSource?.PixelWidth > 0
                                 && referenceSource?.PixelHeight > 0;
 
-            // wasteInfo is omitted, so both views have their WasteInfo cleared after a rotation.
+            // The last waste information is passed again, so both views keep their WasteInfo after a rotation.
             SetImages(
                 true,
                 useDefectMask,
                 useDefectImage,
-                useReference);
+                useReference,
+                lastWasteInfo);
         }
 
         private BitmapSource referenceSource;
         private BitmapSource defectMaskSource;
         private BitmapSource defectImageSource;
+        private IWasteInfo lastWasteInfo;
         private nqWpfZoomPartMinimap mini;
         private nqWpfZoomImageViewWindow maxi;
         private nqDynamicWriteableBitmap defectMaskImage;
