@@ -232,8 +232,8 @@ namespace JalbeNix.QLink.UI.NetCounter
 
         private void OnQLinkNetCounterSettingsChanged(object sender, PropertyChangedEventArgs e)
         {
-            // Raises the literal name "PropertyName", not the name of the setting that changed.
-            NotifyPropertyChange("PropertyName");
+            // Raises the name of the setting that changed.
+            NotifyPropertyChange(e.PropertyName);
         }
 
         public void OnWebNetCountersChanged(WebNetCountersSupport workflowCounters)
@@ -305,6 +305,8 @@ namespace JalbeNix.QLink.UI.NetCounter
 
             if (m_storageService != null)
             {
+                m_UpdateViewTimer.Stop();
+
                 // The unsubscribe removes a newly built wrapper, not the original instance. It
                 // only takes effect if Invoker delegates compare equal by their target handler.
                 m_storageService.JobLoad -= (Action<IStorage>)(Invoker<IStorage>)new Action<IStorage>(OnArticleChanged);
