@@ -46,7 +46,7 @@ namespace JalbeNix.QLink.UI.NetCounter
         public SlitterQLinkNetCounterViewModel()
         {
             // Without the storage service nothing is subscribed and no timer or order is created,
-            // so m_Order stays null and Dispose would fail on the null timer.
+            // so m_Order stays null and Dispose has nothing to remove.
             if (m_storageService == null)
                 return;
 
@@ -60,9 +60,9 @@ namespace JalbeNix.QLink.UI.NetCounter
             Order.PositionChanged += (Invoker<IOrder>)new Action<IOrder>(this.OnOrderPositionChanged);
             WebNetCountersSupport.CommunicationInstance.WebNetCountersChanged += OnWebNetCountersChanged;
 
-            // The first order is built with a repeat height of 0, while later orders get the
-            // configured physical repeat height.
-            CurrentOrder = new SlitterOrderViewModel(m_OrderService.Current, 0);
+            // The first order is built with the configured physical repeat height, like later
+            // orders.
+            CurrentOrder = new SlitterOrderViewModel(m_OrderService.Current, m_RollSettings.PhysicalRepeatHeight_mm);
 
             m_QLinkNetCounterSettings.PropertyChanged += OnSlitterSettingsChanged; //Update UI with new settings values in real time
             m_QLinkProductionService.StateChanged += OnQLinkProductionServiceStateChanged;
@@ -225,7 +225,7 @@ namespace JalbeNix.QLink.UI.NetCounter
         public void Dispose()
         {
             // Repeated calls are ignored; the flag is set only after all handlers are removed.
-            if (disposed)
+            if (disposed || m_storageService == null)
                 return;
 
             m_UpdateViewTimer.Stop();
