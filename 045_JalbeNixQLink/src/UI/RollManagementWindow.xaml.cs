@@ -508,7 +508,11 @@ namespace JalbeNix.QLink.UI
                     // The handler is attached before the move so the arrival of the moved roll is
                     // not missed.
                     destQueue.CollectionChanged += this.OnCollectionChanged;
-                    this.CurrentRollTicketQueues.ChangeRollState(destQueue, roll);
+                    if (!this.CurrentRollTicketQueues.ChangeRollState(destQueue, roll))
+                    {
+                        destQueue.CollectionChanged -= this.OnCollectionChanged;
+                        return false;
+                    }
                     this.SelectedRollTicketQueue = destQueue;
 
                     return true;
