@@ -58,11 +58,14 @@ namespace JalbeNix.QLink.UI
             {
                 if (m_CurrentFilter != value)
                 {
+                    m_CurrentFilter.PropertyChanged -= CurrentFilterChanged;
                     m_CurrentFilter = value;
+                    m_CurrentFilter.PropertyChanged += CurrentFilterChanged;
+                    Filter.DataContext = m_CurrentFilter;
                     NotifyPropertyChange("CurrentFilter");
                     // Re-runs the view's filter so the new filter applies at once instead of on
                     // the next collection change.
-                    CollectionViewSource.GetDefaultView(QueueRolls.ItemsSource).Refresh();
+                    CollectionViewSource.GetDefaultView(QueueRolls.ItemsSource)?.Refresh();
                 }
             }
         }
@@ -160,6 +163,14 @@ namespace JalbeNix.QLink.UI
             // holds the queue.
             Filter.DataContext = CurrentFilter;
             m_CurrentFilter.PropertyChanged += CurrentFilterChanged;
+            this.Loaded += (s, e) =>
+            {
+                m_CurrentFilter.PropertyChanged -= CurrentFilterChanged;
+                m_CurrentFilter.PropertyChanged += CurrentFilterChanged;
+                Filter.DataContext = m_CurrentFilter;
+                RefreshItemsSource();
+            };
+            this.Unloaded += (s, e) => m_CurrentFilter.PropertyChanged -= CurrentFilterChanged;
         }
 
         /// <summary>
@@ -197,7 +208,7 @@ namespace JalbeNix.QLink.UI
         /// </summary>
         private void CurrentFilterChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (m_RollManagementSettings.FilterEnabled)
+            if (m_RollManagementSettings != null && m_RollManagementSettings.FilterEnabled)
             {
                 EvaluateFilterSettings(true, this);
                 RefreshItemsSource();
