@@ -111,8 +111,8 @@ namespace TubeWorkflowEditor
 
                 // New window holds controls and starts up things
                 var workflowEditorMainWindow = new WorkflowEditorMainWindow();
-                // The splash closes only when the main window loads; if the window never loads,
-                // the splash stays open.
+                // The splash closes when the main window loads; with the quick-link tab enabled it
+                // closes once the tab is shown.
                 workflowEditorMainWindow.Loaded += OnWorkflowEditorMainWindowLoaded;
 
                 // This window just processes the Windows messages directed from QLink
@@ -142,6 +142,8 @@ namespace TubeWorkflowEditor
                 if (m_settings!.ShowTabIfHidden)
                 {
                     quickLink?.Show();
+                    workflowEditorMainWindow.Loaded -= OnWorkflowEditorMainWindowLoaded;
+                    m_Splash?.Close();
                 }
                 else if (!m_settings!.StartInvisible)
                 {
