@@ -1769,7 +1769,7 @@ namespace TubeWorkflowEditor
 				// check union criteria
 				confirmedMovingWasteZone.IsMoveConfirmed = false;
 				var movedZoneAsArray = defectsData.Workflow.CheckWasteZoneUnion(confirmedMovingWasteZone.IsWebZone, confirmedMovingWasteZone.Start, confirmedMovingWasteZone.Stop, confirmedMovingWasteZone.LaneStart, confirmedMovingWasteZone.LaneStop);
-                if (movedZoneAsArray.Count != 1 || movedZoneAsArray[0] != confirmedMovingWasteZone)
+                if (movedZoneAsArray == null || movedZoneAsArray.Count != 1 || movedZoneAsArray[0] != confirmedMovingWasteZone)
                 {
                     if (movedZoneAsArray != null)
 					{
