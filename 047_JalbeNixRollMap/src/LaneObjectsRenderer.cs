@@ -334,6 +334,7 @@ namespace JalbeNix.RollMap
                     // Accepted defects use their own half height; every other category uses half
                     // the lane height.
                     double useHeight = height;
+                    acceptedDefectsGiven = false;
                     var usedDefectPen = (Pen)null;
                     IList<LaneError> laneDefects = null;
 
@@ -372,9 +373,8 @@ namespace JalbeNix.RollMap
                             laneDefects = lanedefects.GetAcceptedFromLane(lane);
                             usedDefectPen = drawingInstruments.AcceptedDefectPen;
                             useHeight = acceptedHeight;
-                            // This flag is never reset inside the category loop, so once the
-                            // Accepted category has been handled, every category after it in the
-                            // list also draws its accepted defects.
+                            // This flag is reset for every category, so only the Accepted
+                            // category draws its accepted defects.
                             acceptedDefectsGiven = true;
                             break;
                     }
@@ -412,7 +412,7 @@ namespace JalbeNix.RollMap
                 var laneError = laneDefects[defectNr];
                 if (laneError == null)
                     continue;
-                // Unless the Accepted category has already been reached, defects marked as
+                // Unless the Accepted category is being drawn, defects marked as
                 // accepted are left out of the other categories.
                 if (!renderAccepted)
                 {
