@@ -128,7 +128,7 @@ namespace JalbeNix.RollMap
 	}
     /// <summary>
     /// Named markers whose changes are forwarded as a single RollMapPropertyChanged(false). Only
-    /// markers added through the Add overloads are subscribed.
+    /// markers added through AddMarker or the Add overloads are subscribed.
     /// </summary>
     public class nqRollMapMarkerCollection : System.Collections.Generic.IDictionary<string, RollMapMarker>, IWpfRollMapPropertyChanged
     {
@@ -146,7 +146,7 @@ namespace JalbeNix.RollMap
         public nqRollMapMarkerCollection()
         {
             // There's one marker that is required
-            Markers.Add("Position", new RollMapMarker(0.0, Colors.Red, 2.0, RollMapMarkerRelation.Relative));
+            Add("Position", new RollMapMarker(0.0, Colors.Red, 2.0, RollMapMarkerRelation.Relative));
         }
 
         public void AddMarker(string markerName, double value, Color color, double width, RollMapMarkerRelation relation = RollMapMarkerRelation.Relative, bool visible = true)
@@ -158,6 +158,8 @@ namespace JalbeNix.RollMap
             // Dictionary.Add throws on a duplicate name, whereas the Add overloads below ignore
             // duplicates.
             Markers.Add(markerName, marker);
+            marker.RollMapPropertyChanged += item_PropertyChanged;
+            _firePropertyChanged();
         } 
         public void SetPosition(string markerName, double position, bool visible = true)
         {
