@@ -24,6 +24,7 @@ namespace JalbeNix.RollMap
             : base()
         {
             WorkerSupportsCancellation = true;
+            WorkerReportsProgress = true;
         }
         public void Close()
         {
