@@ -114,7 +114,7 @@ namespace JalbeNix.RollMap.UI.LaneState {
                 }
                 concrete.ClearLanes();
                 if (newValue != null && !newValue.IsEmpty) {
-                    concrete.Visibility = Visibility.Visible;
+                    concrete.Visibility = m_RollManagementSettings.SingleLaneProcessing ? Visibility.Visible : Visibility.Collapsed;
                     concrete.SetupLanes(newValue);
                     newValue.LaneStateChanged += concrete.OnRollTicketLaneStateChanged;
                     // Editing needs single-lane processing and an editable roll state. An empty or
