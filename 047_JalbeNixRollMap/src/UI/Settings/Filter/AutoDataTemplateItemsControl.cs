@@ -49,9 +49,9 @@ namespace JalbeNix.RollMap.UI.Settings.Filter
                     dataTemplate.VisualTree = viewFactory;
 
                     DataTemplateKey dataTemplateKey = new DataTemplateKey(viewModelType);
-                    // Resources.Add throws on a duplicate key. Assigning a second source with the
-                    // same item type to the same control therefore fails here.
-                    Resources.Add(dataTemplateKey, dataTemplate);
+                    // The indexer replaces any template already registered for the same item type,
+                    // so assigning a second source with that item type to the same control works.
+                    Resources[dataTemplateKey] = dataTemplate;
 
                 }
             }
