@@ -98,7 +98,7 @@ namespace JalbeNix.RollMap.UI.Settings.Filter
         }
 
         /// <summary>
-        /// m_Color only filters out writes that repeat it; the getter always reads the shared
+        /// Writes that repeat the stored colour are skipped; the getter always reads the shared
         /// settings.
         /// </summary>
         [NoLogging]
@@ -107,7 +107,7 @@ namespace JalbeNix.RollMap.UI.Settings.Filter
             get { return GetColor(); }
             set
             {
-                if (value != m_Color)
+                if (value != GetColor())
                 {
                     m_Color = value;
                     SetColor(value);
