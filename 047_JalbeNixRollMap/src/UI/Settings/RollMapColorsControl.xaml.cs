@@ -49,8 +49,8 @@ namespace JalbeNix.RollMap.UI.Settings
         #endregion
 
         /// <summary>
-        /// Only the four size and accepted colours are forwarded. A change to the OCR, barcode,
-        /// DeltaE or measurement colour made elsewhere does not refresh this control's pickers.
+        /// The size, accepted, OCR, barcode, DeltaE and measurement colours are forwarded, so a
+        /// change to any of them made elsewhere refreshes this control's pickers.
         /// </summary>
         private void RollMapColorsSettingsChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
@@ -60,6 +60,10 @@ namespace JalbeNix.RollMap.UI.Settings
                 case "SmallDefectColor":
                 case "MediumDefectColor":
                 case "LargeDefectColor":
+                case "OCRDefectColor":
+                case "BarcodeDefectColor":
+                case "DeltaEDefectColor":
+                case "MeasurementDefectColor":
                     NotifyPropertyChange(e.PropertyName);
                     break;
             }
