@@ -265,11 +265,12 @@ namespace JalbeNix.RollMap
 
         private void OnUnloaded(object sender, RoutedEventArgs e)
         {
-            m_DrawingWorker.Close();
+            m_DrawingWorker.Pause();
         }
 
         private void NqWPFCustomTickBar_Loaded(object sender, RoutedEventArgs e)
         {
+            m_DrawingWorker.Resume();
             m_PixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
         }
 
@@ -1409,14 +1410,8 @@ namespace JalbeNix.RollMap
             }
             if (m_renderedBitmapThread == null || m_renderedBitmapThread.PixelWidth != width || m_renderedBitmapThread.PixelHeight != height)
             {
-                // The system DPI is read through non-public SystemParameters members by
-                // reflection. If those members were missing, GetValue would throw, and
-                // worker_DoWork would only log the error.
-                PropertyInfo dpiXproperty = typeof(SystemParameters).GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static);
-                PropertyInfo dpiProperty = typeof(SystemParameters).GetProperty("Dpi", BindingFlags.NonPublic | BindingFlags.Static);
-                int dpiX = (int)dpiXproperty.GetValue(null, null);
-                int dpi = (int)dpiProperty.GetValue(null, null);
-                m_renderedBitmapThread = new RenderTargetBitmap(width, height, dpiX, dpi, m_pixelFormat);
+                // The bitmap is sized in DIPs, so it is rendered at 96 DPI to match the UI bitmap.
+                m_renderedBitmapThread = new RenderTargetBitmap(width, height, 96, 96, m_pixelFormat);
             }
             var dv = new DrawingVisual();
             TextOptions.SetTextRenderingMode(dv, TextRenderingMode.Auto);
@@ -1619,8 +1614,9 @@ namespace JalbeNix.RollMap
             ICustomizableBookmark[] bookmarks = defects.CustomBookmarks.GetRepeatRange((int)Math.Floor(leftValues), (int)Math.Ceiling(rightValues));
 
             // The list is rebuilt on every render, so a click tests against the last frame drawn.
-            // This runs on the worker thread, while clicks read the list on the UI thread.
-            m_BookmarkPositions.Clear();
+            // This runs on the worker thread, while clicks read the list on the UI thread, so a
+            // new list is filled and then swapped in whole.
+            var bookmarkPositions = new List<(System.Windows.Point point, ICustomizableBookmark bookmark)>();
             foreach (var bookmark in bookmarks)
             {
                 var text = CustomizableBookmarkFactory.GetSymbol(bookmark);
@@ -1638,10 +1634,11 @@ namespace JalbeNix.RollMap
                         dc.DrawLine(bookmark.Pen, new Point(xBookmark, tickBarTextHeight), new Point(xBookmark, vlineY));
                         dc.DrawText(text, new Point(xBookmark - text.Width / 2, vlineY));
 
-                        m_BookmarkPositions.Add((new Point(xBookmark, vlineY), bookmark));
+                        bookmarkPositions.Add((new Point(xBookmark, vlineY), bookmark));
                     }
                 }
             }
+            m_BookmarkPositions = bookmarkPositions;
         }
 
         public FormattedText GetFormattedText(string s)
