@@ -82,6 +82,7 @@ namespace JalbeNix.RollMap
 
             ConfigurationProvider.RollMapPropertyChanged += ConfigurationProvider_PropertyChanged;
             ConfigurationProvider.FontChanged += ConfigurationProvider_FontChanged;
+            _setupFont();
 
             // Reads the DPI at start-up; OnDpiChanged keeps it current after that.
             m_PixelsPerDip = VisualTreeHelper.GetDpi(this).PixelsPerDip;
@@ -110,8 +111,8 @@ namespace JalbeNix.RollMap
 
         protected void _setupFont()
         {
-            // tickFace is only set here, so text cannot be measured until FontChanged has fired at
-            // least once.
+            // tickFace is only set here, once at initialization and again whenever FontChanged
+            // fires.
             tickFace = new(
                 ConfigurationProvider!.ScaleTextFontFamily,
                 ConfigurationProvider!.ScaleTextFontStyle,
