@@ -1135,7 +1135,7 @@ namespace JalbeNix.RollMap {
         }
 
         /// <summary>
-        /// FreezeClicked is always raised with true, whatever the new state.
+        /// FreezeClicked is raised with the new freeze state.
         /// </summary>
         protected void SetFreeze(bool freeze, bool scrollToMaximum) {
             if (!freeze) {
@@ -1143,7 +1143,7 @@ namespace JalbeNix.RollMap {
             } else {
                 Freeze(true, scrollToMaximum);
             }
-            FreezeClicked(true);
+            FreezeClicked(freeze);
         }
         public string GetMarkerText(double repeat)
         {
