@@ -449,8 +449,7 @@ namespace JalbeNix.RollMap
                 var scaleX = (double)minimizedWindowIconWidth / rollMap.ActualWidth;
                 var scaleY = (double)minimizedWindowIconHeight / rollMap.ActualHeight;
                 // Comparing against the current M22 tells whether the icon scale is already
-                // applied. If it is, no new height is set and another arrange pass is requested
-                // instead.
+                // applied. If it is, no new height is set and the pending size change is dropped.
                 if (scaleY != rollMap.LayoutTransform.Value.M22)
                 {
                     // The transform is reset to identity before the new scale is assigned.
@@ -463,7 +462,7 @@ namespace JalbeNix.RollMap
                 }
                 else
                 {
-                    InvalidateArrange();
+                    sizeChanged = false;
                     return;
                 }
             }
