@@ -144,24 +144,26 @@ namespace JalbeNix.ServiceRegistry
 
         private static string Start()
         {
-            // On this path the old cookie is removed but no new one is written, and the
-            // ThreadException handler is not hooked.
+            // On this path the old cookie is removed and replaced by a new one below.
+            string result = string.Empty;
             if (File.Exists(PROGRAM_COOKIE_PATH))
             {
                 LogEvents(ProcessInfo.FromFile(PROGRAM_COOKIE_PATH));
 
                 File.Delete(PROGRAM_COOKIE_PATH);
-                return NO_CLEAN_SHUTDOWN_MESSAGE;
+                result = NO_CLEAN_SHUTDOWN_MESSAGE;
             }
-
-            log.Info("TubeScan closed properly last time.");
+            else
+            {
+                log.Info("TubeScan closed properly last time.");
+            }
 
             // The cookie holds this run's process id, name and start time for the next start to
             // compare against.
             ProcessInfo.ToFile(PROGRAM_COOKIE_PATH);
             Application.ThreadException += Application_ThreadException;
             Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
-            return string.Empty;
+            return result;
         }
 
         /// <summary>
@@ -227,8 +229,9 @@ namespace JalbeNix.ServiceRegistry
                 return;
             }
 
-            // Without user interaction nothing can answer the prompt, so no report is sent.
-            if (!s_UserInteraction)
+            // Without user interaction or a message service nothing can answer the prompt, so no
+            // report is sent.
+            if (!s_UserInteraction || MessageService == null)
             {
                 FailFast(ex, text);
                 return;

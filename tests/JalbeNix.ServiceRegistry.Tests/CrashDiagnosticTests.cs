@@ -47,7 +47,7 @@ namespace JalbeNix.ServiceRegistry.Tests
         }
 
         [Fact]
-        public void Init_AfterAnUncleanShutdown_ReportsItAndRemovesTheStaleCookie()
+        public void Init_AfterAnUncleanShutdown_ReportsIt_AndWritesThisRunsCookie()
         {
             WithProgram((program, dir) =>
             {
@@ -55,7 +55,7 @@ namespace JalbeNix.ServiceRegistry.Tests
                 File.WriteAllText(cookie, "{ \"ID\": 4242, \"Name\": \"TubeScan\", \"StartTime\": \"2020-01-01T08:00:00\" }");
 
                 Assert.EndsWith("did not close or was not closed properly last time.", program.Init(dir));
-                Assert.False(File.Exists(cookie));
+                Assert.Contains("\"ID\": " + System.Diagnostics.Process.GetCurrentProcess().Id, File.ReadAllText(cookie));
             });
         }
 
