@@ -284,9 +284,15 @@ namespace JalbeNix.ServiceRegistry
                 if (newEls.Contains(el)) dest.Insert(i, el is ICloneable clone ? (T)clone.Clone() : el);
                 else
                 {
-                    var oldIndex = dest.IndexOf(el);
+                    var oldIndex = -1;
+                    for (int j = i; j < dest.Count && oldIndex < 0; j++) if (EqualityComparer<T>.Default.Equals(dest[j], el)) oldIndex = j;
+                    if (oldIndex < 0)
+                    {
+                        dest.Insert(i, el is ICloneable copy ? (T)copy.Clone() : el);
+                        ret = true;
+                    }
                     // Moves are counted as changes even when no element was added or removed.
-                    if (oldIndex != i)
+                    else if (oldIndex != i)
                     {
                         dest.Move(oldIndex, i);
                         ret = true;

@@ -106,6 +106,15 @@ namespace JalbeNix.ServiceRegistry.Tests
         }
 
         [Fact]
+        public void AssignOrdered_TakesAnElementThatTheSourceHoldsTwice()
+        {
+            var dest = new System.Collections.ObjectModel.ObservableCollection<string> { "Anna" };
+
+            Assert.True(new JobSettings().AssignOrdered(dest, new System.Collections.ObjectModel.ObservableCollection<string> { "Anna", "Anna" }));
+            Assert.Equal(new[] { "Anna", "Anna" }, dest);
+        }
+
+        [Fact]
         public void AssignAs_CopiesOnlyThePropertiesOfTheRequestedStore()
         {
             var job = new JobSettings();
