@@ -527,7 +527,7 @@ namespace JalbeNix.ServiceRegistry
 			object[] customAttributes = sender.GetType().GetCustomAttributes(typeof(StoreInAttribute), inherit: false);
 			if (customAttributes.Length != 0 && customAttributes[0] is StoreInAttribute storeInAttribute)
 			{
-				PropertyInfo property = sender.GetType().GetProperty(e.PropertyName);
+				PropertyInfo property = (e.PropertyName == null) ? null : sender.GetType().GetProperty(e.PropertyName);
 				// A change counts when the property is unknown (for example a null or empty name)
 				// or is force-logged. Otherwise it counts only when the property is writable,
 				// serialized and not marked NoLogging.
@@ -672,7 +672,7 @@ namespace JalbeNix.ServiceRegistry
 			IEnumerable<SettingsType> types = setting.Types;
 			foreach (SettingsType key in types)
 			{
-				if (m_registeredSettings.TryGetValue(key, out var value))
+				if (m_registeredSettings.TryGetValue(key, out var value) && value.Setting == setting)
 				{
 					Unsubscribe(value.Setting);
 					flag |= m_registeredSettings.Remove(key);

@@ -58,4 +58,14 @@ namespace JalbeNix.ServiceRegistry.Tests
     {
         public IEnumerable<SettingsType> Types { get; } = new[] { SettingsType.RollManagement };
     }
+
+    /// <summary>
+    /// Shares the Barcode type with JobSettings; a new Types array on each call, as most of the
+    /// product's settings have.
+    /// </summary>
+    [StoreIn(StoreIn.Job)]
+    public class SharedSettings : NotifyPropertyChanged, ISettings
+    {
+        public IEnumerable<SettingsType> Types => new[] { SettingsType.Barcode, SettingsType.Zone };
+    }
 }

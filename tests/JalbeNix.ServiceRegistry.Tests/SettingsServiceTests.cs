@@ -106,6 +106,24 @@ namespace JalbeNix.ServiceRegistry.Tests
         }
 
         [Fact]
+        public void Remove_TakesOutOnlyTheRemovedSetting_NotAnEarlierOneSharingItsType()
+        {
+            Isolated.Run(_ =>
+            {
+                var job = new JobSettings();
+                var shared = new SharedSettings();
+                Start(null, null, job, shared);
+                var settings = ServiceExtensions.Settings;
+
+                shared.UnRegister();
+                Assert.Null(settings[SettingsType.Zone]);
+                Assert.Same(job, settings[SettingsType.Barcode]);
+                job.Speed = 9;
+                Assert.True(settings.IsModifiedJob);
+            });
+        }
+
+        [Fact]
         public void AssignOrdered_TakesAnElementThatTheSourceHoldsTwice()
         {
             var dest = new System.Collections.ObjectModel.ObservableCollection<string> { "Anna" };
