@@ -134,7 +134,7 @@ namespace JalbeNix.Signaling.Tests
     /// </summary>
     public class Machine
     {
-        public Fake Camera, Inspection, Licence, IOSettings, Placement, BrakingCurve, StatusMessage;
+        public Fake Camera, Inspection, Licence, IOSettings, Placement, BrakingCurve, StatusMessage, Lanes;
         public Board Board;
         public ISignalQueue Queue;
         public SignalOutputContext Output;
@@ -166,7 +166,7 @@ namespace JalbeNix.Signaling.Tests
             Fake.Service(ServiceType.IOControl, typeof(IIOControlService), Board);
             StatusMessage = Fake.Service(ServiceType.StatusMessage, typeof(IStatusMessageService));
             Fake.Service(ServiceType.WasteRemovalDetection, typeof(IWasteRemovalDetection));
-            Fake.Service(ServiceType.SnapshotLane, typeof(ISnapshotLaneService));
+            Lanes = Fake.Service(ServiceType.SnapshotLane, typeof(ISnapshotLaneService));
             Fake.Service(ServiceType.RollCounter, typeof(IRollCounterReadService));
             Fake.Service(ServiceType.Lane, typeof(ILaneService));
 

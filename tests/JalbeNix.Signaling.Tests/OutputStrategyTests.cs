@@ -1,9 +1,11 @@
 using System.Linq;
 using JalbeNix.Controller.Contracts;
 using JalbeNix.Signaling.Interface;
+using JalbeNix.Signaling.IO;
 using TubeContracts.Configuration;
 using TubeContracts.Enums;
 using TubeContracts.Hardware;
+using TubeContracts.Inspection;
 using Xunit;
 
 namespace JalbeNix.Signaling.Tests
@@ -85,6 +87,24 @@ namespace JalbeNix.Signaling.Tests
 
                 Assert.Equal("001110", levels[IOPins.Out1]);
                 Assert.Equal(0, m.Queue.Count);
+            });
+        }
+
+        [Fact]
+        public void TenLanes_ResetClearsThePinsOfTheLanesItSet()
+        {
+            Machine.Run(m =>
+            {
+                m.IOSettings.Answer("AvailableLaneIOPins", new[] { IOPins.Out1, IOPins.Out2, IOPins.Out3, IOPins.Out4, IOPins.Out5, IOPins.Out6 });
+                m.Lanes.Answer("SnapshotInspectionLanes", new[] { 3, 4 }.Select(i => (ILane)Fake.Of(typeof(ILane)).Answer("Index", i).Proxy).ToArray());
+                var io = new IO10LanesStrategy();
+                var signal = m.Queue.CreateSignal(20, 1, SignalTypes.Inspection);
+                signal.LaneMask = LaneType.Get(3) | LaneType.Get(4);
+
+                io.Set(0, signal);
+                Assert.Equal(IOPins.Out4 | IOPins.Out5, m.Board.Outputs);
+                io.Reset();
+                Assert.Equal(IOPins.None, m.Board.Outputs);
             });
         }
 

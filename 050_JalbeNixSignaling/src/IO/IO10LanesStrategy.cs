@@ -33,11 +33,11 @@ namespace JalbeNix.Signaling.IO
         {
             var lanes = m_LaneSnapshotService.SnapshotInspectionLanes;
             IOPins[] iOAvailablePins = m_IOControlSettings.AvailableLaneIOPins;
-            // Resets the first N configured pins, where N is the smaller of the lane count and the
-            // pin count.
+            // Resets the pins chosen by the Index of the first N lanes, where N is the smaller of
+            // the lane count and the pin count.
             for (int i = 0, endPoint = Math.Min(lanes.Length, iOAvailablePins.Length); i < endPoint; ++i)
             {
-                m_IOControlService.ResetIO(iOAvailablePins[i], false);
+                m_IOControlService.ResetIO(iOAvailablePins[lanes[i].Index], false);
             }
         }
 
