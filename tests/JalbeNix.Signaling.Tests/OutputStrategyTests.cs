@@ -91,6 +91,19 @@ namespace JalbeNix.Signaling.Tests
         }
 
         [Fact]
+        public void DefectFoundReverse_HoldsThePinForTheSignalDuration_WhileTravelGoesForward()
+        {
+            Machine.Run(m =>
+            {
+                m.Configure(("DefectControlForCurrentModeEnabled", true), ("RewindHandling", RewindHandling.RewindReverse));
+                m.Add(20);
+
+                // Asserted at 26, held for 2 repeats (4 stripes).
+                Assert.Equal("001111000", m.Travel(Machine.Steps(25, 29))[IOPins.Out1]);
+            });
+        }
+
+        [Fact]
         public void TenLanes_ResetClearsThePinsOfTheLanesItSet()
         {
             Machine.Run(m =>

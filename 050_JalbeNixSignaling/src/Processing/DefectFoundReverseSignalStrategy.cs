@@ -146,7 +146,7 @@ namespace JalbeNix.Signaling.Processing
                     somethingNow = true;
                     GetSignalState(signals[1]).SignalState = SignalState.Started;
                 }
-                if (state.StripeCount >= repeats || !forward || somethingNow)
+                if (state.StripeCount > repeats || !forward || somethingNow)
                 {
                     Pin.Reset();
                     signal.SetConsumed(ConsumerID);
