@@ -128,7 +128,7 @@ namespace JalbeNix.Signaling.Processing
                 log.Info("Consumed first started {0} for {1} at StrategyTargetPos {2:0.0}", LastFinalStop, GetType().Name, currentPosition);
                 ResetLastFinalStop();
             }
-            result += ConsumeOverrunSignals(currentPosition, reachedSignals, result);
+            result = ConsumeOverrunSignals(currentPosition, reachedSignals, result);
 
             return result;
         }
