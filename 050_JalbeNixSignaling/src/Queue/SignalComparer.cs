@@ -7,7 +7,7 @@ namespace JalbeNix.Signaling.Queue {
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public int Compare(InspectionSignal x, InspectionSignal y) {
       // A null y sorts after x, and a smaller stop position comes first.
-      if (y == null || x.StopPosition < y.StopPosition) return -1;
+      if (y == null || (x != null && x.StopPosition < y.StopPosition)) return -1;
       if (x == null || x.StopPosition > y.StopPosition) return 1;
       // Equal stop positions fall back to ID order, so distinct signals never compare as equal.
       return x.ID - y.ID;
