@@ -134,7 +134,7 @@ namespace JalbeNix.Signaling.Tests
     /// </summary>
     public class Machine
     {
-        public Fake Camera, Inspection, Licence, IOSettings, Placement, BrakingCurve, StatusMessage, Lanes;
+        public Fake Camera, Inspection, Licence, IOSettings, Placement, BrakingCurve, StatusMessage, Lanes, Waste, Rewinder;
         public Board Board;
         public ISignalQueue Queue;
         public SignalOutputContext Output;
@@ -165,7 +165,7 @@ namespace JalbeNix.Signaling.Tests
             Board = new Board();
             Fake.Service(ServiceType.IOControl, typeof(IIOControlService), Board);
             StatusMessage = Fake.Service(ServiceType.StatusMessage, typeof(IStatusMessageService));
-            Fake.Service(ServiceType.WasteRemovalDetection, typeof(IWasteRemovalDetection));
+            Waste = Fake.Service(ServiceType.WasteRemovalDetection, typeof(IWasteRemovalDetection));
             Lanes = Fake.Service(ServiceType.SnapshotLane, typeof(ISnapshotLaneService));
             Fake.Service(ServiceType.RollCounter, typeof(IRollCounterReadService));
             Fake.Service(ServiceType.Lane, typeof(ILaneService));
@@ -179,7 +179,7 @@ namespace JalbeNix.Signaling.Tests
                 .Answer("PharmaSlowDownAtFirstDefect", true).Answer("NewStopSignalOnlyAfterMachineStopDistanceLimit_mm", 10000);
             Fake.Setting(SettingsType.Roll, typeof(IRollSettings)).Answer("ImagesPerLane", 1);
             Fake.Setting(SettingsType.ScanModeInspection, typeof(IScanModeInspectionSetting)).Answer("CameraStripeHeight_lines", 50);
-            Fake.Setting(SettingsType.QLinkRewinder, typeof(IQLinkRewinderSettings));
+            Rewinder = Fake.Setting(SettingsType.QLinkRewinder, typeof(IQLinkRewinderSettings));
             Fake.Setting(SettingsType.Inspection, typeof(IInspectionSettings));
             BrakingCurve = Fake.Setting(SettingsType.BrakingCurve, typeof(IBrakingCurveSettings));
             IOSettings = Fake.Setting(SettingsType.IOControl, typeof(IIOControlSettings))

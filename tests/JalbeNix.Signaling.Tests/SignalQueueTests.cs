@@ -1,6 +1,9 @@
 using System.Collections.Generic;
+using System.ComponentModel;
+using Brilato.Licensing;
 using JalbeNix.Controller.Contracts;
 using JalbeNix.Signaling.Interface;
+using TubeContracts.Configuration;
 using TubeContracts.Enums;
 using Xunit;
 
@@ -35,6 +38,25 @@ namespace JalbeNix.Signaling.Tests
                 m.Line(29);
                 Assert.Equal(new[] { "21" }, m.Reached);
                 Assert.Equal(1, m.Queue.Count);
+            });
+        }
+
+        [Fact]
+        public void SignalWithinTheWasteOffsetOfTheWasteStart_IsShiftedPastTheWaste()
+        {
+            Machine.Run(m =>
+            {
+                m.Licence.On("IsLicenseFeatureEnabled", a => (Licenses)a[0] != Licenses.QLink_Archiver);
+                m.Rewinder.Answer("WorkflowToWasteOffset", 300);
+                m.Configure(("RewindHandling", RewindHandling.ClearStripeQueue));
+                m.IOSettings.Raise("PropertyChanged", m.IOSettings.Proxy, new PropertyChangedEventArgs("RewindHandling"));
+                var signal = m.Add(20);
+
+                // Waste from 19 to 25; the stop at 21 lies within the 3 repeats offset.
+                m.Waste.Raise("OnWasteStart", 1900L);
+                Assert.Equal(0, m.Queue.Count);
+                m.Waste.Raise("OnWasteStop", 2500L);
+                Assert.Equal((1, 27.0), (m.Queue.Count, signal.StopPosition));
             });
         }
 

@@ -168,7 +168,7 @@ namespace JalbeNix.Signaling.Queue
             this.m_shiftStartRepeat = m_Settings.SignalLineToRepeat(signalLines);
             // Signals whose stop lies within WasteOffsetRepeats of the waste start, or before it,
             // are pulled out and held until waste stops.
-            double shiftStop = this.m_shiftStartRepeat - m_Settings.WasteOffsetRepeats;
+            double shiftStop = this.m_shiftStartRepeat + m_Settings.WasteOffsetRepeats;
 
             lock (this.m_lock)
             {
