@@ -77,13 +77,13 @@ namespace JalbeNix.SimuCam.StripeCamera
             }
             else if (UseSimuCam)
             {
-                // Files are only counted; serials are numbered 1..n in order, not taken from the
-                // file names.
+                // Serials are taken from the file names, one per distinct name without extension.
                 var simuDevices = Directory.GetFiles(SimuCamDir)
                                             .Where(f => Path.GetFileName(f).StartsWith(StripeCameraSerialPrefix))
+                                            .Select(f => Path.GetFileNameWithoutExtension(f))
+                                            .Distinct()
                                             .ToList();
-                int simuFileCount = 0;
-                simuDevices.ForEach(si => devices.Add(new AttachedDeviceInfo($"{StripeCameraSerialPrefix}{++simuFileCount}", Camera.ModelName)));
+                simuDevices.ForEach(si => devices.Add(new AttachedDeviceInfo(si, Camera.ModelName)));
             }
 
             return devices;

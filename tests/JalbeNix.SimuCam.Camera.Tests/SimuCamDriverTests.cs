@@ -90,6 +90,24 @@ namespace JalbeNix.SimuCam.Camera.Tests
         }
 
         [Fact]
+        public void SerialsFollowTheFileNames_WhenTheNumberingHasAGap()
+        {
+            var file = Path.Combine(Directory.CreateDirectory("SimuCam").FullName, "SC00000005.png");
+            WriteImage(file, GrayWidth, GrayHeight, true);
+            try
+            {
+                var serials = s_service.Value.GetAttachedDevices().Select(d => d.SerialNumber).ToList();
+                Assert.Contains("SC00000005", serials);
+                Assert.DoesNotContain("SC00000004", serials);
+                Assert.Equal(new Size(256, GrayHeight), s_service.Value.GetSensorSize("SC00000005"));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void GrayCameraDeliversAoiHighStripesCyclingThroughTheImage()
         {
             var camera = Open("SC00000001", 0);
