@@ -50,7 +50,7 @@ namespace TS_Factory_Settings
                     {
                         // Matches both Speed and ConfiguredClockSpeed; whichever is enumerated
                         // last wins.
-                        if (PropItem.Name.Contains("Speed"))
+                        if (PropItem.Name.Contains("Speed") && PropItem.Value != null)
                             mSpeed = PropItem.Value.ToString() + " MHz";
                         if (PropItem.Name.Contains("Capacity"))
                             mCapacity = PropItem.Value.ToString();
