@@ -268,13 +268,13 @@ namespace TS_Factory_Settings
         public static string GetWindowsVersion()
         {
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion");
-            // Any of these values missing gives a NullReferenceException. DisplayVersion does not
-            // exist on older Windows builds. Example result: "Windows 10 Pro Version 22H2 (OS
-            // Build 19045.1234)".
+            // UBR, CurrentBuild or ProductName missing gives a NullReferenceException. DisplayVersion
+            // does not exist on older Windows builds and is then left empty. Example result:
+            // "Windows 10 Pro Version 22H2 (OS Build 19045.1234)".
             string UBR = rk.GetValue("UBR").ToString();
             string CurrentBuild = rk.GetValue("CurrentBuild").ToString();
             string ProductName = rk.GetValue("ProductName").ToString();
-            string DisplayVersion = rk.GetValue("DisplayVersion").ToString();
+            string DisplayVersion = Convert.ToString(rk.GetValue("DisplayVersion"));
             return ProductName + " Version " + DisplayVersion + " (OS Build " + CurrentBuild + "." + UBR + ")";
         }
 
@@ -469,15 +469,15 @@ namespace TS_Factory_Settings
                 {
                     // The folder is replaced only when it has fewer than 5 files. A fuller folder
                     // is kept, and the method returns false.
-                    if (Directory.GetFiles(Path).Length < 5)
+                    if (Directory.GetFiles(Path).Length < 5 && File.Exists(zipFile))
                     {
                         // Deleting and recreating the folder clears leftovers, because
                         // ExtractToDirectory throws if any file it would write already exists.
                         Directory.Delete(Path, true);
                         Directory.CreateDirectory(Path);
 
-                        // The zip is checked only after the folder has been deleted. A missing zip
-                        // leaves an empty config folder and returns false.
+                        // The zip is checked before the folder is deleted. A missing zip keeps
+                        // the config folder and returns false.
                         if (File.Exists(zipFile))
                         {
                             ZipFile.ExtractToDirectory(zipFile, Path);
