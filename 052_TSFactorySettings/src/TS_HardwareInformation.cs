@@ -19,6 +19,10 @@ namespace TS_Factory_Settings
             ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_DiskDrive"));
             foreach (ManagementObject drive in objSearcher.Get())
             {
+                if (drive["MediaType"] == null || drive["Size"] == null)
+                {
+                    continue;
+                }
                 string caption = drive["Caption"].ToString();
                 string mediaType = drive["MediaType"].ToString();
                 string size = (drive["Size"]).ToString();
