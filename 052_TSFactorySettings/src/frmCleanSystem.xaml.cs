@@ -59,6 +59,7 @@ namespace TS_Factory_Settings
             {
                 try
                 { 
+                    bool b_AllCleaned = true;
                     foreach (string s_Folder in l_FoldersToCleanup)
                     {
                         try
@@ -73,10 +74,10 @@ namespace TS_Factory_Settings
                                 System.IO.Directory.CreateDirectory(s_Folder);
                             }
                         }
-                        catch { }  
+                        catch { b_AllCleaned = false; }
                     }
 
-                    b_ReturnValue = true; 
+                    b_ReturnValue = b_AllCleaned;
                 }
                 catch { }
             }
