@@ -716,7 +716,8 @@ namespace TS_Factory_Settings
         private List<string> AllSerialNumbers()
         {
             List<string> allSerials = new List<string>();
-            int CameraCount = Convert.ToInt16(this.cbCameraCount.Text);
+            int CameraCount;
+            int.TryParse(this.cbCameraCount.Text, out CameraCount);
             for (int i = 1; i <= CameraCount; i++)
             {
                 Control currCam = Methods_WinHandle.GetControlByName("tbCamera" + i.ToString() + "SN", this);
