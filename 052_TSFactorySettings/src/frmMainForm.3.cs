@@ -642,11 +642,15 @@ namespace TS_Factory_Settings
 			{
 				if(m_FactoryService.Running)  { m_FactoryService.ExecuteCommand("exit"); }
 				// The exit command is sent once; afterwards this loop only waits and asks again,
-				// with a 1 second pause, until the service reports it is no longer running. The
-				// backup must not start while it runs.
+				// with a 1 second pause, until the service reports it is no longer running or the
+				// user declines to retry. The backup must not start while it runs.
 				while(m_FactoryService.Running)
 				{
-					Methods_WinHandle.msgBoxExclamation("TubeScan needs to be stopped before creating backup. Retry?");
+					if(MessageBox.Show("TubeScan needs to be stopped before creating backup. Retry?", "", MessageBoxButtons.YesNo) == DialogResult.No)
+					{
+						Methods_WinHandle.msgBoxExclamation("Finalization canceled!");
+						return;
+					}
 					Thread.Sleep(1000);
 				}
 				// Cleanup, then project save, then report save, then backup. The &&
