@@ -138,7 +138,7 @@ namespace TS_Factory_Settings
                 {
                     SetGroupBoxItems(GB_UPS, true);                        
                 }
-                else
+                else if (!PDF_Order.d_AllAttachmentsInOrder.Any(x => x.Info == AttachmentInfo.UPS))
                 {
                     SetGroupBoxItems(GB_UPS, false);
                 }
@@ -146,7 +146,7 @@ namespace TS_Factory_Settings
                 {
                     SetGroupBoxItems(GB_USB_Dongle, true);
                 }
-                else
+                else if (!PDF_Order.d_AllAttachmentsInOrder.Any(x => x.Info == AttachmentInfo.UD))
                 {
                     SetGroupBoxItems(GB_USB_Dongle, false);
                 }
@@ -154,7 +154,7 @@ namespace TS_Factory_Settings
                 {
                     SetGroupBoxItems(GB_QLINKNAS, true);
                 }
-                else
+                else if (!PDF_Order.d_AllAttachmentsInOrder.Any(x => x.Info == AttachmentInfo.NAS))
                 {
                     SetGroupBoxItems(GB_QLINKNAS, false);
                 }
@@ -566,10 +566,10 @@ namespace TS_Factory_Settings
                         var m = Regex.Match(File.Exists(sLastSNPath) ? File.ReadAllText(sLastSNPath).Trim() : sDefaultSN, @"(\d\d)\.(\d+)");
                         if (m.Success)
                         {
-                            // The running number is incremented as an integer without padding, so
-                            // "07.041" becomes "07.42" and "07.099" becomes "07.100"; leading
-                            // zeros of the stored value are not kept.
-                            return string.Format("{0}.{1}", m.Groups[1].Value, int.Parse(m.Groups[2].Value) + 1);
+                            // The running number is incremented as an integer and padded with
+                            // zeros to the stored width, so "07.041" becomes "07.042" and
+                            // "07.099" becomes "07.100".
+                            return string.Format("{0}.{1}", m.Groups[1].Value, (int.Parse(m.Groups[2].Value) + 1).ToString().PadLeft(m.Groups[2].Value.Length, '0'));
                         }
                     }
                 }

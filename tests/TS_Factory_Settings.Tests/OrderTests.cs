@@ -81,6 +81,7 @@ namespace TS_Factory_Settings.Tests
                 File.WriteAllText(Path.Combine(frmMainForm.ConfigurationFolder, "LastSerialNumber.txt"), "07.041");
                 var form = Ui.ShowMainForm();
 
+                Assert.Equal("07.042", form.GetNextSerialNumber());
                 Assert.False(form.SaveNextSerialNumber("07.043"));
                 Assert.True(form.SaveNextSerialNumber("07.042"));
                 Assert.Equal("07.042", File.ReadAllText(Path.Combine(frmMainForm.ConfigurationFolder, "LastSerialNumber.txt")));
