@@ -355,7 +355,7 @@ namespace TubeCalibration
         public bool NeedsUpdate(CameraInitializationParams paramsToCheck)
         {
             // only needs update if anything stripe relevant has changed. Spoilervariables are not changed.
-            bool needsUpdate = InitParams.StripeHeight != paramsToCheck.StripeHeight || (InitParams.GlobalStripeOffset != paramsToCheck.GlobalStripeOffset && paramsToCheck.StripeModeEnabled);
+            bool needsUpdate = InitParams.StripeHeight != paramsToCheck.StripeHeight || InitParams.StripeModeEnabled != paramsToCheck.StripeModeEnabled || (InitParams.GlobalStripeOffset != paramsToCheck.GlobalStripeOffset && paramsToCheck.StripeModeEnabled);
             if (needsUpdate)
                 InitParams = paramsToCheck;
             return needsUpdate;
