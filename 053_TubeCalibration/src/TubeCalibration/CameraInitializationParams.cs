@@ -106,9 +106,8 @@ namespace TubeCalibration
 
         public override bool Equals(object obj)
         {
-            // The cast throws InvalidCastException for objects of other types, where Equals is
-            // expected to return false.
-            return Equals((CameraInitializationParams)obj);
+            // Objects of other types convert to null, so Equals returns false for them.
+            return Equals(obj as CameraInitializationParams);
         }
 
         public override int GetHashCode()
