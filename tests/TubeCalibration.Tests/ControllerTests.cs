@@ -106,5 +106,24 @@ namespace TubeCalibration.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void HexFileWithoutExtendedAddressStartsAtZeroAfterAFileWithOne()
+        {
+            var file = Path.GetTempFileName();
+            try
+            {
+                // Base 0x10000: the data lies beyond the programmable range.
+                File.WriteAllLines(file, new[] { ":020000040001F9", ":080000000102030004050600E3" });
+                Assert.Equal(new byte[6], HexRecord.CreateImageFromHex(file, 0, 4));
+
+                File.WriteAllLines(file, new[] { ":080000000102030004050600E3" });
+                Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, HexRecord.CreateImageFromHex(file, 0, 4));
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

@@ -31,6 +31,7 @@ namespace TubeCalibration
         public static byte[] CreateImageFromHex(string fileName, int programableLow, int programableHigh)
         {
             List<HexRecord> records = new List<HexRecord>();
+            s_LastType4 = null;
             using (StreamReader reader = File.OpenText(fileName))
             {
                 string line;
@@ -168,8 +169,8 @@ namespace TubeCalibration
         }
 
         /// <summary>
-        /// Static, so it is shared between calls and files. A file without a type 4 record can
-        /// inherit the base from a previously parsed file.
+        /// Static, so it is shared between calls. It is cleared at the start of each file, so a
+        /// file without a type 4 record uses a base of zero.
         /// </summary>
         private static HexRecord s_LastType4 = null;
 
