@@ -491,6 +491,8 @@ namespace TubeCalibration
             {
                 ComboBox_StrobeMode.Items.Add(shutterMode);
             }
+
+            ComboBox_StrobeMode.SelectedItem = displayName;
         }
 
         private void ReInitialize(CameraInitializationParams initParams)
@@ -904,6 +906,7 @@ namespace TubeCalibration
                 // Average
                 gainSettings[CurrentDeviceID].MasterGain =
                     (saturationBrightnessUpperBound + saturationBrightnessLowerBound) / 2;
+                ChangeHardwareGain();
                 return;
             }
 
@@ -1590,7 +1593,7 @@ namespace TubeCalibration
                     // camera AOIs are rearranged in stripe mode only.
                     if (m_imageLayout.StripeModeEnabled)
                     {
-                        var p = GetCameraInitializationParams(true);
+                        var p = m_imageLayout.InitParams;
                         p.GlobalStripeOffset = validOffset;
                         bool succeeded = RearrangeAoi(GetDeviceIDs(), p);
                         if (succeeded)
