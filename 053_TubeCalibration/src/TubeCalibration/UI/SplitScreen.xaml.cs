@@ -19,10 +19,9 @@ namespace TubeCalibration.UI
         bool isSecondRow = false;
 
         /// <summary>
-        /// One X offset per split part; this fixed size of 6 matches numCameras * 2 only for three
-        /// cameras, and a larger part index goes out of range.
+        /// One X offset per split part; sized in the constructor to numCameras * 2, with at least 6 entries.
         /// </summary>
-        readonly int[] m_sourceXOffsets = new int[6];
+        readonly int[] m_sourceXOffsets;
 
         readonly int m_numCameras;
 
@@ -38,6 +37,8 @@ namespace TubeCalibration.UI
         public SplitScreen(int numCameras, Rect position)
         {
             m_numCameras = numCameras;
+
+            m_sourceXOffsets = new int[numCameras * 2 > 6 ? numCameras * 2 : 6];
 
             m_initialPosition = position;
 
