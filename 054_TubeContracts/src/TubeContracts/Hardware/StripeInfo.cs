@@ -101,8 +101,8 @@ namespace TubeContracts.Hardware
             {
                 case StripeInfoType.CameraWasPaused:
                 case StripeInfoType.MachineWasStopped:
-                    // This assumes the writer emitted an end time. BinaryWrite omits it when Data
-                    // was not a DateTime, and the stream then goes out of step.
+                    // The writer always emits an end time. BinaryWrite uses Creation when Data
+                    // was not a DateTime.
                     Data = DateTime.FromBinary(reader.ReadInt64());
                     break;
                 case StripeInfoType.Error:
@@ -133,6 +133,8 @@ namespace TubeContracts.Hardware
                         DateTime date = (DateTime)Data;
                         writer.Write(date.ToBinary());
                     }
+                    else
+                        writer.Write(Creation.ToBinary());
                     break;
                 case StripeInfoType.Error:
                     if (Data is EmergencyError)
