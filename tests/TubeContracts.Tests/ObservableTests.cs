@@ -39,15 +39,16 @@ namespace TubeContracts.Tests
         }
 
         [Fact]
-        public void DictionaryRemovingMissingKeyThrowsWithoutEvent()
+        public void DictionaryRemovingMissingKeyReturnsFalseAndIndexerAddsIt()
         {
             var dictionary = new ObservableDictionary<string, int>();
-            int events = 0;
-            dictionary.DictionaryChanged += (s, e) => events++;
+            var events = new List<NotifyDictionaryChangedAction>();
+            dictionary.DictionaryChanged += (s, e) => events.Add(e.Action);
 
-            Assert.Throws<KeyNotFoundException>(() => dictionary.Remove("x"));
-            Assert.Throws<KeyNotFoundException>(() => dictionary["x"] = 1);
-            Assert.Equal(0, events);
+            Assert.False(dictionary.Remove("x"));
+            dictionary["x"] = 1;
+            Assert.Equal(NotifyDictionaryChangedAction.Add, Assert.Single(events));
+            Assert.Equal(1, dictionary["x"]);
         }
 
         [Fact]

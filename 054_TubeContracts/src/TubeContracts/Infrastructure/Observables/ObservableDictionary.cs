@@ -54,10 +54,10 @@ namespace TubeContracts.Infrastructure.Observables
 
         public bool Remove(KeyValuePair<TKey, TValue> item) => RemoveProxy(item);
         /// <summary>
-        /// Looks up the current value to build the pair. A missing key throws KeyNotFoundException
-        /// here, before anything is removed.
+        /// Looks up the current value to build the pair. A missing key returns false without
+        /// removing anything or raising events.
         /// </summary>
-        public bool Remove(TKey key) => RemoveProxy(new KeyValuePair<TKey, TValue>(key, m_Dictionary[key]));
+        public bool Remove(TKey key) => m_Dictionary.TryGetValue(key, out var current) && RemoveProxy(new KeyValuePair<TKey, TValue>(key, current));
         public void Remove(object key) => Remove((TKey)key);
 
         /// <summary>
@@ -110,9 +110,10 @@ namespace TubeContracts.Infrastructure.Observables
             get => m_Dictionary[key];
             set
             {
-                // A missing key throws in this getter, so this setter never adds a new key, and
-                // setting an equal value raises no event.
-                if (!Equals(m_Dictionary[key], value))
+                // A missing key is added through AddProxy, and setting an equal value raises no event.
+                if (!m_Dictionary.ContainsKey(key))
+                    AddProxy(new KeyValuePair<TKey, TValue>(key, value));
+                else if (!Equals(m_Dictionary[key], value))
                 {
                     var oldValue = m_Dictionary[key];
                     m_Dictionary[key] = value;
