@@ -91,6 +91,17 @@ namespace TubeRecorder.Tests
         }
 
         [Fact]
+        public unsafe void RingBuffer_AppendThatWouldFillTheRingExactly_IsRefusedAndKeepsTheUnreadData()
+        {
+            var ring = new ByteRingBuffer(64, null);
+            byte* data = stackalloc byte[64];
+            Assert.Equal(0, ring.Append((IntPtr)data, 40));
+
+            Assert.Equal(-1, ring.Append((IntPtr)data, 24));
+            Assert.Equal(40, ((ByteRingBufferReader)ring.DefaultReader).Count);
+        }
+
+        [Fact]
         public void LaneClassification_MarksEachLaneInTheMaskOfEverySizeSeen_AndKeepsItsLargestSize()
         {
             Isolated.Run(() =>

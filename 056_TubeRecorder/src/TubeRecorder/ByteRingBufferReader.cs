@@ -493,12 +493,12 @@ namespace TubeRecorder
             else
                 blockSize = maxSize = maxReadIndex - writePos;
 
-            if (requestSize > maxSize)
+            if (requestSize >= maxSize)
                 return false;
 
             foreach (var reader in m_Readers)
             {
-                if (requestSize > Size - reader.Count)
+                if (requestSize >= Size - reader.Count)
                     return false;
             }
 
