@@ -153,8 +153,10 @@ namespace TubeRecorder
 
         internal void AddRange(DefectAreaList areas)
         {
-            m_DefectAreas.AddRange(areas.m_DefectAreas);
-            m_CountNotIntersecting += areas.m_CountNotIntersecting;
+            foreach (DefectArea item in areas.m_DefectAreas.ToList())
+            {
+                Add(item);
+            }
         }
 
         internal void Add(DefectArea item)
