@@ -801,7 +801,7 @@ namespace TubeRecorder.DefectFile
             m_entryHeader.RegQuality = aRegQuality;
             m_entryHeader.InspectionDefectType = type;
 
-            uint defectiveLaneMask = 0;
+            ulong defectiveLaneMask = 0;
             var laneIndex = 0;
             //Save defect masks per lane image.
             for (int laneNr = 0; laneNr < aLaneImageDefects.LaneCount; laneNr++)
@@ -833,8 +833,8 @@ namespace TubeRecorder.DefectFile
 
                 if (header.DefectiveImageMask != 0)
                 {
-                    // Lane numbers 32 and above fall outside this 32-bit mask.
-                    defectiveLaneMask |= (uint)1 << laneNr;
+                    // Lane numbers up to 63 fit into this 64-bit mask.
+                    defectiveLaneMask |= (ulong)1 << laneNr;
                     laneIndex++;
                 }
             }
