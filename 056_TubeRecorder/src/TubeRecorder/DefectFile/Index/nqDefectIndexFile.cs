@@ -226,6 +226,12 @@ namespace TubeRecorder.DefectFile.Index
                     throw new Exception("Max number of reference defect for index file reached.");
                 _availableNumberOfDefectEntries += 1;
             }
+
+            internal void DecrementAvailableEntries(int referenceEntries, int defectEntries)
+            {
+                _availableNumberOfReferenceEntries -= referenceEntries;
+                _availableNumberOfDefectEntries -= defectEntries;
+            }
         }
 
         public class DefectIndexEntryData
@@ -910,6 +916,7 @@ namespace TubeRecorder.DefectFile.Index
                     TotalNumberOfEntries -= (removedReferenceEntriesCount + removedDefectEntriesCount);
                     Header.indexFileNumberOfDefectEntries -= removedDefectEntriesCount;
                     Header.indexFileNumberOfReferenceEntries -= removedReferenceEntriesCount;
+                    indexFileEntries.DecrementAvailableEntries(removedReferenceEntriesCount, removedDefectEntriesCount);
                 }
                 // Recomputed instead of adjusted, because the file is truncated to exactly header
                 // plus kept entries; for example header 64 plus 40 times 10 gives 464.
@@ -1013,9 +1020,9 @@ namespace TubeRecorder.DefectFile.Index
             {
                 // due to previous memory reservation of complete buffer with [max index file entries size]
                 // we need to read specific indexes only
-                var blockLength = (int)(IndexFileEntrySize * numberOfNewEntries);
-                binWriter.Write(IndexFileEntrySize);
-                using (var srcStream = new MemoryStream(IndexData, (int)(mRemoteChanges * IndexFileEntrySize), blockLength))
+                var blockLength = (int)(DefectIndexEntryData.INDEX_FILE_ENTRY_SIZE * numberOfNewEntries);
+                binWriter.Write(DefectIndexEntryData.INDEX_FILE_ENTRY_SIZE);
+                using (var srcStream = new MemoryStream(IndexData, (int)(mRemoteChanges * DefectIndexEntryData.INDEX_FILE_ENTRY_SIZE), blockLength))
                 {
                     srcStream.CopyTo(binWriter.BaseStream, (int)srcStream.Length);
                 }
@@ -1032,6 +1039,11 @@ namespace TubeRecorder.DefectFile.Index
         {
             long currentNumberOfEntries = indexFileHeader.indexFileTotalNumberOfEntries;
             long numberOfNewEntries = currentNumberOfEntries - mRemoteChanges;
+            if (numberOfNewEntries < 0)
+            {
+                mRemoteChanges = currentNumberOfEntries;
+                numberOfNewEntries = 0;
+            }
 
             var dataStream = new MemoryStream();
             var binWriter = new BinaryWriter(dataStream);
@@ -1040,9 +1052,9 @@ namespace TubeRecorder.DefectFile.Index
             {
                 // due to previous memory reservation of complete buffer with [max index file entries size]
                 // we need to read specific indexes only
-                var blockLength = (int)(IndexFileEntrySize * numberOfNewEntries);
-                binWriter.Write(IndexFileEntrySize);
-                using (var srcStream = new MemoryStream(IndexData, (int)(mRemoteChanges * IndexFileEntrySize), blockLength))
+                var blockLength = (int)(DefectIndexEntryData.INDEX_FILE_ENTRY_SIZE * numberOfNewEntries);
+                binWriter.Write(DefectIndexEntryData.INDEX_FILE_ENTRY_SIZE);
+                using (var srcStream = new MemoryStream(IndexData, (int)(mRemoteChanges * DefectIndexEntryData.INDEX_FILE_ENTRY_SIZE), blockLength))
                 {
                     srcStream.CopyTo(binWriter.BaseStream, (int)srcStream.Length);
                 }
