@@ -37,6 +37,8 @@ namespace TubeRecorder.DefectFile
         /// </summary>
         private Int64 m_filePos;
 
+        private bool m_retrying;
+
         public bool CreateFile(String lpFileName,
             Kernel32.EFileAccess dwDesiredAccess,
             Kernel32.EFileShare dwShareMode,
@@ -126,13 +128,15 @@ namespace TubeRecorder.DefectFile
 
             String strErr;
             FileErrors err = GetLastError(out strErr);
-            // Only ERROR_UNEXP_NET_ERR causes a reopen and a retry. The retry recurses with no
-            // limit, as long as the reopen keeps succeeding and the call keeps failing the same
-            // way.
+            // Only ERROR_UNEXP_NET_ERR causes a reopen and a retry. The retry is made once.
             if (err == FileErrors.ERROR_UNEXP_NET_ERR)
             {
-                if (Recreate())
-                    return SetFilePointerEx(liDistanceToMove, out lpNewFilePointer, dwMoveMethod);
+                if (!m_retrying && Recreate())
+                {
+                    m_retrying = true;
+                    try { return SetFilePointerEx(liDistanceToMove, out lpNewFilePointer, dwMoveMethod); }
+                    finally { m_retrying = false; }
+                }
             }
 
             log.Warn("Error '{0}' setting file position for {1}", strErr, m_fileName);
@@ -160,8 +164,12 @@ namespace TubeRecorder.DefectFile
             FileErrors err = GetLastError(out strErr);
             if (err == FileErrors.ERROR_UNEXP_NET_ERR)
             {
-                if (Recreate())
-                    return SetEndOfFile();
+                if (!m_retrying && Recreate())
+                {
+                    m_retrying = true;
+                    try { return SetEndOfFile(); }
+                    finally { m_retrying = false; }
+                }
             }
 
             log.Warn("Error '{0}' setting file size for {1}", strErr, m_fileName);
@@ -204,8 +212,12 @@ namespace TubeRecorder.DefectFile
             FileErrors err = GetLastError(out strErr);
             if (err == FileErrors.ERROR_UNEXP_NET_ERR)
             {
-                if (Recreate())
-                    return ReadFile(pBuffer, numberOfBytesToRead, out pNumberOfBytesRead);
+                if (!m_retrying && Recreate())
+                {
+                    m_retrying = true;
+                    try { return ReadFile(pBuffer, numberOfBytesToRead, out pNumberOfBytesRead); }
+                    finally { m_retrying = false; }
+                }
             }
 
             log.Warn("Error '{0}' reading file {1}", strErr, m_fileName);
@@ -235,8 +247,12 @@ namespace TubeRecorder.DefectFile
             FileErrors err = GetLastError(out strErr);
             if (err == FileErrors.ERROR_UNEXP_NET_ERR)
             {
-                if (Recreate())
-                    return WriteFile(pBuffer, numberOfBytesToWrite, out pNumberOfBytesWritten);
+                if (!m_retrying && Recreate())
+                {
+                    m_retrying = true;
+                    try { return WriteFile(pBuffer, numberOfBytesToWrite, out pNumberOfBytesWritten); }
+                    finally { m_retrying = false; }
+                }
             }
 
             log.Warn("Error '{0}' reading file {1}", strErr, m_fileName);
@@ -307,7 +323,9 @@ namespace TubeRecorder.DefectFile
                 return false;
 
             CleanUp();
-            return CreateFile(m_fileName, m_desiredAccess, m_shareMode, m_creationDisposition, m_fagsAndAttributes);
+            // The file already exists at this point, so it is reopened with OpenExisting to keep
+            // the data already written.
+            return CreateFile(m_fileName, m_desiredAccess, m_shareMode, Kernel32.ECreationDisposition.OpenExisting, m_fagsAndAttributes);
         }
 
         #region IDisposable Members
