@@ -477,7 +477,11 @@ namespace TubeRecorder.DefectFile
             // example in tests.
             defectFileHeader.UtcTime = (aUtcNow != null) ? (DateTime)aUtcNow : DateTime.UtcNow;
             defectFileWritable = new KernelFile();
-            defectFileWritable.CreateFile(fileName, TubeInterop.Kernel32.EFileAccess.GenericWrite | TubeInterop.Kernel32.EFileAccess.GenericRead, TubeInterop.Kernel32.EFileShare.Read, TubeInterop.Kernel32.ECreationDisposition.CreateAlways, TubeInterop.Kernel32.EFileAttributes.Normal);
+            if (!defectFileWritable.CreateFile(fileName, TubeInterop.Kernel32.EFileAccess.GenericWrite | TubeInterop.Kernel32.EFileAccess.GenericRead, TubeInterop.Kernel32.EFileShare.Read, TubeInterop.Kernel32.ECreationDisposition.CreateAlways, TubeInterop.Kernel32.EFileAttributes.Normal))
+            {
+                var reason = new Win32Exception(Marshal.GetLastWin32Error()).Message;
+                throw new ArgumentException(string.Format("File '{0}' can't be opened for Write: {1}", fileName, reason));
+            }
             WriteHeader(defectFileWritable);
             indexFile = new nqDefectIndexFile(aFilePath, aFileName, (int)aMaxNumberOfEntries, defectFileHeader.UtcTime);
         }
@@ -679,9 +683,8 @@ namespace TubeRecorder.DefectFile
                 defectFileEntries.MoveNext();
                 defectFileEntries.IncrementAvailableTotalEntries();
                 defectFileEntries.IncrementAvailableReferenceEntries();
-                // These header fields hold the size of the latest reference, not a running
-                // maximum. On load, ScanEntries compares them with the largest sizes found, so
-                // they match only while reference sizes never shrink.
+                // The header setters keep the running maximum over all references. On load,
+                // ScanEntries compares them with the largest sizes found.
                 defectFileHeader.MaxReferenceSize = (uint)refImgBlobStorageSize;
                 defectFileHeader.ReferenceEntryMaxRows = (uint)refImgRowsInUse;
                 defectFileHeader.ReferenceEntryMaxColumns = (uint)refImgColumnsInUse;
@@ -716,8 +719,8 @@ namespace TubeRecorder.DefectFile
             defectFileEntries.IncrementAvailableTotalEntries();
             defectFileEntries.IncrementAvailableDefectEntries();
             
-            // Like MaxReferenceSize, this holds the latest blob size and not a maximum. The load
-            // check compares it with the largest blob size found by the scan.
+            // Like MaxReferenceSize, the setter keeps the maximum blob size. The load check
+            // compares it with the largest blob size found by the scan.
             defectFileHeader.MaxBlobSize = (uint)blobData.Size;
             defectFileHeader.MaxDefectAreaSize = (uint)defectAreasToWrite.StorageSize;
 
@@ -803,6 +806,7 @@ namespace TubeRecorder.DefectFile
                     defectAreas = Array.Empty<DefectAreaHeaderV3>();
                     return false;
                 }
+                LastReadReference = int.MaxValue;
                 CurrentEntry.ReadHeader(defectFileReadOnly, indexEntry.DefectFilmPosition);
                 CurrentEntry.ReadDefectData(defectFileReadOnly, CurrentEntry.CurrentLaneTypeSize, dest, out defectAreas);
 
@@ -837,13 +841,14 @@ namespace TubeRecorder.DefectFile
                     return false;
                 }
                 // The cache is checked before the entry type. When it matches, CurrentEntry is
-                // assumed to still hold that reference data, so any other read into CurrentEntry
-                // in between leaves stale data.
+                // assumed to still hold that reference data; other reads into CurrentEntry
+                // clear the cache.
                 if (indexEntry.CurrentReferenceNumber == LastReadReference)
                 {
                     return true;
                 }
-                LastReadReference = indexEntry.CurrentReferenceNumber;
+                int referenceToCache = indexEntry.CurrentReferenceNumber;
+                LastReadReference = int.MaxValue;
                 if (indexEntry.IsReference)
                 {
                     CurrentEntry.ReadHeader(defectFileReadOnly, indexEntry.DefectFilmPosition);
@@ -863,6 +868,7 @@ namespace TubeRecorder.DefectFile
                 }
                 CurrentEntry.ReadReferenceData(defectFileReadOnly);
                 defectFileEntries.CheckEntryConsistency(indexEntry, CurrentEntry, indexEntry.CurrentReferenceNumber, indexEntry.DefectFilmPosition);
+                LastReadReference = referenceToCache;
                 return true;
             }
             catch (Exception ex)
@@ -943,6 +949,7 @@ namespace TubeRecorder.DefectFile
             {
                 return false;
             }
+            LastReadReference = int.MaxValue;
             CurrentEntry.ReadEntryHeaders(defectFileReadOnly);
             if (!CurrentEntry.IsReference)
             {
