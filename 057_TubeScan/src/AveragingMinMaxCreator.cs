@@ -431,6 +431,8 @@ namespace TubeScan
 				m_GrRGBAvg.RowsInUse = m_AvgBuffer.RowsInUse =
 				m_GrRGBTempMin.RowsInUse = m_GrRGBTempMax.RowsInUse = templateBuffer.RowsInUse;
 
+				m_OriginalSize = origSize;
+
 				reset = true;
 			}
 
@@ -839,14 +841,16 @@ namespace TubeScan
 						}
 						if (max)
 						{
-							using (var bmpMax = this.CalculateMaxDiff().Clone(rect, PixelFormat.Format32bppArgb))
+							using (var diffMax = this.CalculateMaxDiff())
+							using (var bmpMax = diffMax.Clone(rect, PixelFormat.Format32bppArgb))
 							{
 								graph.DrawImage(bmpMax, rect.Location);
 							}
 						}
                                                if (min)
                                                {
-                                                       using (var bmpMin = this.CalculateMinDiff().Clone(rect, PixelFormat.Format32bppArgb))
+                                                       using (var diffMin = this.CalculateMinDiff())
+                                                       using (var bmpMin = diffMin.Clone(rect, PixelFormat.Format32bppArgb))
                                                        {
                                                                graph.DrawImage(bmpMin, rect.Location);
                                                        }
@@ -861,7 +865,9 @@ namespace TubeScan
                                                bmp = oldBmp.Clone(area.Value, oldBmp.PixelFormat);
                                                oldBmp.Dispose();
                                        }
-                                       return ExclusiveNativeBuffer.CreateFromBitmap(bmp);
+                                       var result = ExclusiveNativeBuffer.CreateFromBitmap(bmp);
+                                       bmp.Dispose();
+                                       return result;
                                }
                                catch (Exception ex)
 				{
