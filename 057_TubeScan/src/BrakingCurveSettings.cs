@@ -254,6 +254,12 @@ public class BrakingCurveSettings : IInitializableSettings, IBrakingCurveSetting
     /// </summary>
     private void CreateBrakingCurve()
     {
+        // Nothing recorded yet, so the recording keeps running until a later stop.
+        if (this.m_Stripes.Count == 0 && this.m_LastStripe == null)
+        {
+            return;
+        }
+
         this.m_CameraInfoService.AcquiredLine -= this.OnLineAcquired;
         this.m_Running = false;
 
@@ -265,7 +271,7 @@ public class BrakingCurveSettings : IInitializableSettings, IBrakingCurveSetting
             this.m_LastStripe = null;
         }
 
-        // Throws if no line was acquired since Start.
+        // At least one line was acquired since Start.
         var endTime = this.m_Stripes.Last().TimeStamp;
         long accumulatedDistance = 0;
 
