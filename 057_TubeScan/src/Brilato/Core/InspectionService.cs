@@ -340,12 +340,7 @@ namespace Brilato.Core
 
                 // no X upsampling for result masks => only care for maximum size
                 m_ResultMask = new ExclusiveNativeBuffer("m_ResultMask", m_Width / m_InspectionSettings.SubsamplingHorizontal, m_Height / m_InspectionSettings.SubsamplingVertical);
-                // The ring buffer takes its width and height from the subsampled size. Example:
-                // 4000 pixels by 20000 lines with subsampling 2 and 4 gives 2000 by 5000.
-                m_ResultMaskRingBuffer = new ExclusiveNativeBuffer("m_ResultMaskRingBuffer", m_Width / m_InspectionSettings.SubsamplingHorizontal, (int)(m_BufferLines / m_InspectionSettings.SubsamplingVertical), 1, true, true, true);
-                // Without subsampling, the upsampled ring buffer is the same object as the
-                // result-mask ring buffer, not a copy.
-                m_UpsampledResultMaskRingBuffer = m_InspectionSettings.SubsamplingIsEnabled ? new ExclusiveNativeBuffer("m_UpsampledResultMaskRingBuffer", m_Width, (int)m_BufferLines, 1, true, true, true) : m_ResultMaskRingBuffer;
+                RecreateResultMaskRingBuffers();
                 m_BlobResultsRingBuffer = new ByteRingBuffer(RingBufferSize, Path.Combine(Directories.PathTemp, "BlobResults.buf"));
                 // Runs after the buffers exist, so a settings change from here on only sets the
                 // regeneration flag.
@@ -407,10 +402,12 @@ namespace Brilato.Core
                     if (currentW != m_Width)
                     {
                         m_Width = currentW;
+                        m_ResultMask?.Dispose();
                         m_ResultMask = new ExclusiveNativeBuffer("m_ResultMask", m_Width / m_InspectionSettings.SubsamplingHorizontal, m_Height / m_InspectionSettings.SubsamplingVertical);
-                        // This rebuild and the one for buffer-line changes use the full width and
-                        // line count, with no subsampling division as in Initialize.
-                        m_ResultMaskRingBuffer = new ExclusiveNativeBuffer("m_ResultMaskRingBuffer", m_Width, (int)m_BufferLines, 1, true, true, true);
+                        // This rebuild and the one for buffer-line changes use the subsampled
+                        // size, as in Initialize.
+                        RecreateResultMaskRingBuffers();
+                        (m_BlobResultsRingBuffer as IDisposable)?.Dispose();
                         m_BlobResultsRingBuffer = new ByteRingBuffer(RingBufferSize, Path.Combine(Directories.PathTemp, "BlobResults.buf"));
                     }
                     break;
@@ -428,11 +425,25 @@ namespace Brilato.Core
                     if (currentLines != m_BufferLines)
                     {
                         m_BufferLines = currentLines;
-                        m_ResultMaskRingBuffer = new ExclusiveNativeBuffer("m_ResultMaskRingBuffer", m_Width, (int)m_BufferLines, 1, true, true, true);
+                        RecreateResultMaskRingBuffers();
+                        (m_BlobResultsRingBuffer as IDisposable)?.Dispose();
                         m_BlobResultsRingBuffer = new ByteRingBuffer(RingBufferSize, Path.Combine(Directories.PathTemp, "BlobResults.buf"));
                     }
                     break;
             }
+        }
+
+        private void RecreateResultMaskRingBuffers()
+        {
+            if (m_UpsampledResultMaskRingBuffer != m_ResultMaskRingBuffer)
+                m_UpsampledResultMaskRingBuffer?.Dispose();
+            m_ResultMaskRingBuffer?.Dispose();
+            // The ring buffer takes its width and height from the subsampled size. Example:
+            // 4000 pixels by 20000 lines with subsampling 2 and 4 gives 2000 by 5000.
+            m_ResultMaskRingBuffer = new ExclusiveNativeBuffer("m_ResultMaskRingBuffer", m_Width / m_InspectionSettings.SubsamplingHorizontal, (int)(m_BufferLines / m_InspectionSettings.SubsamplingVertical), 1, true, true, true);
+            // Without subsampling, the upsampled ring buffer is the same object as the
+            // result-mask ring buffer, not a copy.
+            m_UpsampledResultMaskRingBuffer = m_InspectionSettings.SubsamplingIsEnabled ? new ExclusiveNativeBuffer("m_UpsampledResultMaskRingBuffer", m_Width, (int)m_BufferLines, 1, true, true, true) : m_ResultMaskRingBuffer;
         }
 
         public void FireRepeatRegistered(IRegisteredRepeat repeat)
