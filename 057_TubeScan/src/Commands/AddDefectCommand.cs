@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using System.Globalization;
 using System.Collections.Generic;
 using TubeContracts.Configuration;
 using JalbeNix.ServiceRegistry;
@@ -28,8 +29,8 @@ namespace TubeScan.Commands
             switch (subcommand)
             {
                 case "add":
-                    if (double.TryParse(match.Groups["width"].Value, out var width) &&
-                        double.TryParse(match.Groups["height"].Value, out var height))
+                    if (double.TryParse(match.Groups["width"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var width) &&
+                        double.TryParse(match.Groups["height"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out var height))
                     {
                         width  /= hwSettings.StripeCameraResolutionMM;
                         height /= hwSettings.StripeCameraResolutionMM;

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
 
@@ -29,8 +30,8 @@ namespace TubeScan.Commands {
             switch(subCmd) {
                 case "set":
                     int count = int.Parse(m.Groups["count"].Value);
-                    if(double.TryParse(m.Groups["width"].Value, out double width)) {
-                        if(double.TryParse(m.Groups["left"].Value, out double left)) {
+                    if(double.TryParse(m.Groups["width"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double width)) {
+                        if(double.TryParse(m.Groups["left"].Value, NumberStyles.Float, CultureInfo.InvariantCulture, out double left)) {
                             LaneService.SetLanes(count, left, width);
                             return $"result: {LaneService.LaneCount}";
                         }
