@@ -19,7 +19,7 @@ namespace TubeScan.Commands
         private const string CMD_PULL          = @"(?<subcmd>pull)\s+(?<updown>up|down)\s+(?<signals>.+)\s*$";
         private const string CMD_CLEAR_IO      = @"(?<subcmd>cleario)\s*$";
         private const string CMD_VERSION       = @"(?<subcmd>version)\s*$";
-        private const string CMD_CLEAR_MASK    = @"(?<subcmd>clearmask)\s+(?<signals>.*)\s*$";
+        private const string CMD_CLEAR_MASK    = @"(?<subcmd>clearmask)(?:\s+(?<signals>.*))?\s*$";
         private const string CMD_MULTIPLIER    = @"(?<subcmd>setmultiplier)\s+(?<mult>[0123])\s*$";
         private const string CMD_SW_TRIGGER    = @"(?<subcmd>swtrigger)\s+(?<freq>\d+)\s*$";
         private const string CMD_TEST          = @"(?<subcmd>test)\s+(?<b1>[\dabcdefABCDEF]{2})\s+(?<b2>[\dabcdefABCDEF]{2})\s*$";
@@ -146,7 +146,7 @@ namespace TubeScan.Commands
 
         private string ClearMask(Match match)
         {
-            string[] pins = match.Groups["signals"].Value.Split('|');
+            string[] pins = match.Groups["signals"].Value.Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
             IOPins mask = default(IOPins);
             foreach (var pin in pins)
             {
