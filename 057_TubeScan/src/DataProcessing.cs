@@ -110,6 +110,7 @@ public class DataProcessing
 
     private void StopDataProcessing()
     {
+        ((INotifyPropertyChanged)this.m_CameraSettings).PropertyChanged -= this.OnCameraSettingsPropertyChanged;
         this.m_tubeScanMain.DeactivateInspection("Data processing stopped", true);
 
         if (this.m_dataProcessingThread.IsAlive)
@@ -249,10 +250,10 @@ public class DataProcessing
                     }
                     else if (mt.TaskType == SequentialTaskType.SpecialInspection)
                     {
-                        // Returning here ends the thread, not just this task.
+                        // Skips only this task; the thread keeps running.
                         if (!this.m_DefectQueueService.CanSelectDefect)
                         {
-                            return;
+                            continue;
                         }
 
                         try
