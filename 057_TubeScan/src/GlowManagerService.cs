@@ -183,10 +183,10 @@ namespace TubeScan {
 				// A held manual image is dropped as soon as confirmation is no longer awaited, so
 				// the next frame shows live again.
 				if (m_ManualOnlineImage != null && !WaitForManualDefectConfirmation) m_ManualOnlineImage = null;
-				SetOnlineImage(source, new StrobeView(background, foreground, m_VPadding) { RegX = regX, DefectInfo = defectInfo, ProcessedLine = repeat.RegisteredRepeat.Line });
+				SetOnlineImage(source, new StrobeView(background, foreground, m_VPadding) { RegX = regX, DefectInfo = defectInfo, ProcessedLine = repeat?.RegisteredRepeat.Line ?? long.MaxValue });
 				if (foreground != null) {
 					if (OnlineSource == source) {
-						LastDefectView = new StrobeView(background, foreground, m_VPadding) { RegX = regX, DefectInfo = defectInfo, ProcessedLine = repeat.RegisteredRepeat.Line };
+						LastDefectView = new StrobeView(background, foreground, m_VPadding) { RegX = regX, DefectInfo = defectInfo, ProcessedLine = repeat?.RegisteredRepeat.Line ?? long.MaxValue };
 						m_LastDefect = DateTime.Now;
 						m_CurrentOnlineImage = GetOnlineImage(source);
 						m_KeepForeground = true;
@@ -263,7 +263,6 @@ namespace TubeScan {
 					Background = next.Background;
 					BackgroundID = next.BackgroundID;
 					m_VPadding = next.m_VPadding;
-					ProcessedLine = next.ProcessedLine;
 					if (next.ProcessedLine < ProcessedLine) ProcessedLine = next.ProcessedLine;
 				}
 			}
