@@ -78,7 +78,7 @@ namespace TubeScan
             m_stripeCameraWasRunning = MyVision.IsSCRunning;
 
             log.Info("All threads will be terminated before new job is loaded.");
-            // The settings window is disposed before the reset; the null check later in
+            // The settings window is disposed before the reset; the check later in
             // OnLoadNewJob then only reloads a window that still exists.
             TubeScanMainForm.settingsWindow?.Dispose();
 
@@ -91,12 +91,23 @@ namespace TubeScan
             // The wait form is kept so CloseJobLoadMessageForm can close it once loading is done.
             m_jobLoadMessageForm = nqTopMostMessageBox.ShowAsync(message, UserMessages.JOB_LOAD_TITLE);
 
-            TubeScanMainForm.ResetSystem();
+            try
+            {
+                TubeScanMainForm.ResetSystem();
 
-            OnLoadNewJob();
-            // Not reset if OnLoadNewJob throws, so JobLoadInProgress stays true after a failed
-            // load.
-            JobLoadInProgress = false;
+                OnLoadNewJob();
+            }
+            catch
+            {
+                CloseJobLoadMessageForm();
+                TubeScanMainForm._inv_SetControlPanelEnabledState(true);
+                throw;
+            }
+            finally
+            {
+                // Reset whether or not the load succeeded.
+                JobLoadInProgress = false;
+            }
         }
 
         public void OnLoadTemplateRequest(string templateName)
@@ -231,7 +242,7 @@ namespace TubeScan
             }
 
             // Reloads a settings window that is still open.
-            if (TubeScanMainForm.settingsWindow != null)
+            if (TubeScanMainForm.settingsWindow != null && !TubeScanMainForm.settingsWindow.IsDisposed)
             {
                 TubeScanMainForm.settingsWindow.ReloadData(true, true);
             }
