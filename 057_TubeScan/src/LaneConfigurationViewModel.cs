@@ -401,7 +401,7 @@ namespace TubeScan
                // with 70 mm lanes gives 4 lanes.
                if (m_LaneCount * value > MaxWidth)
                {
-                  m_LaneCount = (int)(MaxWidth / value);
+                  m_LaneCount = Math.Max(1, (int)(MaxWidth / value));
                   OnPropertyChanged("LaneCount");
                }
                OnPropertyChanged("LaneWidth");
@@ -527,6 +527,7 @@ namespace TubeScan
                OnPropertyChanged("AutoLane");
                if (m_AutoLane)
                {
+                  m_delayedAutoMatrixTimer.Start();
                   RequestUpdate();
                }
                else
