@@ -45,6 +45,8 @@ namespace TubeScan
     {
       // The scan assumes entries are ordered by Start, so it stops at the first one starting at or
       // after the end of the area.
+      lock (m_Sync)
+      {
       var current = m_MissedTriggers.First;
       if (current == null)
       {
@@ -69,6 +71,7 @@ namespace TubeScan
       }
       while (current != null);
       return false;
+      }
     }
 
     /// <summary>
