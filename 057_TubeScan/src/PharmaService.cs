@@ -321,15 +321,16 @@ namespace TubeScan
             if (e.PropertyName == nameof(IIOControlSettings.RewindHandling))
             {
                 m_RewindHandling = m_IOControlSettings.RewindHandling;
-                if (m_RewindHandling != RewindHandling.None)
+                if (m_RewindHandling == RewindHandling.OnlyInspected || m_RewindHandling == RewindHandling.WithSynchronization)
                 {
-                    Subscribe();
+                    if (!Enabled) Subscribe();
                 }
                 else
                 {
                     Unsubscribe();
                 }
                 m_StopInspectionAfterFirstDefect = m_PlacementSettings.PharmaStopInspectionAtFirstDefect && m_IOControlSettings.RewindHandling == RewindHandling.OnlyInspected;
+                UpdateMaxInspectionDistance();
             }
         }
 
@@ -738,33 +739,36 @@ namespace TubeScan
             /// </summary>
             public void SetFlashLine(IRegisteredRepeat repeat)
             {
-                while (m_blackStripes.Count > 0)
+                lock (m_lock)
                 {
-                    if (m_blackStripes.First.Value.lineStop < repeat.Line)
+                    while (m_blackStripes.Count > 0)
                     {
-                        lock (m_lock) m_blackStripes.RemoveFirst();
+                        if (m_blackStripes.First.Value.lineStop < repeat.Line)
+                        {
+                            lock (m_lock) m_blackStripes.RemoveFirst();
+                        }
+                        else
+                        {
+                            break;
+                        }
                     }
-                    else
+
+                    var stripeStart = long.MaxValue;
+
+                    while (m_blackStripes.Count > 0)
                     {
-                        break;
+                        var (stripeLineStart, stripeStopLine) = m_blackStripes.First.Value;
+                        if ((stripeStopLine < repeat.Line || stripeStopLine >= repeat.LastLine) && (stripeLineStart < repeat.Line || stripeLineStart >= repeat.LastLine))
+                        {
+                            break;
+                        }
+
+                        if (stripeStopLine < repeat.LastLine) lock (m_lock) m_blackStripes.RemoveFirst();
+                        if (stripeLineStart < stripeStart) stripeStart = stripeLineStart;
+                        if (stripeStopLine >= repeat.LastLine) break;
                     }
+                    repeat.FlashOffLine = Math.Max(repeat.Line, stripeStart);
                 }
-
-                var stripeStart = long.MaxValue;
-
-                while (m_blackStripes.Count > 0)
-                {
-                    var (stripeLineStart, stripeStopLine) = m_blackStripes.First.Value;
-                    if ((stripeStopLine < repeat.Line || stripeStopLine >= repeat.LastLine) && (stripeLineStart < repeat.Line || stripeLineStart >= repeat.LastLine))
-                    {
-                        break;
-                    }
-
-                    if (stripeStopLine < repeat.LastLine) lock (m_lock) m_blackStripes.RemoveFirst();
-                    if (stripeLineStart < stripeStart) stripeStart = stripeLineStart;
-                    if (stripeStopLine >= repeat.LastLine) break;
-                }
-                repeat.FlashOffLine = Math.Max(repeat.Line, stripeStart);
             }
 
             /// <summary>
