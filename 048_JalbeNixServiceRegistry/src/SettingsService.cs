@@ -182,6 +182,7 @@ namespace JalbeNix.ServiceRegistry
 				if (s_WriteHeaders)
 				{
 					s_SettingsCSVWriter.WriteHeader<Record>();
+					s_SettingsCSVWriter.NextRecord();
 					s_SettingsCSVWriter.WriteComment($"Settings written at {DateTime.Now} with version {nqTubeScanVersion.TubeScanVersion}");
 					s_SettingsCSVWriter.NextRecord();
 					s_WriteHeaders = false;

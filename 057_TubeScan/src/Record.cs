@@ -105,6 +105,7 @@ namespace TubeScan
             if (!exists)
             {
                 m_SettingsCSVWriter.WriteHeader<Record>();
+                m_SettingsCSVWriter.NextRecord();
                 m_SettingsCSVWriter.WriteComment($"Settings log started at {DateTime.Now} with version {nqTubeScanVersion.TubeScanVersion}");
                 m_SettingsCSVWriter.NextRecord();
             }

@@ -212,7 +212,7 @@ namespace JalbeNix.ServiceRegistry.Tests
                 var lines = text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.RemoveEmptyEntries);
 
                 Assert.StartsWith("\"FileName\";\"FileType\";\"PropertyName\";\"LoadedValue\";\"Description\";\"PropertyType\";\"DefaultValue\"", lines[0]);
-                Assert.Contains("#Settings written at", lines[0]);
+                Assert.StartsWith("#Settings written at", lines[1]);
                 Assert.Contains("\"JobSettings.xml\";\"Job\";\"Speed\";\" 7\";\"Machine speed\";\"Int32\";\" 1\"", lines);
                 Assert.Contains("\"JobSettings.xml\";\"ReadOnly\";\"Runtime\";\" 0\";\"\";\"Int32\";\" 0\"", lines);
                 Assert.DoesNotContain(lines, l => l.Contains("\"Types\""));
