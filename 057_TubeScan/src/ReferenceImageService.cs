@@ -149,7 +149,14 @@ namespace TubeScan
 						this.FireAutoMatrixChange(AutoMatrixState.Started);
 						// notify is false because this setter raises Busy and Ready itself around
 						// the whole update.
-						this.RunAutoMatrix(updatedInfo, Rectangle.Empty, false, true, false);
+						try
+						{
+							this.RunAutoMatrix(updatedInfo, Rectangle.Empty, false, true, false);
+						}
+						catch (Exception ex)
+						{
+							log.Warn(ex, "Auto matrix detection failed for the new camera repeat offset");
+						}
 					}
 
 					this.RefInfo = updatedInfo;
