@@ -514,8 +514,8 @@ namespace TubeScan
             {
                 var signal = m_SignalQueue.CreateSignal(repeatID, rollSettings.ImagesPerLane, TubeContracts.Enums.SignalTypes.Inspection);
                 LaneImageMask laneMask = default(LaneImageMask);
-                // Throws when results is null, even though the null check above allows it.
-                foreach (var res in results)
+                // A null results array contributes no lanes to the mask.
+                foreach (var res in results ?? Array.Empty<IMeasurementResult>())
                 {
                     laneMask |= res.LaneMask;
                 }
