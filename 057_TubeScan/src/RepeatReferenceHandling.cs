@@ -267,7 +267,7 @@ namespace TubeScan
                     result = tsProductionData.Instance.ZoneProcessing.AutoMatrixDetectionCore(arguments);
                     // Only HasAutoMatrix is read from the second pass; the lane and label top
                     // results come from the first pass.
-                    autoMatrixFound = result.HasAutoMatrix;
+                    autoMatrixFound = result?.HasAutoMatrix ?? false;
                 }
                 else
                     autoMatrixFound = result.HasAutoMatrix;
