@@ -119,8 +119,18 @@ namespace TubeScan.Settings.Logging
                     break;
                 case NotifyCollectionChangedAction.Remove:
                 case NotifyCollectionChangedAction.Reset:
-                    // OldItems is read here for Reset as well, so a Reset event must carry the
-                    // removed items.
+                    // OldItems is read here for Reset as well; a Reset event without removed
+                    // items clears the whole cache and all subscriptions.
+                    if (e.OldItems == null)
+                    {
+                        cacheList.Clear();
+                        foreach (var subscriber in Subscribers.OfType<CollectionSubscriber>().ToList())
+                        {
+                            subscriber.SubscriberChanged -= OnSubscriberChanged;
+                            Subscribers.Remove(subscriber);
+                        }
+                        break;
+                    }
                     foreach (var oldItem in e.OldItems)
                     {
                         cacheList.Remove(oldItem);
