@@ -119,11 +119,10 @@ namespace TubeScan.Settings.Logging
                         INotifyPropertyChanged value = keyValueNew.Value;
                         INotifyPropertyChanged oldValue = keyValueOld.Value;
 
-                        // The cached entry is removed and not re-added here, so after a replace
-                        // the cache no longer holds this key.
+                        // The cached entry is replaced with a copy of the new value.
                         dictionary.Remove(key);
-                        // Only items that render as human-readable text are checked and logged;
-                        // for others the cache entry is removed above and nothing is written back.
+                        dictionary.Add(key, (value as ICloneable)?.Clone() ?? value);
+                        // Only items that render as human-readable text are checked and logged.
                         if (value is IHumanReadable valueHumanReadableText && oldValue is IHumanReadable oldValueHumanReadableText)
                         {
                             PropertyInfo property = Settings.GetType().GetProperty(PropertyInfo.Name);
