@@ -27,6 +27,8 @@ namespace TubeScan.Settings.Logging
         /// </summary>
         public override bool Equals(object key)
         {
+            if (key is DictionarySubscriber other)
+                key = other.m_Key;
             if (key == null || m_Key.GetType() != key.GetType())
                 return false;
             else

@@ -24,6 +24,9 @@ namespace TubeScan.Settings.Logging
         /// </summary>
         public override bool Equals(object obj)
         {
+            var other = obj as CollectionSubscriber;
+            if (other != null)
+                obj = other.NotifyingObject;
             if (obj == null || NotifyingObject.GetType() != obj.GetType())
                 return false;
             else
