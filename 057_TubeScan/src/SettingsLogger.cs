@@ -135,6 +135,7 @@ namespace TubeScan
         private void OnRollLoad(IStorage obj)
         {
             var args = obj.Info as RollStorageEventArgs;
+            m_CurrentRoll = args.RollTicket;
             var dir = obj.Info.Directory;
             // When the roll log cannot be created, roll records are silently dropped until the
             // next roll load.
