@@ -1139,13 +1139,14 @@ namespace TubeScan
 
 
         /// <summary>
-        /// Resetting the masks ensures the next SetOverlays sees a change and rebuilds the removed
-        /// elements.
+        /// Resetting the masks and the remembered lanes ensures the next SetOverlays sees a change
+        /// and rebuilds the removed elements.
         /// </summary>
         private void ClearLaneOverlay()
         {
             m_LastDisabledOverlayMask = 0;
             m_LastWasteOverlayMask = 0;
+            m_LastLanes = null;
             CanvasLaneOverlays.Children.Clear();
         }
 
