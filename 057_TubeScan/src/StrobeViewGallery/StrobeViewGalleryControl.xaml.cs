@@ -109,7 +109,7 @@ namespace TubeScan.StrobeViewGallery
 
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
-            if (m_DefectViewSettings.LiveGalleryDisplay != m_LastOrientation && RenderSize != m_LastSize)
+            if (Children.Count == 0 || (m_DefectViewSettings.LiveGalleryDisplay != m_LastOrientation && RenderSize != m_LastSize))
             {
                 Update();
             }
