@@ -151,12 +151,13 @@ namespace TubeScan
 
         /// <summary>
         /// Drains the intermediate actions first, then takes at most one live frame per pass. The
-        /// loop repeats until both queues are empty, so a backlog is cleared within one tick rather
-        /// than spread over later ticks.
+        /// loop repeats until both queues are empty or one timer interval has elapsed, so the
+        /// dispatcher thread is not held longer than that in a single tick.
         /// </summary>
         private void OnQueueTimer(object sender, EventArgs e)
         {
-            while (true)
+            var tickWatch = Stopwatch.StartNew();
+            while (tickWatch.Elapsed < m_QueueTimer.Interval)
             {
                 // Queued actions always run before any frame is picked, so the state they set up
                 // is in place before the next live update is raised.
@@ -194,15 +195,19 @@ namespace TubeScan
                     {
                         view = peekView;
                         missed++;
+                        // A defective frame taken here is held before any later frame is dequeued.
+                        if (!dropDefects && view.InspectionWithMask.DefectType != InspectionDefectType.NoDefect)
+                        {
+                            break;
+                        }
                         continue;
                     }
 
-                    // Once a defective frame is held and dropping is off, later frames are still
-                    // dequeued and discarded, but the defective frame stays held and the skips are
-                    // not counted.
+                    // Once a defective frame is held and dropping is off, later frames are left in
+                    // the queue for the next pass and the defective frame is shown.
                     if (!dropDefects)
                     {
-                        continue;
+                        break;
                     }
 
                     // With dropping on, a newer defective frame replaces the held one. Newer clean
@@ -224,8 +229,8 @@ namespace TubeScan
                     UpdateLive(view);
                 }
 
-                // This is the only exit from the loop. If the queues are never empty, the loop
-                // keeps running on the dispatcher thread.
+                // The loop exits here when both queues are empty, or when one timer interval has
+                // elapsed on the dispatcher thread.
                 if (m_ViewQueue.IsEmpty && m_IntermediateActions.IsEmpty)
                 {
                     return;
@@ -444,7 +449,7 @@ namespace TubeScan
 
         private void OnReferenceImageInvalidated(object sender, PropertyChangedEventArgs e)
         {
-            Dispatcher.InvokeAsync(() => SetReferenceVisibility(m_ReferenceImageService.ReferenceImagePresent));
+            Dispatcher.InvokeAsync(() => UpdateOrientation());
         }
 
         private void SetReferenceVisibility(bool visible)
@@ -503,9 +508,10 @@ namespace TubeScan
                 //auto
                 case ScreenSplitting.Auto:
                     // Auto mode chooses the split direction that gives the reference image the
-                    // smaller scale, meaning the smaller value of CalcScale. The size guards keep
-                    // the ratios away from dividing by zero. Without a usable reference image, the
-                    // previous orientation is kept.
+                    // larger scale, meaning the larger value of CalcScale. hSize is a pane of the
+                    // side-by-side (Vertical) split and vSize one of the stacked (Horizontal)
+                    // split. The size guards keep the ratios away from dividing by zero. Without
+                    // a usable reference image, the previous orientation is kept.
                     if (imageAvalible && orientation.Width > 2 && orientation.Height > 2 &&
                                  imageReference.ColumnsInUse > 0 && imageReference.RowsInUse > 0)
                     {
