@@ -99,9 +99,8 @@ namespace TubeScan {
         case StrobeOverlay.FeatureMap:
           var tgtImage = m_RepeatReferenceHandling.CreateUpsampledFeatureMap();
           // The feature map is used only when its height matches the reference; otherwise no
-          // overlay is returned. This also dereferences the reference, so FeatureMap needs a
-          // non-null reference.
-          if (tgtImage != null && reference.RowsInUse == tgtImage.RowsInUse) {
+          // overlay is returned. Without a reference no overlay is returned either.
+          if (tgtImage != null && reference != null && reference.RowsInUse == tgtImage.RowsInUse) {
             using (var bmp = tgtImage.AsGrayscaleToBitmap(false)) {
               // The map is rewritten through a grayscale bitmap round trip before it serves as the
               // mask.
