@@ -621,9 +621,9 @@ namespace TubeScan
         private void UpdateWebViewingSettingsForTraversingCamera()
         {
             bool resumeNeeded = PauseTraversingCamera();
-            // This returns only when both are null. Because the traversing camera was paused
-            // first, an early return here leaves it paused.
-            if (Vision.Instance == null && MyVision.TraversingCamera == null)
+            // This returns before vision is initialised; nothing was paused then. A missing
+            // traversing camera is checked by the mirror setters themselves.
+            if (Vision.Instance == null)
             {
                 return;
             }
