@@ -439,8 +439,9 @@ namespace TubeScan {
 				traversingCameraControlWindow.ControlBox = ControlBox;
 				traversingCameraControlWindow.MaximizeBox = MaximizeBox;
 			}
-			// The handler is added on every call; the FormClosed handler removes it once and
-			// clears the field.
+			// The handler is removed and re-added on every call, so it is attached only once; the
+			// FormClosed handler removes it and clears the field.
+			traversingCameraControlWindow.FormClosed -= traversingCameraControlWindow_FormClosed;
 			traversingCameraControlWindow.FormClosed += traversingCameraControlWindow_FormClosed;
 			traversingCameraControlWindow.Show();
 			traversingCameraControlWindow.BringToFront();
