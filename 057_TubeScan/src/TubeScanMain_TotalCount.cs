@@ -159,9 +159,10 @@ namespace TubeScan
                     // A real close must also detach the presenter, because this path can be
                     // reached without DestroyDynamicRollMapWindow.
                     TubeScanServer.DefectPresentersRegistrarInstance.Presenter = null;
-                    dynamicRollMapWindow.Window.Dispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(delegate (object arg)
+                    var closingWindow = dynamicRollMapWindow.Window;
+                    closingWindow.Dispatcher.BeginInvoke(DispatcherPriority.Background, new DispatcherOperationCallback(delegate (object arg)
                     {
-                        dynamicRollMapWindow.Window.Visibility = Visibility.Hidden;
+                        closingWindow.Visibility = Visibility.Hidden;
                         return null;
                     }),
                     null);
@@ -407,7 +408,7 @@ namespace TubeScan
             // otherwise repeat counts or lengths are shown.
             if (!m_RollCounterSettings.ShowLength && m_RollCounterSettings.ShowImages)
             {
-                totalText  = currentCounter.NettoLabelCounter.ToString();
+                totalText  = currentCounter.TotalLabels.ToString();
                 workflowText = m_OrderService.Current.TotalNettoLabels.ToString();
                 // Defect count is total minus good. For example, 1000 total labels with 950 good
                 // gives 50 defective.
