@@ -116,13 +116,16 @@ namespace TubeSystem.Objects.Bookmarks
             base.BinaryWrite(writer);
             const int unused = 0;
             // Byte order here must match BinaryRead: size, spare int, R, G, B, A, then Pos.
-            writer.Write(Version0Size);
-            writer.Write(unused);
-            writer.Write(Color.R);
-            writer.Write(Color.G);
-            writer.Write(Color.B);
-            writer.Write(Color.A);
-            writer.Write(Pos);
+            if (Version > 0)
+            {
+                writer.Write(Version0Size);
+                writer.Write(unused);
+                writer.Write(Color.R);
+                writer.Write(Color.G);
+                writer.Write(Color.B);
+                writer.Write(Color.A);
+                writer.Write(Pos);
+            }
         }
  
         static BookmarkColoredFlag()

@@ -59,9 +59,12 @@ namespace TubeSystem.Objects.Bookmarks
         {
             base.BinaryWrite(writer);
             const int unused = 0;
-            writer.Write(Version0Size);
-            writer.Write(unused);
-            writer.Write(PreviousStop.ToBinary());
+            if (Version > 0)
+            {
+                writer.Write(Version0Size);
+                writer.Write(unused);
+                writer.Write(PreviousStop.ToBinary());
+            }
         }
     }
 }
