@@ -98,7 +98,7 @@ namespace TubeSystem.Objects.Bookmarks
                 }
                 if (startIndex >= m_list.Count)
                 {
-                    return new CustomizableBookmarkList();
+                    return new CustomizableBookmarkList {m_LowestChangePosition = startIndex};
                 }
                 var copy = new CustomizableBookmarkList(m_list.GetRange(startIndex, m_list.Count - startIndex))
                 {m_LowestChangePosition = startIndex};
