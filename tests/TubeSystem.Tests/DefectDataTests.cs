@@ -79,6 +79,19 @@ namespace TubeSystem.Tests
         }
 
         [Fact]
+        public void DisabledLaneAbove32_DoesNotMarkALowLane()
+        {
+            Isolated.Run(() =>
+            {
+                Fake.Settings(SettingsType.RollMap, typeof(IRollMapSettings));
+                var data = new DefectsData();
+                data.AddLaneInspectionOffPosition(33, 20);
+
+                Assert.Equal(0u, data.GetDisabledLanesMask(25, 40));
+            });
+        }
+
+        [Fact]
         public void OfflineRollTracks_ShowTheMeasurementTrackOnlyForMeasurementDefects()
         {
             Assert.False(new TubeSystem.Objects.RollMap.RollMapTracks.RollmapTracksSettings(InspectionDefectType.InspectionDefect).Measurement);

@@ -147,8 +147,8 @@ namespace TubeSystem.Objects
             lock (LaneDisabledOffOnBookmarksLock)
             {
                 var index = 0;
-                // Lanes beyond the stored 64 lists, or beyond laneCount, are never marked.
-                var count = Math.Min(m_LaneOffOn.Length, laneCount);
+                // Lanes beyond the 32 bits of the mask, or beyond laneCount, are never marked.
+                var count = Math.Min(Math.Min(m_LaneOffOn.Length, laneCount), sizeof(uint) * 8);
                 while (index < count)
                 {
                     // A range counts when the repeat lies inside it with both ends inclusive. A

@@ -100,7 +100,7 @@ namespace TubeContracts.Inspection
         /// </summary>
         public static uint GetDisabledLanesMask(this ILane[] lanes)
         {
-            return lanes.Where(l => l.Index >= 0 && !l.Enabled).Aggregate(0u, (mask, l) => mask | 1u << l.Index);
+            return lanes.Where(l => l.Index >= 0 && l.Index < 32 && !l.Enabled).Aggregate(0u, (mask, l) => mask | 1u << l.Index);
         }
 
         /// <summary>
