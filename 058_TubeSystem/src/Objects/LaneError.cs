@@ -229,8 +229,8 @@ namespace TubeSystem.Objects
 		/// <returns><c>true</c> if [is closer than] [the specified other]; otherwise, <c>false</c>.</returns>
 		public bool IsCloserThan(double refPos, double other)
 		{
-			// The difference is signed, so a defect before refPos always counts as closer.
-			if (this.DefectPosition - refPos < other)
+			// The absolute difference is used, so a defect on either side of refPos is measured alike.
+			if (Math.Abs(this.DefectPosition - refPos) < other)
 				return true;
 			return false;
 		}
