@@ -101,6 +101,14 @@ namespace TubeSystem.Tests
                 Assert.False(ticket.IsValid);
             });
         }
+
+        [Fact]
+        public void RollSource_GivenARelativePath_KeepsThePath()
+        {
+            var node = new NetworkNode(@"rolls\R1");
+
+            Assert.Equal((@"rolls\R1", LocationKind.Unknown), (node.UNCIPPath, node.LocationKind));
+        }
     }
 
     /// <summary>

@@ -26,7 +26,7 @@ namespace TubeSystem.Objects
 			get
 			{
 				var locationKind = LocationKind.Unknown;
-				if (m_Uri != null)
+				if (m_Uri != null && m_Uri.IsAbsoluteUri)
 				{
 					locationKind = m_Uri.IsLoopback ? LocationKind.Local : LocationKind.Remote;
 				}
@@ -68,9 +68,11 @@ namespace TubeSystem.Objects
 				var Host = m_Uri.Host;
 				if (!string.IsNullOrWhiteSpace(Host))
 				{
-					// Every occurrence of the host text in the path is replaced, not only the host
-					// part.
-					path = path.Replace(Host, m_IP.ToString());
+					// Only the first occurrence of the host text, matched regardless of case, is
+					// replaced.
+					var hostIndex = path.IndexOf(Host, StringComparison.OrdinalIgnoreCase);
+					if (hostIndex >= 0)
+						path = path.Substring(0, hostIndex) + m_IP.ToString() + path.Substring(hostIndex + Host.Length);
 				}
 			}
 			// Falls back to the path without substitution when resolution failed.
@@ -122,7 +124,7 @@ namespace TubeSystem.Objects
 			{
 				// Any failure leaves None, so the constructor keeps the host name in the path.
 				m_IP = IPAddress.None;
-				log.Warn(ex, "Could not resolve IPv4 address from DNS name {0}", m_Uri.Host);
+				log.Warn(ex, "Could not resolve IPv4 address from DNS name {0}", m_Uri.IsAbsoluteUri ? m_Uri.Host : m_Uri.OriginalString);
 			}
 		}
 	}
