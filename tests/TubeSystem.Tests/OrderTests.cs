@@ -49,5 +49,16 @@ namespace TubeSystem.Tests
                 Assert.Equal(1, order.GetRollCount("ART7"));
             });
         }
+
+        [Fact]
+        public void ScalePixels_ToAQuarterOfTheWidth_GivesFourTimesTheMillimetresPerPixel()
+        {
+            var config = new TubeSystem.Objects.Orders.RepeatConfig(300, 3000, 0, 200, 2000, 0.1, 0, 1, false, null, 100, 90, true);
+
+            var scaled = config.ScalePixels(500);
+
+            Assert.Equal(0.4, scaled.Resolution, 9);
+            Assert.Equal((500, 100.0, 90.0), (scaled.RepeatWidthPX, scaled.DeviceMiddleMM, scaled.CameraMiddleMM));
+        }
     }
 }

@@ -115,7 +115,7 @@ namespace TubeWpfControls.Zoom
                 // up with the thumbnail.
                 var repeatConfigScaled = this.WasteInfo.RepeatConfig.ScalePixels(this.smallImg.ActualWidth);
 
-                for (int laneIndex = 0; laneIndex < repeatConfigScaled.LaneCount; laneIndex++)
+                for (int laneIndex = 0; repeatConfigScaled.WebLanes != null && laneIndex < repeatConfigScaled.LaneCount; laneIndex++)
                 {
                     // Bit n of WasteMask marks lane n as waste. Each marked lane is drawn over the
                     // full image height.

@@ -140,13 +140,13 @@ namespace TubeSystem.Objects.Orders
                 RepeatHeightPX = (int)Math.Round(RepeatHeightPX / divisor),
                 RepeatWidthMM = RepeatWidthMM,
                 RepeatWidthPX = (int)Math.Round(RepeatWidthPX / divisor),
-                Resolution = Resolution / divisor,
+                Resolution = Resolution * divisor,
                 RotateLiveImage = RotateLiveImage,
                 LaneCount = LaneCount,
                 ImagesPerLane = ImagesPerLane,
                 MeasuredFromFront = MeasuredFromFront,
-                DeviceMiddleMM = DeviceMiddleMM / divisor,
-                CameraMiddleMM = CameraMiddleMM / divisor,
+                DeviceMiddleMM = DeviceMiddleMM,
+                CameraMiddleMM = CameraMiddleMM,
                 WebLanes = LaneSizesPx(WebLanes, divisor)
             };
         }
@@ -218,6 +218,8 @@ namespace TubeSystem.Objects.Orders
 
         private static IWebLane[] LaneSizesPx(IWebLane[] value, double divisor)
         {
+            if (value == null)
+                return null;
             var result = new IWebLane[value.Length];
             for (int i = 0; i < value.Length; i++)
             {
