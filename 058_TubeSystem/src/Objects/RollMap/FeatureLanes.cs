@@ -338,9 +338,12 @@ namespace TubeSystem.Objects.RollMap
                 return base.GetAllDefectsOnRepeat(defectPosition, activeLanes);
             }
 
-            // Unlike the other branches this query runs without the lock and is evaluated lazily
-            // when enumerated.
-            return m_SingleFeatureLane.Where(d => d.DefectPosition == defectPosition);
+            // Like the other branches this query runs under the lock and is copied before
+            // returning.
+            lock (m_SingleFeatureLaneLock)
+            {
+                return m_SingleFeatureLane.Where(d => d.DefectPosition == defectPosition).ToArray();
+            }
         }
 
         internal void AssignFrom(FeatureLanes other, ILanesFilter filter)
