@@ -49,22 +49,22 @@ namespace TubeSystem.Objects.RollMap
             var tracks = new List<string>();
             if (set.Measurement)
             {
-                MeasurementTrackId = NumberOfTracks++;
+                MeasurementTrackId = numberOfTracks++;
                 tracks.Add("M");
             }
             if (set.DeltaE)
             {
-                DeltaETrackId = NumberOfTracks++;
+                DeltaETrackId = numberOfTracks++;
                 tracks.Add("∆E");
             }
             if (set.Barcode)
             {
-                BarcodeTrackId = NumberOfTracks++;
+                BarcodeTrackId = numberOfTracks++;
                 tracks.Add("B");
             }
             if (set.OCR)
             {
-                NumberRecognitionTrackId = NumberOfTracks++;
+                NumberRecognitionTrackId = numberOfTracks++;
                 tracks.Add("N");
             }
             TrackNames = tracks.ToArray();
