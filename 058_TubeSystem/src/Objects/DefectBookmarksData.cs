@@ -524,8 +524,7 @@ namespace TubeSystem.Objects
 		public override void AssignFrom(TubeContracts.IO.IAssignable from)
 		{
 			base.AssignFrom(from);
-			// For any other nqUserZone only the base fields are copied, and the lane range and
-			// CutOut keep their values.
+			// For any other nqUserZone only the base fields are copied.
 			if (from is UserWasteZone)
 			{
 				var other = (UserWasteZone)from;

@@ -29,11 +29,11 @@ namespace TubeSystem.Objects
 
         public virtual void AssignFrom(IAssignable from)
         {
-            // This cast throws InvalidCastException if the source is not a WasteStartStop; CutOut
-            // is not copied.
+            // This cast throws InvalidCastException if the source is not a WasteStartStop.
             var waste = (WasteStartStop)from;
             Start = waste.Start;
             Stop = waste.Stop;
+            CutOut = waste.CutOut;
         }
 
         /// <summary>
