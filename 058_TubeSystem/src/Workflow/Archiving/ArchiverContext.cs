@@ -202,6 +202,10 @@ namespace TubeSystem.Workflow.Archiving
                 string ticketPath = Path.Combine(ticket.DeserializedFrom, ticket.FileNameWithoutExt + ".item");
                 using (var fileLock = new FileLock(ticketPath))
                 {
+                    if (!fileLock.IsLocked)
+                    {
+                        continue;
+                    }
                     try
                     {
                         RollTicket currentState = CustomXmlDeserializer.DeserializeTypeFile<RollTicket>(ticketPath, 1, Path.GetDirectoryName(ticketPath));
