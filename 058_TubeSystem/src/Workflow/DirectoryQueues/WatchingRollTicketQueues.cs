@@ -295,10 +295,10 @@ namespace TubeSystem.Workflow.DirectoryQueues
     private int m_lockedFilesPersistCounter = 0;
     private void OnTimer(object sender, EventArgs e )
     {
-      // The exchange leaves the flag at 1 even when IsReady is false and the method returns early;
-      // the finally is not reached then, so the flag stays set.
-      if ( 1 == Interlocked.Exchange( ref m_timerRunning, 1 ) || !IsReady ) // !=0 after this call always
+      // When IsReady is false the flag is cleared again before returning early, so later ticks run.
+      if ( 1 == Interlocked.Exchange( ref m_timerRunning, 1 ) ) // !=0 after this call always
         return; // previous handling still running
+      if ( !IsReady ) { m_timerRunning = 0; return; }
 
       try
       {
@@ -383,11 +383,13 @@ namespace TubeSystem.Workflow.DirectoryQueues
             catch ( Exception e )
             {
               log.Error(e, "Couldn't move ticket {0} to {1}", oldItemFile.FullName, newItemFile.FullName );
+              AddSorted( item ); // re-add old
               return false;
             }
           }
         }
       }
+      AddSorted( item ); // re-add old
       return false;
     }
 
