@@ -45,7 +45,7 @@ namespace TubeSystem.Workflow.NetCounters
         }
 
         [XmlIgnore]
-        public double DefectRate => Math.Max((double)(TotalRepeatCounter - NettoRepeatCounter) / (double)TotalRepeatCounter * 100.0, 0.1);
+        public double DefectRate => TotalRepeatCounter == 0 ? 0.1 : Math.Max((double)(TotalRepeatCounter - NettoRepeatCounter) / (double)TotalRepeatCounter * 100.0, 0.1);
 
         protected object m_lock = new object();
 

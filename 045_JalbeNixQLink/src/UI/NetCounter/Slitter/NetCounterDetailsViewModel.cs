@@ -91,9 +91,9 @@ namespace JalbeNix.QLink.UI.NetCounter.Slitter
             }
 
             DefectCount = totalRepeats - NetCount;
-            // Example: 1000 repeats, 950 net gives 50 defects and a 5% rate. With 0 repeats and 0
-            // net the division yields NaN, which falls through to Warning in relative mode.
-            DefectRate = (1.0 - ((double)NetCount / (double)totalRepeats)) * 100;
+            // Example: 1000 repeats, 950 net gives 50 defects and a 5% rate. With 0 repeats the
+            // rate is 0, as no defect has been counted yet.
+            DefectRate = totalRepeats == 0 ? 0 : (1.0 - ((double)NetCount / (double)totalRepeats)) * 100;
 
             LaneProcessingState GetState(double valueToCheck, double goodLimit, double wasteLimit)
             {
