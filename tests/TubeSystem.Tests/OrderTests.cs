@@ -60,5 +60,18 @@ namespace TubeSystem.Tests
             Assert.Equal(0.4, scaled.Resolution, 9);
             Assert.Equal((500, 100.0, 90.0), (scaled.RepeatWidthPX, scaled.DeviceMiddleMM, scaled.CameraMiddleMM));
         }
+
+        [Fact]
+        public void SlitterGoodLength_CountsEachRepeatOnceAcrossLanesAndImages()
+        {
+            Isolated.Run(() =>
+            {
+                // 3 lanes with 2 images each: 100 good repeats of 250 mm are 600 labels and 25 m.
+                var counter = new SlitterRollNetCounter(RollTicketTests.NewTicket(Isolated.NewFolder("slitter"), "S1"), false);
+                counter.SetNettoLabelCounter(600);
+
+                Assert.Equal(25.0, counter.GoodLength_m, 6);
+            });
+        }
     }
 }

@@ -165,7 +165,7 @@ namespace TubeSystem.Workflow.NetCounters
         public override double GoodLength_m
         {
             // Here good length is based on netto labels instead of netto repeats.
-            get { return NettoLabelCounter * m_RepeatHeight_M; }
+            get { return m_LaneCount * m_ImagesPerLane == 0 ? 0 : NettoLabelCounter * m_RepeatHeight_M / (m_LaneCount * m_ImagesPerLane); }
         }
     }
 }
