@@ -81,5 +81,21 @@ namespace TubeSystem.Tests
                 Assert.True(users.Unregister("archiver"));
             });
         }
+
+        [Fact]
+        public void Heartbeat_DisposedTicker_IsReplacedOnTheNextRequest()
+        {
+            Isolated.Run(() =>
+            {
+                string lockDir = Path.Combine(Isolated.NewFolder("TicketSystem"), FileLock.LOCK_DIR);
+                Directory.CreateDirectory(lockDir);
+                var ticker = PIDLifeTicker.GetLifeTicker(lockDir);
+                ticker.Dispose();
+
+                var next = PIDLifeTicker.GetLifeTicker(lockDir);
+                Assert.NotSame(ticker, next);
+                next.Dispose();
+            });
+        }
     }
 }

@@ -70,6 +70,15 @@ namespace TubeSystem.Workflow
 
     public void Dispose()
     {
+      lock (s_LifeTickers)
+      {
+        PIDLifeTicker registered;
+        if (s_LifeTickers.TryGetValue(m_Directory, out registered) && registered == this)
+          s_LifeTickers.Remove(m_Directory);
+      }
+
+      AppDomain.CurrentDomain.ProcessExit -= OnProcessExit;
+
       m_Timer?.Dispose();
       m_Timer = null;
     }
