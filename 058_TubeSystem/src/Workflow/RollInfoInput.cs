@@ -65,7 +65,7 @@ namespace TubeSystem.Workflow
       if (other == null || m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.None)
         return false;
 
-      if (m_QLinkSettings.RollInfoInputMode == QLinkExpressionInputMode.Barcode)
+      if (m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.Barcode)
         return Barcode == other.Barcode;
 
       if (m_QLinkSettings?.RollInfoInputMode == QLinkExpressionInputMode.Text)
