@@ -76,7 +76,7 @@ namespace TubeSystem.Workflow
       if (m_CurrentZone.Stop < position)
         m_CurrentZone.Stop = position;
 
-      m_CurrentZone.CutOut = m_CurrentZone.Stop <= position;
+      m_CurrentZone.CutOut = m_CurrentZone.CutOut || m_CurrentZone.Stop <= position;
     }
   }
 }
