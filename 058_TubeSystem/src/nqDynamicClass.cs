@@ -187,7 +187,7 @@ namespace TubeSystem
                     generator.Emit(OpCodes.Ldarg_0);
                     // Arguments are forwarded in order; argument 0 is this.
                     for (int i = 1; i <= baseParams.Length; i++)
-                        generator.Emit(OpCodes.Ldarg, i);
+                        generator.Emit(OpCodes.Ldarg, (short)i);
 
                     generator.Emit(OpCodes.Call, constructor);
                     generator.Emit(OpCodes.Ret);
