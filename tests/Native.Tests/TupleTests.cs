@@ -50,5 +50,17 @@ namespace Native.Tests
                 }
             }
         }
+
+        [BufferFact]
+        public void RGBTupleWritesNoMoreColumnsThanTheDestinationWidth()
+        {
+            using (var tuple = new ExclusiveNativeBufferRGBTuple("t", 8, 1))
+            {
+                *((uint*)tuple.R.MemoryPtr + 1) = 0xFF;
+
+                using (var bitmap = ExclusiveNativeBufferRGBTuple.CreateBitmapFromChannelsByte(4, 2, 0, tuple, 1))
+                    Assert.Equal(0, Rgb(bitmap, 0, 1));
+            }
+        }
     }
 }

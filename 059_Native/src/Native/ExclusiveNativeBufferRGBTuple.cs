@@ -119,12 +119,12 @@ public Bitmap AsGrayscaleToBitmap(int aDestWidth, int aDestHeight, int aSrcLeftB
 
             // the number of columns in use must be a multiple of 4, since each 32-bit word holds 4 pixels
 
-            for (int Y = 0; Y < aSrcRedBuffer.RowsInUse; Y++)
+            for (int Y = 0; Y < aSrcRedBuffer.RowsInUse && Y < aDestHeight; Y++)
             {
                 // aSrcLeftBound counts 32-bit words, each holding four pixels, not single pixels.
                 int TwoBaseOffset = bufferWidth * Y + aSrcLeftBound;
                 int oneBaseOffset = bitmapWidth * Y;
-                for (int xIndex = 0; xIndex < aSrcRedBuffer.ColumnsInUse; xIndex += 4)
+                for (int xIndex = 0; xIndex < aSrcRedBuffer.ColumnsInUse && xIndex + 4 <= aDestWidth && aSrcLeftBound + xIndex / 4 < bufferWidth; xIndex += 4)
                 {
                     UInt32 x32Red = (*(ptrRedSource + TwoBaseOffset));
                     // Red and green keep their bytes in place and are shifted into position per
@@ -177,11 +177,11 @@ public Bitmap AsGrayscaleToBitmap(int aDestWidth, int aDestHeight, int aSrcLeftB
             UInt32* ptrDestination = (UInt32*)ptrBitmap.ToPointer();
             UInt32* ptrSourceSource = (UInt32*)ptrSource.ToPointer();
 
-            for (int Y = 0; Y < aSrcBuffer.RowsInUse; Y++)
+            for (int Y = 0; Y < aSrcBuffer.RowsInUse && Y < aDestHeight; Y++)
             {
                 int TwoBaseOffset = bufferWidth * Y + aSrcLeftBound;
                 int oneBaseOffset = bitmapWidth * Y;
-                for (int xIndex = 0; xIndex < aSrcBuffer.ColumnsInUse; xIndex++)
+                for (int xIndex = 0; xIndex < aSrcBuffer.ColumnsInUse && xIndex < aDestWidth; xIndex++)
                 {
                     UInt32 sourceDouble = (*(ptrSourceSource + TwoBaseOffset));
                     ptrDestination[oneBaseOffset++] = (sourceDouble << 16) + (sourceDouble << 8) + (sourceDouble << 0);
@@ -215,11 +215,11 @@ public Bitmap AsGrayscaleToBitmap(int aDestWidth, int aDestHeight, int aSrcLeftB
 
             // the number of columns in use must be a multiple of 4, since each 32-bit word holds 4 pixels
             
-            for (int Y = 0; Y < aSrcRedBuffer.RowsInUse; Y++)
+            for (int Y = 0; Y < aSrcRedBuffer.RowsInUse && Y < aDestHeight; Y++)
             {
                 int TwoBaseOffset = bufferWidth * Y + aSrcLeftBound;
                 int oneBaseOffset = bitmapWidth * Y;
-                for (int xIndex = 0; xIndex < aSrcRedBuffer.ColumnsInUse; xIndex += 4)
+                for (int xIndex = 0; xIndex < aSrcRedBuffer.ColumnsInUse && xIndex + 4 <= aDestWidth; xIndex += 4)
                 {
 
                     UInt32 x32Red = (*(ptrRedSource + TwoBaseOffset));
