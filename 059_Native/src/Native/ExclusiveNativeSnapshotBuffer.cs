@@ -157,13 +157,13 @@ namespace Native
             {
                 for (int i2 = 0; i2 < usedColumns; i2++)
                 {
-                    // The row index is wrapped through the ring mask and uses Width, not Stride,
-                    // as the row length in pixels.
-                    ulong offsetInBuffer = (ulong)this.Width * (((ulong)i1 + (ulong)this.mTopLine) & (ulong)CircularRowsMask) + (ulong)i2;
+                    // The row index is wrapped through the ring mask and uses Stride as the row
+                    // length in bytes.
+                    ulong offsetInBuffer = (ulong)this.Stride * (((ulong)i1 + (ulong)this.mTopLine) & (ulong)CircularRowsMask) + (ulong)i2 * 4;
                     // The bitmap is indexed as width * 4 bytes per row, which matches the locked
                     // 32bpp data only if it has no row padding.
                     Int64 offsetInBitmap = usedColumns * destinationOffset + i2;
-                    *(int*)((Int64)ptrDestination + offsetInBitmap * 4) = *(int*)((byte*)ptrSource + offsetInBuffer * 4);
+                    *(int*)((Int64)ptrDestination + offsetInBitmap * 4) = *(int*)((byte*)ptrSource + offsetInBuffer);
                 }
                 destinationOffset++;
             }
@@ -192,9 +192,9 @@ namespace Native
             {
                 for (int i2 = 0; i2 < usedColumns; i2++)
                 {
-                    ulong offsetInBuffer = (ulong)this.Width * (((ulong)i1 + (ulong)this.mTopLine) & (ulong)CircularRowsMask) + (ulong)i2;
+                    ulong offsetInBuffer = (ulong)this.Stride * (((ulong)i1 + (ulong)this.mTopLine) & (ulong)CircularRowsMask) + (ulong)i2 * 4;
                     Int64 offsetInBitmap = usedColumns * destinationOffset + i2;
-                    *(int*)((Int64)ptrDestination + offsetInBitmap * 4) = *(int*)((byte*)ptrSource + offsetInBuffer * 4);
+                    *(int*)((Int64)ptrDestination + offsetInBitmap * 4) = *(int*)((byte*)ptrSource + offsetInBuffer);
                 }
                 destinationOffset++;
             }
