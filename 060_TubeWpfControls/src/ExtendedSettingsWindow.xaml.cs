@@ -172,7 +172,7 @@ namespace TubeWpfControls
                             // the tag.
                             string newText = Regex.Replace(
                                 text,
-                                $@"(<{info.Name}.+?value="")(.*?)("".*?>)",
+                                $@"(<{info.Name}\s.*?value="")(.*?)("".*?>)",
                                 (match) =>
                                     {
                                         replaceCounter++;
