@@ -32,9 +32,10 @@ namespace TubeWpfControls.FileDialogs
             nqFileDialogViewModel ViewModel = (nqFileDialogViewModel) FD1.DataContext;
 
             ViewModel.ShowFavorites = true;
-            ViewModel.ShowLocalTubeStorage = true;
+            ViewModel.ShowLocalTubeStorage = localtubestorage;
             // Setting this property adds a LocalTubeStorage root to Items on every assignment.
-            ViewModel.LocalTubeStorageMapPath = "C:\\RENLATIXStorage"; //Map LocalTubeStorage Here to open dialog to a mapped directory
+            if (localtubestorage)
+                ViewModel.LocalTubeStorageMapPath = "C:\\RENLATIXStorage"; //Map LocalTubeStorage Here to open dialog to a mapped directory
 
             
             //Add Additional File dialog Filters here if needed
@@ -45,7 +46,8 @@ namespace TubeWpfControls.FileDialogs
 
 
             //Startup Root Object
-            ViewModel.StartupRootObject = nqNavigationObject.LocalTubeStorage;
+            if (localtubestorage)
+                ViewModel.StartupRootObject = nqNavigationObject.LocalTubeStorage;
 
 
             //Startup Directory
