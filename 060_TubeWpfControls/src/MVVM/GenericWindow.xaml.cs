@@ -106,6 +106,7 @@ namespace TubeWpfControls.MVVM
             }
             Title = view.Title;
             ContentControl.Content = view;
+            m_CancelCmd = m_OkCmd = null;
             if(view is FrameworkElement fe)
             {
                 if(fe.DataContext is IViewModelBase vm)
@@ -114,8 +115,8 @@ namespace TubeWpfControls.MVVM
                     //Handle Topmost
                     Topmost = false;
                     Topmost = vm.Topmost | modal ;
-                    // Getter exceptions from the view model are swallowed, leaving the previous
-                    // command in place; Show does not clear m_OkCmd and m_CancelCmd first.
+                    // Getter exceptions from the view model are swallowed, leaving the command
+                    // cleared; Show clears m_OkCmd and m_CancelCmd first.
                     try
                     {
                         m_OkCmd = vm.Ok;
@@ -178,11 +179,15 @@ namespace TubeWpfControls.MVVM
                 }
             }
 
-            // Hidden keeps the button's layout space, unlike Collapsed in Show; it is never made
-            // visible again here.
+            // Hidden keeps the button's layout space, unlike Collapsed in Show; otherwise it is
+            // made visible again here.
             if(m_CancelCmd == null && !showCancel)
             {
                 btnCancel.Visibility = Visibility.Hidden;
+            }
+            else
+            {
+                btnCancel.Visibility = Visibility.Visible;
             }
             btnOK.Visibility = Visibility.Visible;
             // Despite the method name, the window is shown modelessly.
