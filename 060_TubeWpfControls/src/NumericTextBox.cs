@@ -265,13 +265,15 @@ namespace TubeWpfControls
 			return value.ToString(CultureInfo.InvariantCulture);
 		}
 		/// <summary>
-		/// Text equal to NaNText means NaN. An embedded NaNText is removed, so a leading "-" still
-		/// gives a negative number.
+		/// Text equal to NaNText means NaN. An embedded NaNText is removed from text that does not
+		/// parse as a number, so a leading "-" still gives a negative number.
 		/// </summary>
 		private double GetSystemValue(string value)
 		{
 			if (NaNText == value) return double.NaN;
-			if (!value.StartsWith(NaNText) && value.Contains(NaNText)) value = value.Replace(NaNText, "");
+			double parsed;
+			if (!value.StartsWith(NaNText) && value.Contains(NaNText)
+				&& !double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out parsed)) value = value.Replace(NaNText, "");
 
 			switch (Unit)
 			{
