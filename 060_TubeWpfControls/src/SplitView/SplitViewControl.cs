@@ -96,7 +96,7 @@ namespace TubeWpfControls.SplitView
             ClearChildren();
             var grid = new Grid()
             {
-                Name = this.Name + (++m_GridCounter).ToString()
+                Name = this.Name + "Grid" + (++m_GridCounter).ToString()
             };
 
             if (SplitOrientation == Orientation.Horizontal)
