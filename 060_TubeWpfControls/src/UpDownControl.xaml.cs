@@ -17,7 +17,12 @@ namespace TubeWpfControls
 
 		static void ValueProperty_PropertyChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
 		{
-			((UpDownControl)obj).ValueChanged((obj), (int)e.NewValue);
+			var control = (UpDownControl)obj;
+			if (control.textBox.Text != e.NewValue.ToString())
+			{
+				control.textBox.Text = e.NewValue.ToString();
+			}
+			control.ValueChanged((obj), (int)e.NewValue);
 		}
 
 		/// <summary>
