@@ -230,8 +230,8 @@ namespace TubeWpfControls.Zoom
             // The incoming rate is per bitmap unit; multiplying by viewport/bitmap width converts
             // it, so 2.0 on a 1000 wide bitmap in a 500 wide panel becomes 1.0.
             scaleRate = scaleRate * (viewportWidth / bmpWidth); // scaleRate was in terms of pixels, not image size
-            var actualWidth = viewportWidth * scaleRate;
-            var actualHeight = viewportHeight * scaleRate;
+            var actualWidth = bmpWidth * scaleRate;
+            var actualHeight = Bitmap.Height * scaleRate;
 
             bool fullWidthView = actualWidth < viewportWidth; //the image (possibly scaled) is still smaller than the viewport - scroll is not required.
             bool fullHeightView = actualHeight < viewportHeight; //the image (possibly scaled) is still smaller than the viewport - scroll is not required.
@@ -432,6 +432,7 @@ namespace TubeWpfControls.Zoom
             {
                 adjust = true;
                 matrix.OffsetY += lhsy;//add negative space to the Y
+                height = canvasHeight;
                 // A negative offset is left as moved, with the bottom edge flush against the
                 // panel.
                 if (matrix.OffsetY >= 0)
