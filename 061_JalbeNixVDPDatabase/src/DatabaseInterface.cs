@@ -423,10 +423,14 @@ namespace JalbeNix.VDPDatabase
                         string writeFile = GetOutputDatabasePrefix(repeat.RepeatSettings.RollTicket) + "_RollResults.csv";
                         m_CSVWriterRollId = repeat.RepeatSettings.RollTicket.RollUniqueID;
                         Directory.CreateDirectory(Path.GetDirectoryName(writeFile));
-                        m_CSVWriter = new CsvWriter(new StreamWriter(writeFile), CultureInfo.InvariantCulture, false);
+                        bool newFile = !File.Exists(writeFile);
+                        m_CSVWriter = new CsvWriter(new StreamWriter(writeFile, true), CultureInfo.InvariantCulture, false);
                         m_CSVWriter.Context.RegisterClassMap<VDPRecordMapWithoutRollID>();
-                        m_CSVWriter.WriteHeader<VDPRecord>();
-                        m_CSVWriter.NextRecord();
+                        if (newFile)
+                        {
+                            m_CSVWriter.WriteHeader<VDPRecord>();
+                            m_CSVWriter.NextRecord();
+                        }
                     }
                 }
                 catch (Exception e)

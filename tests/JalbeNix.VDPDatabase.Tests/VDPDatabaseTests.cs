@@ -135,6 +135,28 @@ namespace JalbeNix.VDPDatabase.Tests
         }
 
         [Fact]
+        public void RollFile_ReopenedAfterAWriterReset_KeepsTheEarlierRowsAndOneHeader()
+        {
+            Rig.Run(rig =>
+            {
+                rig.Zone("Lot", "lot.csv", Codes);
+                var db = rig.Start().GetDatabase("Lot");
+                db.AddResult(rig.Result(1, 1, ZoneTypes.Barcode, "A"), null);
+                rig.RaiseRepeatInspected(1);
+                db.ResetWriter();
+                db.AddResult(rig.Result(2, 1, ZoneTypes.Barcode, "B"), null);
+                rig.RaiseRepeatInspected(2);
+                db.ResetWriter();
+
+                var lines = File.ReadAllLines(rig.RollFile("RollResults"));
+                Assert.Equal(3, lines.Length);
+                Assert.StartsWith("RollNumber,", lines[0]);
+                Assert.StartsWith("7,1,1,Barcode,A,", lines[1]);
+                Assert.StartsWith("7,2,1,Barcode,B,", lines[2]);
+            });
+        }
+
+        [Fact]
         public void NonProductionRoll_WithQLinkEnabled_WritesNoFiles_AndDropsTheRepeat()
         {
             Rig.Run(rig =>
