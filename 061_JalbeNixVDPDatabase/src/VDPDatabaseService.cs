@@ -85,7 +85,7 @@ namespace JalbeNix.VDPDatabase
             m_Connections.Clear();
             foreach (var zone in ListSettingZones())
             {
-                if (!Add(zone.DatabaseConnection))
+                if (!Add(zone.DatabaseConnection) && zone.DatabaseConnection != null)
                     zone.DatabaseConnection = zone.DatabaseConnection.GetRegisteredInstance();                
             }            
         }

@@ -5,6 +5,7 @@ using TubeContracts.Enums;
 using TubeContracts.Enums.QLink;
 using TubeContracts.Inspection;
 using TubeContracts.Inspection.Features;
+using TubeContracts.Inspection.Features.Barcode;
 using TubeContracts.QLink;
 using Xunit;
 
@@ -153,6 +154,19 @@ namespace JalbeNix.VDPDatabase.Tests
                 Assert.StartsWith("RollNumber,", lines[0]);
                 Assert.StartsWith("7,1,1,Barcode,A,", lines[1]);
                 Assert.StartsWith("7,2,1,Barcode,B,", lines[2]);
+            });
+        }
+
+        [Fact]
+        public void DatabaseZoneWithoutConnection_IsSkipped_AndTheOtherZonesDatabaseLoads()
+        {
+            Rig.Run(rig =>
+            {
+                rig.Zones.Add(Fake.Of<IBarcodeZoneData>(("EvaluationLogic", VariableDataEvaluationLogic.Database)));
+                rig.Zone("Lot", "lot.csv", Codes);
+                var service = rig.Start();
+
+                Assert.True(service.GetDatabase("Lot").Loaded);
             });
         }
 
