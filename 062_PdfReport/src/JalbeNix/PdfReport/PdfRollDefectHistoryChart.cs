@@ -78,14 +78,14 @@ namespace JalbeNix.PdfReport
       // The upper text band is cut from the given height, so the chart area starts upperTextVSpace
       // lower than aPosY.
       height = (aHeight - this.upperTextVSpace);
-      entriesCount = aLabelLineCounter;
+      entriesCount = Math.Max(aLabelLineCounter, 1);
       lanesCount = aLanesCount;
       LaneYCoordsMap = new SortedList<int, TubeContracts.Enums.LaneDefectSize>[lanesCount];
       for(int i = 0; i < lanesCount; i++)
       {
         LaneYCoordsMap[i] = new SortedList<int, TubeContracts.Enums.LaneDefectSize>();
       }
-      // A zero entry count makes this infinite and the tick maths below divide by zero.
+      // The entry count is at least one, so this stays finite and the tick maths below do not divide by zero.
       EntryHeight = height / entriesCount;
 
       // Roughly one tick per 20 points of height, e.g. 400 points gives 20 ticks.
