@@ -267,6 +267,22 @@ namespace JalbeNix.PdfReport.Tests
         }
 
         [Fact]
+        public void JobNameWithASlash_GivesAReportInTheReportsFolder()
+        {
+            Isolated.Run(() =>
+            {
+                Register(1);
+                SyntheticRoll.Counter(1, 10);
+
+                var report = Create("Job/7", new Setup { ReportsPath = m_Dir }, 5000);
+
+                Assert.NotNull(report);
+                Assert.Equal(m_Dir, Path.GetDirectoryName(report.Value.Path));
+                Assert.StartsWith("REPORT_JOB7_1_", Path.GetFileName(report.Value.Path));
+            });
+        }
+
+        [Fact]
         public void AddingOperators_KeepsTenAtMost_AndDropsEarlierCopiesWhateverTheirCase()
         {
             Isolated.Run(() =>

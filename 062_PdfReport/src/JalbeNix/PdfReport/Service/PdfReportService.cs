@@ -192,6 +192,7 @@ namespace JalbeNix.PdfReport.Service
             string fileName = reportName.Replace(" ", "");
             fileName = fileName.Replace("_", "");
             fileName = fileName.ToUpper();
+            fileName = string.Concat(fileName.Split(Path.GetInvalidFileNameChars()));
 
             string rollNumberString = rollCounter.RollNumber.ToString(); ;
             string logTimeString = CreationTimeName.Year.ToString("0000") + "-" + CreationTimeName.Month.ToString("00") + "-" + CreationTimeName.Day.ToString("00") + "-" + CreationTimeName.Hour.ToString("00") + "-" + CreationTimeName.Minute.ToString("00");
