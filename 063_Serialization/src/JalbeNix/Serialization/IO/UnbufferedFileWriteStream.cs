@@ -93,8 +93,8 @@ namespace JalbeNix.Serialization.IO // 2013 05 30
 			}
 
 			// The initializer runs after the constructor, so QueueSize is computed from the field
-			// default of 4096, not from the cluster size set here.
-			UnbufferedFileWriteStream unbufferedFileWriteStream = new UnbufferedFileWriteStream(handle, numberOfHardwareBuffers)
+			// default of 4096; the count is scaled so QueueSize stays a multiple of the cluster size.
+			UnbufferedFileWriteStream unbufferedFileWriteStream = new UnbufferedFileWriteStream(handle, numberOfHardwareBuffers * Math.Max(1, (int)HardwareBufferSize / 4096))
 			{
 				filePath = path,
 				HardwareBufferSize = (int)HardwareBufferSize
