@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using AuxiliaryFunctions.IO;
 using JalbeNix.ServiceRegistry;
 using JalbeNix.Vision.Contracts;
@@ -109,6 +110,36 @@ namespace JalbeNix.Vision.Tests
             service.Unregister();
             CrashDiagnostic.Stop();
             Directory.Delete(configDir, true);
+        }
+
+        [Fact]
+        public void DeviceErrorWithoutStatusSettingsCountsAsError()
+        {
+            // Settings are per thread under tests, so a fresh thread has no camera status settings.
+            Exception error = null;
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    var configDir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
+                    Directories.SetConfigPath(configDir);
+                    CrashDiagnostic.Init(false);
+                    var service = new CameraService();
+                    var cam = Load(service, "TD-1");
+
+                    RaiseError(cam, "rrLost");
+                    Assert.Equal(CameraStatusErrorLevel.Error, service.ErrorLevel);
+                    Assert.Equal(1, service.AllCameraErrors["TD-1"].Single().Count);
+                    service.UnloadAllDevices();
+                    service.Unregister();
+                    CrashDiagnostic.Stop();
+                    Directory.Delete(configDir, true);
+                }
+                catch (Exception e) { error = e; }
+            });
+            thread.Start();
+            thread.Join();
+            Assert.Null(error);
         }
     }
 }

@@ -220,7 +220,7 @@ namespace JalbeNix.Vision.Services
         {
             var css = CameraStatusSettings;
             // A null ignore list ignores nothing.
-            if (css.EntriesToIgnore == null)
+            if (css?.EntriesToIgnore == null)
             {
                 return true;
             }
@@ -322,15 +322,15 @@ namespace JalbeNix.Vision.Services
         /// </summary>
         private CameraErrorSeverity ErrorLevelFromErrorCode(string errorCode)
         {
-            if (CameraStatusSettings.ErrorEntries.Where(x => x == errorCode).FirstOrDefault() != null)
+            if (CameraStatusSettings?.ErrorEntries.Where(x => x == errorCode).FirstOrDefault() != null)
             {
                 return CameraErrorSeverity.Error;
             }
-            if (CameraStatusSettings.WarningEntries.Where(x => x == errorCode).FirstOrDefault() != null)
+            if (CameraStatusSettings?.WarningEntries.Where(x => x == errorCode).FirstOrDefault() != null)
             {
                 return CameraErrorSeverity.Warning;
             }
-            if (CameraStatusSettings.InfoEntries.Where(x => x == errorCode).FirstOrDefault() != null)
+            if (CameraStatusSettings?.InfoEntries.Where(x => x == errorCode).FirstOrDefault() != null)
             {
                 return CameraErrorSeverity.Info;
             }
