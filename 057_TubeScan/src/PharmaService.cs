@@ -745,7 +745,7 @@ namespace TubeScan
                     {
                         if (m_blackStripes.First.Value.lineStop < repeat.Line)
                         {
-                            lock (m_lock) m_blackStripes.RemoveFirst();
+                            m_blackStripes.RemoveFirst();
                         }
                         else
                         {
@@ -763,7 +763,7 @@ namespace TubeScan
                             break;
                         }
 
-                        if (stripeStopLine < repeat.LastLine) lock (m_lock) m_blackStripes.RemoveFirst();
+                        if (stripeStopLine < repeat.LastLine) m_blackStripes.RemoveFirst();
                         if (stripeLineStart < stripeStart) stripeStart = stripeLineStart;
                         if (stripeStopLine >= repeat.LastLine) break;
                     }
