@@ -43,68 +43,68 @@ namespace TubeSpeedAlgorithms
 			return filter;
 		}
 
-		public static void ani(BlobsFiltering* filter)
+		public static void BlobsFilteringDtor(BlobsFiltering* filter)
 		{
 			GCHandle.FromIntPtr(filter->State).Free();
 			filter->State = IntPtr.Zero;
 		}
 
-		public static void anj(BlobsFiltering* filter, void* objectLablesImage) { State(filter).ObjectLablesImage = (IntPtr)objectLablesImage; }
+		public static void BlobsFilteringSetObjectLablesImage(BlobsFiltering* filter, void* objectLablesImage) { State(filter).ObjectLablesImage = (IntPtr)objectLablesImage; }
 
-		public static void ank(BlobsFiltering* filter, int numberOfParallelThreads) { State(filter).NumberOfParallelThreads = numberOfParallelThreads; }
+		public static void BlobsFilteringSetNumberOfParallelThreads(BlobsFiltering* filter, int numberOfParallelThreads) { State(filter).NumberOfParallelThreads = numberOfParallelThreads; }
 
-		public static int anm(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinAreaWidth[(int)mode]; }
+		public static int BlobsFilteringGetMinAreaWidth(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinAreaWidth[(int)mode]; }
 
-		public static void anm(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinAreaWidth[(int)mode] = value; }
+		public static void BlobsFilteringSetMinAreaWidth(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinAreaWidth[(int)mode] = value; }
 
-		public static int ann(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinAreaHeight[(int)mode]; }
+		public static int BlobsFilteringGetMinAreaHeight(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinAreaHeight[(int)mode]; }
 
-		public static void ann(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinAreaHeight[(int)mode] = value; }
+		public static void BlobsFilteringSetMinAreaHeight(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinAreaHeight[(int)mode] = value; }
 
-		public static int ano(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinAreaDensityInPercent[(int)mode]; }
+		public static int BlobsFilteringGetMinAreaDensityInPercent(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinAreaDensityInPercent[(int)mode]; }
 
-		public static void ano(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinAreaDensityInPercent[(int)mode] = value; }
+		public static void BlobsFilteringSetMinAreaDensityInPercent(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinAreaDensityInPercent[(int)mode] = value; }
 
-		public static int anp(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinBlobStreakWidth[(int)mode]; }
+		public static int BlobsFilteringGetMinBlobStreakWidth(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinBlobStreakWidth[(int)mode]; }
 
-		public static void anp(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinBlobStreakWidth[(int)mode] = value; }
+		public static void BlobsFilteringSetMinBlobStreakWidth(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinBlobStreakWidth[(int)mode] = value; }
 
-		public static int anq(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinBlobStreakHeight[(int)mode]; }
+		public static int BlobsFilteringGetMinBlobStreakHeight(BlobsFiltering* filter, HRDefectInspectionMode mode) { return State(filter).MinBlobStreakHeight[(int)mode]; }
 
-		public static void anq(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinBlobStreakHeight[(int)mode] = value; }
+		public static void BlobsFilteringSetMinBlobStreakHeight(BlobsFiltering* filter, HRDefectInspectionMode mode, int value) { State(filter).MinBlobStreakHeight[(int)mode] = value; }
 
 		/// <summary>
 		/// Pixels a blob of the mode needs by area: MinAreaWidth x MinAreaHeight at
 		/// MinAreaDensityInPercent, rounded up.
 		/// </summary>
-		public static int anr(BlobsFiltering* filter, HRDefectInspectionMode mode)
+		public static int BlobsFilteringGetMinBlobHotPixels(BlobsFiltering* filter, HRDefectInspectionMode mode)
 		{
 			BlobsFilteringState s = State(filter);
 			int m = (int)mode;
 			return (int)Math.Min(int.MaxValue, Math.Ceiling((double)s.MinAreaWidth[m] * s.MinAreaHeight[m] * s.MinAreaDensityInPercent[m] / 100.0));
 		}
 
-		public static int ans(BlobsFiltering* filter) { return State(filter).MinBlobExclusionWidth; }
+		public static int BlobsFilteringGetMinBlobExclusionWidth(BlobsFiltering* filter) { return State(filter).MinBlobExclusionWidth; }
 
-		public static void ans(BlobsFiltering* filter, int value) { State(filter).MinBlobExclusionWidth = value; }
+		public static void BlobsFilteringSetMinBlobExclusionWidth(BlobsFiltering* filter, int value) { State(filter).MinBlobExclusionWidth = value; }
 
-		public static int ant(BlobsFiltering* filter) { return State(filter).MinBlobExclusionHeight; }
+		public static int BlobsFilteringGetMinBlobExclusionHeight(BlobsFiltering* filter) { return State(filter).MinBlobExclusionHeight; }
 
-		public static void ant(BlobsFiltering* filter, int value) { State(filter).MinBlobExclusionHeight = value; }
+		public static void BlobsFilteringSetMinBlobExclusionHeight(BlobsFiltering* filter, int value) { State(filter).MinBlobExclusionHeight = value; }
 
-		public static bool anu(BlobsFiltering* filter) { return State(filter).AreaSubFilterEnabled; }
+		public static bool BlobsFilteringGetAreaSubFilterEnabled(BlobsFiltering* filter) { return State(filter).AreaSubFilterEnabled; }
 
-		public static void anu(BlobsFiltering* filter, bool value) { State(filter).AreaSubFilterEnabled = value; }
+		public static void BlobsFilteringSetAreaSubFilterEnabled(BlobsFiltering* filter, bool value) { State(filter).AreaSubFilterEnabled = value; }
 
-		public static int anv(BlobsFiltering* filter) { return State(filter).DownsamplingHorizontal; }
+		public static int BlobsFilteringGetDownsamplingHorizontal(BlobsFiltering* filter) { return State(filter).DownsamplingHorizontal; }
 
-		public static void anv(BlobsFiltering* filter, int value) { State(filter).DownsamplingHorizontal = value; }
+		public static void BlobsFilteringSetDownsamplingHorizontal(BlobsFiltering* filter, int value) { State(filter).DownsamplingHorizontal = value; }
 
-		public static int anw(BlobsFiltering* filter) { return State(filter).DownsamplingVertical; }
+		public static int BlobsFilteringGetDownsamplingVertical(BlobsFiltering* filter) { return State(filter).DownsamplingVertical; }
 
-		public static void anw(BlobsFiltering* filter, int value) { State(filter).DownsamplingVertical = value; }
+		public static void BlobsFilteringSetDownsamplingVertical(BlobsFiltering* filter, int value) { State(filter).DownsamplingVertical = value; }
 
-		public static void anx(BlobsFiltering* filter, int width, int height)
+		public static void BlobsFilteringCheckDimensions(BlobsFiltering* filter, int width, int height)
 		{
 			BlobsFilteringState s = State(filter);
 			s.Width = width;
@@ -115,7 +115,7 @@ namespace TubeSpeedAlgorithms
 		/// Sets the alpha byte of every pixel of a kept blob in a BGRA image of the filter's width
 		/// (ring rows from topLine).
 		/// </summary>
-		public static void any(BlobsFiltering* filter, void* image, long topLine, long rowMask, byte alpha)
+		public static void BlobsFilteringSetImageAlphaAsDefect(BlobsFiltering* filter, void* image, long topLine, long rowMask, byte alpha)
 		{
 			BlobsFilteringState s = State(filter);
 			int width = Math.Min(s.Columns * s.DownsamplingHorizontal, s.Width);
@@ -130,7 +130,7 @@ namespace TubeSpeedAlgorithms
 			}
 		}
 
-		public static int anz(BlobsFiltering* filter) { return State(filter).Blobs.Count; }
+		public static int BlobsFilteringGetBlobCount(BlobsFiltering* filter) { return State(filter).Blobs.Count; }
 
 		private static bool TryGetBlob(BlobsFiltering* filter, int blobNumber, out BlobsFilteringState.Blob blob)
 		{
@@ -140,7 +140,7 @@ namespace TubeSpeedAlgorithms
 			return valid;
 		}
 
-		public static bool aoa(BlobsFiltering* filter, int blobNumber, out int blobLeft, out int blobTop, out int blobRight, out int blobBottom)
+		public static bool BlobsFilteringGetBlobsBounds(BlobsFiltering* filter, int blobNumber, out int blobLeft, out int blobTop, out int blobRight, out int blobBottom)
 		{
 			bool valid = TryGetBlob(filter, blobNumber, out BlobsFilteringState.Blob blob);
 			blobLeft = blob.Left;
@@ -150,13 +150,13 @@ namespace TubeSpeedAlgorithms
 			return valid;
 		}
 
-		public static int aoc(BlobsFiltering* filter, int blobNumber) { return TryGetBlob(filter, blobNumber, out BlobsFilteringState.Blob blob) ? blob.Pixels : 0; }
+		public static int BlobsFilteringGetBlobsPixelCount(BlobsFiltering* filter, int blobNumber) { return TryGetBlob(filter, blobNumber, out BlobsFilteringState.Blob blob) ? blob.Pixels : 0; }
 
-		public static int aod(BlobsFiltering* filter, int blobNumber) { return TryGetBlob(filter, blobNumber, out BlobsFilteringState.Blob blob) ? blob.ZoneFilter : 0; }
+		public static int BlobsFilteringGetBlobZoneFilter(BlobsFiltering* filter, int blobNumber) { return TryGetBlob(filter, blobNumber, out BlobsFilteringState.Blob blob) ? blob.ZoneFilter : 0; }
 
 		public static int BlobsFilteringGetFlags(BlobsFiltering* filter, int blobNumber) { return TryGetBlob(filter, blobNumber, out BlobsFilteringState.Blob blob) ? blob.Flags : 0; }
 
-		public static bool aoe(BlobsFiltering* filter, int blobNumber, int* blobWidth, int* blobHeight)
+		public static bool BlobsFilteringGetBlobsDimension(BlobsFiltering* filter, int blobNumber, int* blobWidth, int* blobHeight)
 		{
 			bool valid = TryGetBlob(filter, blobNumber, out BlobsFilteringState.Blob blob);
 			*blobWidth = valid ? blob.Right - blob.Left + 1 : 0;
@@ -271,7 +271,7 @@ namespace TubeSpeedAlgorithms
 						: HRDefectInspectionMode.Matrix;
 				int m = (int)mode;
 				bool streak = w >= s.MinBlobStreakWidth[m] || h >= s.MinBlobStreakHeight[m];
-				if (s.AreaSubFilterEnabled && !streak && pixels[l] < anr(filter, mode))
+				if (s.AreaSubFilterEnabled && !streak && pixels[l] < BlobsFilteringGetMinBlobHotPixels(filter, mode))
 					continue;
 				kept.Add(new BlobsFilteringState.Blob
 				{

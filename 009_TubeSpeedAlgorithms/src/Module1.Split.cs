@@ -27,32 +27,32 @@ namespace TubeSpeedAlgorithms
 
 		private static bool s_Use24V8Erosion;
 
-		public static int aqs()
+		public static int GetNumberOfFeeds()
 		{
 			return s_NumberOfFeeds;
 		}
 
-		public static void aqr(int numberOfFeeds)
+		public static void SetNumberOfFeeds(int numberOfFeeds)
 		{
 			s_NumberOfFeeds = numberOfFeeds;
 		}
 
-		public static bool aqu()
+		public static bool GetUseAvx2()
 		{
 			return s_UseAvx2;
 		}
 
-		public static void aqt(bool useAvx2)
+		public static void SetUseAvx2(bool useAvx2)
 		{
 			s_UseAvx2 = useAvx2;
 		}
 
-		public static bool aqw()
+		public static bool GetUse24V8Erosion()
 		{
 			return s_Use24V8Erosion;
 		}
 
-		public static void aqv(bool use24V8Erosion)
+		public static void SetUse24V8Erosion(bool use24V8Erosion)
 		{
 			s_Use24V8Erosion = use24V8Erosion;
 		}
@@ -121,47 +121,47 @@ namespace TubeSpeedAlgorithms
 			}
 		}
 
-		public static void aqg(int columns, int rows, int stride, long src, long red, long green, long blue)
+		public static void FastBGRASplitToBGRUnsignedByte(int columns, int rows, int stride, long src, long red, long green, long blue)
 		{
 			Split(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), null, Unpad(red, stride), Unpad(green, stride), Unpad(blue, stride), 0, 0, 0, false);
 		}
 
-		public static void aqg(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* red, void* green, void* blue)
+		public static void FastBGRASplitToBGRUnsignedByte(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* red, void* green, void* blue)
 		{
 			Split(columns, rows, stride, topLine, xReg, (long)rowMask, src, null, (byte*)red, (byte*)green, (byte*)blue, 0, 0, 0, false);
 		}
 
-		public static void aqh(int columns, int rows, int stride, long src, long gray, long green, short redWeight, short greenWeight, short blueWeight)
+		public static void FastBGRASplitToGrGUnsignedByte(int columns, int rows, int stride, long src, long gray, long green, short redWeight, short greenWeight, short blueWeight)
 		{
 			Split(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), Unpad(gray, stride), null, Unpad(green, stride), null, redWeight, greenWeight, blueWeight, false);
 		}
 
-		public static void aqh(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* gray, void* green, short redWeight, short greenWeight, short blueWeight)
+		public static void FastBGRASplitToGrGUnsignedByte(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* gray, void* green, short redWeight, short greenWeight, short blueWeight)
 		{
 			Split(columns, rows, stride, topLine, xReg, (long)rowMask, src, (byte*)gray, null, (byte*)green, null, redWeight, greenWeight, blueWeight, false);
 		}
 
-		public static void aqi(int columns, int rows, int stride, long src, long red, long green, long blue)
+		public static void FastBGRASplitToBGRSignedByte(int columns, int rows, int stride, long src, long red, long green, long blue)
 		{
 			Split(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), null, Unpad(red, stride), Unpad(green, stride), Unpad(blue, stride), 0, 0, 0, true);
 		}
 
-		public static void aqj(int columns, int rows, int stride, long src, long gray, long red, long green, long blue, short redWeight, short greenWeight, short blueWeight)
+		public static void FastBGRASplitToGrBGRSignedByte(int columns, int rows, int stride, long src, long gray, long red, long green, long blue, short redWeight, short greenWeight, short blueWeight)
 		{
 			Split(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), Unpad(gray, stride), Unpad(red, stride), Unpad(green, stride), Unpad(blue, stride), redWeight, greenWeight, blueWeight, true);
 		}
 
-		public static void aqk(int columns, int rows, int stride, long src, long gray, long green, short redWeight, short greenWeight, short blueWeight)
+		public static void FastBGRASplitToGrGSignedByte(int columns, int rows, int stride, long src, long gray, long green, short redWeight, short greenWeight, short blueWeight)
 		{
 			Split(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), Unpad(gray, stride), null, Unpad(green, stride), null, redWeight, greenWeight, blueWeight, true);
 		}
 
-		public static void aql(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* red, void* green, void* blue)
+		public static void FastBGRASplitSnapshotToBGRSignedByte(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* red, void* green, void* blue)
 		{
 			Split(columns, rows, stride, topLine, xReg, (long)rowMask, src, null, (byte*)red, (byte*)green, (byte*)blue, 0, 0, 0, true);
 		}
 
-		public static void aqm(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* gray, void* green, short redWeight, short greenWeight, short blueWeight)
+		public static void FastBGRASplitSnapshotToGrGSignedByte(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* gray, void* green, short redWeight, short greenWeight, short blueWeight)
 		{
 			Split(columns, rows, stride, topLine, xReg, (long)rowMask, src, (byte*)gray, null, (byte*)green, null, redWeight, greenWeight, blueWeight, true);
 		}
@@ -169,7 +169,7 @@ namespace TubeSpeedAlgorithms
 		/// <summary>
 		/// 16-bit split: each channel word, ANDed with wordBitMask, into its UInt16 plane.
 		/// </summary>
-		public static void aqo(int columns, int rows, int stride, void* src, void* red, void* green, void* blue, int wordBitMask)
+		public static void FastBGRASplitWordAnd(int columns, int rows, int stride, void* src, void* red, void* green, void* blue, int wordBitMask)
 		{
 			for (int y = 0; y < rows; y++)
 			{
@@ -184,9 +184,9 @@ namespace TubeSpeedAlgorithms
 			}
 		}
 
-		public static void aqn(int columns, int rows, int stride, void* src, void* red, void* green, void* blue)
+		public static void FastBGRASplitWord(int columns, int rows, int stride, void* src, void* red, void* green, void* blue)
 		{
-			aqo(columns, rows, stride, src, red, green, blue, 0xFFFF);
+			FastBGRASplitWordAnd(columns, rows, stride, src, red, green, blue, 0xFFFF);
 		}
 
 		#endregion
@@ -241,7 +241,7 @@ namespace TubeSpeedAlgorithms
 		/// <summary>
 		/// 16-bit form: UInt16 planes, the light tolerance scaled to 65535.
 		/// </summary>
-		public static void apn(int columns, int rows, int stride, void* src, void* minRed, void* minGreen, void* minBlue, void* maxRed, void* maxGreen, void* maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
+		public static void FastBGRASplitMinMaxWordAnd(int columns, int rows, int stride, void* src, void* minRed, void* minGreen, void* minBlue, void* maxRed, void* maxGreen, void* maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
 		{
 			void*[] mins = { minBlue, minGreen, minRed };
 			void*[] maxs = { maxBlue, maxGreen, maxRed };
@@ -263,47 +263,47 @@ namespace TubeSpeedAlgorithms
 			}
 		}
 
-		public static void apo(int columns, int rows, int stride, long src, long minRed, long minGreen, long minBlue, long maxRed, long maxGreen, long maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
+		public static void FastBGRASplitToBGRMinMaxByteAndUnsigned(int columns, int rows, int stride, long src, long minRed, long minGreen, long minBlue, long maxRed, long maxGreen, long maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
 		{
 			MinMaxBGR(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), Unpad(minRed, stride), Unpad(minGreen, stride), Unpad(minBlue, stride), Unpad(maxRed, stride), Unpad(maxGreen, stride), Unpad(maxBlue, stride), wordBitMask, lightToleranceRed, lightToleranceGreen, lightToleranceBlue, colorToleranceRed, colorToleranceGreen, colorToleranceBlue, false);
 		}
 
-		public static void apo(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* minRed, void* minGreen, void* minBlue, void* maxRed, void* maxGreen, void* maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
+		public static void FastBGRASplitToBGRMinMaxByteAndUnsigned(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* minRed, void* minGreen, void* minBlue, void* maxRed, void* maxGreen, void* maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
 		{
 			MinMaxBGR(columns, rows, stride, topLine, xReg, (long)rowMask, src, (byte*)minRed, (byte*)minGreen, (byte*)minBlue, (byte*)maxRed, (byte*)maxGreen, (byte*)maxBlue, wordBitMask, lightToleranceRed, lightToleranceGreen, lightToleranceBlue, colorToleranceRed, colorToleranceGreen, colorToleranceBlue, false);
 		}
 
-		public static void apr(int columns, int rows, int stride, long src, long minRed, long minGreen, long minBlue, long maxRed, long maxGreen, long maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
+		public static void FastBGRASplitToBGRMinMaxByteAndSigned(int columns, int rows, int stride, long src, long minRed, long minGreen, long minBlue, long maxRed, long maxGreen, long maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
 		{
 			MinMaxBGR(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), Unpad(minRed, stride), Unpad(minGreen, stride), Unpad(minBlue, stride), Unpad(maxRed, stride), Unpad(maxGreen, stride), Unpad(maxBlue, stride), wordBitMask, lightToleranceRed, lightToleranceGreen, lightToleranceBlue, colorToleranceRed, colorToleranceGreen, colorToleranceBlue, true);
 		}
 
-		public static void apu(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* minRed, void* minGreen, void* minBlue, void* maxRed, void* maxGreen, void* maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
+		public static void FastBGRASplitSnapshotToBGRMinMaxByteAndSigned(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, void* minRed, void* minGreen, void* minBlue, void* maxRed, void* maxGreen, void* maxBlue, int wordBitMask, double lightToleranceRed, double lightToleranceGreen, double lightToleranceBlue, double colorToleranceRed, double colorToleranceGreen, double colorToleranceBlue)
 		{
 			MinMaxBGR(columns, rows, stride, topLine, xReg, (long)rowMask, src, (byte*)minRed, (byte*)minGreen, (byte*)minBlue, (byte*)maxRed, (byte*)maxGreen, (byte*)maxBlue, wordBitMask, lightToleranceRed, lightToleranceGreen, lightToleranceBlue, colorToleranceRed, colorToleranceGreen, colorToleranceBlue, true);
 		}
 
-		public static void apt(int columns, int rows, int stride, long src, short redWeight, short greenWeight, short blueWeight, long minGray, long maxGray, int wordBitMask, double lightToleranceGray, double colorToleranceGray)
+		public static void FastBGRASplitToGrMinMaxByteAndSigned(int columns, int rows, int stride, long src, short redWeight, short greenWeight, short blueWeight, long minGray, long maxGray, int wordBitMask, double lightToleranceGray, double colorToleranceGray)
 		{
 			MinMax(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), 3, redWeight, greenWeight, blueWeight, Unpad(minGray, stride), Unpad(maxGray, stride), wordBitMask, lightToleranceGray, colorToleranceGray, true);
 		}
 
-		public static void app(int columns, int rows, int stride, long src, short redWeight, short greenWeight, short blueWeight, long minGray, long minGreen, long maxGray, long maxGreen, int wordBitMask, double lightToleranceGray, double lightToleranceGreen, double colorToleranceGray, double colorToleranceGreen)
+		public static void FastBGRASplitToGrGMinMaxByteAndUnsigned(int columns, int rows, int stride, long src, short redWeight, short greenWeight, short blueWeight, long minGray, long minGreen, long maxGray, long maxGreen, int wordBitMask, double lightToleranceGray, double lightToleranceGreen, double colorToleranceGray, double colorToleranceGreen)
 		{
 			MinMaxGrG(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), redWeight, greenWeight, blueWeight, Unpad(minGray, stride), Unpad(minGreen, stride), Unpad(maxGray, stride), Unpad(maxGreen, stride), wordBitMask, lightToleranceGray, lightToleranceGreen, colorToleranceGray, colorToleranceGreen, false);
 		}
 
-		public static void app(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, short redWeight, short greenWeight, short blueWeight, void* minGray, void* minGreen, void* maxGray, void* maxGreen, int wordBitMask, double lightToleranceGray, double lightToleranceGreen, double colorToleranceGray, double colorToleranceGreen)
+		public static void FastBGRASplitToGrGMinMaxByteAndUnsigned(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, short redWeight, short greenWeight, short blueWeight, void* minGray, void* minGreen, void* maxGray, void* maxGreen, int wordBitMask, double lightToleranceGray, double lightToleranceGreen, double colorToleranceGray, double colorToleranceGreen)
 		{
 			MinMaxGrG(columns, rows, stride, topLine, xReg, (long)rowMask, src, redWeight, greenWeight, blueWeight, (byte*)minGray, (byte*)minGreen, (byte*)maxGray, (byte*)maxGreen, wordBitMask, lightToleranceGray, lightToleranceGreen, colorToleranceGray, colorToleranceGreen, false);
 		}
 
-		public static void aps(int columns, int rows, int stride, long src, short redWeight, short greenWeight, short blueWeight, long minGray, long minGreen, long maxGray, long maxGreen, int wordBitMask, double lightToleranceGray, double lightToleranceGreen, double colorToleranceGray, double colorToleranceGreen)
+		public static void FastBGRASplitToGrGMinMaxByteAndSigned(int columns, int rows, int stride, long src, short redWeight, short greenWeight, short blueWeight, long minGray, long minGreen, long maxGray, long maxGreen, int wordBitMask, double lightToleranceGray, double lightToleranceGreen, double colorToleranceGray, double colorToleranceGreen)
 		{
 			MinMaxGrG(columns, rows - 2 * MarginRows, stride, 0, 0, -1, Unpad(src, stride), redWeight, greenWeight, blueWeight, Unpad(minGray, stride), Unpad(minGreen, stride), Unpad(maxGray, stride), Unpad(maxGreen, stride), wordBitMask, lightToleranceGray, lightToleranceGreen, colorToleranceGray, colorToleranceGreen, true);
 		}
 
-		public static void apv(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, short redWeight, short greenWeight, short blueWeight, void* minGray, void* minGreen, void* maxGray, void* maxGreen, int wordBitMask, double lightToleranceGray, double lightToleranceGreen, double colorToleranceGray, double colorToleranceGreen)
+		public static void FastBGRASplitSnapshotToGrGMinMaxByteAndSigned(int columns, int rows, int stride, int topLine, int xReg, ulong rowMask, void* src, short redWeight, short greenWeight, short blueWeight, void* minGray, void* minGreen, void* maxGray, void* maxGreen, int wordBitMask, double lightToleranceGray, double lightToleranceGreen, double colorToleranceGray, double colorToleranceGreen)
 		{
 			MinMaxGrG(columns, rows, stride, topLine, xReg, (long)rowMask, src, redWeight, greenWeight, blueWeight, (byte*)minGray, (byte*)minGreen, (byte*)maxGray, (byte*)maxGreen, wordBitMask, lightToleranceGray, lightToleranceGreen, colorToleranceGray, colorToleranceGreen, true);
 		}

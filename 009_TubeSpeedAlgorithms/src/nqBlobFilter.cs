@@ -58,9 +58,9 @@ public class nqBlobFilter : IDisposable
 		if (ptr2 != null)
 		{
 			ptr = ptr2;
-			// The native object is passed to Module1.ani before its memory is released by delete,
-			// so this order must be kept.
-			Module1.ani(ptr);
+			// The native object is passed to Module1.BlobsFilteringDtor before its memory is released
+			// by delete, so this order must be kept.
+			Module1.BlobsFilteringDtor(ptr);
 			Module1.delete(ptr, 32uL);
 			// Nulling the field prevents a double free if the finalizer path runs after an
 			// explicit Dispose.
@@ -71,7 +71,7 @@ public class nqBlobFilter : IDisposable
 
 	public unsafe void CheckDimensions(int aWidth, int aHeight)
 	{
-		Module1.anx(filter, aWidth, aHeight);
+		Module1.BlobsFilteringCheckDimensions(filter, aWidth, aHeight);
 		// Each native call is followed by KeepAlive so the GC cannot finalize this object and free
 		// filter while native code still uses it.
 		GC.KeepAlive(this);
@@ -82,7 +82,7 @@ public class nqBlobFilter : IDisposable
 		IntPtr memoryPtr = src.MemoryPtr;
 		// The native side gets a raw pointer plus ring-buffer top line and mask; src must stay
 		// alive and unmoved for the whole call.
-		Module1.any(filter, memoryPtr.ToPointer(), src.TopLine, src.CircularRowsMask, alpha);
+		Module1.BlobsFilteringSetImageAlphaAsDefect(filter, memoryPtr.ToPointer(), src.TopLine, src.CircularRowsMask, alpha);
 		GC.KeepAlive(this);
 	}
 
@@ -90,66 +90,66 @@ public class nqBlobFilter : IDisposable
 	{
 		// fl is cast straight to HRDefectInspectionMode with no range check; every per-mode
 		// setting below follows this pattern.
-		int result = Module1.anm(filter, (HRDefectInspectionMode)fl);
+		int result = Module1.BlobsFilteringGetMinAreaWidth(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinAreaWidth(int fl, int value)
 	{
-		Module1.anm(filter, (HRDefectInspectionMode)fl, value);
+		Module1.BlobsFilteringSetMinAreaWidth(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
 	public unsafe int get_MinAreaHeight(int fl)
 	{
-		int result = Module1.ann(filter, (HRDefectInspectionMode)fl);
+		int result = Module1.BlobsFilteringGetMinAreaHeight(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinAreaHeight(int fl, int value)
 	{
-		Module1.ann(filter, (HRDefectInspectionMode)fl, value);
+		Module1.BlobsFilteringSetMinAreaHeight(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
 	public unsafe int get_MinAreaDensityInPercent(int fl)
 	{
-		int result = Module1.ano(filter, (HRDefectInspectionMode)fl);
+		int result = Module1.BlobsFilteringGetMinAreaDensityInPercent(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinAreaDensityInPercent(int fl, int value)
 	{
-		Module1.ano(filter, (HRDefectInspectionMode)fl, value);
+		Module1.BlobsFilteringSetMinAreaDensityInPercent(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
 	public unsafe int get_MinBlobStreakWidth(int fl)
 	{
-		int result = Module1.anp(filter, (HRDefectInspectionMode)fl);
+		int result = Module1.BlobsFilteringGetMinBlobStreakWidth(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinBlobStreakWidth(int fl, int value)
 	{
-		Module1.anp(filter, (HRDefectInspectionMode)fl, value);
+		Module1.BlobsFilteringSetMinBlobStreakWidth(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
 	public unsafe int get_MinBlobStreakHeight(int fl)
 	{
-		int result = Module1.anq(filter, (HRDefectInspectionMode)fl);
+		int result = Module1.BlobsFilteringGetMinBlobStreakHeight(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinBlobStreakHeight(int fl, int value)
 	{
-		Module1.anq(filter, (HRDefectInspectionMode)fl, value);
+		Module1.BlobsFilteringSetMinBlobStreakHeight(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
@@ -157,7 +157,7 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.anr(filter, (HRDefectInspectionMode)fl);
+			int result = Module1.BlobsFilteringGetMinBlobHotPixels(filter, (HRDefectInspectionMode)fl);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -201,13 +201,13 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.ans(filter);
+			int result = Module1.BlobsFilteringGetMinBlobExclusionWidth(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		set
 		{
-			Module1.ans(filter, value);
+			Module1.BlobsFilteringSetMinBlobExclusionWidth(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -216,13 +216,13 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.ant(filter);
+			int result = Module1.BlobsFilteringGetMinBlobExclusionHeight(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		set
 		{
-			Module1.ant(filter, value);
+			Module1.BlobsFilteringSetMinBlobExclusionHeight(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -246,14 +246,14 @@ public class nqBlobFilter : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			bool result = Module1.anu(filter);
+			bool result = Module1.BlobsFilteringGetAreaSubFilterEnabled(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		[param: MarshalAs(UnmanagedType.U1)]
 		set
 		{
-			Module1.anu(filter, value);
+			Module1.BlobsFilteringSetAreaSubFilterEnabled(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -265,7 +265,7 @@ public class nqBlobFilter : IDisposable
 			// The native filter keeps only this pointer, so the caller must keep the label image
 			// alive while the filter uses it.
 			void* ptr = (void*)value;
-			Module1.anj(filter, ptr);
+			Module1.BlobsFilteringSetObjectLablesImage(filter, ptr);
 			GC.KeepAlive(this);
 		}
 	}
@@ -274,7 +274,7 @@ public class nqBlobFilter : IDisposable
 	{
 		set
 		{
-			Module1.ank(filter, value);
+			Module1.BlobsFilteringSetNumberOfParallelThreads(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -283,13 +283,13 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.anv(filter);
+			int result = Module1.BlobsFilteringGetDownsamplingHorizontal(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		set
 		{
-			Module1.anv(filter, value);
+			Module1.BlobsFilteringSetDownsamplingHorizontal(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -298,20 +298,20 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.anw(filter);
+			int result = Module1.BlobsFilteringGetDownsamplingVertical(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		set
 		{
-			Module1.anw(filter, value);
+			Module1.BlobsFilteringSetDownsamplingVertical(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
 
 	public unsafe int GetBlobCount()
 	{
-		int result = Module1.anz(filter);
+		int result = Module1.BlobsFilteringGetBlobCount(filter);
 		GC.KeepAlive(this);
 		return result;
 	}
@@ -319,21 +319,21 @@ public class nqBlobFilter : IDisposable
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool GetBlobsBounds(int blobNumber, out int blobLeft, out int blobTop, out int blobRight, out int blobBottom)
 	{
-		bool result = Module1.aoa(filter, blobNumber, out blobLeft, out blobTop, out blobRight, out blobBottom);
+		bool result = Module1.BlobsFilteringGetBlobsBounds(filter, blobNumber, out blobLeft, out blobTop, out blobRight, out blobBottom);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe int GetBlobsPixelCount(int blobNumber)
 	{
-		int result = Module1.aoc(filter, blobNumber);
+		int result = Module1.BlobsFilteringGetBlobsPixelCount(filter, blobNumber);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe int GetBlobZoneFilter(int blobNumber)
 	{
-		int result = Module1.aod(filter, blobNumber);
+		int result = Module1.BlobsFilteringGetBlobZoneFilter(filter, blobNumber);
 		GC.KeepAlive(this);
 		return result;
 	}
@@ -341,7 +341,7 @@ public class nqBlobFilter : IDisposable
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool GetBlobsDimension(int blobNumber, int* blobWidth, int* blobHeight)
 	{
-		bool result = Module1.aoe(filter, blobNumber, blobWidth, blobHeight);
+		bool result = Module1.BlobsFilteringGetBlobsDimension(filter, blobNumber, blobWidth, blobHeight);
 		GC.KeepAlive(this);
 		return result;
 	}
@@ -353,11 +353,11 @@ public class nqBlobFilter : IDisposable
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool GetBlobInfo(int blobNumber, ref Rectangle rect, ref int defectPixels, ref int defectFlags)
 	{
-		bool result = Module1.aoa(filter, blobNumber, out int left, out int top, out int right, out int bottom);
+		bool result = Module1.BlobsFilteringGetBlobsBounds(filter, blobNumber, out int left, out int top, out int right, out int bottom);
 		if (result)
 		{
 			rect = Rectangle.FromLTRB(left, top, right + 1, bottom + 1);
-			defectPixels = Module1.aoc(filter, blobNumber);
+			defectPixels = Module1.BlobsFilteringGetBlobsPixelCount(filter, blobNumber);
 			defectFlags = Module1.BlobsFilteringGetFlags(filter, blobNumber);
 		}
 		GC.KeepAlive(this);
@@ -371,7 +371,7 @@ public class nqBlobFilter : IDisposable
 	public unsafe void ApplyInPlace(ExclusiveNativeBuffer src)
 	{
 		Module1.BlobsFilteringProcess(filter, (byte*)src.MemoryPtr.ToPointer(), src.Stride, src.ColumnsInUse, src.RowsInUse);
-		mHasDefects = Module1.anz(filter) > 0;
+		mHasDefects = Module1.BlobsFilteringGetBlobCount(filter) > 0;
 		Timing.AddMeasures();
 		GC.KeepAlive(this);
 	}

@@ -39,9 +39,9 @@ namespace TubeSpeedAlgorithms.Tests
             fixed (byte* res = result)
             {
                 // Red band: 100 * (1 -/+ 0.2) -/+ 0.1 * 255, i.e. 55 to 145.
-                Module1.apr(4, rows, stride, (long)pRef, (long)minR, (long)minG, (long)minB, (long)maxR, (long)maxG, (long)maxB, 0xFFFF, 0.1, 0.1, 0.1, 0.2, 0.2, 0.2);
-                Module1.aqi(4, rows, stride, (long)pLive, (long)r, (long)g, (long)b);
-                Module1.ape(4, 1, stride, stride, stride, 4, r + 2 * stride, minR + 2 * stride, maxR + 2 * stride, res);
+                Module1.FastBGRASplitToBGRMinMaxByteAndSigned(4, rows, stride, (long)pRef, (long)minR, (long)minG, (long)minB, (long)maxR, (long)maxG, (long)maxB, 0xFFFF, 0.1, 0.1, 0.1, 0.2, 0.2, 0.2);
+                Module1.FastBGRASplitToBGRSignedByte(4, rows, stride, (long)pLive, (long)r, (long)g, (long)b);
+                Module1.FastLowerOrEqualAndGreaterOrEqualSignedByte(4, 1, stride, stride, stride, 4, r + 2 * stride, minR + 2 * stride, maxR + 2 * stride, res);
             }
 
             Assert.Equal(55, planes[0][2 * stride] ^ 0x80);
@@ -63,9 +63,9 @@ namespace TubeSpeedAlgorithms.Tests
             var eroded = new byte[src.Length];
             fixed (byte* s = src, d8 = dilated8, d4 = dilated4, e = eroded)
             {
-                Module1.apy(size, size, stride, s, d8);
-                Module1.apw(size, size, stride, s, d4);
-                Module1.apz(size, size, stride, s, e);
+                Module1.FastDilationSignedByte8(size, size, stride, s, d8);
+                Module1.FastDilationSignedByte4(size, size, stride, s, d4);
+                Module1.FastErosionSignedByte8(size, size, stride, s, e);
             }
 
             for (int y = 0; y < size; y++)
