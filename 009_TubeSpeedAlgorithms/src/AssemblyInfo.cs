@@ -1,4 +1,4 @@
 using System.Runtime.CompilerServices;
 
-// The tests call the kernels in Module1 directly, with raw buffers.
+// The tests call the kernels in NativeKernels directly, with raw buffers.
 [assembly: InternalsVisibleTo("TubeSpeedAlgorithms.Tests")]

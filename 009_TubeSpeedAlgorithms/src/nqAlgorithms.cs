@@ -10,11 +10,11 @@ namespace TubeSpeedAlgorithms
 		{
 			get
 			{
-				return Module1.GetNumberOfFeeds();
+				return NativeKernels.GetNumberOfFeeds();
 			}
 			set
 			{
-				Module1.SetNumberOfFeeds(value);
+				NativeKernels.SetNumberOfFeeds(value);
 			}
 		}
 
@@ -28,12 +28,12 @@ namespace TubeSpeedAlgorithms
 			[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
-				return Module1.GetUseAvx2();
+				return NativeKernels.GetUseAvx2();
 			}
 			[param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
-				Module1.SetUseAvx2(value);
+				NativeKernels.SetUseAvx2(value);
 			}
 		}
 
@@ -45,12 +45,12 @@ namespace TubeSpeedAlgorithms
 			[return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 			get
 			{
-				return Module1.GetUse24V8Erosion();
+				return NativeKernels.GetUse24V8Erosion();
 			}
 			[param: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
 			set
 			{
-				Module1.SetUse24V8Erosion(value);
+				NativeKernels.SetUse24V8Erosion(value);
 			}
 		}
 
@@ -75,7 +75,7 @@ namespace TubeSpeedAlgorithms
 			// Snapshot sources live in a circular row store. TopLine and CircularRowsMask let the
 			// native code wrap row indices, so no two-row pointer shift is applied here. The
 			// destination planes receive the unwrapped rows.
-			Module1.FastBGRASplitToBGRUnsignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
+			NativeKernels.FastBGRASplitToBGRUnsignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
 			// Each output plane takes the source's in-use size, not its own capacity.
 			red.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			red.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
@@ -99,7 +99,7 @@ namespace TubeSpeedAlgorithms
 			// the native pass touches two rows above and two rows below the in-use area. Source
 			// and planes must have that margin allocated. With Stride 1024 the pointers move back
 			// 2048 bytes.
-			Module1.FastBGRASplitToBGRUnsignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, redPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, bluePtr.ToInt64() - offset);
+			NativeKernels.FastBGRASplitToBGRUnsignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, redPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, bluePtr.ToInt64() - offset);
 			red.ColumnsInUse = src.ColumnsInUse;
 			red.RowsInUse = src.RowsInUse;
 			green.ColumnsInUse = src.ColumnsInUse;
@@ -125,7 +125,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr grayPtr = gray.MemoryPtr;
 			System.IntPtr greenPtr = green.MemoryPtr;
 			// Weights are scaled by 256 and rounded, as in the other grey splits. 0.5 becomes 128.
-			Module1.FastBGRASplitToGrGUnsignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), grayPtr.ToPointer(), greenPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			NativeKernels.FastBGRASplitToGrGUnsignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), grayPtr.ToPointer(), greenPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
 			gray.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			gray.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 			green.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
@@ -142,7 +142,7 @@ namespace TubeSpeedAlgorithms
 			// Weights become 8.8 fixed point, rounded to nearest for non-negative values. 0.299,
 			// 0.587 and 0.114 give 77, 150 and 29, which sum to 256, so a grey stays within one
 			// byte. A weight above about 127.99 no longer fits the short.
-			Module1.FastBGRASplitToGrGUnsignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, grayPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			NativeKernels.FastBGRASplitToGrGUnsignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, grayPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
 			gray.ColumnsInUse = src.ColumnsInUse;
 			gray.RowsInUse = src.RowsInUse;
 			green.ColumnsInUse = src.ColumnsInUse;
@@ -159,7 +159,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr bluePtr = dst.B.MemoryPtr;
 			// Signed variant of the padded split. The same two-row margin applies above and below,
 			// and the tuple's sizes are set from src.
-			Module1.FastBGRASplitToBGRSignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, redPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, bluePtr.ToInt64() - offset);
+			NativeKernels.FastBGRASplitToBGRSignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, redPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, bluePtr.ToInt64() - offset);
 			dst.ColumnsInUse = src.ColumnsInUse;
 			dst.RowsInUse = src.RowsInUse;
 		}
@@ -172,7 +172,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr grayPtr = dst.Gray.MemoryPtr;
 			System.IntPtr greenPtr = dst.Green.MemoryPtr;
 			// Signed grey/green split with the two-row margin. Weights are 8.8 fixed point.
-			Module1.FastBGRASplitToGrGSignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, grayPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			NativeKernels.FastBGRASplitToGrGSignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, grayPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
 			((Native.IExclusiveNativeBufferTuple)dst).ColumnsInUse = src.ColumnsInUse;
 			((Native.IExclusiveNativeBufferTuple)dst).RowsInUse = src.RowsInUse;
 		}
@@ -188,7 +188,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr bluePtr = ((Native.ExclusiveNativeBufferRGBTuple)dst).B.MemoryPtr;
 			// Grey and all three colour planes come from one padded pass over the source, sharing
 			// the same byte offset.
-			Module1.FastBGRASplitToGrBGRSignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, grayPtr.ToInt64() - offset, redPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, bluePtr.ToInt64() - offset, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			NativeKernels.FastBGRASplitToGrBGRSignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, grayPtr.ToInt64() - offset, redPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, bluePtr.ToInt64() - offset, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
 			dst.ColumnsInUse = src.ColumnsInUse;
 			dst.RowsInUse = src.RowsInUse;
 		}
@@ -202,7 +202,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr bluePtr = dst.B.MemoryPtr;
 			// Circular addressing as in the unsigned snapshot split. Destination sizes are set on
 			// the tuple as a whole.
-			Module1.FastBGRASplitSnapshotToBGRSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
+			NativeKernels.FastBGRASplitSnapshotToBGRSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
 			dst.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			dst.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 		}
@@ -215,7 +215,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr greenPtr = dst.Green.MemoryPtr;
 			// Snapshot grey/green split. Weights are rounded to 8.8 fixed point as in the
 			// non-snapshot form.
-			Module1.FastBGRASplitSnapshotToGrGSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), grayPtr.ToPointer(), greenPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			NativeKernels.FastBGRASplitSnapshotToGrGSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), grayPtr.ToPointer(), greenPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
 			((Native.IExclusiveNativeBufferTuple)dst).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			((Native.IExclusiveNativeBufferTuple)dst).RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 		}
@@ -229,7 +229,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr bluePtr = blue.MemoryPtr;
 			// Word variants pass the buffers unshifted with the exact row count, so no margin rows
 			// are required.
-			Module1.FastBGRASplitWord(src.ColumnsInUse, src.RowsInUse, stride, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
+			NativeKernels.FastBGRASplitWord(src.ColumnsInUse, src.RowsInUse, stride, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
 			red.ColumnsInUse = src.ColumnsInUse;
 			red.RowsInUse = src.RowsInUse;
 			green.ColumnsInUse = src.ColumnsInUse;
@@ -251,7 +251,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr greenPtr = green.MemoryPtr;
 			System.IntPtr bluePtr = blue.MemoryPtr;
 			// The mask is passed as int. Only its low 16 bits matter for 16-bit words.
-			Module1.FastBGRASplitWordAnd(src.ColumnsInUse, src.RowsInUse, stride, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer(), (int)wordBitMask);
+			NativeKernels.FastBGRASplitWordAnd(src.ColumnsInUse, src.RowsInUse, stride, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer(), (int)wordBitMask);
 			red.ColumnsInUse = src.ColumnsInUse;
 			red.RowsInUse = src.RowsInUse;
 			green.ColumnsInUse = src.ColumnsInUse;
@@ -288,7 +288,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxBluePtr = maxBlue.MemoryPtr;
 			// One pass writes min and max planes per channel. The light and colour tolerances are
 			// passed through unchanged as doubles.
-			Module1.FastBGRASplitMinMaxWordAnd(src.ColumnsInUse, src.RowsInUse, stride, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
+			NativeKernels.FastBGRASplitMinMaxWordAnd(src.ColumnsInUse, src.RowsInUse, stride, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
 			minRed.ColumnsInUse = src.ColumnsInUse;
 			minRed.RowsInUse = src.RowsInUse;
 			minGreen.ColumnsInUse = src.ColumnsInUse;
@@ -322,7 +322,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxBluePtr = max.B.MemoryPtr;
 			// Snapshot form of the min/max split. The mask and tolerances are as in the padded
 			// form, and the rows wrap through CircularRowsMask.
-			Module1.FastBGRASplitToBGRMinMaxByteAndUnsigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
+			NativeKernels.FastBGRASplitToBGRMinMaxByteAndUnsigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
 			min.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			min.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 			max.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
@@ -341,7 +341,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxGreenPtr = max.G.MemoryPtr;
 			System.IntPtr maxBluePtr = max.B.MemoryPtr;
 			// The two-row margin applies to the source and all six planes.
-			Module1.FastBGRASplitToBGRMinMaxByteAndUnsigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, minRedPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, minBluePtr.ToInt64() - offset, maxRedPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, maxBluePtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
+			NativeKernels.FastBGRASplitToBGRMinMaxByteAndUnsigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, minRedPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, minBluePtr.ToInt64() - offset, maxRedPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, maxBluePtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
 			min.ColumnsInUse = src.ColumnsInUse;
 			min.RowsInUse = src.RowsInUse;
 			max.ColumnsInUse = src.ColumnsInUse;
@@ -370,7 +370,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxGreenPtr = max.G.MemoryPtr;
 			System.IntPtr maxBluePtr = max.B.MemoryPtr;
 			// Signed snapshot min/max split. Both tuples receive the source's in-use size.
-			Module1.FastBGRASplitSnapshotToBGRMinMaxByteAndSigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
+			NativeKernels.FastBGRASplitSnapshotToBGRMinMaxByteAndSigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
 			min.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			min.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 			max.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
@@ -389,7 +389,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxGreenPtr = max.G.MemoryPtr;
 			System.IntPtr maxBluePtr = max.B.MemoryPtr;
 			// Signed padded min/max split. The same margin rules apply as for the unsigned form.
-			Module1.FastBGRASplitToBGRMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, minRedPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, minBluePtr.ToInt64() - offset, maxRedPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, maxBluePtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
+			NativeKernels.FastBGRASplitToBGRMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, minRedPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, minBluePtr.ToInt64() - offset, maxRedPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, maxBluePtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
 			min.ColumnsInUse = src.ColumnsInUse;
 			min.RowsInUse = src.RowsInUse;
 			max.ColumnsInUse = src.ColumnsInUse;
@@ -422,10 +422,10 @@ namespace TubeSpeedAlgorithms
 			// The colour min/max planes are built first. A second native pass over the same padded
 			// source then builds the grey min/max planes, using the weighted sum and the grey
 			// tolerances.
-			Module1.FastBGRASplitToBGRMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, minRedPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, minBluePtr.ToInt64() - offset, maxRedPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, maxBluePtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
+			NativeKernels.FastBGRASplitToBGRMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, minRedPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, minBluePtr.ToInt64() - offset, maxRedPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, maxBluePtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
 			// Shares stride, offset and mask with the colour pass, so the grey planes must have
 			// the same layout.
-			Module1.FastBGRASplitToGrMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToInt64() - offset, maxGrayPtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceGray, aColorToleranceGray);
+			NativeKernels.FastBGRASplitToGrMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToInt64() - offset, maxGrayPtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceGray, aColorToleranceGray);
 			min.ColumnsInUse = src.ColumnsInUse;
 			min.RowsInUse = src.RowsInUse;
 			max.ColumnsInUse = src.ColumnsInUse;
@@ -449,7 +449,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxGreenPtr = max.Green.MemoryPtr;
 			// Grey/green min/max. The weights are rounded to 8.8 fixed point before the pass, and
 			// the same two-row margin applies.
-			Module1.FastBGRASplitToGrGMinMaxByteAndUnsigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, maxGrayPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceGray, aLightToleranceGreen, aColorToleranceGray, aColorToleranceGreen);
+			NativeKernels.FastBGRASplitToGrGMinMaxByteAndUnsigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, maxGrayPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceGray, aLightToleranceGreen, aColorToleranceGray, aColorToleranceGreen);
 			((Native.IExclusiveNativeBufferTuple)min).ColumnsInUse = src.ColumnsInUse;
 			((Native.IExclusiveNativeBufferTuple)min).RowsInUse = src.RowsInUse;
 			((Native.IExclusiveNativeBufferTuple)max).ColumnsInUse = src.ColumnsInUse;
@@ -471,7 +471,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxGrayPtr = max.Gray.MemoryPtr;
 			System.IntPtr maxGreenPtr = max.Green.MemoryPtr;
 			// Signed counterpart of the unsigned grey/green min/max split.
-			Module1.FastBGRASplitToGrGMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, maxGrayPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceGray, aLightToleranceGreen, aColorToleranceGray, aColorToleranceGreen);
+			NativeKernels.FastBGRASplitToGrGMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - stride * 2, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToInt64() - offset, minGreenPtr.ToInt64() - offset, maxGrayPtr.ToInt64() - offset, maxGreenPtr.ToInt64() - offset, (int)wordBitMask, aLightToleranceGray, aLightToleranceGreen, aColorToleranceGray, aColorToleranceGreen);
 			((Native.IExclusiveNativeBufferTuple)min).ColumnsInUse = src.ColumnsInUse;
 			((Native.IExclusiveNativeBufferTuple)min).RowsInUse = src.RowsInUse;
 			((Native.IExclusiveNativeBufferTuple)max).ColumnsInUse = src.ColumnsInUse;
@@ -492,7 +492,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxGrayPtr = max.Gray.MemoryPtr;
 			System.IntPtr maxGreenPtr = max.Green.MemoryPtr;
 			// Snapshot grey/green min/max. Unsigned form.
-			Module1.FastBGRASplitToGrGMinMaxByteAndUnsigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToPointer(), minGreenPtr.ToPointer(), maxGrayPtr.ToPointer(), maxGreenPtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aColorToleranceRed, aColorToleranceGreen);
+			NativeKernels.FastBGRASplitToGrGMinMaxByteAndUnsigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToPointer(), minGreenPtr.ToPointer(), maxGrayPtr.ToPointer(), maxGreenPtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aColorToleranceRed, aColorToleranceGreen);
 			((Native.IExclusiveNativeBufferTuple)min).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			((Native.IExclusiveNativeBufferTuple)min).RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 			((Native.IExclusiveNativeBufferTuple)max).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
@@ -513,7 +513,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxGrayPtr = max.Gray.MemoryPtr;
 			System.IntPtr maxGreenPtr = max.Green.MemoryPtr;
 			// Signed snapshot grey/green min/max.
-			Module1.FastBGRASplitSnapshotToGrGMinMaxByteAndSigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToPointer(), minGreenPtr.ToPointer(), maxGrayPtr.ToPointer(), maxGreenPtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aColorToleranceRed, aColorToleranceGreen);
+			NativeKernels.FastBGRASplitSnapshotToGrGMinMaxByteAndSigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToPointer(), minGreenPtr.ToPointer(), maxGrayPtr.ToPointer(), maxGreenPtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aColorToleranceRed, aColorToleranceGreen);
 			((Native.IExclusiveNativeBufferTuple)min).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			((Native.IExclusiveNativeBufferTuple)min).RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 			((Native.IExclusiveNativeBufferTuple)max).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
@@ -537,7 +537,7 @@ namespace TubeSpeedAlgorithms
 			// The whole allocated area, Width × Height from src1, is processed from origin 0,0
 			// with src1's stride. src2, map and dst are assumed to share that layout. The in-use
 			// sizes of dst are left as they were.
-			Module1.BlendImagesByte(src1Ptr.ToPointer(), stride, 0, 0, width, height, src2Ptr.ToPointer(), mapPtr.ToPointer(), mask, dstPtr.ToPointer());
+			NativeKernels.BlendImagesByte(src1Ptr.ToPointer(), stride, 0, 0, width, height, src2Ptr.ToPointer(), mapPtr.ToPointer(), mask, dstPtr.ToPointer());
 		}
 
 		public static unsafe void fastBGRAChannelMultiply(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBuffer dst, float fRedCoefficient, float fGreenCoefficient, float fBlueCoefficient)
@@ -547,7 +547,7 @@ namespace TubeSpeedAlgorithms
 			int pixelCount = src.Width * src.Height;
 			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr dstPtr = dst.MemoryPtr;
-			Module1.FastBGRAChannelMultiply(srcPtr.ToPointer(), dstPtr.ToPointer(), pixelCount, fRedCoefficient, fGreenCoefficient, fBlueCoefficient);
+			NativeKernels.FastBGRAChannelMultiply(srcPtr.ToPointer(), dstPtr.ToPointer(), pixelCount, fRedCoefficient, fGreenCoefficient, fBlueCoefficient);
 			// Reference comparison. When the operation runs in place, dst already carries src's
 			// dimensions, so the bookkeeping is skipped.
 			if ((object)dst != (object)src)
@@ -571,7 +571,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr resPtr = Res.MemoryPtr;
 					// The native result is passed straight back to the caller. Res is resized only
 					// after a successful call.
-					bool result = Module1.FastOperatorANDByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, (byte*)xPtr.ToPointer(), (byte*)yPtr.ToPointer(), (byte*)resPtr.ToPointer());
+					bool result = NativeKernels.FastOperatorANDByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, (byte*)xPtr.ToPointer(), (byte*)yPtr.ToPointer(), (byte*)resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return result;
@@ -591,7 +591,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					bool result = Module1.FastOperatorANDByte256(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, (byte*)xPtr.ToPointer(), (byte*)yPtr.ToPointer(), (byte*)resPtr.ToPointer());
+					bool result = NativeKernels.FastOperatorANDByte256(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, (byte*)xPtr.ToPointer(), (byte*)yPtr.ToPointer(), (byte*)resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return result;
@@ -611,7 +611,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					bool result = Module1.FastOperatorORByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, (byte*)xPtr.ToPointer(), (byte*)yPtr.ToPointer(), (byte*)resPtr.ToPointer());
+					bool result = NativeKernels.FastOperatorORByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, (byte*)xPtr.ToPointer(), (byte*)yPtr.ToPointer(), (byte*)resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return result;
@@ -630,7 +630,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastLowerOrEqualUnsignedByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastLowerOrEqualUnsignedByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -649,7 +649,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastLowerOrEqualUnsignedByteConst(aConst, X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastLowerOrEqualUnsignedByteConst(aConst, X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -668,7 +668,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastLowerOrEqualUnsignedByteOr(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastLowerOrEqualUnsignedByteOr(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -687,7 +687,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastLowerOrEqualUnsignedByteOrConst(aConst, X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastLowerOrEqualUnsignedByteOrConst(aConst, X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -706,7 +706,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastGreaterOrEqualUnsignedByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastGreaterOrEqualUnsignedByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -725,7 +725,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastGreaterOrEqualUnsignedByteConst(aConst, X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastGreaterOrEqualUnsignedByteConst(aConst, X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -744,7 +744,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastGreaterOrEqualUnsignedByteOr(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastGreaterOrEqualUnsignedByteOr(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -763,7 +763,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastGreaterOrEqualUnsignedByteOrConst(aConst, X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastGreaterOrEqualUnsignedByteOrConst(aConst, X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -782,7 +782,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastLowerOrEqualSignedByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastLowerOrEqualSignedByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -801,7 +801,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastLowerOrEqualSignedByteOr(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastLowerOrEqualSignedByteOr(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -820,7 +820,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastGreaterOrEqualSignedByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastGreaterOrEqualSignedByte(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -839,7 +839,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr xPtr = X.MemoryPtr;
 					System.IntPtr yPtr = Y.MemoryPtr;
 					System.IntPtr resPtr = Res.MemoryPtr;
-					Module1.FastGreaterOrEqualSignedByteOr(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
+					NativeKernels.FastGreaterOrEqualSignedByteOr(X.ColumnsInUse, X.RowsInUse, X.Stride, Y.Stride, Res.Stride, xPtr.ToPointer(), yPtr.ToPointer(), resPtr.ToPointer());
 					Res.ColumnsInUse = X.ColumnsInUse;
 					Res.RowsInUse = X.RowsInUse;
 					return;
@@ -865,7 +865,7 @@ namespace TubeSpeedAlgorithms
 						System.IntPtr resPtr = aRes.MemoryPtr;
 						// Each buffer's own stride is passed, so the planes may be padded
 						// differently.
-						Module1.FastLowerOrEqualAndGreaterOrEqualSignedByte(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+						NativeKernels.FastLowerOrEqualAndGreaterOrEqualSignedByte(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 						aRes.ColumnsInUse = aX.ColumnsInUse;
 						aRes.RowsInUse = aX.RowsInUse;
 						return;
@@ -908,7 +908,7 @@ namespace TubeSpeedAlgorithms
 						System.IntPtr minPtr = aMin.MemoryPtr;
 						System.IntPtr maxPtr = aMax.MemoryPtr;
 						System.IntPtr resPtr = aRes.MemoryPtr;
-						Module1.FastLowerOrEqualAndGreaterOrEqualSignedByte(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+						NativeKernels.FastLowerOrEqualAndGreaterOrEqualSignedByte(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 						aRes.ColumnsInUse = aX.ColumnsInUse;
 						aRes.RowsInUse = aX.RowsInUse;
 						return;
@@ -952,7 +952,7 @@ namespace TubeSpeedAlgorithms
 						System.IntPtr resPtr = aRes.MemoryPtr;
 						// The Or variants use the same shape rules. Res is resized only after the
 						// call.
-						Module1.FastLowerOrEqualAndGreaterOrEqualSignedByteOr(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+						NativeKernels.FastLowerOrEqualAndGreaterOrEqualSignedByteOr(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 						aRes.ColumnsInUse = aX.ColumnsInUse;
 						aRes.RowsInUse = aX.RowsInUse;
 						return;
@@ -976,7 +976,7 @@ namespace TubeSpeedAlgorithms
 						System.IntPtr minPtr = aMin.MemoryPtr;
 						System.IntPtr maxPtr = aMax.MemoryPtr;
 						System.IntPtr resPtr = aRes.MemoryPtr;
-						Module1.FastLowerOrEqualAndGreaterOrEqualSignedByteOrRef(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+						NativeKernels.FastLowerOrEqualAndGreaterOrEqualSignedByteOrRef(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 						aRes.ColumnsInUse = aX.ColumnsInUse;
 						aRes.RowsInUse = aX.RowsInUse;
 						return;
@@ -1000,7 +1000,7 @@ namespace TubeSpeedAlgorithms
 						System.IntPtr minPtr = aMin.MemoryPtr;
 						System.IntPtr maxPtr = aMax.MemoryPtr;
 						System.IntPtr resPtr = aRes.MemoryPtr;
-						Module1.FastLowerOrEqualAndGreaterOrEqualSignedByteOr(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+						NativeKernels.FastLowerOrEqualAndGreaterOrEqualSignedByteOr(aX.ColumnsInUse, aX.RowsInUse, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 						aRes.ColumnsInUse = aX.ColumnsInUse;
 						aRes.RowsInUse = aX.RowsInUse;
 						return;
@@ -1031,7 +1031,7 @@ namespace TubeSpeedAlgorithms
 							System.IntPtr resPtr = aRes.MemoryPtr;
 							// The mask stride goes first, followed by those of aX, aMin, aMax and
 							// aRes, matching the pointer order.
-							Module1.FastLowerOrEqualAndGreaterOrEqualWithAndMaskSignedByteOr(aX.ColumnsInUse, aX.RowsInUse, aMask.Stride, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, maskPtr.ToPointer(), xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+							NativeKernels.FastLowerOrEqualAndGreaterOrEqualWithAndMaskSignedByteOr(aX.ColumnsInUse, aX.RowsInUse, aMask.Stride, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, maskPtr.ToPointer(), xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 							aRes.ColumnsInUse = aX.ColumnsInUse;
 							aRes.RowsInUse = aX.RowsInUse;
 							return;
@@ -1060,7 +1060,7 @@ namespace TubeSpeedAlgorithms
 							System.IntPtr minPtr = aMin.MemoryPtr;
 							System.IntPtr maxPtr = aMax.MemoryPtr;
 							System.IntPtr resPtr = aRes.MemoryPtr;
-							Module1.FastLowerOrEqualAndGreaterOrEqualWithAndMaskSignedByteOrRef(aX.ColumnsInUse, aX.RowsInUse, aMask.Stride, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, maskPtr.ToPointer(), xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+							NativeKernels.FastLowerOrEqualAndGreaterOrEqualWithAndMaskSignedByteOrRef(aX.ColumnsInUse, aX.RowsInUse, aMask.Stride, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, maskPtr.ToPointer(), xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 							aRes.ColumnsInUse = aX.ColumnsInUse;
 							aRes.RowsInUse = aX.RowsInUse;
 							return;
@@ -1091,7 +1091,7 @@ namespace TubeSpeedAlgorithms
 							System.IntPtr resPtr = aRes.MemoryPtr;
 							// The AndNot form takes the same arguments as the AndMask form, so the
 							// mask layout rules are identical.
-							Module1.FastLowerOrEqualAndGreaterOrEqualWithAndNotMaskSignedByteOr(aX.ColumnsInUse, aX.RowsInUse, aMask.Stride, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, maskPtr.ToPointer(), xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+							NativeKernels.FastLowerOrEqualAndGreaterOrEqualWithAndNotMaskSignedByteOr(aX.ColumnsInUse, aX.RowsInUse, aMask.Stride, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, maskPtr.ToPointer(), xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 							aRes.ColumnsInUse = aX.ColumnsInUse;
 							aRes.RowsInUse = aX.RowsInUse;
 							return;
@@ -1120,7 +1120,7 @@ namespace TubeSpeedAlgorithms
 							System.IntPtr minPtr = aMin.MemoryPtr;
 							System.IntPtr maxPtr = aMax.MemoryPtr;
 							System.IntPtr resPtr = aRes.MemoryPtr;
-							Module1.FastLowerOrEqualAndGreaterOrEqualWithAndNotMaskSignedByteOrRef(aX.ColumnsInUse, aX.RowsInUse, aMask.Stride, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, maskPtr.ToPointer(), xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
+							NativeKernels.FastLowerOrEqualAndGreaterOrEqualWithAndNotMaskSignedByteOrRef(aX.ColumnsInUse, aX.RowsInUse, aMask.Stride, aX.Stride, aMin.Stride, aMax.Stride, aRes.Stride, maskPtr.ToPointer(), xPtr.ToPointer(), minPtr.ToPointer(), maxPtr.ToPointer(), resPtr.ToPointer());
 							aRes.ColumnsInUse = aX.ColumnsInUse;
 							aRes.RowsInUse = aX.RowsInUse;
 							return;
@@ -1187,7 +1187,7 @@ namespace TubeSpeedAlgorithms
 													// Raw addresses of all 24 planes are passed. Only
 													// the feature map's stride is supplied, so the
 													// planes are assumed to share one row pitch.
-													Module1.FastLowerOrEqualAndGreaterOrEqualSignedByte2ImagesBothDirection(aAvg1.ColumnsInUse, aAvg1.RowsInUse, aFeatureMap.Stride, featureMapPtr.ToPointer(), avg1RedPtr.ToInt64(), min1RedPtr.ToInt64(), max1RedPtr.ToInt64(), avg1GreenPtr.ToInt64(), min1GreenPtr.ToInt64(), max1GreenPtr.ToInt64(), avg1BluePtr.ToInt64(), min1BluePtr.ToInt64(), max1BluePtr.ToInt64(), avg1GrayPtr.ToInt64(), min1GrayPtr.ToInt64(), max1GrayPtr.ToInt64(), avg2RedPtr.ToInt64(), min2RedPtr.ToInt64(), max2RedPtr.ToInt64(), avg2GreenPtr.ToInt64(), min2GreenPtr.ToInt64(), max2GreenPtr.ToInt64(), avg2BluePtr.ToInt64(), min2BluePtr.ToInt64(), max2BluePtr.ToInt64(), avg2GrayPtr.ToInt64(), min2GrayPtr.ToInt64(), max2GrayPtr.ToInt64(), resultPtr.ToPointer());
+													NativeKernels.FastLowerOrEqualAndGreaterOrEqualSignedByte2ImagesBothDirection(aAvg1.ColumnsInUse, aAvg1.RowsInUse, aFeatureMap.Stride, featureMapPtr.ToPointer(), avg1RedPtr.ToInt64(), min1RedPtr.ToInt64(), max1RedPtr.ToInt64(), avg1GreenPtr.ToInt64(), min1GreenPtr.ToInt64(), max1GreenPtr.ToInt64(), avg1BluePtr.ToInt64(), min1BluePtr.ToInt64(), max1BluePtr.ToInt64(), avg1GrayPtr.ToInt64(), min1GrayPtr.ToInt64(), max1GrayPtr.ToInt64(), avg2RedPtr.ToInt64(), min2RedPtr.ToInt64(), max2RedPtr.ToInt64(), avg2GreenPtr.ToInt64(), min2GreenPtr.ToInt64(), max2GreenPtr.ToInt64(), avg2BluePtr.ToInt64(), min2BluePtr.ToInt64(), max2BluePtr.ToInt64(), avg2GrayPtr.ToInt64(), min2GrayPtr.ToInt64(), max2GrayPtr.ToInt64(), resultPtr.ToPointer());
 													// The result takes aAvg1's in-use size.
 													aResult.ColumnsInUse = aAvg1.ColumnsInUse;
 													aResult.RowsInUse = aAvg1.RowsInUse;
@@ -1220,7 +1220,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr dstPtr = aDst.MemoryPtr;
 			// No size check is made here. dst must have room for src's in-use area at dst's
 			// stride.
-			Module1.FastBufferCopy(aSrc.ColumnsInUse, aSrc.RowsInUse, aSrc.Stride, aDst.Stride, srcPtr.ToPointer(), dstPtr.ToPointer());
+			NativeKernels.FastBufferCopy(aSrc.ColumnsInUse, aSrc.RowsInUse, aSrc.Stride, aDst.Stride, srcPtr.ToPointer(), dstPtr.ToPointer());
 			aDst.ColumnsInUse = aSrc.ColumnsInUse;
 			aDst.RowsInUse = aSrc.RowsInUse;
 		}
@@ -1240,7 +1240,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr dstPtr = dst.MemoryPtr;
 			// Only the source stride is passed, so dst must use the same row pitch.
-			Module1.FastBlur3x3Byte(src.ColumnsInUse, src.RowsInUse, src.Stride, srcPtr.ToInt64(), dstPtr.ToInt64());
+			NativeKernels.FastBlur3x3Byte(src.ColumnsInUse, src.RowsInUse, src.Stride, srcPtr.ToInt64(), dstPtr.ToInt64());
 			dst.ColumnsInUse = src.ColumnsInUse;
 			dst.RowsInUse = src.RowsInUse;
 		}
@@ -1249,7 +1249,7 @@ namespace TubeSpeedAlgorithms
 		{
 			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr dstPtr = dst.MemoryPtr;
-			Module1.FastBlur3x3BGRA(src.ColumnsInUse, src.RowsInUse, src.Stride, srcPtr.ToInt64(), dstPtr.ToInt64());
+			NativeKernels.FastBlur3x3BGRA(src.ColumnsInUse, src.RowsInUse, src.Stride, srcPtr.ToInt64(), dstPtr.ToInt64());
 			dst.ColumnsInUse = src.ColumnsInUse;
 			dst.RowsInUse = src.RowsInUse;
 		}
@@ -1260,7 +1260,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr mapPtr = map.MemoryPtr;
 			// The map pointer comes first. It shares src's stride and in-use size.
-			Module1.FastBlur3x3BGRAWithAndMap(src.ColumnsInUse, src.RowsInUse, src.Stride, mapPtr.ToInt64(), srcPtr.ToInt64(), dstPtr.ToInt64());
+			NativeKernels.FastBlur3x3BGRAWithAndMap(src.ColumnsInUse, src.RowsInUse, src.Stride, mapPtr.ToInt64(), srcPtr.ToInt64(), dstPtr.ToInt64());
 			dst.ColumnsInUse = src.ColumnsInUse;
 			dst.RowsInUse = src.RowsInUse;
 		}
@@ -1270,7 +1270,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
 			System.IntPtr dstPtr = dst.MemoryPtr;
 			// The snapshot blur reads rows through the circular mask. aRegX is passed unchanged.
-			Module1.FastBlur3x3BGRASnapshot(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToInt64(), dstPtr.ToInt64());
+			NativeKernels.FastBlur3x3BGRASnapshot(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToInt64(), dstPtr.ToInt64());
 			dst.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			dst.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 		}
@@ -1280,7 +1280,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr dstPtr = dst.MemoryPtr;
 			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
 			System.IntPtr mapPtr = map.MemoryPtr;
-			Module1.FastBlur3x3BGRASnapshotWithAndMap(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, mapPtr.ToInt64(), srcPtr.ToInt64(), dstPtr.ToInt64());
+			NativeKernels.FastBlur3x3BGRASnapshotWithAndMap(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, mapPtr.ToInt64(), srcPtr.ToInt64(), dstPtr.ToInt64());
 			dst.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			dst.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 		}
@@ -1296,7 +1296,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr mapPtr = map.MemoryPtr;
 			// One pass writes the blurred image and the grey and colour planes. The weights are
 			// rounded to 8.8 fixed point, and both destinations take the snapshot's size.
-			Module1.FastBlur3x3BGRASnapshotWithAndMapSplitToGrBGRSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, mapPtr.ToInt64(), srcPtr.ToInt64(), blurPtr.ToInt64(), grayPtr.ToInt64(), redPtr.ToInt64(), greenPtr.ToInt64(), bluePtr.ToInt64(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			NativeKernels.FastBlur3x3BGRASnapshotWithAndMapSplitToGrBGRSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, mapPtr.ToInt64(), srcPtr.ToInt64(), blurPtr.ToInt64(), grayPtr.ToInt64(), redPtr.ToInt64(), greenPtr.ToInt64(), bluePtr.ToInt64(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
 			dstBlur.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
 			dstBlur.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
 			dst.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
@@ -1328,7 +1328,7 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr dstPtr = dst.MemoryPtr;
 			// The ROI is passed with src's stride only. dst's in-use dimensions are not updated
 			// here.
-			Module1.ConvertToSignedUnsignedByte(srcPtr.ToPointer(), src.Stride, roiX, roiY, roiW, roiH, dstPtr.ToPointer());
+			NativeKernels.ConvertToSignedUnsignedByte(srcPtr.ToPointer(), src.Stride, roiX, roiY, roiW, roiH, dstPtr.ToPointer());
 		}
 
 		public static unsafe void fastDilationSignedByte(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBuffer dst, int connectivity4or8or24)
@@ -1351,13 +1351,13 @@ namespace TubeSpeedAlgorithms
 				switch (connectivity4or8or24)
 				{
 				case 24:
-					Module1.FastDilationSignedByte24(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
+					NativeKernels.FastDilationSignedByte24(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
 					break;
 				case 8:
-					Module1.FastDilationSignedByte8(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
+					NativeKernels.FastDilationSignedByte8(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
 					break;
 				case 4:
-					Module1.FastDilationSignedByte4(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
+					NativeKernels.FastDilationSignedByte4(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
 					break;
 				}
 				dst.ColumnsInUse = src.ColumnsInUse;
@@ -1389,13 +1389,13 @@ namespace TubeSpeedAlgorithms
 				switch (connectivity4or8or24)
 				{
 				case 24:
-					Module1.FastErosionSignedByte24(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
+					NativeKernels.FastErosionSignedByte24(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
 					break;
 				case 8:
-					Module1.FastErosionSignedByte8(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
+					NativeKernels.FastErosionSignedByte8(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
 					break;
 				case 4:
-					Module1.FastErosionSignedByte4(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
+					NativeKernels.FastErosionSignedByte4(columnsInUse, rowsInUse, stride, srcPtr, dstPtr);
 					break;
 				}
 				dst.ColumnsInUse = src.ColumnsInUse;
@@ -1431,17 +1431,17 @@ namespace TubeSpeedAlgorithms
 				{
 				case 24:
 					// For 24 a single native call fills both outputs in one pass over src.
-					Module1.FastErosionDilationSignedByte24(columnsInUse, rowsInUse, stride, srcPtr, minPtr, maxPtr);
+					NativeKernels.FastErosionDilationSignedByte24(columnsInUse, rowsInUse, stride, srcPtr, minPtr, maxPtr);
 					break;
 				case 8:
 					// Two passes read src one after the other, so src must not be the same buffer
 					// as dstMin, or the dilation would see eroded data.
-					Module1.FastErosionSignedByte8(columnsInUse, rowsInUse, stride, srcPtr, minPtr);
-					Module1.FastDilationSignedByte8(columnsInUse, rowsInUse, stride, srcPtr, maxPtr);
+					NativeKernels.FastErosionSignedByte8(columnsInUse, rowsInUse, stride, srcPtr, minPtr);
+					NativeKernels.FastDilationSignedByte8(columnsInUse, rowsInUse, stride, srcPtr, maxPtr);
 					break;
 				case 4:
-					Module1.FastErosionSignedByte4(columnsInUse, rowsInUse, stride, srcPtr, minPtr);
-					Module1.FastDilationSignedByte4(columnsInUse, rowsInUse, stride, srcPtr, maxPtr);
+					NativeKernels.FastErosionSignedByte4(columnsInUse, rowsInUse, stride, srcPtr, minPtr);
+					NativeKernels.FastDilationSignedByte4(columnsInUse, rowsInUse, stride, srcPtr, maxPtr);
 					break;
 				}
 				dstMin.ColumnsInUse = src.ColumnsInUse;
@@ -1490,7 +1490,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr srcPtr = src.MemoryPtr;
 					System.IntPtr dstPtr = dst.MemoryPtr;
 					// A single pass goes straight from src to dst. The tmp buffer is not touched.
-					Module1.FastShrinkNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
+					NativeKernels.FastShrinkNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
 					return;
 				}
 				bool resultInDst;
@@ -1500,14 +1500,14 @@ namespace TubeSpeedAlgorithms
 				{
 					System.IntPtr srcPtr = src.MemoryPtr;
 					System.IntPtr tmpPtr = tmp.MemoryPtr;
-					Module1.FastShrinkNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)tmpPtr.ToPointer(), n);
+					NativeKernels.FastShrinkNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)tmpPtr.ToPointer(), n);
 					resultInDst = false;
 				}
 				else
 				{
 					System.IntPtr srcPtr = src.MemoryPtr;
 					System.IntPtr dstPtr = dst.MemoryPtr;
-					Module1.FastShrinkNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
+					NativeKernels.FastShrinkNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
 					resultInDst = true;
 				}
 				// Ping-pong between tmp and dst. The first pass was aimed so that the last pass
@@ -1519,14 +1519,14 @@ namespace TubeSpeedAlgorithms
 					{
 						System.IntPtr tmpPtr = tmp.MemoryPtr;
 						System.IntPtr dstPtr = dst.MemoryPtr;
-						Module1.FastShrinkNof8(tmp.ColumnsInUse, tmp.RowsInUse, tmp.Stride, (byte*)tmpPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
+						NativeKernels.FastShrinkNof8(tmp.ColumnsInUse, tmp.RowsInUse, tmp.Stride, (byte*)tmpPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
 						resultInDst = true;
 					}
 					else
 					{
 						System.IntPtr tmpPtr = tmp.MemoryPtr;
 						System.IntPtr dstPtr = dst.MemoryPtr;
-						Module1.FastShrinkNof8(dst.ColumnsInUse, dst.RowsInUse, dst.Stride, (byte*)dstPtr.ToPointer(), (byte*)tmpPtr.ToPointer(), n);
+						NativeKernels.FastShrinkNof8(dst.ColumnsInUse, dst.RowsInUse, dst.Stride, (byte*)dstPtr.ToPointer(), (byte*)tmpPtr.ToPointer(), n);
 						resultInDst = false;
 					}
 				}
@@ -1564,7 +1564,7 @@ namespace TubeSpeedAlgorithms
 					System.IntPtr srcPtr = src.MemoryPtr;
 					System.IntPtr dstPtr = dst.MemoryPtr;
 					// Single expand pass, src to dst.
-					Module1.FastExpandNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
+					NativeKernels.FastExpandNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
 					return;
 				}
 				bool resultInDst;
@@ -1574,14 +1574,14 @@ namespace TubeSpeedAlgorithms
 				{
 					System.IntPtr srcPtr = src.MemoryPtr;
 					System.IntPtr tmpPtr = tmp.MemoryPtr;
-					Module1.FastExpandNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)tmpPtr.ToPointer(), n);
+					NativeKernels.FastExpandNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)tmpPtr.ToPointer(), n);
 					resultInDst = false;
 				}
 				else
 				{
 					System.IntPtr srcPtr = src.MemoryPtr;
 					System.IntPtr dstPtr = dst.MemoryPtr;
-					Module1.FastExpandNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
+					NativeKernels.FastExpandNof8(src.ColumnsInUse, src.RowsInUse, src.Stride, (byte*)srcPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
 					resultInDst = true;
 				}
 				// Alternates tmp→dst and dst→tmp. tmp, dst and src must be three distinct buffers,
@@ -1592,14 +1592,14 @@ namespace TubeSpeedAlgorithms
 					{
 						System.IntPtr tmpPtr = tmp.MemoryPtr;
 						System.IntPtr dstPtr = dst.MemoryPtr;
-						Module1.FastExpandNof8(tmp.ColumnsInUse, tmp.RowsInUse, tmp.Stride, (byte*)tmpPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
+						NativeKernels.FastExpandNof8(tmp.ColumnsInUse, tmp.RowsInUse, tmp.Stride, (byte*)tmpPtr.ToPointer(), (byte*)dstPtr.ToPointer(), n);
 						resultInDst = true;
 					}
 					else
 					{
 						System.IntPtr tmpPtr = tmp.MemoryPtr;
 						System.IntPtr dstPtr = dst.MemoryPtr;
-						Module1.FastExpandNof8(dst.ColumnsInUse, dst.RowsInUse, dst.Stride, (byte*)dstPtr.ToPointer(), (byte*)tmpPtr.ToPointer(), n);
+						NativeKernels.FastExpandNof8(dst.ColumnsInUse, dst.RowsInUse, dst.Stride, (byte*)dstPtr.ToPointer(), (byte*)tmpPtr.ToPointer(), n);
 						resultInDst = false;
 					}
 				}

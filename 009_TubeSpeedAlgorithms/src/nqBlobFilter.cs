@@ -34,7 +34,7 @@ public class nqBlobFilter : IDisposable
 	public unsafe nqBlobFilter(int width, int height, int feeds)
 	{
 		Timing = new nqBlobFilterTiming();
-		filter = Module1.BlobsFilteringCtor((BlobsFiltering*)Module1.@new(32uL), width, height, feeds, Timing.unmTiming);
+		filter = NativeKernels.BlobsFilteringCtor((BlobsFiltering*)NativeKernels.@new(32uL), width, height, feeds, Timing.unmTiming);
 	}
 
 	private void DisposeCore()
@@ -58,10 +58,10 @@ public class nqBlobFilter : IDisposable
 		if (ptr2 != null)
 		{
 			ptr = ptr2;
-			// The native object is passed to Module1.BlobsFilteringDtor before its memory is released
-			// by delete, so this order must be kept.
-			Module1.BlobsFilteringDtor(ptr);
-			Module1.delete(ptr, 32uL);
+			// The native object is passed to NativeKernels.BlobsFilteringDtor before its memory is
+			// released by delete, so this order must be kept.
+			NativeKernels.BlobsFilteringDtor(ptr);
+			NativeKernels.delete(ptr, 32uL);
 			// Nulling the field prevents a double free if the finalizer path runs after an
 			// explicit Dispose.
 			filter = null;
@@ -71,7 +71,7 @@ public class nqBlobFilter : IDisposable
 
 	public unsafe void CheckDimensions(int aWidth, int aHeight)
 	{
-		Module1.BlobsFilteringCheckDimensions(filter, aWidth, aHeight);
+		NativeKernels.BlobsFilteringCheckDimensions(filter, aWidth, aHeight);
 		// Each native call is followed by KeepAlive so the GC cannot finalize this object and free
 		// filter while native code still uses it.
 		GC.KeepAlive(this);
@@ -82,7 +82,7 @@ public class nqBlobFilter : IDisposable
 		IntPtr memoryPtr = src.MemoryPtr;
 		// The native side gets a raw pointer plus ring-buffer top line and mask; src must stay
 		// alive and unmoved for the whole call.
-		Module1.BlobsFilteringSetImageAlphaAsDefect(filter, memoryPtr.ToPointer(), src.TopLine, src.CircularRowsMask, alpha);
+		NativeKernels.BlobsFilteringSetImageAlphaAsDefect(filter, memoryPtr.ToPointer(), src.TopLine, src.CircularRowsMask, alpha);
 		GC.KeepAlive(this);
 	}
 
@@ -90,66 +90,66 @@ public class nqBlobFilter : IDisposable
 	{
 		// fl is cast straight to HRDefectInspectionMode with no range check; every per-mode
 		// setting below follows this pattern.
-		int result = Module1.BlobsFilteringGetMinAreaWidth(filter, (HRDefectInspectionMode)fl);
+		int result = NativeKernels.BlobsFilteringGetMinAreaWidth(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinAreaWidth(int fl, int value)
 	{
-		Module1.BlobsFilteringSetMinAreaWidth(filter, (HRDefectInspectionMode)fl, value);
+		NativeKernels.BlobsFilteringSetMinAreaWidth(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
 	public unsafe int get_MinAreaHeight(int fl)
 	{
-		int result = Module1.BlobsFilteringGetMinAreaHeight(filter, (HRDefectInspectionMode)fl);
+		int result = NativeKernels.BlobsFilteringGetMinAreaHeight(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinAreaHeight(int fl, int value)
 	{
-		Module1.BlobsFilteringSetMinAreaHeight(filter, (HRDefectInspectionMode)fl, value);
+		NativeKernels.BlobsFilteringSetMinAreaHeight(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
 	public unsafe int get_MinAreaDensityInPercent(int fl)
 	{
-		int result = Module1.BlobsFilteringGetMinAreaDensityInPercent(filter, (HRDefectInspectionMode)fl);
+		int result = NativeKernels.BlobsFilteringGetMinAreaDensityInPercent(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinAreaDensityInPercent(int fl, int value)
 	{
-		Module1.BlobsFilteringSetMinAreaDensityInPercent(filter, (HRDefectInspectionMode)fl, value);
+		NativeKernels.BlobsFilteringSetMinAreaDensityInPercent(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
 	public unsafe int get_MinBlobStreakWidth(int fl)
 	{
-		int result = Module1.BlobsFilteringGetMinBlobStreakWidth(filter, (HRDefectInspectionMode)fl);
+		int result = NativeKernels.BlobsFilteringGetMinBlobStreakWidth(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinBlobStreakWidth(int fl, int value)
 	{
-		Module1.BlobsFilteringSetMinBlobStreakWidth(filter, (HRDefectInspectionMode)fl, value);
+		NativeKernels.BlobsFilteringSetMinBlobStreakWidth(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
 	public unsafe int get_MinBlobStreakHeight(int fl)
 	{
-		int result = Module1.BlobsFilteringGetMinBlobStreakHeight(filter, (HRDefectInspectionMode)fl);
+		int result = NativeKernels.BlobsFilteringGetMinBlobStreakHeight(filter, (HRDefectInspectionMode)fl);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe void set_MinBlobStreakHeight(int fl, int value)
 	{
-		Module1.BlobsFilteringSetMinBlobStreakHeight(filter, (HRDefectInspectionMode)fl, value);
+		NativeKernels.BlobsFilteringSetMinBlobStreakHeight(filter, (HRDefectInspectionMode)fl, value);
 		GC.KeepAlive(this);
 	}
 
@@ -157,7 +157,7 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.BlobsFilteringGetMinBlobHotPixels(filter, (HRDefectInspectionMode)fl);
+			int result = NativeKernels.BlobsFilteringGetMinBlobHotPixels(filter, (HRDefectInspectionMode)fl);
 			GC.KeepAlive(this);
 			return result;
 		}
@@ -201,13 +201,13 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.BlobsFilteringGetMinBlobExclusionWidth(filter);
+			int result = NativeKernels.BlobsFilteringGetMinBlobExclusionWidth(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		set
 		{
-			Module1.BlobsFilteringSetMinBlobExclusionWidth(filter, value);
+			NativeKernels.BlobsFilteringSetMinBlobExclusionWidth(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -216,13 +216,13 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.BlobsFilteringGetMinBlobExclusionHeight(filter);
+			int result = NativeKernels.BlobsFilteringGetMinBlobExclusionHeight(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		set
 		{
-			Module1.BlobsFilteringSetMinBlobExclusionHeight(filter, value);
+			NativeKernels.BlobsFilteringSetMinBlobExclusionHeight(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -246,14 +246,14 @@ public class nqBlobFilter : IDisposable
 		[return: MarshalAs(UnmanagedType.U1)]
 		get
 		{
-			bool result = Module1.BlobsFilteringGetAreaSubFilterEnabled(filter);
+			bool result = NativeKernels.BlobsFilteringGetAreaSubFilterEnabled(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		[param: MarshalAs(UnmanagedType.U1)]
 		set
 		{
-			Module1.BlobsFilteringSetAreaSubFilterEnabled(filter, value);
+			NativeKernels.BlobsFilteringSetAreaSubFilterEnabled(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -265,7 +265,7 @@ public class nqBlobFilter : IDisposable
 			// The native filter keeps only this pointer, so the caller must keep the label image
 			// alive while the filter uses it.
 			void* ptr = (void*)value;
-			Module1.BlobsFilteringSetObjectLablesImage(filter, ptr);
+			NativeKernels.BlobsFilteringSetObjectLablesImage(filter, ptr);
 			GC.KeepAlive(this);
 		}
 	}
@@ -274,7 +274,7 @@ public class nqBlobFilter : IDisposable
 	{
 		set
 		{
-			Module1.BlobsFilteringSetNumberOfParallelThreads(filter, value);
+			NativeKernels.BlobsFilteringSetNumberOfParallelThreads(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -283,13 +283,13 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.BlobsFilteringGetDownsamplingHorizontal(filter);
+			int result = NativeKernels.BlobsFilteringGetDownsamplingHorizontal(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		set
 		{
-			Module1.BlobsFilteringSetDownsamplingHorizontal(filter, value);
+			NativeKernels.BlobsFilteringSetDownsamplingHorizontal(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
@@ -298,20 +298,20 @@ public class nqBlobFilter : IDisposable
 	{
 		get
 		{
-			int result = Module1.BlobsFilteringGetDownsamplingVertical(filter);
+			int result = NativeKernels.BlobsFilteringGetDownsamplingVertical(filter);
 			GC.KeepAlive(this);
 			return result;
 		}
 		set
 		{
-			Module1.BlobsFilteringSetDownsamplingVertical(filter, value);
+			NativeKernels.BlobsFilteringSetDownsamplingVertical(filter, value);
 			GC.KeepAlive(this);
 		}
 	}
 
 	public unsafe int GetBlobCount()
 	{
-		int result = Module1.BlobsFilteringGetBlobCount(filter);
+		int result = NativeKernels.BlobsFilteringGetBlobCount(filter);
 		GC.KeepAlive(this);
 		return result;
 	}
@@ -319,21 +319,21 @@ public class nqBlobFilter : IDisposable
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool GetBlobsBounds(int blobNumber, out int blobLeft, out int blobTop, out int blobRight, out int blobBottom)
 	{
-		bool result = Module1.BlobsFilteringGetBlobsBounds(filter, blobNumber, out blobLeft, out blobTop, out blobRight, out blobBottom);
+		bool result = NativeKernels.BlobsFilteringGetBlobsBounds(filter, blobNumber, out blobLeft, out blobTop, out blobRight, out blobBottom);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe int GetBlobsPixelCount(int blobNumber)
 	{
-		int result = Module1.BlobsFilteringGetBlobsPixelCount(filter, blobNumber);
+		int result = NativeKernels.BlobsFilteringGetBlobsPixelCount(filter, blobNumber);
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	public unsafe int GetBlobZoneFilter(int blobNumber)
 	{
-		int result = Module1.BlobsFilteringGetBlobZoneFilter(filter, blobNumber);
+		int result = NativeKernels.BlobsFilteringGetBlobZoneFilter(filter, blobNumber);
 		GC.KeepAlive(this);
 		return result;
 	}
@@ -341,7 +341,7 @@ public class nqBlobFilter : IDisposable
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool GetBlobsDimension(int blobNumber, int* blobWidth, int* blobHeight)
 	{
-		bool result = Module1.BlobsFilteringGetBlobsDimension(filter, blobNumber, blobWidth, blobHeight);
+		bool result = NativeKernels.BlobsFilteringGetBlobsDimension(filter, blobNumber, blobWidth, blobHeight);
 		GC.KeepAlive(this);
 		return result;
 	}
@@ -353,25 +353,25 @@ public class nqBlobFilter : IDisposable
 	[return: MarshalAs(UnmanagedType.U1)]
 	public unsafe bool GetBlobInfo(int blobNumber, ref Rectangle rect, ref int defectPixels, ref int defectFlags)
 	{
-		bool result = Module1.BlobsFilteringGetBlobsBounds(filter, blobNumber, out int left, out int top, out int right, out int bottom);
+		bool result = NativeKernels.BlobsFilteringGetBlobsBounds(filter, blobNumber, out int left, out int top, out int right, out int bottom);
 		if (result)
 		{
 			rect = Rectangle.FromLTRB(left, top, right + 1, bottom + 1);
-			defectPixels = Module1.BlobsFilteringGetBlobsPixelCount(filter, blobNumber);
-			defectFlags = Module1.BlobsFilteringGetFlags(filter, blobNumber);
+			defectPixels = NativeKernels.BlobsFilteringGetBlobsPixelCount(filter, blobNumber);
+			defectFlags = NativeKernels.BlobsFilteringGetFlags(filter, blobNumber);
 		}
 		GC.KeepAlive(this);
 		return result;
 	}
 
 	/// <summary>
-	/// Filters the planar defect image of src (see Module1's blob filter) in place: the pixels of
+	/// Filters the planar defect image of src (see NativeKernels' blob filter) in place: the pixels of
 	/// dropped blobs are cleared and the kept blobs become available through GetBlob*.
 	/// </summary>
 	public unsafe void ApplyInPlace(ExclusiveNativeBuffer src)
 	{
-		Module1.BlobsFilteringProcess(filter, (byte*)src.MemoryPtr.ToPointer(), src.Stride, src.ColumnsInUse, src.RowsInUse);
-		mHasDefects = Module1.BlobsFilteringGetBlobCount(filter) > 0;
+		NativeKernels.BlobsFilteringProcess(filter, (byte*)src.MemoryPtr.ToPointer(), src.Stride, src.ColumnsInUse, src.RowsInUse);
+		mHasDefects = NativeKernels.BlobsFilteringGetBlobCount(filter) > 0;
 		Timing.AddMeasures();
 		GC.KeepAlive(this);
 	}
@@ -382,7 +382,7 @@ public class nqBlobFilter : IDisposable
 	/// </summary>
 	public unsafe int ExtractRLECompressedHeaders(int blobNumber, IByteRingBuffer dest, ref long size)
 	{
-		int blocks = Module1.BlobsFilteringEncodeRLE(filter, blobNumber, out byte[] rle);
+		int blocks = NativeKernels.BlobsFilteringEncodeRLE(filter, blobNumber, out byte[] rle);
 		GC.KeepAlive(this);
 		size = rle.Length;
 		IRingBufferPtr ptr = dest.GetWritePtr(size);

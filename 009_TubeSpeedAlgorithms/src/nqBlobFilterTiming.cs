@@ -36,7 +36,7 @@ public class nqBlobFilterTiming : IDisposable
 	/// </summary>
 	public unsafe nqBlobFilterTiming()
 	{
-		unmTiming = (nqUnmBlobFilterTiming*)Module1.@new(64uL);
+		unmTiming = (nqUnmBlobFilterTiming*)NativeKernels.@new(64uL);
 		*unmTiming = default;
 		m_ProcessFilter_Total = GetMeasure("ProcessFilter_Total");
 		m_ProcessFilter_PostProcess = GetMeasure("ProcessFilter_PostProcess");
@@ -84,7 +84,7 @@ public class nqBlobFilterTiming : IDisposable
 		nqUnmBlobFilterTiming* ptr = unmTiming;
 		if (ptr != null)
 		{
-			Module1.delete(ptr, 64uL);
+			NativeKernels.delete(ptr, 64uL);
 			unmTiming = null;
 		}
 		// Keeps this object reachable until the native free returns, so a finalizer cannot run

@@ -6,7 +6,7 @@ using Xunit;
 namespace TubeSpeedAlgorithms.Tests
 {
     /// <summary>
-    /// The kernels are driven through Module1's raw-pointer entry points, called as the
+    /// The kernels are driven through NativeKernels' raw-pointer entry points, called as the
     /// nqAlgorithms wrappers call them (those take ExclusiveNativeBuffer, which needs WPF).
     /// </summary>
     public unsafe class AlgorithmsTests
@@ -39,9 +39,9 @@ namespace TubeSpeedAlgorithms.Tests
             fixed (byte* res = result)
             {
                 // Red band: 100 * (1 -/+ 0.2) -/+ 0.1 * 255, i.e. 55 to 145.
-                Module1.FastBGRASplitToBGRMinMaxByteAndSigned(4, rows, stride, (long)pRef, (long)minR, (long)minG, (long)minB, (long)maxR, (long)maxG, (long)maxB, 0xFFFF, 0.1, 0.1, 0.1, 0.2, 0.2, 0.2);
-                Module1.FastBGRASplitToBGRSignedByte(4, rows, stride, (long)pLive, (long)r, (long)g, (long)b);
-                Module1.FastLowerOrEqualAndGreaterOrEqualSignedByte(4, 1, stride, stride, stride, 4, r + 2 * stride, minR + 2 * stride, maxR + 2 * stride, res);
+                NativeKernels.FastBGRASplitToBGRMinMaxByteAndSigned(4, rows, stride, (long)pRef, (long)minR, (long)minG, (long)minB, (long)maxR, (long)maxG, (long)maxB, 0xFFFF, 0.1, 0.1, 0.1, 0.2, 0.2, 0.2);
+                NativeKernels.FastBGRASplitToBGRSignedByte(4, rows, stride, (long)pLive, (long)r, (long)g, (long)b);
+                NativeKernels.FastLowerOrEqualAndGreaterOrEqualSignedByte(4, 1, stride, stride, stride, 4, r + 2 * stride, minR + 2 * stride, maxR + 2 * stride, res);
             }
 
             Assert.Equal(55, planes[0][2 * stride] ^ 0x80);
@@ -63,9 +63,9 @@ namespace TubeSpeedAlgorithms.Tests
             var eroded = new byte[src.Length];
             fixed (byte* s = src, d8 = dilated8, d4 = dilated4, e = eroded)
             {
-                Module1.FastDilationSignedByte8(size, size, stride, s, d8);
-                Module1.FastDilationSignedByte4(size, size, stride, s, d4);
-                Module1.FastErosionSignedByte8(size, size, stride, s, e);
+                NativeKernels.FastDilationSignedByte8(size, size, stride, s, d8);
+                NativeKernels.FastDilationSignedByte4(size, size, stride, s, d4);
+                NativeKernels.FastErosionSignedByte8(size, size, stride, s, e);
             }
 
             for (int y = 0; y < size; y++)
@@ -92,12 +92,12 @@ namespace TubeSpeedAlgorithms.Tests
             public void Apply(byte[] planar, int stride, int columns, int rows)
             {
                 fixed (byte* image = planar)
-                    Module1.BlobsFilteringProcess(filter, image, stride, columns, rows);
+                    NativeKernels.BlobsFilteringProcess(filter, image, stride, columns, rows);
             }
 
             public int EncodeRLE(int blobNumber, out byte[] rle)
             {
-                return Module1.BlobsFilteringEncodeRLE(filter, blobNumber, out rle);
+                return NativeKernels.BlobsFilteringEncodeRLE(filter, blobNumber, out rle);
             }
         }
 

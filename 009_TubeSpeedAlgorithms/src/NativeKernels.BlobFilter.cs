@@ -19,7 +19,7 @@ namespace TubeSpeedAlgorithms
 	/// is off. Kept blobs are numbered from 1 in top-left order; bounds and pixel counts are given
 	/// in image pixels (map units times the downsampling). The work runs on the calling thread.
 	/// </summary>
-	internal static unsafe partial class Module1
+	internal static unsafe partial class NativeKernels
 	{
 		public static void* @new(ulong size)
 		{

@@ -17,7 +17,7 @@ namespace TubeSpeedAlgorithms
 	///   these margin rows are neither read nor written.
 	/// - Maps and masks: 0xFF where a condition holds, 0 elsewhere; any non-zero byte counts as set.
 	/// </summary>
-	internal static unsafe partial class Module1
+	internal static unsafe partial class NativeKernels
 	{
 		private const int MarginRows = 2;
 
