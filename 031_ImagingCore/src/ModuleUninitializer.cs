@@ -4,7 +4,7 @@ using System.Runtime.ConstrainedExecution;
 using System.Security;
 using System.Threading;
 
-namespace e
+namespace ImagingCore
 {
     /// <summary>
     /// A stack of handlers that all run when the app domain unloads or the process exits.
