@@ -66,23 +66,22 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastBGRASplitToBGRUnsignedByte(Native.ExclusiveNativeSnapshotBuffer src, Native.ExclusiveNativeBuffer red, Native.ExclusiveNativeBuffer green, Native.ExclusiveNativeBuffer blue, int xReg)
 		{
-			// On a snapshot, the stride and pointer are read through the base buffer type.
-			int stride = ((Native.ExclusiveNativeBuffer)src).Stride;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			int stride = src.Stride;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr redPtr = red.MemoryPtr;
 			System.IntPtr greenPtr = green.MemoryPtr;
 			System.IntPtr bluePtr = blue.MemoryPtr;
 			// Snapshot sources live in a circular row store. TopLine and CircularRowsMask let the
 			// native code wrap row indices, so no two-row pointer shift is applied here. The
 			// destination planes receive the unwrapped rows.
-			NativeKernels.FastBGRASplitToBGRUnsignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
+			NativeKernels.FastBGRASplitToBGRUnsignedByte(src.ColumnsInUse, src.RowsInUse, stride, (int)src.TopLine, xReg, (ulong)src.CircularRowsMask, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
 			// Each output plane takes the source's in-use size, not its own capacity.
-			red.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			red.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
-			green.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			green.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
-			blue.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			blue.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			red.ColumnsInUse = src.ColumnsInUse;
+			red.RowsInUse = src.RowsInUse;
+			green.ColumnsInUse = src.ColumnsInUse;
+			green.RowsInUse = src.RowsInUse;
+			blue.ColumnsInUse = src.ColumnsInUse;
+			blue.RowsInUse = src.RowsInUse;
 		}
 
 		public static unsafe void fastBGRASplitToBGRUnsignedByte(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBuffer red, Native.ExclusiveNativeBuffer green, Native.ExclusiveNativeBuffer blue)
@@ -120,16 +119,16 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastBGRASplitToGrGUnsignedByte(Native.ExclusiveNativeSnapshotBuffer src, Native.ExclusiveNativeBuffer gray, Native.ExclusiveNativeBuffer green, int xReg, double redWeight, double greenWeight, double blueWeight)
 		{
-			int stride = ((Native.ExclusiveNativeBuffer)src).Stride;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			int stride = src.Stride;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr grayPtr = gray.MemoryPtr;
 			System.IntPtr greenPtr = green.MemoryPtr;
 			// Weights are scaled by 256 and rounded, as in the other grey splits. 0.5 becomes 128.
-			NativeKernels.FastBGRASplitToGrGUnsignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), grayPtr.ToPointer(), greenPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
-			gray.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			gray.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
-			green.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			green.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBGRASplitToGrGUnsignedByte(src.ColumnsInUse, src.RowsInUse, stride, (int)src.TopLine, xReg, (ulong)src.CircularRowsMask, srcPtr.ToPointer(), grayPtr.ToPointer(), greenPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			gray.ColumnsInUse = src.ColumnsInUse;
+			gray.RowsInUse = src.RowsInUse;
+			green.ColumnsInUse = src.ColumnsInUse;
+			green.RowsInUse = src.RowsInUse;
 		}
 
 		public static unsafe void fastBGRASplitToGrGUnsignedByte(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBuffer gray, Native.ExclusiveNativeBuffer green, double redWeight, double greenWeight, double blueWeight)
@@ -183,9 +182,9 @@ namespace TubeSpeedAlgorithms
 			int offset = src.Stride * 2;
 			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr grayPtr = dst.Gray.MemoryPtr;
-			System.IntPtr redPtr = ((Native.ExclusiveNativeBufferRGBTuple)dst).R.MemoryPtr;
-			System.IntPtr greenPtr = ((Native.ExclusiveNativeBufferRGBTuple)dst).G.MemoryPtr;
-			System.IntPtr bluePtr = ((Native.ExclusiveNativeBufferRGBTuple)dst).B.MemoryPtr;
+			System.IntPtr redPtr = dst.R.MemoryPtr;
+			System.IntPtr greenPtr = dst.G.MemoryPtr;
+			System.IntPtr bluePtr = dst.B.MemoryPtr;
 			// Grey and all three colour planes come from one padded pass over the source, sharing
 			// the same byte offset.
 			NativeKernels.FastBGRASplitToGrBGRSignedByte(src.ColumnsInUse, src.RowsInUse + 4, stride, srcPtr.ToInt64() - offset, grayPtr.ToInt64() - offset, redPtr.ToInt64() - offset, greenPtr.ToInt64() - offset, bluePtr.ToInt64() - offset, (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
@@ -195,29 +194,29 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastBGRASplitSnapshotToBGRSignedByte(Native.ExclusiveNativeSnapshotBuffer src, Native.ExclusiveNativeBufferRGBTuple dst, int xReg)
 		{
-			int stride = ((Native.ExclusiveNativeBuffer)src).Stride;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			int stride = src.Stride;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr redPtr = dst.R.MemoryPtr;
 			System.IntPtr greenPtr = dst.G.MemoryPtr;
 			System.IntPtr bluePtr = dst.B.MemoryPtr;
 			// Circular addressing as in the unsigned snapshot split. Destination sizes are set on
 			// the tuple as a whole.
-			NativeKernels.FastBGRASplitSnapshotToBGRSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
-			dst.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			dst.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBGRASplitSnapshotToBGRSignedByte(src.ColumnsInUse, src.RowsInUse, stride, (int)src.TopLine, xReg, (ulong)src.CircularRowsMask, srcPtr.ToPointer(), redPtr.ToPointer(), greenPtr.ToPointer(), bluePtr.ToPointer());
+			dst.ColumnsInUse = src.ColumnsInUse;
+			dst.RowsInUse = src.RowsInUse;
 		}
 
 		public static unsafe void fastBGRASplitSnapshotToGrGSignedByte(Native.ExclusiveNativeSnapshotBuffer src, Native.IExclusiveNativeBufferGrGTuple dst, int xReg, double redWeight, double greenWeight, double blueWeight)
 		{
-			int stride = ((Native.ExclusiveNativeBuffer)src).Stride;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			int stride = src.Stride;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr grayPtr = dst.Gray.MemoryPtr;
 			System.IntPtr greenPtr = dst.Green.MemoryPtr;
 			// Snapshot grey/green split. Weights are rounded to 8.8 fixed point as in the
 			// non-snapshot form.
-			NativeKernels.FastBGRASplitSnapshotToGrGSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), grayPtr.ToPointer(), greenPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
-			((Native.IExclusiveNativeBufferTuple)dst).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			((Native.IExclusiveNativeBufferTuple)dst).RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBGRASplitSnapshotToGrGSignedByte(src.ColumnsInUse, src.RowsInUse, stride, (int)src.TopLine, xReg, (ulong)src.CircularRowsMask, srcPtr.ToPointer(), grayPtr.ToPointer(), greenPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			((Native.IExclusiveNativeBufferTuple)dst).ColumnsInUse = src.ColumnsInUse;
+			((Native.IExclusiveNativeBufferTuple)dst).RowsInUse = src.RowsInUse;
 		}
 
 		public static unsafe void fastBGRASplitWord(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBuffer red, Native.ExclusiveNativeBuffer green, Native.ExclusiveNativeBuffer blue)
@@ -312,8 +311,8 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastBGRASplitToBGRMinMaxByteAndUnsigned(Native.ExclusiveNativeSnapshotBuffer src, Native.ExclusiveNativeBufferRGBTuple min, Native.ExclusiveNativeBufferRGBTuple max, uint wordBitMask, double aLightToleranceRed, double aLightToleranceGreen, double aLightToleranceBlue, double aColorToleranceRed, double aColorToleranceGreen, double aColorToleranceBlue, int xReg)
 		{
-			int stride = ((Native.ExclusiveNativeBuffer)src).Stride;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			int stride = src.Stride;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr minRedPtr = min.R.MemoryPtr;
 			System.IntPtr minGreenPtr = min.G.MemoryPtr;
 			System.IntPtr minBluePtr = min.B.MemoryPtr;
@@ -322,11 +321,11 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxBluePtr = max.B.MemoryPtr;
 			// Snapshot form of the min/max split. The mask and tolerances are as in the padded
 			// form, and the rows wrap through CircularRowsMask.
-			NativeKernels.FastBGRASplitToBGRMinMaxByteAndUnsigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
-			min.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			min.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
-			max.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			max.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBGRASplitToBGRMinMaxByteAndUnsigned(src.ColumnsInUse, src.RowsInUse, stride, (int)src.TopLine, xReg, (ulong)src.CircularRowsMask, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
+			min.ColumnsInUse = src.ColumnsInUse;
+			min.RowsInUse = src.RowsInUse;
+			max.ColumnsInUse = src.ColumnsInUse;
+			max.RowsInUse = src.RowsInUse;
 		}
 
 		public static unsafe void fastBGRASplitToBGRMinMaxByteAndUnsigned(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBufferRGBTuple min, Native.ExclusiveNativeBufferRGBTuple max, uint wordBitMask, double aLightToleranceRed, double aLightToleranceGreen, double aLightToleranceBlue, double aColorToleranceRed, double aColorToleranceGreen, double aColorToleranceBlue)
@@ -361,8 +360,8 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastBGRASplitToBGRMinMaxByteAndSigned(Native.ExclusiveNativeSnapshotBuffer src, Native.ExclusiveNativeBufferRGBTuple min, Native.ExclusiveNativeBufferRGBTuple max, uint wordBitMask, double aLightToleranceRed, double aLightToleranceGreen, double aLightToleranceBlue, double aColorToleranceRed, double aColorToleranceGreen, double aColorToleranceBlue, int xReg)
 		{
-			int stride = ((Native.ExclusiveNativeBuffer)src).Stride;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			int stride = src.Stride;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr minRedPtr = min.R.MemoryPtr;
 			System.IntPtr minGreenPtr = min.G.MemoryPtr;
 			System.IntPtr minBluePtr = min.B.MemoryPtr;
@@ -370,11 +369,11 @@ namespace TubeSpeedAlgorithms
 			System.IntPtr maxGreenPtr = max.G.MemoryPtr;
 			System.IntPtr maxBluePtr = max.B.MemoryPtr;
 			// Signed snapshot min/max split. Both tuples receive the source's in-use size.
-			NativeKernels.FastBGRASplitSnapshotToBGRMinMaxByteAndSigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
-			min.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			min.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
-			max.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			max.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBGRASplitSnapshotToBGRMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse, stride, (int)src.TopLine, xReg, (ulong)src.CircularRowsMask, srcPtr.ToPointer(), minRedPtr.ToPointer(), minGreenPtr.ToPointer(), minBluePtr.ToPointer(), maxRedPtr.ToPointer(), maxGreenPtr.ToPointer(), maxBluePtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aLightToleranceBlue, aColorToleranceRed, aColorToleranceGreen, aColorToleranceBlue);
+			min.ColumnsInUse = src.ColumnsInUse;
+			min.RowsInUse = src.RowsInUse;
+			max.ColumnsInUse = src.ColumnsInUse;
+			max.RowsInUse = src.RowsInUse;
 		}
 
 		public static unsafe void fastBGRASplitToBGRMinMaxByteAndSigned(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBufferRGBTuple min, Native.ExclusiveNativeBufferRGBTuple max, uint wordBitMask, double aLightToleranceRed, double aLightToleranceGreen, double aLightToleranceBlue, double aColorToleranceRed, double aColorToleranceGreen, double aColorToleranceBlue)
@@ -412,13 +411,13 @@ namespace TubeSpeedAlgorithms
 			int offset = src.Stride * 2;
 			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr minGrayPtr = min.mGray.MemoryPtr;
-			System.IntPtr minRedPtr = ((Native.ExclusiveNativeBufferRGBTuple)min).R.MemoryPtr;
-			System.IntPtr minGreenPtr = ((Native.ExclusiveNativeBufferRGBTuple)min).G.MemoryPtr;
-			System.IntPtr minBluePtr = ((Native.ExclusiveNativeBufferRGBTuple)min).B.MemoryPtr;
+			System.IntPtr minRedPtr = min.R.MemoryPtr;
+			System.IntPtr minGreenPtr = min.G.MemoryPtr;
+			System.IntPtr minBluePtr = min.B.MemoryPtr;
 			System.IntPtr maxGrayPtr = max.mGray.MemoryPtr;
-			System.IntPtr maxRedPtr = ((Native.ExclusiveNativeBufferRGBTuple)max).R.MemoryPtr;
-			System.IntPtr maxGreenPtr = ((Native.ExclusiveNativeBufferRGBTuple)max).G.MemoryPtr;
-			System.IntPtr maxBluePtr = ((Native.ExclusiveNativeBufferRGBTuple)max).B.MemoryPtr;
+			System.IntPtr maxRedPtr = max.R.MemoryPtr;
+			System.IntPtr maxGreenPtr = max.G.MemoryPtr;
+			System.IntPtr maxBluePtr = max.B.MemoryPtr;
 			// The colour min/max planes are built first. A second native pass over the same padded
 			// source then builds the grey min/max planes, using the weighted sum and the grey
 			// tolerances.
@@ -485,18 +484,18 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastBGRASplitSnapshotToGrGMinMaxByteAndUnsigned(Native.ExclusiveNativeSnapshotBuffer src, double redWeight, double greenWeight, double blueWeight, Native.IExclusiveNativeBufferGrGTuple min, Native.IExclusiveNativeBufferGrGTuple max, uint wordBitMask, double aLightToleranceRed, double aLightToleranceGreen, double aColorToleranceRed, double aColorToleranceGreen, int xReg)
 		{
-			int stride = ((Native.ExclusiveNativeBuffer)src).Stride;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			int stride = src.Stride;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr minGrayPtr = min.Gray.MemoryPtr;
 			System.IntPtr minGreenPtr = min.Green.MemoryPtr;
 			System.IntPtr maxGrayPtr = max.Gray.MemoryPtr;
 			System.IntPtr maxGreenPtr = max.Green.MemoryPtr;
 			// Snapshot grey/green min/max. Unsigned form.
-			NativeKernels.FastBGRASplitToGrGMinMaxByteAndUnsigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToPointer(), minGreenPtr.ToPointer(), maxGrayPtr.ToPointer(), maxGreenPtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aColorToleranceRed, aColorToleranceGreen);
-			((Native.IExclusiveNativeBufferTuple)min).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			((Native.IExclusiveNativeBufferTuple)min).RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
-			((Native.IExclusiveNativeBufferTuple)max).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			((Native.IExclusiveNativeBufferTuple)max).RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBGRASplitToGrGMinMaxByteAndUnsigned(src.ColumnsInUse, src.RowsInUse, stride, (int)src.TopLine, xReg, (ulong)src.CircularRowsMask, srcPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToPointer(), minGreenPtr.ToPointer(), maxGrayPtr.ToPointer(), maxGreenPtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aColorToleranceRed, aColorToleranceGreen);
+			((Native.IExclusiveNativeBufferTuple)min).ColumnsInUse = src.ColumnsInUse;
+			((Native.IExclusiveNativeBufferTuple)min).RowsInUse = src.RowsInUse;
+			((Native.IExclusiveNativeBufferTuple)max).ColumnsInUse = src.ColumnsInUse;
+			((Native.IExclusiveNativeBufferTuple)max).RowsInUse = src.RowsInUse;
 		}
 
 		public static void fastBGRASplitSnapshotToGrGMinMaxByteClearBitsUnsigned(Native.ExclusiveNativeSnapshotBuffer src, double redWeight, double greenWeight, double blueWeight, Native.IExclusiveNativeBufferGrGTuple min, Native.IExclusiveNativeBufferGrGTuple max, int rightBits, double aLightToleranceGray, double aLightToleranceGreen, double aColorToleranceGray, double aColorToleranceGreen, int xReg)
@@ -506,18 +505,18 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastBGRASplitSnapshotToGrGMinMaxByteAndSigned(Native.ExclusiveNativeSnapshotBuffer src, double redWeight, double greenWeight, double blueWeight, Native.IExclusiveNativeBufferGrGTuple min, Native.IExclusiveNativeBufferGrGTuple max, uint wordBitMask, double aLightToleranceRed, double aLightToleranceGreen, double aColorToleranceRed, double aColorToleranceGreen, int xReg)
 		{
-			int stride = ((Native.ExclusiveNativeBuffer)src).Stride;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			int stride = src.Stride;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr minGrayPtr = min.Gray.MemoryPtr;
 			System.IntPtr minGreenPtr = min.Green.MemoryPtr;
 			System.IntPtr maxGrayPtr = max.Gray.MemoryPtr;
 			System.IntPtr maxGreenPtr = max.Green.MemoryPtr;
 			// Signed snapshot grey/green min/max.
-			NativeKernels.FastBGRASplitSnapshotToGrGMinMaxByteAndSigned(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, xReg, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToPointer(), minGreenPtr.ToPointer(), maxGrayPtr.ToPointer(), maxGreenPtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aColorToleranceRed, aColorToleranceGreen);
-			((Native.IExclusiveNativeBufferTuple)min).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			((Native.IExclusiveNativeBufferTuple)min).RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
-			((Native.IExclusiveNativeBufferTuple)max).ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			((Native.IExclusiveNativeBufferTuple)max).RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBGRASplitSnapshotToGrGMinMaxByteAndSigned(src.ColumnsInUse, src.RowsInUse, stride, (int)src.TopLine, xReg, (ulong)src.CircularRowsMask, srcPtr.ToPointer(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5), minGrayPtr.ToPointer(), minGreenPtr.ToPointer(), maxGrayPtr.ToPointer(), maxGreenPtr.ToPointer(), (int)wordBitMask, aLightToleranceRed, aLightToleranceGreen, aColorToleranceRed, aColorToleranceGreen);
+			((Native.IExclusiveNativeBufferTuple)min).ColumnsInUse = src.ColumnsInUse;
+			((Native.IExclusiveNativeBufferTuple)min).RowsInUse = src.RowsInUse;
+			((Native.IExclusiveNativeBufferTuple)max).ColumnsInUse = src.ColumnsInUse;
+			((Native.IExclusiveNativeBufferTuple)max).RowsInUse = src.RowsInUse;
 		}
 
 		public static void fastBGRASplitSnapshotToGrGMinMaxByteClearBitsSigned(Native.ExclusiveNativeSnapshotBuffer src, double redWeight, double greenWeight, double blueWeight, Native.IExclusiveNativeBufferGrGTuple min, Native.IExclusiveNativeBufferGrGTuple max, int rightBits, double aLightToleranceGray, double aLightToleranceGreen, double aColorToleranceGray, double aColorToleranceGreen, int xReg)
@@ -1136,9 +1135,9 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastLowerOrEqualAndGreaterOrEqualSignedByte2ImagesBothDirection(Native.ExclusiveNativeBuffer aFeatureMap, Native.ExclusiveNativeBufferGrRGBTuple aMin1, Native.ExclusiveNativeBufferGrRGBTuple aMax1, Native.ExclusiveNativeBufferGrRGBTuple aAvg1, Native.ExclusiveNativeBufferGrRGBTuple aMin2, Native.ExclusiveNativeBufferGrRGBTuple aMax2, Native.ExclusiveNativeBufferGrRGBTuple aAvg2, Native.ExclusiveNativeBuffer aResult)
 		{
-			if (((Native.ExclusiveNativeBufferRGBTuple)aMin1).R.ColumnsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin1).R.ColumnsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin1).G.ColumnsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin1).G.ColumnsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin1).B.ColumnsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin1).B.ColumnsInUse && aMin1.Gray.ColumnsInUse == aMin1.Gray.ColumnsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin1).R.RowsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin1).R.RowsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin1).G.RowsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin1).G.RowsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin1).B.RowsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin1).B.RowsInUse && aMin1.Gray.RowsInUse == aMin1.Gray.RowsInUse)
+			if (aMin1.R.ColumnsInUse == aMin1.R.ColumnsInUse && aMin1.G.ColumnsInUse == aMin1.G.ColumnsInUse && aMin1.B.ColumnsInUse == aMin1.B.ColumnsInUse && aMin1.Gray.ColumnsInUse == aMin1.Gray.ColumnsInUse && aMin1.R.RowsInUse == aMin1.R.RowsInUse && aMin1.G.RowsInUse == aMin1.G.RowsInUse && aMin1.B.RowsInUse == aMin1.B.RowsInUse && aMin1.Gray.RowsInUse == aMin1.Gray.RowsInUse)
 			{
-				if (((Native.ExclusiveNativeBufferRGBTuple)aMin2).R.ColumnsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin2).R.ColumnsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin2).G.ColumnsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin2).G.ColumnsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin2).B.ColumnsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin2).B.ColumnsInUse && aMin2.Gray.ColumnsInUse == aMin2.Gray.ColumnsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin2).R.RowsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin2).R.RowsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin2).G.RowsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin2).G.RowsInUse && ((Native.ExclusiveNativeBufferRGBTuple)aMin2).B.RowsInUse == ((Native.ExclusiveNativeBufferRGBTuple)aMin2).B.RowsInUse && aMin2.Gray.RowsInUse == aMin2.Gray.RowsInUse)
+				if (aMin2.R.ColumnsInUse == aMin2.R.ColumnsInUse && aMin2.G.ColumnsInUse == aMin2.G.ColumnsInUse && aMin2.B.ColumnsInUse == aMin2.B.ColumnsInUse && aMin2.Gray.ColumnsInUse == aMin2.Gray.ColumnsInUse && aMin2.R.RowsInUse == aMin2.R.RowsInUse && aMin2.G.RowsInUse == aMin2.G.RowsInUse && aMin2.B.RowsInUse == aMin2.B.RowsInUse && aMin2.Gray.RowsInUse == aMin2.Gray.RowsInUse)
 				{
 					// Each second-image planes' average is checked against the first image's min
 					// and max, and the first average against the second image's min and max.
@@ -1159,29 +1158,29 @@ namespace TubeSpeedAlgorithms
 												if (aAvg1.ColumnsInUse <= aFeatureMap.Width && aAvg1.RowsInUse <= aFeatureMap.Height)
 												{
 													System.IntPtr featureMapPtr = aFeatureMap.MemoryPtr;
-													System.IntPtr avg1RedPtr = ((Native.ExclusiveNativeBufferRGBTuple)aAvg1).R.MemoryPtr;
-													System.IntPtr avg1GreenPtr = ((Native.ExclusiveNativeBufferRGBTuple)aAvg1).G.MemoryPtr;
-													System.IntPtr avg1BluePtr = ((Native.ExclusiveNativeBufferRGBTuple)aAvg1).B.MemoryPtr;
+													System.IntPtr avg1RedPtr = aAvg1.R.MemoryPtr;
+													System.IntPtr avg1GreenPtr = aAvg1.G.MemoryPtr;
+													System.IntPtr avg1BluePtr = aAvg1.B.MemoryPtr;
 													System.IntPtr avg1GrayPtr = aAvg1.Gray.MemoryPtr;
-													System.IntPtr min1RedPtr = ((Native.ExclusiveNativeBufferRGBTuple)aMin1).R.MemoryPtr;
-													System.IntPtr min1GreenPtr = ((Native.ExclusiveNativeBufferRGBTuple)aMin1).G.MemoryPtr;
-													System.IntPtr min1BluePtr = ((Native.ExclusiveNativeBufferRGBTuple)aMin1).B.MemoryPtr;
+													System.IntPtr min1RedPtr = aMin1.R.MemoryPtr;
+													System.IntPtr min1GreenPtr = aMin1.G.MemoryPtr;
+													System.IntPtr min1BluePtr = aMin1.B.MemoryPtr;
 													System.IntPtr min1GrayPtr = aMin1.Gray.MemoryPtr;
-													System.IntPtr max1RedPtr = ((Native.ExclusiveNativeBufferRGBTuple)aMax1).R.MemoryPtr;
-													System.IntPtr max1GreenPtr = ((Native.ExclusiveNativeBufferRGBTuple)aMax1).G.MemoryPtr;
-													System.IntPtr max1BluePtr = ((Native.ExclusiveNativeBufferRGBTuple)aMax1).B.MemoryPtr;
+													System.IntPtr max1RedPtr = aMax1.R.MemoryPtr;
+													System.IntPtr max1GreenPtr = aMax1.G.MemoryPtr;
+													System.IntPtr max1BluePtr = aMax1.B.MemoryPtr;
 													System.IntPtr max1GrayPtr = aMax1.Gray.MemoryPtr;
-													System.IntPtr avg2RedPtr = ((Native.ExclusiveNativeBufferRGBTuple)aAvg2).R.MemoryPtr;
-													System.IntPtr avg2GreenPtr = ((Native.ExclusiveNativeBufferRGBTuple)aAvg2).G.MemoryPtr;
-													System.IntPtr avg2BluePtr = ((Native.ExclusiveNativeBufferRGBTuple)aAvg2).B.MemoryPtr;
+													System.IntPtr avg2RedPtr = aAvg2.R.MemoryPtr;
+													System.IntPtr avg2GreenPtr = aAvg2.G.MemoryPtr;
+													System.IntPtr avg2BluePtr = aAvg2.B.MemoryPtr;
 													System.IntPtr avg2GrayPtr = aAvg2.Gray.MemoryPtr;
-													System.IntPtr min2RedPtr = ((Native.ExclusiveNativeBufferRGBTuple)aMin2).R.MemoryPtr;
-													System.IntPtr min2GreenPtr = ((Native.ExclusiveNativeBufferRGBTuple)aMin2).G.MemoryPtr;
-													System.IntPtr min2BluePtr = ((Native.ExclusiveNativeBufferRGBTuple)aMin2).B.MemoryPtr;
+													System.IntPtr min2RedPtr = aMin2.R.MemoryPtr;
+													System.IntPtr min2GreenPtr = aMin2.G.MemoryPtr;
+													System.IntPtr min2BluePtr = aMin2.B.MemoryPtr;
 													System.IntPtr min2GrayPtr = aMin2.Gray.MemoryPtr;
-													System.IntPtr max2RedPtr = ((Native.ExclusiveNativeBufferRGBTuple)aMax2).R.MemoryPtr;
-													System.IntPtr max2GreenPtr = ((Native.ExclusiveNativeBufferRGBTuple)aMax2).G.MemoryPtr;
-													System.IntPtr max2BluePtr = ((Native.ExclusiveNativeBufferRGBTuple)aMax2).B.MemoryPtr;
+													System.IntPtr max2RedPtr = aMax2.R.MemoryPtr;
+													System.IntPtr max2GreenPtr = aMax2.G.MemoryPtr;
+													System.IntPtr max2BluePtr = aMax2.B.MemoryPtr;
 													System.IntPtr max2GrayPtr = aMax2.Gray.MemoryPtr;
 													System.IntPtr resultPtr = aResult.MemoryPtr;
 													// Raw addresses of all 24 planes are passed. Only
@@ -1267,40 +1266,40 @@ namespace TubeSpeedAlgorithms
 
 		public static unsafe void fastBlur3x3BGRASnapshot(Native.ExclusiveNativeSnapshotBuffer src, Native.ExclusiveNativeBuffer dst, int aRegX)
 		{
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr dstPtr = dst.MemoryPtr;
 			// The snapshot blur reads rows through the circular mask. aRegX is passed unchanged.
-			NativeKernels.FastBlur3x3BGRASnapshot(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, srcPtr.ToInt64(), dstPtr.ToInt64());
-			dst.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			dst.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBlur3x3BGRASnapshot(src.ColumnsInUse, src.RowsInUse, src.Stride, (int)src.TopLine, aRegX, (ulong)src.CircularRowsMask, srcPtr.ToInt64(), dstPtr.ToInt64());
+			dst.ColumnsInUse = src.ColumnsInUse;
+			dst.RowsInUse = src.RowsInUse;
 		}
 
 		public static unsafe void fastBlur3x3BGRASnapshotWithAndMap(Native.ExclusiveNativeBuffer map, Native.ExclusiveNativeSnapshotBuffer src, Native.ExclusiveNativeBuffer dst, int aRegX)
 		{
 			System.IntPtr dstPtr = dst.MemoryPtr;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr mapPtr = map.MemoryPtr;
-			NativeKernels.FastBlur3x3BGRASnapshotWithAndMap(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, mapPtr.ToInt64(), srcPtr.ToInt64(), dstPtr.ToInt64());
-			dst.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			dst.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBlur3x3BGRASnapshotWithAndMap(src.ColumnsInUse, src.RowsInUse, src.Stride, (int)src.TopLine, aRegX, (ulong)src.CircularRowsMask, mapPtr.ToInt64(), srcPtr.ToInt64(), dstPtr.ToInt64());
+			dst.ColumnsInUse = src.ColumnsInUse;
+			dst.RowsInUse = src.RowsInUse;
 		}
 
 		public static unsafe void fastBlur3x3BGRASnapshotWithAndMapSplitToGrBGRSignedByte(Native.ExclusiveNativeBuffer map, Native.ExclusiveNativeSnapshotBuffer src, Native.ExclusiveNativeBuffer dstBlur, int aRegX, Native.ExclusiveNativeBufferGrRGBTuple dst, double redWeight, double greenWeight, double blueWeight)
 		{
-			System.IntPtr redPtr = ((Native.ExclusiveNativeBufferRGBTuple)dst).R.MemoryPtr;
-			System.IntPtr greenPtr = ((Native.ExclusiveNativeBufferRGBTuple)dst).G.MemoryPtr;
-			System.IntPtr bluePtr = ((Native.ExclusiveNativeBufferRGBTuple)dst).B.MemoryPtr;
+			System.IntPtr redPtr = dst.R.MemoryPtr;
+			System.IntPtr greenPtr = dst.G.MemoryPtr;
+			System.IntPtr bluePtr = dst.B.MemoryPtr;
 			System.IntPtr grayPtr = dst.Gray.MemoryPtr;
 			System.IntPtr blurPtr = dstBlur.MemoryPtr;
-			System.IntPtr srcPtr = ((Native.ExclusiveNativeBuffer)src).MemoryPtr;
+			System.IntPtr srcPtr = src.MemoryPtr;
 			System.IntPtr mapPtr = map.MemoryPtr;
 			// One pass writes the blurred image and the grey and colour planes. The weights are
 			// rounded to 8.8 fixed point, and both destinations take the snapshot's size.
-			NativeKernels.FastBlur3x3BGRASnapshotWithAndMapSplitToGrBGRSignedByte(((Native.ExclusiveNativeBuffer)src).ColumnsInUse, ((Native.ExclusiveNativeBuffer)src).RowsInUse, ((Native.ExclusiveNativeBuffer)src).Stride, (int)((Native.ExclusiveNativeBuffer)src).TopLine, aRegX, (ulong)((Native.ExclusiveNativeBuffer)src).CircularRowsMask, mapPtr.ToInt64(), srcPtr.ToInt64(), blurPtr.ToInt64(), grayPtr.ToInt64(), redPtr.ToInt64(), greenPtr.ToInt64(), bluePtr.ToInt64(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
-			dstBlur.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			dstBlur.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
-			dst.ColumnsInUse = ((Native.ExclusiveNativeBuffer)src).ColumnsInUse;
-			dst.RowsInUse = ((Native.ExclusiveNativeBuffer)src).RowsInUse;
+			NativeKernels.FastBlur3x3BGRASnapshotWithAndMapSplitToGrBGRSignedByte(src.ColumnsInUse, src.RowsInUse, src.Stride, (int)src.TopLine, aRegX, (ulong)src.CircularRowsMask, mapPtr.ToInt64(), srcPtr.ToInt64(), blurPtr.ToInt64(), grayPtr.ToInt64(), redPtr.ToInt64(), greenPtr.ToInt64(), bluePtr.ToInt64(), (short)(int)(redWeight * 256.0 + 0.5), (short)(int)(greenWeight * 256.0 + 0.5), (short)(int)(blueWeight * 256.0 + 0.5));
+			dstBlur.ColumnsInUse = src.ColumnsInUse;
+			dstBlur.RowsInUse = src.RowsInUse;
+			dst.ColumnsInUse = src.ColumnsInUse;
+			dst.RowsInUse = src.RowsInUse;
 		}
 
 		public static void fastDilationAndErosion(Native.ExclusiveNativeBuffer src, Native.ExclusiveNativeBuffer dstDilation, Native.ExclusiveNativeBuffer dstErosion, int connectivity)
