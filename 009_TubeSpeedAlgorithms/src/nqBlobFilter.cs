@@ -53,11 +53,9 @@ public class nqBlobFilter : IDisposable
 
 	private unsafe void FreeNative()
 	{
-		BlobsFiltering* ptr;
-		BlobsFiltering* ptr2 = filter;
-		if (ptr2 != null)
+		BlobsFiltering* ptr = filter;
+		if (ptr != null)
 		{
-			ptr = ptr2;
 			// The native object is passed to NativeKernels.BlobsFilteringDtor before its memory is
 			// released by delete, so this order must be kept.
 			NativeKernels.BlobsFilteringDtor(ptr);
@@ -264,8 +262,7 @@ public class nqBlobFilter : IDisposable
 		{
 			// The native filter keeps only this pointer, so the caller must keep the label image
 			// alive while the filter uses it.
-			void* ptr = (void*)value;
-			NativeKernels.BlobsFilteringSetObjectLablesImage(filter, ptr);
+			NativeKernels.BlobsFilteringSetObjectLablesImage(filter, (void*)value);
 			GC.KeepAlive(this);
 		}
 	}
