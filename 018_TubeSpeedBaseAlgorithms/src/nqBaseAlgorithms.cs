@@ -14,16 +14,14 @@ namespace TubeSpeedBaseAlgorithms {
             // four. Memory from _aligned_malloc must be released through _aligned_free
             // (SafeDeleteUnmanagedArray), never Marshal.FreeHGlobal.
             void* aPtr = NativeMethods._aligned_malloc((ulong)length, (ulong)alignment);
-            System.IntPtr result = new System.IntPtr(aPtr);
-            return result;
+            return new System.IntPtr(aPtr);
 
         }
         public static unsafe System.IntPtr CreateUnmanagedInt32Array(int length, int alignment) {
             // The multiply is done in ulong, so a large element count does not wrap in int
             // arithmetic. A length of 1000 asks for 4000 bytes.
             int* aPtr = (int*)NativeMethods._aligned_malloc((ulong)length * sizeof(Int32), (ulong)alignment);
-            System.IntPtr result = new System.IntPtr(aPtr);
-            return result;
+            return new System.IntPtr(aPtr);
         }
         /// <summary>
         /// Takes the pointer by ref and always zeroes it, so calling this twice on the same
