@@ -51,65 +51,65 @@ namespace ImagingCore
 
             // Each native object is allocated first and then constructed; if the constructor call
             // throws, the finally block deletes the raw allocation so it does not leak.
-            BlurGaussianUnmanaged* obj0 = (BlurGaussianUnmanaged*)NativeMethods.New(1ul);
-            bool success0 = false;
+            BlurGaussianUnmanaged* blur = (BlurGaussianUnmanaged*)NativeMethods.New(1ul);
+            bool blurConstructed = false;
             try
             {
                 // A failed allocation leaves the field at its default (null), and Cleanup later
                 // skips it.
-                mBlur = obj0 != null ? NativeMethods.BlurGaussianUnmanagedCtor(obj0) : default;
-                success0 = true;
+                mBlur = blur != null ? NativeMethods.BlurGaussianUnmanagedCtor(blur) : default;
+                blurConstructed = true;
             }
             finally
             {
-                if (!success0)
+                if (!blurConstructed)
                 {
-                    NativeMethods.Delete(obj0);
+                    NativeMethods.Delete(blur);
                 }
             }
 
-            EdgeSobelUnmanaged* obj1 = (EdgeSobelUnmanaged*)NativeMethods.New(1ul);
-            bool success1 = false;
+            EdgeSobelUnmanaged* edge = (EdgeSobelUnmanaged*)NativeMethods.New(1ul);
+            bool edgeConstructed = false;
             try
             {
-                mEdge = obj1 != null ? NativeMethods.EdgeSobelUnmanagedCtor(obj1) : default;
-                success1 = true;
+                mEdge = edge != null ? NativeMethods.EdgeSobelUnmanagedCtor(edge) : default;
+                edgeConstructed = true;
             }
             finally
             {
-                if (!success1)
+                if (!edgeConstructed)
                 {
-                    NativeMethods.Delete(obj1);
+                    NativeMethods.Delete(edge);
                 }
             }
 
-            ThresholdOtsuUnmanaged* obj2 = (ThresholdOtsuUnmanaged*)NativeMethods.New(1ul);
-            bool success2 = false;
+            ThresholdOtsuUnmanaged* thresholdOtsu = (ThresholdOtsuUnmanaged*)NativeMethods.New(1ul);
+            bool thresholdOtsuConstructed = false;
             try
             {
-                mThresholdOtsu = obj2 != null ? NativeMethods.ThresholdOtsuUnmanagedCtor(obj2) : default;
-                success2 = true;
+                mThresholdOtsu = thresholdOtsu != null ? NativeMethods.ThresholdOtsuUnmanagedCtor(thresholdOtsu) : default;
+                thresholdOtsuConstructed = true;
             }
             finally
             {
-                if (!success2)
+                if (!thresholdOtsuConstructed)
                 {
-                    NativeMethods.Delete(obj2);
+                    NativeMethods.Delete(thresholdOtsu);
                 }
             }
 
-            BinaryMorphologyUnmanaged* obj3 = (BinaryMorphologyUnmanaged*)NativeMethods.New(1ul);
-            bool success3 = false;
+            BinaryMorphologyUnmanaged* binaryMorphology = (BinaryMorphologyUnmanaged*)NativeMethods.New(1ul);
+            bool binaryMorphologyConstructed = false;
             try
             {
-                mBinaryMorphology = obj3 != null ? NativeMethods.BinaryMorphologyUnmanagedCtor(obj3) : default;
-                success3 = true;
+                mBinaryMorphology = binaryMorphology != null ? NativeMethods.BinaryMorphologyUnmanagedCtor(binaryMorphology) : default;
+                binaryMorphologyConstructed = true;
             }
             finally
             {
-                if (!success3)
+                if (!binaryMorphologyConstructed)
                 {
-                    NativeMethods.Delete(obj3);
+                    NativeMethods.Delete(binaryMorphology);
                 }
             }
             // Keeps this instance reachable until all four native objects are assigned.
