@@ -264,9 +264,9 @@ namespace TubeSpeedAlgorithms
 				int w = right[l] - left[l] + 1, h = bottom[l] - top[l] + 1;
 				if (w < s.MinBlobExclusionWidth || h < s.MinBlobExclusionHeight)
 					continue;
-				HRDefectInspectionMode mode = (types[l] & 1) != 0
+				HRDefectInspectionMode mode = (types[l] & (int)nqDefectBlobFlags.dbfBlobDefectTypePrimary) != 0
 					? (structured[l] ? HRDefectInspectionMode.PrimaryStructured : HRDefectInspectionMode.PrimaryUnstructured)
-					: (types[l] & 2) != 0
+					: (types[l] & (int)nqDefectBlobFlags.dbfBlobDefectTypeSecondary) != 0
 						? (structured[l] ? HRDefectInspectionMode.SecondaryStructured : HRDefectInspectionMode.SecondaryUnstructured)
 						: HRDefectInspectionMode.Matrix;
 				int m = (int)mode;
