@@ -72,11 +72,11 @@ namespace JalbeNix.Controller.V3
                     {
                         // Bit 10 set disables the trigger. Bit 15 is cleared so this is a plain
                         // state word, not a strobed register write.
-                        Write((m_LastValue | 1024) & ~0x8000);
+                        Write((m_LastValue | (int)GlobalTrigger.Disabled) & ~(int)Strobe.Enabled);
                     }
                     else
                     {
-                        Write((m_LastValue & ~1024) & ~0x8000);
+                        Write((m_LastValue & ~(int)GlobalTrigger.Disabled) & ~(int)Strobe.Enabled);
                     }
                     m_GlobalTrigger = value;
                 }
@@ -193,9 +193,9 @@ namespace JalbeNix.Controller.V3
             {
                 int lastValue = m_LastValue;
                 Write(writeValue);
-                Write(writeValue | 0x8000);
-                if (restore && (lastValue & (0xF << 11)) == 0 &&
-                                    (lastValue & (1 << 15)) == 0)
+                Write(writeValue | (int)Strobe.Enabled);
+                if (restore && (lastValue & (int)Addresses.MASK) == 0 &&
+                                    (lastValue & (int)Strobe.Enabled) == 0)
                 {
                     Write(lastValue);
                 }
@@ -204,8 +204,8 @@ namespace JalbeNix.Controller.V3
 
         public static string ControllerValueToText(int value)
         {
-            AddressNames address = (AddressNames)(value & (0xF << 11));
-            GlobalTrigger global = (GlobalTrigger)(value & (1 << 10));
+            AddressNames address = (AddressNames)(value & (int)Addresses.MASK);
+            GlobalTrigger global = (GlobalTrigger)(value & (int)GlobalTrigger.Disabled);
             object content = null;
             object additionalContent = null;
             switch (address)
@@ -268,7 +268,7 @@ namespace JalbeNix.Controller.V3
                     // Only an unstrobed reply for the requested address counts. Otherwise it waits
                     // 100 ms and retries, at most three tries, and a failed bus read ends the loop
                     // at once.
-                    if ((value & (0xF << 11)) == (int)adr && ((value & 0x8000) == 0))
+                    if ((value & (int)Addresses.MASK) == (int)adr && ((value & (int)Strobe.Enabled) == 0))
                     {
                         return true;
                     }
@@ -297,7 +297,7 @@ namespace JalbeNix.Controller.V3
                 if (m_Writer.Read(out read, 2))
                 {
                     value = FromData(read);
-                    if ((value & (0xF << 11)) != 0x7 << 12 || (value & 0x8000) != 0)
+                    if ((value & (int)Addresses.MASK) != (int)Addresses.WriteData || (value & (int)Strobe.Enabled) != 0)
                     {
                         Thread.Sleep(100);
                     }
@@ -338,7 +338,7 @@ namespace JalbeNix.Controller.V3
                 {
                     int value = FromData(read);
 
-                    if ((value & (0xF << 11)) != 0x7 << 12 || (value & 0x8000) != 0)
+                    if ((value & (int)Addresses.MASK) != (int)Addresses.WriteData || (value & (int)Strobe.Enabled) != 0)
                     {
                         Thread.Sleep(100);
                         //if last read request was sent controller encoder data instead of the requested registry, the read request has to be resent
@@ -473,7 +473,7 @@ namespace JalbeNix.Controller.V3
         {
             if (m_CPMode)
             {
-                Addresses type = (Addresses)(val & (0xF << 11));
+                Addresses type = (Addresses)(val & (int)Addresses.MASK);
 
                 switch (type)
                 {
@@ -542,9 +542,9 @@ namespace JalbeNix.Controller.V3
             }
 
             string message;
-            Addresses adr = (Addresses)(val & (0xF << 11));
-            bool strobed = (val & (1 << 15)) != 0;
-            bool disabledSWTrigger = (val & 0x0400) != 0;
+            Addresses adr = (Addresses)(val & (int)Addresses.MASK);
+            bool strobed = (val & (int)Strobe.Enabled) != 0;
+            bool disabledSWTrigger = (val & (int)GlobalTrigger.Disabled) != 0;
 
             switch (adr)
             {
