@@ -187,7 +187,7 @@ namespace JalbeNix.Controller.V3
         /// </summary>
         private void WriteRegister(Addresses adr, int value, bool restore = true)
         {
-            int writeValue = (int)adr | (int)value | (int)m_GlobalTrigger;
+            int writeValue = (int)adr | value | (int)m_GlobalTrigger;
 
             lock (m_Data)
             {
