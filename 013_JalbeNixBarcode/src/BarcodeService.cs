@@ -143,32 +143,32 @@ namespace JalbeNix.Barcode
             // shared mask, time and defect flag are changed only under the lock.
             Parallel.For(startIndex, stopIndex, i =>
             {
-                var barcodeIndex = (viewableResults[i] = new ViewableInspectionResult { ID = i + 1 });
-                barcodeIndex.Repeat = repeatIndex + 1;
-                barcodeIndex.RollTicket = rollTicket;
+                var zoneResult = (viewableResults[i] = new ViewableInspectionResult { ID = i + 1 });
+                zoneResult.Repeat = repeatIndex + 1;
+                zoneResult.RollTicket = rollTicket;
                 ZoneObject zoneObject = zones[i];
-                zoneObject.ProcessLive(liveImagePointer, registrationX, rotate, numberOfUnusedPixelsPerLine, imageSize, topLine, rowMask, repeatIndex, barcodeIndex as IBarcodeInspectionResult);
+                zoneObject.ProcessLive(liveImagePointer, registrationX, rotate, numberOfUnusedPixelsPerLine, imageSize, topLine, rowMask, repeatIndex, zoneResult as IBarcodeInspectionResult);
                 lock (m_ProcessingLock)
                 {
-                    if (barcodeIndex.IsDefect)
+                    if (zoneResult.IsDefect)
                     {
                         //mark the lane for the detection error
-                        defectiveLanesMask.Or(barcodeIndex.DefectCode, zoneObject.LanesMask);
+                        defectiveLanesMask.Or(zoneResult.DefectCode, zoneObject.LanesMask);
                     }
                     // This is the sum of the per-zone times, not the wall time. With 3 zones
                     // taking 10 ms each it reports 30 ms, even when they ran at the same time.
-                    accumulatedTime += barcodeIndex.ProcessingTime_ms;
-                    hasDefect |= barcodeIndex.IsDefect;
+                    accumulatedTime += zoneResult.ProcessingTime_ms;
+                    hasDefect |= zoneResult.IsDefect;
                 }
             });
             if (m_csvWriter != null)
             {
                 // CSV text is appended in zone order after the parallel loop, because zones finish
                 // in any order.
-                for (var i2 = startIndex; i2 < stopIndex; i2++)
+                for (var zoneIndex = startIndex; zoneIndex < stopIndex; zoneIndex++)
                 {
-                    IFeatureInspectionResult barcodeSolution = viewableResults[i2];
-                    m_csvEntryBuilder.Append(barcodeSolution.CreateCsvString(i2 + 1));
+                    IFeatureInspectionResult barcodeSolution = viewableResults[zoneIndex];
+                    m_csvEntryBuilder.Append(barcodeSolution.CreateCsvString(zoneIndex + 1));
                 }
             }
 
