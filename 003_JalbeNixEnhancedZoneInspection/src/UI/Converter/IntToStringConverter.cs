@@ -26,8 +26,7 @@ namespace JalbeNix.EnhancedZoneInspection.UI.Converter
         {
             // Convert.ToInt32 throws on non-numeric or out-of-range text. The binding reports this
             // as a validation error and does not show a dialog.
-            int result = System.Convert.ToInt32(value.ToString());
-            return result;
+            return System.Convert.ToInt32(value.ToString());
         }
     }
 }
