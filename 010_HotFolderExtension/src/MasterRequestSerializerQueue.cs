@@ -199,8 +199,7 @@ namespace HotFolderExtension
 			{
 				try
 				{
-					FileStream fileStream = File.Open(file, FileMode.Create, FileAccess.Write, FileShare.None);
-					return fileStream;
+					return File.Open(file, FileMode.Create, FileAccess.Write, FileShare.None);
 				}
 				catch (Exception ex)
 				{
