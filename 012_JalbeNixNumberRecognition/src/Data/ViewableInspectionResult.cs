@@ -31,13 +31,13 @@ namespace JalbeNix.NumberRecognition.Data
             {
                 // Splits the code into the OCR part and the detection logic part in bits 0x300,
                 // joined by "|" when both are set.
-                var code1 = DefectCode & ~(NumberRecognitionErrorId)0x300;
-                var code2 = (DetectionLogicError)((int)DefectCode & 0x300);
-                if (code2 != 0 && code1 != 0)
-                    return $"{code1}|{code2}";
-                if (code2 == 0)
-                    return $"{code1}";
-                return $"{code2}";
+                var ocrErrors = DefectCode & ~(NumberRecognitionErrorId)0x300;
+                var detectionLogicErrors = (DetectionLogicError)((int)DefectCode & 0x300);
+                if (detectionLogicErrors != 0 && ocrErrors != 0)
+                    return $"{ocrErrors}|{detectionLogicErrors}";
+                if (detectionLogicErrors == 0)
+                    return $"{ocrErrors}";
+                return $"{detectionLogicErrors}";
             }
         }   // DefectDescription
 
