@@ -22,8 +22,8 @@ namespace JalbeNix.DigitalIO
             // FormatException.
             var channel = int.Parse(match.Groups["channel"].Value.Trim());
             var value = byte.Parse(match.Groups["value"].Value.Trim());
-            var args2 = new DiSnapEventArgs(channel, new byte[] { value });
-            DigitalIO.OnInterrupt(null, args2);
+            var interruptArgs = new DiSnapEventArgs(channel, new byte[] { value });
+            DigitalIO.OnInterrupt(null, interruptArgs);
             // The interrupt is raised even for a channel with no config; the reply only reports
             // whether that channel has one.
             return DigitalIO.Settings.PinConfigs.Count > channel
