@@ -28,7 +28,7 @@ namespace JalbeNix.QLink.UI
     public bool GroupingEnabled
     {
       get => (bool)this.GetValue(GroupingEnabledProperty);
-      set => this.SetValue(GroupingEnabledProperty, (object)value);
+      set => this.SetValue(GroupingEnabledProperty, value);
     }
 
     public event SelectionChangedEventHandler SelectionChanged;
@@ -42,20 +42,20 @@ namespace JalbeNix.QLink.UI
     public bool ShowContextMenu
     {
       get => (bool)this.GetValue(ShowContextMenuProperty);
-      set => this.SetValue(ShowContextMenuProperty, (object)value);
+      set => this.SetValue(ShowContextMenuProperty, value);
     }
 
-    private static NLog.ILogger log = (NLog.ILogger)LogManager.GetCurrentClassLogger();
+    private static NLog.ILogger log = LogManager.GetCurrentClassLogger();
 
-    public static readonly DependencyProperty GroupingEnabledProperty = DependencyProperty.Register(nameof (GroupingEnabled), typeof (bool), typeof (ArchiverDataGridControl), new PropertyMetadata((object)false, new PropertyChangedCallback(ArchiverDataGridControl.GroupingEnabledChangedCallback)));
+    public static readonly DependencyProperty GroupingEnabledProperty = DependencyProperty.Register(nameof (GroupingEnabled), typeof (bool), typeof (ArchiverDataGridControl), new PropertyMetadata(false, new PropertyChangedCallback(ArchiverDataGridControl.GroupingEnabledChangedCallback)));
     public static readonly DependencyProperty SelectedItemProperty = DependencyProperty.Register(nameof (SelectedItem), typeof (object), typeof (ArchiverDataGridControl), new PropertyMetadata((PropertyChangedCallback)null));
-    public static readonly DependencyProperty ShowContextMenuProperty = DependencyProperty.Register(nameof (ShowContextMenu), typeof (bool), typeof (ArchiverDataGridControl), new PropertyMetadata((object)false));
+    public static readonly DependencyProperty ShowContextMenuProperty = DependencyProperty.Register(nameof (ShowContextMenu), typeof (bool), typeof (ArchiverDataGridControl), new PropertyMetadata(false));
 
     public ArchiverDataGridControl()
     {
       // The command is built before InitializeComponent so XAML bindings to it resolve on first
       // load.
-      this.CommandOpenContainingFolder = new RelayCommand<DirectoryToOpen>((Action<DirectoryToOpen>) (p => this.OpenContainingFolder(p)));
+      this.CommandOpenContainingFolder = new RelayCommand<DirectoryToOpen>(p => this.OpenContainingFolder(p));
       this.InitializeComponent();
       // Selection is mirrored into SelectedItem and re-raised, so hosts see grid selection without
       // reaching into the inner DataGrid.
@@ -78,7 +78,7 @@ namespace JalbeNix.QLink.UI
     /// Materialised to an array so the services get a snapshot that later selection changes do not
     /// alter.
     /// </summary>
-    private IEnumerable<IRollTicket> SelectedRollTickets => (IEnumerable<IRollTicket>) this.QueueRolls.SelectedItems.Cast<IRollTicket>().ToArray<IRollTicket>();
+    private IEnumerable<IRollTicket> SelectedRollTickets => this.QueueRolls.SelectedItems.Cast<IRollTicket>().ToArray<IRollTicket>();
 
     private bool IsItemSelected => this.QueueRolls.SelectedItem != null;
 
@@ -124,7 +124,7 @@ namespace JalbeNix.QLink.UI
       {
         ArchiverDataGridControl.log.Error(ex, "Could not open explorer for roll '{0}'", new object[1]
         {
-          (object) selectedItem
+          selectedItem
         });
       }
     }
@@ -137,7 +137,7 @@ namespace JalbeNix.QLink.UI
       // cleared, then only OrderID is applied.
       if (!(this.DataContext is WatchingDirectoryQueue) || !this.GroupingEnabled)
         return;
-      this.UnGroup((string) null);
+      this.UnGroup(null);
       this.Group("OrderID");
       if (this.QueueRolls.ItemsSource == null)
         return;
@@ -159,7 +159,7 @@ namespace JalbeNix.QLink.UI
       }
       else
       {
-        gridControl.UnGroup((string) null);
+        gridControl.UnGroup(null);
       }
     }
 
@@ -171,9 +171,9 @@ namespace JalbeNix.QLink.UI
         return;
       // Matching is case-insensitive, so adding "orderid" after "OrderID" is a no-op and groups
       // are never duplicated.
-      if ((defaultView.GroupDescriptions?.OfType<PropertyGroupDescription>().FirstOrDefault<PropertyGroupDescription>((Func<PropertyGroupDescription, bool>) (pgd => pgd.PropertyName.Equals(groupDescription, StringComparison.InvariantCultureIgnoreCase)))) != null)
+      if ((defaultView.GroupDescriptions?.OfType<PropertyGroupDescription>().FirstOrDefault<PropertyGroupDescription>(pgd => pgd.PropertyName.Equals(groupDescription, StringComparison.InvariantCultureIgnoreCase))) != null)
         return;
-      defaultView.GroupDescriptions.Add((GroupDescription) new PropertyGroupDescription(groupDescription));
+      defaultView.GroupDescriptions.Add(new PropertyGroupDescription(groupDescription));
     }
 
     /// <summary>
@@ -189,10 +189,10 @@ namespace JalbeNix.QLink.UI
       }
       else
       {
-        PropertyGroupDescription elementToRemove = collectionView.GroupDescriptions?.OfType<PropertyGroupDescription>().FirstOrDefault<PropertyGroupDescription>((Func<PropertyGroupDescription, bool>) (pgd => pgd.PropertyName.Equals(groupDescription, StringComparison.InvariantCultureIgnoreCase)));
+        PropertyGroupDescription elementToRemove = collectionView.GroupDescriptions?.OfType<PropertyGroupDescription>().FirstOrDefault<PropertyGroupDescription>(pgd => pgd.PropertyName.Equals(groupDescription, StringComparison.InvariantCultureIgnoreCase));
         if (elementToRemove == null)
           return;
-        collectionView.GroupDescriptions.Remove((GroupDescription) elementToRemove);
+        collectionView.GroupDescriptions.Remove(elementToRemove);
       }
     }
 
@@ -224,7 +224,7 @@ namespace JalbeNix.QLink.UI
     /// </summary>
     private void ShowHideDetails(object sender, RoutedEventArgs e)
     {
-      for (Visual reference = sender as Visual; reference != null; reference = VisualTreeHelper.GetParent((DependencyObject) reference) as Visual)
+      for (Visual reference = sender as Visual; reference != null; reference = VisualTreeHelper.GetParent(reference) as Visual)
       {
         if (reference is DataGridRow dataGridRow)
         {

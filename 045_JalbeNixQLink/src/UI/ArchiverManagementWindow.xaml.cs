@@ -32,9 +32,9 @@ namespace JalbeNix.QLink.UI
     /// PropertyChanged starts with an empty handler, so raising it without subscribers never
     /// throws.
     /// </summary>
-    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) => this.PropertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
+    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) => this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 
-    public event PropertyChangedEventHandler PropertyChanged = (PropertyChangedEventHandler) ((d, e) => {});
+    public event PropertyChangedEventHandler PropertyChanged = (d, e) => {};
 
     public RelayCommand<IList> ArchiveRollCommand { get; private set; }
 
@@ -90,7 +90,7 @@ namespace JalbeNix.QLink.UI
       if (queue == null)
         return;
       long num = 0;
-      foreach (IRollTicket roll in (Collection<IRollTicket>) queue)
+      foreach (IRollTicket roll in queue)
         num += roll.RollSize;
       this.Occupied = num;
     }
@@ -152,11 +152,11 @@ namespace JalbeNix.QLink.UI
 
     private ArchiverManagementWindow()
     {
-      this.DataContext = (object) this;
+      this.DataContext = this;
       // Archiving is disabled while a manual run is in progress, so a second click cannot start an
       // overlapping run.
-      this.ArchiveRollCommand = new RelayCommand<IList>((Action<IList>) (p => this.ArchiveRoll(p)), (Predicate<IList>) (p => this.CanExecuteProxy(this.CanArchiveRoll(p) && !this.m_IsArchivingManually)));
-      this.CommandClose = new ActionCommand((Action<object>) (p => this.Close()), (Predicate<object>) (p => this.CanExecuteProxy()));
+      this.ArchiveRollCommand = new RelayCommand<IList>(p => this.ArchiveRoll(p), p => this.CanExecuteProxy(this.CanArchiveRoll(p) && !this.m_IsArchivingManually));
+      this.CommandClose = new ActionCommand(p => this.Close(), p => this.CanExecuteProxy());
       this.InitializeComponent();
       this.QueueRolls.GroupingEnabled = true;
       this.QueueRolls.ShowContextMenu = false;
@@ -206,7 +206,7 @@ namespace JalbeNix.QLink.UI
     {     
       List<ArchivingInfo> selected = new List<ArchivingInfo>();
       var archiverService = ServiceExtensions.Services[ServiceType.TicketArchiver] as global::JalbeNix.ServiceRegistry.ITicketArchiver;
-      foreach (object o in (IEnumerable) p)
+      foreach (object o in p)
       {
         // Only items whose ArchiveMode is not None are archived; others in the selection are
         // skipped silently.
@@ -228,7 +228,7 @@ namespace JalbeNix.QLink.UI
             {
               Dispatcher.Invoke(() =>
               {
-                SelectedRollTicketQueue.Remove((IRollTicket) roll);
+                SelectedRollTicketQueue.Remove(roll);
                 UpdateOccupied(SelectedRollTicketQueue);
               });
             }
@@ -251,7 +251,7 @@ namespace JalbeNix.QLink.UI
     /// </summary>
     private bool CanArchiveRoll(IList rolls)
     {
-      foreach (object obj1 in (IEnumerable) this.QueueRolls.SelectedItems)
+      foreach (object obj1 in this.QueueRolls.SelectedItems)
       {
         if (obj1 is ArchivingInfo obj2 && obj2.ArchiveMode != ArchivingMode.None)
           return true;
@@ -270,7 +270,7 @@ namespace JalbeNix.QLink.UI
       this.Hide();
     }
 
-    private void NotifyPropertyChange([CallerMemberName] string propertyName = "") => this.PropertyChanged((object) this, new PropertyChangedEventArgs(propertyName));
+    private void NotifyPropertyChange([CallerMemberName] string propertyName = "") => this.PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
 
     private IQLinkProductionService m_QLinkProductionService => ServiceExtensions.Services[ServiceType.QLinkProduction] as IQLinkProductionService;
 
