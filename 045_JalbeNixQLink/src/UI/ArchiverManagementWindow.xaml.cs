@@ -89,10 +89,10 @@ namespace JalbeNix.QLink.UI
     {
       if (queue == null)
         return;
-      long num = 0;
+      long totalSize = 0;
       foreach (IRollTicket roll in queue)
-        num += roll.RollSize;
-      this.Occupied = num;
+        totalSize += roll.RollSize;
+      this.Occupied = totalSize;
     }
 
     public long Occupied
@@ -251,9 +251,9 @@ namespace JalbeNix.QLink.UI
     /// </summary>
     private bool CanArchiveRoll(IList rolls)
     {
-      foreach (object obj1 in this.QueueRolls.SelectedItems)
+      foreach (object item in this.QueueRolls.SelectedItems)
       {
-        if (obj1 is ArchivingInfo obj2 && obj2.ArchiveMode != ArchivingMode.None)
+        if (item is ArchivingInfo info && info.ArchiveMode != ArchivingMode.None)
           return true;
       }
       return false;
