@@ -591,10 +591,10 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 				++count;
 				W += weight;
 
-				A += weight * (int) c.A;
-				R += weight * (int) c.R;
-				G += weight * (int) c.G;
-				B += weight * (int) c.B;
+				A += weight * c.A;
+				R += weight * c.R;
+				G += weight * c.G;
+				B += weight * c.B;
 			}
 
 			public override string ToString()
@@ -626,7 +626,7 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 
 			public Color ToColor()
 			{
-				return Color.FromArgb((int) A, (int) R, (int) G, (int) B);
+				return Color.FromArgb(A, R, G, B);
 			}
 
 			public void Reset()

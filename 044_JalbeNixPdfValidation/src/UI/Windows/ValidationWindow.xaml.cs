@@ -1347,7 +1347,7 @@ namespace JalbeNix.PdfValidation.UI.Windows
             for (int i = 3; i < 11; i += 2)
             {
                 comboBoxDefectFilter.Items.Add(
-                    new Label() { Content = conversionService.MMToUser(DistortionPixelToMillimeterConverter.Instance.Convert((int)i), "{0:0.##}") });
+                    new Label() { Content = conversionService.MMToUser(DistortionPixelToMillimeterConverter.Instance.Convert(i), "{0:0.##}") });
             }
             var index = PixelToSelectedIndexConverter.Instance.Convert(DifferenceMarkerSettings.ErosionSizeInPixel);
             comboBoxDefectFilter.SelectedIndex = index;
