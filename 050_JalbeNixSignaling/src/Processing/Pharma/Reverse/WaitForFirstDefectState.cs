@@ -105,9 +105,9 @@ namespace JalbeNix.Signaling.Processing.Pharma.Reverse
         /// Raised by the inspection service, possibly on another thread; the flag is only read on
         /// the next ProcessSignals.
         /// </summary>
-        private void OnRepeatInspected(IRegisteredRepeat arg1, IInspectionResult arg2)
+        private void OnRepeatInspected(IRegisteredRepeat repeat, IInspectionResult inspectionResult)
         {
-            if(arg2.DefectType == TubeContracts.Enums.InspectionDefectType.NoDefect)
+            if(inspectionResult.DefectType == TubeContracts.Enums.InspectionDefectType.NoDefect)
             {
                 m_FoundGood = true;
             }
