@@ -306,7 +306,7 @@ namespace TubeCalibration
         private void ChangeGainBoost(bool enable)
         {
             gainSettings[CurrentDeviceID].BoostEnabled = enable;
-            cameraThreadClass.SetGainBoost((int)CurrentDeviceID + 1, enable);
+            cameraThreadClass.SetGainBoost(CurrentDeviceID + 1, enable);
 
             m_imageLayout.ClearAccumulatedCameraImages = true;
         }
@@ -315,7 +315,7 @@ namespace TubeCalibration
         {
             if (gainSettings != null)
             {
-                cameraThreadClass.SetMasterGain((int)CurrentDeviceID + 1, gainSettings[CurrentDeviceID].MasterGain);
+                cameraThreadClass.SetMasterGain(CurrentDeviceID + 1, gainSettings[CurrentDeviceID].MasterGain);
                 m_imageLayout.ClearAccumulatedCameraImages = true;
             }
         }
@@ -1649,7 +1649,7 @@ namespace TubeCalibration
             }
             else
             {
-                cameraThreadClass?.SetMasterGain((int)CurrentDeviceID + 1, gain.MasterGain, gain.RedGain, gain.GreenGain, gain.BlueGain);
+                cameraThreadClass?.SetMasterGain(CurrentDeviceID + 1, gain.MasterGain, gain.RedGain, gain.GreenGain, gain.BlueGain);
             }
         }
 
