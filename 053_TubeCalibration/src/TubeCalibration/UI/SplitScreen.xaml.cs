@@ -110,7 +110,7 @@ namespace TubeCalibration.UI
             for (; targetImageWidth % cameraPartsCount != 0; targetImageWidth++) ;
 
 
-            Size s1 = new Size(targetImageWidth, stripeHeight);
+            Size bufferSize = new Size(targetImageWidth, stripeHeight);
 
             if (stripeOffsets != null)
             {
@@ -124,10 +124,10 @@ namespace TubeCalibration.UI
 
             ///Make sure the actual image width is assigned
             ///before the actual splitting algorithm runs (<see cref="DrawToBuffer(WpfImage, WpfImage, int, Size, int[])"/>).
-            UpdateBuffers(s1);
+            UpdateBuffers(bufferSize);
 
             ///Split image
-            DrawToBuffer(source, isSecondRow ? m_bufferSecond : m_bufferFirst, cameraPartsCount, s1, stripeOffsets);
+            DrawToBuffer(source, isSecondRow ? m_bufferSecond : m_bufferFirst, cameraPartsCount, bufferSize, stripeOffsets);
 
             // In alternating mode the frames fill the first and second rows in turn.
             if (m_isAlternating) { isSecondRow = !isSecondRow; }
