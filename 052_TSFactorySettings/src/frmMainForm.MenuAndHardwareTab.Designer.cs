@@ -1,6 +1,6 @@
 // Designer part 1 of frmMainForm: the control fields, InitializeComponent (creates the controls
 // and runs parts 1-4) and part 1 (menu, status bar, tab body and the Hardware Information tab).
-// Parts 2-4 are frmMainForm.Designer.cs, frmMainForm.7.cs and frmMainForm.2.Designer.cs.
+// Parts 2-4 are frmMainForm.Designer.cs, frmMainForm.CameraGroups.Designer.cs and frmMainForm.RemainingTabs.Designer.cs.
 namespace TS_Factory_Settings
 {
     public partial class frmMainForm
