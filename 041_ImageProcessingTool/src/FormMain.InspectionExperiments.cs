@@ -461,9 +461,8 @@ namespace ImageProcessingTool
                 AddImage(textureInspectionZone.TextureZoneImageLivePreprocessed, AddImageType.Simple);
                 AddImage(new Image(nativeBuf, false), AddImageType.Simple); //aligned image   
                 AddImage(textureInspectionZone.ReferenceToLiveDiff(currentImage, imageProcessingbeforeCurr), AddImageType.Simple); //diff    
-                // The total is divided by 10 to give a per-run time. This matches the real average
-                // only when timeMeasurementLoop is 10.
-                ShowResult("TextureInspection", textureInspectionZone.DefectImage, TimeSpan.FromMilliseconds((stopWatch1.Elapsed.TotalMilliseconds) / 10));
+                // The total is divided by timeMeasurementLoop to give a per-run time.
+                ShowResult("TextureInspection", textureInspectionZone.DefectImage, TimeSpan.FromMilliseconds((stopWatch1.Elapsed.TotalMilliseconds) / timeMeasurementLoop));
                 
             } //for 
         }
@@ -499,7 +498,7 @@ namespace ImageProcessingTool
                 pt = OCV.FindRegisterationFeaturePoint(null, image, Roi);
             }
             stopWatch1.Stop();
-            MessageBox.Show(string.Format("point=[{0}, {1}]\n", pt.X, pt.Y) + string.Format("Time={0} ms\n", (stopWatch1.Elapsed.TotalMilliseconds) / 10), "Registration Corner", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(string.Format("point=[{0}, {1}]\n", pt.X, pt.Y) + string.Format("Time={0} ms\n", (stopWatch1.Elapsed.TotalMilliseconds) / timeMeasurementLoop), "Registration Corner", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
         private void fiindWebBoundaryToolStripMenuItem_Click(object sender, EventArgs e)
         {
@@ -516,7 +515,7 @@ namespace ImageProcessingTool
             }
             stopWatch1.Stop();
             AddImage(image2, AddImageType.Simple);
-            MessageBox.Show(string.Format("Left={0}, Right={1}\n", left, right) + string.Format("Time={0} ms\n", (stopWatch1.Elapsed.TotalMilliseconds) / 10), "Registration Corner", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(string.Format("Left={0}, Right={1}\n", left, right) + string.Format("Time={0} ms\n", (stopWatch1.Elapsed.TotalMilliseconds) / timeMeasurementLoop), "Registration Corner", MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
            
        
@@ -531,7 +530,7 @@ namespace ImageProcessingTool
                 PerspectiveRegistration.RegisterImage(CurrentImage, image);
             }
             stopWatch1.Stop();
-            MessageBox.Show(string.Format("Time={0} ms\n", (stopWatch1.Elapsed.TotalMilliseconds) / 10), "Text Detection", MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(string.Format("Time={0} ms\n", (stopWatch1.Elapsed.TotalMilliseconds) / timeMeasurementLoop), "Text Detection", MessageBoxButtons.OK, MessageBoxIcon.Information);
             AddImage(image, AddImageType.Simple);
         }
 
@@ -571,7 +570,7 @@ namespace ImageProcessingTool
                 }
             }
             stopWatch1.Stop();
-            MessageBox.Show(string.Format("Time={0} ms\n", (stopWatch1.Elapsed.TotalMilliseconds) / 10), "Morphology:" + operation, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            MessageBox.Show(string.Format("Time={0} ms\n", (stopWatch1.Elapsed.TotalMilliseconds) / timeMeasurementLoop), "Morphology:" + operation, MessageBoxButtons.OK, MessageBoxIcon.Information);
             
             // A 1-byte-per-pixel result is converted through a grayscale bitmap. Other formats are
             // wrapped directly.

@@ -61,7 +61,7 @@ namespace ImageProcessingTool
                 // list while the message is open.
                 AddImage(gaussianImg, AddImageType.Simple);
 
-                MessageBox.Show(string.Format("Time={0} ms", stopwatch.Elapsed.TotalMilliseconds / 10), "Gaussian Blur", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(string.Format("Time={0} ms", stopwatch.Elapsed.TotalMilliseconds / timeMeasurementLoop), "Gaussian Blur", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
@@ -108,7 +108,7 @@ namespace ImageProcessingTool
                 AddImage(thresholdImg, AddImageType.Simple);
 
                 MessageBox.Show(string.Format("Threshold={0}\n", thld) +
-                    string.Format("Time={0} ms", stopwatch.Elapsed.TotalMilliseconds / 10), "Threshold", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    string.Format("Time={0} ms", stopwatch.Elapsed.TotalMilliseconds / timeMeasurementLoop), "Threshold", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
@@ -145,7 +145,7 @@ namespace ImageProcessingTool
 
             stopwatch.Stop();
             MessageBox.Show(string.Format("deltaE={0:F5}\nROI[x={1}, y={2}, w={3}, h={4}]\n", deltaE, Roi.X, Roi.Y, Roi.Width, Roi.Height) +
-                string.Format("Time={0} ms", stopwatch.Elapsed.TotalMilliseconds / 10), "deltaE " + method, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                string.Format("Time={0} ms", stopwatch.Elapsed.TotalMilliseconds / timeMeasurementLoop), "deltaE " + method, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
             imgFirst.Unlock(bmpDataFirst);
             imgSecond.Unlock(bmpDataSecond);
@@ -355,7 +355,7 @@ namespace ImageProcessingTool
                 + $"\tTop Right=[{result.TopRightX:F2}, {result.TopRightY:F2}]\n"
                 + $"\tBottom Left=[{result.BottomLeftX:F2}, {result.BottomLeftY:F2}]\n"
                 + $"\tBottom Right=[{result.BottomRightX:F2}, {result.BottomRightY:F2}]\n"
-                + $"Time={stopwatch.Elapsed.TotalMilliseconds / 10} ms"
+                + $"Time={stopwatch.Elapsed.TotalMilliseconds / timeMeasurementLoop} ms"
                     , "OBR " + method, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                 // The decoder is released after its properties have been read for the message.
@@ -491,7 +491,7 @@ namespace ImageProcessingTool
                     $"Score: {decoder.Score:F3}\n" +
                     $"StringAspectRatio={decoder.StringAspectRatio:F3}\n" +
                     $"StringScale={decoder.StringScale:F3}\n"
-                    + $"Time={stopwatch.Elapsed.TotalMilliseconds / 10} ms"
+                    + $"Time={stopwatch.Elapsed.TotalMilliseconds / timeMeasurementLoop} ms"
                     , "OCR " + method, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
                 // As in the barcode path, the OCR decoder is released only after its properties
@@ -577,7 +577,7 @@ namespace ImageProcessingTool
                 $"ForegroundColorBlack={(decoder.IsForegroundDarkOnBright ? 'y' : 'n')}\n" +
                 $"ReadSpeed={decoder.RecognitionSpeed}\n" +
                 "---- GET ------\n" +
-                $"Time={stopwatch.Elapsed.TotalMilliseconds / 10} ms"
+                $"Time={stopwatch.Elapsed.TotalMilliseconds / timeMeasurementLoop} ms"
                 , "OcrReader ", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
             decoder.Release();
@@ -620,7 +620,7 @@ namespace ImageProcessingTool
                 grayImage.Unlock(dstData);
 
                 AddImage(grayImage, AddImageType.Simple);
-                MessageBox.Show(string.Format("Time={0} ms", stopwatch.Elapsed.TotalMilliseconds / 10), "BGRA2Gray", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                MessageBox.Show(string.Format("Time={0} ms", stopwatch.Elapsed.TotalMilliseconds / timeMeasurementLoop), "BGRA2Gray", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
@@ -721,7 +721,7 @@ namespace ImageProcessingTool
                 blobAnalysis.ApplyInPlace(hrBuffer);
             stopwatch.Stop();
 
-            MessageBox.Show($"Time={stopwatch.Elapsed.TotalMilliseconds / 10} ms\n" +
+            MessageBox.Show($"Time={stopwatch.Elapsed.TotalMilliseconds / timeMeasurementLoop} ms\n" +
                 $"Time(From tubescan)=see \"Features|Performance Measures\" window for ProcessImage_BuildObjectsMap "
                 , "BLOBS", MessageBoxButtons.OK, MessageBoxIcon.Information);
 
