@@ -137,8 +137,8 @@ namespace ImageProcessingTool
 
                 // Both pointers walk the frames as one 32-bit pixel per int, so each buffer must
                 // hold at least Width times Height ints or the copy runs past its end.
-                int* bitmap = (int*)(void*)(IntPtr)this.imageBuffer.MemoryPtr;
-                int* tube = (int*)(void*)(IntPtr)imagePointer;
+                int* bitmap = (int*)(void*)this.imageBuffer.MemoryPtr;
+                int* tube = (int*)imagePointer;
 
                 // Rows are copied without any stride padding, which assumes the driver frame is
                 // tightly packed at Width pixels per row.

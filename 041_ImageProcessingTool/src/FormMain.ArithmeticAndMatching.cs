@@ -35,8 +35,8 @@ namespace ImageProcessingTool
       // divider 4 gives 26.
       Brilato.Core.ImageProcessing.Image resultImage =
         RunImageTask(image, downscaleTask, "downScaled",
-        (int)Math.Ceiling((double)image.Width / (double)div),
-        (int)Math.Ceiling((double)image.Height / (double)div),
+        (int)Math.Ceiling((double)image.Width / div),
+        (int)Math.Ceiling((double)image.Height / div),
         image.IsGray
         );
 

@@ -384,7 +384,7 @@ namespace ImageProcessingTool
 			// Draw current line list
 			using (Graphics graph = Graphics.FromImage(temporaryImage32bpp.Bitmap))
 			{
-				int rectSize = (int)6;
+				int rectSize = 6;
 
 				foreach (var endPoint in endPointFinder.PointsFound)
 				{
@@ -781,7 +781,7 @@ namespace ImageProcessingTool
 
 		private void SetEraserSize()
 		{
-			zoneEditingControl1.DrawingIndicatorSize = (double)int.Parse(comboBoxEraserSize.SelectedItem.ToString());
+			zoneEditingControl1.DrawingIndicatorSize = int.Parse(comboBoxEraserSize.SelectedItem.ToString());
 		}
 
 		private void trackBarContourThreshold_ValueChanged(object sender, EventArgs e)
