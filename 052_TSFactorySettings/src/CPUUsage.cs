@@ -40,7 +40,7 @@ namespace TS_Factory_Settings
             // same name the reading is for the instance Windows labels with that bare name.
             m_ProcessLoad = new PerformanceCounter("Process", "% Processor Time", m_Process.ProcessName);
             m_ProcessMem = new PerformanceCounter("Process", "Working Set", m_Process.ProcessName);
-            m_MemAvail = new PerformanceCounter("Memory", "Available MBytes", (string)null);
+            m_MemAvail = new PerformanceCounter("Memory", "Available MBytes", null);
         }
     }
 }
