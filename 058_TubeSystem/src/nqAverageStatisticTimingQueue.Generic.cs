@@ -45,7 +45,7 @@ namespace TubeSystem
                     // itemCount is the number of intervals from valOld to valNew. Example: window
                     // 4 holding 0,10,20,30 and new 40 dequeues 0, so the rate is 4/40 = 0.1. Equal
                     // timestamps give a zero diff, and the double division then yields infinity.
-                    this.entriesPerTick = (double)itemCount / (double)diff;
+                    this.entriesPerTick = (double)itemCount / diff;
 
                 }
 

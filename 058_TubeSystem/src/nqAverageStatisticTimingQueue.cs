@@ -44,7 +44,7 @@ namespace TubeSystem
                     double timespan = newEntry - oldEntry;
                     // The rate is computed before the new entry is queued, e.g. 4 entries, oldest
                     // 1000, new 1400 gives 4/400 = 0.01.
-                    this.entriesPerTick = (double)queueCount / (double)timespan;
+                    this.entriesPerTick = (double)queueCount / timespan;
                 }
 
                 // Incomplete average because of missed trigger

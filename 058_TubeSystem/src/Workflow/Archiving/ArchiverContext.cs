@@ -82,7 +82,7 @@ namespace TubeSystem.Workflow.Archiving
                 // keeps the configured buffer free on top of the roll size.
                 if (free < roll.RollSize + m_MinimumBuffer && total > roll.RollSize)
                 {
-                    if (!FreeSpaceForOverwrite(roll, destination, (long)roll.RollSize, free)) 
+                    if (!FreeSpaceForOverwrite(roll, destination, roll.RollSize, free)) 
                         return false;     //not enough free space even for an overwrite
                 }
                 else if (free < roll.RollSize && total < roll.RollSize)

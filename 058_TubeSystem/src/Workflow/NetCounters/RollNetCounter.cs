@@ -29,7 +29,7 @@ namespace TubeSystem.Workflow.NetCounters
         {
             // Labels are repeats times lanes times images per lane, e.g. 100 repeats, 4 lanes and
             // 2 images give 800.
-            get { return (long)TotalRepeatCounter * Roll.RepeatConfig.LaneCount * Roll.RepeatConfig.ImagesPerLane; }
+            get { return TotalRepeatCounter * Roll.RepeatConfig.LaneCount * Roll.RepeatConfig.ImagesPerLane; }
         }
 
         [XmlIgnore]

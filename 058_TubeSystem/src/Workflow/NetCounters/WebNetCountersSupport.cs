@@ -149,7 +149,7 @@ namespace TubeSystem.Workflow.NetCounters
         public bool IsLaneActive(int lane)
         {
             // Bit n of ActiveLanesState marks lane n; shifting an int covers lanes 0 to 31 only.
-            var state = (0 != ((int)this.ActiveLanesState & (((int)1) << lane)));
+            var state = (0 != ((int)this.ActiveLanesState & (1 << lane)));
             // Before lane information exists every lane counts as active.
             return !HasLaneInformations || state;
         }
