@@ -341,15 +341,13 @@ namespace TubeSystem.Objects.RollMap
         {
             // Relies on the lane list being sorted by position; the entry at exactly position is
             // not returned.
-            var entry = m_EntryLanes[lane].FirstOrDefault(d => d.DefectPosition > position);
-            return entry;
+            return m_EntryLanes[lane].FirstOrDefault(d => d.DefectPosition > position);
         }
 
         internal virtual LaneError GetPreviousOrCurrentDefectOfLane(int lane, double pos)
         {
             // Unlike GetNextDefect, an entry at exactly pos is returned.
-            var entry = m_EntryLanes[lane].LastOrDefault(x => x.DefectPosition <= pos);
-            return entry;
+            return m_EntryLanes[lane].LastOrDefault(x => x.DefectPosition <= pos);
         }
 
         public virtual Stream RemoteToBinaryStreamWithLast(IBinaryListTypeIO io, int skipFirst, int lane)
