@@ -5,7 +5,7 @@ using JalbeNix.Vision.Exceptions;
 namespace JalbeNix.MV.BlueFox
 {
    /// <summary>
-   /// The other half of the partial class (not shipped): the camera and the parts the constructor assigns.
+   /// The other half of the partial class: the camera and the parts the constructor assigns.
    /// </summary>
    public partial class CameraSettings
    {

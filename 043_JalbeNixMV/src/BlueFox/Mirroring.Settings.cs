@@ -1,7 +1,7 @@
 namespace JalbeNix.MV.BlueFox
 {
     /// <summary>
-    /// The other halves of the partial mirroring controls (not shipped): the settings they act for.
+    /// The other halves of the partial mirroring controls: the settings they act for.
     /// </summary>
     internal partial class MirroringByDriver
     {
