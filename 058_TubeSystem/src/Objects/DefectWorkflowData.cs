@@ -603,7 +603,7 @@ namespace TubeSystem.Objects
         {
             get
             {
-                var ld = (LaneType)0;
+                var ld = LaneType.NONE;
                 for (int i = 0; i < UserLaneState.Length; i++)
                 {
                     if (UserLaneState[i].HasFlag(LaneState.UserDisabled))

@@ -98,7 +98,7 @@ namespace TubeSystem.Objects
             {
                 // One bit is set for each lane from LaneStart to LaneStop inclusive; if LaneStart
                 // is greater than LaneStop the loop never runs and the mask stays empty.
-                LaneType rv = (LaneType)0;
+                LaneType rv = LaneType.NONE;
                 for (int i = LaneStart; i <= LaneStop; i++)
                 {
                     rv.Set(i);
