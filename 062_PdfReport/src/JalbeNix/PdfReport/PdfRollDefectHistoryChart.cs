@@ -192,7 +192,7 @@ namespace JalbeNix.PdfReport
       double entriesPerTick = this.entriesPerTick;
       // The last label at the bottom is shown only when the leftover below the last tick is over
       // 30 percent of a step, so it does not crowd the last tick label.
-      bool bShowBottomTickLabel = ((double)this.entriesCount - (double)this.horizontalTickCount * (double)entriesPerTick) / (double)entriesPerTick > 0.3;
+      bool bShowBottomTickLabel = (this.entriesCount - this.horizontalTickCount * entriesPerTick) / entriesPerTick > 0.3;
       // Roll length in metres from repeat height in millimetres, then converted to feet for
       // non-metric users.
       double rollLengthTicks = this.entriesCount * m_RollSettings.PhysicalRepeatHeight_mm/1000.0;
@@ -210,7 +210,7 @@ namespace JalbeNix.PdfReport
         this.horizontalTickSpace = (float)(this.height / (rollLengthTicks / (entriesPerTick)));
         this.horizontalTickCount = (int)(this.height / this.horizontalTickSpace);
         
-        bShowBottomTickLabel = ((double)rollLengthTicks - (double)this.horizontalTickCount * (double)entriesPerTick) / (double)entriesPerTick > 0.3;
+        bShowBottomTickLabel = (rollLengthTicks - this.horizontalTickCount * entriesPerTick) / entriesPerTick > 0.3;
       }
 
 
@@ -224,16 +224,16 @@ namespace JalbeNix.PdfReport
       for (int i = 0; i <= this.horizontalTickCount; i++)
       {
         vticks[i * 2].X = this.posx;
-        vticks[i * 2].Y = this.posy + (float)i * this.horizontalTickSpace;
+        vticks[i * 2].Y = this.posy + i * this.horizontalTickSpace;
         vticks[i * 2 + 1].X = this.posx + this.width;
-        vticks[i * 2 + 1].Y = this.posy + (float)i * this.horizontalTickSpace;
+        vticks[i * 2 + 1].Y = this.posy + i * this.horizontalTickSpace;
         // Short black marks 2 points either side of the right edge, separate from the light grid
         // lines.
         vticks_texts[i * 2].X = this.posx + this.width - 2f;
-        vticks_texts[i * 2].Y = this.posy + (float)i * this.horizontalTickSpace;
+        vticks_texts[i * 2].Y = this.posy + i * this.horizontalTickSpace;
         vticks_texts[i * 2 + 1].X = this.posx + this.width + 2f;
-        vticks_texts[i * 2 + 1].Y = this.posy + (float)i * this.horizontalTickSpace;
-        vticks_labels[i] = (entriesPerTick * (double)i).ToString();
+        vticks_texts[i * 2 + 1].Y = this.posy + i * this.horizontalTickSpace;
+        vticks_labels[i] = (entriesPerTick * i).ToString();
         if(m_RollCounterSettings.ShowLength) vticks_labels[i] += lengthUnit;
       }
 
@@ -327,7 +327,7 @@ namespace JalbeNix.PdfReport
       float size = 130;
       // Runs from the largest size down and stops before index 0, so the first enum value gets no
       // legend entry.
-      for(int i = (int) Enum.GetValues(typeof(TubeContracts.Enums.LaneDefectSize)).Length - 1; i > 0; i--)
+      for(int i = Enum.GetValues(typeof(TubeContracts.Enums.LaneDefectSize)).Length - 1; i > 0; i--)
       {
         var defectSize = (TubeContracts.Enums.LaneDefectSize) i;
         // Passes the full width where the defect mark uses the half width.
@@ -385,23 +385,21 @@ namespace JalbeNix.PdfReport
         PointF line2StartPoint, PointF line2DirectionVector)
     {
       PointF? returnValue = null;
-      float x = line1DirectionVector.X;
-      float x2 = -line2DirectionVector.X;
-      float y = line1DirectionVector.Y;
-      float num2 = -line2DirectionVector.Y;
-      float num3 = (x * num2) - (x2 * y);
-      if (num3 != 0f)
+      float dir1X = line1DirectionVector.X;
+      float negDir2X = -line2DirectionVector.X;
+      float dir1Y = line1DirectionVector.Y;
+      float negDir2Y = -line2DirectionVector.Y;
+      float determinant = (dir1X * negDir2Y) - (negDir2X * dir1Y);
+      if (determinant != 0f)
       {
-        float baseFactor = 1f / num3;
-        float num4 = baseFactor * num2;
-        float num5 = baseFactor * -x2;
-        float num6 = baseFactor * -y;
-        float num7 = baseFactor * x;
-        float num8 = line2StartPoint.X - line1StartPoint.X;
-        float num9 = line2StartPoint.Y - line1StartPoint.Y;
-        float num10 = (num4 * num8) + (num5 * num9);
-        returnValue = new PointF((line1StartPoint.X + (num10 * line1DirectionVector.X)),
-                                  (line1StartPoint.Y + (num10 * line1DirectionVector.Y)));
+        float baseFactor = 1f / determinant;
+        float inverse11 = baseFactor * negDir2Y;
+        float inverse12 = baseFactor * -negDir2X;
+        float deltaX = line2StartPoint.X - line1StartPoint.X;
+        float deltaY = line2StartPoint.Y - line1StartPoint.Y;
+        float t = (inverse11 * deltaX) + (inverse12 * deltaY);
+        returnValue = new PointF((line1StartPoint.X + (t * line1DirectionVector.X)),
+                                  (line1StartPoint.Y + (t * line1DirectionVector.Y)));
       }
       return returnValue;
     }
