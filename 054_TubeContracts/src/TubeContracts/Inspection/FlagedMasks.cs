@@ -249,8 +249,8 @@ namespace TubeContracts.Inspection
             {
                 for (int i = 0; i < NOT_IGNORED_VALUES.Length; i++)
                 {
-                    var ( item1, val) = NOT_IGNORED_VALUES[i];
-                    if ((item1 & flags) != 0)
+                    var ( bit, val) = NOT_IGNORED_VALUES[i];
+                    if ((bit & flags) != 0)
                     {
                         if (m_Masks.TryGetValue(val, out var currentMask))
                             this[val] = currentMask | mask;
@@ -259,7 +259,7 @@ namespace TubeContracts.Inspection
 
                         // Clearing handled bits lets the loop stop early once every requested bit
                         // is done.
-                        flags &= ~item1;
+                        flags &= ~bit;
                         if (flags == 0) break; // no more bits to evaluate
                     }
                 }
