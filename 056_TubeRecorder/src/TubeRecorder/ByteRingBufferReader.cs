@@ -416,8 +416,8 @@ namespace TubeRecorder
                 ImagingCore.Memory.memcpy((nint)(Ptr + pos), (IntPtr)data, (ulong)size);
             else
             {
-                Memory.memcpy((nint)(Ptr + pos), (nint)data, (ulong)blockSize);
-                Memory.memcpy((nint)Ptr, (nint)(data + blockSize), (ulong)(size - blockSize));
+                Memory.memcpy((nint)(Ptr + pos), data, (ulong)blockSize);
+                Memory.memcpy(Ptr, (nint)(data + blockSize), (ulong)(size - blockSize));
             }
 
             // Append commits at once, advancing the readable limit by size from its current value.
@@ -433,7 +433,7 @@ namespace TubeRecorder
             else
             {
                 Memory.memcpy((nint)(Ptr + pos), data, (ulong)first);
-                Memory.memcpy((nint)Ptr, (nint)(data + first), (ulong)(size - first));
+                Memory.memcpy(Ptr, (nint)(data + first), (ulong)(size - first));
             }
             // Only a write at the commit point moves the limit forward. Writes that land elsewhere
             // stay hidden until Commit.

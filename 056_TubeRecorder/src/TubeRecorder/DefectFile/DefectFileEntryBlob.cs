@@ -41,7 +41,7 @@ namespace TubeRecorder.DefectFile
 
         public unsafe void SeekAndParseHeader(uint aIndex, int defectEntryVersion)
         {
-            byte* pBuffer = (byte*)(void*)(IntPtr)entryData.BlobsData.Ptr;
+            byte* pBuffer = (byte*)(void*)entryData.BlobsData.Ptr;
             byte* pos = pBuffer;
             DefectHeaderV3 header = ReadHeader(defectEntryVersion, pos);
             for (uint i = 0; i < aIndex; ++i)

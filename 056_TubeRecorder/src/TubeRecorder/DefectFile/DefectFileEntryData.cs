@@ -966,7 +966,7 @@ namespace TubeRecorder.DefectFile
             }
             // The order of writes here, blobs, defect areas, then flagged masks, must match the
             // read order in ReadDefectData.
-            return headerBytesWritten + (uint)dataBytesWritten + (uint)defectAreasStorageSize + msize;
+            return headerBytesWritten + (uint)dataBytesWritten + defectAreasStorageSize + msize;
         }
 
         internal UInt32 WriteReferenceHeaderAndData(KernelFile file, IntPtr aReferenceImage, int aNumberOfColumns, int aNumberOfRows, int aStride, int aBytesPerPixel)

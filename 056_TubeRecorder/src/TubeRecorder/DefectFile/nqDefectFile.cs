@@ -132,7 +132,7 @@ namespace TubeRecorder.DefectFile
                 {
                     // The ">= 0" test is always true for a uint. Only the upper bound against the
                     // available total has any effect.
-                    return ((_currentEntryIndex >= 0) && (_currentEntryIndex < (ulong)TotalNumberOfEntriesAvailable));
+                    return ((_currentEntryIndex >= 0) && (_currentEntryIndex < TotalNumberOfEntriesAvailable));
                 }
             }
 
@@ -564,7 +564,7 @@ namespace TubeRecorder.DefectFile
             defectFileEntries = new DefectEntriesData((uint)defectFileHeader.TotalEntries);
             indexFile = new nqDefectIndexFile(dir, file);
 
-            if (indexFile.TotalNumberOfEntries != (int)TotalNumberOfEntries)
+            if (indexFile.TotalNumberOfEntries != TotalNumberOfEntries)
             {
                 throw new Exception(string.Format("Inconsistence detected during scan of defect file: total number {0} of entries in index file does not mach expected number {1} in defect file.", indexFile.TotalNumberOfEntries, TotalNumberOfEntries));
             }

@@ -702,7 +702,7 @@ namespace TubeRecorder.DefectFile.Index
 
             indexFileWritable = new KernelFile();
             indexFileWritable.CreateFile(indexFileName,
-                (Kernel32.EFileAccess)(Kernel32.EFileAccess.GenericWrite),
+                Kernel32.EFileAccess.GenericWrite,
                 Kernel32.EFileShare.FILE_SHARE_READ,
                 Kernel32.ECreationDisposition.CREATE_ALWAYS,
                 Kernel32.EFileAttributes.Normal);
@@ -725,7 +725,7 @@ namespace TubeRecorder.DefectFile.Index
             using (KernelFile indexFileReadable = new KernelFile())
             {
                 indexFileReadable.CreateFile(indexFileName,
-                    (Kernel32.EFileAccess)(Kernel32.EFileAccess.GenericRead),
+                    Kernel32.EFileAccess.GenericRead,
                     Kernel32.EFileShare.FILE_SHARE_READ | Kernel32.EFileShare.FILE_SHARE_WRITE,
                     Kernel32.ECreationDisposition.OPEN_EXISTING,
                     Kernel32.EFileAttributes.Normal);
