@@ -241,20 +241,20 @@ public Bitmap AsGrayscaleToBitmap(int aDestWidth, int aDestHeight, int aSrcLeftB
                     UInt32 bDouble0 = x32Blue & 0x000000FF;
 
                     // shift signed bytes into the unsigned range 0..255
-                    rDouble24 = (rDouble24 + ((UInt32)128)) & 0x000000FF;
-                    rDouble16 = (rDouble16 + ((UInt32)128)) & 0x000000FF;
-                    rDouble8 = (rDouble8 + ((UInt32)128)) & 0x000000FF;
-                    rDouble0 = (rDouble0 + ((UInt32)128)) & 0x000000FF;
+                    rDouble24 = (rDouble24 + 128) & 0x000000FF;
+                    rDouble16 = (rDouble16 + 128) & 0x000000FF;
+                    rDouble8 = (rDouble8 + 128) & 0x000000FF;
+                    rDouble0 = (rDouble0 + 128) & 0x000000FF;
 
-                    gDouble24 = (gDouble24 + ((UInt32)128)) & 0x000000FF;
-                    gDouble16 = (gDouble16 + ((UInt32)128)) & 0x000000FF;
-                    gDouble8 = (gDouble8 + ((UInt32)128)) & 0x000000FF;
-                    gDouble0 = (gDouble0 + ((UInt32)128)) & 0x000000FF;
+                    gDouble24 = (gDouble24 + 128) & 0x000000FF;
+                    gDouble16 = (gDouble16 + 128) & 0x000000FF;
+                    gDouble8 = (gDouble8 + 128) & 0x000000FF;
+                    gDouble0 = (gDouble0 + 128) & 0x000000FF;
 
-                    bDouble24 = (bDouble24 + ((UInt32)128)) & 0x000000FF;
-                    bDouble16 = (bDouble16 + ((UInt32)128)) & 0x000000FF;
-                    bDouble8 = (bDouble8 + ((UInt32)128)) & 0x000000FF;
-                    bDouble0 = (bDouble0 + ((UInt32)128)) & 0x000000FF;
+                    bDouble24 = (bDouble24 + 128) & 0x000000FF;
+                    bDouble16 = (bDouble16 + 128) & 0x000000FF;
+                    bDouble8 = (bDouble8 + 128) & 0x000000FF;
+                    bDouble0 = (bDouble0 + 128) & 0x000000FF;
 
                     // All channels are already shifted down to 0..255 here, so every output pixel
                     // uses the same 16, 8 and 0 shifts.
@@ -323,20 +323,20 @@ public Bitmap AsGrayscaleToBitmap(int aDestWidth, int aDestHeight, int aSrcLeftB
                     UInt32 bDouble0 = x32Blue & 0x000000FF;
 
                     // shift signed bytes into the unsigned range 0..255
-                    rDouble24 = (rDouble24 + ((UInt32)128)) & 0x000000FF;
-                    rDouble16 = (rDouble16 + ((UInt32)128)) & 0x000000FF;
-                    rDouble8 = (rDouble8 + ((UInt32)128)) & 0x000000FF;
-                    rDouble0 = (rDouble0 + ((UInt32)128)) & 0x000000FF;
+                    rDouble24 = (rDouble24 + 128) & 0x000000FF;
+                    rDouble16 = (rDouble16 + 128) & 0x000000FF;
+                    rDouble8 = (rDouble8 + 128) & 0x000000FF;
+                    rDouble0 = (rDouble0 + 128) & 0x000000FF;
 
-                    gDouble24 = (gDouble24 + ((UInt32)128)) & 0x000000FF;
-                    gDouble16 = (gDouble16 + ((UInt32)128)) & 0x000000FF;
-                    gDouble8 = (gDouble8 + ((UInt32)128)) & 0x000000FF;
-                    gDouble0 = (gDouble0 + ((UInt32)128)) & 0x000000FF;
+                    gDouble24 = (gDouble24 + 128) & 0x000000FF;
+                    gDouble16 = (gDouble16 + 128) & 0x000000FF;
+                    gDouble8 = (gDouble8 + 128) & 0x000000FF;
+                    gDouble0 = (gDouble0 + 128) & 0x000000FF;
 
-                    bDouble24 = (bDouble24 + ((UInt32)128)) & 0x000000FF;
-                    bDouble16 = (bDouble16 + ((UInt32)128)) & 0x000000FF;
-                    bDouble8 = (bDouble8 + ((UInt32)128)) & 0x000000FF;
-                    bDouble0 = (bDouble0 + ((UInt32)128)) & 0x000000FF;
+                    bDouble24 = (bDouble24 + 128) & 0x000000FF;
+                    bDouble16 = (bDouble16 + 128) & 0x000000FF;
+                    bDouble8 = (bDouble8 + 128) & 0x000000FF;
+                    bDouble0 = (bDouble0 + 128) & 0x000000FF;
 
                     // The average is at most (255+255+255)/3 = 255, so each result fits in one
                     // byte; for example 10, 20 and 31 give 61/3 = 20.

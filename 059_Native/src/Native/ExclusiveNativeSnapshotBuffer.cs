@@ -52,7 +52,7 @@ namespace Native
             get
             {
                 // Start address of the top row inside the base memory, with no wraparound applied.
-                return (IntPtr)((Int64)((IntPtr)this.mNativeAlignedResource) + this.mTopLine * this.Stride);
+                return (IntPtr)((Int64)this.mNativeAlignedResource + this.mTopLine * this.Stride);
             }
         }
         public long ApplyOffset(long aBase, long aOffset)

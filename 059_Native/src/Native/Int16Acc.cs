@@ -24,8 +24,7 @@ namespace Native
             get
             {
                 // The row step is Width * 2 Int16 values, which is 4 bytes per pixel of width.
-                Int16 value = ((Int16*)enb.MemoryPtr.ToPointer())[y * enb.Width * 2 + x];
-                return value;
+                return ((Int16*)enb.MemoryPtr.ToPointer())[y * enb.Width * 2 + x];
             }
         }
     }

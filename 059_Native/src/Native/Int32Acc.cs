@@ -25,8 +25,7 @@ namespace Native
             {
                 // Rows are Width ints apart, which matches the layout only when the stride equals
                 // Width * 4.
-                int value = ((Int32*)enb.MemoryPtr.ToPointer())[y * enb.Width + x];
-                return (int)value;
+                return ((Int32*)enb.MemoryPtr.ToPointer())[y * enb.Width + x];
             }
         }
     }
