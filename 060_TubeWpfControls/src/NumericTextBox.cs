@@ -304,8 +304,8 @@ namespace TubeWpfControls
 				double? val = nqNumKeyboard.GetDoubleFromNumericalKeyboard(Text);
 				if (val.HasValue)
 				{
-					double val2 = Math.Max(Minimum, Math.Min(Maximum, val.Value));
-					newText = GetUserText(val2);            // update with Unit text
+					double newval = Math.Max(Minimum, Math.Min(Maximum, val.Value));
+					newText = GetUserText(newval);          // update with Unit text
 				}
 				else
 				{
