@@ -680,7 +680,7 @@ namespace TubeHardware
                 }
                 else
                 {
-                    var lengthToSeek = ( long) numberOfBytesToRead - (long)newFilePointer;
+                    var lengthToSeek = ( long) numberOfBytesToRead - newFilePointer;
                     SetFilePointerEx(-lengthToSeek, out var _, Kernel32.MoveMethod.FILE_END);
                 }
             }
