@@ -79,7 +79,7 @@ namespace Brilato.Core.Tests
             OnOwnRegistry(() =>
             {
                 RegisterSettings(0);
-                // Cast as the programs do (ImageProcessingTool Camera.2.cs, TubeScan TubeScanMain.6.cs).
+                // Cast as the programs do (ImageProcessingTool Camera.2.cs, TubeScan TubeScanMain.StripesAndCamera.cs).
                 var hardware = (IHardwareSettings)ServiceExtensions.Settings[SettingsType.Hardware];
                 var scanMode = (IScanModeInspectionSetting)ServiceExtensions.Settings[SettingsType.ScanModeInspection];
                 scanMode.SetPadding(1, 10, 1000);
