@@ -499,23 +499,23 @@ namespace TubeScan
 
 				// Candidate offsets run from 0 to 2*searchRange-1, and index searchRange means no
 				// shift, so the final XPos lies in [-searchRange, searchRange).
-				var size1 = (2 * searchRange);
+				var candidateCount = (2 * searchRange);
 
 				var minimalEnergyDensity = long.MaxValue;
 				var minimalEnergyDensityX = 0;
 
 				if (useSquaresForX)
 				{
-					fastCalculateSumOfSquareDiffFromI32ToI64(m_HistogramRefXData, HistogramActXData, size1, 0,
+					fastCalculateSumOfSquareDiffFromI32ToI64(m_HistogramRefXData, HistogramActXData, candidateCount, 0,
 						histogramW, HistogramDif2XData);
 				}
 				else
 				{
-					fastCalculateSumOfAbsDiffFromI32ToI64(m_HistogramRefXData, HistogramActXData, size1, 0,
+					fastCalculateSumOfAbsDiffFromI32ToI64(m_HistogramRefXData, HistogramActXData, candidateCount, 0,
 						histogramW, HistogramDif2XData);
 				}
 
-				for (int tSearchPos = 0; tSearchPos < size1; tSearchPos++)
+				for (int tSearchPos = 0; tSearchPos < candidateCount; tSearchPos++)
 				{
 					var energyDensityS = HistogramDif2XData[tSearchPos];
 

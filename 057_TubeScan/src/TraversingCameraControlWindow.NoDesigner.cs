@@ -630,10 +630,10 @@ namespace TubeScan
 			// The vertical drag is converted from stripe-camera subpixels to millimetres and
 			// divided by the static stripe correction factor. Its sign is flipped when
 			// SwapYPosition is set.
-			double num2 = new Resolution( m_HardwareSettings.StripeCameraResolutionMM ).FromSubPixelToMillimeter( args.Offset.Y ) /
+			double offsetY_mm = new Resolution( m_HardwareSettings.StripeCameraResolutionMM ).FromSubPixelToMillimeter( args.Offset.Y ) /
 			              m_ScanModeInspectionSettings.StripeCamera_StaticStripeCorrectionFactor;
 			// When SwapYPosition is set the offset is negated before the trigger offset changes.
-			ChangeTraversingCameraTriggerOffset_mm( traverseSettings.SwapYPosition ? -num2 : num2 );
+			ChangeTraversingCameraTriggerOffset_mm( traverseSettings.SwapYPosition ? -offsetY_mm : offsetY_mm );
 			StoreTraversingCameraPosition( centerX );
 			SendTargetPositionToStepperMotor();
 		}
@@ -1031,10 +1031,10 @@ namespace TubeScan
 			// This is the top row that centres the detail image vertically. Example: cylinder
 			// height 1000 and image height 200 give 400, which is then adjusted by the offset and
 			// the calibration.
-			int num = cylinderImageSize.Height / 2 -
+			int top = cylinderImageSize.Height / 2 -
 			          traversingCameraImageSizeInReferenceImageCoordinates.Height / 2;
-			num = m_TraversingCameraCalibrationPositions.CalculateYPosition( num - yOffset );
-			return new Rect( x, num, traversingCameraImageSizeInReferenceImageCoordinates.Width,
+			top = m_TraversingCameraCalibrationPositions.CalculateYPosition( top - yOffset );
+			return new Rect( x, top, traversingCameraImageSizeInReferenceImageCoordinates.Width,
 				traversingCameraImageSizeInReferenceImageCoordinates.Height );
 		}
 
@@ -1089,24 +1089,24 @@ namespace TubeScan
 		private void Refresh_comboBox_Cylinder_Items()
 		{
 			nqComboBox_Cylinder.Items.Clear();
-			int num = -1;
-			int num2 = 0;
+			int selectedIndex = -1;
+			int index = 0;
 			foreach ( nqCylinderSetting nqCylinderSetting in m_CylinderSettings.ToSortedList() )
 			{
 				nqComboBox_Cylinder.Items.Add( nqCylinderSetting.Name );
 				if ( nqCylinderSetting.Name == m_CylinderSettings.SelectedSettingsKey )
 				{
-					num = num2;
+					selectedIndex = index;
 				}
-				num2++;
+				index++;
 			}
 			// The item order is relied on elsewhere: sorted cylinder names first, then "single
 			// image" at Count - 2 and "edit" at Count - 1.
 			nqComboBox_Cylinder.Items.Add( UserMessages.SINGLE_IMAGE );
 			nqComboBox_Cylinder.Items.Add( UserMessages.EDIT );
-			if ( num >= 0 )
+			if ( selectedIndex >= 0 )
 			{
-				nqComboBox_Cylinder.SetIndexProgrammatically( nqComboBox_Cylinder_SelectedIndexChanged, num );
+				nqComboBox_Cylinder.SetIndexProgrammatically( nqComboBox_Cylinder_SelectedIndexChanged, selectedIndex );
 				return;
 			}
 			// If the selected key is not in the list, the "single image" entry is selected.
@@ -1119,52 +1119,52 @@ namespace TubeScan
 			// This is the room left for the live window on the second monitor. Example: monitor
 			// width 1920, zoom 0.5 and image width 1280 give 1920 - 640 = 1280, so X is limited to
 			// 0..1280.
-			int num = (int) ( nqPresentation.SecondaryMonitorRectangle.Width -
+			int roomX = (int) ( nqPresentation.SecondaryMonitorRectangle.Width -
 			                  m_EagleViewViewWindowSettings.ViewZoom * m_EagleViewCameraImageSettings.ImageWidth );
-			int num2 = (int) ( nqPresentation.SecondaryMonitorRectangle.Height -
+			int roomY = (int) ( nqPresentation.SecondaryMonitorRectangle.Height -
 			                   m_EagleViewViewWindowSettings.ViewZoom * m_EagleViewCameraImageSettings.ImageHeight );
 			// When the window is larger than the monitor the room is negative, so the limits swap
 			// and the location may only go between that negative value and 0.
-			if ( num < 0 )
+			if ( roomX < 0 )
 			{
-				m_EagleViewViewWindowSettings.ViewLocationX = AuxMath.LimitValue( desiredX, num, 0 );
+				m_EagleViewViewWindowSettings.ViewLocationX = AuxMath.LimitValue( desiredX, roomX, 0 );
 			}
 			else
 			{
-				m_EagleViewViewWindowSettings.ViewLocationX = AuxMath.LimitValue( desiredX, 0, num );
+				m_EagleViewViewWindowSettings.ViewLocationX = AuxMath.LimitValue( desiredX, 0, roomX );
 			}
-			if ( num2 < 0 )
+			if ( roomY < 0 )
 			{
-				m_EagleViewViewWindowSettings.ViewLocationY = AuxMath.LimitValue( desiredY, num2, 0 );
+				m_EagleViewViewWindowSettings.ViewLocationY = AuxMath.LimitValue( desiredY, roomY, 0 );
 				return;
 			}
-			m_EagleViewViewWindowSettings.ViewLocationY = AuxMath.LimitValue( desiredY, 0, num2 );
+			m_EagleViewViewWindowSettings.ViewLocationY = AuxMath.LimitValue( desiredY, 0, roomY );
 		}
 
 		private void ChangeTraversingCameraWindowWPFZoom( bool increaseZoom )
 		{
 			// Each step scales the zoom by 1.25. Example: 0.64 becomes 0.8, then 1.0.
-			double num = 1.25;
+			double zoomStep = 1.25;
 			// The centre is taken before the zoom changes, so the window grows or shrinks around
 			// the same point on the monitor.
-			int num2 = (int) ( m_EagleViewViewWindowSettings.ViewLocationX +
+			int centerX = (int) ( m_EagleViewViewWindowSettings.ViewLocationX +
 			                   m_EagleViewViewWindowSettings.ViewZoom * m_EagleViewCameraImageSettings.ImageWidth / 2.0 );
-			int num3 = (int) ( m_EagleViewViewWindowSettings.ViewLocationY +
+			int centerY = (int) ( m_EagleViewViewWindowSettings.ViewLocationY +
 			                   m_EagleViewViewWindowSettings.ViewZoom * m_EagleViewCameraImageSettings.ImageHeight / 2.0 );
 			if ( increaseZoom )
 			{
-				m_EagleViewViewWindowSettings.ViewZoom *= num;
+				m_EagleViewViewWindowSettings.ViewZoom *= zoomStep;
 			}
 			else
 			{
-				m_EagleViewViewWindowSettings.ViewZoom /= num;
+				m_EagleViewViewWindowSettings.ViewZoom /= zoomStep;
 			}
 			// Re-derives the top-left corner from the kept centre and the new size. The result
 			// then passes through the monitor bounds clamp.
-			ChangeTraversingCameraWindowWPFLocation( (int) ( num2 -
+			ChangeTraversingCameraWindowWPFLocation( (int) ( centerX -
 			                                                 m_EagleViewViewWindowSettings.ViewZoom *
 			                                                 m_EagleViewCameraImageSettings.ImageWidth / 2.0 ),
-				(int) ( num3 - m_EagleViewViewWindowSettings.ViewZoom * m_EagleViewCameraImageSettings.ImageHeight / 2.0 ) );
+				(int) ( centerY - m_EagleViewViewWindowSettings.ViewZoom * m_EagleViewCameraImageSettings.ImageHeight / 2.0 ) );
 			ZoomChanged();
 		}
 
@@ -1525,39 +1525,39 @@ namespace TubeScan
 
 		private void AdjustLengthOffset( int aValue )
 		{
-			int num = aValue;
+			int step = aValue;
 			// The sequence height is about to change, so the current zoom is kept and inspection
 			// is deactivated before any value changes.
 			HandleReferenceImageSequenceHeightWillBeChanged( false );
 			// Keeps the image distance within the maximum encoder impulses. Example: distance 120,
 			// max 120 and a step of +1 reduce the step to 0.
-			if ( m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses + num >
+			if ( m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses + step >
 			     m_ImageAcquisitionSettings.TraversingCamera_MaxDistanceBetweenImages_EncoderImpulses )
 			{
-				num = m_ImageAcquisitionSettings.TraversingCamera_MaxDistanceBetweenImages_EncoderImpulses -
+				step = m_ImageAcquisitionSettings.TraversingCamera_MaxDistanceBetweenImages_EncoderImpulses -
 				      m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses;
 			}
-			if ( m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses + num < 0 )
+			if ( m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses + step < 0 )
 			{
-				num = m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses;
+				step = m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_EncoderImpulses;
 			}
 			// Converts the new impulse count to millimetres. Example: 500.00 mm + 1 impulse * 0.05
 			// mm = 500.05 mm. The length offset is this value minus the cylinder or repeat length.
-			double num2 = m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_mm + num * m_HardwareSettings.TraversingCamera_EncoderResolution_mm;
-			double num3 = 0.0;
+			double distanceBetweenImages_mm = m_ImageAcquisitionSettings.TraversingCamera_DistanceBetweenImages_mm + step * m_HardwareSettings.TraversingCamera_EncoderResolution_mm;
+			double lengthOffset_mm = 0.0;
 			if ( m_CylinderSettings.UseCylinder )
 			{
 				double userEnteredLengthMM = m_CylinderSettings.UserEnteredLengthMM;
-				num3 = num2 - userEnteredLengthMM;
-				m_CylinderSettings.TrackingLengthOffsetMM = num3;
+				lengthOffset_mm = distanceBetweenImages_mm - userEnteredLengthMM;
+				m_CylinderSettings.TrackingLengthOffsetMM = lengthOffset_mm;
 			}
 			else if ( nqComboBox_Cylinder.SelectedIndex == nqComboBox_Cylinder.Items.Count - 2 )
 			{
 				double physicalRepeatHeight_mm = m_RollSettings.PhysicalRepeatHeight_mm;
-				num3 = num2 - physicalRepeatHeight_mm;
-				m_RollSettings.EagleViewTrackingOffsetMM = num3;
+				lengthOffset_mm = distanceBetweenImages_mm - physicalRepeatHeight_mm;
+				m_RollSettings.EagleViewTrackingOffsetMM = lengthOffset_mm;
 			}
-			label_LengthOffset_mm.Text = num3.ToString( "0.000" );
+			label_LengthOffset_mm.Text = lengthOffset_mm.ToString( "0.000" );
 			SystemProvider.Instance.TraversingCamera.RaiseSendDistanceBetweenImagesEvent( ResetTriggerOffsetControl.tocDontChange );
 		}
 
@@ -1648,13 +1648,13 @@ namespace TubeScan
 				dataGridViewPositionCalibration.ClearSelection();
 				// Keyboard input is in millimetres and is converted to motor units, then clamped
 				// to 0..MaxPositionX. Example: 50 mm / 0.01 = 5000.
-				double num = Math.Max(0.0, Math.Min(m_EagleViewStepperMotorSettings.MaxPositionX,
+				double stepperPosition = Math.Max(0.0, Math.Min(m_EagleViewStepperMotorSettings.MaxPositionX,
 					fromNumKeyboard.Value / traverseSettings.StepperMotorResolution));
 				// The image centre is derived from the motor position, so the detail view follows
 				// the typed value.
 				m_EagleViewCameraImageSettings.ImagePositionCenterX =
-					m_TraversingCameraCalibrationPositions.ImagePositionFromStepperPosition(num, traverseSettings);
-				SendTargetPositionToStepperMotor(num);
+					m_TraversingCameraCalibrationPositions.ImagePositionFromStepperPosition(stepperPosition, traverseSettings);
+				SendTargetPositionToStepperMotor(stepperPosition);
 				UpdateDetailImagePosition();
 				traversingCameraControlElementHost1.MoveZoomToDetailCenter();
 			}
@@ -1672,12 +1672,12 @@ namespace TubeScan
 		private static void DrawLetter( string letter, Graphics g, Size ClientRectangle )
 		{
 			float width = ClientRectangle.Width;
-			float num = ClientRectangle.Height;
-			float size = num;
+			float height = ClientRectangle.Height;
+			float size = height;
 			Font font = new Font( FontFamily.GenericSansSerif, size, FontStyle.Regular );
 			font = FindBestFitFont( g, letter, font, ClientRectangle );
 			SizeF sizeF = g.MeasureString( letter, font );
-			g.DrawString( letter, font, new SolidBrush( Color.Black ), ( width - sizeF.Width ) / 2f, ( num - sizeF.Height ) / 2f );
+			g.DrawString( letter, font, new SolidBrush( Color.Black ), ( width - sizeF.Width ) / 2f, ( height - sizeF.Height ) / 2f );
 		}
 
 		private static Font FindBestFitFont( Graphics g, string text, Font font, Size proposedSize )
@@ -1949,12 +1949,12 @@ namespace TubeScan
 			int? intFromNumKeyboard = nqNumKeyboard.GetIntFromNumericalKeyboard( dataGridViewCell.Value.ToString(), true, null );
 			if ( intFromNumKeyboard.HasValue )
 			{
-				int num = intFromNumKeyboard.Value;
+				int newValue = intFromNumKeyboard.Value;
 				// The settings are only exported when the value really changed, and the row is
 				// then re-selected.
-				if ( int.Parse( dataGridViewCell.Value.ToString() ) != num )
+				if ( int.Parse( dataGridViewCell.Value.ToString() ) != newValue )
 				{
-					dataGridViewCell.Value = num;
+					dataGridViewCell.Value = newValue;
 					ExportCalibrationSettings();
 					dataGridViewPositionCalibration.Rows[ dataGridViewCell.RowIndex ].Selected = true;
 				}
@@ -2036,15 +2036,15 @@ namespace TubeScan
 
 		private void textBox_AveragingSimilarityThreshold_TextChanged( object sender, EventArgs e )
 		{
-			double num = 0.0;
+			double threshold = 0.0;
 			// An unparsable entry turns the text red and keeps the previous threshold.
-			if ( ! double.TryParse( textBox_AveragingSimilarityThreshold.Text, out num ) )
+			if ( ! double.TryParse( textBox_AveragingSimilarityThreshold.Text, out threshold ) )
 			{
 				textBox_AveragingSimilarityThreshold.ForeColor = Color.Red;
 				return;
 			}
 			textBox_AveragingSimilarityThreshold.ForeColor = Color.Black;
-			m_EagleViewCameraImageSettings.Stabilization.AveragingSimilarityThreshold = num;
+			m_EagleViewCameraImageSettings.Stabilization.AveragingSimilarityThreshold = threshold;
 		}
 
 		private void pictureBox_TCReferenceImage_Paint( object sender, PaintEventArgs e )

@@ -172,7 +172,7 @@ namespace TubeScan
 
             // Check
             processThisRepeat = VerifyMachineStop(repeatSettings, repeatCounterTotal, processThisRepeat, stripeInfos, ref repeatContainsMachineStop);
-            IRegistrationSettings settings2 = repeatSettings[SettingsType.Registration] as IRegistrationSettings;
+            IRegistrationSettings registrationSettings = repeatSettings[SettingsType.Registration] as IRegistrationSettings;
             IRegisteredRepeat registeredRepeat = new RegisteredRepeat
             {
                 RepeatIndex = repeatCounterTotal,
@@ -183,10 +183,10 @@ namespace TubeScan
                 IsViewable = viewThisRepeat,
                 RegistrationInfo = m_RepeatRegistration.Registration,
                 Precision = m_RepeatRegistration.CurrentFineRegistrationPrecision,
-                XRegistered = !settings2.DisableXSynchronisation,
-                YRegistered = !settings2.DisableYSynchronisation,
-                FineRegistered = settings2.EnableRegistrationFineTuning,
-                FineRegistrationBad = (settings2.EnableRegistrationFineTuning && (m_RepeatRegistration.CurrentFineRegistrationPrecision <= 0.85)),
+                XRegistered = !registrationSettings.DisableXSynchronisation,
+                YRegistered = !registrationSettings.DisableYSynchronisation,
+                FineRegistered = registrationSettings.EnableRegistrationFineTuning,
+                FineRegistrationBad = (registrationSettings.EnableRegistrationFineTuning && (m_RepeatRegistration.CurrentFineRegistrationPrecision <= 0.85)),
                 Snapshot = snapshot,
                 FeatureMap = Brilato.Core.tsMemory.Instance.FeatureMapByte,
                 ReferenceImage = m_ReferenceImageService.ReferenceImage,
@@ -389,8 +389,8 @@ namespace TubeScan
                                 IRollSettings rollSettings = repeatSettings[SettingsType.Roll] as IRollSettings;
                                 // Converts lost metres into repeats. For example, 0.9 m with a 300
                                 // mm repeat gives 1000 * 0.9 / 300 = 3 repeats.
-                                double num = 1000.0 * value.LostMeters / rollSettings.PhysicalRepeatHeight_mm;
-                                notInspectableRepeats += num;
+                                double lostRepeats = 1000.0 * value.LostMeters / rollSettings.PhysicalRepeatHeight_mm;
+                                notInspectableRepeats += lostRepeats;
                                 m_OrderService.CurrentRollTicket.LostMeters += value.LostMeters;
                                 emergencyErrorCount++;
                                 log.Warn("Camera EmergencyError #{0} (Type {1}) at repeat {2} for {3}ms: lost: {4:0.00}m or {5} repeats",
@@ -399,7 +399,7 @@ namespace TubeScan
                                     repeatCounterTotal,
                                     (int)value.Duration.TotalMilliseconds,
                                     value.LostMeters,
-                                    (int)Math.Ceiling(num));
+                                    (int)Math.Ceiling(lostRepeats));
                             }
                             break;
                     }

@@ -67,12 +67,12 @@ namespace TubeScan
                 // Skips the n extra lines shown before the repeat and takes 2 * RowsInUse rows.
                 // Example: with n = 10 and RowsInUse = 500, rows 10 to 1010 are used.
                 int n = m_InspectionSettings.NumberOfVisibleExtraLinesBeforeAndAfterRepeat;
-                int l1 = 2 * l.RowsInUse;
-                var bmp = master.ToBitmap(false, n, n + l1, false, true);
+                int rowCount = 2 * l.RowsInUse;
+                var bmp = master.ToBitmap(false, n, n + rowCount, false, true);
 
                 // The crop is clipped to the bitmap size, so a bitmap shorter than 2 * RowsInUse
                 // cannot make Clone throw for a rectangle out of range.
-                Rectangle aBoundingRect = new Rectangle(0, 0, master.Width, l1);
+                Rectangle aBoundingRect = new Rectangle(0, 0, master.Width, rowCount);
                 aBoundingRect.Intersect(new Rectangle(0, 0, bmp.Width, bmp.Height));
                 return new Brilato.Core.ImageProcessing.Image(bmp.Clone(aBoundingRect, System.Drawing.Imaging.PixelFormat.Format32bppArgb), "temp");
             }

@@ -326,9 +326,9 @@ namespace TubeScan
         private void DefectCountButton_Click(object sender, EventArgs e)
         {
             ILane[] webLanes = m_LaneService.GetWebLanes();
-            int num = (int)((Button)sender).Tag;
+            int laneIndex = (int)((Button)sender).Tag;
             DefectCountButtonClickAction defectCountButtonClickAction = DefectCountButtonClickAction.Nothing;
-            if (webLanes[num].Enabled)
+            if (webLanes[laneIndex].Enabled)
             {
                 defectCountButtonClickAction = DefectCountButtonClickAction.Deactivate;
             }
@@ -339,19 +339,19 @@ namespace TubeScan
 
             if (defectCountButtonClickAction == DefectCountButtonClickAction.Deactivate)
             {
-                int num2 = 0;
+                int enabledLaneCount = 0;
                 int laneCount = m_LaneService.LaneCount;
                 for (int i = 0; i < laneCount; i++)
                 {
                     if (webLanes[i].Enabled)
                     {
-                        num2++;
+                        enabledLaneCount++;
                     }
                 }
 
                 // Zero or one lane still enabled means this click would leave none enabled, so the
                 // click is ignored.
-                if (num2 <= 1)
+                if (enabledLaneCount <= 1)
                 {
                     defectCountButtonClickAction = DefectCountButtonClickAction.Nothing;
                 }
@@ -360,16 +360,16 @@ namespace TubeScan
             switch (defectCountButtonClickAction)
             {
                 case DefectCountButtonClickAction.Deactivate:
-                    webLanes[num].Enabled = false;
+                    webLanes[laneIndex].Enabled = false;
                     break;
                 case DefectCountButtonClickAction.Activate:
-                    webLanes[num].Enabled = true;
+                    webLanes[laneIndex].Enabled = true;
                     break;
             }
 
             // The image is set from the lane state after the switch, so an ignored click still
             // shows the lane as enabled.
-            defectCountButtons[num].Image = (webLanes[num].Enabled ? TubeScan.Properties.Resources.button_50x30 : TubeScan.Properties.Resources.button_50x30red);
+            defectCountButtons[laneIndex].Image = (webLanes[laneIndex].Enabled ? TubeScan.Properties.Resources.button_50x30 : TubeScan.Properties.Resources.button_50x30red);
         }
 
         private void butImagesPerLane_Click(object sender, EventArgs e)
@@ -446,9 +446,9 @@ namespace TubeScan
         /// </summary>
         private void RefreshLaneCounters()
         {
-            int num = 0;
+            int labelTop = 0;
             ILane[] viewLanes = this.m_LaneService.GetViewLanes();
-            int num3 = 0;
+            int xOffset = 0;
             for (int i = 0; i < viewLanes.Length; i++)
             {
                 _ = viewLanes[i];
@@ -466,12 +466,12 @@ namespace TubeScan
 
                 // Centres the button in the lane. For example, left 100 and width 80 give x = 100
                 // + (80 - 50) / 2 = 115.
-                this.defectCountButtons[index].Location = new Point(num3 + viewLanes[i].LeftScreen + (viewLanes[i].WidthScreen - this.defectCountButtons[index].Width) / 2, 20);
+                this.defectCountButtons[index].Location = new Point(xOffset + viewLanes[i].LeftScreen + (viewLanes[i].WidthScreen - this.defectCountButtons[index].Width) / 2, 20);
                 this.defectCountButtons[index].Visible = true;
                 this.defectCountButtons[index].Image = (viewLanes[i].Enabled ? TubeScan.Properties.Resources.button_50x30 : TubeScan.Properties.Resources.button_50x30red);
                 // Labels are centred the same way using their auto-sized width, on the row above
                 // the buttons.
-                this.laneLabels[index].Location = new Point(num3 + viewLanes[i].LeftScreen + (viewLanes[i].WidthScreen - this.laneLabels[index].Width) / 2, num);
+                this.laneLabels[index].Location = new Point(xOffset + viewLanes[i].LeftScreen + (viewLanes[i].WidthScreen - this.laneLabels[index].Width) / 2, labelTop);
                 this.laneLabels[index].Visible = true;
             }
 
@@ -498,7 +498,7 @@ namespace TubeScan
             _ = this.currentWorkflowNetCounterButtonViewState;
             LaneDefectSize filter = m_RollCounterSettings.TubeScanCounterFilter;
             int repeatCountTotal = this.m_RollCounter.RepeatCount;
-            bool flag = this.m_RollCounterSettings.CountNotInspectedAsDefect;
+            bool countNotInspectedAsDefect = this.m_RollCounterSettings.CountNotInspectedAsDefect;
             int laneCount = this.m_LaneService.LaneCount;
 
             // The main controls stay disabled while the exit window is shown, whatever the normal
@@ -516,7 +516,7 @@ namespace TubeScan
 
             // Bit mask walking the active-lanes state: bit 0 is lane 0, and it is shifted left
             // once per lane.
-            uint num2 = 1u;
+            uint laneBit = 1u;
 
             
             WebNetCountersSupport communicationInstance = WebNetCountersSupport.CommunicationInstance;
@@ -525,31 +525,31 @@ namespace TubeScan
 
             for (int i = 0; i < laneCount; i++)
             {
-                bool flag2;
+                bool laneActive;
                 if (workflowHasLaneInformations)
                 {
-                    flag2 = ((this.currentActiveLanesState & num2) != 0u);
+                    laneActive = ((this.currentActiveLanesState & laneBit) != 0u);
                 }
                 else
                 {
-                    flag2 = true;
+                    laneActive = true;
                 }
 
-                _ = flag2;
+                _ = laneActive;
                 int val;
                 m_RollCounter.GetImageCountOfLane(-1);
                 // Each lane button shows either good or defective images depending on CountGood,
                 // with the same filter and not-inspected rule as the totals.
                 if (countGood)
                 {
-                    val = m_RollCounter.GetGoodImageCountOfLane(i, flag, filter, -1);
+                    val = m_RollCounter.GetGoodImageCountOfLane(i, countNotInspectedAsDefect, filter, -1);
                 }
                 else
                 {
-                    val = m_RollCounter.GetDefectiveImageCountOfLane(i, flag, filter, -1);
+                    val = m_RollCounter.GetDefectiveImageCountOfLane(i, countNotInspectedAsDefect, filter, -1);
                 }
                 this.defectCountButtons[i].Value = val;
-                num2 <<= 1;
+                laneBit <<= 1;
             }
 
             this.lastActiveLanesState = this.currentActiveLanesState;
@@ -557,22 +557,22 @@ namespace TubeScan
             // counters drive the totals. Otherwise the local TubeScan counter does.
             if (s_licenseService.IsLicenseFeatureEnabled(Licenses.QLINK_ORDER) && !s_licenseService.IsQLinkRewinder() && m_QLinkProductionService.IsInProduction)
             {
-                this.m_OrderService.Current.UpdateRollCounters(ticket, flag);
+                this.m_OrderService.Current.UpdateRollCounters(ticket, countNotInspectedAsDefect);
                 this.SetWorkflowCounterText(true);
             }
             else
             {
-                this.SetTubeScanCounter(countGood, filter, repeatCountTotal, flag);
+                this.SetTubeScanCounter(countGood, filter, repeatCountTotal, countNotInspectedAsDefect);
             }
 
             IStatisticsService statisticsService = m_StatisticsService;
 
             // Average speed is in metres per second; multiplying by 60 gives metres per minute.
             // The strobe thresholds below are compared against this value.
-            double num9 = statisticsService.AverageMachineSpeed_m_per_sec * 60;
+            double speed_m_per_min = statisticsService.AverageMachineSpeed_m_per_sec * 60;
 
-            double num10 = m_UserIOSettings.Metric ? num9 : AuxiliaryFunctions.Convert.Length.From_m_To_ft(num9);
-            this.lblSpeedValue.Text = num10.ToString("0.0");
+            double displayedSpeed = m_UserIOSettings.Metric ? speed_m_per_min : AuxiliaryFunctions.Convert.Length.From_m_To_ft(speed_m_per_min);
+            this.lblSpeedValue.Text = displayedSpeed.ToString("0.0");
 
             (JalbeNix.ServiceRegistry.ServiceExtensions.Services[ServiceType.StatusMessage] as JalbeNix.ServiceRegistry.IStatusMessageService).Reset(false);
 
@@ -581,14 +581,14 @@ namespace TubeScan
             // for the speed strobe.
             if (ReallyMonitorSpeedStrobeOption)
             {
-                if (num9 > speedAboveZeroSpeedThreshold)
+                if (speed_m_per_min > speedAboveZeroSpeedThreshold)
                 {
                     long now = Stopwatch.GetTimestamp();
                     // The first tick after a standstill only takes a timestamp. Counting starts
                     // with the second tick, so the elapsed time always spans two running ticks.
                     if (lastLongSpeedMesurementSnapshotTicks > 0)
                     {
-                        if (num9 > speedBelowSpeedStrobeThreshold)
+                        if (speed_m_per_min > speedBelowSpeedStrobeThreshold)
                             measurementsAboveSpeedStrobeThreshold++;
                         else
                             measurementsBelowSpeedStrobeThreshold++;
@@ -823,19 +823,19 @@ namespace TubeScan
             if (this.m_ReferenceImageService.ReferenceImagePresent)
             {
                 // Lines are drawn twice the height of the extended lane panel.
-                int num = 2 * this.panel_LaneButtonsExtended.Height;
+                int lineHeight = 2 * this.panel_LaneButtonsExtended.Height;
                 Pen pen = this.ReInitLaneDividersMoveMode ? Pens.Red : Pens.Turquoise;
-                eGraphics.DrawLine(pen, this.butLeftLaneBoundary.Left, 0, this.butLeftLaneBoundary.Left, num);
+                eGraphics.DrawLine(pen, this.butLeftLaneBoundary.Left, 0, this.butLeftLaneBoundary.Left, lineHeight);
                 // The right line is clamped to the last pixel column so it stays visible when the
                 // boundary button reaches the panel edge.
-                int num2 = Math.Min(this.panel_LaneButtonsExtended.Width - 1, this.butRightLaneBoundary.Right);
-                eGraphics.DrawLine(pen, num2, 0, num2, num);
+                int rightX = Math.Min(this.panel_LaneButtonsExtended.Width - 1, this.butRightLaneBoundary.Right);
+                eGraphics.DrawLine(pen, rightX, 0, rightX, lineHeight);
                 for (int i = 1; i < this.m_LaneService.LaneDividerCount - 1; i++)
                 {
                     // Interior lines go through the centre of their divider buttons, matching the
                     // 22-pixel offset used when placing them.
-                    int num3 = this.laneButtons[i - 1].Left + this.laneButtons[i - 1].Width / 2;
-                    eGraphics.DrawLine(pen, num3, 0, num3, num);
+                    int dividerX = this.laneButtons[i - 1].Left + this.laneButtons[i - 1].Width / 2;
+                    eGraphics.DrawLine(pen, dividerX, 0, dividerX, lineHeight);
                 }
             }
         }
