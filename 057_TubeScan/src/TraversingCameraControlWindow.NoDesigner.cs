@@ -1673,8 +1673,7 @@ namespace TubeScan
 		{
 			float width = ClientRectangle.Width;
 			float height = ClientRectangle.Height;
-			float size = height;
-			Font font = new Font( FontFamily.GenericSansSerif, size, FontStyle.Regular );
+			Font font = new Font( FontFamily.GenericSansSerif, height, FontStyle.Regular );
 			font = FindBestFitFont( g, letter, font, ClientRectangle );
 			SizeF sizeF = g.MeasureString( letter, font );
 			g.DrawString( letter, font, new SolidBrush( Color.Black ), ( width - sizeF.Width ) / 2f, ( height - sizeF.Height ) / 2f );

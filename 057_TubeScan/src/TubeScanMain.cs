@@ -451,7 +451,6 @@ namespace TubeScan
             int xOffset = 0;
             for (int i = 0; i < viewLanes.Length; i++)
             {
-                _ = viewLanes[i];
                 int index = viewLanes[i].Index;
                 // Counter buttons are at most 50 pixels wide. Narrower lanes shrink the button to
                 // the lane width so neighbours do not overlap.
@@ -495,7 +494,6 @@ namespace TubeScan
             TubeContracts.QLink.IRollTicket ticket = m_OrderService.CurrentRollTicket;
             bool countGood = m_RollCounterSettings.CountGood;
 
-            _ = this.currentWorkflowNetCounterButtonViewState;
             LaneDefectSize filter = m_RollCounterSettings.TubeScanCounterFilter;
             int repeatCountTotal = this.m_RollCounter.RepeatCount;
             bool countNotInspectedAsDefect = this.m_RollCounterSettings.CountNotInspectedAsDefect;
@@ -535,7 +533,6 @@ namespace TubeScan
                     laneActive = true;
                 }
 
-                _ = laneActive;
                 int val;
                 m_RollCounter.GetImageCountOfLane(-1);
                 // Each lane button shows either good or defective images depending on CountGood,
