@@ -292,7 +292,7 @@ namespace TubeScan
                 registration.RegistrationSampleZoneX = AuxMath.LimitValue(registration.RegistrationSampleZoneX, 0, scanSettings.StripeWidthTotalNumberOfUsedPixels - registration.RegistrationFineTuningWindowSizeWidth);
                 // Y may extend to a third of the fine-tuning window below the last used row, e.g.
                 // 600 rows and a 90-line window give max 570.
-                int maxSampleZoneY = snapshot.RowsInUse - (int)(0.3333333333333333 * registration.RegistrationFineTuningWindowSizeHeight);
+                int maxSampleZoneY = snapshot.RowsInUse - (int)(TubeScanMain.REGISTRATION_SAMPLE_ZONE_MIN_VISIBLE_Y_PART * registration.RegistrationFineTuningWindowSizeHeight);
                 // Converts the Y position into coordinates relative to the camera repeat offset
                 // before clamping.
                 registration.RegistrationSampleZoneY = AuxMath.LimitValue(registration.RegistrationSampleZoneY - repeatSettings.ReferenceImageInfo.CameraRepeatY, 0, maxSampleZoneY);

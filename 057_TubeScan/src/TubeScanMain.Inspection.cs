@@ -186,7 +186,7 @@ namespace TubeScan
                 XRegistered = !registrationSettings.DisableXSynchronisation,
                 YRegistered = !registrationSettings.DisableYSynchronisation,
                 FineRegistered = registrationSettings.EnableRegistrationFineTuning,
-                FineRegistrationBad = (registrationSettings.EnableRegistrationFineTuning && (m_RepeatRegistration.CurrentFineRegistrationPrecision <= 0.85)),
+                FineRegistrationBad = (registrationSettings.EnableRegistrationFineTuning && (m_RepeatRegistration.CurrentFineRegistrationPrecision <= RepeatRegistration.FINE_REGISTRATION_PRECISION_THRESHOLD)),
                 Snapshot = snapshot,
                 FeatureMap = Brilato.Core.tsMemory.Instance.FeatureMapByte,
                 ReferenceImage = m_ReferenceImageService.ReferenceImage,
