@@ -1091,10 +1091,10 @@ namespace TubeScan
 			nqComboBox_Cylinder.Items.Clear();
 			int selectedIndex = -1;
 			int index = 0;
-			foreach ( nqCylinderSetting nqCylinderSetting in m_CylinderSettings.ToSortedList() )
+			foreach ( nqCylinderSetting cylinder in m_CylinderSettings.ToSortedList() )
 			{
-				nqComboBox_Cylinder.Items.Add( nqCylinderSetting.Name );
-				if ( nqCylinderSetting.Name == m_CylinderSettings.SelectedSettingsKey )
+				nqComboBox_Cylinder.Items.Add( cylinder.Name );
+				if ( cylinder.Name == m_CylinderSettings.SelectedSettingsKey )
 				{
 					selectedIndex = index;
 				}
@@ -1410,11 +1410,11 @@ namespace TubeScan
 				// afterwards, so "edit" never stays selected.
 				if ( selectedIndex == nqComboBox_Cylinder.Items.Count - 1 )
 				{
-					nqSelectCylinderWindow nqSelectCylinderWindow = new nqSelectCylinderWindow();
-					if ( nqWindowManager.ShowModal( nqSelectCylinderWindow ) == DialogResult.OK )
+					nqSelectCylinderWindow selectCylinderWindow = new nqSelectCylinderWindow();
+					if ( nqWindowManager.ShowModal( selectCylinderWindow ) == DialogResult.OK )
 					{
 						HandleReferenceImageSequenceHeightWillBeChanged( true );
-						if ( ValidateCylinderAfterEdit( nqSelectCylinderWindow.SelectedCylinder ) )
+						if ( ValidateCylinderAfterEdit( selectCylinderWindow.SelectedCylinder ) )
 						{
 							label_LengthOffset_mm.Text =
 								m_CylinderSettings.TrackingLengthOffsetMM.ToString( "0.000" );
