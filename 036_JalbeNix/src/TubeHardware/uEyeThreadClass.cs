@@ -966,7 +966,7 @@ namespace TubeHardware
                                             double? cameraResolution = null)
         {
             // sets the aoi right to the sensor
-            int num = InitStripeAOIs(aLeftRightMirror,
+            int stripeHeight_lines = InitStripeAOIs(aLeftRightMirror,
                 aUpDownMirror,
                 aCameraSensorHeightOfStripeCameras,
                 aStripeWidthPerCamera,
@@ -992,7 +992,7 @@ namespace TubeHardware
             }
 
             // With 600 lines and a resolution of 0.1, the result is 60.
-            return cameraResolution.HasValue ? num * cameraResolution.Value : 0;
+            return cameraResolution.HasValue ? stripeHeight_lines * cameraResolution.Value : 0;
         }
 
         /// <summary>

@@ -376,15 +376,15 @@ namespace JalbeNix.CameraLogic
 			double totalMilliseconds = (now - this.lastSendTriggerOffset).TotalMilliseconds;
 			// Half resolution halves the full-rate pulses, then 2 is subtracted. Example: 100 full
 			// pulses give 50 - 2 = 48 in half resolution and 98 in full resolution.
-			int num = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? aTriggerOffset_FullEncoderPulses : (aTriggerOffset_FullEncoderPulses >> 1));
-			num -= 2;
+			int triggerOffset_EncoderPulses = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? aTriggerOffset_FullEncoderPulses : (aTriggerOffset_FullEncoderPulses >> 1));
+			triggerOffset_EncoderPulses -= 2;
 			// Values of zero or below become 1, and the ushort cast keeps only the low 16 bits of
 			// larger values.
-			if (num <= 0)
+			if (triggerOffset_EncoderPulses <= 0)
 			{
-				num = 1;
+				triggerOffset_EncoderPulses = 1;
 			}
-			this.CurrentTriggerOffset_EncoderPulses = (ushort)num;
+			this.CurrentTriggerOffset_EncoderPulses = (ushort)triggerOffset_EncoderPulses;
 			// The offset must stay below the spacing. It is clamped to spacing minus 2, but never
 			// below 2, so with a spacing of 3 or less it can still be at or above the spacing.
 			if (this.CurrentTriggerOffset_EncoderPulses >= this.CurrentDistanceBetweenImages_EncoderPulses)
@@ -411,8 +411,8 @@ namespace JalbeNix.CameraLogic
 			// Reverses CalcDistanceBetweenImages by adding 2 and, in half resolution, doubling (+
 			// binds tighter than <<). Example: 48 becomes (48+2)<<1 = 100 pulses times the encoder
 			// resolution. Odd inputs lose their halved bit.
-			int num = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? ((int)this.CurrentDistanceBetweenImages_EncoderPulses + 2) : ((int)this.CurrentDistanceBetweenImages_EncoderPulses + 2 << 1));
-			return aEncoderResolution_mm * (double)num;
+			int distanceBetweenImages_FullEncoderPulses = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? ((int)this.CurrentDistanceBetweenImages_EncoderPulses + 2) : ((int)this.CurrentDistanceBetweenImages_EncoderPulses + 2 << 1));
+			return aEncoderResolution_mm * (double)distanceBetweenImages_FullEncoderPulses;
 		}
 
 		// Token: 0x06002DDD RID: 11741 RVA: 0x0005A498 File Offset: 0x00058698
@@ -420,21 +420,21 @@ namespace JalbeNix.CameraLogic
 		{
 			// Same conversion as for the trigger offset: halve unless hrMode, subtract 2, and
 			// clamp to at least 1.
-			int num = (hrMode ? aDistanceBetweenImages_FullEncoderImpulses : (aDistanceBetweenImages_FullEncoderImpulses >> 1));
-			num -= 2;
-			if (num <= 0)
+			int distanceBetweenImages_EncoderPulses = (hrMode ? aDistanceBetweenImages_FullEncoderImpulses : (aDistanceBetweenImages_FullEncoderImpulses >> 1));
+			distanceBetweenImages_EncoderPulses -= 2;
+			if (distanceBetweenImages_EncoderPulses <= 0)
 			{
-				num = 1;
+				distanceBetweenImages_EncoderPulses = 1;
 			}
-			this.CurrentDistanceBetweenImages_EncoderPulses = (ushort)num;
+			this.CurrentDistanceBetweenImages_EncoderPulses = (ushort)distanceBetweenImages_EncoderPulses;
 		}
 
 		// Token: 0x06002DDE RID: 11742 RVA: 0x0005A4C0 File Offset: 0x000586C0
 		private double GetCurrentTriggerOffset_mm(double aEncoderResolution_mm)
 		{
 			// Inverse of the trigger offset conversion: add 2, then double in half resolution.
-			int num = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? ((int)this.CurrentTriggerOffset_EncoderPulses + 2) : ((int)this.CurrentTriggerOffset_EncoderPulses + 2 << 1));
-			return aEncoderResolution_mm * (double)num;
+			int triggerOffset_FullEncoderPulses = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? ((int)this.CurrentTriggerOffset_EncoderPulses + 2) : ((int)this.CurrentTriggerOffset_EncoderPulses + 2 << 1));
+			return aEncoderResolution_mm * (double)triggerOffset_FullEncoderPulses;
 		}
 
 		// Token: 0x17000BB7 RID: 2999
