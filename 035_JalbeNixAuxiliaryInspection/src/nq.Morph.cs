@@ -88,10 +88,10 @@ namespace JalbeNix.AuxiliaryInspection
 				DilateRawChannel(aInBuffer, aOutBuffer);
 				return;
 			}
-			// flag is true when the first pass targets tmp; it is flipped after every pass so each
+			// writeToTmp is true when the first pass targets tmp; it is flipped after every pass so each
 			// pass reads the buffer the previous one wrote.
-			bool flag = aTimes % 2 == 0;
-			if (flag)
+			bool writeToTmp = aTimes % 2 == 0;
+			if (writeToTmp)
 			{
 				DilateRawChannel(aInBuffer, aTmpLoopBuffer);
 			}
@@ -99,10 +99,10 @@ namespace JalbeNix.AuxiliaryInspection
 			{
 				DilateRawChannel(aInBuffer, aOutBuffer);
 			}
-			flag = !flag;
+			writeToTmp = !writeToTmp;
 			for (int i = 2; i <= aTimes; i++)
 			{
-				if (!flag)
+				if (!writeToTmp)
 				{
 					DilateRawChannel(aTmpLoopBuffer, aOutBuffer);
 				}
@@ -110,7 +110,7 @@ namespace JalbeNix.AuxiliaryInspection
 				{
 					DilateRawChannel(aOutBuffer, aTmpLoopBuffer);
 				}
-				flag = !flag;
+				writeToTmp = !writeToTmp;
 			}
 		}
 
@@ -330,8 +330,8 @@ namespace JalbeNix.AuxiliaryInspection
 				ErodeRawChannel(aInBuffer, aOutBuffer);
 				return;
 			}
-			bool flag = aTimes % 2 == 0;
-			if (flag)
+			bool writeToTmp = aTimes % 2 == 0;
+			if (writeToTmp)
 			{
 				ErodeRawChannel(aInBuffer, aTmpLoopBuffer);
 			}
@@ -339,10 +339,10 @@ namespace JalbeNix.AuxiliaryInspection
 			{
 				ErodeRawChannel(aInBuffer, aOutBuffer);
 			}
-			flag = !flag;
+			writeToTmp = !writeToTmp;
 			for (int i = 2; i <= aTimes; i++)
 			{
-				if (!flag)
+				if (!writeToTmp)
 				{
 					ErodeRawChannel(aTmpLoopBuffer, aOutBuffer);
 				}
@@ -350,7 +350,7 @@ namespace JalbeNix.AuxiliaryInspection
 				{
 					ErodeRawChannel(aOutBuffer, aTmpLoopBuffer);
 				}
-				flag = !flag;
+				writeToTmp = !writeToTmp;
 			}
 		}
 
