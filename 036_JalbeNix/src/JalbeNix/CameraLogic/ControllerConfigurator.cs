@@ -162,7 +162,7 @@ namespace JalbeNix.CameraLogic
 
             Slip link = new Slip (new ReadChar(connector.HasByte), new WriteChar(connector.AppendByte));
             LinkLayerSocketManager socketManager = new LinkLayerSocketManager(link, 0);
-            VersionHandler versionHandler = new VersionHandler(socketManager, (byte)4);
+            VersionHandler versionHandler = new VersionHandler(socketManager, 4);
             // The loop runs on a pool thread but is awaited at once, so the caller sees a
             // synchronous call.
             Task.Run(()=>
@@ -351,8 +351,8 @@ namespace JalbeNix.CameraLogic
 			this.LocateLedsLive = true;
 			this.SendSpecialModes();
 			this.CalcDistanceBetweenImages(aDistanceBetweenImages_FullEncoderImpulses, isHardwareFullResolutionMode);
-			this.m_TraversingComms.SetDistanceBetweenImages((int)this.CurrentDistanceBetweenImages_EncoderPulses);
-			this.NotifyUpdateDistanceBetweenImages(isHardwareFullResolutionMode, (int)this.CurrentDistanceBetweenImages_EncoderPulses, aResetTriggerOffset);
+			this.m_TraversingComms.SetDistanceBetweenImages(this.CurrentDistanceBetweenImages_EncoderPulses);
+			this.NotifyUpdateDistanceBetweenImages(isHardwareFullResolutionMode, this.CurrentDistanceBetweenImages_EncoderPulses, aResetTriggerOffset);
 			// ForSafety always resets the offset to the minimum: 0 becomes -2 and is clamped to 1.
 			if (aResetTriggerOffset == ResetTriggerOffsetControl.tocResetToZero)
 			{
@@ -389,12 +389,11 @@ namespace JalbeNix.CameraLogic
 			// below 2, so with a spacing of 3 or less it can still be at or above the spacing.
 			if (this.CurrentTriggerOffset_EncoderPulses >= this.CurrentDistanceBetweenImages_EncoderPulses)
 			{
-				int num2 = Math.Max(2, (int)(this.CurrentDistanceBetweenImages_EncoderPulses - 2));
-				this.CurrentTriggerOffset_EncoderPulses = (ushort)num2;
+				this.CurrentTriggerOffset_EncoderPulses = (ushort)Math.Max(2, this.CurrentDistanceBetweenImages_EncoderPulses - 2);
 			}
-			this.m_TraversingComms.SetTriggerOffset((int)this.CurrentTriggerOffset_EncoderPulses);
+			this.m_TraversingComms.SetTriggerOffset(this.CurrentTriggerOffset_EncoderPulses);
 			this.lastSendTriggerOffset = now;
-			this.NotifyUpdateTriggerOffset(this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode, (int)this.CurrentTriggerOffset_EncoderPulses);
+			this.NotifyUpdateTriggerOffset(this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode, this.CurrentTriggerOffset_EncoderPulses);
 		}
 
 		// Token: 0x06002DDA RID: 11738 RVA: 0x0005A448 File Offset: 0x00058648
@@ -411,8 +410,8 @@ namespace JalbeNix.CameraLogic
 			// Reverses CalcDistanceBetweenImages by adding 2 and, in half resolution, doubling (+
 			// binds tighter than <<). Example: 48 becomes (48+2)<<1 = 100 pulses times the encoder
 			// resolution. Odd inputs lose their halved bit.
-			int distanceBetweenImages_FullEncoderPulses = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? ((int)this.CurrentDistanceBetweenImages_EncoderPulses + 2) : ((int)this.CurrentDistanceBetweenImages_EncoderPulses + 2 << 1));
-			return aEncoderResolution_mm * (double)distanceBetweenImages_FullEncoderPulses;
+			int distanceBetweenImages_FullEncoderPulses = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? (this.CurrentDistanceBetweenImages_EncoderPulses + 2) : (this.CurrentDistanceBetweenImages_EncoderPulses + 2 << 1));
+			return aEncoderResolution_mm * distanceBetweenImages_FullEncoderPulses;
 		}
 
 		// Token: 0x06002DDD RID: 11741 RVA: 0x0005A498 File Offset: 0x00058698
@@ -433,8 +432,8 @@ namespace JalbeNix.CameraLogic
 		private double GetCurrentTriggerOffset_mm(double aEncoderResolution_mm)
 		{
 			// Inverse of the trigger offset conversion: add 2, then double in half resolution.
-			int triggerOffset_FullEncoderPulses = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? ((int)this.CurrentTriggerOffset_EncoderPulses + 2) : ((int)this.CurrentTriggerOffset_EncoderPulses + 2 << 1));
-			return aEncoderResolution_mm * (double)triggerOffset_FullEncoderPulses;
+			int triggerOffset_FullEncoderPulses = (this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode ? (this.CurrentTriggerOffset_EncoderPulses + 2) : (this.CurrentTriggerOffset_EncoderPulses + 2 << 1));
+			return aEncoderResolution_mm * triggerOffset_FullEncoderPulses;
 		}
 
 		// Token: 0x17000BB7 RID: 2999
