@@ -717,7 +717,7 @@ namespace TubeStorage.Binary
         {
             if (obj is IBinaryListAccess)
             {
-                IBinaryListAccess lda = (IBinaryListAccess)(object)obj;
+                IBinaryListAccess lda = (IBinaryListAccess)obj;
                 short aCollectionVersion = reader.ReadInt16();
                 lda.Version = aCollectionVersion;
 
@@ -742,7 +742,7 @@ namespace TubeStorage.Binary
             {
                 short aCollectionVersion = reader.ReadInt16();
                 int aObjectCount = reader.ReadInt32();
-                IBinaryDictionaryAccess dictA = (IBinaryDictionaryAccess)(object)obj;
+                IBinaryDictionaryAccess dictA = (IBinaryDictionaryAccess)obj;
                 dictA.Version = aCollectionVersion;
                 if (aObjectCount > 0)
                 {
@@ -761,7 +761,7 @@ namespace TubeStorage.Binary
             }
             else if (obj is IBinaryAccess)
             {
-                IBinaryAccess ba = (IBinaryAccess)(object)obj;
+                IBinaryAccess ba = (IBinaryAccess)obj;
                 short aCollectionVersion = reader.ReadInt16();
                 ba.Version = aCollectionVersion;
                 ba.BinaryRead(this, reader, aCollectionVersion);
@@ -792,7 +792,7 @@ namespace TubeStorage.Binary
         {
             if (obj is IBinaryListAccess)
             {
-                IBinaryListAccess lda = (IBinaryListAccess)(object)obj;
+                IBinaryListAccess lda = (IBinaryListAccess)obj;
 
                 int aObjectCount = reader.ReadInt32();
                 if (aObjectCount > 0)
@@ -812,7 +812,7 @@ namespace TubeStorage.Binary
             }
             if (obj is IBinaryAccess)
             {
-                IBinaryAccess ba = (IBinaryAccess)(object)obj;
+                IBinaryAccess ba = (IBinaryAccess)obj;
                 short aCollectionVersion = 0;
                 ba.BinaryRead(this, reader, aCollectionVersion);
             }
@@ -828,7 +828,7 @@ namespace TubeStorage.Binary
         {
             if (obj is IBinaryListAccess)
             {
-                IBinaryListAccess lda = (IBinaryListAccess)(object)obj;
+                IBinaryListAccess lda = (IBinaryListAccess)obj;
 
                 int aObjectCount = reader.ReadInt32();
                 if (aObjectCount > 0)
@@ -848,7 +848,7 @@ namespace TubeStorage.Binary
             }
             if (obj is IBinaryAccess)
             {
-                IBinaryAccess ba = (IBinaryAccess)(object)obj;
+                IBinaryAccess ba = (IBinaryAccess)obj;
                 short aCollectionVersion = 0;
                 ba.BinaryRead(this, reader, aCollectionVersion);
             }
@@ -1618,7 +1618,7 @@ namespace TubeStorage.Binary
             if (isInnerKeyObjOfUnknownType)
             {
                 // The version and size of the first object stand for the whole collection.
-                var iba = (IBinaryBase)(object)firstObj;
+                var iba = (IBinaryBase)firstObj;
                 writer.Write(iba.Version);
 
                 if (iba.IsFixedSize)
