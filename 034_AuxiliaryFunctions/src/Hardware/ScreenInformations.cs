@@ -43,8 +43,7 @@ namespace AuxiliaryFunctions.Hardware
 			get
 			{
 				PropertyInfo dpiXProperty = typeof(SystemParameters).GetProperty("DpiX", BindingFlags.NonPublic | BindingFlags.Static); ;
-				int dpiX = (int)dpiXProperty.GetValue(null, null);
-				return dpiX;
+				return (int)dpiXProperty.GetValue(null, null);
 			}
 		}
 
@@ -52,9 +51,8 @@ namespace AuxiliaryFunctions.Hardware
 		{
 			get
 			{
-				PropertyInfo dpiXProperty = typeof(SystemParameters).GetProperty("Dpi", BindingFlags.NonPublic | BindingFlags.Static); ;
-				int dpiX = (int)dpiXProperty.GetValue(null, null);
-				return dpiX;
+				PropertyInfo dpiYProperty = typeof(SystemParameters).GetProperty("Dpi", BindingFlags.NonPublic | BindingFlags.Static); ;
+				return (int)dpiYProperty.GetValue(null, null);
 			}
 		}
 
