@@ -173,8 +173,7 @@ namespace JalbeNix.DefectQueue
             int feet = (int)(length_ft);
             int inch = (int)AuxiliaryFunctions.Convert.Length.From_ft_To_inch(length_ft - feet);
             string plusOrMinus = length_m >= 0 ? "+" : "-";
-            string feetAndInchString = plusOrMinus + feet.ToString() + "'" + inch.ToString() + "\"";
-            return feetAndInchString;
+            return plusOrMinus + feet.ToString() + "'" + inch.ToString() + "\"";
         }
 
         // When the user selects an item in the list, broadcast the selected defect
