@@ -93,7 +93,7 @@ namespace JalbeNix.AuxiliaryInspection
             // Example: 0.1 tolerance, 4x4 grid gives 0.1*255*16 = 408.
             double a = aUniformLightToleranceScale ? aGridSizeX * aGridSizeY : 1;
             int width = aBuffer.Width;
-            int grWidth = ((ExclusiveNativeBufferRGBTuple)aMinReferenceBuffer).R.Width;
+            int grWidth = aMinReferenceBuffer.R.Width;
 
             int dBomMin = (int)(aLightToleranceBlue * 255 * a);
             int dGomMin = (int)(aLightToleranceGreen * 255 * a);
@@ -106,12 +106,12 @@ namespace JalbeNix.AuxiliaryInspection
             if (rows >= aBuffer.Height - aGridSizeY)
                 rows = aBuffer.Height - aGridSizeY;
             IntPtr pColor = aBuffer.MemoryPtr;
-            IntPtr pGrMinRed = ((ExclusiveNativeBufferRGBTuple)aMinReferenceBuffer).R.MemoryPtr;
-            IntPtr pGrMinGreen = ((ExclusiveNativeBufferRGBTuple)aMinReferenceBuffer).G.MemoryPtr;
-            IntPtr pGrMinBlue = ((ExclusiveNativeBufferRGBTuple)aMinReferenceBuffer).B.MemoryPtr;
-            IntPtr pGrMaxRed = ((ExclusiveNativeBufferRGBTuple)aMaxReferenceBuffer).R.MemoryPtr;
-            IntPtr pGrMaxGreen = ((ExclusiveNativeBufferRGBTuple)aMaxReferenceBuffer).G.MemoryPtr;
-            IntPtr pGrMaxBlue = ((ExclusiveNativeBufferRGBTuple)aMaxReferenceBuffer).B.MemoryPtr;
+            IntPtr pGrMinRed = aMinReferenceBuffer.R.MemoryPtr;
+            IntPtr pGrMinGreen = aMinReferenceBuffer.G.MemoryPtr;
+            IntPtr pGrMinBlue = aMinReferenceBuffer.B.MemoryPtr;
+            IntPtr pGrMaxRed = aMaxReferenceBuffer.R.MemoryPtr;
+            IntPtr pGrMaxGreen = aMaxReferenceBuffer.G.MemoryPtr;
+            IntPtr pGrMaxBlue = aMaxReferenceBuffer.B.MemoryPtr;
             int* ptrColor = (int*)pColor.ToPointer();
             int* ptrGrMinRed = (int*)pGrMinRed.ToPointer();
             int* ptrGrMinGreen = (int*)pGrMinGreen.ToPointer();
@@ -169,11 +169,11 @@ namespace JalbeNix.AuxiliaryInspection
                 }
             }
 
-            ((ExclusiveNativeBufferRGBTuple)aMinReferenceBuffer).RowsInUse = outRows;
-            ((ExclusiveNativeBufferRGBTuple)aMaxReferenceBuffer).RowsInUse = outRows;
+            aMinReferenceBuffer.RowsInUse = outRows;
+            aMaxReferenceBuffer.RowsInUse = outRows;
 
-            ((ExclusiveNativeBufferRGBTuple)aMinReferenceBuffer).ColumnsInUse = outCol;
-            ((ExclusiveNativeBufferRGBTuple)aMaxReferenceBuffer).ColumnsInUse = outCol;
+            aMinReferenceBuffer.ColumnsInUse = outCol;
+            aMaxReferenceBuffer.ColumnsInUse = outCol;
         }
 
 

@@ -1130,19 +1130,18 @@ namespace JalbeNix.AuxiliaryInspection
 		/// </summary>
 		private unsafe static void AverageRawSnapshootImage(ExclusiveNativeSnapshotBuffer aInBuffer, ExclusiveNativeBuffer aOutBuffer, int aRegX)
 		{
-			// The snapshot buffer is cast to its base type to reach the plain buffer properties.
-			IntPtr memoryPtr = ((ExclusiveNativeBuffer)aInBuffer).MemoryPtr;
+			IntPtr memoryPtr = aInBuffer.MemoryPtr;
 			IntPtr mOutMemoryPtr = aOutBuffer.MemoryPtr;
 			// Stride is in bytes; shifting right by 2 turns it into a count of 32-bit pixels, so
 			// every index below is in pixels, not bytes.
-			int stride = ((ExclusiveNativeBuffer)aInBuffer).Stride >> 2;
-			int rowsInUse = ((ExclusiveNativeBuffer)aInBuffer).RowsInUse;
-			int columnsInUse = ((ExclusiveNativeBuffer)aInBuffer).ColumnsInUse;
+			int stride = aInBuffer.Stride >> 2;
+			int rowsInUse = aInBuffer.RowsInUse;
+			int columnsInUse = aInBuffer.ColumnsInUse;
 			// Row numbers are wrapped with a bitwise AND, so this mask only works as a modulo when
 			// the circular buffer holds a power-of-two number of rows; the mask is then that count
 			// minus one.
-			int rowsMask = (int)((ExclusiveNativeBuffer)aInBuffer).CircularRowsMask;
-			long topLine = ((ExclusiveNativeBuffer)aInBuffer).TopLine;
+			int rowsMask = (int)aInBuffer.CircularRowsMask;
+			long topLine = aInBuffer.TopLine;
 			uint* src = (uint*)(void*)memoryPtr;
 			uint* dst = (uint*)(void*)mOutMemoryPtr;
 			for (int row = 1; row < rowsInUse - 1; row++)
@@ -1280,8 +1279,8 @@ namespace JalbeNix.AuxiliaryInspection
 			uint bottomRightResult = SeparatedAverage4u(bottomRight, bottomRightUpLeft, bottomRightUp, bottomRightLeft);
 			dst[stride * (rowsInUse - 1) + (columnsInUse - 1)] = bottomRightResult;
 
-			aOutBuffer.RowsInUse = ((ExclusiveNativeBuffer)aInBuffer).RowsInUse;
-			aOutBuffer.ColumnsInUse = ((ExclusiveNativeBuffer)aInBuffer).ColumnsInUse;
+			aOutBuffer.RowsInUse = aInBuffer.RowsInUse;
+			aOutBuffer.ColumnsInUse = aInBuffer.ColumnsInUse;
 		}
 
 		/// <summary>
