@@ -375,7 +375,7 @@ namespace TubeStorage.Binary
                 {
                     var lda = obj;
                     writer.Write(lda.Version);
-                    IList l2 = (IList)lda;
+                    IList l2 = lda;
                     int count = l2.Count;
                     writer.Write(count);
                     if (count > 0)
@@ -941,7 +941,7 @@ namespace TubeStorage.Binary
                         int fixedSizeInstanceSize = reader.ReadInt32();
                     }
 
-                    ((IBinaryListAccess)lda).BinaryReadElements(this, reader, lda.Version, aObjectVersion, aObjectTypeId, aObjectCount);
+                    lda.BinaryReadElements(this, reader, lda.Version, aObjectVersion, aObjectTypeId, aObjectCount);
                 }
             }
             else
