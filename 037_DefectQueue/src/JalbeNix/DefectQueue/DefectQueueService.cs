@@ -341,7 +341,7 @@ namespace JalbeNix.DefectQueue
 					// visited.
 					for (int i = m_Defects.Count - 1; i >= 0; i--)
 					{
-						IDefect d = (IDefect)m_Defects.ElementAt(i);
+						IDefect d = m_Defects.ElementAt(i);
 						d.InRingbuffer = d.ProcessedLines > lastCameraLine;
 					}
 				}
@@ -349,7 +349,7 @@ namespace JalbeNix.DefectQueue
 				{
 					for (int i = m_Defects.Count - 1; i >= 0; i--)
 					{
-						IDefect d = (IDefect)m_Defects.ElementAt(i);
+						IDefect d = m_Defects.ElementAt(i);
 						if (d.Remove || d.ProcessedLines <= lastCameraLine)
 							m_Defects.Remove(d);
 					}
