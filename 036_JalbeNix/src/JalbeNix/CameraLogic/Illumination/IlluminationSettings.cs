@@ -77,7 +77,7 @@ namespace JalbeNix.CameraLogic.Illumination
         {
             // Each index is cast back to IlluminationDevice, so the enum values must run 0..n-1
             // without gaps.
-            int countDevices = (int)Enum.GetValues(typeof(IlluminationDevice)).Length;
+            int countDevices = Enum.GetValues(typeof(IlluminationDevice)).Length;
 
             var timings = new IlluminationTimings
             {
