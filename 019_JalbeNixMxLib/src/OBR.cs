@@ -1140,7 +1140,7 @@ namespace JalbeNix.MxLib
             // be padded; indexing by width alone would shear the image whenever stride differs
             // from width.
             var src = (byte*)(void*)(IntPtr)m_imgPtr;
-            var dst = (byte*)(void*)(IntPtr)bitmapData.Scan0;
+            var dst = (byte*)(void*)bitmapData.Scan0;
             var width = m_imgWidth;
             var height = m_imgHeight;
             var stride = m_imgStride;
