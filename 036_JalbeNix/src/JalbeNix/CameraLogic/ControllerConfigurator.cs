@@ -20,11 +20,8 @@ using JalbeNix.CameraLogic.CameraControl;
 
 namespace JalbeNix.CameraLogic
 {
-	// Token: 0x020001F3 RID: 499
 	public class ControllerConfigurator: nqIHardwareInfo
 	{
-		// Token: 0x17000BA7 RID: 2983
-		// (get) Token: 0x06002DB9 RID: 11705 RVA: 0x00059B69 File Offset: 0x00057D69
 		public ITraversingCameraCommunication TraversingComms
 		{
 			get
@@ -33,8 +30,6 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x17000BAE RID: 2990
-		// (get) Token: 0x06002DC0 RID: 11712 RVA: 0x00059BA5 File Offset: 0x00057DA5
 		ushort nqIHardwareInfo.CurrentSpecialModes
 		{
 			get
@@ -43,8 +38,6 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x17000BB2 RID: 2994
-		// (get) Token: 0x06002DC4 RID: 11716 RVA: 0x00059BB2 File Offset: 0x00057DB2
 		double nqIHardwareInfo.CurrentDistanceBetweenImages_mm
 		{
 			get
@@ -53,8 +46,6 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x17000BB3 RID: 2995
-		// (get) Token: 0x06002DC5 RID: 11717 RVA: 0x00059BC5 File Offset: 0x00057DC5
 		double nqIHardwareInfo.CurrentCurrentTriggerOffset_mm
 		{
 			get
@@ -63,28 +54,18 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x140000B3 RID: 179
-		// (add) Token: 0x06002DC6 RID: 11718 RVA: 0x00059BD8 File Offset: 0x00057DD8
-		// (remove) Token: 0x06002DC7 RID: 11719 RVA: 0x00059C10 File Offset: 0x00057E10
 		public event NotifyUpdateSpecialModesHandler NotifyUpdateSpecialModes = delegate(bool c, ushort e)
 		{
 		};
 
-		// Token: 0x140000B4 RID: 180
-		// (add) Token: 0x06002DC8 RID: 11720 RVA: 0x00059C48 File Offset: 0x00057E48
-		// (remove) Token: 0x06002DC9 RID: 11721 RVA: 0x00059C80 File Offset: 0x00057E80
 		public event NotifyUpdateDistanceBetweenImagesHandler NotifyUpdateDistanceBetweenImages = delegate(bool c, int e, ResetTriggerOffsetControl p)
 		{
 		};
 
-		// Token: 0x140000B5 RID: 181
-		// (add) Token: 0x06002DCA RID: 11722 RVA: 0x00059CB8 File Offset: 0x00057EB8
-		// (remove) Token: 0x06002DCB RID: 11723 RVA: 0x00059CF0 File Offset: 0x00057EF0
 		public event NotifyUpdateTriggerOffsetHandler NotifyUpdateTriggerOffset = delegate(bool c, int e)
 		{
 		};
 
-		// Token: 0x06002DCC RID: 11724 RVA: 0x00059D28 File Offset: 0x00057F28
 		public ControllerConfigurator(InqEye traversingCamera, InqEye masterCamera, bool vision, int stripeHeight)
 		{
 
@@ -153,7 +134,6 @@ namespace JalbeNix.CameraLogic
 		}
 
 
-		// Token: 0x06002DCD RID: 11725 RVA: 0x00059F18 File Offset: 0x00058118
 		private void RequestControllerVersion()
 		{
             // Reads go over m_Sockets, which is assigned only in vision mode; otherwise it is
@@ -241,7 +221,6 @@ namespace JalbeNix.CameraLogic
 
 
 
-		// Token: 0x06002DCF RID: 11727 RVA: 0x0005A068 File Offset: 0x00058268
 		public void InitializeIlluminationOnFpga()
 		{
 			// All four durations are written for the strobe set first, then for the eagle-view
@@ -256,14 +235,12 @@ namespace JalbeNix.CameraLogic
 			UpdateIllumination(IlluminationDevice.BackLight2, true);
 		}
 
-		// Token: 0x06002DD0 RID: 11728 RVA: 0x0005A127 File Offset: 0x00058327
 		public void UpdateFrontLightIlluminationForStripeCameras()
 		{
 			UpdateIllumination(IlluminationDevice.FrontLight, false);
 			this.UpdateIllumination(IlluminationDevice.FrontLight, true);
 		}
 
-		// Token: 0x06002DD1 RID: 11729 RVA: 0x0005A140 File Offset: 0x00058340
 		public void UpdateIllumination(IlluminationDevice device, bool isEagleView)
 		{
 			// Without a traversing controller, eagle-view registers cannot be written, so the call
@@ -287,7 +264,6 @@ namespace JalbeNix.CameraLogic
 		}
 
 
-		// Token: 0x06002DD2 RID: 11730 RVA: 0x0005A1FB File Offset: 0x000583FB
 		public void UpdateIllumination(IlluminationDevice device, bool isEagleView, TimeSpan duration)
 		{
 			m_IOControlService.SetDuration(ToTimeRegister(device), isEagleView, duration);
@@ -309,7 +285,6 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x06002DD3 RID: 11731 RVA: 0x0005A220 File Offset: 0x00058420
 		public void SendSpecialModes()
 		{
 			// Needs a traversing controller, or this throws a NullReferenceException.
@@ -318,8 +293,6 @@ namespace JalbeNix.CameraLogic
 			this.NotifyUpdateSpecialModes(this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode, this.CurrentDistanceBetweenImages_EncoderPulses);
 		}
 
-		// Token: 0x17000BB6 RID: 2998
-		// (get) Token: 0x06002DD4 RID: 11732 RVA: 0x0005A278 File Offset: 0x00058478
 		private TimeRegister EagleViewLights
 		{
 			// Flags are taken from the strobe settings, not the eagle-view ones. BackLight2 is
@@ -343,7 +316,6 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x06002DD8 RID: 11736 RVA: 0x0005A31C File Offset: 0x0005851C
 		public void SendDistanceBetweenImages_FullEncoderPulses(int aDistanceBetweenImages_FullEncoderImpulses, ResetTriggerOffsetControl aResetTriggerOffset)
 		{
 			bool isHardwareFullResolutionMode = this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode;
@@ -369,7 +341,6 @@ namespace JalbeNix.CameraLogic
 			
 		}
 
-		// Token: 0x06002DD9 RID: 11737 RVA: 0x0005A394 File Offset: 0x00058594
 		public void SendTriggerOffset_FullEncoderPulses(int aTriggerOffset_FullEncoderPulses)
 		{
 			DateTime now = DateTime.Now;
@@ -396,7 +367,6 @@ namespace JalbeNix.CameraLogic
 			this.NotifyUpdateTriggerOffset(this.m_ImageAcquisitionSettings.TraversingCamera_IsHardwareFullResolutionMode, this.CurrentTriggerOffset_EncoderPulses);
 		}
 
-		// Token: 0x06002DDA RID: 11738 RVA: 0x0005A448 File Offset: 0x00058648
 		public void SetLedsParams(bool aLocateLedsLive, bool aLocateLedsInCalibrationMode)
 		{
 			this.LocateLedsLive = aLocateLedsLive;
@@ -404,7 +374,6 @@ namespace JalbeNix.CameraLogic
 			this.SendSpecialModes();
 		}
 
-		// Token: 0x06002DDC RID: 11740 RVA: 0x0005A464 File Offset: 0x00058664
 		private double CurrentDistanceBetweenImages_mm(double aEncoderResolution_mm)
 		{
 			// Reverses CalcDistanceBetweenImages by adding 2 and, in half resolution, doubling (+
@@ -414,7 +383,6 @@ namespace JalbeNix.CameraLogic
 			return aEncoderResolution_mm * distanceBetweenImages_FullEncoderPulses;
 		}
 
-		// Token: 0x06002DDD RID: 11741 RVA: 0x0005A498 File Offset: 0x00058698
 		private void CalcDistanceBetweenImages(int aDistanceBetweenImages_FullEncoderImpulses, bool hrMode)
 		{
 			// Same conversion as for the trigger offset: halve unless hrMode, subtract 2, and
@@ -428,7 +396,6 @@ namespace JalbeNix.CameraLogic
 			this.CurrentDistanceBetweenImages_EncoderPulses = (ushort)distanceBetweenImages_EncoderPulses;
 		}
 
-		// Token: 0x06002DDE RID: 11742 RVA: 0x0005A4C0 File Offset: 0x000586C0
 		private double GetCurrentTriggerOffset_mm(double aEncoderResolution_mm)
 		{
 			// Inverse of the trigger offset conversion: add 2, then double in half resolution.
@@ -436,8 +403,6 @@ namespace JalbeNix.CameraLogic
 			return aEncoderResolution_mm * triggerOffset_FullEncoderPulses;
 		}
 
-		// Token: 0x17000BB7 RID: 2999
-		// (get) Token: 0x06002DDF RID: 11743 RVA: 0x0005A4F4 File Offset: 0x000586F4
 		public bool UseHardwareTriggerForStabilization
 		{
 			get
@@ -448,30 +413,16 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x17000BAC RID: 2988
 		public bool LocateLedsInCalibrationMode;
 
-		// Token: 0x17000BAB RID: 2987
-		// (get) Token: 0x06002DBC RID: 11708 RVA: 0x00059B8F File Offset: 0x00057D8F
-		// (set) Token: 0x06002DBD RID: 11709 RVA: 0x00059B97 File Offset: 0x00057D97
 		public bool LocateLedsLive { get; private set; } = true;
 
-		// Token: 0x17000BB0 RID: 2992
-		// (get) Token: 0x06002DC2 RID: 11714 RVA: 0x00059BC3 File Offset: 0x00057DC3
-		// (set) Token: 0x06002DE0 RID: 11744 RVA: 0x0005A512 File Offset: 0x00058712
 		public ushort CurrentDistanceBetweenImages_EncoderPulses { get; private set; }
 
-		// Token: 0x17000BB5 RID: 2997
-		// (get) Token: 0x06002DD6 RID: 11734 RVA: 0x0005A2DC File Offset: 0x000584DC
-		// (set) Token: 0x06002DDF RID: 11743 RVA: 0x0005A51A File Offset: 0x0005871A
 		public ushort CurrentTriggerOffset_EncoderPulses { get; private set; }
 
-		// Token: 0x17000BAD RID: 2989
-		// (get) Token: 0x06002DBF RID: 11711 RVA: 0x00059BA3 File Offset: 0x00057DA3
 		public static ControllerInfos ControllerInfos { get; private set; }
 
-		// Token: 0x17000BAF RID: 2991
-		// (get) Token: 0x06002DC1 RID: 11713 RVA: 0x00059BBB File Offset: 0x00057DBB
 		public string ControllerInfoText
 		{
 			get
@@ -500,31 +451,22 @@ namespace JalbeNix.CameraLogic
 
 		private TubeContracts.Configuration.IImageAcquisitionSettings m_ImageAcquisitionSettings = ServiceExtensions.Settings[SettingsType.ImageAcquisition] as TubeContracts.Configuration.IImageAcquisitionSettings;
 
-		// Token: 0x040013D9 RID: 5081
 		private static NLog.Logger log = NLog.LogManager.GetCurrentClassLogger();
 
-		// Token: 0x040013DB RID: 5083
 		private const int TriggerOffsetMinPulsesFromMax = 2;
 
-		// Token: 0x040013DD RID: 5085
 		private II2CWriter m_Master;
 
-		// Token: 0x040013DE RID: 5086
 		private II2CWriter m_Sockets;
 
-		// Token: 0x040013DF RID: 5087
 		private II2CWriter m_Traversing;
 
-		// Token: 0x040013E0 RID: 5088
 		private ITraversingCameraCommunication m_TraversingComms;
 
-		// Token: 0x040013E1 RID: 5089
 		private InqEye m_TraversingCamera;
 
-		// Token: 0x040013E2 RID: 5090
 		private InqEye m_MasterCamera;
 
-		// Token: 0x040013E3 RID: 5091
 		private bool m_Vision;
 	}
 }

@@ -5,10 +5,8 @@ using TubeContracts.Hardware;
 
 namespace JalbeNix.CameraLogic
 {
-	// Token: 0x020001F9 RID: 505
 	internal class StripeList
 	{
-		// Token: 0x0600242A RID: 9258 RVA: 0x00049692 File Offset: 0x00047892
 		public void Reset()
 		{
 			lock (this.m_Lock)
@@ -17,7 +15,6 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x0600242B RID: 9259 RVA: 0x000496DC File Offset: 0x000478DC
 		public StripeInfo[] GetStripeInfos(long start, long length)
 		{
 			// The list is assumed ordered by Stop. Stripes ending at or before start are removed
@@ -54,7 +51,6 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x0600242C RID: 9260 RVA: 0x000497A4 File Offset: 0x000479A4
 		public bool HasStripeInfo(long start, long length, params StripeInfoType[] info)
 		{
 			long end = start + length;
@@ -83,7 +79,6 @@ namespace JalbeNix.CameraLogic
 			return result;
 		}
 
-		// Token: 0x0600242D RID: 9261 RVA: 0x00049840 File Offset: 0x00047A40
 		public void AddStripeInfo(StripeInfo stripeInfo)
 		{
 			lock (this.m_Lock)
@@ -94,10 +89,8 @@ namespace JalbeNix.CameraLogic
 			}
 		}
 
-		// Token: 0x04001434 RID: 5172
 		private LinkedList<StripeInfo> m_Stripes = new LinkedList<StripeInfo>();
 
-		// Token: 0x04001435 RID: 5173
 		private object m_Lock = new object();
 	}
 }
