@@ -227,6 +227,16 @@ namespace JalbeNix.PdfValidation.PdfHandling
                                     Render(renderMode);
                                 }
                             }
+                            catch (Exception e)
+                            {
+                                // A failed render ends this loop, so the flag is cleared to let the
+                                // next request start a new one.
+                                lock (m_RenderLock)
+                                {
+                                    m_Rendering = false;
+                                }
+                                logger.Warn(e, "Couldn't render page {0} of {1}", m_Page.pageNumber, m_Page.Document.FileName);
+                            }
                             finally
                             {
                                 // The wait cursor is released even if a render throws.
