@@ -23,8 +23,8 @@ namespace TubeWpfControls
                 _targetProperty = service.TargetProperty;
             }
 
-            // Returns the target object itself as the provided value.
-            return _targetObject;
+            // Returns the value for the target property; UpdateValue sets later values.
+            return ProvideValueInternal(serviceProvider);
         }
 
         protected void UpdateValue(object value)
@@ -67,6 +67,9 @@ namespace TubeWpfControls
                 return this;
 
             object rawValue = null;
+            // No value is known yet: the property keeps its own value until UpdateValue sets one.
+            if (rawValue == null)
+                return DependencyProperty.UnsetValue;
 
             // Provide value 
             if (rawValue is MarkupExtension)
