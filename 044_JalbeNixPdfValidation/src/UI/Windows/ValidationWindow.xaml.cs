@@ -1269,8 +1269,8 @@ namespace JalbeNix.PdfValidation.UI.Windows
                 {
                     foreach (var vdp in img.Page.VDPRegions)
                     {
-                        // The offsets are applied to the region objects themselves, so each
-                        // enumeration shifts them again. Order matters: image offset, then
+                        // The page gives fresh transformed copies on each enumeration, so the
+                        // offsets apply once. Order matters: image offset, then
                         // distortion, then the VDP offset, then inflation.
                         vdp.Offset(img.AbsoluteOffset.ToVector());
                         vdp.Distort();
