@@ -108,6 +108,25 @@ namespace JalbeNix.QLink.Tests
         }
 
         [Fact]
+        public void RollListFilter_WithOnlyAnArticle_ShowsTheRollsOfThatArticle()
+        {
+            Isolated.Run(() =>
+            {
+                string dir = Isolated.NewFolder("filter");
+                var art7 = Isolated.Ticket(dir, "R_1");
+                var other = Isolated.Ticket(dir, "R_2");
+                other.ArticleID = "ART9";
+                var hasMatch = typeof(RollListFilter).GetMethod("HasMatch", BindingFlags.NonPublic | BindingFlags.Instance);
+
+                foreach (var mode in new[] { ConditionCombineMode.And, ConditionCombineMode.Or })
+                {
+                    var filter = new RollListFilter { ArticleID = "art7", CombineMode = mode };
+                    Assert.Equal(new object[] { true, false }, new[] { art7, other }.Select(r => hasMatch.Invoke(filter, new object[] { r })));
+                }
+            });
+        }
+
+        [Fact]
         public void EditorSettings_FromTheSettingsFile_ReplaceTheSourcesAndKeepForceShutdown()
         {
             Isolated.Run(() =>

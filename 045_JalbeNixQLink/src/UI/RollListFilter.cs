@@ -89,8 +89,8 @@ namespace JalbeNix.QLink.UI
 
         internal bool HasMatch(IRollTicket roll)
         {
-            // The ticket's OrderID and OrderDescription must be non-null, since both are
-            // lower-cased.
+            // The ticket's OrderID, OrderDescription, ArticleID and ArticleDescription must be
+            // non-null, since they are lower-cased.
             bool ContainsOrder(IRollTicket d)
             {
                 return !string.IsNullOrEmpty(this.m_OrderID) &&
@@ -105,17 +105,25 @@ namespace JalbeNix.QLink.UI
                         e.RollDescription.ToLower().Contains(this.m_RollID));
             }
 
+            bool ContainsArticle(IRollTicket a)
+            {
+                return !string.IsNullOrEmpty(this.m_ArticleID) &&
+                       (a.ArticleID.ToLower().Contains(this.m_ArticleID) ||
+                        a.ArticleDescription.ToLower().Contains(this.m_ArticleID));
+            }
+
             switch (this.m_CombineMode)
             {
                 case ConditionCombineMode.And:
-                    // An empty condition counts as met, so with both empty every roll matches.
-                    // RollID "ab" with no order matches any roll whose ID or description contains
-                    // "ab".
+                    // An empty condition counts as met, so with all empty every roll matches.
+                    // RollID "ab" with no order or article matches any roll whose ID or description
+                    // contains "ab".
                     return (string.IsNullOrEmpty(this.m_RollID) || ContainsRollID(roll))
-                        && (string.IsNullOrEmpty(this.m_OrderID) || ContainsOrder(roll));
+                        && (string.IsNullOrEmpty(this.m_OrderID) || ContainsOrder(roll))
+                        && (string.IsNullOrEmpty(this.m_ArticleID) || ContainsArticle(roll));
                 case ConditionCombineMode.Or:
-                    // Here an empty condition never matches, so with both empty no roll matches.
-                    return ContainsRollID(roll) || ContainsOrder(roll);
+                    // Here an empty condition never matches, so with all empty no roll matches.
+                    return ContainsRollID(roll) || ContainsOrder(roll) || ContainsArticle(roll);
             }
 
             // Any other mode matches nothing.
