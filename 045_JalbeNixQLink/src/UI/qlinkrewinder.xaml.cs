@@ -979,9 +979,9 @@ namespace JalbeNix.QLink.UI
                         var signal = m_QLinkSignalService.FindNextSignal(rollMap.Position);
                         if (signal != null)
                         {
-                            // HasFlag with a combined mask is true only when every listed flag is
-                            // set, so a signal carrying just one of them still selects a defect.
-                            if (!signal.SignalType.HasFlag(SignalTypes.QLinkWaste | SignalTypes.InInvalidBlock | SignalTypes.InAdditionalStriper | SignalTypes.InAuxiliaryIgnoreZone))
+                            // A signal carrying any one of the listed flags (the shared QLink bit
+                            // aside) shows the waste overlay instead of selecting a defect.
+                            if ((signal.SignalType & (SignalTypes.QLinkWaste | SignalTypes.InInvalidBlock | SignalTypes.InAdditionalStriper | SignalTypes.InAuxiliaryIgnoreZone) & ~SignalTypes.QLink) == 0)
                             {
                                 rollMap.FindAndSelectDefect(signal.Repeat);
                             }
@@ -1028,7 +1028,7 @@ namespace JalbeNix.QLink.UI
                     var signal = m_QLinkSignalService.FindNextSignal(defectPosition);
                     if (signal != null)
                     {
-                        if (!signal.SignalType.HasFlag(SignalTypes.QLinkWaste | SignalTypes.InInvalidBlock | SignalTypes.InAdditionalStriper | SignalTypes.InAuxiliaryIgnoreZone))
+                        if ((signal.SignalType & (SignalTypes.QLinkWaste | SignalTypes.InInvalidBlock | SignalTypes.InAdditionalStriper | SignalTypes.InAuxiliaryIgnoreZone) & ~SignalTypes.QLink) == 0)
                         {
                             rollMap.FindAndSelectDefect(signal.Repeat);
                         }
