@@ -86,12 +86,18 @@ namespace JalbeNix.QLink.Services
                 // second search while one is running.
                 m_SeachTimer.Stop();
                 m_IsRunning = true;
-                var ticket = m_Sources.GetDaugtherRollTicket(input, string.Empty, QLinkOperationMode.Rewinder, out int laneIndex);
-                AddToResults(ticket, laneIndex);
-                m_WaitScreenService.CloseWaitScreen(hourGlass);
-                // Lets OK re-check its CanExecute now that SelectedRoll may be set.
-                CommandManager.InvalidateRequerySuggested();
-                m_IsRunning = false;
+                try
+                {
+                    var ticket = m_Sources.GetDaugtherRollTicket(input, string.Empty, QLinkOperationMode.Rewinder, out int laneIndex);
+                    AddToResults(ticket, laneIndex);
+                }
+                finally
+                {
+                    m_WaitScreenService.CloseWaitScreen(hourGlass);
+                    // Lets OK re-check its CanExecute now that SelectedRoll may be set.
+                    CommandManager.InvalidateRequerySuggested();
+                    m_IsRunning = false;
+                }
             }
         }
 
