@@ -1,13 +1,15 @@
 // Stand-in for the third-party Utility.CommandLine library, which no registry serves: only what
 // UpdateTask calls. Populate() fills the calling type's static properties that carry an
 // [Argument] from the process's command line ("-p value", "--process value", "-p=value");
-// enclosing single or double quotes of a value are dropped.
+// a value in single or double quotes may hold spaces, and its enclosing quotes are dropped.
 namespace Utility.CommandLine
 {
     using System;
+    using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
     using System.Reflection;
+    using System.Text;
 
     [AttributeUsage(AttributeTargets.Property)]
     public class ArgumentAttribute : Attribute
@@ -31,7 +33,33 @@ namespace Utility.CommandLine
         public static void Populate()
         {
             Type caller = new StackFrame(1).GetMethod().DeclaringType;
-            Populate(caller, Environment.GetCommandLineArgs().Skip(1).ToArray());
+            Populate(caller, Split(Environment.CommandLine).Skip(1).ToArray());
+        }
+
+        // Splits at white space outside quotes; the quotes stay on the token.
+        private static List<string> Split(string commandLine)
+        {
+            var tokens = new List<string>();
+            var token = new StringBuilder();
+            char quote = '\0';
+            foreach (char c in commandLine)
+            {
+                if (quote == '\0' && char.IsWhiteSpace(c))
+                {
+                    if (token.Length > 0)
+                        tokens.Add(token.ToString());
+                    token.Clear();
+                    continue;
+                }
+                if (quote == '\0' && (c == '\'' || c == '"'))
+                    quote = c;
+                else if (c == quote)
+                    quote = '\0';
+                token.Append(c);
+            }
+            if (token.Length > 0)
+                tokens.Add(token.ToString());
+            return tokens;
         }
 
         private static void Populate(Type type, string[] args)

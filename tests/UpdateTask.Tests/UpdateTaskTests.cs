@@ -54,7 +54,7 @@ namespace UpdateTask.Tests
             Run("chmod", "+x " + sleeper);
             Process running = Run(sleeper, "60", work);
 
-            Assert.Equal(0, UpdateTask($"-p {name} -c \"'--job test'\" -w 0"));
+            Assert.Equal(0, UpdateTask($"-p {name} -c '--job test' -w 0"));
 
             Assert.True(running.WaitForExit(5000));
             Assert.Equal("--job test", Started);
