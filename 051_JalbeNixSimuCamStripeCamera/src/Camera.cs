@@ -181,7 +181,7 @@ namespace JalbeNix.SimuCam.StripeCamera
 		{
 			get
 			{
-				if (m_nextBufferID == m_buffers.Count) m_nextBufferID = 0;
+				if (m_nextBufferID >= m_buffers.Count) m_nextBufferID = 0;
 				return m_nextBufferID++;
 			}
 		}

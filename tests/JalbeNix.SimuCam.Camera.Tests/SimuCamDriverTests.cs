@@ -149,6 +149,25 @@ namespace JalbeNix.SimuCam.Camera.Tests
         }
 
         [Fact]
+        public void AcquisitionGoesOn_WhenImageMemoryIsReinitialisedWithFewerBuffers()
+        {
+            var camera = Open("SC00000001", 0);
+            camera.Settings.ApplyAoi(120, 0, out var height);
+            camera.InitializeImageMemory(2, height);
+            for (var k = 0; k < 2; k++)
+            {
+                camera.WaitForImage(TimeSpan.Zero, out var stripe);
+                stripe.Unlock("test");
+            }
+
+            camera.InitializeImageMemory(1, height);
+            Assert.Equal(AcquisitionResult.Success, camera.WaitForImage(TimeSpan.Zero, out var next));
+            Assert.Equal(0, next.ID);
+            next.Unlock("test");
+            s_service.Value.UnloadAllDevices();
+        }
+
+        [Fact]
         public void ColorCameraDeliversOpaqueBgraStripes()
         {
             var camera = Open("SC00000002", 1);
