@@ -162,6 +162,20 @@ namespace JalbeNix.MV.Camera.Tests
         }
 
         [Fact]
+        public void RefreshedOverloadHandlerChecksAsConfigured_AfterTheCameraStartedWithoutChecks()
+        {
+            new CameraBufferOverloadHandlerSettings().Register();
+            ((IOverloadHandlerSettings)ServiceExtensions.Settings[SettingsType.CameraBufferOverloadHandler]).CheckOverloadStatusEverySoManyStripes = 3;
+            var camera = Uninitialized<BlueFox.Camera>();
+            var handler = typeof(BlueFox.Camera).GetField("overloadHandler", BindingFlags.Instance | BindingFlags.NonPublic);
+            handler.SetValue(camera, Call(camera, typeof(BlueFox.Camera), "GetOverloadHandler", true)); // as the constructor does
+            Assert.EndsWith("NoCheck", handler.GetValue(camera).GetType().Name);
+
+            camera.RefreshOverloadHandler();
+            Assert.EndsWith("ActiveEverySoManyStripes", handler.GetValue(camera).GetType().Name);
+        }
+
+        [Fact]
         public void OverloadHandlerSkipsAboveTheFillThresholdUntilTheQueueHasDrained()
         {
             var acquisition = new AcquisitionControl(null);

@@ -641,11 +641,10 @@ namespace JalbeNix.MV.BlueFox
         {
             var settings = (ServiceExtensions.Settings[SettingsType.CameraBufferOverloadHandler] as IOverloadHandlerSettings) ??
                            new DefaultOverloadHandlerSettings();
-            // On construction the check interval is forced to 0, so the no-check handler is used
-            // until RefreshOverloadHandler is called. This also changes the shared settings
-            // object.
+            // On construction the no-check handler is used until RefreshOverloadHandler is called;
+            // the shared settings object keeps its check interval.
             if (doReset)
-                settings.CheckOverloadStatusEverySoManyStripes = 0;
+                return new OverloadHandling.OverloadHandlerNoCheck { Settings = settings };
 
             // An interval of 1 checks every stripe, any other non-zero value checks every N
             // stripes, and 0 disables checking.
