@@ -124,6 +124,16 @@ namespace JalbeNix.MV.Camera.Tests
         }
 
         [Fact]
+        public void BridgeSetupFails_WhenNoChipAnswersTheLinkTestAtAnyBaudRate()
+        {
+            ((MVCameraSettings)ServiceExtensions.Settings[SettingsType.MVCameraSettings]).TestBaudRateOnRS232 = true;
+            var camera = Uninitialized<BlueCougar.Camera>(("SerialInterfaceControl", new mvSerialInterfaceControl(null)));
+
+            Assert.Throws<MVCameraException>(() => camera.CreateI2cObject(0x20));
+            Assert.False(camera.IsSerialInterfaceConfigured);
+        }
+
+        [Fact]
         public void BridgeSendsI2cFramesPaddedToFourBytesAndAsksForTheReadWithTheReadAddress()
         {
             var serial = new mvSerialInterfaceControl(null);
@@ -132,9 +142,10 @@ namespace JalbeNix.MV.Camera.Tests
 
             bridge.Write(new byte[] { 1, 2, 3, 4, 5 });
 
-            Assert.Equal(new byte[] { (byte)'S', 0x40, 5, 1, 2, 3, 4, 5, (byte)'P', 0, 0, 0 }, serial.mvSerialInterfaceBinaryBuffer.readBinary());
-            Assert.Equal(9, serial.mvSerialInterfaceBytesToWrite.read());
-            Assert.Equal(TubeContracts.Enums.I2cStatus.I2C_OK, ((IIOControlService)ServiceExtensions.Services[ServiceType.IOControl]).LastI2CStatus);
+            // Each write is followed by a read of the chip's I2C status register ('R' I2CStat 'P'), which the stand-in never answers.
+            Assert.Equal(new byte[] { (byte)'R', 10, (byte)'P', 0 }, serial.mvSerialInterfaceBinaryBuffer.readBinary());
+            Assert.Equal(3, serial.mvSerialInterfaceBytesToWrite.read());
+            Assert.Equal(TubeContracts.Enums.I2cStatus.NO_STATUS_AVAILABLE, ((IIOControlService)ServiceExtensions.Services[ServiceType.IOControl]).LastI2CStatus);
 
             // Nothing comes back through the stand-in, so the read fails after its polls.
             Assert.False(bridge.Read(out byte[] response, 3));

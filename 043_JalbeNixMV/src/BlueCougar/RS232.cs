@@ -273,13 +273,16 @@ namespace JalbeNix.MV.BlueCougar {
                 try {
                     var sendData = GetWriteBytes( data );
                     Error ret = WriteBuffer( sendData );
+                    var status = I2cStatus.NO_STATUS_AVAILABLE;
                     if ( ret != mv.impact.acquire.TDMR_ERROR.DMR_NO_ERROR ) {
                         log.Warn( "Error writing I2C command: {0}", ret );
+                    } else {
+                        ReadI2CStatus( out status );
                     }
 
-                    // The status is set to Ok right after each write, even when the driver
-                    // reported an error, so the success branch below is always taken.
-                    m_Controller.LastI2CStatus = I2cStatus.I2C_OK;
+                    // The chip's I2C status register decides; a failed write or an unanswered
+                    // status read leaves NO_STATUS_AVAILABLE, so the attempt counts as failed.
+                    m_Controller.LastI2CStatus = status;
                     if ( m_Controller.LastI2CStatus != I2cStatus.I2C_OK ) {
                         if ( m_InTestMode )
                             break;
