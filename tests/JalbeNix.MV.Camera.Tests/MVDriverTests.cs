@@ -142,7 +142,9 @@ namespace JalbeNix.MV.Camera.Tests
 
             bridge.Write(new byte[] { 1, 2, 3, 4, 5 });
 
-            // Each write is followed by a read of the chip's I2C status register ('R' I2CStat 'P'), which the stand-in never answers.
+            var frame = Call(bridge, bridge.GetType(), "GetWriteBytes", new byte[] { 1, 2, 3, 4, 5 });
+            Assert.Equal(new byte[] { (byte)'S', 0x40, 5, 1, 2, 3, 4, 5, (byte)'P', 0, 0, 0 }, frame.GetType().GetProperty("Data").GetValue(frame));
+            // The write is followed by a read of the chip's I2C status register ('R' I2CStat 'P'), which the stand-in never answers.
             Assert.Equal(new byte[] { (byte)'R', 10, (byte)'P', 0 }, serial.mvSerialInterfaceBinaryBuffer.readBinary());
             Assert.Equal(3, serial.mvSerialInterfaceBytesToWrite.read());
             Assert.Equal(TubeContracts.Enums.I2cStatus.NO_STATUS_AVAILABLE, ((IIOControlService)ServiceExtensions.Services[ServiceType.IOControl]).LastI2CStatus);
