@@ -124,6 +124,16 @@ namespace JalbeNix.MV.Camera.Tests
         }
 
         [Fact]
+        public void BridgeSetupFails_WhenNoChipAnswersTheLinkTestAtAnyBaudRate()
+        {
+            ((MVCameraSettings)ServiceExtensions.Settings[SettingsType.MVCameraSettings]).TestBaudRateOnRS232 = true;
+            var camera = Uninitialized<BlueCougar.Camera>(("SerialInterfaceControl", new mvSerialInterfaceControl(null)));
+
+            Assert.Throws<MVCameraException>(() => camera.CreateI2cObject(0x20));
+            Assert.False(camera.IsSerialInterfaceConfigured);
+        }
+
+        [Fact]
         public void BridgeSendsI2cFramesPaddedToFourBytesAndAsksForTheReadWithTheReadAddress()
         {
             var serial = new mvSerialInterfaceControl(null);
@@ -132,9 +142,12 @@ namespace JalbeNix.MV.Camera.Tests
 
             bridge.Write(new byte[] { 1, 2, 3, 4, 5 });
 
-            Assert.Equal(new byte[] { (byte)'S', 0x40, 5, 1, 2, 3, 4, 5, (byte)'P', 0, 0, 0 }, serial.mvSerialInterfaceBinaryBuffer.readBinary());
-            Assert.Equal(9, serial.mvSerialInterfaceBytesToWrite.read());
-            Assert.Equal(TubeContracts.Enums.I2cStatus.I2C_OK, ((IIOControlService)ServiceExtensions.Services[ServiceType.IOControl]).LastI2CStatus);
+            var frame = Call(bridge, bridge.GetType(), "GetWriteBytes", new byte[] { 1, 2, 3, 4, 5 });
+            Assert.Equal(new byte[] { (byte)'S', 0x40, 5, 1, 2, 3, 4, 5, (byte)'P', 0, 0, 0 }, frame.GetType().GetProperty("Data").GetValue(frame));
+            // The write is followed by a read of the chip's I2C status register ('R' I2CStat 'P'), which the stand-in never answers.
+            Assert.Equal(new byte[] { (byte)'R', 10, (byte)'P', 0 }, serial.mvSerialInterfaceBinaryBuffer.readBinary());
+            Assert.Equal(3, serial.mvSerialInterfaceBytesToWrite.read());
+            Assert.Equal(TubeContracts.Enums.I2cStatus.NO_STATUS_AVAILABLE, ((IIOControlService)ServiceExtensions.Services[ServiceType.IOControl]).LastI2CStatus);
 
             // Nothing comes back through the stand-in, so the read fails after its polls.
             Assert.False(bridge.Read(out byte[] response, 3));
@@ -159,6 +172,20 @@ namespace JalbeNix.MV.Camera.Tests
             Assert.False(HasFlatField(Write("mv_ff_empty_then_other.xml", head + "<Value></Value></Property><Property name=\"Gain\"><Value>6</Value></Property></PropList></PropList>")));
             Assert.False(HasFlatField(Write("mv_ff_other.xml", "<PropList name=\"Setting\"><Property name=\"FlatFieldFilterParameter\"><Value>1</Value></Property></PropList>")));
             Assert.False(HasFlatField(Path.Combine(Path.GetTempPath(), "mv_ff_missing.xml")));
+        }
+
+        [Fact]
+        public void RefreshedOverloadHandlerChecksAsConfigured_AfterTheCameraStartedWithoutChecks()
+        {
+            new CameraBufferOverloadHandlerSettings().Register();
+            ((IOverloadHandlerSettings)ServiceExtensions.Settings[SettingsType.CameraBufferOverloadHandler]).CheckOverloadStatusEverySoManyStripes = 3;
+            var camera = Uninitialized<BlueFox.Camera>();
+            var handler = typeof(BlueFox.Camera).GetField("overloadHandler", BindingFlags.Instance | BindingFlags.NonPublic);
+            handler.SetValue(camera, Call(camera, typeof(BlueFox.Camera), "GetOverloadHandler", true)); // as the constructor does
+            Assert.EndsWith("NoCheck", handler.GetValue(camera).GetType().Name);
+
+            camera.RefreshOverloadHandler();
+            Assert.EndsWith("ActiveEverySoManyStripes", handler.GetValue(camera).GetType().Name);
         }
 
         [Fact]
