@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Linq;
 using Brilato.Licensing;
 using JalbeNix.Controller.Contracts;
 using JalbeNix.Signaling.Interface;
@@ -38,6 +39,22 @@ namespace JalbeNix.Signaling.Tests
                 m.Line(29);
                 Assert.Equal(new[] { "21" }, m.Reached);
                 Assert.Equal(1, m.Queue.Count);
+            });
+        }
+
+        [Fact]
+        public void SignalsFinishedOnTheSameLine_AreAllReported()
+        {
+            Machine.Run(m =>
+            {
+                m.Output.RegisterStrategy(SignalTypes.Inspection, SignalOutputStrategies.DefectFound, IOStrategies.None);
+                m.Add(20);
+                m.Add(21);
+
+                m.Line(26);
+                m.Line(40);
+                Assert.Equal(new[] { "21", "22" }, m.Reached.OrderBy(r => r));
+                Assert.Equal(0, m.Queue.Count);
             });
         }
 

@@ -265,15 +265,13 @@ namespace JalbeNix.Signaling.Processing
 			}
 
 
-			// Only the first fully consumed signal raises SignalReached and is logged; the loop
-			// then ends.
+			// Every fully consumed signal raises SignalReached and is logged.
 			foreach (var signal in m_queue.RemoveConsumed())
 			{
 				if (signal.WasConsumed(m_queue.RegisteredConsumers))
 				{
 					SignalReached?.Invoke(signal);
 					log.Info("All strategies finished for {0} at CameraRepeat {1:0.0}", signal, cameraRepeat);
-					break;
 				}
 			}
 			m_IOControlService.Refresh();
