@@ -540,12 +540,13 @@ namespace TubeHardware
 
             ulong output = 0;
             int xOffset;
+            int linesToRead;
             lock (ReadToBufferLock)
             {
                 var isFlash = m_SimSettings.Flash;
                 var isBackwards = m_SimSettings.MachineDirection == MachineDirection.Backwards;
                 var numberOfFramesToSkip = missigTriggersToSimulate;
-                var linesToRead = sCameraStripeHeight_lines - EncoderOffset;
+                linesToRead = sCameraStripeHeight_lines - EncoderOffset;
                 mReadBuffer.RowsInUse = linesToRead;
                 mReadBuffer.ColumnsInUse = mFilmWidth;
 
@@ -616,9 +617,9 @@ namespace TubeHardware
 
             if (sMirrorLeftRight || sMirrorUpDown)
             {
-                // Output counts the lines of every frame read, skipped frames included, so
-                // RowsInUse can be larger than the lines of a single frame.
-                mReadBuffer.RowsInUse = (int)output;
+                // Only the last frame read stays in the buffer; output also counts the lines of
+                // skipped frames.
+                mReadBuffer.RowsInUse = linesToRead;
                 mReadBuffer.ColumnsInUse = mReadBuffer.Width;
 
                 using (var bitmap = mReadBuffer.ToBitmap())
