@@ -196,14 +196,15 @@ namespace TubeSystem
             get
             {
                 uint mask = 0;
-                for (int i = 0, iCnt = LaneWaste.Count; i < iCnt; ++i)
+                // Lanes beyond the 32 bits of the mask are never marked.
+                for (int i = 0, iCnt = System.Math.Min(LaneWaste.Count, 32); i < iCnt; ++i)
                 {
                     // Only the exact InWaste state sets a bit; InWaste with StartWasteSegment or
                     // sample flags is excluded.
                     if (LaneWaste[i].WasteState == WasteState.Waste)
                     {
-                        // 1 << i is an int shift, so lane 31 gives the sign bit and lanes 32-63
-                        // wrap onto bits 0-31.
+                        // 1 << i is an int shift, so lane 31 gives the sign bit, which the cast
+                        // keeps as bit 31.
                         mask |= (uint)(1 << i);
                     }
                 }

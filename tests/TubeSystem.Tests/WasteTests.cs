@@ -60,6 +60,23 @@ namespace TubeSystem.Tests
         }
 
         [Fact]
+        public void LaneBeyondTheMaskInWaste_MarksNoOtherLane()
+        {
+            Isolated.Run(() =>
+            {
+                Fake.Settings(SettingsType.AutoWaste, typeof(IAutoWasteSettings)).Answer("ActivationCount", 1);
+                Fake.Service(ServiceType.Lane, typeof(ILaneService)).Answer("LaneCount", 34);
+                var control = new WasteOperationControl();
+                var lanes = new[] { Lane(1), Lane(33) };
+                control.ProcessStates(Repeat(33), lanes);
+                control.ProcessStates(Repeat(33), lanes);
+
+                Assert.Equal(WasteState.Waste, control[33]);
+                Assert.Equal(0u, control.WasteMask);
+            });
+        }
+
+        [Fact]
         public void RepeatsWithoutInspection_CloseAnOpenWaste_ThenReturnToNormal()
         {
             Isolated.Run(() =>
