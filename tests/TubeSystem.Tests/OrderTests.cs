@@ -51,6 +51,17 @@ namespace TubeSystem.Tests
         }
 
         [Fact]
+        public void LaneBeyondTheActiveLanesState_DoesNotTakeTheStateOfAnotherLane()
+        {
+            var web = new WebNetCountersSupport { HasLaneInformations = true, NumberOfActivelanes = 40 };
+            var states = new LaneState[40];
+            states[0] = LaneState.UserDisabled;
+            web.SetActiveLaneState(states);
+
+            Assert.Equal((false, true), (web.IsLaneActive(0), web.IsLaneActive(32)));
+        }
+
+        [Fact]
         public void ScalePixels_ToAQuarterOfTheWidth_GivesFourTimesTheMillimetresPerPixel()
         {
             var config = new TubeSystem.Objects.Orders.RepeatConfig(300, 3000, 0, 200, 2000, 0.1, 0, 1, false, null, 100, 90, true);

@@ -148,8 +148,8 @@ namespace TubeSystem.Workflow.NetCounters
 
         public bool IsLaneActive(int lane)
         {
-            // Bit n of ActiveLanesState marks lane n; shifting an int covers lanes 0 to 31 only.
-            var state = (0 != ((int)this.ActiveLanesState & (1 << lane)));
+            // Bit n of ActiveLanesState marks lane n; lanes from 32 on have no bit and count as active.
+            var state = lane >= 32 || (0 != ((int)this.ActiveLanesState & (1 << lane)));
             // Before lane information exists every lane counts as active.
             return !HasLaneInformations || state;
         }
