@@ -253,7 +253,10 @@ namespace JalbeNix.DefectQueue
 				if (repeatDif > 0)
 				{
 					var pos = lastStopCameraLine + repeatDif * (long)repeatHeight - cameraToTargetLines;
-					m_Defects.Add(new Defect(signal.Repeat, pos, pos, InspectionDefectType.QLink));
+					lock (m_DefectsLock)
+					{
+						m_Defects.Add(new Defect(signal.Repeat, pos, pos, InspectionDefectType.QLink));
+					}
 				}
 			}
 		}
@@ -543,7 +546,10 @@ namespace JalbeNix.DefectQueue
 			{
 				// When unlicensed m_Defects is null, so this path returns an empty array and logs
 				// a warning.
-				return m_Defects.ToArray();
+				lock (m_DefectsLock)
+				{
+					return m_Defects.ToArray();
+				}
 			}
 			catch (Exception ex)
 			{
