@@ -164,27 +164,22 @@ namespace JalbeNix.RollMap.UI.Settings
         }
 
         /// <summary>
-        /// The incoming value is treated as minutes and stored as seconds, negated while autosave
-        /// is off. For example, 5 with autosave on stores 300. A negative input is first
-        /// decremented, so -2 gives -180 seconds.
+        /// The incoming value is in seconds; its magnitude is stored, negated while autosave is
+        /// off. For example, 300 or -300 with autosave on stores 300, with autosave off -300.
         /// </summary>
         public int FlushIntervalSeconds
         {
             set
             {
-                double minutes = value;
-                if(minutes < 0)
-                {
-                    minutes--;
-                }
+                int seconds = Math.Abs(value);
 
                 if(AutoSave)
                 {
-                    m_RollMapSettings.FlushIntervalSeconds = (int)(minutes * 60);
+                    m_RollMapSettings.FlushIntervalSeconds = seconds;
                 }
                 else
                 {
-                    m_RollMapSettings.FlushIntervalSeconds = (-(int)(minutes * 60));
+                    m_RollMapSettings.FlushIntervalSeconds = -seconds;
                 }
             }
             get { return m_RollMapSettings.FlushIntervalSeconds; }
