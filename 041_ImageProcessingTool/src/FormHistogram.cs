@@ -182,11 +182,11 @@ namespace ImageProcessingTool
 
         private void buttonToImage_Click(object sender, EventArgs e)
         {
-            // Only the Red slot is filled when channel names were given; Green and Blue then stay
-            // at the values a new ColorThresholds holds.
+            // Without channel names only the Red slot is filled; Green and Blue then stay at the
+            // values a new ColorThresholds holds.
             ColorThresholds th = new ColorThresholds();
             th.Red = this.ThresholdFromIndex(0);
-            if (!this.IsGrayImage)
+            if (this.IsGrayImage)
             {
                 th.Green = this.ThresholdFromIndex(1);
                 th.Blue = this.ThresholdFromIndex(2);
