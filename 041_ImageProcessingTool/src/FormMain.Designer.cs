@@ -657,7 +657,7 @@ namespace ImageProcessingTool {
                     this.toolStripSeparator35 = S(),
                     this.toolStripMenuItem41 = P("Size X", this.downSamplingSizeX = T("2")),
                     this.toolStripMenuItem42 = P("Size Y", this.downSamplingSizeY = T("2")),
-                    this.downSamplingFormat = C("BGRA", "BGRA", "BGRA2BGRA")));
+                    this.downSamplingFormat = C("BGRA", "BGRA", "Gray")));
 
             // Image processing
             this.imageProcessingToolStripMenuItem = P("Image processing",

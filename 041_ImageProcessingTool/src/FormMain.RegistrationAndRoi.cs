@@ -486,9 +486,9 @@ namespace ImageProcessingTool
         {
             int sizeX = Int32.Parse(downSamplingSizeX.Text);
             int sizeY = Int32.Parse(downSamplingSizeY.Text);
-            // toGray is true when the format text is "BGRA". This flag chooses both the
+            // toGray is true unless the format text is "BGRA". This flag chooses both the
             // destination pixel format and the Process path used over BGRA2BGRA.
-            bool toGray = downSamplingFormat.Text == "BGRA";
+            bool toGray = downSamplingFormat.Text != "BGRA";
             var img = CurrentImage;
             // Integer division drops the remainder. For example, an ROI width of 100 with factor 3
             // gives 33 columns. A factor of 0 throws DivideByZeroException.
@@ -522,7 +522,7 @@ namespace ImageProcessingTool
                 {
                     if (toGray)
                     {
-                        downSampling.Process(lockImage.Scan0, lockImage.Stride, new Size(lockImage.Width, lockImage.Height), Roi, img.IsGray, lockDownsampleImage.Scan0, lockDownsampleImage.Stride, new Size(lockDownsampleImage.Width, lockDownsampleImage.Height), 0, -1);
+                        downSampling.Process(lockImage.Scan0, lockImage.Stride, new Size(lockImage.Width, lockImage.Height), Roi, toGray, lockDownsampleImage.Scan0, lockDownsampleImage.Stride, new Size(lockDownsampleImage.Width, lockDownsampleImage.Height), 0, -1);
                     }
                     else
                     {

@@ -257,6 +257,27 @@ namespace ImageProcessingTool.Tests
         }
 
         [Fact]
+        public void DownsamplingToBgraKeepsTheColor()
+        {
+            Ui.Run((form, dir) =>
+            {
+                var bitmap = new Bitmap(4, 2);
+                using (var g = Graphics.FromImage(bitmap))
+                    g.Clear(Color.FromArgb(255, 200, 100, 50));
+                Ui.Add(form, new Image(bitmap, "color"));
+                Ui.SetText(form, "toolStripTextBoxRoiWidth", "4");
+                Ui.SetText(form, "toolStripTextBoxRoiHeight", "2");
+                Ui.SetText(form, "toolStripTextBoxRoiX", "0");
+                Ui.SetText(form, "toolStripTextBoxRoiY", "0");
+                Ui.Answering(() => Ui.Click(form, "downSampleProcessToolStripMenuItem2"));
+
+                var result = Ui.Current(form);
+                Assert.False(result.IsGray);
+                Assert.Equal(Color.FromArgb(255, 200, 100, 50).ToArgb(), result.Bitmap.GetPixel(1, 0).ToArgb());
+            });
+        }
+
+        [Fact]
         public void SubtractingThePreviousImageAddsTheBias()
         {
             Ui.Run((form, dir) =>
