@@ -147,13 +147,15 @@ namespace JalbeNix.TelnetCommandServer
                     aClient.BeginReceive(receiveData);
                     aClient.resetReceivedData();
                     this.ClientConnected(aClient);
-                    //continue listening for clients
-                    serverSocket.BeginAccept(new AsyncCallback(handleIncomingConnection), serverSocket);
                 }
                 else
                 {
-                    this.ConnectionBlocked((IPEndPoint)serverSocket.RemoteEndPoint);
+                    Socket clientSocket = serverSocket.EndAccept(result);
+                    this.ConnectionBlocked((IPEndPoint)clientSocket.RemoteEndPoint);
+                    clientSocket.Close();
                 }
+                //continue listening for clients
+                serverSocket.BeginAccept(new AsyncCallback(handleIncomingConnection), serverSocket);
             }
             catch
             {

@@ -1,4 +1,7 @@
 using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
 using Xunit;
 
 namespace JalbeNix.TelnetCommandServer.Tests
@@ -68,6 +71,34 @@ namespace JalbeNix.TelnetCommandServer.Tests
             {
                 t.Send("quit\r\n");
                 Assert.True(t.IsClosedByServer());
+            }
+        }
+
+        [Fact]
+        public void CommandPort_AcceptsAgain_AfterIncomingConnectionsWereDenied()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            CommandServer server = CommandServer.Start(IPAddress.Loopback, port);
+            try
+            {
+                object telnet = typeof(CommandServer).GetField("telnetServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+                telnet.GetType().GetMethod("denyIncomingConnections").Invoke(telnet, null);
+                using (var t = new Terminal(port))
+                {
+                    Assert.True(t.IsClosedByServer());
+                }
+                telnet.GetType().GetMethod("allowIncomingConnections").Invoke(telnet, null);
+                using (var t = new Terminal(port))
+                {
+                    Assert.Equal("TubeScan CommandPort\r\n>", t.ReadUntil(">"));
+                }
+            }
+            finally
+            {
+                server.Stop();
             }
         }
 
