@@ -25,6 +25,7 @@ namespace JalbeNix.TelnetCommandServer
         private IPAddress ip;
         private Boolean acceptIncomingConnections;
         private Dictionary<Socket, Client> clients;
+        private UInt32 lastClientId;
 
         public Server(IPAddress ip, int port, bool interactive)
         {
@@ -133,7 +134,7 @@ namespace JalbeNix.TelnetCommandServer
                 if (this.acceptIncomingConnections)
                 {
                     Socket clientSocket = serverSocket.EndAccept(result);
-                    UInt32 newClientId = (UInt32)this.clients.Count + 1;
+                    UInt32 newClientId = ++this.lastClientId;
                     Client aClient = new Client(this, newClientId, (IPEndPoint)clientSocket.RemoteEndPoint, clientSocket, m_Interactive ? "> " : ">");
                     this.clients.Add(clientSocket, aClient);
                     if (m_Interactive)

@@ -75,6 +75,22 @@ namespace JalbeNix.TelnetCommandServer.Tests
         }
 
         [Fact]
+        public void CommandPort_AnswersTheAskingClient_AfterAnotherClientQuit()
+        {
+            using (var first = CommandPort())
+            using (var second = CommandPort())
+            {
+                first.Send("quit\r\n");
+                Assert.True(first.IsClosedByServer());
+                Assert.Equal("\r\nsecond\r\n>", Ask(second, "echo second"));
+                using (var third = CommandPort())
+                {
+                    Assert.Equal("\r\nsecond\r\n>", Ask(second, "echo second"));
+                }
+            }
+        }
+
+        [Fact]
         public void CommandPort_AcceptsAgain_AfterIncomingConnectionsWereDenied()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
