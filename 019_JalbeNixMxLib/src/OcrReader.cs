@@ -40,7 +40,7 @@ namespace JalbeNix.MxLib
         /// <summary>
         /// Allocates the result and region list first, then applies speed, polarity and rotation.
         /// When a config file is given, the font is restored before these settings so they act on
-        /// the loaded context.
+        /// the loaded context; without one, a generic font context is allocated for them.
         /// </summary>
         public OcrReader(bool foregroundColorBlack = true, NumberRecognitionSpeed recognitionSpeed = NumberRecognitionSpeed.Medium, double rotation = 0, string configFile = null)
         {
@@ -50,6 +50,7 @@ namespace JalbeNix.MxLib
 
             if (ConfigFile == null || ConfigFile == "")
             {
+                MocrAllocFont(m_MilSystem, M_GENERIC, M_DEFAULT, M_DEFAULT, M_DEFAULT, M_DEFAULT, M_DEFAULT, M_DEFAULT, M_DEFAULT, M_DEFAULT, M_DEFAULT, M_DEFAULT, ref MilOcrContext);
                 RecognitionSpeed = recognitionSpeed;
                 IsForegroundDarkOnBright = foregroundColorBlack;
                 RotationDegrees = rotation;

@@ -112,6 +112,7 @@ namespace Matrox.MatroxImagingLibrary
         public const long M_TRUNCATED_PDF417 = 99;
         public const long M_UPC_A = 100;
         public const long M_UPC_E = 101;
+        public const long M_GENERIC = 102;
 
         private static Exception NotAvailable()
         {
@@ -186,6 +187,7 @@ namespace Matrox.MatroxImagingLibrary
         public static MIL_ID MdmrRestore(string fileName, MIL_ID system, long controlFlag, ref MIL_ID context) => throw NotAvailable();
         public static void MdmrFree(MIL_ID id) => throw NotAvailable();
 
+        public static MIL_ID MocrAllocFont(MIL_ID system, long fontType, MIL_INT nbChar, MIL_INT charBoxSizeX, MIL_INT charBoxSizeY, MIL_INT charOffsetX, MIL_INT charOffsetY, MIL_INT charSizeX, MIL_INT charSizeY, MIL_INT charThickness, MIL_INT stringLength, long initFlag, ref MIL_ID font) => throw NotAvailable();
         public static MIL_ID MocrAllocResult(MIL_ID system, long controlFlag, ref MIL_ID result) => throw NotAvailable();
         public static MIL_ID MocrRestoreFont(string fileName, long operation, MIL_ID system, ref MIL_ID font) => throw NotAvailable();
         public static void MocrControl(MIL_ID context, long controlType, long controlValue) => throw NotAvailable();
