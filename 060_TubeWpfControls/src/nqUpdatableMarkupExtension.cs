@@ -67,9 +67,6 @@ namespace TubeWpfControls
                 return this;
 
             object rawValue = null;
-            // No value is known yet: the property keeps its own value until UpdateValue sets one.
-            if (rawValue == null)
-                return DependencyProperty.UnsetValue;
 
             // Provide value 
             if (rawValue is MarkupExtension)
@@ -81,6 +78,11 @@ namespace TubeWpfControls
                 if (dpro.PropertyType.IsInstanceOfType(rawValue))
                 {
                     return rawValue;
+                }
+                else if (rawValue == null)
+                {
+                    // No value is known yet: the property keeps its own value until UpdateValue sets one.
+                    return DependencyProperty.UnsetValue;
                 }
                 else
                 {

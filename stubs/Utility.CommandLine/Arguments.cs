@@ -5,11 +5,10 @@
 namespace Utility.CommandLine
 {
     using System;
-    using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
     using System.Reflection;
-    using System.Text;
+    using System.Text.RegularExpressions;
 
     [AttributeUsage(AttributeTargets.Property)]
     public class ArgumentAttribute : Attribute
@@ -33,33 +32,9 @@ namespace Utility.CommandLine
         public static void Populate()
         {
             Type caller = new StackFrame(1).GetMethod().DeclaringType;
-            Populate(caller, Split(Environment.CommandLine).Skip(1).ToArray());
-        }
-
-        // Splits at white space outside quotes; the quotes stay on the token.
-        private static List<string> Split(string commandLine)
-        {
-            var tokens = new List<string>();
-            var token = new StringBuilder();
-            char quote = '\0';
-            foreach (char c in commandLine)
-            {
-                if (quote == '\0' && char.IsWhiteSpace(c))
-                {
-                    if (token.Length > 0)
-                        tokens.Add(token.ToString());
-                    token.Clear();
-                    continue;
-                }
-                if (quote == '\0' && (c == '\'' || c == '"'))
-                    quote = c;
-                else if (c == quote)
-                    quote = '\0';
-                token.Append(c);
-            }
-            if (token.Length > 0)
-                tokens.Add(token.ToString());
-            return tokens;
+            // Tokens are split at white space outside quotes; the quotes stay on the token.
+            var tokens = Regex.Matches(Environment.CommandLine, @"(?:'[^']*'|""[^""]*""|\S)+");
+            Populate(caller, tokens.Cast<Match>().Skip(1).Select(m => m.Value).ToArray());
         }
 
         private static void Populate(Type type, string[] args)
