@@ -29,10 +29,9 @@ namespace TubeSystem.Objects.Bookmarks
         private static FormattedText TeachSymbol = new FormattedText("A", System.Globalization.CultureInfo.InvariantCulture, FlowDirection.LeftToRight, TubeScanFont, 20, Brushes.Black, s_PixelsPerDip);
 
         /// <summary>
-        /// Static fields initialise in text order, so the symbols above are built while this is
-        /// still 0, not 1.
+        /// A constant, so the symbols above see 1 although static fields initialise in text order.
         /// </summary>
-        private static double s_PixelsPerDip = 1;
+        private const double s_PixelsPerDip = 1;
 
         /// <summary>
         /// Unmapped types such as Teached, MachineStop and RegistrationMissed become plain
