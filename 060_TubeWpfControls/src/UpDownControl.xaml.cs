@@ -80,22 +80,25 @@ namespace TubeWpfControls
 			InitializeComponent();
 		}
 		/// <summary>
-		/// Checks only e.ControlText plus the typed text, not the full text box contents. Any
-		/// character that does not parse, or a value out of range, is rejected.
+		/// Checks the text the box would hold after the keystroke. A number can still grow, so only
+		/// the bound it cannot come back from rejects it: MaxValue for a positive number, MinValue
+		/// for a negative one. A lone minus sign is allowed when MinValue is negative.
 		/// </summary>
 		private void textBox_PreviewTextInput(object sender, TextCompositionEventArgs e)
 		{
 			int resultValue;
-			var isValid = Int32.TryParse(e.ControlText + e.Text, out resultValue);
-			isValid = isValid && (resultValue >= MinValue);
-			isValid = isValid && (resultValue <= MaxValue);
+			var text = textBox.Text.Remove(textBox.SelectionStart, textBox.SelectionLength).Insert(textBox.SelectionStart, e.ControlText + e.Text);
+			var isValid = text == "-" ? MinValue < 0 : Int32.TryParse(text, out resultValue)
+				&& (resultValue < 0 ? resultValue >= MinValue : resultValue <= MaxValue);
 			e.Handled = !isValid;
 		}
 
 		private void textBox_TextChanged(object sender, TextChangedEventArgs e)
 		{
 			var newValue = GetValue(textBox.Text);
-			if (Value != newValue)
+			int typed;
+			// A number short of the range may be the start of a longer one, so it is not clamped yet.
+			if (Value != newValue && !(Int32.TryParse(textBox.Text, out typed) && (typed < 0 ? typed > MaxValue : typed < MinValue)))
 			{
 				Value = newValue;
 			}
