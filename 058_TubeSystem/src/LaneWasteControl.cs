@@ -26,8 +26,9 @@ namespace TubeSystem
                     if (aStoreSamples)
                     {
                         // Position inside the waste run. Example with activation 3, sample
-                        // distance 5: counts 3 and 8 set SampleWasteStart, counts 7 and 12 set
-                        // SampleWasteEnd.
+                        // distance 5: counts 7 and 12 set SampleComing, counts 8 and 13 Sample;
+                        // count 3 only opens the waste, as DefectsData would not open a lane
+                        // range for a Start that also carries Sample.
                         long segPos = aAccumulatedDefects - aActivationCount;
                         // A sample distance of zero throws DivideByZeroException here when samples
                         // are stored.
