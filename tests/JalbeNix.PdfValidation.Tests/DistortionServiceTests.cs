@@ -73,5 +73,24 @@ namespace JalbeNix.PdfValidation.Tests
                 }
             });
         }
+
+        [Fact]
+        public void Undistort_LastColumn_TakesTheLastPixelOfItsOwnRow()
+        {
+            Isolated.Run(() =>
+            {
+                var service = Uncalibrated(new DistortionOffsetSettings());
+                var camera = new Bitmap(1000, 2, PixelFormat.Format32bppArgb);
+                using (var g = Graphics.FromImage(camera))
+                {
+                    g.Clear(Color.White);
+                    g.FillRectangle(Brushes.Black, 0, 1, 1000, 1);
+                }
+
+                // Both edges of the last column map onto the right edge of the 1000 pixel row.
+                using (var result = service.Undistort(camera, true, true))
+                    Assert.Equal(Color.White.ToArgb(), result.GetPixel(999, 0).ToArgb());
+            });
+        }
     }
 }

@@ -679,9 +679,10 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 						byte* sourceAddress = src.GetLocationPointer(new Point(From, y));
 
 						// When the whole span lies inside a single source pixel, that pixel is
-						// copied directly without going through the merger.
+						// copied directly without going through the merger. A span clamped onto
+						// the right edge copies the last pixel of the row.
 						if (From == Til)
-							*(int*)destAddress = *(int*)sourceAddress;
+							*(int*)destAddress = *(int*)src.GetLocationPointer(new Point(Math.Min(From, sourceWidth - 1), y));
 						else
 						{
 							merger.Reset();
@@ -796,7 +797,7 @@ namespace JalbeNix.PdfValidation.HorizontalDistortion
 						byte* sourceAddress = src.GetLocationPointer(new Point(From, y));
 
 						if (From == Til)
-							multiplyColorInLane(camX, *(int*)sourceAddress);
+							multiplyColorInLane(camX, *(int*)src.GetLocationPointer(new Point(Math.Min(From, sourceWidth - 1), y)));
 						else
 						{
 							merger.Reset();
