@@ -261,6 +261,9 @@ namespace JalbeNix.PdfValidation.PdfHandling
             private void Render(PageRenderMode mode)
             {
                 RenderedImages images;
+                // The pages of a document render on their own tasks, so the document-wide state is
+                // read and written back under the document's lock as well.
+                lock (m_Page.Document)
                 lock (m_ImageLock)
                 {
                     // The snapshot is taken under the lock, so rendering works on a private copy
@@ -269,6 +272,7 @@ namespace JalbeNix.PdfValidation.PdfHandling
                 }
                 // Do the actual render
                 images.Render(m_Page, mode);
+                lock (m_Page.Document)
                 lock (m_ImageLock)
                 {
                     m_Images = images;
