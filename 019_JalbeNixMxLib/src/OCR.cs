@@ -215,11 +215,11 @@ namespace JalbeNix.MxLib
                 double tempStringAspectRatioMinFactor = Math.Max(0.5, StringAspectRatioMinFactor / tempStringAspectRatio);
                 double tempStringAspectRatioMaxFactor = Math.Min(2, StringAspectRatioMaxFactor / tempStringAspectRatio);
 
-                // Sizes below MinStringFontSize are raised to it. A StringSizeMin of -1 selects
-                // the default STRING_MIN_SIZE..STRING_MAX_SIZE range.
+                // Sizes below MinStringFontSize are raised to it. A StringSizeMin or StringSizeMax
+                // of -1 selects the default STRING_MIN_SIZE or STRING_MAX_SIZE respectively.
                 SetStringFontInfo(fontName, fontSize >= MinStringFontSize ? fontSize : MinStringFontSize,
                   fontChars, tempStringAspectRatio, tempStringAspectRatioMinFactor, tempStringAspectRatioMaxFactor,
-                  1.0, 0.5, 2.0, StringSizeMin == -1 ? STRING_MIN_SIZE : StringSizeMin, StringSizeMin == -1 ? STRING_MAX_SIZE : StringSizeMax, 50.0);
+                  1.0, 0.5, 2.0, StringSizeMin == -1 ? STRING_MIN_SIZE : StringSizeMin, StringSizeMax == -1 ? STRING_MAX_SIZE : StringSizeMax, 50.0);
 
                 ReadTimeout_ms = readTimeout;
                 RecognitionSpeed = recognitionSpeed;
@@ -791,7 +791,7 @@ namespace JalbeNix.MxLib
 
             SetStringFontInfo(m_fontName, defaultFontSz, m_fontChars,
               stringAspectRatio, stringAspectRatioMinFactor, stringAspectRatioMaxFactor,
-              1.0, 0.5, 2.0, StringSizeMin == -1 ? STRING_MIN_SIZE : StringSizeMin, StringSizeMin == -1 ? STRING_MAX_SIZE : StringSizeMax, minAcceptScore);
+              1.0, 0.5, 2.0, StringSizeMin == -1 ? STRING_MIN_SIZE : StringSizeMin, StringSizeMax == -1 ? STRING_MAX_SIZE : StringSizeMax, minAcceptScore);
 
 
 
@@ -824,7 +824,7 @@ namespace JalbeNix.MxLib
                 if(m_score > minAcceptScore)
                 {
                     SetStringFontInfo(stringAspectRatio, stringAspectRatioMinFactor, stringAspectRatioMaxFactor,
-                        m_stringScale,   0.5, 2.0, StringSizeMin == -1 ? StringCharNumber : StringSizeMin, StringSizeMin == -1 ? StringCharNumber : StringSizeMax, minAcceptScore);
+                        m_stringScale,   0.5, 2.0, StringSizeMin == -1 ? StringCharNumber : StringSizeMin, StringSizeMax == -1 ? StringCharNumber : StringSizeMax, minAcceptScore);
                 }
 
                 result.Data = StringUtil.ReplaceBreaks(" ", StringResult.ToString());
@@ -891,7 +891,7 @@ namespace JalbeNix.MxLib
 
                     SetStringFontInfo(m_fontName, sz, m_fontChars,
                       stringAspectRatio, stringAspectRatioMinFactor, stringAspectRatioMaxFactor,
-                      1.0, 0.5, 2.0, StringSizeMin == -1 ? STRING_MIN_SIZE : StringSizeMin, StringSizeMin == -1 ? STRING_MAX_SIZE : StringSizeMax, minAcceptScore);
+                      1.0, 0.5, 2.0, StringSizeMin == -1 ? STRING_MIN_SIZE : StringSizeMin, StringSizeMax == -1 ? STRING_MAX_SIZE : StringSizeMax, minAcceptScore);
 
                     MIL.MstrRead(MilStrContext, MilImage, MilStrResult);
 
@@ -970,7 +970,7 @@ namespace JalbeNix.MxLib
 
                 SetStringFontInfo(m_fontName, optimalFontSize, m_fontChars,
                   stringAspectRatio, stringAspectRatioMinFactor, stringAspectRatioMaxFactor,
-                  tempStringScale, 0.5, 2.0, StringSizeMin == -1 ? StringCharNumber : StringSizeMin, StringSizeMin == -1 ? StringCharNumber : StringSizeMax,
+                  tempStringScale, 0.5, 2.0, StringSizeMin == -1 ? StringCharNumber : StringSizeMin, StringSizeMax == -1 ? StringCharNumber : StringSizeMax,
                   minAcceptScore);
 
             }
