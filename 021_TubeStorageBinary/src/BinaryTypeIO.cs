@@ -231,7 +231,8 @@ namespace TubeStorage.Binary
         }
 
         /// <summary>
-        /// Writes the type id of O[,] and the Int64 length of each of the two dimensions.
+        /// Writes the type id of O[,] and the Int64 length of each of the two dimensions, then, if
+        /// there are elements, the element type info of the first element and the elements row by row.
         /// </summary>
         public void BinaryWrite<O>(BinaryWriter writer, O[,] objArr) where O : IBinaryBase
         {
@@ -249,13 +250,16 @@ namespace TubeStorage.Binary
                 long dimLenght = objArr.GetLongLength(i);
                 writer.Write(dimLenght);
             }
+            if (objArr.LongLength == 0) return;
 
             Type tOType = typeof(O);
             short outerTypeID = _typeDef[tOType];
+            this._WriteInnerTypeInfo<O>(objArr[0, 0], writer, out _);
             var objWriteAction = this.GetWriteAction<O>(true, false, outerTypeID, writer);
 
             for (long tIdx = 0; tIdx < objArr.LongLength; tIdx++)
             {
+                objWriteAction(objArr[tIdx / objArr.GetLongLength(1), tIdx % objArr.GetLongLength(1)]);
             }
             return;
         }
@@ -515,15 +519,15 @@ namespace TubeStorage.Binary
             if (typeof(System.Array).IsAssignableFrom(type))
             {
                 int rank = type.GetArrayRank();
-                long number = 0;
+                long number = 1;
                 long[] ArrayLength = new long[rank];
                 for (int i = 0; i < rank; i++)
                 {
                     ArrayLength[i] = reader.ReadInt64();
-                    number += ArrayLength[i];
+                    number *= ArrayLength[i];
                 }
                 Console.WriteLine($"Type {type} is array with rank  {type.GetArrayRank()}. Dim[0]={ArrayLength[0]}");
-                // Zero total length means the writer stopped after the lengths, so no element type
+                // Zero elements means the writer stopped after the lengths, so no element type
                 // info follows.
                 if (number == 0)
                 {
@@ -536,8 +540,8 @@ namespace TubeStorage.Binary
                 var typeCreator = FastObjectFactory.CreateObjectFactory(
                     _typeDef.FirstOrDefault(x => x.Value == innerValueObjTypeId).Key);
                 var elements = new List<object>();
-                // Only the length of dimension 0 controls how many element bodies are read.
-                for (long tIdx = 0; tIdx < ArrayLength[0]; tIdx++)
+                // One element body per element of all dimensions, stored row by row.
+                for (long tIdx = 0; tIdx < number; tIdx++)
                 {
                     dynamic o = CreateAndReadObjectData3dyn(reader, typeCreator, innerValueObjVersion);
                     elements.Add(o);
@@ -545,9 +549,16 @@ namespace TubeStorage.Binary
                 // Elements are collected first and copied in afterwards, because the target array
                 // can be created only once all lengths are known.
                 var objArray = Array.CreateInstance(type.GetElementType(), ArrayLength);
+                var index = new long[rank];
                 for (int tIdx = 0; tIdx < elements.Count; tIdx++)
                 {
-                    objArray.SetValue(elements[tIdx], (long)tIdx);
+                    long rest = tIdx;
+                    for (int d = rank - 1; d >= 0; d--)
+                    {
+                        index[d] = rest % ArrayLength[d];
+                        rest /= ArrayLength[d];
+                    }
+                    objArray.SetValue(elements[tIdx], index);
                 }
                 return objArray;
             }

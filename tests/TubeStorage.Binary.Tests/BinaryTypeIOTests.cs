@@ -93,6 +93,7 @@ namespace TubeStorage.Binary.Tests
             types.RegisterType(typeof(Item), 201);
             types.RegisterType(typeof(ItemList), 202);
             types.RegisterType(typeof(ItemDictionary), 203);
+            types.RegisterType(typeof(Item[,]), 204);
             return types;
         }
 
@@ -127,6 +128,26 @@ namespace TubeStorage.Binary.Tests
             Assert.Equal(new[] { 7, 9 }, read.Dictionary.Keys.ToArray());
             Assert.Equal("4:four,5:five", Text(read.Dictionary.Values));
             Assert.Null(read.Missing);
+            Assert.Equal(stream.Length, stream.Position);
+        }
+
+        [Fact]
+        public void TwoDimensionalArrayReadsBackEqual()
+        {
+            var array = new Item[2, 3];
+            for (int i = 0; i < 6; i++)
+            {
+                array[i / 3, i % 3] = new Item { Id = i, Name = "n" + i };
+            }
+            var stream = new MemoryStream();
+            var io = new BinaryTypeIO(s_types);
+            io.BinaryWrite(new BinaryWriter(stream), array);
+
+            stream.Position = 0;
+            Item[,] read = io.BinaryRead(new BinaryReader(stream));
+
+            Assert.Equal(new[] { 2, 3 }, new[] { read.GetLength(0), read.GetLength(1) });
+            Assert.Equal("0:n0,1:n1,2:n2,3:n3,4:n4,5:n5", Text(read.Cast<Item>()));
             Assert.Equal(stream.Length, stream.Position);
         }
 
