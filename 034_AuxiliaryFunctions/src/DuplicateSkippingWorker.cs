@@ -49,7 +49,8 @@ namespace AuxiliaryFunctions
       {
         // Creates a new token source so a worker can be started again after Stop.
         m_CancelToken = new CancellationTokenSource();
-        m_Thread = new System.Threading.Thread(() => { Work(m_CancelToken.Token); });
+        var token = m_CancelToken.Token;
+        m_Thread = new System.Threading.Thread(() => { Work(token); });
         m_Thread.Priority = ThreadPriority.Normal;
         m_Thread.Name = m_Name;
         m_Thread.IsBackground = true;
@@ -102,8 +103,16 @@ namespace AuxiliaryFunctions
           }
           try
           {
-            item.Execute();
-            // The one after the first one executes after the first one execution is completed
+            try
+            {
+              item.Execute();
+            }
+            catch (Exception ex)
+            {
+              log.Warn(ex, "Couldn't execute item");
+            }
+            // The one after the first one executes after the first one execution is completed,
+            // also when the first one failed
             next?.Execute();
             // Pauses between batches, not between single items; zero or a negative value means no
             // pause.

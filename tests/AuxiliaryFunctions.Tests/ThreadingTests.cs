@@ -15,6 +15,7 @@ namespace AuxiliaryFunctionsTests
             public string Key, Name;
             public List<string> Log;
             public ManualResetEventSlim Done;
+            public bool Fail;
 
             public bool CanGotoNext(IDuplicateSkippableQueueItem next) => ((Item)next).Key == Key;
 
@@ -22,6 +23,7 @@ namespace AuxiliaryFunctionsTests
             {
                 lock (Log) Log.Add(Name);
                 Done?.Set();
+                if (Fail) throw new InvalidOperationException(Name);
             }
         }
 
@@ -40,6 +42,22 @@ namespace AuxiliaryFunctionsTests
             worker.Stop();
 
             Assert.Equal(new[] { "a3", "b1" }, log);
+        }
+
+        [Fact]
+        public void DuplicateSkippingWorkerRunsTheBreakingItemAfterAFailingItem()
+        {
+            var log = new List<string>();
+            var done = new ManualResetEventSlim();
+            var worker = new DuplicateSkippingWorker("test");
+            worker.Add(new Item { Key = "a", Name = "a1", Log = log, Fail = true });
+            worker.Add(new Item { Key = "b", Name = "b1", Log = log, Done = done });
+
+            worker.Start();
+            Assert.True(done.Wait(5000));
+            worker.Stop();
+
+            Assert.Equal(new[] { "a1", "b1" }, log);
         }
 
         [Fact]
