@@ -11,6 +11,7 @@ using JalbeNix.QLink.Services;
 using JalbeNix.QLink.Services.ProductionState;
 using JalbeNix.QLink.Settings;
 using JalbeNix.QLink.UI;
+using JalbeNix.QLink.UI.Controls;
 using JalbeNix.QLink.UI.NetCounter.Slitter;
 using JalbeNix.Serialization;
 using JalbeNix.Serialization.Xml;
@@ -216,9 +217,28 @@ namespace JalbeNix.QLink.Tests
             });
         }
 
-        private static (IEnumerable<IQLinkSignal> Queue, Fake SignalQueue) SignalsFor(RewinderDefectsData data, int lanes, bool stopForNotInspected)
+        [Fact]
+        public void RollInformation_DisposedViewModel_NoLongerFollowsRollChanges()
         {
-            Fake.Settings(SettingsType.QLinkRewinder, typeof(IQLinkRewinderSettings)).Answer("StopForNotInspected", stopForNotInspected);
+            Isolated.Run(() =>
+            {
+                Fake.Settings(SettingsType.RollManagement, typeof(IRollManagementSettings));
+                var roll = Isolated.Ticket(Isolated.NewFolder("info"), "I1");
+                var provider = Fake.Of(typeof(IProvideRollInformation), typeof(IProvideRollInformation)).Answer("CurrentRoll", roll);
+                var model = new RollInformationViewModel((IProvideRollInformation)provider.Proxy);
+                int changes = 0;
+                model.PropertyChanged += (s, e) => changes++;
+
+                model.Dispose();
+                roll.ChangeLaneState(1, LaneProcessingState.Waste);
+
+                Assert.Equal(0, changes);
+            });
+        }
+
+        private static (IEnumerable<IQLinkSignal> Queue, Fake SignalQueue) SignalsFor(RewinderDefectsData data, int lanes, bool stopForNotInspected, bool steadyWaste = false)
+        {
+            Fake.Settings(SettingsType.QLinkRewinder, typeof(IQLinkRewinderSettings)).Answer("StopForNotInspected", stopForNotInspected).Answer("SteadyWasteSignal", steadyWaste);
             Fake.Settings(SettingsType.Roll, typeof(IRollSettings)).Answer("ImagesPerLane", 1);
             Fake.Settings(SettingsType.IOControl, typeof(IIOControlSettings)).Answer("RewinderControlForCurrentModeEnabled", true);
             Fake.Settings(SettingsType.Placement, typeof(IPlacementSettings));

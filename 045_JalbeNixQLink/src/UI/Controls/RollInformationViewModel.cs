@@ -13,7 +13,7 @@ using TubeSystem.Objects.Orders;
 
 namespace JalbeNix.QLink.UI.Controls
 {
-    public partial class RollInformationViewModel : NotifyPropertyChanged, IRollTicket
+    public partial class RollInformationViewModel : NotifyPropertyChanged, IRollTicket, IDisposable
     {
         /// <summary>
         /// Kept so the current roll can be re-read whenever the provider reports a CurrentRoll
@@ -41,14 +41,28 @@ namespace JalbeNix.QLink.UI.Controls
             if (rollInformationProvider != null)
             {
                 rollInformationProvider.PropertyChanged += Notify_PropertyChanged;
-                // RollTicket.RollTicketChanged is a static event and is never unsubscribed, so
-                // each view model created stays referenced and keeps receiving roll changes.
+                // RollTicket.RollTicketChanged is a static event: Dispose must unsubscribe, or the
+                // view model stays referenced and keeps receiving roll changes.
                 RollTicket.RollTicketChanged += RollTicket_RollTicketChanged;
             }
 
             if (m_RollManagementSettings != null)
             {
                 m_RollManagementSettings.PropertyChanged += RollManagementSettingsChanged;
+            }
+        }
+
+        /// <summary>
+        /// Drops the subscriptions taken in the constructor, so a replaced view model can be
+        /// collected.
+        /// </summary>
+        public void Dispose()
+        {
+            m_rollInformationProvider.PropertyChanged -= Notify_PropertyChanged;
+            RollTicket.RollTicketChanged -= RollTicket_RollTicketChanged;
+            if (m_RollManagementSettings != null)
+            {
+                m_RollManagementSettings.PropertyChanged -= RollManagementSettingsChanged;
             }
         }
 
