@@ -285,6 +285,21 @@ namespace JalbeNix.QLink.Tests
         }
 
         [Fact]
+        public void RewinderSignals_WithSteadyWaste_StopAgainAtDefectsAfterTheUserWaste()
+        {
+            Isolated.Run(() =>
+            {
+                var data = Roll(10);
+                data.Workflow.AddUserWasteZone(false, 50, 53, 0, 1);
+
+                var (queue, _) = SignalsFor(data, 2, false, steadyWaste: true);
+
+                Assert.Equal(new[] { 40, 50, 51, 52, 60, 70 }, queue.Select(s => s.Repeat));
+                Assert.Equal((LaneType)2UL, queue.Last().LaneMask);
+            });
+        }
+
+        [Fact]
         public void RewinderSignals_DefectsInsideAnInspectionOffStretch_GiveNoStop()
         {
             Isolated.Run(() =>

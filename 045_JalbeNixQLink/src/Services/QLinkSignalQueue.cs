@@ -169,9 +169,8 @@ namespace JalbeNix.QLink.Services
                 }
                 else if (signal.SignalType.HasFlag(SignalTypes.QLinkWaste))
                 {
-                    // A steady user waste signal replaces the running mask rather than adding to
-                    // it.
-                    currentWasteFlag = signal.LaneMask;
+                    // A steady waste signal covers its own repeat only (signals on that repeat are
+                    // merged into it), so it leaves the running mask as it is and keeps its lanes.
                 }
                 else if (!currentWasteFlag.IsEmpty)
                 {
