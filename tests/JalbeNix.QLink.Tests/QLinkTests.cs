@@ -11,6 +11,7 @@ using JalbeNix.QLink.Services;
 using JalbeNix.QLink.Services.ProductionState;
 using JalbeNix.QLink.Settings;
 using JalbeNix.QLink.UI;
+using JalbeNix.QLink.UI.Controls;
 using JalbeNix.QLink.UI.NetCounter.Slitter;
 using JalbeNix.Serialization;
 using JalbeNix.Serialization.Xml;
@@ -216,9 +217,28 @@ namespace JalbeNix.QLink.Tests
             });
         }
 
-        private static (IEnumerable<IQLinkSignal> Queue, Fake SignalQueue) SignalsFor(RewinderDefectsData data, int lanes, bool stopForNotInspected)
+        [Fact]
+        public void RollInformation_DisposedViewModel_NoLongerFollowsRollChanges()
         {
-            Fake.Settings(SettingsType.QLinkRewinder, typeof(IQLinkRewinderSettings)).Answer("StopForNotInspected", stopForNotInspected);
+            Isolated.Run(() =>
+            {
+                Fake.Settings(SettingsType.RollManagement, typeof(IRollManagementSettings));
+                var roll = Isolated.Ticket(Isolated.NewFolder("info"), "I1");
+                var provider = Fake.Of(typeof(IProvideRollInformation), typeof(IProvideRollInformation)).Answer("CurrentRoll", roll);
+                var model = new RollInformationViewModel((IProvideRollInformation)provider.Proxy);
+                int changes = 0;
+                model.PropertyChanged += (s, e) => changes++;
+
+                model.Dispose();
+                roll.ChangeLaneState(1, LaneProcessingState.Waste);
+
+                Assert.Equal(0, changes);
+            });
+        }
+
+        private static (IEnumerable<IQLinkSignal> Queue, Fake SignalQueue) SignalsFor(RewinderDefectsData data, int lanes, bool stopForNotInspected, bool steadyWaste = false)
+        {
+            Fake.Settings(SettingsType.QLinkRewinder, typeof(IQLinkRewinderSettings)).Answer("StopForNotInspected", stopForNotInspected).Answer("SteadyWasteSignal", steadyWaste);
             Fake.Settings(SettingsType.Roll, typeof(IRollSettings)).Answer("ImagesPerLane", 1);
             Fake.Settings(SettingsType.IOControl, typeof(IIOControlSettings)).Answer("RewinderControlForCurrentModeEnabled", true);
             Fake.Settings(SettingsType.Placement, typeof(IPlacementSettings));
@@ -261,6 +281,21 @@ namespace JalbeNix.QLink.Tests
                 // The defect at 40 lies behind the synced position and is not sent to the rewinder.
                 Assert.Equal(new object[] { 60, 65, 75 }, signalQueue.Calls.Where(c => c.Name == "CreateSignal").Select(c => c.Args[0]));
                 Assert.Equal(3, signalQueue.Calls.Count(c => c.Name == "Add"));
+            });
+        }
+
+        [Fact]
+        public void RewinderSignals_WithSteadyWaste_StopAgainAtDefectsAfterTheUserWaste()
+        {
+            Isolated.Run(() =>
+            {
+                var data = Roll(10);
+                data.Workflow.AddUserWasteZone(false, 50, 53, 0, 1);
+
+                var (queue, _) = SignalsFor(data, 2, false, steadyWaste: true);
+
+                Assert.Equal(new[] { 40, 50, 51, 52, 60, 70 }, queue.Select(s => s.Repeat));
+                Assert.Equal((LaneType)2UL, queue.Last().LaneMask);
             });
         }
 
