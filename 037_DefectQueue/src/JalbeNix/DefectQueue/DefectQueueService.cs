@@ -209,6 +209,7 @@ namespace JalbeNix.DefectQueue
 				m_GraphicalQueue.Window.ClearDefectAndRewinderControlQueuesRequested += OnClearDefectAndRewinderControlQueuesRequested;
 				m_DefectQueueSettings.PropertyChanged += OnDefectQueueSettingsChanged;
 				m_IOControlSettings.PropertyChanged += OnIOControlSettingsChanged;
+				m_RewindHandling = m_IOControlSettings.RewindHandling;
 				m_InspectionInfoService.RepeatInspected += OnRepeatInspected;
 				// A roll counter reset clears the queue along with the signal queue and outputs.
 				m_RollCounter.AfterReset += (Invoker<int>)(p => this.ResetQueue(true));
