@@ -132,7 +132,16 @@ namespace ImageProcessingTool
 
                     scanptr += pixelSkip;
                 }
+
+                int channel = GetIndexOfBestColorChannel(averageBuffer);
+                buffer = averageBuffer[channel];
+                rowAverages = averages[channel];
             }
+
+            for (int x = 0; x < roi.Width; x++)
+                elements[0][x] = buffer[x];
+            for (int j = 0; j < yLength; j++)
+                elements[1][yStart + j] = rowAverages[j];
 
             // LockBits must be matched by UnlockBits before the bitmap is used again; an exception
             // thrown in the loops skips it.
@@ -194,9 +203,9 @@ namespace ImageProcessingTool
                 int average = (int)Math.Round(channel.Average());
 
                 double average_of_smaller_or_equal_values = channel.Where(x => x <= average).Average();
-                // Average throws on an empty sequence, which happens when every value in a channel
-                // is at or below its mean, e.g. a constant channel.
-                double average_of_bigger_values = channel.Where(x => x > average).Average();
+                // Every value in a channel can be at or below its mean, e.g. a constant channel;
+                // the empty set then counts as 0, so that channel never wins.
+                double average_of_bigger_values = channel.Where(x => x > average).DefaultIfEmpty().Average();
 
                 double gap = average_of_bigger_values - average_of_smaller_or_equal_values;
 
