@@ -156,6 +156,21 @@ namespace JalbeNix.MV.Camera.Tests
         }
 
         [Fact]
+        public void BridgeSetsTheByteCountAgain_AfterAnotherBridgeOnTheSameCameraChangedIt()
+        {
+            var serial = new mvSerialInterfaceControl(null);
+            var camera = Uninitialized<BlueCougar.Camera>(("SerialInterfaceControl", serial), ("IsSerialInterfaceConfigured", true));
+            var master = camera.CreateI2cObject(0x40);
+            var socket = camera.CreateI2cObject(0x42);
+
+            master.Reset();
+            socket.Read(out byte[] _, 3);
+            master.Reset();
+
+            Assert.Equal(32, serial.mvSerialInterfaceBytesToWrite.read());
+        }
+
+        [Fact]
         public void FlatFieldIsOnlyReportedForAFilledParameterInsideTheDeviceSpecificData()
         {
             string Write(string name, string xml)

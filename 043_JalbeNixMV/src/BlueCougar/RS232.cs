@@ -81,7 +81,6 @@ namespace JalbeNix.MV.BlueCougar {
 
         readonly DelayedWriter m_DelayedWriter;
         readonly mvSerialInterfaceControl m_SerialInterface;
-        int m_PreviousSize = -1;
         const int SC18IM700_INITIAL_BAUD_RATE = 9600;
         readonly DateTime m_StartTime;
         bool m_InTestMode;
@@ -421,14 +420,13 @@ namespace JalbeNix.MV.BlueCougar {
         public int MaxPackageLen => 12;
 
         /// <summary>
-        /// The transfer length is written only when it changes, to save a driver call.
-        /// m_PreviousSize caches the last length sent.
+        /// The transfer length is written only when it differs from the port's, which every bridge
+        /// object on the same camera sets.
         /// </summary>
         private Error WriteBuffer( AlignedByteBuffer buffer ) {
 
             lock ( m_Lock ) {
-                if ( buffer.TransferSize != m_PreviousSize ) {
-                    m_PreviousSize = buffer.TransferSize;
+                if ( buffer.TransferSize != m_SerialInterface.mvSerialInterfaceBytesToWrite.read() ) {
                     m_SerialInterface.mvSerialInterfaceBytesToWrite.write( buffer.TransferSize );
                 }
                 m_SerialInterface.mvSerialInterfaceBinaryBuffer.writeBinary( buffer.Data );
@@ -469,8 +467,7 @@ namespace JalbeNix.MV.BlueCougar {
             data = Array.Empty<byte>();
             lock ( m_Lock ) {
                 ClearRXBuffers();
-                if ( buffer.TransferSize != m_PreviousSize ) {
-                    m_PreviousSize = buffer.TransferSize;
+                if ( buffer.TransferSize != m_SerialInterface.mvSerialInterfaceBytesToWrite.read() ) {
                     m_SerialInterface.mvSerialInterfaceBytesToWrite.write( buffer.TransferSize );
                 }
                 m_SerialInterface.mvSerialInterfaceBinaryBuffer.writeBinary( buffer.Data );
