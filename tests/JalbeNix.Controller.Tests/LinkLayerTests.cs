@@ -115,6 +115,25 @@ namespace JalbeNix.Controller.Tests
         }
 
         [Fact]
+        public void LinkLayer_PayloadOf250BytesArrivesWhole()
+        {
+            // The frame (header + payload) is longer than a 255-byte RingBuffer, so the line is a queue.
+            var toController = new Queue<byte>();
+            var toHost = new Queue<byte>();
+            ReadChar From(Queue<byte> q) => (out byte b) => { var any = q.Count > 0; b = any ? q.Dequeue() : (byte)0; return any; };
+            var host = new LinkLayerSocketManager(new Slip(From(toHost), toController.Enqueue));
+            var controller = new LinkLayerSocketManager(new Slip(From(toController), toHost.Enqueue));
+            var socket = host.Open(4);
+            Pump(controller);
+            Pump(host);
+
+            var payload = Enumerable.Range(0, 250).Select(i => (byte)i).ToArray();
+            Assert.True(socket.Send(payload));
+
+            Assert.Equal(payload, Pump(controller, 600).Single().Item2);
+        }
+
+        [Fact]
         public void LinkLayer_CorruptedFrameIsDropped()
         {
             var host = Host();

@@ -144,7 +144,7 @@ namespace JalbeNix.Controller.V4
 
             this.m_Owner.Slip.AppendStartStop();
 
-            this.m_Owner.Slip.AppendUnslipped(this.m_LastTransfer, 0, (byte)this.m_LastTransfer.Length);
+            this.m_Owner.Slip.AppendUnslipped(this.m_LastTransfer, 0, this.m_LastTransfer.Length);
 
             this.m_Owner.Slip.AppendStartStop();
         }

@@ -100,10 +100,9 @@ namespace JalbeNix.Controller.V4
             this.m_WriteChar(END_CHAR);
         }
         /// <summary>
-        /// Escapes END and ESC so they never appear raw inside a frame; startIndex and count are
-        /// bytes, so frames are limited to 255 bytes.
+        /// Escapes END and ESC so they never appear raw inside a frame.
         /// </summary>
-        public void AppendUnslipped(byte[] pSrc, byte startIndex, byte count)
+        public void AppendUnslipped(byte[] pSrc, int startIndex, int count)
         {
             for (int i = startIndex; i < startIndex + count; i++)
             {
