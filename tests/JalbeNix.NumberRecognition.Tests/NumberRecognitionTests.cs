@@ -90,6 +90,20 @@ namespace JalbeNix.NumberRecognition.Tests
 #pragma warning restore CS0612
 
         [Fact]
+        public void ZoneData_KeepsAnAspectMinimumAboveTheFormerMaximum_WhenCopiedOrLoaded()
+        {
+            var saved = new NumberRecognitionZoneData { AspectRatioMaximum = 1.5, AspectRatioMinimum = 1.2 };
+            var copy = new NumberRecognitionZoneData();
+            copy.Assign(saved);
+            Assert.Equal((1.2, 1.5), (copy.AspectRatioMinimum, copy.AspectRatioMaximum));
+
+            var job = new XmlStorage(StoreIn.Job);
+            job.Save(new NumberRecognitionZoneSettings { Zones = new List<INumberRecognitionZoneData> { saved } });
+            var loaded = ((NumberRecognitionZoneSettings)job.Load(typeof(NumberRecognitionZoneSettings))).Zones.Single();
+            Assert.Equal((1.2, 1.5), (loaded.AspectRatioMinimum, loaded.AspectRatioMaximum));
+        }
+
+        [Fact]
         public void ReadNumbers_CheckedByTheZonesSequence_CarryTheirDefectsIntoTheCsvEntryAndTheResultsWindow()
         {
             var zone = new NumberRecognitionZoneData { EvaluationLogic = VariableDataEvaluationLogic.Increment };

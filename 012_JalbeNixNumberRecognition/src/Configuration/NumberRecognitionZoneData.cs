@@ -22,6 +22,7 @@ using TubeContracts.Inspection.Features.OCR;
 using JalbeNix.InspectionFeatureLogic.Calibration;
 using JalbeNix.InspectionFeatureLogic.Configuration;
 using JalbeNix.NumberRecognition.Logic;
+using JalbeNix.Serialization.Xml;
 using JalbeNix.ServiceRegistry;
 
 namespace JalbeNix.NumberRecognition.Configuration
@@ -32,7 +33,8 @@ namespace JalbeNix.NumberRecognition.Configuration
     INumberRecognitionZoneData,
     ICalibratableZone,
     IEquatable<NumberRecognitionZoneData>,
-    ICanChange
+    ICanChange,
+    ICustomDeserializable
   {
     /// <summary>
     /// A zone created after the zone settings service exists starts as a copy of its default zone.
@@ -127,9 +129,10 @@ namespace JalbeNix.NumberRecognition.Configuration
       {
         // Both limits are clamped to 0.5..2.0, and a value that would cross the other limit is
         // dropped silently, so minimum <= maximum always holds. Setting minimum 1.2 while maximum
-        // is 1.1 leaves minimum unchanged, so raise maximum first.
+        // is 1.1 leaves minimum unchanged, so raise maximum first. A load sets minimum before
+        // maximum, so there the stored minimum is taken as it is.
         value = AuxMath.LimitValue(value, 0.5, 2.0);
-        if (value != m_AspectRatioMinimum && value <= m_AspectRatioMaximum)
+        if (value != m_AspectRatioMinimum && (value <= m_AspectRatioMaximum || m_isDeserializing))
         {
           m_AspectRatioMinimum = value;
           NotifyPropertyChanged("AspectRatioMinimum");
@@ -265,6 +268,8 @@ namespace JalbeNix.NumberRecognition.Configuration
     #endregion IEquatable
     private bool m_equalsDefault;
     private bool m_suppressAssignDefault;
+    private bool m_isDeserializing;
+    bool ICustomDeserializable.IsDeserializing { get { return m_isDeserializing; } set { m_isDeserializing = value; } }
     private bool m_useCustomSetup;
     private string m_customConfigurationFile;
     #region IAssignable
@@ -278,6 +283,8 @@ namespace JalbeNix.NumberRecognition.Configuration
       if (typedSrc != null)
       {
 
+        // The generic copy sets minimum before maximum; set minimum again now that maximum is copied.
+        AspectRatioMinimum = typedSrc.AspectRatioMinimum;
         EvaluationLogic = typedSrc.EvaluationLogic;
         if (EvaluationLogic == VariableDataEvaluationLogic.Database)
         {
