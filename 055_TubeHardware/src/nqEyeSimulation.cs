@@ -465,14 +465,15 @@ namespace TubeHardware
 
         [DllImport("Kernel32.dll", EntryPoint = "QueryPerformanceCounter")]
         protected static extern bool QueryPerformanceCounter(out long ticks);
-        static long m_Start = -1;
-        public static long BusyWait(double ms)
+        long m_Start = -1;
+        public long BusyWait(double ms)
         {
             // Converts milliseconds to counter ticks, which assumes a 10 MHz performance counter,
             // for example 2.5 ms gives 25000 ticks.
             long waitCounter = (long)(ms * 10000);
             // The first call only sets the reference point; after that, each wait is measured from
-            // the end of the last one, so time spent between calls counts towards the next delay.
+            // the end of this camera's last one, so time spent between calls counts towards the
+            // next delay.
             if (m_Start < 0)
                 QueryCounter(out m_Start);
             long stop;

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
+using System.Runtime.Serialization;
 using AuxiliaryFunctions.CommandLineParser;
 using JalbeNix.Controller.Contracts;
 using JalbeNix.ServiceRegistry;
@@ -97,6 +98,19 @@ namespace TubeHardware.Tests
 
             Assert.Equal(Path.Combine(dir, "film 2.raw"), sim.GetFileName(3));
             Assert.Equal(sim.FileName, sim.GetFileName(2));
+        }
+
+        [Fact]
+        public void EachSimulatedCameraPacesItsImagesFromItsOwnLastImage()
+        {
+            // Unbuilt cameras: the constructor's buffer queue needs WPF (not under Mono).
+            var first = (nqEyeSimulation)FormatterServices.GetUninitializedObject(typeof(nqEyeSimulation));
+            var second = (nqEyeSimulation)FormatterServices.GetUninitializedObject(typeof(nqEyeSimulation));
+
+            // 100 ms per image on each camera: the second camera's wait does not hold up the first.
+            long start = first.BusyWait(100);
+            second.BusyWait(100);
+            Assert.InRange(first.BusyWait(100) - start, 1000000, 1500000);
         }
 
         [BufferFact]
