@@ -145,10 +145,11 @@ namespace TubeScan
             m_RepeatReferenceHandling.HandleReference(repeatCounterTotal, ref processedLines, snapshot, repeatSettings, ref processThisRepeat, out IReferenceRepeatInfo referenceRepeatInfo, stripeInfos);
 
             // Evaluate
-            bool repeatContainsMachineStop = false;
+            // The stop flag outlives this repeat, so the resume delay covers the repeats after it.
             if (stripeInfos.Length != 0)
             {
-                EvaluateStripeInfos(repeatSettings, repeatCounterTotal, stripeInfos, out repeatContainsMachineStop, out double notInspectableRepeats);
+                EvaluateStripeInfos(repeatSettings, repeatCounterTotal, stripeInfos, out bool machineStopped, out double notInspectableRepeats);
+                repeatContainsMachineStop |= machineStopped;
                 // A loss of one repeat or less is ignored here. For larger losses,
                 // AddMissedRepeats counts ceil(n) - 1 repeats, because the current repeat is still
                 // handled normally.

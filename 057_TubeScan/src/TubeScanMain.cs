@@ -52,6 +52,7 @@ namespace TubeScan
         private long factoryTempRefreshCounter;
 
         private int machineStopRepeat;
+        private bool repeatContainsMachineStop;
         private bool m_suppressDataOverrunHandling;
 
         internal RepeatRegistration m_RepeatRegistration;
