@@ -18,6 +18,8 @@ namespace JalbeNix.RollMap
         AutoResetEvent areNewDataOrCancel = new AutoResetEvent(false);
         AutoResetEvent arePauseReached = new AutoResetEvent(false);
         AutoResetEvent areResume = new AutoResetEvent(false);
+        // Set while the loop is parked or after it has exited, when no loop is there to acknowledge a pause.
+        ManualResetEvent mreNotListening = new ManualResetEvent(false);
         CancellationTokenSource cts = new CancellationTokenSource();
 
         public SyncBackgroundWorker()
@@ -62,7 +64,9 @@ namespace JalbeNix.RollMap
                 {
                     m_Pause = false;
                     arePauseReached.Set();
+                    mreNotListening.Set();
                     areResume.WaitOne();
+                    mreNotListening.Reset();
                 }
                 if (CancellationPending || cCt.IsCancellationRequested)
                 {
@@ -72,15 +76,18 @@ namespace JalbeNix.RollMap
                 base.OnDoWork(e);
                 ReportProgress(1,null);
             }
+            mreNotListening.Set();
             Completed = false;
         }
         public void Pause()
         {
-            // Blocks until the running loop acknowledges, so DoWork must be running when this is
-            // called.
+            // Blocks until the running loop acknowledges; returns at once when there is no loop to
+            // acknowledge: not started, already parked, or exited.
+            if (!IsBusy)
+                return;
             m_Pause = true;
             areNewDataOrCancel.Set();
-            arePauseReached.WaitOne();
+            WaitHandle.WaitAny(new WaitHandle[] { arePauseReached, mreNotListening });
             m_Pause = false;
         }
         public void Resume()

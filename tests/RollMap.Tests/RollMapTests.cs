@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
+using System.Threading;
 using Brilato.Licensing;
 using JalbeNix.RollMap.Services;
 using JalbeNix.RollMap.Settings;
@@ -110,6 +111,44 @@ namespace JalbeNix.RollMap.Tests
             Assert.Same(lane, asked);
             Assert.Equal(LaneProcessingState.NoDefect, lane.State);
             Assert.Empty(changed);
+        }
+
+        [Fact]
+        public void Worker_PauseAndClose_ReturnWhenNoLoopIsThereToAcknowledge()
+        {
+            var idle = new SyncBackgroundWorker();
+            var parked = new SyncBackgroundWorker();
+            var closed = new SyncBackgroundWorker();
+            parked.RunWorkerAsync();
+            closed.RunWorkerAsync();
+            var run = new Thread(() =>
+            {
+                idle.Close();
+                parked.Pause();
+                parked.Close();
+                closed.Close();
+                closed.Close();
+            }) { IsBackground = true };
+            run.Start();
+            Assert.True(run.Join(5000), "Pause or Close hung");
+        }
+
+        [WpfFact]
+        public void SettingsMinutes_KeepAutoSaveOff()
+        {
+            Isolated.Run(() =>
+            {
+                var stored = new Brilato.Core.SystemSettings.RollMapSettings { FlushIntervalSeconds = -300 };
+                stored.Register();
+                Fake.Settings(SettingsType.AutoWaste, typeof(IAutoWasteSettings));
+                Fake.Settings(SettingsType.Inspection, typeof(IInspectionSettings));
+                Fake.Settings(SettingsType.RollMapColors, typeof(IRollMapColorsSettings));
+                Fake.Settings(SettingsType.DefectCategoryFilter, typeof(IDefectCategoryFilterSettings));
+                var vm = new UI.Settings.RollMapSettingsViewModel();
+
+                vm.FlushIntervalMinutes = 10;
+                Assert.Equal((false, -600, 10), (vm.AutoSave, stored.FlushIntervalSeconds, vm.FlushIntervalMinutes));
+            });
         }
 
         private static DefectCategoryFilterSettings LicensedFilterSettings(params Licenses[] licensed)

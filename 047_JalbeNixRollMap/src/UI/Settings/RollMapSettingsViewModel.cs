@@ -191,8 +191,8 @@ namespace JalbeNix.RollMap.UI.Settings
         /// </summary>
         public int FlushIntervalMinutes
         {
-            // This writes positive seconds directly and ignores the AutoSave state.
-            set { m_RollMapSettings.FlushIntervalSeconds = value * 60; }
+            // Goes through FlushIntervalSeconds, so the stored sign follows the AutoSave state.
+            set { FlushIntervalSeconds = value * 60; }
             get { return Math.Abs(FlushIntervalSeconds / 60); }
         }
 
