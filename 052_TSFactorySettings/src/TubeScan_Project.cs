@@ -366,15 +366,9 @@ namespace TS_Factory_Settings
                 //Überschreiben?
                 if (System.IO.File.Exists(saveLocation))
                 {
-                    // The existing file is deleted as soon as the user confirms, before the new
-                    // content is produced.
-                    if (ShowMessage("File already exists! Replace it?", true))
+                    // The existing file is replaced below only when there is new content.
+                    if (!ShowMessage("File already exists! Replace it?", true))
                     {
-                        System.IO.File.Delete(saveLocation);
-
-                    }
-                    else
-                        {
                         ShowMessage("Export canceled"); 
                         return;
                     }
@@ -396,7 +390,8 @@ namespace TS_Factory_Settings
                 // When data is empty, nothing is written and no message is shown.
                 if (!string.IsNullOrEmpty(data))
                 {
-                    // WriteAllText creates the file or overwrites it, using UTF-8 without a BOM.
+                    // A confirmed old file is deleted only now; WriteAllText uses UTF-8 without a BOM.
+                    System.IO.File.Delete(saveLocation);
                     System.IO.File.WriteAllText(saveLocation, data);
                     ShowMessage("Data was exported to:\n " + saveLocation);
 

@@ -87,6 +87,20 @@ namespace TS_Factory_Settings.Tests
         }
 
         [Fact]
+        public void ExportKeepsAnExistingFileWhenThereIsNothingToWrite()
+        {
+            Ui.Run(dir =>
+            {
+                string file = Path.Combine(dir, "07.042.csv");
+                File.WriteAllText(file, "old");
+                var project = new TubeScan_Project { Serial_Number = "07.042" };
+                Ui.Answering(DialogResult.Yes, () => project.Export(dir, TubeScan_Project.ExportType.csv));
+
+                Assert.Equal("old", File.ReadAllText(file));
+            });
+        }
+
+        [Fact]
         public void ReportHoldsTheSectionsOfTheForm()
         {
             Ui.Run(dir =>
