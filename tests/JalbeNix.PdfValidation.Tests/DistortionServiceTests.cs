@@ -70,26 +70,10 @@ namespace JalbeNix.PdfValidation.Tests
                     Assert.Equal(new Size(1000, 2), result.Size);
                     Assert.Equal(Color.Black.ToArgb(), result.GetPixel(100, 1).ToArgb());
                     Assert.Equal(Color.White.ToArgb(), result.GetPixel(900, 1).ToArgb());
-                }
-            });
-        }
-
-        [Fact]
-        public void Undistort_LastColumn_TakesTheLastPixelOfItsOwnRow()
-        {
-            Isolated.Run(() =>
-            {
-                var service = Uncalibrated(new DistortionOffsetSettings());
-                var camera = new Bitmap(1000, 2, PixelFormat.Format32bppArgb);
-                using (var g = Graphics.FromImage(camera))
-                {
-                    g.Clear(Color.White);
-                    g.FillRectangle(Brushes.Black, 0, 1, 1000, 1);
-                }
-
-                // Both edges of the last column map onto the right edge of the 1000 pixel row.
-                using (var result = service.Undistort(camera, true, true))
+                    // Both edges of the last column map onto the right edge of the row, whose own
+                    // last pixel is copied, not the first pixel of the next row.
                     Assert.Equal(Color.White.ToArgb(), result.GetPixel(999, 0).ToArgb());
+                }
             });
         }
     }
