@@ -10,6 +10,7 @@ namespace JalbeNix.TelnetCommandServer
 {
     internal class Server
     {
+        static Logger logger = LogManager.GetCurrentClassLogger();
         public const string END_LINE = "\r\n";
         public delegate void ConnectionBlockedEventHandler(IPEndPoint endPoint);
         public delegate void ConnectionEventHandler(Client c);
@@ -88,15 +89,18 @@ namespace JalbeNix.TelnetCommandServer
 
         public void sendMessageToAll(String message)
         {
-            foreach (Socket s in this.clients.Keys)
+            lock (this.clients)
             {
-                try
+                foreach (Socket s in this.clients.Keys)
                 {
-                    this.sendMessageToSocket(s, message);
-                }
-                catch
-                {
-                    this.clients.Remove(s);
+                    try
+                    {
+                        this.sendMessageToSocket(s, message);
+                    }
+                    catch
+                    {
+                        this.clients.Remove(s);
+                    }
                 }
             }
         }
@@ -104,13 +108,19 @@ namespace JalbeNix.TelnetCommandServer
         private Client getClientBySocket(Socket clientSocket)
         {
             Client client;
-            this.clients.TryGetValue(clientSocket, out client);
+            lock (this.clients)
+            {
+                this.clients.TryGetValue(clientSocket, out client);
+            }
             return client;
         }
 
         private Socket getSocketByClient(Client client)
         {
-            return this.clients.FirstOrDefault(x => x.Value.getClientID() == client.getClientID()).Key;
+            lock (this.clients)
+            {
+                return this.clients.FirstOrDefault(x => x.Value.getClientID() == client.getClientID()).Key;
+            }
         }
 
         
@@ -123,7 +133,10 @@ namespace JalbeNix.TelnetCommandServer
         private void closeSocket(Socket clientSocket)
         {
             clientSocket.Close();
-            this.clients.Remove(clientSocket);
+            lock (this.clients)
+            {
+                this.clients.Remove(clientSocket);
+            }
         }
 
         private void handleIncomingConnection(IAsyncResult result)
@@ -136,7 +149,10 @@ namespace JalbeNix.TelnetCommandServer
                     Socket clientSocket = serverSocket.EndAccept(result);
                     UInt32 newClientId = ++this.lastClientId;
                     Client aClient = new Client(this, newClientId, (IPEndPoint)clientSocket.RemoteEndPoint, clientSocket, m_Interactive ? "> " : ">");
-                    this.clients.Add(clientSocket, aClient);
+                    lock (this.clients)
+                    {
+                        this.clients.Add(clientSocket, aClient);
+                    }
                     if (m_Interactive)
                     {
                         this.sendBytesToSocket(clientSocket, new byte[] { 255, 253, 1, 255, 253, 33, 255, 251, 1, 255, 251, 3 });
@@ -158,8 +174,15 @@ namespace JalbeNix.TelnetCommandServer
                 //continue listening for clients
                 serverSocket.BeginAccept(new AsyncCallback(handleIncomingConnection), serverSocket);
             }
-            catch
+            catch (ObjectDisposedException)
             {
+                // stop() closed the listening socket, which ends the loop.
+            }
+            catch (Exception ex)
+            {
+                logger.Error(ex, "Handling an incoming connection failed");
+                //continue listening for clients
+                ((Socket)result.AsyncState).BeginAccept(new AsyncCallback(handleIncomingConnection), result.AsyncState);
             }
         }
 
@@ -192,6 +215,7 @@ namespace JalbeNix.TelnetCommandServer
                 {
                     this.CommandReceived(aClient, aClient.getReceivedData());
                     this.closeSocket(clientSocket);
+                    this.ClientDisconnected(aClient);
                 }
                 else
                 {
@@ -205,7 +229,10 @@ namespace JalbeNix.TelnetCommandServer
             catch
             {
                 //client disconnected (= crashed?)
-                this.clients.Remove(clientSocket);
+                lock (this.clients)
+                {
+                    this.clients.Remove(clientSocket);
+                }
             }
         }
 

@@ -1,7 +1,9 @@
 using System;
+using System.Linq.Expressions;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 
 namespace JalbeNix.TelnetCommandServer.Tests
@@ -93,14 +95,8 @@ namespace JalbeNix.TelnetCommandServer.Tests
         [Fact]
         public void CommandPort_AcceptsAgain_AfterIncomingConnectionsWereDenied()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            CommandServer server = CommandServer.Start(IPAddress.Loopback, port);
-            try
+            WithOwnServer((port, telnet) =>
             {
-                object telnet = typeof(CommandServer).GetField("telnetServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
                 telnet.GetType().GetMethod("denyIncomingConnections").Invoke(telnet, null);
                 using (var t = new Terminal(port))
                 {
@@ -111,11 +107,57 @@ namespace JalbeNix.TelnetCommandServer.Tests
                 {
                     Assert.Equal("TubeScan CommandPort\r\n>", t.ReadUntil(">"));
                 }
+            });
+        }
+
+        [Fact]
+        public void CommandPort_ReportsAClientThatClosed_AndGreetsTheNextAfterAConnectedHandlerThrew()
+        {
+            WithOwnServer((port, telnet) =>
+            {
+                var disconnected = new ManualResetEvent(false);
+                AddHandler(telnet, "ClientDisconnected", c => Expression.Call(Expression.Constant(disconnected), "Set", null));
+                AddHandler(telnet, "ClientConnected", c => Expression.Throw(Expression.New(typeof(InvalidOperationException))));
+                using (var t = new Terminal(port))
+                {
+                    Assert.Equal("TubeScan CommandPort\r\n>", t.ReadUntil(">"));
+                }
+                Assert.True(disconnected.WaitOne(TimeSpan.FromSeconds(10)));
+                using (var t = new Terminal(port))
+                {
+                    Assert.Equal("TubeScan CommandPort\r\n>", t.ReadUntil(">"));
+                }
+            });
+        }
+
+        /// <summary>
+        /// Runs the job with a command port of its own on a free port and the internal server behind it.
+        /// </summary>
+        private static void WithOwnServer(Action<int, object> job)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            CommandServer server = CommandServer.Start(IPAddress.Loopback, port);
+            try
+            {
+                job(port, typeof(CommandServer).GetField("telnetServer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server));
             }
             finally
             {
                 server.Stop();
             }
+        }
+
+        /// <summary>
+        /// Adds to an event of the internal server a handler whose body is made from its client parameter.
+        /// </summary>
+        private static void AddHandler(object telnet, string eventName, Func<ParameterExpression, Expression> body)
+        {
+            EventInfo e = telnet.GetType().GetEvent(eventName);
+            var client = Expression.Parameter(e.EventHandlerType.GetMethod("Invoke").GetParameters()[0].ParameterType);
+            e.AddEventHandler(telnet, Expression.Lambda(e.EventHandlerType, Expression.Block(typeof(void), body(client)), client).Compile());
         }
 
         [Fact]
