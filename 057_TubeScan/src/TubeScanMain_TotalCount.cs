@@ -274,9 +274,10 @@ namespace TubeScan
             // Keep the new height so the next diagnostic entry shows the correct previous value.
             m_OldRepeatLength_mm = m_RollSettings.PhysicalRepeatHeight_mm;
             m_RepeatRegistration.RegistrationPositionInvalidated = true;
+            bool referenceImageWasPresent = m_ReferenceImageService.ReferenceImagePresent;
             m_ReferenceImageService.DiscardReferenceImage();
 
-            if (m_ReferenceImageService.ReferenceImagePresent)
+            if (referenceImageWasPresent)
                 if (m_AutoMatrixDetectionSettings.LaneDetectionEnabled ||
                     m_AutoMatrixDetectionSettings.BoundaryDetectionEnabled)
                     Invoke(new System.Action(() => { CreateNewLanes(1, false); }));
