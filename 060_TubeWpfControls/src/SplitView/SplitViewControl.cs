@@ -8,6 +8,9 @@ using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
 
+// The default style of SplitViewControl is in Themes/Generic.xaml.
+[assembly: ThemeInfo(ResourceDictionaryLocation.None, ResourceDictionaryLocation.SourceAssembly)]
+
 namespace TubeWpfControls.SplitView
 {
     [ContentProperty("ElementsToShow")]
@@ -40,8 +43,8 @@ namespace TubeWpfControls.SplitView
 
         public SplitViewControl()
         {
-            // The control binds to itself so the template can bind to ViewableContent.
-            DataContext = this;
+            // The template binds to ViewableContent through its templated parent, so the hosted
+            // elements keep the data context they inherit.
 
             this.Loaded += OnLoaded;
         }
