@@ -116,8 +116,8 @@ namespace JalbeNix.TelnetCommandServer.Tests
             WithOwnServer((port, telnet) =>
             {
                 var disconnected = new ManualResetEvent(false);
-                AddHandler(telnet, "ClientDisconnected", c => Expression.Call(Expression.Constant(disconnected), "Set", null));
-                AddHandler(telnet, "ClientConnected", c => Expression.Throw(Expression.New(typeof(InvalidOperationException))));
+                AddHandler(telnet, "ClientDisconnected", Expression.Call(Expression.Constant(disconnected), "Set", null));
+                AddHandler(telnet, "ClientConnected", Expression.Throw(Expression.New(typeof(InvalidOperationException))));
                 using (var t = new Terminal(port))
                 {
                     Assert.Equal("TubeScan CommandPort\r\n>", t.ReadUntil(">"));
@@ -151,13 +151,13 @@ namespace JalbeNix.TelnetCommandServer.Tests
         }
 
         /// <summary>
-        /// Adds to an event of the internal server a handler whose body is made from its client parameter.
+        /// Adds to an event of the internal server a handler that runs the body for any client.
         /// </summary>
-        private static void AddHandler(object telnet, string eventName, Func<ParameterExpression, Expression> body)
+        private static void AddHandler(object telnet, string eventName, Expression body)
         {
             EventInfo e = telnet.GetType().GetEvent(eventName);
             var client = Expression.Parameter(e.EventHandlerType.GetMethod("Invoke").GetParameters()[0].ParameterType);
-            e.AddEventHandler(telnet, Expression.Lambda(e.EventHandlerType, Expression.Block(typeof(void), body(client)), client).Compile());
+            e.AddEventHandler(telnet, Expression.Lambda(e.EventHandlerType, Expression.Block(typeof(void), body), client).Compile());
         }
 
         [Fact]
