@@ -53,12 +53,16 @@ namespace TubeSystem.Tests
         [Fact]
         public void LaneBeyondTheActiveLanesState_DoesNotTakeTheStateOfAnotherLane()
         {
-            var web = new WebNetCountersSupport { HasLaneInformations = true, NumberOfActivelanes = 40 };
-            var states = new LaneState[40];
-            states[0] = LaneState.UserDisabled;
-            web.SetActiveLaneState(states);
+            // Isolated: making the counters builds an empty roll ticket, which fixes the base folder.
+            Isolated.Run(() =>
+            {
+                var web = new WebNetCountersSupport { HasLaneInformations = true, NumberOfActivelanes = 40 };
+                var states = new LaneState[40];
+                states[0] = LaneState.UserDisabled;
+                web.SetActiveLaneState(states);
 
-            Assert.Equal((false, true), (web.IsLaneActive(0), web.IsLaneActive(32)));
+                Assert.Equal((false, true), (web.IsLaneActive(0), web.IsLaneActive(32)));
+            });
         }
 
         [Fact]
